@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+using System.Windows;
+using Clay4Rhino.UI;
+
+namespace Clay4Rhino.Commands.Primitives
+{
+  public partial class ConeTruncatedView : UserControl
+  {
+    public ConeTruncatedView(ConeTruncatedViewModel model)
+    {
+      InitializeComponent();
+      ResourcesLoader.LoadKernel(this);
+      // Resources are loaded before the model becomes the DataContext.
+      this.DataContext = model;
+    }
+  }
+}

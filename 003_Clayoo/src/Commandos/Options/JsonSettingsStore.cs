@@ -1,0 +1,62 @@
+using System;
+using System.Runtime.Serialization.Json;
+using System.Text;
+using System.IO;
+using System.Collections.Generic;
+
+namespace Clayoo.Commandos.Options
+{
+	class JsonSettingsStore {
+		// Clayoo settings
+		readonly Rhino.PlugIns.PlugIn m_plugin;
+
+		// Settings
+		internal JsonSettingsStore(Rhino.PlugIns.PlugIn plugin) {
+			m_plugin = plugin;
+		}
+
+		// Write
+		internal void Save<T>(string key, T defaults) {
+			// Serialize
+			var serializer = new DataContractJsonSerializer(this.GetType(), new List<Type>(), Int32.MaxValue, true, new DataContractSurrogate(), false);
+			using (MemoryStream stream = new MemoryStream()) {
+				serializer.WriteObject(stream, this);
+				// Rewind so the reader gets the JSON just written; read from the end, it would
+				// return an empty string.
+				stream.Seek(0, SeekOrigin.Begin);
+				
+				string s = new StreamReader(stream).ReadToEnd();
+				
+				// Save
+				m_plugin.Settings.SetString(key, s);
+			}				
+		}
+        // Read
+        internal T Load<T>(string key, T defaults) {
+		    T settings = defaults;
+			
+            // Read
+            string s = m_plugin.Settings.GetString(key);
+			
+			// An absent or empty stored string returns default(T).
+			if (String.IsNullOrEmpty(s)) {
+				return default(T);
+			}
+			
+			// Deserialize
+			var serializer = new DataContractJsonSerializer(typeof(Clay4Rhino.App.Settings), new List<Type>(), Int32.MaxValue, true, new DataContractSurrogate(), false);
+            using (MemoryStream stream = new MemoryStream()) {
+                StreamWriter sw = new StreamWriter(stream);
+                sw.Write(s);
+                sw.Flush();
+                // Flushing leaves the position at the end, so rewind before deserializing.
+                stream.Seek(0, SeekOrigin.Begin);
+
+                // The cast throws if the deserialized object is not a T.
+                settings = (T)serializer.ReadObject(stream);
+            }
+			
+			return settings;
+        }
+	}
+}
