@@ -10,7 +10,33 @@ namespace HotKeysDefinition
         Selection,
         Primitives,
         Edition,
-        Creation
+        Creation,
 
+        // Further categories named by the commands' hotkey definitions.
+        APPENDTOOLS,
+        CLAYOO,
+        Clay,
+        ClayNewEditSubd,
+        ClayPrimitive,
+        ClaySculpt,
+        ClayToNurbs,
+        ClayTools,
+        Clayoo,
+        Command,
+        Commands,
+        Create,
+        EDITION,
+        EditObject,
+        Finishing,
+        General,
+        Item,
+        Modelling,
+        RIBBON,
+        RhinoclayooViewsCommands,
+        SelectionTools,
+        Solid,
+        Toolbar,
+        View,
+        Widget
     }
 }

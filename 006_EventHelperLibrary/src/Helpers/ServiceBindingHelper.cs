@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.ServiceModel;
 
 namespace EventHelperLibrary.Helpers
@@ -75,8 +76,9 @@ namespace EventHelperLibrary.Helpers
 
         /// <summary>
         /// This is a public static that can be changed. Reassigning it redirects every client
-        /// created afterwards.
+        /// created afterwards. It starts from the EventSystemServiceEndPoint application setting,
+        /// which defaults to this machine.
         /// </summary>
-        public static EndpointAddress EventSystemServiceEndPointAddress = new EndpointAddress("http://eventsystem.example/EventSystemService.svc");
+        public static EndpointAddress EventSystemServiceEndPointAddress = new EndpointAddress(ConfigurationManager.AppSettings["EventSystemServiceEndPoint"] ?? "http://localhost/EventSystemService.svc");
     }
 }
