@@ -6,7 +6,7 @@ using System.Linq;
 namespace Rhino.Geometry
 {
   [Serializable]
-  public class Polyline : Collections.Point3dList
+  public class Polyline : Rhino.Collections.Point3dList
   {
     public Polyline() { }
     public Polyline(int initialCapacity) : base(initialCapacity) { }
