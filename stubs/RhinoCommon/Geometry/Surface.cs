@@ -1,0 +1,185 @@
+// Stand-in for RhinoCommon (Rhino's SDK, not served): surfaces and boundary representations. The
+// served Rhino3dm package holds and evaluates them; closest points are found here numerically.
+// Loft, sweep and other Rhino surface algorithms that no package serves give no result.
+extern alias R3;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using R3G = R3::Rhino.Geometry;
+
+namespace Rhino.Geometry
+{
+  public enum IsoStatus { None = 0, X = 1, Y = 2, West = 3, South = 4, East = 5, North = 6 }
+  public enum LoftType { Normal = 0, Loose = 1, Tight = 2, Straight = 3, Developable = 4, Uniform = 5 }
+
+  public class Surface : GeometryBase
+  {
+    internal R3G.Surface m_native;
+    internal Surface(R3G.Surface native) { m_native = native; }
+
+    internal static Surface Wrap(R3G.Surface native) =>
+      native == null ? null : native is R3G.NurbsSurface n ? new NurbsSurface(n) : new Surface(native);
+
+    public override DocObjects.ObjectType ObjectType => DocObjects.ObjectType.Surface;
+    public override bool IsValid => m_native != null && m_native.IsValid;
+    public Interval Domain(int direction) => m_native.Domain(direction).ToRh();
+    public bool SetDomain(int direction, Interval domain) => m_native.SetDomain(direction, domain.ToR3());
+    public int Degree(int direction) => m_native.Degree(direction);
+    public int SpanCount(int direction) => m_native.SpanCount(direction);
+    public bool IsClosed(int direction) => m_native.IsClosed(direction);
+    public bool IsPeriodic(int direction) => m_native.IsPeriodic(direction);
+    public bool IsPlanar() => m_native.IsPlanar();
+    public Point3d PointAt(double u, double v) => m_native.PointAt(u, v).ToRh();
+    public Vector3d NormalAt(double u, double v) => m_native.NormalAt(u, v).ToRh();
+    public bool FrameAt(double u, double v, out Plane frame)
+    {
+      bool rc = m_native.FrameAt(u, v, out R3G.Plane p);
+      frame = rc ? p.ToRh() : Plane.Unset;
+      return rc;
+    }
+    public Curve IsoCurve(int direction, double constantParameter) => Curve.Wrap(m_native.IsoCurve(direction, constantParameter));
+    public NurbsSurface ToNurbsSurface() => m_native.ToNurbsSurface() is R3G.NurbsSurface n ? new NurbsSurface(n) : null;
+    public Brep ToBrep() => Brep.Wrap(m_native.ToBrep());
+    public Surface Reverse(int direction) => Wrap(m_native.Reverse(direction));
+    public Surface Transpose() => Wrap(m_native.Transpose());
+
+    /// <summary>The parameters of the surface point nearest testPoint: a grid search refined by Newton steps.</summary>
+    public bool ClosestPoint(Point3d testPoint, out double u, out double v)
+    {
+      Interval du = Domain(0), dv = Domain(1);
+      const int n = 24;
+      u = du.T0; v = dv.T0;
+      double best = double.MaxValue;
+      for (int i = 0; i <= n; i++)
+        for (int j = 0; j <= n; j++)
+        {
+          double uu = du.ParameterAt(i / (double)n), vv = dv.ParameterAt(j / (double)n);
+          double d = PointAt(uu, vv).DistanceToSquared(testPoint);
+          if (d < best) { best = d; u = uu; v = vv; }
+        }
+      for (int iter = 0; iter < 30; iter++)
+      {
+        var p = PointAt(u, v);
+        double hu = Math.Max(1e-9, du.Length * 1e-6), hv = Math.Max(1e-9, dv.Length * 1e-6);
+        var su = (PointAt(Math.Min(du.Max, u + hu), v) - PointAt(Math.Max(du.Min, u - hu), v)) / (2 * hu);
+        var sv = (PointAt(u, Math.Min(dv.Max, v + hv)) - PointAt(u, Math.Max(dv.Min, v - hv))) / (2 * hv);
+        var r = p - testPoint;
+        double a = su * su, b = su * sv, c = sv * sv, e = -(r * su), f = -(r * sv);
+        double det = a * c - b * b;
+        if (Math.Abs(det) < 1e-18) break;
+        double stepU = (e * c - b * f) / det, stepV = (a * f - b * e) / det;
+        double nu = Math.Max(du.Min, Math.Min(du.Max, u + stepU)), nv = Math.Max(dv.Min, Math.Min(dv.Max, v + stepV));
+        if (PointAt(nu, nv).DistanceToSquared(testPoint) > p.DistanceToSquared(testPoint)) break;
+        bool done = Math.Abs(nu - u) < 1e-12 && Math.Abs(nv - v) < 1e-12;
+        u = nu; v = nv;
+        if (done) break;
+      }
+      return true;
+    }
+
+    public override bool Transform(Transform xform) => m_native.Transform(xform.ToR3());
+    public override BoundingBox GetBoundingBox(bool accurate) => m_native.GetBoundingBox(accurate).ToRh();
+    public override GeometryBase Duplicate() => Wrap((R3G.Surface)m_native.Duplicate());
+  }
+
+  public class NurbsSurface : Surface
+  {
+    internal NurbsSurface(R3G.NurbsSurface native) : base(native) { }
+    internal R3G.NurbsSurface Nurbs => (R3G.NurbsSurface)m_native;
+    public bool IsRational => Nurbs.IsRational;
+    public int OrderU => Nurbs.OrderU;
+    public int OrderV => Nurbs.OrderV;
+
+    public static NurbsSurface Create(int dimension, bool isRational, int order0, int order1, int controlPointCount0, int controlPointCount1) =>
+      R3G.NurbsSurface.Create(dimension, isRational, order0, order1, controlPointCount0, controlPointCount1) is R3G.NurbsSurface n ? new NurbsSurface(n) : null;
+    public static NurbsSurface CreateRuledSurface(Curve curveA, Curve curveB) =>
+      R3G.NurbsSurface.CreateRuledSurface(curveA.m_native, curveB.m_native) is R3G.NurbsSurface n ? new NurbsSurface(n) : null;
+  }
+
+  public class BrepFace : Surface
+  {
+    internal BrepFace(R3G.BrepFace native, Brep brep) : base(native) { Brep = brep; }
+    public Brep Brep { get; }
+    public int FaceIndex => ((R3G.BrepFace)m_native).FaceIndex;
+    public bool OrientationIsReversed => ((R3G.BrepFace)m_native).OrientationIsReversed;
+    public Surface UnderlyingSurface() => Wrap(((R3G.BrepFace)m_native).UnderlyingSurface());
+  }
+
+  public sealed class BrepFaceList : IEnumerable<BrepFace>
+  {
+    private readonly Brep m_brep;
+    internal BrepFaceList(Brep brep) { m_brep = brep; }
+    public int Count => m_brep.m_native.Faces.Count;
+    public BrepFace this[int index] => new BrepFace(m_brep.m_native.Faces[index], m_brep);
+    public IEnumerator<BrepFace> GetEnumerator() { for (int i = 0; i < Count; i++) yield return this[i]; }
+    System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
+  }
+
+  public class Brep : GeometryBase
+  {
+    internal R3G.Brep m_native;
+    internal Brep(R3G.Brep native) { m_native = native; }
+    public Brep() : this(new R3G.Brep()) { }
+    internal static Brep Wrap(R3G.Brep native) => native == null ? null : new Brep(native);
+
+    public override DocObjects.ObjectType ObjectType => DocObjects.ObjectType.Brep;
+    public override bool IsValid => m_native.IsValid;
+    public BrepFaceList Faces => new BrepFaceList(this);
+    public bool IsSolid => m_native.IsSolid;
+    public bool IsSurface => m_native.IsSurface;
+
+    /// <summary>The nearest point over all faces (trims are not taken into account).</summary>
+    public Point3d ClosestPoint(Point3d testPoint)
+    {
+      var best = Point3d.Unset;
+      foreach (var face in Faces)
+      {
+        face.ClosestPoint(testPoint, out double u, out double v);
+        var p = face.PointAt(u, v);
+        if (!best.IsValid || p.DistanceToSquared(testPoint) < best.DistanceToSquared(testPoint)) best = p;
+      }
+      return best;
+    }
+
+    public Brep DuplicateBrep() => Wrap(m_native.DuplicateBrep());
+    public override GeometryBase Duplicate() => DuplicateBrep();
+    public override bool Transform(Transform xform) => m_native.Transform(xform.ToR3());
+    public override BoundingBox GetBoundingBox(bool accurate) => m_native.GetBoundingBox(accurate).ToRh();
+
+    public static Brep CreateFromSurface(Surface surface) => Wrap(R3G.Brep.CreateFromSurface(surface.m_native));
+    public static Brep TryConvertBrep(GeometryBase geometry)
+    {
+      switch (geometry)
+      {
+        case Brep b: return b;
+        case Surface s: return s.ToBrep();
+        default: return null;
+      }
+    }
+
+    /// <summary>Lofting is a Rhino algorithm that no package serves: no result.</summary>
+    public static Brep[] CreateFromLoft(IEnumerable<Curve> curves, Point3d start, Point3d end, LoftType loftType, bool closed) => new Brep[0];
+    /// <summary>Sweeping is a Rhino algorithm that no package serves: no result.</summary>
+    public static Brep[] CreateFromSweep(Curve rail, IEnumerable<Curve> shapes, bool closed, double tolerance) => new Brep[0];
+    public static Brep[] CreateFromSweep(Curve rail1, Curve rail2, IEnumerable<Curve> shapes, bool closed, double tolerance) => new Brep[0];
+  }
+
+  /// <summary>One rail sweeps, a Rhino algorithm that no package serves: no result.</summary>
+  public class SweepOneRail
+  {
+    public double SweepTolerance { get; set; }
+    public double AngleToleranceRadians { get; set; }
+    public bool ClosedSweep { get; set; }
+    public Brep[] PerformSweep(Curve rail, IEnumerable<Curve> crossSections) => new Brep[0];
+    public Brep[] PerformSweep(Curve rail, Curve crossSection) => new Brep[0];
+  }
+
+  /// <summary>Two rail sweeps, a Rhino algorithm that no package serves: no result.</summary>
+  public class SweepTwoRail
+  {
+    public double SweepTolerance { get; set; }
+    public double AngleToleranceRadians { get; set; }
+    public bool ClosedSweep { get; set; }
+    public Brep[] PerformSweep(Curve rail1, Curve rail2, IEnumerable<Curve> crossSections) => new Brep[0];
+  }
+}
