@@ -26,5 +26,7 @@ namespace Rhino
       get => RhinoMath.ToDegrees(ModelAngleToleranceRadians);
       set => ModelAngleToleranceRadians = RhinoMath.ToRadians(value);
     }
+
+    public DocObjects.Tables.ViewTable Views { get; } = new DocObjects.Tables.ViewTable();
   }
 }

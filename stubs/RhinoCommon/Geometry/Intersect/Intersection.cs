@@ -25,5 +25,14 @@ namespace Rhino.Geometry.Intersect
       return true;
     }
     public static bool LineLine(Line lineA, Line lineB, out double a, out double b) => LineLine(lineA, lineB, out a, out b, 0.0, false);
+    /// <summary>Parameter on the (infinite) line where it meets the plane; false when they are parallel.</summary>
+    public static bool LinePlane(Line line, Plane plane, out double lineParameter)
+    {
+      lineParameter = 0;
+      double d = line.Direction * plane.ZAxis;
+      if (Math.Abs(d) <= RhinoMath.ZeroTolerance * line.Direction.Length) return false;
+      lineParameter = ((plane.Origin - line.From) * plane.ZAxis) / d;
+      return true;
+    }
   }
 }

@@ -1,0 +1,10 @@
+// Stand-in for RhinoCommon (Rhino's SDK, not served): the document's views; a document opens with one.
+using Rhino.Display;
+
+namespace Rhino.DocObjects.Tables
+{
+  public sealed class ViewTable
+  {
+    public RhinoView ActiveView { get; set; } = new RhinoView();
+  }
+}
