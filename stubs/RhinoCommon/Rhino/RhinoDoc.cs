@@ -62,5 +62,7 @@ namespace Rhino
       get => RhinoMath.ToDegrees(ModelAngleToleranceRadians);
       set => ModelAngleToleranceRadians = RhinoMath.ToRadians(value);
     }
+
+    public DocObjects.Tables.ViewTable Views { get; } = new DocObjects.Tables.ViewTable();
   }
 }
