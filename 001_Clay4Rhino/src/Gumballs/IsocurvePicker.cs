@@ -54,11 +54,11 @@ namespace Gumballs
         /// the edge count.
         /// </summary>
         private static System.Collections.Generic.List<Rhino.Geometry.Point3d> CollectChainPoints(ClayKernel.Geometry.Clay clay, System.Collections.Generic.List<int> edges, int startVertex) {
-            System.Collections.Generic.List<Rhino.Geometry.Point3d> points = new System.Collections.Generic.List<Rhino.Geometry.Point3d>(){(Rhino.Geometry.Point3d)clay.ca7fc894f936e4a1f794da7b037f4b45a[startVertex].Location};
+            System.Collections.Generic.List<Rhino.Geometry.Point3d> points = new System.Collections.Generic.List<Rhino.Geometry.Point3d>(){(Rhino.Geometry.Point3d)clay.Vertices[startVertex].Location};
             foreach (int edgeIndex in edges) {
-                ClayKernel.Geometry.Edge edge = clay.cc58c4d071e5d633e84dc244c997a8d95[edgeIndex];
+                ClayKernel.Geometry.Edge edge = clay.Edges[edgeIndex];
                 int nextVertex = (edge.I == startVertex) ? edge.J : edge.I;
-                points.Add((Rhino.Geometry.Point3d)clay.ca7fc894f936e4a1f794da7b037f4b45a[nextVertex].Location);
+                points.Add((Rhino.Geometry.Point3d)clay.Vertices[nextVertex].Location);
                 startVertex = nextVertex;
             }
             return points;
@@ -71,7 +71,7 @@ namespace Gumballs
         private void InitializeSmooth() {
             System.Collections.Generic.Dictionary<int, System.Collections.Generic.HashSet<int>> stripEdges = new System.Collections.Generic.Dictionary<int, System.Collections.Generic.HashSet<int>>();
             foreach (int edgeIndex in this.selectedEdges) {
-                ClayKernel.Geometry.Edge edge = this.clayObject.PrimitiveClay.cc58c4d071e5d633e84dc244c997a8d95[edgeIndex];
+                ClayKernel.Geometry.Edge edge = this.clayObject.PrimitiveClay.Edges[edgeIndex];
                 System.Collections.Generic.HashSet<int> strip;
                 System.Collections.Generic.HashSet<int> faces = this.CollectFaceStrip(this.clayObject.PrimitiveClay, edge.Faces[0], edgeIndex, out strip);
                 stripEdges.Add(edgeIndex, strip);
@@ -93,12 +93,12 @@ namespace Gumballs
             ClayKernel.Geometry.Clay smoothClay = this.clayObject.SmoothClay;
             System.Collections.Generic.HashSet<int> faces = new System.Collections.Generic.HashSet<int>();
             int faceIndex = 0;
-            while (faceIndex < smoothClay.c53ac8b91db9faecb338cfe95fc214dd3.Length) {
-                int parent = smoothClay.c53ac8b91db9faecb338cfe95fc214dd3[faceIndex].Parent;
+            while (faceIndex < smoothClay.Faces.Length) {
+                int parent = smoothClay.Faces[faceIndex].Parent;
                 // Runs of child faces reach the end of the array, so faces.Last() can come back as
                 // the last index. Without this break, a final run that shares the previous face's
                 // parent would restart at that index forever.
-                if (faceIndex == smoothClay.c53ac8b91db9faecb338cfe95fc214dd3.Length - 1 && parent == smoothClay.c53ac8b91db9faecb338cfe95fc214dd3[faceIndex - 1].Parent) {
+                if (faceIndex == smoothClay.Faces.Length - 1 && parent == smoothClay.Faces[faceIndex - 1].Parent) {
                     break;
                 }
                 if (parentFaces.Contains(parent)) {
@@ -111,8 +111,8 @@ namespace Gumballs
                 }
                 else {
                     faceIndex++;
-                    while (faceIndex < smoothClay.c53ac8b91db9faecb338cfe95fc214dd3.Length) {
-                        if (smoothClay.c53ac8b91db9faecb338cfe95fc214dd3[faceIndex].Parent != parent) {
+                    while (faceIndex < smoothClay.Faces.Length) {
+                        if (smoothClay.Faces[faceIndex].Parent != parent) {
                             break;
                         }
                         faceIndex++;
@@ -128,15 +128,15 @@ namespace Gumballs
         /// parent.
         /// </summary>
         private bool AddChildFaces(ClayKernel.Geometry.Clay clay, int startFace, int parent, ref System.Collections.Generic.HashSet<int> faces) {
-            if (clay.c53ac8b91db9faecb338cfe95fc214dd3[startFace].Parent != parent) {
+            if (clay.Faces[startFace].Parent != parent) {
                 return false;
             }
             faces.Add(startFace);
             int currentParent = parent;
             int faceIndex = startFace + 1;
-            while (faceIndex < clay.c53ac8b91db9faecb338cfe95fc214dd3.Length && currentParent == parent) {
+            while (faceIndex < clay.Faces.Length && currentParent == parent) {
                 faces.Add(faceIndex);
-                currentParent = clay.c53ac8b91db9faecb338cfe95fc214dd3[faceIndex].Parent;
+                currentParent = clay.Faces[faceIndex].Parent;
                 faceIndex++;
             }
             return true;
@@ -150,7 +150,7 @@ namespace Gumballs
             System.Collections.Generic.HashSet<int> childEdges = this.GetChildEdges(primitiveEdge);
             System.Collections.Generic.HashSet<int> edges = new System.Collections.Generic.HashSet<int>();
             foreach (int childEdge in childEdges) {
-                ClayKernel.Geometry.Edge edge = this.clayObject.SmoothClay.cc58c4d071e5d633e84dc244c997a8d95[childEdge];
+                ClayKernel.Geometry.Edge edge = this.clayObject.SmoothClay.Edges[childEdge];
                 System.Collections.Generic.HashSet<int> strip;
                 this.CollectFaceStrip(this.clayObject.SmoothClay, edge.Faces[0], childEdge, out strip);
                 foreach (int stripEdge in strip) {
@@ -172,7 +172,7 @@ namespace Gumballs
             }
             // Primitive vertex indices are used directly as smooth vertex indices. The walk starts
             // at parentEdge.I and stops on reaching parentEdge.J.
-            ClayKernel.Geometry.Edge parentEdge = this.clayObject.PrimitiveClay.cc58c4d071e5d633e84dc244c997a8d95[edgeIndex];
+            ClayKernel.Geometry.Edge parentEdge = this.clayObject.PrimitiveClay.Edges[edgeIndex];
             int vertex = parentEdge.I;
             int previousEdge = -1;
             while (vertex != parentEdge.J) {
@@ -186,27 +186,27 @@ namespace Gumballs
                 // Remembering the previous edge stops the walk from stepping back along the edge
                 // it just came from.
                 previousEdge = nextEdge;
-                ClayKernel.Geometry.Edge childEdge = this.clayObject.SmoothClay.cc58c4d071e5d633e84dc244c997a8d95[nextEdge];
+                ClayKernel.Geometry.Edge childEdge = this.clayObject.SmoothClay.Edges[nextEdge];
                 vertex = ((vertex == childEdge.I) ? childEdge.J : childEdge.I);
             }
         }
 
         private bool FindNextChildEdge(ClayKernel.Geometry.Edge parentEdge, int vertexIndex, int previousEdge, out int nextEdge) {
             nextEdge = -1;
-            ClayKernel.Geometry.Vertex vertex = this.clayObject.SmoothClay.ca7fc894f936e4a1f794da7b037f4b45a[vertexIndex];
+            ClayKernel.Geometry.Vertex vertex = this.clayObject.SmoothClay.Vertices[vertexIndex];
             for (int slot = 0; slot < vertex.CurrentEdges; slot++) {
                 int candidate = vertex.Edges[slot];
                 if (candidate != previousEdge) {
-                    ClayKernel.Geometry.Edge edge = this.clayObject.SmoothClay.cc58c4d071e5d633e84dc244c997a8d95[candidate];
+                    ClayKernel.Geometry.Edge edge = this.clayObject.SmoothClay.Edges[candidate];
                     // A child edge must have the same number of faces as the parent edge. For a
                     // boundary edge, its single face must be a child of the parent's face.
                     if (edge.FacesAdj == parentEdge.FacesAdj) {
-                        int firstParent = this.clayObject.SmoothClay.c53ac8b91db9faecb338cfe95fc214dd3[edge.Faces[0]].Parent;
+                        int firstParent = this.clayObject.SmoothClay.Faces[edge.Faces[0]].Parent;
                         if (edge.FacesAdj == 1u && firstParent == parentEdge.Faces[0]) {
                             nextEdge = candidate;
                             return true;
                         }
-                        int secondParent = this.clayObject.SmoothClay.c53ac8b91db9faecb338cfe95fc214dd3[edge.Faces[1]].Parent;
+                        int secondParent = this.clayObject.SmoothClay.Faces[edge.Faces[1]].Parent;
                         // Faces are compared slot by slot, so an edge whose faces map to the
                         // parent's faces in swapped order is not matched.
                         if (firstParent == parentEdge.Faces[0] && secondParent == parentEdge.Faces[1]) {
@@ -221,11 +221,11 @@ namespace Gumballs
 
         private bool TryGetOppositeEdge(ClayKernel.Geometry.Clay clay, int faceIndex, int edgeIndex, out int oppositeEdge) {
             oppositeEdge = -1;
-            ClayKernel.Geometry.Face face = clay.c53ac8b91db9faecb338cfe95fc214dd3[faceIndex];
+            ClayKernel.Geometry.Face face = clay.Faces[faceIndex];
             if (face.CurrentEdges != 4) {
                 return false;
             }
-            ClayKernel.Geometry.Edge edge = clay.cc58c4d071e5d633e84dc244c997a8d95[edgeIndex];
+            ClayKernel.Geometry.Edge edge = clay.Edges[edgeIndex];
             // A quad needs two steps around the face from edge.J, and the edge reached on the
             // second step is the one opposite edgeIndex. The method returns false unless both
             // steps were made.
@@ -237,7 +237,7 @@ namespace Gumballs
             for (int slot = 0; slot < face.CurrentEdges && steps < stepsNeeded; slot++) {
                 int candidate = face.Edges[slot];
                 if (!visited.Contains(candidate)) {
-                    ClayKernel.Geometry.Edge candidateEdge = clay.cc58c4d071e5d633e84dc244c997a8d95[candidate];
+                    ClayKernel.Geometry.Edge candidateEdge = clay.Edges[candidate];
                     if (candidateEdge.I == vertex) {
                         vertex = candidateEdge.J;
                         oppositeEdge = candidate;
@@ -272,7 +272,7 @@ namespace Gumballs
             // GetChildEdges inserts edges in walk order from edge.I, and that order is what
             // CollectChainPoints needs.
             System.Collections.Generic.List<int> childEdges = this.GetChildEdges(edgeIndex).ToList();
-            ClayKernel.Geometry.Edge edge = this.clayObject.PrimitiveClay.cc58c4d071e5d633e84dc244c997a8d95[edgeIndex];
+            ClayKernel.Geometry.Edge edge = this.clayObject.PrimitiveClay.Edges[edgeIndex];
             return new Rhino.Geometry.Polyline(IsocurvePicker.CollectChainPoints(clay, childEdges, edge.I));
         }
 
@@ -293,7 +293,7 @@ namespace Gumballs
 
         private void InitializePrimitive() {
             foreach (int edgeIndex in this.selectedEdges) {
-                int faceIndex = this.clayObject.PrimitiveClay.cc58c4d071e5d633e84dc244c997a8d95[edgeIndex].Faces[0];
+                int faceIndex = this.clayObject.PrimitiveClay.Edges[edgeIndex].Faces[0];
                 System.Collections.Generic.HashSet<int> strip;
                 System.Collections.Generic.HashSet<int> faces = this.CollectFaceStrip(this.clayObject.PrimitiveClay, faceIndex, edgeIndex, out strip);
                 this.regionFaces.Add(edgeIndex, faces);
@@ -309,7 +309,7 @@ namespace Gumballs
             // as that edge.
             stripEdges.Add(edgeIndex);
             System.Collections.Generic.HashSet<int> forwardFaces = new System.Collections.Generic.HashSet<int>();
-            if (clay.c53ac8b91db9faecb338cfe95fc214dd3[faceIndex].CurrentEdges == 4) {
+            if (clay.Faces[faceIndex].CurrentEdges == 4) {
                 forwardFaces.Add(faceIndex);
             }
             System.Collections.Generic.HashSet<int> backwardFaces = new System.Collections.Generic.HashSet<int>();
@@ -358,7 +358,7 @@ namespace Gumballs
         /// </summary>
         private void WalkStrip(ClayKernel.Geometry.Clay clay, int faceIndex, int edgeIndex, ref System.Collections.Generic.HashSet<int> faces, ref System.Collections.Generic.List<int> edges) {
             int currentFace = faceIndex;
-            ClayKernel.Geometry.Edge edge = clay.cc58c4d071e5d633e84dc244c997a8d95[edgeIndex];
+            ClayKernel.Geometry.Edge edge = clay.Edges[edgeIndex];
             while (edge.FacesAdj != 1u) {
                 // On an interior edge, this moves to whichever of its two faces is not the current
                 // one.
@@ -371,7 +371,7 @@ namespace Gumballs
                     break;
                 }
                 faces.Add(currentFace);
-                edge = clay.cc58c4d071e5d633e84dc244c997a8d95[oppositeEdge];
+                edge = clay.Edges[oppositeEdge];
                 edgeIndex = oppositeEdge;
                 edges.Add(edgeIndex);
             }
@@ -399,9 +399,9 @@ namespace Gumballs
         }
 
         private Rhino.Geometry.Polyline GetEdgePolyline(ClayKernel.Geometry.Clay clay, int edgeIndex) {
-            ClayKernel.Geometry.Edge edge = clay.cc58c4d071e5d633e84dc244c997a8d95[edgeIndex];
-            Rhino.Geometry.Point3f start = clay.ca7fc894f936e4a1f794da7b037f4b45a[edge.I].Location;
-            Rhino.Geometry.Point3f end = clay.ca7fc894f936e4a1f794da7b037f4b45a[edge.J].Location;
+            ClayKernel.Geometry.Edge edge = clay.Edges[edgeIndex];
+            Rhino.Geometry.Point3f start = clay.Vertices[edge.I].Location;
+            Rhino.Geometry.Point3f end = clay.Vertices[edge.J].Location;
             return new Rhino.Geometry.Polyline(new System.Collections.Generic.List<Rhino.Geometry.Point3d>(){(Rhino.Geometry.Point3d)start, (Rhino.Geometry.Point3d)end});
         }
 
@@ -489,7 +489,7 @@ namespace Gumballs
             pending.Push(startFace);
             while (pending.Count > 0) {
                 int faceIndex = pending.Pop();
-                ClayKernel.Geometry.Face face = clay.c53ac8b91db9faecb338cfe95fc214dd3[faceIndex];
+                ClayKernel.Geometry.Face face = clay.Faces[faceIndex];
                 for (int slot = 0; slot < face.CurrentEdges; slot++) {
                     int edgeIndex = face.Edges[slot];
                     if (!visitedEdges.Contains(edgeIndex)) {
@@ -499,11 +499,11 @@ namespace Gumballs
                                 // In Smooth mode each reached child edge records its Parent, so
                                 // the result holds primitive edge indices that match the keys of
                                 // edgePolylines. Several children of one parent each add an entry.
-                                int boundingEdge = (this.visualizationMode == ClayKernel.VisualizationMode.Primitive) ? edgeIndex : clay.cc58c4d071e5d633e84dc244c997a8d95[edgeIndex].Parent;
+                                int boundingEdge = (this.visualizationMode == ClayKernel.VisualizationMode.Primitive) ? edgeIndex : clay.Edges[edgeIndex].Parent;
                                 boundingEdges.Add(boundingEdge);
                             }
                             else {
-                                ClayKernel.Geometry.Edge edge = clay.cc58c4d071e5d633e84dc244c997a8d95[edgeIndex];
+                                ClayKernel.Geometry.Edge edge = clay.Edges[edgeIndex];
                                 for (int faceSlot = 0; faceSlot < edge.FacesAdj; faceSlot++) {
                                     if (edge.Faces[faceSlot] != faceIndex && !visitedFaces.Contains(edge.Faces[faceSlot])) {
                                         visitedFaces.Add(edge.Faces[faceSlot]);
@@ -530,7 +530,7 @@ namespace Gumballs
             int index = 0;
             // In Smooth mode the set holds smooth edge indices whose Parent is a selected edge.
             // Edges with a negative Parent have no primitive parent and are skipped.
-            foreach (ClayKernel.Geometry.Edge edge in clayObject.SmoothClay.cc58c4d071e5d633e84dc244c997a8d95) {
+            foreach (ClayKernel.Geometry.Edge edge in clayObject.SmoothClay.Edges) {
                 if (edge.Parent >= 0) {
                     if (selected.Contains(edge.Parent)) {
                         mapped.Add(index);
@@ -780,8 +780,8 @@ namespace Gumballs
             System.Collections.Generic.HashSet<int> faces = this.regionFaces[this.activeRegion];
             foreach (int edgeIndex in edges) {
                 int faceSlot = 0;
-                while (faceSlot < surface.cc58c4d071e5d633e84dc244c997a8d95[edgeIndex].FacesAdj) {
-                    int faceIndex = surface.cc58c4d071e5d633e84dc244c997a8d95[edgeIndex].Faces[faceSlot];
+                while (faceSlot < surface.Edges[edgeIndex].FacesAdj) {
+                    int faceIndex = surface.Edges[edgeIndex].Faces[faceSlot];
                     if (faces.Contains(faceIndex)) {
                         if (!faceEdges.ContainsKey(faceIndex)) {
                             faceEdges.Add(faceIndex, new System.Collections.Generic.List<int>(){edgeIndex});
@@ -816,7 +816,7 @@ namespace Gumballs
             System.Collections.Generic.HashSet<int> split = new System.Collections.Generic.HashSet<int>();
             if (edges.Count > 0) {
                 foreach (int edgeIndex in edges) {
-                    if (this.clayObject.PrimitiveClay.cc58c4d071e5d633e84dc244c997a8d95[edgeIndex].cfb063dc86a970a715edb979c426b6b3a) {
+                    if (this.clayObject.PrimitiveClay.Edges[edgeIndex].Marked) {
                         split.Add(edgeIndex);
                     }
                 }
@@ -866,14 +866,14 @@ namespace Gumballs
                 return false;
             }
             ClayKernel.Geometry.Clay surface = this.Surfaces[surfaceIndex];
-            ClayKernel.Geometry.Edge edge = surface.cc58c4d071e5d633e84dc244c997a8d95[this.EdgeIndex];
+            ClayKernel.Geometry.Edge edge = surface.Edges[this.EdgeIndex];
             // A boundary edge has only one face to choose.
             if (edge.FacesAdj == 1u) {
                 faceIndex = edge.Faces[0];
                 return true;
             }
-            ClayKernel.Geometry.Face firstFace = surface.c53ac8b91db9faecb338cfe95fc214dd3[edge.Faces[0]];
-            ClayKernel.Geometry.Face secondFace = surface.c53ac8b91db9faecb338cfe95fc214dd3[edge.Faces[1]];
+            ClayKernel.Geometry.Face firstFace = surface.Faces[edge.Faces[0]];
+            ClayKernel.Geometry.Face secondFace = surface.Faces[edge.Faces[1]];
             ClayKernel.Geometry.Edge firstAdjacent;
             if (!this.TryGetAdjacentEdge(surface, edge, firstFace, out firstAdjacent)) {
                 return false;
@@ -882,8 +882,8 @@ namespace Gumballs
             if (!this.TryGetAdjacentEdge(surface, edge, secondFace, out secondAdjacent)) {
                 return false;
             }
-            Rhino.Geometry.Line firstLine = new Rhino.Geometry.Line((Rhino.Geometry.Point3d)surface.ca7fc894f936e4a1f794da7b037f4b45a[firstAdjacent.I].Location, (Rhino.Geometry.Point3d)surface.ca7fc894f936e4a1f794da7b037f4b45a[firstAdjacent.J].Location);
-            Rhino.Geometry.Line secondLine = new Rhino.Geometry.Line((Rhino.Geometry.Point3d)surface.ca7fc894f936e4a1f794da7b037f4b45a[secondAdjacent.I].Location, (Rhino.Geometry.Point3d)surface.ca7fc894f936e4a1f794da7b037f4b45a[secondAdjacent.J].Location);
+            Rhino.Geometry.Line firstLine = new Rhino.Geometry.Line((Rhino.Geometry.Point3d)surface.Vertices[firstAdjacent.I].Location, (Rhino.Geometry.Point3d)surface.Vertices[firstAdjacent.J].Location);
+            Rhino.Geometry.Line secondLine = new Rhino.Geometry.Line((Rhino.Geometry.Point3d)surface.Vertices[secondAdjacent.I].Location, (Rhino.Geometry.Point3d)surface.Vertices[secondAdjacent.J].Location);
             // The closest points are limited to the segments, and a tie picks the edge's second
             // face.
             Rhino.Geometry.Point3d firstClosest = firstLine.ClosestPoint(point, true);
@@ -897,7 +897,7 @@ namespace Gumballs
             for (int slot = 0; slot < face.CurrentEdges; slot++) {
                 int candidate = face.Edges[slot];
                 if (candidate != this.EdgeIndex) {
-                    ClayKernel.Geometry.Edge candidateEdge = clay.cc58c4d071e5d633e84dc244c997a8d95[candidate];
+                    ClayKernel.Geometry.Edge candidateEdge = clay.Edges[candidate];
                     if (candidateEdge.I == edge.I || candidateEdge.J == edge.I) {
                         adjacentEdge = candidateEdge;
                         break;
@@ -914,8 +914,8 @@ namespace Gumballs
                 if (this.regionFaces[region].Contains(faceIndex)) {
                     System.Collections.Generic.HashSet<int> edges = this.regionEdges[region];
                     ClayKernel.Geometry.Clay surface = this.Surfaces[surfaceIndex];
-                    ClayKernel.Geometry.Edge edge = surface.cc58c4d071e5d633e84dc244c997a8d95[this.EdgeIndex];
-                    ClayKernel.Geometry.Face face = surface.c53ac8b91db9faecb338cfe95fc214dd3[faceIndex];
+                    ClayKernel.Geometry.Edge edge = surface.Edges[this.EdgeIndex];
+                    ClayKernel.Geometry.Face face = surface.Faces[faceIndex];
                     int adjacentEdge;
                     // The region's edge set holds the strip's crossing edges. If the picked edge
                     // is not among them but a neighbouring face edge is, that neighbour becomes
@@ -945,7 +945,7 @@ namespace Gumballs
             for (int slot = 0; slot < face.CurrentEdges; slot++) {
                 int candidate = face.Edges[slot];
                 if (candidate != this.EdgeIndex) {
-                    ClayKernel.Geometry.Edge candidateEdge = clay.cc58c4d071e5d633e84dc244c997a8d95[candidate];
+                    ClayKernel.Geometry.Edge candidateEdge = clay.Edges[candidate];
                     if (candidateEdge.I == edge.I || candidateEdge.J == edge.I || candidateEdge.I == edge.J || candidateEdge.J == edge.J) {
                         candidates.Add(candidate);
                     }
@@ -961,10 +961,10 @@ namespace Gumballs
                 return true;
             }
             else {
-                ClayKernel.Geometry.Edge firstEdge = clay.cc58c4d071e5d633e84dc244c997a8d95[candidates[0]];
-                ClayKernel.Geometry.Edge secondEdge = clay.cc58c4d071e5d633e84dc244c997a8d95[candidates[1]];
-                Rhino.Geometry.Line firstLine = new Rhino.Geometry.Line((Rhino.Geometry.Point3d)clay.ca7fc894f936e4a1f794da7b037f4b45a[firstEdge.I].Location, (Rhino.Geometry.Point3d)clay.ca7fc894f936e4a1f794da7b037f4b45a[firstEdge.J].Location);
-                Rhino.Geometry.Line secondLine = new Rhino.Geometry.Line((Rhino.Geometry.Point3d)clay.ca7fc894f936e4a1f794da7b037f4b45a[secondEdge.I].Location, (Rhino.Geometry.Point3d)clay.ca7fc894f936e4a1f794da7b037f4b45a[secondEdge.J].Location);
+                ClayKernel.Geometry.Edge firstEdge = clay.Edges[candidates[0]];
+                ClayKernel.Geometry.Edge secondEdge = clay.Edges[candidates[1]];
+                Rhino.Geometry.Line firstLine = new Rhino.Geometry.Line((Rhino.Geometry.Point3d)clay.Vertices[firstEdge.I].Location, (Rhino.Geometry.Point3d)clay.Vertices[firstEdge.J].Location);
+                Rhino.Geometry.Line secondLine = new Rhino.Geometry.Line((Rhino.Geometry.Point3d)clay.Vertices[secondEdge.I].Location, (Rhino.Geometry.Point3d)clay.Vertices[secondEdge.J].Location);
                 // Closest points are taken to VertexPoint3D, and their distances are measured to
                 // point.
                 Rhino.Geometry.Point3d firstClosest = firstLine.ClosestPoint(this.VertexPoint3D, true);

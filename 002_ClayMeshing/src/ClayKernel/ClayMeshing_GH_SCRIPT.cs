@@ -11,7 +11,8 @@ namespace ClayKernel
 	{
 		AllQuads,
 		RhinoMesh,
-		NGons
+		NGons,
+		Polylines = 4
 	}
 
 	public enum ClayMeshVertexType
@@ -55,6 +56,7 @@ namespace ClayKernel
 	public enum SymmetryMode
 	{
 		Axial,
+		Symmetry = Axial,
 		Radial
 	}
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections;
 using ClayKernel.Geometry;
 using System.Linq;
-using ClayKernel.Core;
 using Rhino.Geometry;
 
 namespace ClayMeshing
@@ -514,7 +513,7 @@ namespace ClayMeshing
         {
             // The index list becomes a mask as long as the vertex array, so only the listed
             // vertices can merge.
-            return OffsetClay(clay, tolerance, BitArrayHelpers.FromIndices(vertexIndexes, clay.Vertices.Length));
+            return OffsetClay(clay, tolerance, BitArrayHelpers.ToBitArray(vertexIndexes, clay.Vertices.Length));
         }
         /// <summary>
         /// Merges the vertices of a copy of the clay that lie within the tolerance and removes the elements that degenerate

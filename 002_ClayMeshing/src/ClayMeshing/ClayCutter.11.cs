@@ -63,7 +63,7 @@ namespace ClayMeshing
 
             // The topology update may report further faces, which are merged below without
             // duplicates.
-            var updateTop = BitArrayHelpers.UpdateTopology(resClay, Enumerable.ToList(cluster));
+            var updateTop = BitArrayHelpers.FindDuplicateFaces(resClay, Enumerable.ToList(cluster));
 
             if (updateTop.HasError) { return false; }
 
@@ -110,7 +110,7 @@ namespace ClayMeshing
                     isValidEdge[edgeCluster] = true;
                     // A remapped edge gains this face as a neighbour. An edge that keeps its index
                     // is dropped when it is flagged in outVertices.
-                    if (edgeCluster != j) { clay.Edges[edgeCluster].AddCommonFace(faceId); }
+                    if (edgeCluster != j) { clay.Edges[edgeCluster].AddFace(faceId); }
                     else
                     {
                         if (outVertices[edgeCluster]) continue;
@@ -278,8 +278,8 @@ namespace ClayMeshing
             for (int j = lastVertices; j < resClay.Edges.Length; j++)
             {
                 var dirKey = dirArray[j];
-                int newI = dirKey.getI();
-                int newII = dirKey.getII();
+                int newI = dirKey.GetFirst();
+                int newII = dirKey.GetSecond();
 
                 var resEdge = new Edge(newI, newII);
                 resClay.Vertices[newI].AddCommonEdge(j);

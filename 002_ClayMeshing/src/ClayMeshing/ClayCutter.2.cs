@@ -41,13 +41,13 @@ namespace ClayMeshing
                 // from faces stamped in earlier passes.
                 uint Number_faces_new = clay.NextVisitStamp();
 
-                foreach (int item3 in holeFaces) clay.Faces[item3].c34c689570e5e760ad3efe64b18334640 = Number_faces_new;
+                foreach (int item3 in holeFaces) clay.Faces[item3].Id = Number_faces_new;
 
                 var rebuilt = BuildFromLoops(clay, loopGroups, Number_faces_new);
 
                 // A failed rebuild stops here, before any removal is attempted.
                 if (rebuilt.HasError) return new TripleResult { ErrorMessage2 = StringTable.GetString(9726) };
-                if (rs) foreach (int item2 in rebuilt.SecondaryIndices) rebuilt.Clays3[0].Edges[item2].c1736dbcb37051d519644a815a8238bab();
+                if (rs) foreach (int item2 in rebuilt.SecondaryIndices) rebuilt.Clays3[0].Edges[item2].MarkBoundary();
 
                 // From here on the rebuilt mesh replaces the input. The hole lists still hold the
                 // indices gathered before the rebuild.
@@ -77,17 +77,17 @@ namespace ClayMeshing
         {
             // Both masks are sized to the edge count, so every index in either list must be below
             // clay.Edges.Length.
-            var cutMask = BitArrayHelpers.c6a35a3660b69ac29f80ca8975a4c932a(cutEdges, clay.Edges.Length);
-            var seedMask = BitArrayHelpers.c6a35a3660b69ac29f80ca8975a4c932a(seedEdges, clay.Edges.Length);
+            var cutMask = BitArrayHelpers.ToBitArray(cutEdges, clay.Edges.Length);
+            var seedMask = BitArrayHelpers.ToBitArray(seedEdges, clay.Edges.Length);
 
             var paf = cutMask.Xor(seedMask);
-            var af0 = BitArrayHelpers.cfb0378a31b39b8a78a029b05f11ceb41(cutMask);
+            var af0 = BitArrayHelpers.ToIndexList(cutMask);
 
             foreach (var item in af0)
             {
 
                 // A single cut edge that fails the edge test makes the whole answer false.
-                if (!clay.Edges[item].cfb063dc86a970a715edb979c426b6b3a) return false;
+                if (!clay.Edges[item].Marked) return false;
             }
 
             // An empty cut set counts as false, not as vacuously true.
@@ -193,7 +193,7 @@ namespace ClayMeshing
                     }
 
                     //here gotta revert the order of the  window
-                    clay = RemoveFaces(clay, BitArrayHelpers.c6a35a3660b69ac29f80ca8975a4c932a(seedFaces, clay.Faces.Length)).Clays3[0];
+                    clay = RemoveFaces(clay, BitArrayHelpers.ToBitArray(seedFaces, clay.Faces.Length)).Clays3[0];
 
                     // False here does not mean nothing happened, because clay has already been
                     // replaced through the ref parameter.
@@ -287,7 +287,7 @@ namespace ClayMeshing
                 for (var ii = 0; ii < edge.FacesAdj; ii++)
                 {
                     var face_idx = edge.Faces[ii];
-                    clay.Faces[face_idx].c34c689570e5e760ad3efe64b18334640 = idxtwo;
+                    clay.Faces[face_idx].Id = idxtwo;
                     faes.Add(face_idx);
                 }
 
@@ -327,7 +327,7 @@ namespace ClayMeshing
                 {
                     var faceind = item.Value[0];
                     var ccff = clay.Faces[faceind];
-                    if (ccff.ca0a8424e20f88ec96a8fdcb292ff6132 == Anchor.Maximum)
+                    if (ccff.CornerAnchor == Anchor.Maximum)
                     {
                         // The corner vertex becomes part of the hole. Its face's other vertices,
                         // minus hole vertices, form a new loop, and the vertex is taken out of
@@ -404,7 +404,7 @@ namespace ClayMeshing
         internal static TripleResult RemoveFaces(ClayKernel.Geometry.Clay clay, List<int> faceIndices)
         {
             // Face indices must be below clay.Faces.Length.
-            return RemoveFaces(clay, BitArrayHelpers.c6a35a3660b69ac29f80ca8975a4c932a(faceIndices, clay.Faces.Length));
+            return RemoveFaces(clay, BitArrayHelpers.ToBitArray(faceIndices, clay.Faces.Length));
         }
 
 
@@ -478,7 +478,7 @@ namespace ClayMeshing
 
         internal static TripleResult ExtractComponent(ClayKernel.Geometry.Clay clay, BitArray vertexMask)
         {
-            return ExtractComponent(clay, BitArrayHelpers.cfb0378a31b39b8a78a029b05f11ceb41(vertexMask));
+            return ExtractComponent(clay, BitArrayHelpers.ToIndexList(vertexMask));
         }
 
         internal static TripleResult ExtractComponent(ClayKernel.Geometry.Clay clay, List<int> vertexIndices)

@@ -179,7 +179,7 @@ namespace ClayMeshing
           newIndexes.Add(oldToNewVertAssoc[i]);
       }
 
-      return BitArrayHelpers.Select(sourceClay, ClayKernel.SelectionMode.Edge, newIndexes, false);
+      return BitArrayHelpers.ExpandToMode(sourceClay, ClayKernel.SelectionMode.Edge, newIndexes, false);
     }
 
     #endregion

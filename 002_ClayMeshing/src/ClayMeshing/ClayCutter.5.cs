@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using ClayKernel;
@@ -71,14 +72,14 @@ namespace ClayMeshing
                 int VIndexE0 = outputMesh.Edges[item].I;
                 int VIndexE1 = removedV[item];
                 int VIndexE2 = outputMesh.Edges[item].J;
-                var edgeItems = Edge.RetrieveVertsFromEdge(VIndexE0, VIndexE1);
+                var edgeItems = Edge.SortIndices(VIndexE0, VIndexE1);
                 outputMesh.Edges[item].I = edgeItems.Item1;
                 outputMesh.Edges[item].J = edgeItems.Item2;
-                Edge PREdge = new Edge(Edge.RetrieveVertsFromEdge(VIndexE1, VIndexE2));
+                Edge PREdge = new Edge(Edge.SortIndices(VIndexE1, VIndexE2));
                 // Both halves border the same faces as the edge before the cut.
                 for (int i = 0; i < outputMesh.Edges[item].FacesAdj; i++)
                 {
-                    PREdge.AddAdjFace(outputMesh.Edges[item].Faces[i]);
+                    PREdge.AddFace(outputMesh.Edges[item].Faces[i]);
                 }
                 outputMesh.Edges[edgeIndex] = PREdge;
                 vDict[item] = edgeIndex;

@@ -31,7 +31,7 @@ namespace ClayMeshing
             if (faceIndices.Count == 0)
                 return new ClayResult() { ErrorMessage2 = "No Faces with 4 Edges left after cleanup." };
 
-            SelectionState selection = BitArrayHelpers.CheckFaceSelection(clay, faceIndices);
+            SelectionState selection = BitArrayHelpers.GetEdgesOfFaces(clay, faceIndices);
 
             if (selection.HasError)
                 return new ClayResult() { ErrorMessage2 = "Select Faces are not a valid Mesh selection." + selection.HasError };
@@ -267,7 +267,7 @@ namespace ClayMeshing
 
             foreach(SelectionState chain in chains)
             {
-                SelectionState vertexLoop = BitArrayHelpers.GetVertexLoop(clay, chain.Indices);
+                SelectionState vertexLoop = BitArrayHelpers.GetOrderedEdgeLoop(clay, chain.Indices);
 
                 // SINCE IT IS AN INSET IT NEEDS TO BE OPEN FOR THE MESH TO WORK,
                 // OTHERWISE THE CENTER POINT IS THE NEAREST POINT

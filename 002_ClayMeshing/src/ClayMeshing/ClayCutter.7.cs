@@ -155,7 +155,7 @@ namespace ClayMeshing
                 int previous = loop[i - 1 >= 0 ? i - 1 : loop.Count - 1];
                 int next = loop[(i + 1) % loop.Count];
                 int current = loop[i];
-                SelectionState vertexFaces = BitArrayHelpers.GetVertexFaces(clay, current, faceMask);
+                SelectionState vertexFaces = BitArrayHelpers.GetVertexEdgesWithin(clay, current, faceMask);
                 if (vertexFaces.HasError) return false;
                 Point3d center = new Point3d(0, 0, 0);
                 Vector3d normal = new Vector3d(0, 0, 0);
@@ -219,7 +219,7 @@ namespace ClayMeshing
         static Vector3d ComputeOffsetVector(Clay clay, BitArray edgeMask, BitArray faceMask, int vertexIndex, int otherVertex, Vector3d offset, Plane plane, double distance, bool useCosine, uint stamp)
         {
             var vertexEdges = BitArrayHelpers.GetVertexEdges(clay, otherVertex);
-            var edgeFaces = BitArrayHelpers.GetEdgeFaces(clay, new Tuple<List<int>, BitArray>(vertexEdges.Indices, vertexEdges.Bits), faceMask);
+            var edgeFaces = BitArrayHelpers.GetFacesOfEdgesMasked(clay, new Tuple<List<int>, BitArray>(vertexEdges.Indices, vertexEdges.Bits), faceMask);
             // One adjacent masked face uses a scaled offset, two faces use an in-plane offset, and
             // zero or three or more faces use the closest-face search.
             switch (edgeFaces.Indices.Count)
@@ -235,7 +235,7 @@ namespace ClayMeshing
         static Vector3d ComputeBoundaryOffset(Clay clay, BitArray edgeMask, BitArray faceMask, int vertexIndex, Vector3d offset, double distance, bool useCosine, uint stamp)
         {
             var vertexEdges = BitArrayHelpers.GetVertexEdges(clay, vertexIndex);
-            var edgeFaces = BitArrayHelpers.GetEdgeFaces(clay, new Tuple<List<int>, BitArray>(vertexEdges.Indices, vertexEdges.Bits), faceMask);
+            var edgeFaces = BitArrayHelpers.GetFacesOfEdgesMasked(clay, new Tuple<List<int>, BitArray>(vertexEdges.Indices, vertexEdges.Bits), faceMask);
             // A single face gets a scaled offset. Any other count falls back to the closest-face
             // search.
             return (edgeFaces.Indices.Count == 1) ? ComputeScaledOffset(clay, vertexIndex, edgeFaces.Indices[0], distance, offset, useCosine, stamp) : ComputeClosestMeshOffset(clay, edgeMask, edgeFaces.Indices, vertexEdges, vertexIndex, offset, useCosine, stamp);

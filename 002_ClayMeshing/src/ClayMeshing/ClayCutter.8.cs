@@ -227,7 +227,7 @@ namespace ClayMeshing
                 result = BuildPerVertexOffset(c, faceIndices, validEdgeIndices);
             else
             {
-                var faceMask = BitArrayHelpers.c6a35a3660b69ac29f80ca8975a4c932a(faceIndices, c.Faces.Length);
+                var faceMask = BitArrayHelpers.ToBitArray(faceIndices, c.Faces.Length);
                 result = BuildMaskedOffset(c, faceMask, validEdgeIndices,
                     side != Side.Outer);
             }
@@ -242,7 +242,7 @@ namespace ClayMeshing
             foreach (int faceIndex in faceIndices)
             {
                 faceGroups.Add(new List<int>() { faceIndex });
-                var selection = BitArrayHelpers.c4953bd014c489b41320048e76757dae9(c, ClayKernel.SelectionMode.Face, ClayKernel.SelectionMode.Edge, new List<int>() { faceIndex }, false);
+                var selection = BitArrayHelpers.ConvertSelection(c, ClayKernel.SelectionMode.Face, ClayKernel.SelectionMode.Edge, new List<int>() { faceIndex }, false);
                 var faceSelection = selection;
                 var edgeSelection = faceSelection;
                 edgeGroups.Add(edgeSelection.Indices);

@@ -208,7 +208,7 @@ namespace ClayMeshing
 			removedMask.Xor(keptMask);
 			edgesToRemove = BitArrayHelpers.ToIndexList(removedMask);
 			var candidateVertices = BitArrayHelpers.ConvertSelection(clay, SelectionMode.Edge, SelectionMode.Vertex, edgesToRemove, false).Indices;
-			var keptVertices = BitArrayHelpers.ConvertSelection(clay, SelectionMode.Edge, SelectionMode.Vertex, BitArrayHelpers.ToIndexList(keptMask), false).Mask;
+			var keptVertices = BitArrayHelpers.ConvertSelection(clay, SelectionMode.Edge, SelectionMode.Vertex, BitArrayHelpers.ToIndexList(keptMask), false).Bits;
 			verticesToRemove = new List<int>(candidateVertices.Count);
 			foreach (var vertex in candidateVertices)
 			{

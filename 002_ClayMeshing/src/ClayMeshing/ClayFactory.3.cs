@@ -1,7 +1,6 @@
 using ClayKernel;
 using ClayKernel.Ctor;
 using ClayKernel.Geometry;
-using ClayKernel.Functions;
 using Rhino.Geometry;
 using Rhino;
 

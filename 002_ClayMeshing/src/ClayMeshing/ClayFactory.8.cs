@@ -39,7 +39,7 @@ namespace ClayMeshing
             {
                 // The modulo joins the final vertex to vertex 0. With 4 vertices the edges are
                 // 0-1, 1-2, 2-3 and 3-0.
-                edgeIndices[k] = builder.AddEdge(new Edge(Edge.CreateKey(vertexIndices[k], vertexIndices[(k + 1) % (vertexIndices.Length)])));
+                edgeIndices[k] = builder.AddEdge(new Edge(Edge.SortIndices(vertexIndices[k], vertexIndices[(k + 1) % (vertexIndices.Length)])));
             }
             var face = new Face(vertexIndices, edgeIndices, BoundaryType.Internal);
             var faceIndex = builder.AddFace(face);

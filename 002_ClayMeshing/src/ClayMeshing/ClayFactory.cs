@@ -53,10 +53,10 @@ namespace ClayMeshing {
 			var clay = meshBuilder.Clay;
 			foreach(var listIndex in context.Indices) {
 				var selection =
-					clay.SelectComponents(
+					BitArrayHelpers.ExpandToMode(clay,
 						SelectionMode.Edge,
 						indexLists[listIndex],
-						invert: false);
+						includePartial: false);
 				// A failed selection is skipped silently; the remaining lists are still locked.
 				if(!selection.HasError) {
 					foreach(var edgeIndex in selection.Indices)

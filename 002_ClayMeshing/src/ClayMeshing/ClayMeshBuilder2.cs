@@ -68,12 +68,12 @@ namespace ClayMeshing
                 {
                     if (i == faceVertices.Length - 1)
                     {
-                        faceEdges[i] = AddEdge(new Edge(Edge.c8909559f3386a06618221f653c465b5d(
+                        faceEdges[i] = AddEdge(new Edge(Edge.SortIndices(
                             faceVertices[i], faceVertices[0])));
                     }
                     else
                     {
-                        faceEdges[i] = AddEdge(new Edge(Edge.c8909559f3386a06618221f653c465b5d(
+                        faceEdges[i] = AddEdge(new Edge(Edge.SortIndices(
                             faceVertices[i], faceVertices[i + 1])));
                     }
                 }
@@ -94,7 +94,7 @@ namespace ClayMeshing
 
                 foreach (int edgeIndex in faceEdges)
                 {
-                    edges[edgeIndex].ccb0101ca132adcf027eeac2311e4aedc(faceIndex);
+                    edges[edgeIndex].AddFace(faceIndex);
                 }
             }
 

@@ -158,7 +158,8 @@ namespace ClayMeshing
 	internal enum Toggle
 	{
 		Off,
-		On
+		On,
+		Vertices = On
 	}
 
 	internal static class ParameterNames

@@ -419,9 +419,9 @@ namespace ClayMeshing
                 clay.Vertices.Length - deleteVertexList.Count,
                 clay.Edges.Length - deleteEdgeList.Count);
 
-            var isDeleteVertex = BitArrayHelpers.CreateBitArray(deleteVertexList, clay.Vertices.Length);
-            var isDeleteEdge = BitArrayHelpers.CreateBitArray(deleteEdgeList, clay.Edges.Length);
-            var isDeleteFace = BitArrayHelpers.CreateBitArray(deleteFaceList, clay.Faces.Length);
+            var isDeleteVertex = BitArrayHelpers.ToBitArray(deleteVertexList, clay.Vertices.Length);
+            var isDeleteEdge = BitArrayHelpers.ToBitArray(deleteEdgeList, clay.Edges.Length);
+            var isDeleteFace = BitArrayHelpers.ToBitArray(deleteFaceList, clay.Faces.Length);
 
             // Reconstruct vertices
 
@@ -491,7 +491,7 @@ namespace ClayMeshing
                     var toEdge = new Edge(fromEdgeI, fromEdgeJ);
                     // Valence and crease are copied unchanged even when adjacent faces are
                     // dropped.
-                    toEdge.Initialize(fromEdge.Valance, fromEdge.CreaseLevel);
+                    toEdge.SetValanceAndCrease(fromEdge.Valance, fromEdge.CreaseLevel);
 
                     for (int j = 0; j < (long)fromEdge.FacesAdj; j++)
                     {
@@ -680,7 +680,7 @@ namespace ClayMeshing
 
         internal static TripleResult DeleteEdges(Clay clay, BitArray deleteEdgeList)
         {
-            return DeleteEdges(clay, BitArrayHelpers.ComputeNonzeroBitsCount(deleteEdgeList));
+            return DeleteEdges(clay, BitArrayHelpers.ToIndexList(deleteEdgeList));
         }
     }
 }

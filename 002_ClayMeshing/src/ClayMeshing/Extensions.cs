@@ -289,7 +289,7 @@ namespace ClayMeshing
             var copy = new Clay(clay);
             // Boundary edges are taken before the join, while edge indices still refer to the
             // single surface.
-            var boundaryEdges = BitArrayHelpers.SelectEdges(clay, BitArrayHelpers.IsBoundaryEdge).Indices;
+            var boundaryEdges = BitArrayHelpers.SelectWhere(clay, BitArrayHelpers.IsBoundaryEdge).Indices;
             // Normals are computed on the original before joining, to serve the later offset.
             clay.ComputeAllVertexNormals();
             var joinResult = ClayCutter.JoinClays(new[] { clay, copy }, false, false);

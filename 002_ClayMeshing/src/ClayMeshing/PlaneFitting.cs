@@ -22,7 +22,7 @@ namespace ClayMeshing
             {
                 // Edge and face selections are reduced to their vertices, so the fit always runs
                 // on vertex locations.
-                SelectionState selection = BitArrayHelpers.ConvertToVertexSelection(collector.SourceClay, mode, indices);
+                SelectionState selection = BitArrayHelpers.ResolveSelection(collector.SourceClay, mode, indices);
                 if (selection.HasError)
                 {
                     return false;

@@ -6,8 +6,6 @@ using ClayKernel.Geometry;
 using Rhino.Geometry;
 using Clay = ClayKernel.Geometry.Clay;
 using Face = ClayKernel.Geometry.Face;
-using Plane = ClayKernel.Geometry.Plane;
-using Vector3 = ClayKernel.Geometry.Vector3;
 
 // ReSharper disable CompareOfFloatsByEqualityOperator
 // ReSharper disable ForCanBeConvertedToForeach
@@ -319,7 +317,7 @@ namespace ClayMeshing
                     clay.Edges[edgeIndex].VisitStamp = stamp;
                 }
             }
-            var selectionState = BitArrayHelpers.ToSelectionState(clay, selection);
+            var selectionState = BitArrayHelpers.GetFacesOfEdges(clay, selection);
             if (selectionState.HasError)
             {
 #pragma warning disable 618,612

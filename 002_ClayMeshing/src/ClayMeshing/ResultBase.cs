@@ -6,6 +6,12 @@ namespace ClayMeshing
     internal abstract class ResultBase
     {
         internal string ErrorMessage2;
+
+        internal string ErrorMessage
+        {
+            get { return ErrorMessage2; }
+            set { ErrorMessage2 = value; }
+        }
         internal ResultBase()
         {
             ErrorMessage2 = string.Empty;

@@ -163,6 +163,15 @@ namespace ClayMeshing
             return (this.Result.HasError == false);
         }
 
+        /// <summary>
+        /// Hands the arguments on to the loft, then joins again.
+        /// </summary>
+        internal override bool ExecuteWith(params object[] args)
+        {
+            bool applied = this.loft.ExecuteWith(args);
+            return Execute();
+        }
+
         internal System.Tuple<System.Collections.Generic.List<Rhino.Geometry.Point3d>, System.Collections.Generic.List<Rhino.Geometry.Point3d>> GetPoints()
         {
             return this.loft.GetPointLists();
@@ -187,7 +196,7 @@ namespace ClayMeshing
             {
                 Utils.CircularList<Rhino.Geometry.Point3d> circular = new Utils.CircularList<Rhino.Geometry.Point3d>(pointLists.Item2);
                 circular.ReverseDirection();
-                secondPoints = circular.ToList<Rhino.Geometry.Point3d>();
+                secondPoints = circular.ToList();
             }
             
             bool applied = this.loft.ExecuteWith(firstPoints, secondPoints);

@@ -164,8 +164,8 @@ namespace ClayMeshing {
                 // The extra valence applies only while the first per-vertex value is positive. It
                 // is reduced by one each step below, so its effect runs out after a fixed number
                 // of steps.
-                var extraValence = oldVertex.c6edba94f3b01b46b5bd409649c80686e > 0
-                    ? oldVertex.cf36e3a0abeb86dc648fbf681a9792491
+                var extraValence = oldVertex.CreaseLevel > 0
+                    ? oldVertex.Valance
                     : 0;
                 // Smooth vertices touch no sharp or boundary edge and get the full Catmull-Clark
                 // vertex rule.
@@ -185,10 +185,10 @@ namespace ClayMeshing {
                     subdivided.Vertices[vi] = new ClayKernel.Geometry.Vertex(oldVertex.Location);
                 }
 
-                subdivided.Vertices[vi].cf36e3a0abeb86dc648fbf681a9792491 = oldVertex.cf36e3a0abeb86dc648fbf681a9792491;
+                subdivided.Vertices[vi].Valance = oldVertex.Valance;
                 // Lowering this by one per step ends the extra-valence effect once it is no longer
                 // positive.
-                subdivided.Vertices[vi].c6edba94f3b01b46b5bd409649c80686e = oldVertex.c6edba94f3b01b46b5bd409649c80686e - 1.0;
+                subdivided.Vertices[vi].CreaseLevel = oldVertex.CreaseLevel - 1.0;
                 subdivided.Vertices[vi].TypeInPrimitive = oldVertex.TypeInPrimitive;
             }
         }
@@ -343,7 +343,7 @@ namespace ClayMeshing {
                 // The edge point inherits the edge's valance and its crease level lowered by one,
                 // like its two half edges.
                 subdivided.Vertices[edgeVertexStartIndex + clayEdgeIndex]
-                    .c9edda1b146cd207bfe55c29e4c21c744(clayEdge.Valance, clayEdge.CreaseLevel - 1.0);
+                    .SetValanceAndCrease(clayEdge.Valance, clayEdge.CreaseLevel - 1.0);
             }
 
             // Since we already know the number of new vertices and edges we are set up to add to the subdivided clay,
@@ -364,10 +364,10 @@ namespace ClayMeshing {
                     var clayEdge = new ClayKernel.Geometry.Edge(vertexCount + oldFaceindex,
                         edgeVertexStartIndex + i);
                     subdivided.Edges[label] = clayEdge;
-                    subdivided.Vertices[vertexCount + oldFaceindex].c371414955d185a30455f616c8d04b625(label);
+                    subdivided.Vertices[vertexCount + oldFaceindex].AddEdge(label);
                     // The inner edge is registered on both of its ends, the face point and the
                     // edge point.
-                    subdivided.Vertices[edgeVertexStartIndex + i].c371414955d185a30455f616c8d04b625(label);
+                    subdivided.Vertices[edgeVertexStartIndex + i].AddEdge(label);
                 }
 
                 var childFace = source.Faces[oldFaceindex];
@@ -394,10 +394,10 @@ namespace ClayMeshing {
                     var edgeIndex2 = GetChildEdgeIndex(subdivided, childFace, currentVertexIndex, localPreviousVertexIndex);
                     var edgesArray = new[] {edgeIndex1, vertexChildEdgeArray[currentVertexIndex], vertexChildEdgeArray[localPreviousVertexIndex], edgeIndex2};
 
-                    subdivided.Edges[edgeIndex1].ccb0101ca132adcf027eeac2311e4aedc(label);
-                    subdivided.Edges[vertexChildEdgeArray[currentVertexIndex]].ccb0101ca132adcf027eeac2311e4aedc(label);
-                    subdivided.Edges[vertexChildEdgeArray[localPreviousVertexIndex]].ccb0101ca132adcf027eeac2311e4aedc(label);
-                    subdivided.Edges[edgeIndex2].ccb0101ca132adcf027eeac2311e4aedc(label);
+                    subdivided.Edges[edgeIndex1].AddFace(label);
+                    subdivided.Edges[vertexChildEdgeArray[currentVertexIndex]].AddFace(label);
+                    subdivided.Edges[vertexChildEdgeArray[localPreviousVertexIndex]].AddFace(label);
+                    subdivided.Edges[edgeIndex2].AddFace(label);
 
                     // The parent is set again after construction to the top-level face worked out
                     // above.
@@ -448,19 +448,19 @@ namespace ClayMeshing {
             if (isAlpha) {
                 subdivided.Edges[newEdgeIndex] =
                     new ClayKernel.Geometry.Edge(sourceEdge.I, edgeVertexStartIndex + sourceEdgeIndex);
-                subdivided.Vertices[sourceEdge.I].c371414955d185a30455f616c8d04b625(newEdgeIndex);
+                subdivided.Vertices[sourceEdge.I].AddEdge(newEdgeIndex);
             } else {
                 subdivided.Edges[newEdgeIndex] =
                     new ClayKernel.Geometry.Edge(sourceEdge.J, edgeVertexStartIndex + sourceEdgeIndex);
-                subdivided.Vertices[sourceEdge.J].c371414955d185a30455f616c8d04b625(newEdgeIndex);
+                subdivided.Vertices[sourceEdge.J].AddEdge(newEdgeIndex);
             }
 
             // Assign the Valance of the source edge and its crease level lowered by one to the new edge.
-            subdivided.Edges[newEdgeIndex].c9edda1b146cd207bfe55c29e4c21c744(sourceEdge.Valance,
+            subdivided.Edges[newEdgeIndex].SetValanceAndCrease(sourceEdge.Valance,
                 sourceEdge.CreaseLevel - 1.0);
 
             // Attach the newly created edge to the edge-vertex of the source edge.
-            subdivided.Vertices[edgeVertexStartIndex + sourceEdgeIndex].c371414955d185a30455f616c8d04b625(newEdgeIndex);
+            subdivided.Vertices[edgeVertexStartIndex + sourceEdgeIndex].AddEdge(newEdgeIndex);
             // Later steps copy the parent stored at the first step, so every half edge traces back
             // to an edge of the first-level mesh.
             subdivided.Edges[newEdgeIndex].Parent =

@@ -43,7 +43,7 @@ namespace ClayMeshing
             // An empty list skips the symmetry map and yields a mask with every bit clear.
             if (edgeVertices.Count > 0)
             {
-                edgeVertices = SymmetrySelector.BuildVertexSymmetryMap(edgeVertices, edgeCount, symmetry).ToIndexList();
+                edgeVertices = new List<int>(SymmetrySelector.FlattenSymmetryLogicalIndicies(SymmetrySelector.BuildVertexSymmetryMap(edgeVertices, edgeCount, symmetry)));
             }
             return BitArrayHelpers.ToBitArray(edgeVertices, vertCount);
         }

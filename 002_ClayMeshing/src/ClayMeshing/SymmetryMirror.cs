@@ -20,7 +20,7 @@ namespace ClayMeshing {
         /// </summary>
         internal static PairResult MirrorVertices(Clay clay, Plane plane, double tolerance, List<int> edgeIndices = null) {
             if (edgeIndices == null) {
-                edgeIndices = BitArrayHelpers.SelectEdges(clay, new System.Func<Clay, int, bool>(BitArrayHelpers.DefaultEdgeFilter)).Indices;
+                edgeIndices = BitArrayHelpers.SelectWhere(clay, new System.Func<Clay, int, bool>(BitArrayHelpers.IsBoundaryEdge)).Indices;
             }
             List<int> edgesOnPlane = new List<int>();
             BitArray onPlane = new BitArray(clay.Vertices.Length);
@@ -217,8 +217,8 @@ namespace ClayMeshing {
                         context.VisitedEdges[nextEdge] = true;
                     }
                     EdgeDirectory.EdgeKey key = new EdgeDirectory.EdgeKey(start, end);
-                    merged.Edges[nextEdge] = new Edge(key.Pair);
-                    merged.Edges[nextEdge].SetAttributes(context.Clays[0].Edges[edgeIndex].Valance, context.Clays[0].Edges[edgeIndex].CreaseLevel);
+                    merged.Edges[nextEdge] = new Edge(key.Key);
+                    merged.Edges[nextEdge].SetValanceAndCrease(context.Clays[0].Edges[edgeIndex].Valance, context.Clays[0].Edges[edgeIndex].CreaseLevel);
                     merged.Vertices[start].AddEdge(nextEdge);
                     merged.Vertices[end].AddEdge(nextEdge);
                     // A non-seam edge whose endpoints already form a known edge means the copies

@@ -51,7 +51,7 @@ namespace ClayMeshing
 
             // Selection highlighting
             return new Tuple<List<int>, BitArray>(combinedLogicalSelection,
-                BitArrayHelpers.ShaderSelectionHelper(combinedLogicalSelection, count));
+                BitArrayHelpers.ToBitArray(combinedLogicalSelection, count));
         }
 
         /// <summary>
@@ -554,7 +554,7 @@ namespace ClayMeshing
         /// Group 0 contributes its own Ids. Mirrored groups contribute their base counterpart,
         /// Mappings[0], so every copy of one element collapses to a single index.
         /// </summary>
-        private static HashSet<int> FlattenSymmetryLogicalIndicies(SymmetryGroupMap symmetryMap)
+        internal static HashSet<int> FlattenSymmetryLogicalIndicies(SymmetryGroupMap symmetryMap)
         {
             HashSet<int> indices = new HashSet<int>();
             if (symmetryMap == null)

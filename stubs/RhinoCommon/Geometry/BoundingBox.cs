@@ -110,11 +110,12 @@ namespace Rhino.Geometry
       this = new BoundingBox(c, xform);
       return true;
     }
-    public void MakeValid()
+    public bool MakeValid()
     {
       var a = m_min; var b = m_max;
       m_min = new Point3d(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Min(a.Z, b.Z));
       m_max = new Point3d(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z));
+      return IsValid;
     }
 
     public static bool operator ==(BoundingBox a, BoundingBox b) => a.m_min == b.m_min && a.m_max == b.m_max;

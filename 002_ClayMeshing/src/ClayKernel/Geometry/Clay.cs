@@ -5,7 +5,7 @@ using System.Linq;
 using Rhino.Geometry;
 using System.Runtime.Serialization;
 using ClayKernel.MathTools;
-using ClayKernel.Utils;
+using Utils;
 using ClayMeshing;
 
 namespace ClayKernel.Geometry

@@ -156,7 +156,7 @@ namespace ClayKernel.Symmetry
 
 		internal bool TryAddEdgeSymmetry(ClayKernel.Geometry.Clay clay, List<int> edges, double tolerance)
 		{
-			ClayMeshing.SelectionState selection = BitArrayHelpers.GetVertexSelection(clay, SelectionMode.Edge, edges);
+			ClayMeshing.SelectionState selection = BitArrayHelpers.ResolveSelection(clay, SelectionMode.Edge, edges);
 			if (selection.HasError)
 			{
 				return false;
@@ -212,7 +212,7 @@ namespace ClayKernel.Symmetry
 
 		internal bool TryComputeSymmetry(ClayKernel.Geometry.Clay clay)
 		{
-			ClayMeshing.SelectionState selection = BitArrayHelpers.SelectVertices(clay, new Func<ClayKernel.Geometry.Clay, int, bool>(BitArrayHelpers.IsBoundaryVertex));
+			ClayMeshing.SelectionState selection = BitArrayHelpers.SelectWhere(clay, new Func<ClayKernel.Geometry.Clay, int, bool>(BitArrayHelpers.IsBoundaryEdge));
 			if (selection.HasError)
 			{
 				return false;

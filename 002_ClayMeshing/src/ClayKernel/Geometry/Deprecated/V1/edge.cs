@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using ClayKernel.Algorithms.Deprecated;
 
 namespace ClayKernel.Geometry.Deprecated.V1
 {
