@@ -110,11 +110,14 @@ namespace Rhino.Geometry
       this = new BoundingBox(c, xform);
       return true;
     }
-    public void MakeValid()
+    /// <summary>Orders the corners so that Min is below Max on each axis; false when a corner is unset.</summary>
+    public bool MakeValid()
     {
+      if (!m_min.IsValid || !m_max.IsValid) return false;
       var a = m_min; var b = m_max;
       m_min = new Point3d(Math.Min(a.X, b.X), Math.Min(a.Y, b.Y), Math.Min(a.Z, b.Z));
       m_max = new Point3d(Math.Max(a.X, b.X), Math.Max(a.Y, b.Y), Math.Max(a.Z, b.Z));
+      return true;
     }
 
     public static bool operator ==(BoundingBox a, BoundingBox b) => a.m_min == b.m_min && a.m_max == b.m_max;

@@ -1,5 +1,7 @@
 // Stand-in for RhinoCommon (Rhino's SDK, not served): polygon meshes with their vertices, faces,
-// normals and topology, computed here for real.
+// normals and topology, computed here for real, as are closest points, naked edges, orientation,
+// welding, spheres and grids of untrimmed brep faces. Meshing a trimmed brep face is a Rhino
+// algorithm that no package serves.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -188,6 +190,269 @@ namespace Rhino.Geometry
       return true;
     }
     public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(m_vertices.Select(p => (Point3d)p));
+
+    /// <summary>The nearest point on the faces (quads as two triangles); Point3d.Unset for a mesh without faces.</summary>
+    public Point3d ClosestPoint(Point3d testPoint)
+    {
+      var best = Point3d.Unset;
+      double d = double.MaxValue;
+      foreach (var f in m_faces)
+      {
+        if (!f.IsValid(m_vertices.Count)) continue;
+        for (int k = 0; k < (f.IsQuad ? 2 : 1); k++)
+        {
+          var q = ClosestOnTriangle(testPoint, m_vertices[f.A], m_vertices[k == 0 ? f.B : f.C], m_vertices[k == 0 ? f.C : f.D]);
+          double dq = q.DistanceToSquared(testPoint);
+          if (dq < d) { d = dq; best = q; }
+        }
+      }
+      return best;
+    }
+    /// <summary>Closest point on triangle abc by its Voronoi regions (Ericson, Real-Time Collision Detection 5.1.5).</summary>
+    private static Point3d ClosestOnTriangle(Point3d p, Point3d a, Point3d b, Point3d c)
+    {
+      Vector3d ab = b - a, ac = c - a, ap = p - a;
+      double d1 = ab * ap, d2 = ac * ap;
+      if (d1 <= 0 && d2 <= 0) return a;
+      var bp = p - b;
+      double d3 = ab * bp, d4 = ac * bp;
+      if (d3 >= 0 && d4 <= d3) return b;
+      double vc = d1 * d4 - d3 * d2;
+      if (vc <= 0 && d1 >= 0 && d3 <= 0) return a + ab * (d1 / (d1 - d3));
+      var cp = p - c;
+      double d5 = ab * cp, d6 = ac * cp;
+      if (d6 >= 0 && d5 <= d6) return c;
+      double vb = d5 * d2 - d1 * d6;
+      if (vb <= 0 && d2 >= 0 && d6 <= 0) return a + ac * (d2 / (d2 - d6));
+      double va = d3 * d6 - d5 * d4;
+      if (va <= 0 && d4 - d3 >= 0 && d5 - d6 >= 0) return b + (c - b) * ((d4 - d3) / ((d4 - d3) + (d5 - d6)));
+      double den = va + vb + vc;
+      if (!(Math.Abs(den) > 0)) return a;
+      return a + ab * (vb / den) + ac * (vc / den);
+    }
+
+    /// <summary>+1 when the edge of face f that ends at its corner k runs from the lower to the higher topology vertex, else -1.</summary>
+    private int EdgeDirection(int f, int k)
+    {
+      var c = m_faces[f].Corners;
+      var ti = Topology.TopologyIndex;
+      return ti[c[(k + c.Length - 1) % c.Length]] < ti[c[k]] ? 1 : -1;
+    }
+
+    /// <summary>The naked edges (those of a single face) chained into polylines that follow their
+    /// faces' direction; null when there are none.</summary>
+    public Polyline[] GetNakedEdges()
+    {
+      var t = Topology;
+      var next = new Dictionary<int, List<int[]>>();  // from topology vertex -> {to, edge}
+      var targets = new HashSet<int>();
+      for (int f = 0; f < m_faces.Count; f++)
+        for (int k = 0; k < t.FaceEdges[f].Length; k++)
+        {
+          int e = t.FaceEdges[f][k];
+          if (t.EdgeFaces[e].Count != 1) continue;
+          var pair = t.Edges[e];
+          int from = EdgeDirection(f, k) > 0 ? pair.I : pair.J, to = from == pair.I ? pair.J : pair.I;
+          if (!next.TryGetValue(from, out var list)) next[from] = list = new List<int[]>();
+          list.Add(new[] { to, e });
+          targets.Add(to);
+        }
+      if (next.Count == 0) return null;
+      var used = new HashSet<int>();
+      var result = new List<Polyline>();
+      Func<int, Point3d> at = v => m_vertices[t.VertexGroups[v][0]];
+      foreach (var start in next.Keys.OrderBy(v => targets.Contains(v) ? 1 : 0).ToList())
+        while (next[start].Any(x => !used.Contains(x[1])))
+        {
+          var line = new Polyline { at(start) };
+          int v = start;
+          while (next.TryGetValue(v, out var list) && list.FirstOrDefault(x => !used.Contains(x[1])) is int[] step)
+          {
+            used.Add(step[1]);
+            v = step[0];
+            line.Add(at(v));
+          }
+          result.Add(line);
+        }
+      return result.ToArray();
+    }
+
+    /// <summary>+1 for a closed, consistently oriented mesh whose normals point outwards, -1 when
+    /// they point inwards, 0 otherwise.</summary>
+    public int SolidOrientation()
+    {
+      if (!IsClosed) return 0;
+      var t = Topology;
+      var sum = new int[t.Edges.Count];
+      for (int f = 0; f < m_faces.Count; f++)
+        for (int k = 0; k < t.FaceEdges[f].Length; k++) sum[t.FaceEdges[f][k]] += EdgeDirection(f, k);
+      if (sum.Any(s => s != 0)) return 0;
+      var center = GetBoundingBox(false).Center;
+      double volume = 0;
+      foreach (var f in m_faces)
+      {
+        var c = f.Corners;
+        for (int k = 1; k + 1 < c.Length; k++)
+          volume += ((Point3d)m_vertices[c[0]] - center) * Vector3d.CrossProduct((Point3d)m_vertices[c[k]] - center, (Point3d)m_vertices[c[k + 1]] - center);
+      }
+      return volume > 0 ? 1 : volume < 0 ? -1 : 0;
+    }
+
+    /// <summary>Flips faces so that neighbours run along their shared edges in opposite directions;
+    /// in each connected piece the orientation most faces already have is kept. Returns the number
+    /// of faces flipped.</summary>
+    public int UnifyNormals()
+    {
+      var t = Topology;
+      var flip = new bool[m_faces.Count];
+      var seen = new bool[m_faces.Count];
+      int flipped = 0;
+      for (int seed = 0; seed < m_faces.Count; seed++)
+      {
+        if (seen[seed]) continue;
+        var piece = new List<int> { seed };
+        seen[seed] = true;
+        for (int n = 0; n < piece.Count; n++)
+        {
+          int f = piece[n];
+          for (int k = 0; k < t.FaceEdges[f].Length; k++)
+          {
+            int e = t.FaceEdges[f][k], dir = EdgeDirection(f, k) * (flip[f] ? -1 : 1);
+            foreach (int g in t.EdgeFaces[e])
+            {
+              if (seen[g]) continue;
+              int kg = Array.IndexOf(t.FaceEdges[g], e);
+              flip[g] = EdgeDirection(g, kg) == dir;
+              seen[g] = true;
+              piece.Add(g);
+            }
+          }
+        }
+        bool invert = piece.Count(f => flip[f]) * 2 > piece.Count;
+        foreach (int f in piece)
+        {
+          if (flip[f] == invert) continue;
+          m_faces[f] = m_faces[f].Flip();
+          if (m_faceNormals.Count == m_faces.Count) m_faceNormals[f] = -m_faceNormals[f];
+          flipped++;
+        }
+      }
+      if (flipped > 0)
+      {
+        Changed();
+        if (m_normals.Count == m_vertices.Count) Normals.ComputeNormals();
+      }
+      return flipped;
+    }
+
+    /// <summary>Faces that share an edge share its vertices when their normals differ by less than
+    /// the angle, and have vertices of their own along it otherwise. Vertex normals are recomputed.</summary>
+    public void Weld(double angleToleranceRadians)
+    {
+      var t = Topology;
+      var normals = m_faces.Select(f => MeshVertexNormalList.FaceNormalOf(m_vertices, f, true)).ToArray();
+      // Union-find over face corners (face * 4 + corner).
+      var parent = Enumerable.Range(0, m_faces.Count * 4).ToArray();
+      Func<int, int> root = null;
+      root = x => parent[x] == x ? x : (parent[x] = root(parent[x]));
+      Func<int, int, int> corner = (f, v) => { var c = m_faces[f].Corners; for (int k = 0; k < c.Length; k++) if (t.TopologyIndex[c[k]] == v) return f * 4 + k; return -1; };
+      for (int e = 0; e < t.Edges.Count; e++)
+      {
+        var faces = t.EdgeFaces[e];
+        for (int i = 0; i < faces.Count; i++)
+          for (int j = i + 1; j < faces.Count; j++)
+          {
+            if (faces[i] == faces[j] || Vector3d.VectorAngle(normals[faces[i]], normals[faces[j]]) >= angleToleranceRadians) continue;
+            foreach (int v in new[] { t.Edges[e].I, t.Edges[e].J })
+            {
+              int a = corner(faces[i], v), b = corner(faces[j], v);
+              if (a >= 0 && b >= 0) parent[root(a)] = root(b);
+            }
+          }
+      }
+      var index = new Dictionary<int, int>();
+      var vertices = new List<Point3f>();
+      var colors = new List<System.Drawing.Color>();
+      var coordinates = new List<Point2f>();
+      bool hasColors = m_colors.Count == m_vertices.Count, hasCoordinates = m_textureCoordinates.Count == m_vertices.Count;
+      for (int f = 0; f < m_faces.Count; f++)
+      {
+        var face = m_faces[f];
+        var c = face.Corners;
+        for (int k = 0; k < c.Length; k++)
+        {
+          int r = root(f * 4 + k);
+          if (!index.TryGetValue(r, out int n))
+          {
+            index[r] = n = vertices.Count;
+            vertices.Add(m_vertices[c[k]]);
+            if (hasColors) colors.Add(m_colors[c[k]]);
+            if (hasCoordinates) coordinates.Add(m_textureCoordinates[c[k]]);
+          }
+          face[k] = n;
+        }
+        if (face.IsTriangle) face.D = face.C;
+        m_faces[f] = face;
+      }
+      m_vertices.Clear(); m_vertices.AddRange(vertices);
+      m_colors.Clear(); m_colors.AddRange(colors);
+      m_textureCoordinates.Clear(); m_textureCoordinates.AddRange(coordinates);
+      Changed();
+      Normals.ComputeNormals();
+    }
+
+    /// <summary>A sphere of xCount faces around and yCount from pole to pole: quads, and triangles
+    /// at the single pole vertices, facing outwards, with exact normals.</summary>
+    public static Mesh CreateFromSphere(Sphere sphere, int xCount, int yCount)
+    {
+      xCount = Math.Max(3, xCount); yCount = Math.Max(2, yCount);
+      var mesh = new Mesh();
+      Action<Point3d> add = p =>
+      {
+        mesh.m_vertices.Add((Point3f)p);
+        var n = p - sphere.m_plane.Origin; n.Unitize();
+        mesh.m_normals.Add((Vector3f)n);
+      };
+      add(sphere.PointAt(0, -Math.PI / 2));
+      for (int j = 1; j < yCount; j++)
+        for (int i = 0; i < xCount; i++) add(sphere.PointAt(2 * Math.PI * i / xCount, -Math.PI / 2 + Math.PI * j / yCount));
+      add(sphere.PointAt(0, Math.PI / 2));
+      int north = mesh.m_vertices.Count - 1;
+      Func<int, int, int> ring = (j, i) => 1 + (j - 1) * xCount + i % xCount;
+      for (int i = 0; i < xCount; i++)
+      {
+        mesh.m_faces.Add(new MeshFace(0, ring(1, i + 1), ring(1, i)));
+        for (int j = 1; j + 1 < yCount; j++) mesh.m_faces.Add(new MeshFace(ring(j, i), ring(j, i + 1), ring(j + 1, i + 1), ring(j + 1, i)));
+        mesh.m_faces.Add(new MeshFace(ring(yCount - 1, i), ring(yCount - 1, i + 1), north));
+      }
+      return mesh;
+    }
+
+    /// <summary>One grid mesh per face when every face is untrimmed (a face reversed to the brep
+    /// is flipped); null when a face is trimmed, as meshing trimmed faces is not served.</summary>
+    public static Mesh[] CreateFromBrep(Brep brep)
+    {
+      if (brep == null || brep.Faces.Count == 0 || brep.Faces.Any(f => !f.IsSurface)) return null;
+      var meshes = new List<Mesh>();
+      foreach (var face in brep.Faces)
+      {
+        Interval du = face.Domain(0), dv = face.Domain(1);
+        int nu = Math.Min(64, face.SpanCount(0) * (face.Degree(0) > 1 ? 8 : 1)), nv = Math.Min(64, face.SpanCount(1) * (face.Degree(1) > 1 ? 8 : 1));
+        var mesh = new Mesh();
+        for (int j = 0; j <= nv; j++)
+          for (int i = 0; i <= nu; i++) mesh.m_vertices.Add((Point3f)face.PointAt(du.ParameterAt(i / (double)nu), dv.ParameterAt(j / (double)nv)));
+        for (int j = 0; j < nv; j++)
+          for (int i = 0; i < nu; i++)
+          {
+            int a = j * (nu + 1) + i;
+            mesh.m_faces.Add(new MeshFace(a, a + 1, a + nu + 2, a + nu + 1));
+          }
+        if (face.OrientationIsReversed) mesh.Flip(false, false, true);
+        mesh.Normals.ComputeNormals();
+        meshes.Add(mesh);
+      }
+      return meshes.ToArray();
+    }
 
     /// <summary>A box mesh with the given number of faces along each side, outward facing.</summary>
     public static Mesh CreateFromBox(BoundingBox box, int xCount, int yCount, int zCount)

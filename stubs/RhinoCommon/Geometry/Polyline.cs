@@ -47,6 +47,49 @@ namespace Rhino.Geometry
     public PolylineCurve ToPolylineCurve() => new PolylineCurve(this);
     public NurbsCurve ToNurbsCurve() => ToPolylineCurve().ToNurbsCurve();
     public Polyline Duplicate() => new Polyline(this);
+    public bool Transform(Transform xform)
+    {
+      for (int i = 0; i < Count; i++) this[i] = xform * this[i];
+      return true;
+    }
+
+    /// <summary>Ear clipping in the best fit plane. The faces index the points and follow the
+    /// polyline's direction; null when it is not closed or no ear can be cut.</summary>
+    public MeshFace[] TriangulateClosedPolyline()
+    {
+      int n = Count - 1;
+      if (!IsClosed || n < 3 || Plane.FitPlaneToPoints(this.Take(n), out Plane plane) == PlaneFitResult.Failure) return null;
+      var uv = this.Take(n).Select(p => { plane.ClosestParameter(p, out double s, out double t); return new Point2d(s, t); }).ToArray();
+      double area = 0;
+      for (int i = 0; i < n; i++) area += uv[i].X * uv[(i + 1) % n].Y - uv[(i + 1) % n].X * uv[i].Y;
+      double sign = Math.Sign(area), eps = 1e-12 * Math.Abs(area);
+      Func<Point2d, Point2d, Point2d, double> cross = (a, b, c) => sign * ((b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X));
+      var left = Enumerable.Range(0, n).ToList();
+      var faces = new List<MeshFace>();
+      while (left.Count > 3)
+      {
+        int ear = -1;
+        for (int pass = 0; pass < 2 && ear < 0; pass++)
+          for (int i = 0; i < left.Count && ear < 0; i++)
+          {
+            Point2d a = uv[left[(i + left.Count - 1) % left.Count]], b = uv[left[i]], c = uv[left[(i + 1) % left.Count]];
+            if (pass == 0 ? cross(a, b, c) <= eps : cross(a, b, c) < -eps) continue;
+            bool empty = true;
+            foreach (int k in left)
+            {
+              var p = uv[k];
+              if (k == left[i] || p == a || p == c) continue;
+              if (cross(a, b, p) >= -eps && cross(b, c, p) >= -eps && cross(c, a, p) >= -eps) { empty = false; break; }
+            }
+            if (empty) ear = i;
+          }
+        if (ear < 0) return null;
+        faces.Add(new MeshFace(left[(ear + left.Count - 1) % left.Count], left[ear], left[(ear + 1) % left.Count]));
+        left.RemoveAt(ear);
+      }
+      faces.Add(new MeshFace(left[0], left[1], left[2]));
+      return faces.ToArray();
+    }
   }
 }
 

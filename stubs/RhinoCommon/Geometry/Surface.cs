@@ -61,8 +61,9 @@ namespace Rhino.Geometry
       {
         var p = PointAt(u, v);
         double hu = Math.Max(1e-9, du.Length * 1e-6), hv = Math.Max(1e-9, dv.Length * 1e-6);
-        var su = (PointAt(Math.Min(du.Max, u + hu), v) - PointAt(Math.Max(du.Min, u - hu), v)) / (2 * hu);
-        var sv = (PointAt(u, Math.Min(dv.Max, v + hv)) - PointAt(u, Math.Max(dv.Min, v - hv))) / (2 * hv);
+        double u0 = Math.Max(du.Min, u - hu), u1 = Math.Min(du.Max, u + hu), v0 = Math.Max(dv.Min, v - hv), v1 = Math.Min(dv.Max, v + hv);
+        var su = (PointAt(u1, v) - PointAt(u0, v)) / (u1 - u0);
+        var sv = (PointAt(u, v1) - PointAt(u, v0)) / (v1 - v0);
         var r = p - testPoint;
         double a = su * su, b = su * sv, c = sv * sv, e = -(r * su), f = -(r * sv);
         double det = a * c - b * b;
@@ -103,6 +104,13 @@ namespace Rhino.Geometry
     public int FaceIndex => ((R3G.BrepFace)m_native).FaceIndex;
     public bool OrientationIsReversed => ((R3G.BrepFace)m_native).OrientationIsReversed;
     public Surface UnderlyingSurface() => Wrap(((R3G.BrepFace)m_native).UnderlyingSurface());
+    /// <summary>True when the face is its whole surface, untrimmed.</summary>
+    public bool IsSurface => ((R3G.BrepFace)m_native).IsSurface;
+  }
+
+  public class PlaneSurface : Surface
+  {
+    public PlaneSurface(Plane plane, Interval xExtents, Interval yExtents) : base(new R3G.PlaneSurface(plane.ToR3(), xExtents.ToR3(), yExtents.ToR3())) { }
   }
 
   public sealed class BrepFaceList : IEnumerable<BrepFace>
@@ -170,6 +178,7 @@ namespace Rhino.Geometry
     public double SweepTolerance { get; set; }
     public double AngleToleranceRadians { get; set; }
     public bool ClosedSweep { get; set; }
+    public int MiterType { get; set; }
     public Brep[] PerformSweep(Curve rail, IEnumerable<Curve> crossSections) => new Brep[0];
     public Brep[] PerformSweep(Curve rail, Curve crossSection) => new Brep[0];
   }
@@ -180,6 +189,7 @@ namespace Rhino.Geometry
     public double SweepTolerance { get; set; }
     public double AngleToleranceRadians { get; set; }
     public bool ClosedSweep { get; set; }
+    public bool MaintainHeight { get; set; }
     public Brep[] PerformSweep(Curve rail1, Curve rail2, IEnumerable<Curve> crossSections) => new Brep[0];
   }
 }

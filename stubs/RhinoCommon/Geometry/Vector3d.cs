@@ -196,6 +196,7 @@ namespace Rhino.Geometry
     public static Vector3f CrossProduct(Vector3f a, Vector3f b) =>
       new Vector3f(a.Y * b.Z - b.Y * a.Z, a.Z * b.X - b.Z * a.X, a.X * b.Y - b.X * a.Y);
     public static Vector3f Multiply(Vector3f v, float t) => v * t;
+    public static Vector3f Multiply(float t, Vector3f v) => v * t;
     public static float Multiply(Vector3f a, Vector3f b) => a * b;
     public static Vector3f Add(Vector3f a, Vector3f b) => a + b;
     public static Vector3f Subtract(Vector3f a, Vector3f b) => a - b;

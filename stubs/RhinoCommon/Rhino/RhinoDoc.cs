@@ -7,7 +7,7 @@ namespace Rhino
 {
   public sealed class RhinoDoc
   {
-    private RhinoDoc() { Objects = new ObjectTable(this); }
+    private RhinoDoc() { Objects = new ObjectTable(this); Views = new ViewTable(); }
 
     /// <summary>The document that commands work on; the host (or a test) creates it with Create.</summary>
     public static RhinoDoc ActiveDoc { get; set; }
@@ -21,6 +21,7 @@ namespace Rhino
     }
 
     public ObjectTable Objects { get; }
+    public ViewTable Views { get; }
 
     private readonly Stack<List<Tuple<Action, Action>>> m_undo = new Stack<List<Tuple<Action, Action>>>();
     private List<Tuple<Action, Action>> m_record;
