@@ -15,6 +15,9 @@ namespace Rhino.Display
 
     private Vector3d CameraX => Vector3d.CrossProduct(m_direction, m_up);
 
+    /// <summary>The Top view's construction plane, world XY.</summary>
+    public Plane ConstructionPlane() => Plane.WorldXY;
+
     /// <summary>The world line that projects to the client point, from the far clipping plane to the near one.</summary>
     public Line ClientToWorld(Point2d clientPoint)
     {
@@ -23,7 +26,7 @@ namespace Rhino.Display
       var onCamera = m_location + s * CameraX + t * m_up;
       return new Line(onCamera + m_far * m_direction, onCamera + m_near * m_direction);
     }
-    public Line ClientToWorld(Point clientPoint) => ClientToWorld(new Point2d(clientPoint.X, clientPoint.Y));
+    public Line ClientToWorld(System.Drawing.Point clientPoint) => ClientToWorld(new Point2d(clientPoint.X, clientPoint.Y));
 
     /// <summary>The near clipping plane, centred in the frustum, its normal pointing toward the camera.</summary>
     public bool GetFrustumNearPlane(out Plane plane)

@@ -6,5 +6,7 @@ namespace Rhino.DocObjects.Tables
   public sealed class ViewTable
   {
     public RhinoView ActiveView { get; set; } = new RhinoView();
+    /// <summary>The host draws nothing here, so there is nothing to redraw.</summary>
+    public void Redraw() { }
   }
 }
