@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using Point = System.Drawing.Point;
 using Rhino.Geometry;
 using Rhino.UI;
 using SculptKernel.Geometry;

@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using Point = System.Drawing.Point;
 using Rhino;
 using Rhino.Commands;
 using Rhino.Geometry;
