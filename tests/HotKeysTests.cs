@@ -77,7 +77,7 @@ namespace Clayoo.Tests
             Assert.Equal("ClayBox", Common._ClayBox);
             Assert.Equal("ClaySculpt", Localize._ClaySculpt);
             Assert.Equal("Box", Localize.cBox);
-            Assert.Equal(string.Format(Localize.sThere_is_a_problem_in_RhinoEmboss_0, "x"), "There is a problem in RhinoEmboss x");
+            Assert.Equal("There is a problem in RhinoEmboss x", string.Format(Localize.sThere_is_a_problem_in_RhinoEmboss_0, "x"));
             Assert.Null(Localize.ResourceManager.GetString("sNoSuchName"));
         }
     }

@@ -29,7 +29,8 @@ namespace Rhino.Geometry
     }
 
     public bool IsValid => RhinoMath.IsValidDouble(X) && RhinoMath.IsValidDouble(Y) && RhinoMath.IsValidDouble(Z);
-    public double Length => Math.Sqrt(X * X + Y * Y + Z * Z);
+    /// <summary>The length; 0 for a vector with an unset coordinate.</summary>
+    public double Length => IsValid ? Math.Sqrt(X * X + Y * Y + Z * Z) : 0.0;
     public double SquareLength => X * X + Y * Y + Z * Z;
     public bool IsZero => X == 0 && Y == 0 && Z == 0;
     public bool IsTiny() => IsTiny(RhinoMath.ZeroTolerance);

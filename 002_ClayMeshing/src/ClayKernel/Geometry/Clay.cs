@@ -229,7 +229,7 @@ namespace ClayKernel.Geometry
         }
 
         //create a new mesh with extra face, vertex, and edges.
-        internal Clay(Clay toCopy, int extraFaces, int extraVertices, int extraEdges) : this(toCopy.Faces.Length + extraFaces, toCopy._vertices.Length + extraVertices, 
+        internal Clay(Clay toCopy, int extraFaces, int extraEdges, int extraVertices) : this(toCopy.Faces.Length + extraFaces, toCopy._vertices.Length + extraVertices, 
             toCopy.Edges.Length + extraEdges)
         {
             for (int i = 0; i < toCopy.Faces.Length; i++)

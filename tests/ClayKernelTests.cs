@@ -1,0 +1,146 @@
+using System.Collections.Generic;
+using System.Linq;
+using ClayKernel;
+using ClayKernel.Geometry;
+using ClayKernel.Symmetry;
+using ClayMeshing;
+using Rhino;
+using Rhino.Geometry;
+using Xunit;
+
+namespace Clayoo.Tests
+{
+    public class ClayKernelTests
+    {
+        public ClayKernelTests() { RhinoDoc.Create(null); }
+
+        static Clay Box(double x = 2) => new Clay(Mesh.CreateFromBox(new BoundingBox(new Point3d(0, 0, 0), new Point3d(x, 2, 2)), 1, 1, 1));
+
+        // Every edge is walked once each way by its two faces, and edge k of a face joins its
+        // corners k and k+1.
+        static void AssertClosedAndOriented(Clay clay)
+        {
+            var walked = new HashSet<(int, int)>();
+            foreach (var face in clay.Faces)
+                for (int k = 0; k < face.Vertices.Length; k++)
+                {
+                    int a = face.Vertices[k], b = face.Vertices[(k + 1) % face.Vertices.Length];
+                    Assert.True(walked.Add((a, b)));
+                    var edge = clay.Edges[face.Edges[k]];
+                    Assert.Equal((System.Math.Min(a, b), System.Math.Max(a, b)), (System.Math.Min(edge.I, edge.J), System.Math.Max(edge.I, edge.J)));
+                }
+            Assert.All(walked, w => Assert.Contains((w.Item2, w.Item1), walked));
+            Assert.All(clay.Edges, e => Assert.Equal(2u, e.FacesAdj));
+        }
+
+        [Fact]
+        public void ABoxMeshBecomesAClayWithItsTopology()
+        {
+            var box = Box();
+            Assert.Equal(new[] { 8, 12, 6 }, new[] { box.Vertices.Length, box.Edges.Length, box.Faces.Length });
+            Assert.Equal(ClayMeshType.AllQuads, box.ClayType);
+            Assert.All(box.Vertices, v => Assert.Equal(3u, v.CurrentEdges));
+            Assert.All(box.Edges, e => Assert.True(e.I < e.J && e.CreaseLevel == 0 && e.Valance == 0 && !e.Marked));
+            AssertClosedAndOriented(box);
+        }
+
+        [Fact]
+        public void OneSubdivisionStepGivesFourFacesAFaceAtTheSmoothedPositions()
+        {
+            var box = Box();
+            var sub = Subdivider.SubdivideOnce(box, 0);
+            Assert.Equal(new[] { 26, 48, 24 }, new[] { sub.Vertices.Length, sub.Edges.Length, sub.Faces.Length });
+            for (int f = 0; f < 6; f++)
+                Assert.Equal(4, sub.Faces.Count(face => face.Parent == f));
+            AssertClosedAndOriented(sub);
+
+            // Old vertices come first, then one point a face, then one an edge.
+            Assert.Equal(new Point3f(1, 1, 0), sub.Vertices[8].Location);
+            var edge = box.Edges.First(e => box.Vertices[e.I].Location == new Point3f(0, 0, 0) && box.Vertices[e.J].Location == new Point3f(2, 0, 0));
+            Assert.Equal(new Point3f(1, 0.25f, 0.25f), sub.Vertices[14 + System.Array.IndexOf(box.Edges, edge)].Location);
+            // A corner of valence three: (0.9347524 F + R + 0.06524759 P) / 3, with F the mean
+            // face point and R the mean edge sum.
+            float corner = (0.9347524f * 2f / 3f + 2f / 3f) / 3f;
+            Assert.True(sub.Vertices[0].Location.EpsilonEquals(new Point3f(corner, corner, corner), 1e-5f));
+        }
+
+        [Fact]
+        public void CreasedEdgesStaySharpThroughSubdivision()
+        {
+            var box = Box();
+            var bottom = box.Faces.First(f => f.Vertices.All(v => box.Vertices[v].Location.Z == 0));
+            box.SetEdgeCreases(bottom.Edges.ToList(), 2, 0);
+            var sub = Subdivider.SubdivideOnce(box, 0);
+            // Everything made from the bottom face stays in its plane, and the halves of a creased
+            // edge keep its crease less one.
+            foreach (var face in sub.Faces.Where(f => f.Parent == System.Array.IndexOf(box.Faces, bottom)))
+                Assert.All(face.Vertices, v => Assert.Equal(0f, sub.Vertices[v].Location.Z));
+            Assert.Equal(8, sub.Edges.Count(e => e.CreaseLevel == 1));
+            Assert.Equal(new Point3f(0.25f, 0.25f, 0), sub.Vertices.First(v => v.Location.X < 0.5 && v.Location.Y < 0.5 && v.Location.Z < 0.5).Location);
+        }
+
+        [Fact]
+        public void ACutSplitsTheFacesThePlaneCrosses()
+        {
+            var box = Box();
+            var plane = new Plane(new Point3d(1, -1, -1), Vector3d.YAxis, Vector3d.ZAxis);
+            var cut = ClayCutter.CutMesh(plane, 10, box).Clays3[0];
+            Assert.Equal(new[] { 12, 20, 10 }, new[] { cut.Vertices.Length, cut.Edges.Length, cut.Faces.Length });
+            Assert.All(cut.Vertices.Skip(8), v => Assert.Equal(1f, v.Location.X));
+            AssertClosedAndOriented(cut);
+
+            // Only the stretch of plane from its origin along its X axis cuts.
+            plane.Origin = new Point3d(1, 5, -1);
+            var missed = ClayCutter.CutMesh(plane, 10, box);
+            Assert.False(missed.WasIntersected);
+            Assert.Null(missed.Clays3);
+        }
+
+        [Fact]
+        public void AWeldCollapsesTheEdgeBetweenTheVertices()
+        {
+            var box = Box();
+            var weld = ClayCutter.WeldVertices(box, new List<int> { 0 }, new List<int> { 1 }, true, false, 0.01).Clays3[0];
+            Assert.Equal(new[] { 7, 11, 6 }, new[] { weld.Vertices.Length, weld.Edges.Length, weld.Faces.Length });
+            Assert.Equal(ClayMeshType.RhinoMesh, weld.ClayType);
+            Assert.Equal(2, weld.Faces.Count(f => f.Vertices.Length == 3));
+
+            Assert.Null(ClayCutter.WeldVertices(box, new List<int> { 0 }, new List<int>(), true, false, 0.01).Clays3);
+        }
+
+        [Fact]
+        public void AnInsetRaisesTheFaceOnNewSides()
+        {
+            var box = Box();
+            var inset = new OpInset(box, new List<int> { 0 }, false, false);
+            Assert.True(inset.ExecuteWith(false, 1, 0.5, null, 0.0, false, Vector3d.Unset) && inset.Execute());
+            var result = inset.Output.Clays3[0];
+            Assert.Equal(new[] { 12, 20, 10 }, new[] { result.Vertices.Length, result.Edges.Length, result.Faces.Length });
+            // Without a direction the face moves along its normal, here down from the bottom.
+            Assert.All(result.Vertices.Skip(8), v => Assert.Equal(-0.5f, v.Location.Z));
+            AssertClosedAndOriented(result);
+
+            Assert.False(inset.ExecuteWith(false, 0, 0.5, null, 0.0, false, Vector3d.Unset));
+        }
+
+        [Fact]
+        public void AMirrorClosesAHalfBoxAcrossItsOpenSide()
+        {
+            var mesh = Mesh.CreateFromBox(new BoundingBox(new Point3d(0, 0, 0), new Point3d(1, 2, 2)), 1, 1, 1);
+            mesh.Faces.DeleteFaces(new[] { Enumerable.Range(0, 6).First(f => mesh.Faces.GetFaceCenter(f).X == 0) });
+            var half = new Clay(mesh);
+            var symmetry = SymmetryInfoV2.Empty;
+            symmetry.Axis = SymmetryAxis.X;
+            symmetry.SymmetryPlane = Plane.WorldXY;
+            Assert.True(symmetry.TryComputeSymmetry(half));
+            var whole = SymmetryMirror.MakeSymmetric(half, ref symmetry);
+            Assert.Equal(new[] { 12, 20, 10 }, new[] { whole.Vertices.Length, whole.Edges.Length, whole.Faces.Length });
+            Assert.Equal(-1f, whole.Vertices.Min(v => v.Location.X));
+            AssertClosedAndOriented(whole);
+
+            // With no axis there is nothing to mirror.
+            symmetry.Axis = SymmetryAxis.none;
+            Assert.Equal(8, SymmetryMirror.MakeSymmetric(half, ref symmetry).Vertices.Length);
+        }
+    }
+}
