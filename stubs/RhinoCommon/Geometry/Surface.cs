@@ -83,7 +83,7 @@ namespace Rhino.Geometry
     public override GeometryBase Duplicate() => Wrap((R3G.Surface)m_native.Duplicate());
   }
 
-  public class NurbsSurface : Surface
+  public partial class NurbsSurface : Surface
   {
     internal NurbsSurface(R3G.NurbsSurface native) : base(native) { }
     internal R3G.NurbsSurface Nurbs => (R3G.NurbsSurface)m_native;
@@ -123,7 +123,7 @@ namespace Rhino.Geometry
     System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
   }
 
-  public class Brep : GeometryBase
+  public partial class Brep : GeometryBase
   {
     internal R3G.Brep m_native;
     internal Brep(R3G.Brep native) { m_native = native; }
