@@ -25,7 +25,7 @@ namespace BezierBrepConversion
             var claySource = ExtractOriginalUnSubDedClay(clay);
             // A non-quad mesh gets one refinement step so every face becomes a quad, and that step
             // counts as one of the requested subdivisions.
-            if (claySource.ClayType != ClayMeshType.Quad)
+            if (claySource.ClayType != ClayMeshType.AllQuads)
             {
                 foreach (var crex in claySource.Edges)
                 {
@@ -35,7 +35,7 @@ namespace BezierBrepConversion
                         crex.CreaseLevel = crex.CreaseLevel * 2;
                 }
 
-                claySource = new Clay(ClayRefiner.Refine(claySource, null, 0, 1));
+                claySource = new Clay(ClayMeshing.Subdivider.SubdivideLevels(claySource, null, 0, 1));
                 numOfSubdivisions--;
             }
 
@@ -55,7 +55,7 @@ namespace BezierBrepConversion
         private static Clay ExtractOriginalUnSubDedClay(Clay c0)
         {
             // Pairs neighbouring triangles into quads; a quad mesh has nothing to pair.
-            if (c0.ClayType == ClayMeshType.Quad)
+            if (c0.ClayType == ClayMeshType.AllQuads)
                 return c0;
             var listsOfFacesToMerge = new List<List<List<int>>>();
             var vertexIndices = new List<int>();
@@ -100,18 +100,18 @@ namespace BezierBrepConversion
             var listOfCrexTopodified = new List<Edge>();
             foreach (int iCrex in crexes) 
                 listOfCrexTopodified.Add(c0.Edges[iCrex]);
-            uint nextReticulationLevel = c0.GetMaximalBezierDegree();
+            uint nextReticulationLevel = c0.NextVisitStamp();
             foreach (var iPos in vertexIndices) 
-                c0.Faces[iPos].MeshType
+                c0.Faces[iPos].Id
                     = nextReticulationLevel;
-            var result = ClayOperations.MergeFaces(c0, listsOfFacesToMerge, uint.MaxValue);
-            if (!((SuccessResult)result).IsEmpty) c0 = ((ClayArrayResult)result).Clays[0];
+            var result = ClayMeshing.ClayCutter.BuildFromLoops(c0, listsOfFacesToMerge, uint.MaxValue);
+            if (!result.HasError) c0 = result.Clays3[0];
 
             
             if (vertexIndices.Count > 0)
             {
-                c0 = ((ClayArrayResult)ClayOperations.SubdivideFaces(c0,
-                    FaceIndexFactory.Create(vertexIndices, c0.Faces.Length))).Clays[0];
+                c0 = ClayMeshing.ClayCutter.RemoveFaces(c0,
+                    ClayMeshing.BitArrayHelpers.ToBitArray(vertexIndices, c0.Faces.Length)).Clays3[0];
             }
             SetEdgeToModify(listOfCrexTopodified, ref c0);
 
@@ -121,7 +121,7 @@ namespace BezierBrepConversion
         {
             foreach (var crex in listOfCrexTopodified)
             {
-                var vert = clay.Verts[crex.I];
+                var vert = clay.Vertices[crex.I];
                 for (int i = 0; i < vert.CurrentEdges; i++)
                 {
                     var e = clay.Edges[vert.Edges[i]];
@@ -156,7 +156,7 @@ namespace BezierBrepConversion
                 break;
             }
 
-            if (crx == null || crx.IsCrease || crx.Valance>0) return null;
+            if (crx == null || crx.IsFeatureEdge || crx.Valance>0) return null;
             var result = new List<int>();
             result.Add(crx.I);
             for (int i = 0; i < 3; i++)
@@ -209,7 +209,7 @@ namespace BezierBrepConversion
             // extra levels are refined. When it is zero or less, no source clay is passed to the
             // refiner.
             int refinementLevels = nrOfReties - numOfSubdivisions;
-            var refinedClay = ClayRefiner.Refine(claySource, refinementLevels <= 0 ? null : claySource,
+            var refinedClay = ClayMeshing.Subdivider.SubdivideLevels(claySource, refinementLevels <= 0 ? null : claySource,
                 refinementLevels, nrOfReties);
             int noOfBeziersBfrTopoSubd = 0;
 

@@ -46,11 +46,11 @@ namespace BezierBrepConversion
         internal BezierBrepBuilder(Clay clay, int numOfProgressiveMergeRecursions, int numOfNullFaceSubDivisionCycles,
             VisualizationMode visualizationMode, System.Threading.CancellationTokenSource token)
         {
-            // Only GenericPatch builds one patch per face; every other mode goes through
+            // Only Basic builds one patch per face; every other mode goes through
             // progressive Bezier merging.
             switch (visualizationMode)
             {
-                case VisualizationMode.GenericPatch:
+                case VisualizationMode.Basic:
                     if (!CalculatePatches(clay, token))
                         BezierBreps = null;
                     break;
@@ -150,8 +150,8 @@ namespace BezierBrepConversion
             {
                 // Each side runs from the next corner back to the current one, so the curves
                 // follow the face loop in reverse order.
-                var pt1 = clay.Verts[face.Vertices[(i + 1) % numOfVertices]].Location;
-                var pt2 = clay.Verts[face.Vertices[i]].Location;
+                var pt1 = clay.Vertices[face.Vertices[(i + 1) % numOfVertices]].Location;
+                var pt2 = clay.Vertices[face.Vertices[i]].Location;
                 var line = new Line(pt1, pt2);
                 sideCrvs[i] = line.ToNurbsCurve();
             }
@@ -216,22 +216,22 @@ namespace BezierBrepConversion
         /// <returns>a list of point lists</returns>
         private static List<List<Point3f>> GetMeshFaceGroups(Clay clay, Face face, int faceIndex)
         {
-            var numOfveticess = clay.GetMaximalBezierDegree();
+            var numOfveticess = clay.NextVisitStamp();
 
             var vPoints = new List<List<Point3f>>();
             // Faces with four or fewer corners give an empty list.
             if (face.Vertices.Length > 4)
             {
-                var centerPt = clay.GetCg(faceIndex, numOfveticess);
-                var normalVec = clay.GetCgNormal(faceIndex, numOfveticess, true);
+                var centerPt = clay.GetFaceCenter(faceIndex, numOfveticess);
+                var normalVec = clay.GetFaceNormal(faceIndex, numOfveticess, true);
                 var pointsList = new Point3f[face.Vertices.Length];
                 // The plane through the face centre, with the face normal, is the basis the
                 // triangulation uses.
                 Plane basePlane = new Plane(centerPt, normalVec);
 
                 for (int j = 0; j < face.Vertices.Length; j++)
-                    pointsList[j] = new Point3f(clay.Verts[face.Vertices[j]].Location.X,
-                        clay.Verts[face.Vertices[j]].Location.Y, clay.Verts[face.Vertices[j]].Location.Z);
+                    pointsList[j] = new Point3f(clay.Vertices[face.Vertices[j]].Location.X,
+                        clay.Vertices[face.Vertices[j]].Location.Y, clay.Vertices[face.Vertices[j]].Location.Z);
 
                 var triangles = new PolygonTriangulation(pointsList, basePlane).Triangulate();
 
@@ -258,7 +258,7 @@ namespace BezierBrepConversion
             leftFaceIndices = new List<List<int>>();
             // Only SubD meshes are split; any other mesh is returned unchanged with no groups left
             // over.
-            if (clay.ClayType != ClayMeshType.SubD)
+            if (clay.ClayType != ClayMeshType.NGons)
                 return clay;
 
             var listsOfFacesToMerge = new List<List<List<int>>>();
@@ -302,21 +302,21 @@ namespace BezierBrepConversion
                 }
             }
 
-            uint bezierDegree = clay.GetMaximalBezierDegree();
+            uint bezierDegree = clay.NextVisitStamp();
             foreach (var vetIndex in vertexIndices)
             {
                 // Marks split faces with the maximal Bezier degree before merging and subdividing.
-                clay.Faces[vetIndex].MeshType = bezierDegree;
+                clay.Faces[vetIndex].Id = bezierDegree;
             }
 
-            var mergeResult = ClayOperations.MergeFaces(clay, listsOfFacesToMerge, uint.MaxValue);
-            if (!((SuccessResult)mergeResult).IsEmpty)
-                clay = ((ClayArrayResult)mergeResult).Clays[0];
+            var mergeResult = ClayMeshing.ClayCutter.BuildFromLoops(clay, listsOfFacesToMerge, uint.MaxValue);
+            if (!mergeResult.HasError)
+                clay = mergeResult.Clays3[0];
 
             var facesToSubdivide = new List<int>(vertexIndices);
             if (facesToSubdivide.Count > 0)
-                clay = ((ClayArrayResult)ClayOperations.SubdivideFaces(clay,
-                    FaceIndexFactory.Create(facesToSubdivide, clay.Faces.Length))).Clays[0];
+                clay = ClayMeshing.ClayCutter.RemoveFaces(clay,
+                    ClayMeshing.BitArrayHelpers.ToBitArray(facesToSubdivide, clay.Faces.Length)).Clays3[0];
 
             // Assumes the merge and subdivide steps append the new faces at the end of the array,
             // so the groups are numbered back from the last face.

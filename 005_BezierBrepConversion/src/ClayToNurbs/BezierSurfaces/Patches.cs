@@ -69,14 +69,14 @@ namespace ClayToNurbs.BezierSurfaces
         internal void BuildPatch(Clay clay, Clay orgClay, int faceId, int level, int pId,
             bool registerSides = true)
         {
-            var v0 = orgClay.FaceRegistered[faceId].Vertices[0];
-            var v1 = orgClay.FaceRegistered[faceId].Vertices[1];
+            var v0 = orgClay.Faces[faceId].Vertices[0];
+            var v1 = orgClay.Faces[faceId].Vertices[1];
             var iStride = GetIsocurveStride(orgClay, v0, v1, faceId, level);
 
             if (iStride == null || iStride.Count == 0) return;
 
             var ctrlPtIndices = UniqueBezierInd(iStride, level);
-            ctrlPtIndices = DeRational(ctrlPtIndices, clay.VertexRegistered.Length);
+            ctrlPtIndices = DeRational(ctrlPtIndices, clay.Vertices.Length);
             if (ctrlPtIndices.Length == 0) return;
 
             BuildSurface(orgClay, ctrlPtIndices, pId);
@@ -193,11 +193,11 @@ namespace ClayToNurbs.BezierSurfaces
         //the face on the other side of the edge v0-v1
         private int FindNextSa(Clay orgClay, int v0, int v1, int faceId)
         {
-            var v = orgClay.VertexRegistered[v0];
+            var v = orgClay.Vertices[v0];
             var vEdges = v.Edges;
             for (var w = 0; w < v.CurrentEdges; w++)
             {
-                var s = orgClay.Registered[vEdges[w]];
+                var s = orgClay.Edges[vEdges[w]];
                 if (s.I == v1 || s.J == v1)
                 {
                     faceId = s.Faces[0] == faceId ? s.Faces[1] : s.Faces[0];
@@ -213,7 +213,7 @@ namespace ClayToNurbs.BezierSurfaces
         /// </summary>
         private int[] FacePoints(Clay orgClay, int v0, int v1, int faceId)
         {
-            var f0 = orgClay.FaceRegistered[faceId];
+            var f0 = orgClay.Faces[faceId];
 
             var indices = new int[2];
             var c = 0;
@@ -223,12 +223,12 @@ namespace ClayToNurbs.BezierSurfaces
                 indices[c++] = vId;
             }
 
-            var v = orgClay.VertexRegistered[v0];
+            var v = orgClay.Vertices[v0];
             var vEdges = v.Edges;
             int w = 0, fn = indices[0];
             for (; w < v.CurrentEdges; w++)
             {
-                var s = orgClay.Registered[vEdges[w]];
+                var s = orgClay.Edges[vEdges[w]];
                 if (s.I == fn || s.J == fn) break;
             }
 
@@ -278,12 +278,12 @@ namespace ClayToNurbs.BezierSurfaces
         {
             // Indices at or beyond the coarse vertex count belong to the refined mesh and have no
             // coarse edge.
-            if (va >= clay.VertexRegistered.Length)
+            if (va >= clay.Vertices.Length)
                 return -1;
-            var vertex = clay.VertexRegistered[va];
+            var vertex = clay.Vertices[va];
             for (var i = 0; i < vertex.CurrentEdges; i++)
             {
-                var edge = clay.Registered[vertex.Edges[i]];
+                var edge = clay.Edges[vertex.Edges[i]];
                 if (edge.I == vb || edge.J == vb)
                     return vertex.Edges[i];
             }
@@ -356,7 +356,7 @@ namespace ClayToNurbs.BezierSurfaces
         {
             var ctrlpts = new Point3d[ctrlPtIndices.Length];
             for (var i = 0; i < ctrlPtIndices.Length; i++)
-                ctrlpts[i] = orgClay.VertexRegistered[ctrlPtIndices[i]].Location;
+                ctrlpts[i] = orgClay.Vertices[ctrlPtIndices[i]].Location;
 
             // ControlPoints[pId] is replaced here, so a rebuilt patch discards any earlier side or
             // corner smoothing for that pId.
@@ -443,7 +443,7 @@ namespace ClayToNurbs.BezierSurfaces
         internal void ProcessMesh(Clay orgClay)
         {
             var ids = new HashSet<int>();
-            foreach (var sa in orgClay.Registered)
+            foreach (var sa in orgClay.Edges)
             {
                 if (sa.CreaseLevel <= 0) continue;
                 ids.Add(sa.I);
@@ -451,11 +451,11 @@ namespace ClayToNurbs.BezierSurfaces
             }
             for (var s = 0; s < _tempVIdToPatchIJs.Length; s++)
             {
-                var sa = orgClay.Registered[s];
+                var sa = orgClay.Edges[s];
                 if (sa.CreaseLevel > 0 || sa.FacesAdj == 1) continue;
                 AlignSharedSide(s);
             }
-            for (var v = 0; v < orgClay.VertexRegistered.Length; v++)
+            for (var v = 0; v < orgClay.Vertices.Length; v++)
             {
                 if (ids.Contains(v)) continue;
                 ExtendVertexCreaseLine(orgClay, v);
@@ -470,11 +470,11 @@ namespace ClayToNurbs.BezierSurfaces
         /// </summary>
         private void ExtendVertexCreaseLine(Clay orgClay, int v)
         {
-            var vertex = orgClay.VertexRegistered[v];
+            var vertex = orgClay.Vertices[v];
             if (vertex.CurrentEdges > 4) return;
             var points = new List<Point3d>();
             var iS = vertex.Edges[0];
-            var sa = orgClay.Registered[iS];
+            var sa = orgClay.Edges[iS];
             var iP = _tempVIdToPatchIJs[iS];
             var firstOrderId = v == sa.I;
             var ptN1 = FirstOrderAdjPoint(iP, firstOrderId);
@@ -483,7 +483,7 @@ namespace ClayToNurbs.BezierSurfaces
             for (var i = 1; i < vertex.CurrentEdges; i++)
             {
                 iS = vertex.Edges[i];
-                sa = orgClay.Registered[iS];
+                sa = orgClay.Edges[iS];
                 firstOrderId = sa.I == v;
                 iP = _tempVIdToPatchIJs[iS];
                 ptN1 = FirstOrderAdjPoint(iP, firstOrderId);
@@ -521,14 +521,14 @@ namespace ClayToNurbs.BezierSurfaces
             for (var lvl = 0; lvl < vertex.CurrentEdges; lvl++)
             {
                 iS = vertex.Edges[lvl];
-                sa = orgClay.Registered[iS];
+                sa = orgClay.Edges[iS];
                 firstOrderId = sa.I == v;
                 iP = _tempVIdToPatchIJs[iS];
                 var indices = iP.PatchIndices;
                 var index = indices[0];
                 if (!visitedPatches.Contains(index))
                 {
-                    var isTriangle = orgClay.FaceRegistered[index].Vertices.Length == 3;
+                    var isTriangle = orgClay.Faces[index].Vertices.Length == 3;
                     CornerRelocate(iP, 0, firstOrderId, c0, isTriangle);
                     visitedPatches.Add(index);
                 }
@@ -537,7 +537,7 @@ namespace ClayToNurbs.BezierSurfaces
                     index = indices[1];
                     if (!visitedPatches.Contains(index))
                     {
-                        var isTriangle = orgClay.FaceRegistered[index].Vertices.Length == 3;
+                        var isTriangle = orgClay.Faces[index].Vertices.Length == 3;
                         CornerRelocate(iP, 1, firstOrderId, c0, isTriangle);
                         visitedPatches.Add(index);
                     }
