@@ -5,7 +5,6 @@ namespace ClayToNurbs
 {
 	using Bezier;
     using ClayKernel.Geometry;
-    using ClayKernel.Math;
 
     namespace Bezier
     {
