@@ -37,7 +37,9 @@ namespace Rhino.DocObjects
     public int Select(bool on, bool syncHighlight)
     {
       if (m_hidden && on) return 0;
+      bool changed = m_selected != on;
       m_selected = on;
+      if (changed) Document?.OnSelectObjects(on, this);
       return 1;
     }
     public bool IsSelectable() => !m_hidden && !m_locked;

@@ -5,7 +5,7 @@ using Rhino.DocObjects.Tables;
 
 namespace Rhino
 {
-  public sealed class RhinoDoc
+  public sealed partial class RhinoDoc
   {
     private RhinoDoc() { Objects = new ObjectTable(this); Views = new ViewTable(); }
 
@@ -17,6 +17,7 @@ namespace Rhino
     {
       var doc = new RhinoDoc();
       if (ActiveDoc == null) ActiveDoc = doc;
+      NewDocument?.Invoke(null, new DocumentEventArgs(doc));
       return doc;
     }
 
@@ -51,7 +52,9 @@ namespace Rhino
     {
       if (m_record != null || m_undo.Count == 0) return false;
       var record = m_undo.Pop();
+      Commands.Command.RaiseUndoRedo(new Commands.UndoRedoEventArgs(true, true));
       for (int i = record.Count - 1; i >= 0; i--) record[i].Item1();
+      Commands.Command.RaiseUndoRedo(new Commands.UndoRedoEventArgs(true, false));
       return true;
     }
 

@@ -26,6 +26,7 @@ namespace Rhino.DocObjects.Tables
       m_objects.Add(obj);
       obj.Added(m_doc);
       m_doc.RecordUndo(() => { m_objects.Remove(obj); obj.Document = null; }, () => { obj.Document = m_doc; m_objects.Add(obj); });
+      m_doc.OnAddObject(obj);
       return obj.Id;
     }
 
@@ -73,6 +74,7 @@ namespace Rhino.DocObjects.Tables
       m_deleted.Add(obj);
       obj.Deleted(m_doc);
       m_doc.RecordUndo(() => { m_deleted.Remove(obj); m_objects.Add(obj); }, () => { m_objects.Remove(obj); m_deleted.Add(obj); });
+      m_doc.OnDeleteObject(obj);
       return true;
     }
     public int Delete(IEnumerable<Guid> ids, bool quiet) => ids.Count(id => Delete(id, quiet));
@@ -90,6 +92,7 @@ namespace Rhino.DocObjects.Tables
       var old = obj.m_geometry;
       obj.m_geometry = geometry;
       m_doc.RecordUndo(() => obj.m_geometry = old, () => obj.m_geometry = geometry);
+      m_doc.OnReplaceObject(id, obj, obj);
       return true;
     }
     public bool Replace(Guid id, Mesh mesh) => Replace(id, (GeometryBase)mesh);
@@ -111,6 +114,7 @@ namespace Rhino.DocObjects.Tables
       newObject.Attributes = old.Attributes;
       m_objects[index] = newObject;
       m_doc.RecordUndo(() => m_objects[m_objects.IndexOf(newObject)] = old, () => m_objects[m_objects.IndexOf(old)] = newObject);
+      m_doc.OnReplaceObject(id, old, newObject);
       return true;
     }
 
@@ -150,6 +154,7 @@ namespace Rhino.DocObjects.Tables
     {
       int count = 0;
       foreach (var o in m_objects) if (o.m_selected) { o.m_selected = false; count++; }
+      if (count > 0) m_doc.OnDeselectAll(count);
       return count;
     }
 
