@@ -313,19 +313,19 @@ namespace Gumballs
             if (hoverXY)
             {
                 e.Display.DrawCurve(curveXY,
-                                                                    ApplicationSettings.AppearanceSettings.
+                                                                    Rhino.ApplicationSettings.AppearanceSettings.
                                                                         SelectedObjectColor);
             }
             if (hoverYZ)
             {
                 e.Display.DrawCurve(curveYZ,
-                                                                    ApplicationSettings.AppearanceSettings.
+                                                                    Rhino.ApplicationSettings.AppearanceSettings.
                                                                         SelectedObjectColor);
             }
             if (hoverZX)
             {
                 e.Display.DrawCurve(curveZX,
-                                                                    ApplicationSettings.AppearanceSettings.
+                                                                    Rhino.ApplicationSettings.AppearanceSettings.
                                                                         SelectedObjectColor);
             }
         }

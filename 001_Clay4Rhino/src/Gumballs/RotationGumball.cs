@@ -540,12 +540,12 @@ namespace Gumballs
             // This rounds to the nearest multiple of OrthoAngle. With a step of 0.5 and theta 1.3:
             // 1.3 / 0.5 gives 2, the remainder 0.3 is more than 0.25, so the multiplier becomes 3
             // and the result is 1.5.
-            int multiplier = (int)(theta / ApplicationSettings.ModelAidSettings.OrthoAngle);
+            int multiplier = (int)(theta / Rhino.ApplicationSettings.ModelAidSettings.OrthoAngle);
 
-            if (theta % ApplicationSettings.ModelAidSettings.OrthoAngle > ApplicationSettings.ModelAidSettings.OrthoAngle / 2)
+            if (theta % Rhino.ApplicationSettings.ModelAidSettings.OrthoAngle > Rhino.ApplicationSettings.ModelAidSettings.OrthoAngle / 2)
                 multiplier++;
 
-            double percise = ApplicationSettings.ModelAidSettings.OrthoAngle * multiplier;
+            double percise = Rhino.ApplicationSettings.ModelAidSettings.OrthoAngle * multiplier;
 
             // A snap to a full turn is folded back to 0, because it is the same orientation.
             if (percise >= TWO_PI)

@@ -813,9 +813,9 @@ namespace Gumballs
                 RhinoDoc.ActiveDoc.Objects.Show(oldObject.ClayGuid, true);
                 if (!RhinoDoc.ActiveDoc.Objects.Delete(oldObject.ClayGuid, true))
                 {
-                    ApplicationSettings.HistorySettings.ObjectLockingEnabled = false;
+                    Rhino.ApplicationSettings.HistorySettings.ObjectLockingEnabled = false;
                     RhinoDoc.ActiveDoc.Objects.Delete(oldObject.ClayGuid, true);
-                    ApplicationSettings.HistorySettings.ObjectLockingEnabled = true;
+                    Rhino.ApplicationSettings.HistorySettings.ObjectLockingEnabled = true;
                 }
                 // Clearing the id link on the new object keeps it from pointing at the deleted
                 // one.

@@ -12,6 +12,9 @@ namespace Rhino.Geometry
     internal R3G.Arc m_native;
     /// <summary>The arc from startPoint through pointOnInterior to endPoint; invalid when they are collinear.</summary>
     public Arc(Point3d startPoint, Point3d pointOnInterior, Point3d endPoint) { m_native = new R3G.Arc(startPoint.ToR3(), pointOnInterior.ToR3(), endPoint.ToR3()); }
+    /// <summary>The part of the circle over the angle interval, in radians from its plane's x axis.</summary>
+    public Arc(Circle circle, Interval angleIntervalRadians) { m_native = new R3G.Arc(circle.ToR3(), angleIntervalRadians.ToR3()); }
+    public NurbsCurve ToNurbsCurve() => m_native.IsValid ? Curve.Wrap(m_native.ToNurbsCurve()) as NurbsCurve : null;
   }
 
   [Serializable]

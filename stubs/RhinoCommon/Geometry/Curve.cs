@@ -23,7 +23,7 @@ namespace Rhino.Geometry
 
   public enum CurveOrientation { Undefined = 0, CounterClockwise = 1, Clockwise = -1 }
 
-  public abstract class Curve : GeometryBase
+  public abstract partial class Curve : GeometryBase
   {
     internal R3G.Curve m_native;
 
@@ -369,7 +369,7 @@ namespace Rhino.Geometry
     }
 
     public virtual NurbsCurve ToNurbsCurve() => m_native.ToNurbsCurve() is R3G.NurbsCurve n ? new NurbsCurve(n) : null;
-    public Curve DuplicateCurve() => Wrap((R3G.Curve)m_native.Duplicate());
+    public Curve DuplicateCurve() => CopyUserData(Wrap((R3G.Curve)m_native.Duplicate()));
     public override GeometryBase Duplicate() => DuplicateCurve();
 
     public override bool Transform(Transform xform) => m_native.Transform(xform.ToR3());
@@ -435,6 +435,7 @@ namespace Rhino.Geometry
     public bool Append(Curve curve) => Poly.Append(curve.m_native);
     public bool Append(Line line) => Poly.Append(line.ToR3());
     public Curve[] Explode() => Poly.Explode()?.Select(Wrap).ToArray();
+    public PolyCurve DuplicatePolyCurve() => (PolyCurve)DuplicateCurve();
     public override Curve[] DuplicateSegments() => Explode();
   }
 }

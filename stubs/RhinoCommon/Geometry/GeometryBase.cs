@@ -28,6 +28,28 @@ namespace Rhino.Geometry
     public bool Rotate(double angleRadians, Vector3d rotationAxis, Point3d rotationCenter) =>
       Transform(Geometry.Transform.Rotation(angleRadians, rotationAxis, rotationCenter));
 
+    private Rhino.Collections.ArchivableDictionary m_userDictionary;
+    private System.Collections.Generic.Dictionary<string, string> m_userStrings;
+    /// <summary>The geometry's user dictionary, copied with the geometry.</summary>
+    public Rhino.Collections.ArchivableDictionary UserDictionary => m_userDictionary ?? (m_userDictionary = new Rhino.Collections.ArchivableDictionary());
+    public bool SetUserString(string key, string value)
+    {
+      if (key == null) return false;
+      if (m_userStrings == null) m_userStrings = new System.Collections.Generic.Dictionary<string, string>();
+      if (value == null) m_userStrings.Remove(key); else m_userStrings[key] = value;
+      return true;
+    }
+    /// <summary>The string kept under the key, or null.</summary>
+    public string GetUserString(string key) => m_userStrings != null && key != null && m_userStrings.TryGetValue(key, out string value) ? value : null;
+    /// <summary>Gives the copy this geometry's user dictionary and strings; each Duplicate passes its copy through here.</summary>
+    internal T CopyUserData<T>(T copy) where T : GeometryBase
+    {
+      if (copy == null) return null;
+      copy.m_userDictionary = m_userDictionary?.Clone();
+      copy.m_userStrings = m_userStrings == null ? null : new System.Collections.Generic.Dictionary<string, string>(m_userStrings);
+      return copy;
+    }
+
     public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
     protected virtual void Dispose(bool disposing) { }
   }

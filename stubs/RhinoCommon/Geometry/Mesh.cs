@@ -74,7 +74,7 @@ namespace Rhino.Geometry
   }
 
   [Serializable]
-  public class Mesh : GeometryBase
+  public partial class Mesh : GeometryBase
   {
     internal readonly List<Point3f> m_vertices = new List<Point3f>();
     internal readonly List<MeshFace> m_faces = new List<MeshFace>();
@@ -95,7 +95,7 @@ namespace Rhino.Geometry
     public MeshFaceNormalList FaceNormals => new MeshFaceNormalList(this);
     public MeshVertexColorList VertexColors => new MeshVertexColorList(this);
     public MeshTextureCoordinateList TextureCoordinates => new MeshTextureCoordinateList(this);
-    public MeshTopologyVertexList TopologyVertices => new MeshTopologyVertexList(Topology);
+    public MeshTopologyVertexList TopologyVertices => new MeshTopologyVertexList(Topology, this);
     public MeshTopologyEdgeList TopologyEdges => new MeshTopologyEdgeList(Topology, this);
 
     internal MeshTopology Topology => m_topology ?? (m_topology = new MeshTopology(this));
@@ -122,7 +122,7 @@ namespace Rhino.Geometry
       m.m_faceNormals.AddRange(m_faceNormals);
       m.m_colors.AddRange(m_colors);
       m.m_textureCoordinates.AddRange(m_textureCoordinates);
-      return m;
+      return CopyUserData(m);
     }
     public override GeometryBase Duplicate() => DuplicateMesh();
 
@@ -886,6 +886,19 @@ namespace Rhino.Geometry.Collections
     public int Add(Point2f tc) { T.Add(tc); return T.Count - 1; }
     public int Add(double s, double t) => Add(new Point2f(s, t));
     public bool SetTextureCoordinates(Point2f[] textureCoordinates) { T.Clear(); T.AddRange(textureCoordinates); return true; }
+    /// <summary>Sets every vertex's coordinates from the mapping, evaluated at the vertex and its normal.</summary>
+    public bool SetTextureCoordinates(Render.TextureMapping mapping)
+    {
+      if (mapping == null || m_mesh.m_vertices.Count == 0) return false;
+      if (m_mesh.m_normals.Count != m_mesh.m_vertices.Count) m_mesh.Normals.ComputeNormals();
+      var tcs = new Point2f[m_mesh.m_vertices.Count];
+      for (int i = 0; i < tcs.Length; i++)
+      {
+        if (!mapping.Evaluate(m_mesh.m_vertices[i], m_mesh.m_normals[i], out Point3d t)) return false;
+        tcs[i] = new Point2f(t.X, t.Y);
+      }
+      return SetTextureCoordinates(tcs);
+    }
     public void Clear() => T.Clear();
     public IEnumerator<Point2f> GetEnumerator() => T.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
@@ -894,8 +907,11 @@ namespace Rhino.Geometry.Collections
   public sealed class MeshTopologyVertexList
   {
     private readonly MeshTopology m_topology;
-    internal MeshTopologyVertexList(MeshTopology topology) { m_topology = topology; }
+    private readonly Mesh m_mesh;
+    internal MeshTopologyVertexList(MeshTopology topology, Mesh mesh) { m_topology = topology; m_mesh = mesh; }
     public int Count => m_topology.VertexGroups.Count;
+    /// <summary>The location of the topology vertex, that of its first mesh vertex.</summary>
+    public Point3f this[int topologyVertexIndex] => m_mesh.m_vertices[m_topology.VertexGroups[topologyVertexIndex][0]];
     public int[] MeshVertexIndices(int topologyVertexIndex) => (int[])m_topology.VertexGroups[topologyVertexIndex].Clone();
     public int TopologyVertexIndex(int vertexIndex) => m_topology.TopologyIndex[vertexIndex];
     /// <summary>The topology vertices of a face's corners, four for a quad and three for a triangle.</summary>

@@ -12,7 +12,7 @@ namespace Rhino.Geometry
     public override bool IsValid => Location.IsValid;
     public override bool Transform(Transform xform) { Location = xform * Location; return true; }
     public override BoundingBox GetBoundingBox(bool accurate) => new BoundingBox(Location, Location);
-    public override GeometryBase Duplicate() => new Point(Location);
+    public override GeometryBase Duplicate() => CopyUserData(new Point(Location));
   }
 
   /// <summary>A deformation of space, applied point by point.</summary>

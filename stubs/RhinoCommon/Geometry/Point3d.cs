@@ -148,6 +148,7 @@ namespace Rhino.Geometry
   {
     public Point2d(double x, double y) { X = x; Y = y; }
     public Point2d(Point3d point) : this(point.X, point.Y) { }
+    public Point2d(Point2d point) : this(point.X, point.Y) { }
     public double X { get; set; }
     public double Y { get; set; }
     public static Point2d Origin => new Point2d(0, 0);

@@ -44,6 +44,18 @@ namespace Rhino.Geometry
       for (int i = 0; i < n; i++) sum += this[i];
       return sum / n;
     }
+    /// <summary>The point of the polyline nearest the test point.</summary>
+    public Point3d ClosestPoint(Point3d testPoint)
+    {
+      if (Count == 1) return this[0];
+      var best = Point3d.Unset;
+      for (int i = 0; i + 1 < Count; i++)
+      {
+        var p = SegmentAt(i).ClosestPoint(testPoint, true);
+        if (!best.IsValid || p.DistanceToSquared(testPoint) < best.DistanceToSquared(testPoint)) best = p;
+      }
+      return best;
+    }
     public PolylineCurve ToPolylineCurve() => new PolylineCurve(this);
     public NurbsCurve ToNurbsCurve() => ToPolylineCurve().ToNurbsCurve();
     public Polyline Duplicate() => new Polyline(this);

@@ -80,7 +80,7 @@ namespace Rhino.Geometry
 
     public override bool Transform(Transform xform) => m_native.Transform(xform.ToR3());
     public override BoundingBox GetBoundingBox(bool accurate) => m_native.GetBoundingBox(accurate).ToRh();
-    public override GeometryBase Duplicate() => Wrap((R3G.Surface)m_native.Duplicate());
+    public override GeometryBase Duplicate() => CopyUserData(Wrap((R3G.Surface)m_native.Duplicate()));
   }
 
   public partial class NurbsSurface : Surface
@@ -149,7 +149,7 @@ namespace Rhino.Geometry
       return best;
     }
 
-    public Brep DuplicateBrep() => Wrap(m_native.DuplicateBrep());
+    public Brep DuplicateBrep() => CopyUserData(Wrap(m_native.DuplicateBrep()));
     public override GeometryBase Duplicate() => DuplicateBrep();
     public override bool Transform(Transform xform) => m_native.Transform(xform.ToR3());
     public override BoundingBox GetBoundingBox(bool accurate) => m_native.GetBoundingBox(accurate).ToRh();

@@ -46,7 +46,7 @@ namespace Rhino.Geometry
       X /= len; Y /= len; Z /= len;
       return true;
     }
-    public void Reverse() { X = -X; Y = -Y; Z = -Z; }
+    public bool Reverse() { X = -X; Y = -Y; Z = -Z; return true; }
     public void Transform(Transform xform)
     {
       double x = xform.M00 * X + xform.M01 * Y + xform.M02 * Z;

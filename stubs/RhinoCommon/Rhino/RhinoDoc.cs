@@ -5,7 +5,7 @@ using Rhino.DocObjects.Tables;
 
 namespace Rhino
 {
-  public sealed class RhinoDoc
+  public sealed partial class RhinoDoc
   {
     private RhinoDoc() { Objects = new ObjectTable(this); Views = new ViewTable(); }
 

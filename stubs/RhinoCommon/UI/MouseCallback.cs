@@ -12,6 +12,7 @@ namespace Rhino.UI
     protected virtual void OnMouseDown(MouseCallbackEventArgs e) { }
     protected virtual void OnMouseMove(MouseCallbackEventArgs e) { }
     protected virtual void OnMouseUp(MouseCallbackEventArgs e) { }
+    protected virtual void OnMouseDoubleClick(MouseCallbackEventArgs e) { }
   }
 
   public class MouseCallbackEventArgs : System.ComponentModel.CancelEventArgs

@@ -71,12 +71,12 @@ namespace Clay4Rhino.Commands
                 GumballController.GetCurrent().SetEnabled(false, default(Plane));
                 handleMode(doc);
 
-                ApplicationSettings.ModelAidSettings.AutoGumballEnabled = this.gumballEnabled;
+                Rhino.ApplicationSettings.ModelAidSettings.AutoGumballEnabled = this.gumballEnabled;
                 RhinoApp.WriteLine(Localization.Localize.sEdit_Mode_OFF);
             }
             else
             {
-                this.gumballEnabled = ApplicationSettings.ModelAidSettings.AutoGumballEnabled;
+                this.gumballEnabled = Rhino.ApplicationSettings.ModelAidSettings.AutoGumballEnabled;
 
                 // In both branches the flag changes before handleMode, so objects are rebuilt with
                 // the new state already in effect.

@@ -18,8 +18,9 @@ namespace Rhino.DocObjects.Tables
 
     public int Count => m_objects.Count;
 
-    private Guid Add(RhinoObject obj, ObjectAttributes attributes)
+    private Guid Add(RhinoObject obj, ObjectAttributes attributes, HistoryRecord history = null)
     {
+      obj.m_history = history;
       obj.Id = obj.Id == Guid.Empty ? Guid.NewGuid() : obj.Id;
       obj.Document = m_doc;
       if (attributes != null) obj.Attributes = attributes.Duplicate();
@@ -50,22 +51,33 @@ namespace Rhino.DocObjects.Tables
     public Guid AddBrep(Brep brep, ObjectAttributes attributes) => brep == null ? Guid.Empty : Add(new BrepObject(brep), attributes);
     public Guid AddPoint(Point3d point) => AddPoint(point, null);
     public Guid AddPoint(Point3d point, ObjectAttributes attributes) => Add(new PointObject(new Point(point)), attributes);
+    /// <summary>Adds a point that carries the history record of the command that made it.</summary>
+    public Guid AddPoint(Point3d point, ObjectAttributes attributes, HistoryRecord history, bool reference) => Add(new PointObject(new Point(point)), attributes, history);
     public Guid AddPoint(Point3f point) => AddPoint((Point3d)point);
     public Guid AddLine(Point3d from, Point3d to) => AddCurve(new LineCurve(from, to));
     public Guid AddPolyline(IEnumerable<Point3d> points) => AddCurve(new PolylineCurve(points));
     /// <summary>Adds a plug-in's own object (a custom object) to the document.</summary>
     public void AddRhinoObject(Custom.CustomMeshObject obj) => Add(obj, null);
     public void AddRhinoObject(Custom.CustomMeshObject obj, Mesh mesh) { obj.m_geometry = mesh; Add(obj, null); }
-    public void AddRhinoObject(Custom.CustomMeshObject obj, ObjectAttributes attributes, object history, bool reference) => Add(obj, attributes);
+    public void AddRhinoObject(Custom.CustomMeshObject obj, ObjectAttributes attributes, HistoryRecord history, bool reference) => Add(obj, attributes, history);
+    public void AddRhinoObject(Custom.CustomBrepObject obj) => Add(obj, null);
 
-    public RhinoObject Find(Guid id) => m_objects.FirstOrDefault(o => o.Id == id);
+    public RhinoObject Find(Guid objectId) => m_objects.FirstOrDefault(o => o.Id == objectId);
     public RhinoObject FindId(Guid id) => Find(id);
     public IEnumerable<RhinoObject> GetObjectList(ObjectType typeFilter) => m_objects.Where(o => (o.ObjectType & typeFilter) != 0).ToList();
     public IEnumerable<RhinoObject> GetObjectList(Type typeFilter) => m_objects.Where(typeFilter.IsInstanceOfType).ToList();
+    public IEnumerable<RhinoObject> GetObjectList(ObjectEnumeratorSettings settings) =>
+      (settings.DeletedObjects ? m_objects.Concat(m_deleted) : m_objects).Where(settings.Accepts).ToList();
     public IEnumerable<RhinoObject> GetSelectedObjects(bool includeLights, bool includeGrips) => m_objects.Where(o => o.IsSelected(false) > 0).ToList();
 
     public bool Delete(Guid id, bool quiet) => Delete(Find(id), quiet);
     public bool Delete(ObjRef objref, bool quiet) => Delete(objref?.ObjectId ?? Guid.Empty, quiet);
+    /// <summary>Deletes the object; with ignoreModes, a locked or hidden one too (otherwise those are kept).</summary>
+    public bool Delete(ObjRef objref, bool quiet, bool ignoreModes)
+    {
+      var obj = Find(objref?.ObjectId ?? Guid.Empty);
+      return obj != null && (ignoreModes || (!obj.m_locked && !obj.m_hidden)) && Delete(obj, quiet);
+    }
     public bool Delete(RhinoObject obj, bool quiet)
     {
       if (obj == null || !m_objects.Remove(obj)) return false;
@@ -100,8 +112,8 @@ namespace Rhino.DocObjects.Tables
     public bool Replace(ObjRef objref, Curve curve) => Replace(objref.ObjectId, curve);
     public bool Replace(ObjRef objref, Brep brep) => Replace(objref.ObjectId, brep);
     /// <summary>Puts a plug-in's own object in place of the one with the same id.</summary>
-    public bool Replace(ObjRef objref, Custom.CustomMeshObject newObject) => Replace(objref.ObjectId, newObject);
-    public bool Replace(Guid id, Custom.CustomMeshObject newObject)
+    public bool Replace(ObjRef objref, RhinoObject newObject) => Replace(objref.ObjectId, newObject);
+    public bool Replace(Guid id, RhinoObject newObject)
     {
       int index = m_objects.FindIndex(o => o.Id == id);
       if (index < 0 || newObject == null) return false;
@@ -155,5 +167,30 @@ namespace Rhino.DocObjects.Tables
 
     public IEnumerator<RhinoObject> GetEnumerator() => m_objects.ToList().GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+  }
+}
+
+namespace Rhino.DocObjects
+{
+  /// <summary>Which objects an object-table listing takes: by state and type.</summary>
+  public class ObjectEnumeratorSettings
+  {
+    public bool LockedObjects { get; set; } = true;
+    public bool HiddenObjects { get; set; }
+    public bool ActiveObjects { get; set; } = true;
+    public bool DeletedObjects { get; set; }
+    public bool IdefObjects { get; set; }
+    public bool IncludeLights { get; set; }
+    public bool IncludeGrips { get; set; }
+    public bool IncludePhantoms { get; set; }
+    public ObjectType ObjectTypeFilter { get; set; } = ObjectType.AnyObject;
+
+    internal bool Accepts(RhinoObject obj)
+    {
+      if ((obj.ObjectType & ObjectTypeFilter) == 0) return false;
+      if (obj.m_hidden) return HiddenObjects;
+      if (obj.m_locked) return LockedObjects;
+      return true;
+    }
   }
 }

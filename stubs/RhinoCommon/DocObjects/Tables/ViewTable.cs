@@ -8,5 +8,6 @@ namespace Rhino.DocObjects.Tables
     public RhinoView ActiveView { get; set; } = new RhinoView();
     /// <summary>The host draws nothing here, so there is nothing to redraw.</summary>
     public void Redraw() { }
+    public bool RedrawEnabled { get; set; } = true;
   }
 }

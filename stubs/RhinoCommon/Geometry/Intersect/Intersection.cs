@@ -28,7 +28,7 @@ namespace Rhino.Geometry.Intersect
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
   }
 
-  public static class Intersection
+  public static partial class Intersection
   {
     /// <summary>Parameters of the closest points of two lines; false when they are parallel, or when
     /// limited to the segments and the closest points are farther apart than tolerance.</summary>

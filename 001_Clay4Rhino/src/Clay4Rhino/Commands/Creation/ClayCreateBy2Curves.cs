@@ -201,7 +201,7 @@ namespace Clay4Rhino.Commands.Creation
 				{
 					// Only the first clay object of the result is added to the document.
 					RhinoDoc.ActiveDoc.Objects.AddRhinoObject((ClayObjectBase)_viewModel.ClayObjects[0]);
-					if (ApplicationSettings.HistorySettings.RecordingEnabled)
+					if (Rhino.ApplicationSettings.HistorySettings.RecordingEnabled)
 					{
 						RecordHistory(objRefOne, objRefTwo, (ClayObjectBase)_viewModel.ClayObjects[0]);
 					}

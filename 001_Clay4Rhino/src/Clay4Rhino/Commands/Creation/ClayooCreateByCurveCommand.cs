@@ -142,7 +142,7 @@ namespace Clay4Rhino.Commands.Creation {
 			if (res == GetResult.Nothing) {
 				if (_viewModel?.ClayObjects != null) {
 					RhinoDoc.ActiveDoc.Objects.AddRhinoObject(_viewModel.ClayObjects[0]);
-					if (ApplicationSettings.HistorySettings.RecordingEnabled) {
+					if (Rhino.ApplicationSettings.HistorySettings.RecordingEnabled) {
 						AddHistoryRecordForThis(objRef, _viewModel.ClayObjects[0]);
 					}
 				}

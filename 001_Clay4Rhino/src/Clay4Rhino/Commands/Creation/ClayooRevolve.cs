@@ -202,7 +202,7 @@ namespace Clay4Rhino.Commands.Creation
                 if (_viewModel?.ClayObjects != null)
                 {
                     RhinoDoc.ActiveDoc.Objects.AddRhinoObject((Rhino.DocObjects.Custom.CustomMeshObject)_viewModel.ClayObjects[0]);
-                    if (ApplicationSettings.HistorySettings.RecordingEnabled)
+                    if (Rhino.ApplicationSettings.HistorySettings.RecordingEnabled)
                     {
                         RecordHistory(curveRef, _viewModel.ClayObjects[0]);
                     }

@@ -146,7 +146,7 @@ namespace Clay4Rhino.Commands.Creation
                     // looks it up by Id.
                     RhinoDoc.ActiveDoc.Objects.AddRhinoObject((CustomMeshObject)_viewModel.ClayObjects[0]);
                     
-                    if (ApplicationSettings.HistorySettings.RecordingEnabled)
+                    if (Rhino.ApplicationSettings.HistorySettings.RecordingEnabled)
                     {
                         AddHistory(_viewModel.SweepModel.RailObjRef, _viewModel.SweepModel.ProfileObjRefs, _viewModel.ClayObjects[0]);
                     }

@@ -168,7 +168,7 @@ namespace Clay4Rhino.Commands.Creation
                     // Only the first clay object is added to the document and recorded in history.
                     RhinoDoc.ActiveDoc.Objects.AddRhinoObject((CustomMeshObject)_viewModel.ClayObjects[0]);
 
-                    if (ApplicationSettings.HistorySettings.RecordingEnabled)
+                    if (Rhino.ApplicationSettings.HistorySettings.RecordingEnabled)
                     {
                         AddHistory(_viewModel.SweepModel.FirstRailObjRef, _viewModel.SweepModel.SecondRailObjRef, _viewModel.SweepModel.ObjRefsProfiles, _viewModel.ClayObjects[0]);
                     }

@@ -540,8 +540,8 @@ namespace Clay4Rhino.Commands.Edition
                     }
                 }
             }
-            ApplicationSettings.ModelAidSettings.Osnap=enabled;
-            ApplicationSettings.ModelAidSettings.OsnapModes= SnapModes;
+            Rhino.ApplicationSettings.ModelAidSettings.Osnap=enabled;
+            Rhino.ApplicationSettings.ModelAidSettings.OsnapModes= SnapModes;
             
         }
 

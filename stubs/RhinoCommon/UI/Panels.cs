@@ -1,0 +1,37 @@
+// Stand-in for RhinoCommon (Rhino's SDK, not served): dockable panels. The host docks nothing here:
+// it keeps which panel types are registered and which are open, and shows none.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+
+namespace Rhino.UI
+{
+  public static class Panels
+  {
+    private static readonly Dictionary<Guid, Type> s_registered = new Dictionary<Guid, Type>();
+    private static readonly HashSet<Guid> s_open = new HashSet<Guid>();
+
+    /// <summary>Registers the panel type under its class id (a Rhino.PlugIns.PlugIn registers it).</summary>
+    public static void RegisterPanel(object plugin, Type panelType, string caption, Icon icon) => s_registered[panelType.GUID] = panelType;
+    public static void RegisterPanel(object plugin, Type panelType, string caption, Bitmap icon) => s_registered[panelType.GUID] = panelType;
+
+    public static void OpenPanel(Guid panelId) { if (s_registered.ContainsKey(panelId)) s_open.Add(panelId); }
+    /// <summary>Opens the panel; there is no dock to put it beside another in here.</summary>
+    public static bool OpenPanelAsSibling(Guid panelId, Guid existingPanelId)
+    {
+      OpenPanel(panelId);
+      return s_open.Contains(panelId);
+    }
+    public static void ClosePanel(Guid panelId) => s_open.Remove(panelId);
+    public static bool IsPanelVisible(Guid panelId) => s_open.Contains(panelId);
+  }
+}
+
+namespace Rhino.UI.Docking
+{
+  public static class RhinoDocking
+  {
+    /// <summary>The host here has no docking.</summary>
+    public static bool IsSupported => false;
+  }
+}
