@@ -11,9 +11,9 @@ namespace Rhino.DocObjects
   {
     internal readonly Dictionary<int, object> m_values = new Dictionary<int, object>();
 
-    /// <summary>A record for the command (a Rhino.Commands.Command) with its history format version.</summary>
-    public HistoryRecord(object command, int version) { Command = command; Version = version; }
-    internal object Command { get; }
+    /// <summary>A record for the command with its history format version.</summary>
+    public HistoryRecord(Commands.Command command, int version) { Command = command; Version = version; }
+    internal Commands.Command Command { get; }
     internal int Version { get; }
 
     private bool Set(int id, object value) { m_values[id] = value; return true; }

@@ -20,7 +20,6 @@ namespace Rhino.UI
   {
     internal readonly List<ToolbarFile> m_files = new List<ToolbarFile>();
     internal ToolbarFileCollection() { }
-    public int Count => m_files.Count;
     /// <summary>Opens the file, or gives the one already open with that path; null when it does not exist.</summary>
     public ToolbarFile Open(string path)
     {
