@@ -22,7 +22,7 @@ using IXVANORRhino.Network;
 using Clayoo.Commandos.Elements;
 using Clayoo.Commandos.Options;
 using HotKeys;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using Clay4Rhino.DocObjects;
 using IXVANOR.Product;
 using IXVANOR.Updater;

@@ -1,5 +1,5 @@
 using Clay4Rhino.App;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using Clay4Rhino.DocObjects;
 using ClayKernel;
 using ClayKernel.Geometry;

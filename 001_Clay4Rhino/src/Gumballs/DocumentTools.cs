@@ -5,7 +5,7 @@ namespace Gumballs
   using System.Diagnostics;
   using System.Linq;
 
-  using Clay4Rhino.App.Settings;
+  using static Clay4Rhino.App.Settings;
   using Clay4Rhino.DocObjects;
 
   using global::ClayKernel;

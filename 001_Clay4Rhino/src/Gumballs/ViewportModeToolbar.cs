@@ -27,7 +27,7 @@ namespace Gumballs
 	using Clay4Rhino.App.NurbsToClay;
 	using Clay4Rhino.App.Plugins;
 	using Clay4Rhino.App.RefreshHandlers;
-	using Clay4Rhino.App.Settings;
+	using static Clay4Rhino.App.Settings;
 	using Clay4Rhino.App.Trial;
 	using Clay4Rhino.App.TSplines;
 	using Clay4Rhino.App.Utilities;

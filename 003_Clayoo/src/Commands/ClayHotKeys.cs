@@ -9,7 +9,7 @@ using Rhino.Input.Custom;
 using System.Runtime.InteropServices;
 using HotKeysDefinition;
 using Rhino.UI;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using HotKeys;
 using Clayoo.Commandos.Options;
 

@@ -1,7 +1,7 @@
 using System;
 
 using Clayoo4Grasshopper.Parameters;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 
 using ClayKernel;
 using ClayKernel.Workcycle;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 
 using Clayoo4Grasshopper.Parameters;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 
 using ClayKernel;
 

@@ -5,7 +5,7 @@ using Rhino.Geometry;
 using Clayoo4Grasshopper.Parameters;
 using A;
 using ClayKernel;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using LocalizationGlobal.Localization;
 
 namespace Clayoo4Grasshopper.Components.Primitives {

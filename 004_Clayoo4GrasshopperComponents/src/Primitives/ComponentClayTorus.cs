@@ -6,7 +6,7 @@ using LocalizationGlobal.Localization;
 using Clay4Rhino.Forms;
 using ClayKernel.Geometry;
 using ClayKernel.Symmetry;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using Clay4Rhino.DocObjects;
 using Accounting;
 namespace Clayoo4Grasshopper.Components.Primitives

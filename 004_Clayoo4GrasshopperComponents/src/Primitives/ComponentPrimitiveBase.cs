@@ -1,6 +1,6 @@
 using Grasshopper.Kernel;
 using LocalizationGlobal.Localization;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using Clay4Rhino.DocObjects;
 using Clayoo4Grasshopper.Parameters;
 

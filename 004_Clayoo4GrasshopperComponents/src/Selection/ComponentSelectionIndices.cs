@@ -8,7 +8,7 @@ using Grasshopper.Kernel;
 using Rhino;
 using Rhino.Geometry;
 using LocalizationGlobal.Localization;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 
 namespace Clayoo4Grasshopper.Components.Selection
 {

@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Gumballs;
 using Clay4Rhino.App;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using Clay4Rhino.DocObjects;
 using ClayKernel;
 using HotKeysDefinition;

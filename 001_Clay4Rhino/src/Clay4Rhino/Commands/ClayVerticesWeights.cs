@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using Clay4Rhino.DocObjects;
 using Clay4Rhino.UI.RhinoPanels;
 using ClayKernel;

@@ -1,5 +1,5 @@
 using Clay4Rhino.App;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using ClayKernel;
 using ClayKernel.Geometry;
 using ClayKernel.Symmetry;

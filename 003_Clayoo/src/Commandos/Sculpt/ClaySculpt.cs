@@ -29,7 +29,7 @@ namespace Clayoo.Commandos.Sculpt
     /// undo list.
     /// </summary>
     [CommandStyle(Style.Transparent | Style.NotUndoable | Style.ScriptRunner)]
-    [HotKeysDefinition(
+    [HotKeysDefinition.HotKeysDefinition(
         "2A26CCBB-1CD7-4542-BDFE-B98EDCDCAAB2",
         DefaultModes.ClayooMode,
         UiCategory.Solid,

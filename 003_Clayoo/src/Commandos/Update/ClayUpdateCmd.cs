@@ -1,6 +1,6 @@
 using System.ComponentModel;
 using Clay4Rhino.App;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using Clayoo.Commandos.Options;
 using LocalizationGlobal;
 using Rhino;

@@ -1,6 +1,6 @@
 using Clay.NET.App;
 using Clay4Rhino.App;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using Clay4Rhino.DocObjects;
 using Clay4Rhino.UI.EventDelegates;
 using Clay4Rhino.UI.RhinoPanels;

@@ -18,7 +18,7 @@ using Clay4Rhino.App;
 using Clay4Rhino.Utils;
 using Clay4Rhino.ClayObject;
 using Clay4Rhino.Commands;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using Clay4Rhino.DocObjects;
 using Clay4Rhino.UI.RhinoPanels;
 
@@ -36,7 +36,7 @@ namespace Clay4Rhino.Commands.Creation
     /// </summary>
     [Guid("079fd1e5-a8cb-48eb-824e-535690f20bcf")]
     [CommandStyle(Style.ScriptRunner)]
-    [HotKeysDefinition(
+    [HotKeysDefinition.HotKeysDefinition(
         "B4B70CCF-AC7B-44C3-ACBD-3D12C8F8A17E",
         DefaultModes.All,        
         UiCategory.Toolbar,

@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Linq;
 using Clay4Rhino.App;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using Clay4Rhino.Commands.Creation.MultiplePipe;
 using Clay4Rhino.DocObjects;
 using Clay4Rhino.UI.RhinoPanels;

@@ -14,7 +14,7 @@ using Rhino.Input;
 using Rhino.Input.Custom;
 using Rhino.UI;
 using Clay4Rhino.App;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using Clay4Rhino.Commands.Creation.AddFace;
 using Clay4Rhino.DocObjects;
 using Gumballs;

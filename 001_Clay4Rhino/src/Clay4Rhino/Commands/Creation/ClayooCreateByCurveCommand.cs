@@ -18,7 +18,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 
 namespace Clay4Rhino.Commands.Creation {
 	[Guid("ba8b9691-2742-438f-8c54-b02fbf89feac")]

@@ -18,7 +18,7 @@ using ClayKernel.Resources;
 
 using Clay4Rhino.App;
 using Clay4Rhino.Utils;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using Clay4Rhino.App.ViewModel;
 using Clay4Rhino.ClayObject;
 using Clay4Rhino.DocObjects;
@@ -35,7 +35,7 @@ namespace Clay4Rhino.Commands.Creation
     /// current smooth level.
     /// </summary>
     [Guid("90c60780-9e6c-49c7-802d-936ac55f49ed")]
-    [HotKeysDefinition(
+    [HotKeysDefinition.HotKeysDefinition(
         "095D1E0C-DB59-43EB-B186-7C92BE120E71",
         DefaultModes.All,        
         UiCategory.Toolbar,

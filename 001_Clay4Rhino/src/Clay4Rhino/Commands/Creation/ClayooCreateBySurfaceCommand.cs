@@ -24,7 +24,7 @@ using Clay4Rhino.Utils;
 using Clay4Rhino.ClayCommands;
 using Clay4Rhino.ClayObject;
 using Clay4Rhino.Commands;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using Clay4Rhino.App.ViewModel;
 using Clay4Rhino.DocObjects;
 using Clay4Rhino.IO.CsObj;
@@ -42,7 +42,7 @@ namespace Clay4Rhino.Commands.Creation
     /// and the result is added to the document only when the command ends with Enter.
     /// </summary>
     [Guid("ef413b0c-9eff-4e78-88a7-17f6b8da167a")]
-    [HotKeysDefinition(
+    [HotKeysDefinition.HotKeysDefinition(
         "8FE0570F-AEB1-4C92-8BB0-C7A5BE995AF1",
         DefaultModes.All,        
         UiCategory.Toolbar,

@@ -17,12 +17,12 @@ using Rhino.DocObjects.Custom;
 using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 
 namespace Clay4Rhino.Commands.Creation
 {
 	[System.Runtime.InteropServices.Guid("c8ca155d-71ae-40e9-8e10-b8bc58ad9273")]
-	[HotKeysDefinition("B6BFC63A-C149-4894-99F9-18E206A2FDD2", DefaultModes.Design, UiCategory.Creation, 3, typeof(ClayooLoft), "Hotkey", "HotkeyIcon", "HotkeyTitle", System.Windows.Forms.Keys.None, System.Windows.Forms.Keys.None)]
+	[HotKeysDefinition.HotKeysDefinition("B6BFC63A-C149-4894-99F9-18E206A2FDD2", DefaultModes.Design, UiCategory.Creation, 3, typeof(ClayooLoft), "Hotkey", "HotkeyIcon", "HotkeyTitle", System.Windows.Forms.Keys.None, System.Windows.Forms.Keys.None)]
 	public sealed class ClayooLoft : ClayBaseCommand<LoftViewModel>
 	{
 		private static ClayooLoft sm_Instance;

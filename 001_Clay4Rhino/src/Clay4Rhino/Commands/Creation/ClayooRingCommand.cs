@@ -20,7 +20,7 @@ namespace Clay4Rhino.Commands.Creation
     /// Registers the ring command for the hotkey system under the Create category; the three names
     /// point to the static members below.
     /// </summary>
-    [HotKeysDefinition("2688DAEF-1690-425B-A2DF-16C135FD0614"
+    [HotKeysDefinition.HotKeysDefinition("2688DAEF-1690-425B-A2DF-16C135FD0614"
         , DefaultModes.Command, UiCategory.Create, 9
         , typeof(ClayooRingCommand), nameof(Hotkey), nameof(HotkeyIcon)
         , nameof(HotkeyTitle))]

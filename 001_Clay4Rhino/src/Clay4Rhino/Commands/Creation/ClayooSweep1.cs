@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Controls;
 using Clay4Rhino.App;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using Clay4Rhino.Commands.Management;
 using Clay4Rhino.ConduitCustomDisplay;
 using Clay4Rhino.DocObjects;
@@ -28,7 +28,7 @@ namespace Clay4Rhino.Commands.Creation
     /// to it.
     /// </summary>
     [System.Runtime.InteropServices.Guid("3f5143a5-ed8c-4708-9b86-4d395eb01aa3")]
-    [HotKeysDefinition("E89E0BCC-3FCE-4511-AF70-4D6D3B90EDE0", DefaultModes.None, UiCategory.Create, 4,
+    [HotKeysDefinition.HotKeysDefinition("E89E0BCC-3FCE-4511-AF70-4D6D3B90EDE0", DefaultModes.None, UiCategory.Create, 4,
                        typeof(ClayooSweep1), nameof(Hotkey), nameof(HotkeyIcon), nameof(HotkeyTitle),
                        System.Windows.Forms.Keys.None, System.Windows.Forms.Keys.None)]
     public sealed class ClayooSweep1 : ClayBaseCommand<Sweep1ViewModel>

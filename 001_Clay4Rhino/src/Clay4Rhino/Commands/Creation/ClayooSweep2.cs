@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using Clay4Rhino.App;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using Clay4Rhino.DocObjects;
 using Clay4Rhino.UI.RhinoPanels;
 using Gumballs;
@@ -24,7 +24,7 @@ using LocalizationGlobal;
 namespace Clay4Rhino.Commands.Creation
 {
     [Guid("feeabc18-465d-43e0-8f5e-bb102dcb1ea9")]
-    [HotKeysDefinition(guid: "A33ACD33-CABB-46BF-AA90-96924A597C99",
+    [HotKeysDefinition.HotKeysDefinition(guid: "A33ACD33-CABB-46BF-AA90-96924A597C99",
         modes: DefaultModes.Standard6F,
         uiCategory: UiCategory.Creation,
         sortOrder: 5,

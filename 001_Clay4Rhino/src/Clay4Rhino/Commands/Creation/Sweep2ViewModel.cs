@@ -1,6 +1,6 @@
 using System;
 
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using Clay4Rhino.App.ViewModel;
 using Clay4Rhino.ClayCommands;
 using Clay4Rhino.ClayObject;

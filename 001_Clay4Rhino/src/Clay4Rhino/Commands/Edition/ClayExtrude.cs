@@ -18,7 +18,6 @@ using System.Windows.Forms;
 using Clay4Rhino.DocObjects;
 using Clay4Rhino.UI.RhinoPanels;
 using HotKeysDefinition;
-using Localization = LocalizationGlobal.Localization;
 using SelectionMode = ClayKernel.SelectionMode;
 
 namespace Clay4Rhino.Commands.Edition

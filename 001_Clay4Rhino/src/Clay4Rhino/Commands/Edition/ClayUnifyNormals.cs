@@ -30,7 +30,7 @@ namespace Clay4Rhino.Commands.Edition
 
     #endregion
 
-    [HotKeysDefinition(
+    [HotKeysDefinition.HotKeysDefinition(
         "58D3F859-1931-4CF3-98A4-B1C3E3D77FF0",
         DefaultModes.Standard,
         UiCategory.Clayoo4Rhino,
@@ -172,7 +172,7 @@ namespace Clay4Rhino.Commands.Edition
     }
 
     [Guid("33ac5a85-2667-4d80-9373-95a31747a8e5")]
-    [HotKeysDefinition(
+    [HotKeysDefinition.HotKeysDefinition(
         "A2058D46-2B77-47B5-A279-E4B4CE67F36A",
         DefaultModes.Standard,
         UiCategory.Clayoo4Rhino,

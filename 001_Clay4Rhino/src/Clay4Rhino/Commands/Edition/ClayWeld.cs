@@ -1,4 +1,4 @@
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using Clay4Rhino.DocObjects;
 using ClayKernel.Symmetry;
 using ClayKernel.Symmetry.Selection;
@@ -27,7 +27,7 @@ namespace Clay4Rhino.Commands.Edition
     /// command.
     /// </summary>
     [Guid("c1285065-2e8c-477c-9821-2532d031dfbd")]
-    [HotKeysDefinition("0E827540-332A-452C-88AC-2DAA2B3D5D8E", DefaultModes.DorreTro, UiCategory.Edition, 7, typeof(ClayWeld), nameof(Hotkey), nameof(HotkeyIcon), nameof(HotkeyTitle), Keys.None, Keys.None)]
+    [HotKeysDefinition.HotKeysDefinition("0E827540-332A-452C-88AC-2DAA2B3D5D8E", DefaultModes.DorreTro, UiCategory.Edition, 7, typeof(ClayWeld), nameof(Hotkey), nameof(HotkeyIcon), nameof(HotkeyTitle), Keys.None, Keys.None)]
     public sealed class ClayWeld : ClayBaseCommand<ClayBaseViewModel>
     {
         private const double DefaultTolerance = 0.1;

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Forms;
 using Clay4Rhino;
 using Clay4Rhino.App;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using Clay4Rhino.Commands;
 using Clay4Rhino.DocObjects;
 using ClayKernel;

@@ -19,7 +19,7 @@ using static LocalizationGlobal.Localization;
 namespace Clay4Rhino.Commands.Edition
 {
     [System.Runtime.InteropServices.Guid("24c660b9-45db-4f53-b87a-c8d927b8127a")]
-    [HotKeysDefinition("17B9A70A-4E00-4D31-AA00-0CA3F2B707AB", DefaultModes.edition, UiCategory.Finishing, 19, typeof(ClayooProjectToPlaneCommand), nameof(Hotkey), nameof(HotkeyIcon), nameof(HotkeyTitle))]
+    [HotKeysDefinition.HotKeysDefinition("17B9A70A-4E00-4D31-AA00-0CA3F2B707AB", DefaultModes.edition, UiCategory.Finishing, 19, typeof(ClayooProjectToPlaneCommand), nameof(Hotkey), nameof(HotkeyIcon), nameof(HotkeyTitle))]
     public sealed class ClayooProjectToPlaneCommand : ClayBaseCommand<ClayBaseViewModel>
     {
         // The one and only instance of this command

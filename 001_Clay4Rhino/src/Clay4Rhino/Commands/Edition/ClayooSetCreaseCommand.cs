@@ -20,11 +20,11 @@ namespace Clay4Rhino.Commands.Edition
 
     using Gumballs;
     using Clay4Rhino.App;
-    using Clay4Rhino.App.Settings;
+    using static Clay4Rhino.App.Settings;
     using SelectionMode = ClayKernel.SelectionMode;
 
 
-    [HotKeysDefinition(
+    [HotKeysDefinition.HotKeysDefinition(
         "EE35555D-6C9D-4599-A05A-DF8EADEEF257",
         DefaultModes.Standard,
         UiCategory.Clayoo4Rhino,

@@ -22,7 +22,7 @@ using Clay = ClayKernel.Geometry.Clay;
 namespace Clay4Rhino.Commands.Edition
 {
     [System.Runtime.InteropServices.Guid("a016ce11-fcae-492e-a44e-b255155fbecc")]
-    [HotKeysDefinition("3BCBE8D1-0C75-4993-AF7F-B34F629C68BE", DefaultModes.edition, UiCategory.Finishing, 11, typeof(ClayooShellCommand), nameof(Hotkey), nameof(HotkeyIcon), nameof(HotkeyTitle), System.Windows.Forms.Keys.G)]
+    [HotKeysDefinition.HotKeysDefinition("3BCBE8D1-0C75-4993-AF7F-B34F629C68BE", DefaultModes.edition, UiCategory.Finishing, 11, typeof(ClayooShellCommand), nameof(Hotkey), nameof(HotkeyIcon), nameof(HotkeyTitle), System.Windows.Forms.Keys.G)]
     public sealed class ClayooShellCommand : ClayBaseCommand<ClayBaseViewModel>
     {
         // The one and only instance of this command

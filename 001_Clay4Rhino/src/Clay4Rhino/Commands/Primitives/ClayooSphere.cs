@@ -19,7 +19,6 @@ using Rhino.UI;
 using AccountManager;
 using LocalizationGlobal;
 using Globals = Clay4Rhino.Kernel.Globals;
-using Localization = LocalizationGlobal.Localization;
 using Clay4Rhino.App.Guis;
 using Clay4Rhino.UI.CustomUserControls;
 using Clay4Rhino.UI.RhinoPanels;

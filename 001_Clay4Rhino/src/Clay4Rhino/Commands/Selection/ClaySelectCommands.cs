@@ -26,7 +26,7 @@ using System.Linq;
 namespace Clay4Rhino.Commands.Selection
 {
     [Guid("29a620d6-bca7-4c76-b6e6-f5078e22589f")]
-    [HotKeysDefinition("DDB7AF7D-54B6-438E-9417-4BB0493208BC", DefaultModes.Both, UiCategory.SelectionTools, 6, typeof(ClaySelectionCoplanar), "Hotkey", "HotkeyIcon", "HotkeyTitle", Keys.None, Keys.None)]
+    [HotKeysDefinition.HotKeysDefinition("DDB7AF7D-54B6-438E-9417-4BB0493208BC", DefaultModes.Both, UiCategory.SelectionTools, 6, typeof(ClaySelectionCoplanar), "Hotkey", "HotkeyIcon", "HotkeyTitle", Keys.None, Keys.None)]
     public sealed class ClaySelectionCoplanar : ClayBaseCommand<ClayBaseViewModel>
     {
         // Public Property
@@ -104,7 +104,7 @@ namespace Clay4Rhino.Commands.Selection
     }
 
     [Guid("f16006ec-7313-49dd-bf69-c6727498f63d")]
-    [HotKeysDefinition("161A85D3-9A44-4133-92FB-272438B6A245", DefaultModes.Both, UiCategory.SelectionTools, 3, typeof(ClaySelectCrease), "Hotkey", "HotkeyIcon", "HotkeyTitle", Keys.None, Keys.None)]
+    [HotKeysDefinition.HotKeysDefinition("161A85D3-9A44-4133-92FB-272438B6A245", DefaultModes.Both, UiCategory.SelectionTools, 3, typeof(ClaySelectCrease), "Hotkey", "HotkeyIcon", "HotkeyTitle", Keys.None, Keys.None)]
     public sealed class ClaySelectCrease : ClayBaseCommand<ClayBaseViewModel>
     {
         // Public Property
@@ -174,7 +174,7 @@ namespace Clay4Rhino.Commands.Selection
     }
 
     [Guid("b27919f1-43b4-4780-864c-3ee1c15ecabc")]
-    [HotKeysDefinition("CD3A49BD-9739-43A1-A45D-87B05C85338D", DefaultModes.Both, UiCategory.SelectionTools, 0, typeof(ClaySelectAll), "Hotkey", "HotkeyIcon", "HotkeyTitle", Keys.None, Keys.None)]
+    [HotKeysDefinition.HotKeysDefinition("CD3A49BD-9739-43A1-A45D-87B05C85338D", DefaultModes.Both, UiCategory.SelectionTools, 0, typeof(ClaySelectAll), "Hotkey", "HotkeyIcon", "HotkeyTitle", Keys.None, Keys.None)]
     public sealed class ClaySelectAll : ClayBaseCommand<ClayBaseViewModel>
     {
         // Public Property
@@ -228,7 +228,7 @@ namespace Clay4Rhino.Commands.Selection
         }
     }
 
-    [HotKeysDefinition("A7DC42DA-F5B4-4C86-8B36-9F535DEA49EA", DefaultModes.Both, UiCategory.SelectionTools, 13, typeof(ClaySelectEdgeLoop), "Hotkey", "HotkeyIcon", "HotkeyTitle", Keys.L, Keys.None)]
+    [HotKeysDefinition.HotKeysDefinition("A7DC42DA-F5B4-4C86-8B36-9F535DEA49EA", DefaultModes.Both, UiCategory.SelectionTools, 13, typeof(ClaySelectEdgeLoop), "Hotkey", "HotkeyIcon", "HotkeyTitle", Keys.L, Keys.None)]
     [Guid("d4afe84e-a274-4103-9524-76419446f901")]
     public sealed class ClaySelectEdgeLoop : ClayBaseCommand<ClayBaseViewModel>
     {
@@ -305,7 +305,7 @@ namespace Clay4Rhino.Commands.Selection
     }
 
     [Guid("53a48a53-d091-4a9e-83b7-1d0ec11f8a2e")]
-    [HotKeysDefinition("6BC462A7-1C8A-47DC-AD7E-DEC3453A0AAB", DefaultModes.Both, UiCategory.SelectionTools, 7, typeof(ClayPaintSelection), "Hotkey", "HotkeyIcon", "HotkeyTitle", Keys.P, Keys.None)]
+    [HotKeysDefinition.HotKeysDefinition("6BC462A7-1C8A-47DC-AD7E-DEC3453A0AAB", DefaultModes.Both, UiCategory.SelectionTools, 7, typeof(ClayPaintSelection), "Hotkey", "HotkeyIcon", "HotkeyTitle", Keys.P, Keys.None)]
     public sealed class ClayPaintSelection : ClayBaseCommand<ClayBaseViewModel>
     {
         // Public Property
@@ -465,7 +465,7 @@ namespace Clay4Rhino.Commands.Selection
     }
 
     [Guid("552b5d84-a47f-4d3c-bb5e-a350b0632168")]
-    [HotKeysDefinition("884512A6-AE92-4184-91E1-D7AB7F14CAD2", DefaultModes.Both, UiCategory.SelectionTools, 2, typeof(ClaySelectInvert), "Hotkey", "HotkeyIcon", "HotkeyTitle", Keys.None, Keys.None)]
+    [HotKeysDefinition.HotKeysDefinition("884512A6-AE92-4184-91E1-D7AB7F14CAD2", DefaultModes.Both, UiCategory.SelectionTools, 2, typeof(ClaySelectInvert), "Hotkey", "HotkeyIcon", "HotkeyTitle", Keys.None, Keys.None)]
     public sealed class ClaySelectInvert : ClayBaseCommand<ClayBaseViewModel>
     {
         // Public Property

@@ -15,7 +15,7 @@ namespace Clay4Rhino.Commands.Selection
     /// No default key is assigned. The strings name the static methods below.
     /// </summary>
     [System.Runtime.InteropServices.Guid("2829A7DA-9333-4631-AD81-DF1544D47FA4")]
-    [HotKeysDefinition("A5ACFC21-CD89-4F54-9E63-251378E0CAB5", DefaultModes.Default, UiCategory.Selection, 5, typeof(ClaySelectNakedEges), "Hotkey", "HotkeyIcon", "HotkeyTitle")]
+    [HotKeysDefinition.HotKeysDefinition("A5ACFC21-CD89-4F54-9E63-251378E0CAB5", DefaultModes.Default, UiCategory.Selection, 5, typeof(ClaySelectNakedEges), "Hotkey", "HotkeyIcon", "HotkeyTitle")]
     public sealed class ClaySelectNakedEges : ClayBaseCommand<ClayBaseViewModel>
     {
         // class members

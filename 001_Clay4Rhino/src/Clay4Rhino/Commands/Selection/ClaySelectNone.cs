@@ -15,7 +15,7 @@ namespace Clay4Rhino.Commands.Selection
     /// No default key is assigned. The strings name the static methods below.
     /// </summary>
     [System.Runtime.InteropServices.Guid("8AD48944-2CE4-4309-BF72-6D7A12E0B30B")]
-    [HotKeysDefinition("F95A6630-085A-476C-A425-6BB01969F5DE", DefaultModes.Default, UiCategory.Selection, 1, typeof(ClaySelectNone), "Hotkey", "HotkeyIcon", "HotkeyTitle")]
+    [HotKeysDefinition.HotKeysDefinition("F95A6630-085A-476C-A425-6BB01969F5DE", DefaultModes.Default, UiCategory.Selection, 1, typeof(ClaySelectNone), "Hotkey", "HotkeyIcon", "HotkeyTitle")]
     public sealed class ClaySelectNone : ClayBaseCommand<ClayBaseViewModel>
     {
         // class members

@@ -18,7 +18,7 @@ namespace Clay4Rhino.Commands.Selection
     /// The default key is Ctrl+R. The strings name the static methods below.
     /// </summary>
     [System.Runtime.InteropServices.Guid("E384613F-EFAB-4ae4-9A4B-9C6CA544A397")]
-    [HotKeysDefinition("E53A397B-CF76-4C90-931A-5CF41DF7266A", DefaultModes.Default, UiCategory.Selection, 12, typeof(ClaySelectRingEdges), "Hotkey", "HotkeyIcon", "HotkeyTitle", System.Windows.Forms.Keys.R, System.Windows.Forms.Keys.Control)]
+    [HotKeysDefinition.HotKeysDefinition("E53A397B-CF76-4C90-931A-5CF41DF7266A", DefaultModes.Default, UiCategory.Selection, 12, typeof(ClaySelectRingEdges), "Hotkey", "HotkeyIcon", "HotkeyTitle", System.Windows.Forms.Keys.R, System.Windows.Forms.Keys.Control)]
     public sealed class ClaySelectRingEdges : ClayBaseCommand<ClayBaseViewModel>
     {
         #region class members

@@ -21,7 +21,7 @@ namespace Clay4Rhino.Commands.Selection
     /// The two hotkeys run this command with the option "v" or "u". HotkeyTitle and HotkeyIcon
     /// switch on these same GUID strings, so a GUID changed here must be changed there too.
     /// </summary>
-    [HotKeysDefinition(
+    [HotKeysDefinition.HotKeysDefinition(
         "82CDFB13-8FCA-4BEF-9DFB-B820D5E91342",
         DefaultModes.BrowsingCommands,
         UiCategory.RhinoclayooViewsCommands,
@@ -32,7 +32,7 @@ namespace Clay4Rhino.Commands.Selection
         "HotkeyTitle",
         System.Windows.Forms.Keys.V,
         System.Windows.Forms.Keys.None)]
-    [HotKeysDefinition(
+    [HotKeysDefinition.HotKeysDefinition(
         "E069D09C-5766-4D5A-AC23-D2B59D618CA6",
         DefaultModes.BrowsingCommands,
         UiCategory.RhinoclayooViewsCommands,

@@ -16,7 +16,7 @@ namespace Clay4Rhino.Commands.Selection
     /// No default key is assigned. The strings name the static methods below.
     /// </summary>
     [System.Runtime.InteropServices.Guid("F124B2EF-6736-4a94-A59A-E7E63188601A")]
-    [HotKeysDefinition("E0AF04D3-DB0A-4BCF-AEEB-A9FAC7D76C3F", DefaultModes.Default, UiCategory.Selection, 4, typeof(ClaySelectUncrease), "Hotkey", "HotkeyIcon", "HotkeyTitle")]
+    [HotKeysDefinition.HotKeysDefinition("E0AF04D3-DB0A-4BCF-AEEB-A9FAC7D76C3F", DefaultModes.Default, UiCategory.Selection, 4, typeof(ClaySelectUncrease), "Hotkey", "HotkeyIcon", "HotkeyTitle")]
     public sealed class ClaySelectUncrease : ClayBaseCommand<ClayBaseViewModel>
     {
         // class members

@@ -17,7 +17,7 @@ namespace Clay4Rhino.Commands.Selection
     /// renaming any of them must be matched here. The default key is Oemplus.
     /// </summary>
     [Guid("1DF9327F-5339-430F-B939-0D3A01F60261")]
-    [HotKeysDefinition("BB3EF65B-B91F-4E25-BC0B-D85927313E80", DefaultModes.Default, UiCategory.Selection, 8, typeof(ClaySelectionGrow), "Hotkey", "HotkeyIcon", "HotkeyTitle", System.Windows.Forms.Keys.Oemplus)]
+    [HotKeysDefinition.HotKeysDefinition("BB3EF65B-B91F-4E25-BC0B-D85927313E80", DefaultModes.Default, UiCategory.Selection, 8, typeof(ClaySelectionGrow), "Hotkey", "HotkeyIcon", "HotkeyTitle", System.Windows.Forms.Keys.Oemplus)]
     public sealed class ClaySelectionGrow : ClayBaseCommand<ClayBaseViewModel>
     {
         #region class members

@@ -17,7 +17,7 @@ namespace Clay4Rhino.Commands.Selection
     /// The strings name the static methods below. No default key is assigned.
     /// </summary>
     [System.Runtime.InteropServices.Guid("60DBE02D-538F-405C-99B1-3405CED54CC5")]
-    [HotKeysDefinition("26E39150-83B0-4E91-929E-9929443C6631", DefaultModes.Default, UiCategory.Selection, 16, typeof(ClaySelectionSets), "Hotkey", "HotkeyIcon", "HotkeyTitle")]
+    [HotKeysDefinition.HotKeysDefinition("26E39150-83B0-4E91-929E-9929443C6631", DefaultModes.Default, UiCategory.Selection, 16, typeof(ClaySelectionSets), "Hotkey", "HotkeyIcon", "HotkeyTitle")]
     public sealed class ClaySelectionSets : ClayBaseCommand<ClayBaseViewModel>
     {
         // class members

@@ -16,7 +16,7 @@ namespace Clay4Rhino.Commands.Selection
     /// name the static methods below.
     /// </summary>
     [Guid("4AE15669-57E4-461D-8AE1-EE4A202A034F")]
-    [HotKeysDefinition("865BDBDD-000C-44F2-BBDD-0EE0B987EEE9", DefaultModes.Default, UiCategory.Selection, 9, typeof(ClaySelectionShrink), "Hotkey", "HotkeyIcon", "HotkeyTitle", System.Windows.Forms.Keys.OemMinus)]
+    [HotKeysDefinition.HotKeysDefinition("865BDBDD-000C-44F2-BBDD-0EE0B987EEE9", DefaultModes.Default, UiCategory.Selection, 9, typeof(ClaySelectionShrink), "Hotkey", "HotkeyIcon", "HotkeyTitle", System.Windows.Forms.Keys.OemMinus)]
     public sealed class ClaySelectionShrink : ClayBaseCommand<ClayBaseViewModel>
     {
         #region class members

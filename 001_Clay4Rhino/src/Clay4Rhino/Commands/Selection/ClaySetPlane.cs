@@ -17,7 +17,7 @@ namespace Clay4Rhino.Commands.Selection
     /// <summary>
     /// Both keys are None, so this command has no default shortcut.
     /// </summary>
-    [HotKeysDefinition(
+    [HotKeysDefinition.HotKeysDefinition(
         "A1D9F37C-44B2-46F2-8C81-76EF52461DB8",
         DefaultModes.BrowsingCommands,
         UiCategory.RhinoclayooViewsCommands,
@@ -153,7 +153,7 @@ namespace Clay4Rhino.Commands.Selection
         internal readonly Dictionary<Guid, ConstructionPlane> savedPlanes = new Dictionary<Guid, ConstructionPlane>();
     }
 
-    [HotKeysDefinition(
+    [HotKeysDefinition.HotKeysDefinition(
         "1B1DDCA0-BBE6-4FA3-8807-003273800616",
         DefaultModes.BrowsingCommands,
         UiCategory.RhinoclayooViewsCommands,

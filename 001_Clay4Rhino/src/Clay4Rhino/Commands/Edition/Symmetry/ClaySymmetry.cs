@@ -27,7 +27,7 @@ namespace Clay4Rhino.Commands.Edition.Symmetry {
 	/// <summary>
 	/// Bound to the Y key; Hotkey reruns the command by its English name.
 	/// </summary>
-	[HotKeysDefinition("449F629C-0FFB-4A2A-8081-4BE3DB7FD6B3", DefaultModes.Other, UiCategory.Edition, (int)CommandsIcons.CLAYOO_SYMMETRY, typeof(ClaySymmetry), "Hotkey", "HotkeyIcon", "HotkeyTitle", Windows.Keys.Y, Windows.Keys.None)]
+	[HotKeysDefinition.HotKeysDefinition("449F629C-0FFB-4A2A-8081-4BE3DB7FD6B3", DefaultModes.Other, UiCategory.Edition, (int)CommandsIcons.CLAYOO_SYMMETRY, typeof(ClaySymmetry), "Hotkey", "HotkeyIcon", "HotkeyTitle", Windows.Keys.Y, Windows.Keys.None)]
 	[Guid("b5df9d53-c196-44d3-924a-ba060814ea02")]
 	public sealed class ClaySymmetry : ClayBaseCommand<ClayBaseViewModel> {
 		/// <summary>

@@ -6,7 +6,7 @@ using Toolbar;
 using HotKeys;
 using System.IO;
 using System.Windows.Forms;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 using RhinoWindows.Input;
 using Gumballs;
 

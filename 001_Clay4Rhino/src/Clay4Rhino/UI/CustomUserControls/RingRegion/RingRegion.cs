@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Clay4Rhino.App.Settings;
+using static Clay4Rhino.App.Settings;
 
 namespace Clay4Rhino.UI.CustomUserControls.RingRegion
 {
