@@ -6,7 +6,7 @@ using Grasshopper.Kernel;
 using Clayoo4Grasshopper.Parameters;
 using Clayoo4Grasshopper.Data;
 using Clay4Rhino.DocObjects;
-using Clay4Rhino.Definition;
+using ClayKernel.Geometry;
 
 
 

@@ -4,7 +4,6 @@ using Clayoo4Grasshopper.Parameters;
 using static Clay4Rhino.App.Settings;
 
 using ClayKernel;
-using ClayKernel.Workcycle;
 
 using Grasshopper.Kernel;
 
@@ -37,7 +36,7 @@ namespace Clayoo4Grasshopper.Components.Creation
 
 
         /// <inheritdoc/>
-        protected override System.Drawing.Bitmap Icon => Resources.CLAYOO_GH_Convert_Mesh;
+        protected override System.Drawing.Bitmap Icon => Properties.Resources.CLAYOO_GH_Convert_Mesh;
 
 
         /// <inheritdoc/>
@@ -64,7 +63,7 @@ namespace Clayoo4Grasshopper.Components.Creation
 
             // The result is shown in polygon mode, with the smooth level taken from the global
             // settings at the time of solving, not from a component input.
-            _clayObject = ClayUtils.ClayObject(clay, VisualizationMode.Polygon, ClaySettings.SmoothLevel);
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(clay, VisualizationMode.Basic, ClaySettings.SmoothLevel);
             
             return true;
         }

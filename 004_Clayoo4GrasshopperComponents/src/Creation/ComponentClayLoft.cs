@@ -8,8 +8,7 @@ using static Clay4Rhino.App.Settings;
 using ClayKernel;
 
 using ClayKernel.Geometry;
-using ClayKernel.Workcycle;
-using ClayKernel.Workcycle.Creator;
+using ClayMeshing;
 
 using Grasshopper.Kernel;
 
@@ -58,7 +57,7 @@ namespace Clayoo4Grasshopper.Components.Creation
 
 
         /// <inheritdoc/>
-        protected override System.Drawing.Bitmap Icon => Resources.CLAYOO_GH_Loft;
+        protected override System.Drawing.Bitmap Icon => Properties.Resources.CLAYOO_GH_Loft;
 
 
         /// <inheritdoc/>
@@ -110,18 +109,18 @@ namespace Clayoo4Grasshopper.Components.Creation
             // Cap inputs are translated as 0 → -1, 1 → 1, 2 → 0. For example, caps = 2 sets
             // CapAtEnd = 0. The top cap input (caps) drives CapAtEnd, and the bottom cap input
             // (capt) drives CapAtStart.
-            var creator = new ClayCreatorLoft(curves)
+            var creator = new CurveSequence(curves)
             {
-                CapAtEnd = caps == 0 ? -1 : (caps == 1 ? 1 : 0),
-                CapAtStart = capt == 0 ? -1 : (capt == 1 ? 1 : 0),
-                NumFacets = numFacets,
-                NumFacetsAlong = segmentsAlong,
-                Closed = closed
+                LastIndex = caps == 0 ? -1 : (caps == 1 ? 1 : 0),
+                FirstIndex = capt == 0 ? -1 : (capt == 1 ? 1 : 0),
+                MaxPointCount = numFacets,
+                DefaultSampleCount = segmentsAlong,
+                IsClosed = closed
             };
 
             // On error, Mesh is not read. The component reports a compute error under its own name
             // and outputs nothing new.
-            var mClay = ClayMethods.Create(creator);
+            var mClay = ClayFactory.BuildLoftedSolid(creator);
             if (mClay.HasError)
             {
                 AddComputeError(Name);
@@ -129,7 +128,7 @@ namespace Clayoo4Grasshopper.Components.Creation
             }
 
             // Only the first mesh of the result is kept.
-            _clayObject = ClayUtils.ClayObject(mClay.Mesh[0], VisualizationMode.Polygon, ClaySettings.SmoothLevel);
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(mClay.Clays3[0], VisualizationMode.Basic, ClaySettings.SmoothLevel);
             return true;
         }
 

@@ -6,8 +6,7 @@ using static Clay4Rhino.App.Settings;
 using ClayKernel;
 using ClayKernel.Geometry;
 
-using ClayKernel.Workcycle;
-using ClayKernel.Workcycle.Creator;
+using ClayMeshing;
 
 using Grasshopper.Kernel;
 using Grasshopper.Kernel.Parameters;
@@ -63,7 +62,7 @@ namespace Clayoo4Grasshopper.Components.Creation
 
 
         /// <inheritdoc/>
-        protected override System.Drawing.Bitmap Icon => Resources.CLAYOO_GH_Revolve;
+        protected override System.Drawing.Bitmap Icon => Properties.Resources.CLAYOO_GH_Revolve;
 
 
         /// <inheritdoc/>
@@ -136,19 +135,19 @@ namespace Clayoo4Grasshopper.Components.Creation
             // The angle passed here is in degrees. The cap mapping is 0 → -1, 1 → 1, 2 → 0, with
             // the top cap input driving CapAtEnd. wraps gives the facet count along the profile,
             // and segments gives the count around the axis.
-            var creator = new ClayCreatorRevolve(curve, plane)
+            var creator = new RevolveParameters(curve, plane)
             {
-                Angle = angle,
-                AxisMode = RevolveAxisMode.Axis,
-                CapAtEnd = caps == 0 ? -1 : (caps == 1 ? 1 : 0),
-                CapAtStart = capt == 0 ? -1 : (capt == 1 ? 1 : 0),
-                NumFacetsAlong = wraps,
-                NumFacets = segments
+                SweepAngle = angle,
+                Axis = RevolveAxisMode.Custom,
+                EndIndex = caps == 0 ? -1 : (caps == 1 ? 1 : 0),
+                StartIndex = capt == 0 ? -1 : (capt == 1 ? 1 : 0),
+                PointCount = wraps,
+                StepCount = segments
             };
 
             // On error, Mesh is not read and the previous _clayObject is not replaced by this
             // solve.
-            var clayObject = ClayMethods.Create(creator);
+            var clayObject = ClayFactory.RevolveProfile(creator);
             if (clayObject.HasError)
             {
                 AddComputeError(Name);
@@ -157,7 +156,7 @@ namespace Clayoo4Grasshopper.Components.Creation
 
             // Only the first mesh of the result is used, in polygon mode with the global smooth
             // level.
-            _clayObject = ClayUtils.ClayObject(clayObject.Mesh[0], VisualizationMode.Polygon, ClaySettings.SmoothLevel);
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(clayObject.Clays3[0], VisualizationMode.Basic, ClaySettings.SmoothLevel);
             return true;
         }
 

@@ -95,7 +95,7 @@ namespace Clayoo4Grasshopper.Components.Creation
                 return false;
             }
             // Only the first clay interface of the result is kept.
-            _clayObject = result.ClayInterfaces[0].ToClayObject(ClayKernel.VisualizationMode.Shaded,
+            _clayObject = result.ClayInterfaces[0].ToClayObject(ClayKernel.VisualizationMode.Basic,
                 Clay4Rhino.App.Settings.ClaySettings.SmoothLevel);
             return true;
         }

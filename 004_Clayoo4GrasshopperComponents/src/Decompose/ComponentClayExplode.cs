@@ -17,7 +17,6 @@ using ClayKernel.Operations;
 
 using Clayoo4Grasshopper.Data;
 using Clayoo4Grasshopper.Parameters;
-using Clayoo4Grasshopper.Parameters.Primitives;
 #endregion
 
 namespace Clayoo4Grasshopper.Components.Decompose
@@ -63,7 +62,7 @@ namespace Clayoo4Grasshopper.Components.Decompose
         protected override bool ComputeInstance()
         {
             _explodedClayObjects = new List<ClayObject>();
-            Clay clay = _inputClayObject.Clay;
+            Clay clay = _inputClayObject.GetClay();
 
             List<int> indices = new List<int>();
             // Every face is exploded; the list holds indices 0 to face count minus 1.

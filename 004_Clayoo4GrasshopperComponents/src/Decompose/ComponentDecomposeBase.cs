@@ -11,7 +11,6 @@ using ClayKernel.Geometry;
 using ClayKernel.Operations;
 
 using Clayoo4Grasshopper.Parameters;
-using Clayoo4Grasshopper.Parameters.Primitives;
 #endregion
 
 namespace Clayoo4Grasshopper.Components.Decompose

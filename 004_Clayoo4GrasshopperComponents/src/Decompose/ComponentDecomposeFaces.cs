@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using ClayKernel.Geometry;
 using Grasshopper.Kernel;
 using LocalizationGlobal.Localization;
-using Clayoo4Grasshopper.Resources.Images;
+using ImageResources = Clayoo4Grasshopper.Properties.Resources;
 
 namespace Clayoo4Grasshopper.Components.Decompose
 {
@@ -54,7 +54,7 @@ namespace Clayoo4Grasshopper.Components.Decompose
 
 		public override Guid ComponentGuid
 		{
-			get { return new Guid(Clayoo4Grasshopper.ApiCode.StringManipulator.GetString(3735)); }
+			get { return new Guid(ClayMeshing.StringTable.GetString(3735)); }
 		}
 
 		protected override System.Drawing.Bitmap Icon

@@ -4,7 +4,7 @@ using ClayKernel.Geometry;
 using Grasshopper.Kernel;
 using LocalizationGlobal.Localization;
 using Rhino.Geometry;
-using Clayoo4Grasshopper.Resources.Images;
+using ImageResources = Clayoo4Grasshopper.Properties.Resources;
 
 namespace Clayoo4Grasshopper.Components.Decompose
 {
@@ -41,7 +41,7 @@ namespace Clayoo4Grasshopper.Components.Decompose
 
 		public override Guid ComponentGuid
 		{
-			get { return new Guid(Clayoo4Grasshopper.ApiCode.StringManipulator.GetString(3896)); }
+			get { return new Guid(ClayMeshing.StringTable.GetString(3896)); }
 		}
 
 		protected override System.Drawing.Bitmap Icon
@@ -60,7 +60,7 @@ namespace Clayoo4Grasshopper.Components.Decompose
 			_normals = new List<Vector3d>(localClayObj.Edges.Length);
 			_positions = new List<Point3d>(localClayObj.Edges.Length);
 			// Read once and passed to each face normal call instead of queried per edge.
-			uint debugFaceIndex = localClayObj.GetDebugFaceIndex();
+			uint debugFaceIndex = localClayObj.NextVisitStamp();
 			for (int i = 0; i < localClayObj.Edges.Length; i++)
 			{
 				Edge clayEdge = localClayObj.Edges[i];

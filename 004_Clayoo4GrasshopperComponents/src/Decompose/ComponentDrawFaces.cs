@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Grasshopper.Kernel;
 using LocalizationGlobal.Localization;
 using Rhino.Geometry;
-using Clayoo4Grasshopper.Resources.Images;
+using ImageResources = Clayoo4Grasshopper.Properties.Resources;
 
 namespace Clayoo4Grasshopper.Components.Decompose
 {
@@ -21,7 +21,7 @@ namespace Clayoo4Grasshopper.Components.Decompose
 
 		public override Guid ComponentGuid
 		{
-			get { return new Guid(Clayoo4Grasshopper.ApiCode.StringManipulator.GetString(3969)); }
+			get { return new Guid(ClayMeshing.StringTable.GetString(3969)); }
 		}
 
 		protected override System.Drawing.Bitmap Icon
@@ -41,10 +41,10 @@ namespace Clayoo4Grasshopper.Components.Decompose
 			_normals = new List<Vector3d>(localClayObj.Faces.Length);
 			_positions = new List<Point3d>(localClayObj.Faces.Length);
 			// Fetched once and reused by every centroid and normal call in the loop.
-			uint debugFaceIndex = localClayObj.GetDebugFaceIndex();
+			uint debugFaceIndex = localClayObj.NextVisitStamp();
 			for (int i = 0; i < localClayObj.Faces.Length; i++)
 			{
-				_positions.Add((Point3d)localClayObj.GetFaceCentroid(i, debugFaceIndex));
+				_positions.Add((Point3d)localClayObj.GetFaceCenter(i, debugFaceIndex));
 				_normals.Add((Vector3d)localClayObj.GetFaceNormal(i, debugFaceIndex, false));
 			}
 

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using Rhino.Geometry;
 using Rhino.DocObjects;
 
-using ClayKernel.Workcycle;
 
 using LocalizationGlobal.Localization;
 using Clayoo4Grasshopper.Parameters;
@@ -31,7 +30,7 @@ namespace Clayoo4Grasshopper.Components.Decompose
 
 
         /// <inheritdoc/>
-        protected override Bitmap Icon => Resources.CLAYOO_GH_Vertex_Indices;
+        protected override Bitmap Icon => Properties.Resources.CLAYOO_GH_Vertex_Indices;
 
 
         /// <inheritdoc/>
@@ -39,13 +38,13 @@ namespace Clayoo4Grasshopper.Components.Decompose
         {
             // Both output lists are filled in one loop, so entry i of the normals and entry i of
             // the positions always refer to vertex i.
-            var clay = _inputClayObject.Data;
+            var clay = _inputClayObject.GetClay();
             _normals = new List<Vector3d>(clay.Vertices.Length);
             _positions = new List<Point3d>(clay.Vertices.Length);
 
             // Read once and passed to every per-face call, so all normals use the same neighbour
             // setting.
-            UInt32 neighbours = clay.VertexNeighbours;
+            UInt32 neighbours = clay.NextVisitStamp();
 
             for (Int32 index = 0; index < clay.Vertices.Length; index++)
             {
@@ -79,7 +78,7 @@ namespace Clayoo4Grasshopper.Components.Decompose
             {
                 // Each face adds the same weight. For example, two adjacent faces giving (0,0,1)
                 // and (1,0,0) sum to (1,0,1), which unitizes to about (0.707,0,0.707).
-                normal += clay.FaceVertex(faces.Indices[i], neighbours, false);
+                normal += clay.GetFaceNormal(faces.Indices[i], neighbours, false);
             }
 
             // The success flag is not checked. A sum that cannot be unitized, such as the zero

@@ -8,9 +8,8 @@ using LocalizationGlobal.Localization;
 using ClayKernel;
 using ClayKernel.Geometry;
 using ClayKernel.Rgh.Operations.Bridge;
-using Clay4Rhino.Forms;
+using Clay4Rhino.App;
 using Clay4Rhino.DocObjects;
-using Accounting;
 using Rhino.Geometry;
 
 namespace Clayoo4Grasshopper.Components.Edition
@@ -93,7 +92,7 @@ namespace Clayoo4Grasshopper.Components.Edition
                 return false;
             }
             // Only the by-curve mode needs the curve input; the other modes ignore it.
-            if (_mode == (int)BridgeMode.BoundCurve && _bridgeCurve == null)
+            if (_mode == (int)BridgeMode.ByCurve && _bridgeCurve == null)
             {
                 AddParameterError(Localize.sCurve);
                 return false;
@@ -128,7 +127,7 @@ namespace Clayoo4Grasshopper.Components.Edition
             // the construction arguments.
             if (_mode == (int)BridgeMode.Tangential)
                 operation.BridgeMesh(true, GetCurve(clay1, clay2, cfaces1, cfaces2, components1, components2));
-            else if (_mode == (int)BridgeMode.BoundCurve)
+            else if (_mode == (int)BridgeMode.ByCurve)
                 operation.BridgeMesh(true, _bridgeCurve);
 
             if (!operation.Success() || operation.Result.Error)
@@ -137,7 +136,7 @@ namespace Clayoo4Grasshopper.Components.Edition
             var clay = operation.Result.Clay[0];
             // The result inherits its display settings from the first object, even when two
             // objects are bridged.
-            _newClayObject = GH4C.CreateClayObject(clay, _object1.VisualizationType, _object1.GridResolution);
+            _newClayObject = Gumballs.ClayMeshBuilder.CreateClayObject(clay, _object1.ViewMode, _object1.SmoothLevel);
             return true;
         }
 
@@ -182,7 +181,7 @@ namespace Clayoo4Grasshopper.Components.Edition
             _modeI = pManager.AddIntegerParameter(Localize.sBridge_Mode, Localize.nBridge_Mode, Localize.sDescription_Parameter_Bridge_Mode, GH_ParamAccess.item, _defaultMode);
             var modeP = pManager[_modeI] as Grasshopper.Kernel.Parameters.Param_Integer;
             modeP.AddNamedValue(Localize.sLinear, (int)BridgeMode.Linear);
-            modeP.AddNamedValue(Localize.sBy_Curve, (int)BridgeMode.BoundCurve);
+            modeP.AddNamedValue(Localize.sBy_Curve, (int)BridgeMode.ByCurve);
             modeP.AddNamedValue(Localize.sTangential, (int)BridgeMode.Tangential);
             _curveI = pManager.AddCurveParameter(Localize.sCurve, Localize.nCurve, Localize.sDescription_Parameter_Bridge_Curve, GH_ParamAccess.item);
             pManager[_curveI].Optional = true;

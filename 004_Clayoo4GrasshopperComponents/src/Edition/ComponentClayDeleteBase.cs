@@ -99,7 +99,7 @@ namespace Clayoo4Grasshopper.Components.Edition
             #region Delete
             // The input clay is handed to the operation and the result is read from NewClayArray;
             // the output object keeps the input's layer and material.
-            ClayOperation_OLD co = ClayHistoryTools_OLD.ClayDelete_OLD(_clayObject.Clay, _indices, _deleteType);
+            ClayOperation_OLD co = ClayHistoryTools_OLD.ClayDelete_OLD(_clayObject.GetClay(), _indices, _deleteType);
             if (co.ExceptionOccurred)
             {
                 this.AddComputeError(Name);

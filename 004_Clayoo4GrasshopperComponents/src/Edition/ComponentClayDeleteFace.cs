@@ -16,7 +16,6 @@ using ClayKernel.Operations;
 
 using Clayoo4Grasshopper.Data;
 using Clayoo4Grasshopper.Parameters;
-using Clayoo4Grasshopper.Parameters.Primitives;
 #endregion
 
 namespace Clayoo4Grasshopper.Components.Edition
@@ -27,7 +26,7 @@ namespace Clayoo4Grasshopper.Components.Edition
     public class ComponentClayDeleteFace : ComponentClayDeleteBase
     {
         #region Constructors
-        public ComponentClayDeleteFace() : base(DeleteType.Face, LocalizationGlobal.Localization.Localize.sClay_Delete_Faces, LocalizationGlobal.Localization.Localize._ClayDeleteFaces, LocalizationGlobal.Localization.Localize.sDescription_Component_Delete_Faces)
+        public ComponentClayDeleteFace() : base(DeleteType.Faces, LocalizationGlobal.Localization.Localize.sClay_Delete_Faces, LocalizationGlobal.Localization.Localize._ClayDeleteFaces, LocalizationGlobal.Localization.Localize.sDescription_Component_Delete_Faces)
         {
 
         }

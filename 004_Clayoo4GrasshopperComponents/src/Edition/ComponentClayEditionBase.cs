@@ -1,11 +1,9 @@
 using Grasshopper.Kernel;
 using LocalizationGlobal.Localization;
-using Clay4Rhino.Forms;
 using ClayKernel.Geometry;
 using ClayKernel.Symmetry;
 using static Clay4Rhino.App.Settings;
 using Clay4Rhino.DocObjects;
-using Accounting;
 using Clayoo4Grasshopper.Parameters;
 
 namespace Clayoo4Grasshopper.Components.Edition

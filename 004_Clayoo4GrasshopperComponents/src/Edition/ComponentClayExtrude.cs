@@ -19,7 +19,6 @@ using ClayKernel.Symmetry;
 
 using Clayoo4Grasshopper.Data;
 using Clayoo4Grasshopper.Parameters;
-using Clayoo4Grasshopper.Parameters.Primitives;
 using static Clayoo4Grasshopper.Components.Edition.ComponentClayExtrude_OLD;
 #endregion
 
@@ -123,7 +122,7 @@ namespace Clayoo4Grasshopper.Components.Edition
         protected override bool ComputeInstance()
         {
             #region Extrude
-            ClayHistoryTools_OLD.ClayExtrude_OLD clayData = new ClayHistoryTools_OLD.ClayExtrude_OLD(_clayObject.Clay, _facesIndices, true);
+            ClayHistoryTools_OLD.ClayExtrude_OLD clayData = new ClayHistoryTools_OLD.ClayExtrude_OLD(_clayObject.GetClay(), _facesIndices, true);
             // The integer mode is turned into two flags: mode 2 sets the first flag, mode 1 the
             // local-normal flag, and mode 0 leaves both false.
             clayData.ExtrudeInstance(_mode == 2, _segments, _distance, null, _tapered, _mode == 1, Vector3d.Unset);

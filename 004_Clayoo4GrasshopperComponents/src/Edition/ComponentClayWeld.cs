@@ -18,7 +18,6 @@ using ClayKernel.Operations;
 
 using Clayoo4Grasshopper.Data;
 using Clayoo4Grasshopper.Parameters;
-using Clayoo4Grasshopper.Parameters.Primitives;
 using static Clayoo4Grasshopper.Components.Edition.ComponentClayWeld_OLD;
 #endregion
 
@@ -120,7 +119,7 @@ namespace Clayoo4Grasshopper.Components.Edition
 
             // Works on a new Clay built from the input object so the merges below start from a
             // separate instance.
-            Clay resultClay = new Clay(clayO.Clay);
+            Clay resultClay = new Clay(clayO.GetClay());
 
             List<int> resultVerticesId = new List<int>();
 
@@ -147,7 +146,7 @@ namespace Clayoo4Grasshopper.Components.Edition
                 // The offsets above must be computed before this merge replaces resultClay, or
                 // they would include the new object's own vertices.
                 ClayOperation_OLD coWeld = ClayHistoryTools_OLD.ClayMerge_OLD(
-                    new[] { resultClay, _clayObjects.get_DataList(i)[0].Value.Clay });
+                    new[] { resultClay, _clayObjects.get_DataList(i)[0].Value.GetClay() });
                 if (coWeld.ExceptionOccurred)
                 {
                     this.AddComputeError(Name);

@@ -5,8 +5,7 @@ using Rhino.Geometry;
 using Rhino;
 using Clay4Rhino.DocObjects;
 using ClayKernel.Geometry;
-using ClayKernel.Math;
-using ClayKernel.IO;
+using ClayMeshing;
 using LocalizationGlobal.Localization;
 
 namespace Clayoo4Grasshopper.Components.Primitives
@@ -92,23 +91,23 @@ namespace Clayoo4Grasshopper.Components.Primitives
 
         protected override bool ComputeInstance()
         {
-            ClayKernel.IO.ClayBoxInput input = new ClayKernel.IO.ClayBoxInput()
+            FrameSettings input = new FrameSettings()
             {
-                Plane = new Plane(m_in_clayBox.Center, m_in_clayBox.Plane.XAxis, m_in_clayBox.Plane.YAxis),
+                ConstructionPlane = new Plane(m_in_clayBox.Center, m_in_clayBox.Plane.XAxis, m_in_clayBox.Plane.YAxis),
                 X = m_in_clayBox.X.Length,
                 Y = m_in_clayBox.Y.Length,
-                Z = m_in_clayBox.Z.Length,
-                SegmentsX = m_in_segmentsX,
-                SegmentsY = m_in_segmentsY,
-                SegmentsZ = m_in_segmentsZ
+                Thickness = m_in_clayBox.Z.Length,
+                SegmentCountU = m_in_segmentsX,
+                SegmentCountV = m_in_segmentsY,
+                SegmentCountW = m_in_segmentsZ
             };
-            ResultPrimitive result = Clay4Rhino.IO.ClayOperation.CreateBox(input);
-            if (result.m_IsError)
+            ClayResult result = ClayFactory.CreateBoxGeometry(input);
+            if (result.HasError)
             {
                 AddComputeError(this.Name);
                 return false;
             }
-            _clayObject = ClayObjectFactory.Create(result.m_Output[0], ClayKernel.VisualizationMode.Normal, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel, null);
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(result.Clays3[0], ClayKernel.VisualizationMode.Basic, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel, null);
             return true;
         }
 

@@ -110,22 +110,22 @@ namespace Clayoo4Grasshopper.Components.Primitives
 
         protected override bool ComputeInstance()
         {
-            ClayKernel.IO.ClayConeInput input = new ClayKernel.IO.ClayConeInput()
+            ClayMeshing.LoftSettings input = new ClayMeshing.LoftSettings()
             {
-                Plane = m_radialPlane,
-                Height = m_conHeight,
-                Radius = m_conRadius,
-                SegmentsX = m_conRadialSegments,
-                SegmentsY = m_conHeightSegments,
-                Cap = m_conCap == 0 ? -1 : m_conCap == 1 ? 1 : 0
+                ConstructionPlane = m_radialPlane,
+                LoftHeight = m_conHeight,
+                LoftWidth = m_conRadius,
+                LoftSegmentsU = m_conRadialSegments,
+                LoftSegmentsV = m_conHeightSegments,
+                SelectedIndex = m_conCap == 0 ? -1 : m_conCap == 1 ? 1 : 0
             };
-            ClayKernel.IO.ResultPrimitive result = Clay4Rhino.IO.ClayOperation.CreateCone(input);
-            if (result.m_IsError)
+            ClayMeshing.ClayResult result = ClayMeshing.ClayFactory.CreateCircularClay(input);
+            if (result.HasError)
             {
                 AddComputeError(this.Name);
                 return false;
             }
-            _clayObject = ClayObjectFactory.Create(result.m_Output[0], ClayKernel.VisualizationMode.Normal, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel, null);
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(result.Clays3[0], ClayKernel.VisualizationMode.Basic, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel, null);
             return true;
         }
 

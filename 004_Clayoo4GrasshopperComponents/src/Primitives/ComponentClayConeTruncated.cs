@@ -43,11 +43,11 @@ namespace Clayoo4Grasshopper.Components.Primitives {
         #endregion 
 
         public override Guid ComponentGuid {
-            get { return new Guid(ClayBuildObjectExecuter._GUID_(2637)); }
+            get { return new Guid(ClayMeshing.StringTable.GetString(2637)); }
         }
 
         protected override Bitmap Icon {
-            get { return ClayResources.CLAYOO_GH_Truncated_Cone; }
+            get { return Properties.Resources.CLAYOO_GH_Truncated_Cone; }
         }
 
         #region Methods
@@ -130,7 +130,7 @@ namespace Clayoo4Grasshopper.Components.Primitives {
             }
             // Uses only the first subresult and builds it at the global smooth level from
             // ClaySettings.
-            _clayObject = ClayObjectComputerV2.CreateWithGH(outInfo.SubresultsRes[0], VisualizationMode.ExtendedWithRequestedSmoothLevel,
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(outInfo.SubresultsRes[0], VisualizationMode.Smooth,
                                                                 ClaySettings.SmoothLevel);
             return true;
         }

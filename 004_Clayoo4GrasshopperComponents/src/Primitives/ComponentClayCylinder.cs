@@ -40,11 +40,11 @@ namespace Clayoo4Grasshopper.Components.Primitives {
         #endregion 
 
         public override Guid ComponentGuid {
-            get { return new Guid(ClayBuildObjectExecuter._GUID_(2710)); }
+            get { return new Guid(ClayMeshing.StringTable.GetString(2710)); }
         }
 
         protected override Bitmap Icon {
-            get { return ClayResources.CLAYOO_GH_Cylinder; }
+            get { return Properties.Resources.CLAYOO_GH_Cylinder; }
         }
 
         #region Methods
@@ -119,7 +119,7 @@ namespace Clayoo4Grasshopper.Components.Primitives {
                 return false;
             }
             // Only the first subresult becomes the output, at the smooth level from ClaySettings.
-            _clayObject = ClayObjectComputerV2.CreateWithGH(outInfo.SubresultsRes[0], VisualizationMode.ExtendedWithRequestedSmoothLevel,
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(outInfo.SubresultsRes[0], VisualizationMode.Smooth,
                                                                 ClaySettings.SmoothLevel);
             return true;
         }

@@ -174,7 +174,7 @@ namespace Clayoo4Grasshopper.Components.Primitives
 
             // Only the first created object is used, at level 0 and with the current global smooth
             // level from ClaySettings.
-            _clayObject = Kernel.ToolObjects.ClayMakerNative.MakePartiallyLinkedBrush(tmpEllipsoid.createdClayObject[0], 0, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel);
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(tmpEllipsoid.createdClayObject[0], 0, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel);
             return true;
         }
 

@@ -144,7 +144,7 @@ namespace Clayoo4Grasshopper.Components.Primitives
             }
 
             // Index 0 assumes the result holds at least one created object when IsError is false.
-            _clayObject = Kernel.ToolObjects.ClayMakerNative.MakePartiallyLinkedBrush(tmpPlane.createdClayObject[0], 0, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel);
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(tmpPlane.createdClayObject[0], 0, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel);
             return true;
         }
 

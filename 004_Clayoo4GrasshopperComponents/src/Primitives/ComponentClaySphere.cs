@@ -138,7 +138,7 @@ namespace Clayoo4Grasshopper.Components.Primitives
             }
 
             // Only element 0 is used, at level 0 with the global smooth level.
-            _clayObject = Kernel.ToolObjects.ClayMakerNative.MakePartiallyLinkedBrush(tmpSphere.createdClayObject[0], 0, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel);
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(tmpSphere.createdClayObject[0], 0, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel);
             return true;
         }
 

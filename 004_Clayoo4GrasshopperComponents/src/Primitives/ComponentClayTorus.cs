@@ -8,7 +8,6 @@ using ClayKernel.Geometry;
 using ClayKernel.Symmetry;
 using static Clay4Rhino.App.Settings;
 using Clay4Rhino.DocObjects;
-using Accounting;
 namespace Clayoo4Grasshopper.Components.Primitives
 {
     /// <summary>
@@ -108,7 +107,7 @@ namespace Clayoo4Grasshopper.Components.Primitives
             }
             // Only the first clay of the result is kept; the smoothing level comes from the global
             // settings rather than an input.
-            _clayObject = GH4C.CreateClayObject(output.Clay[0], ClayKernel.VisualizationMode.Normal, ClaySettings.SmoothLevel);
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(output.Clay[0], ClayKernel.VisualizationMode.Basic, ClaySettings.SmoothLevel);
             return true;
         }
 

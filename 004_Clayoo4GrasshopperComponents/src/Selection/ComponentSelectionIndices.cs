@@ -90,13 +90,13 @@ namespace Clayoo4Grasshopper.Components.Selection
                     return false;
                 }
 
-                if (ClayoSettings.Instance.SelectionMode == SelectionMode.None)
+                if (ClayoSettings.Instance.SelectionMode == SelectionMode.Object)
                 {
                     AddParameterError(Localize.sUse_Vertices__Edges_or_Faces_selection_mode);
                     return false;
                 }
 
-                m_out_indices = m_in_clayObject.GetVisualizationContainer().Item1;
+                m_out_indices = m_in_clayObject.GetSelectionData().Item1;
                 m_LastSelectionMode = ClayoSettings.Instance.SelectionMode;
                 m_LastSelectionValue = GetItemCounts();
                 m_NeedCheck = false;
@@ -158,14 +158,14 @@ namespace Clayoo4Grasshopper.Components.Selection
 
             switch (ClayoSettings.Instance.SelectionMode)
             {
-                case SelectionMode.Vertices:
-                    return m_in_clayObject.GetOriginalContainer().Vertices.Length;
+                case SelectionMode.Vertex:
+                    return m_in_clayObject.GetClay().Vertices.Length;
 
-                case SelectionMode.Edges:
-                    return m_in_clayObject.GetOriginalContainer().Edges.Length;
+                case SelectionMode.Edge:
+                    return m_in_clayObject.GetClay().Edges.Length;
 
-                case SelectionMode.Faces:
-                    return m_in_clayObject.GetOriginalContainer().Faces.Length;
+                case SelectionMode.Face:
+                    return m_in_clayObject.GetClay().Faces.Length;
             }
 
             return -1;

@@ -71,10 +71,10 @@ namespace Clayoo4Grasshopper.Components.SubD
         protected override bool ComputeInstance()
         {
             // Work on a duplicate so the upstream component's object is not changed.
-            Clay clay = m_clayObjectId.DuplicateClay();
+            Clay clay = new Clay(m_clayObjectId.GetClay());
             // The input's MeshResultTopology is passed in the slot where the smooth component
             // passes its level.
-            m_resultClay_Id = Conversion.CreateClayObjectFromDataClay(clay, VisualizationMode.ClayMode, m_clayObjectId.MeshResultTopology, null);
+            m_resultClay_Id = Gumballs.ClayMeshBuilder.CreateClayObject(clay, VisualizationMode.Basic, m_clayObjectId.SmoothLevel, null);
 
             return true;
         }

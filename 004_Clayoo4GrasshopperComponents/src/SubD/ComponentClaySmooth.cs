@@ -89,9 +89,9 @@ namespace Clayoo4Grasshopper.Components.SubD
         }
         protected override bool ComputeInstance()
         {
-            Clay clay = m_clayObjectId.DuplicateClay();
+            Clay clay = new Clay(m_clayObjectId.GetClay());
             // The level is passed unchanged; the range check above is its only guard.
-            m_resultClay_Id = Conversion.CreateClayObjectFromDataClay(clay, VisualizationMode.SmoothMode, m_iLevel, null);
+            m_resultClay_Id = Gumballs.ClayMeshBuilder.CreateClayObject(clay, VisualizationMode.Smooth, m_iLevel, null);
 
             return true;
         }

@@ -6,8 +6,7 @@ using Rhino.Geometry;
 using Rhino;
 using Clay4Rhino.DocObjects;
 using ClayKernel.Geometry;
-using ClayKernel.Math;
-using ClayKernel.IO;
+using ClayMeshing;
 using LocalizationGlobal.Localization;
 
 namespace Clayoo4Grasshopper.Components.SubD
@@ -79,11 +78,11 @@ namespace Clayoo4Grasshopper.Components.SubD
 
         protected override bool ComputeInstance()
         {
-            Clay temp = new Clay(m_in_mesh).ApplySmoothing(null, 0, m_in_smoothLevel);
+            Clay temp = Subdivider.SubdivideLevels(new Clay(m_in_mesh), null, 0, m_in_smoothLevel);
 
             int[] tempFaceMap;
             Dictionary<int, List<int>> tempIndicesMap;
-            m_out_mesh = temp.ConstructRhinoMesh(out tempFaceMap, out tempIndicesMap);
+            m_out_mesh = temp.ToRhinoMesh(out tempFaceMap, out tempIndicesMap);
 
             return true;
         }

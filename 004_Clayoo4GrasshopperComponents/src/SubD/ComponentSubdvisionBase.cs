@@ -6,7 +6,6 @@ using ClayKernel.Geometry;
 using Clayoo4Grasshopper.Data;
 using System.Windows.Forms;
 using Clay4Rhino.DocObjects;
-using Clay4Rhino.Definition;
 
 
 
@@ -22,7 +21,7 @@ namespace Clayoo4Grasshopper.Components.SubD
         /// Fixes the subcategory, so subclasses supply only name, nickname and description.
         /// </summary>
         public ComponentSubdvisionBase(string name, string nickName, string description)
-            : base(name, nickName, description, LocalizationGlobal.Localization.Common.sLSubdivision)
+            : base(name, nickName, description, LocalizationGlobal.Localization.Localize.sSubDivision)
         {
             
         }

@@ -240,7 +240,7 @@ namespace Clayoo4Grasshopper.Data
 
             // Wires are drawn from the subdivision cage rather than the mesh edges, though a mesh
             // is still required.
-            Value.DrawSubdivisionMesh(args.Pipeline, args.Color);
+            Value.DrawEdges(args.Pipeline, args.Color);
         }
         public override IGH_Goo Duplicate()
         {
@@ -309,8 +309,8 @@ namespace Clayoo4Grasshopper.Data
 
             // Work on a duplicate so the input object stays unchanged and the mesh is rebuilt
             // below.
-            Clay clayT = Value.DuplicateClay();
-            clayT.Morph(xmorph);
+            Clay clayT = new Clay(Value.GetClay());
+            clayT.ApplySpaceMorph(xmorph);
 
             // The original supplies topology and smoothness level, so the morphed result keeps the
             // same display settings.
@@ -323,9 +323,7 @@ namespace Clayoo4Grasshopper.Data
                 return string.Empty;
             }
 
-            // The format has three placeholders but only two arguments, so string.Format throws a
-            // FormatException here.
-            return string.Format(Clay.T("{0}: {1} [Id=[{2}]]", "{0}: {1} [Id=[{2}]]"), LocalizationGlobal.Localization.Localize.sClay_Object, Value.Id);
+            return string.Format(Clay.T("{0}: {1} [Id=[{2}]]", "{0}: {1} [Id=[{2}]]"), LocalizationGlobal.Localization.Localize.sClay_Object, Value.Name, Value.Id);
         }
         public override IGH_GeometricGoo Transform(Rhino.Geometry.Transform xform)
         {
@@ -339,8 +337,8 @@ namespace Clayoo4Grasshopper.Data
             }
 
             // Same as Morph: duplicate, transform the copy, then rebuild the mesh from it.
-            Clay clayT = Value.DuplicateClay();
-            clayT.Transform(xform);
+            Clay clayT = new Clay(Value.GetClay());
+            clayT.TransformVertices(xform);
 
             return CreateData(Value, clayT);
         }
@@ -372,10 +370,10 @@ namespace Clayoo4Grasshopper.Data
 
             // Mesh, mappings and annotations are regenerated from the changed clay, because the
             // old ones no longer match its geometry.
-            Mesh mesh = Conversion.CreateMeshFromDataClay(clay, objBase.MeshResultTopology, objBase.SmoothnessLevel, out mappings, out annotations, out clayComp);
+            Mesh mesh = Gumballs.ClayMeshBuilder.BuildMesh(clay, objBase.SmoothLevel, objBase.ViewMode, out mappings, out annotations, out clayComp);
 
 
-            return new DataClayObject(new ClayObject(clay, mesh, mappings, annotations, objBase.MeshResultTopology, clayComp, objBase.SmoothnessLevel));
+            return new DataClayObject(new ClayObject(clay, mesh, mappings, annotations, objBase.SmoothLevel, clayComp, objBase.ViewMode));
         }
     }
 }

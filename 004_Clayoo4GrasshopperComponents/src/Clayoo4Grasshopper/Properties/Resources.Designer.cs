@@ -47,6 +47,20 @@ namespace Clayoo4Grasshopper.Properties {
             }
         }
         
+        internal static System.Drawing.Bitmap CLAYOO_GH_Basic {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Basic", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Bridge {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Bridge", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
         internal static System.Drawing.Bitmap CLAYOO_GH_Clay_Selection {
             get {
                 object obj = ResourceManager.GetObject("CLAYOO_GH_Clay_Selection", resourceCulture);
@@ -61,6 +75,13 @@ namespace Clayoo4Grasshopper.Properties {
             }
         }
         
+        internal static System.Drawing.Bitmap CLAYOO_GH_Convert_Mesh {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Convert_Mesh", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
         internal static System.Drawing.Bitmap CLAYOO_GH_Cube {
             get {
                 object obj = ResourceManager.GetObject("CLAYOO_GH_Cube", resourceCulture);
@@ -68,9 +89,170 @@ namespace Clayoo4Grasshopper.Properties {
             }
         }
         
+        internal static System.Drawing.Bitmap CLAYOO_GH_Cylinder {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Cylinder", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Delete_face {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Delete_face", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Edges_Decompose {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Edges_Decompose", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Edges_Indices {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Edges_Indices", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Ellipsoid {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Ellipsoid", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Explode {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Explode", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Extrude {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Extrude", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Faces_Decompose {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Faces_Decompose", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Faces_Indices {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Faces_Indices", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Instet {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Instet", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Loft {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Loft", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
         internal static System.Drawing.Bitmap CLAYOO_GH_Mesh_Smooth {
             get {
                 object obj = ResourceManager.GetObject("CLAYOO_GH_Mesh_Smooth", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Plane {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Plane", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Revolve {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Revolve", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Shell {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Shell", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Smooth {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Smooth", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Sphere {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Sphere", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Sweep {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Sweep", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Torus {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Torus", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Truncated_Cone {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Truncated_Cone", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Vertex_Decompose {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Vertex_Decompose", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Vertex_Indices {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Vertex_Indices", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Weld {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Weld", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        internal static System.Drawing.Bitmap CLAYOO_GH_Window {
+            get {
+                object obj = ResourceManager.GetObject("CLAYOO_GH_Window", resourceCulture);
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
