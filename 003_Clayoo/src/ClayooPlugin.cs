@@ -351,7 +351,7 @@ namespace Clayoo
             {
                 var rootPath = ClaySettings.HotkeyConfigActive;
                 ThePlugIn.HotKeys = new HotKeysManager(ThePlugIn.GetCommands(), HotkeysViewModel.GetCurrentPath(rootPath));
-                DisplayState.SubdivisionModeState.HotKeys = HotKeys;
+                Gumballs.SelectionCallback.Instance.Hotkeys = HotKeys;
             }
         }
 
@@ -383,7 +383,7 @@ namespace Clayoo
 
             Licensing.UserChanged += OnAccountChanged;
 
-            DisplayState.SubdivisionModeState.Licensing = Licensing;
+            Gumballs.SelectionCallback.Instance.Licensing = Licensing;
             SculptManagerHost.Instance.Manager = Licensing;
         }
 
@@ -413,8 +413,8 @@ namespace Clayoo
 
         private void OnDocumentChanged(RhinoDoc document)
         {
-            if (DisplayState.SubdivisionModeState != null)
-                DisplayState.SubdivisionModeState.ClearState();
+            if (Gumballs.SelectionCallback.Instance != null)
+                Gumballs.SelectionCallback.Instance.ClearState();
 
             if (_scene != null)
             {
@@ -423,8 +423,8 @@ namespace Clayoo
             }
 
             _activeRhinoDoc = document;
-            if (DisplayState.SubdivisionModeState != null && DisplayState.SubdivisionModeState.Sculpting)
-                DisplayState.SubdivisionModeState.Sculpting = false;
+            if (Gumballs.SelectionCallback.Instance != null && Gumballs.SelectionCallback.Instance.Sculpting)
+                Gumballs.SelectionCallback.Instance.Sculpting = false;
         }
 
         private void CheckOrImportDisplayModes()
@@ -519,16 +519,16 @@ namespace Clayoo
                     RhinoDoc.ActiveDoc.Objects.Show(ids[i], true);
             }
 
-            var helpers = HelpLauncher.GetObjects<ClayObjectBase>(true, true);
+            var helpers = Gumballs.DocumentTools.GetObjects<ClayObjectBase>(true, true);
             foreach (var helper in helpers)
-                helper.OnBeginSaveDocument();
+                helper.WriteUserData();
 
-            foreach (var mCage in HelpLauncher.GetObjects<SculptObject>(true, true))
+            foreach (var mCage in Gumballs.DocumentTools.GetObjects<Gumballs.BluePrintMeshObject>(true, true))
             {
-                mCage?.OnBeginSaveDocument();
+                mCage?.SaveToUserData();
             }
 
-            Settings.SetInteger("WorkplaneNotUpdate", (int)DisplayState.SubdivisionModeState.HideWP);
+            Settings.SetInteger("WorkplaneNotUpdate", (int)Gumballs.SelectionCallback.Instance.HideWP);
         }
 
         private void RhinoDoc_EndOpenDocument(object sender, DocumentOpenEventArgs e)
@@ -536,7 +536,7 @@ namespace Clayoo
             if (!e.Merge)
                 OnDocumentChanged(e.Document);
 
-            HelpLauncher.OpenClayDoc(RhinoDoc.ActiveDoc, !_undostatus);
+            Gumballs.DocumentTools.ConvertMeshesToClay(RhinoDoc.ActiveDoc, !_undostatus);
         }
 
         private void RhinoDoc_EndSaveDocument(object sender, DocumentSaveEventArgs e)

@@ -8,6 +8,7 @@ namespace Tao.OpenGl
 {
   public static class Gl
   {
+    public const int GL_NO_ERROR = 0;
     public const int GL_LINES = 0x0001;
     public const int GL_TRIANGLES = 0x0004;
     public const int GL_SRC_ALPHA = 0x0302;
@@ -39,6 +40,7 @@ namespace Tao.OpenGl
     public static void glLineWidth(float width) { }
     public static void glFlush() { }
     public static void glGetIntegerv(int pname, out int @params) { @params = 0; }
+    public static int glGetError() => GL_NO_ERROR;
 
     public static void glGenBuffers(int n, int[] buffers) { }
     public static void glDeleteBuffers(int n, int[] buffers) { }

@@ -90,7 +90,7 @@ namespace Clayoo.Commands
             {
                 defaultMode = HotKeysDefinition.DefaultModes.ClaySculpt;
             }
-            else if(DisplayState.SubdivisionModeState.ClayHotkeysMode)
+            else if(Gumballs.SelectionCallback.Instance.ClayHotkeysMode)
             {
                 defaultMode = HotKeysDefinition.DefaultModes.ClayOnly;
             }   

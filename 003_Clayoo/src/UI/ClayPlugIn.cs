@@ -107,7 +107,7 @@ namespace Clayoo.Commandos.Options
 		
 		public override void OnHelp()
 		{
-			HelpLauncher.OpenUserManual("31-clay-global-options");
+			Gumballs.DocumentTools.OpenUrl("31-clay-global-options");
 			base.OnHelp();
 		}
 	}

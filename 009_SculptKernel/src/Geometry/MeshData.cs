@@ -10,6 +10,7 @@ namespace SculptKernel.Geometry
             VertexData = new VertexData(mesh);
             IndexData = new IndexData(mesh);
             TransformData = new TransformData(mesh);
+            EdgeData = new EdgeData(mesh);
         }
 
         internal VertexData VertexData { get; }
@@ -17,5 +18,7 @@ namespace SculptKernel.Geometry
         internal IndexData IndexData { get; }
 
         internal TransformData TransformData { get; }
+
+        internal EdgeData EdgeData { get; }
     }
 }

@@ -108,6 +108,12 @@ namespace Rhino.Display
       SetRow(ref xform, 2, pz * dir, -pz * (o * dir) + qz);
       return xform;
     }
+    /// <summary>
+    /// From world to clip coordinates: the pick coordinates of the whole client rectangle. No other
+    /// pair of coordinate systems is kept here; they give Transform.Unset.
+    /// </summary>
+    public Transform GetTransform(CoordinateSystem sourceSystem, CoordinateSystem destinationSystem) =>
+      sourceSystem == CoordinateSystem.World && destinationSystem == CoordinateSystem.Clip ? GetPickTransform(new Rectangle(System.Drawing.Point.Empty, m_size)) : Transform.Unset;
     public Transform GetPickTransform(System.Drawing.Point clientPoint) =>
       GetPickTransform(Rectangle.FromLTRB(clientPoint.X - PickRadius, clientPoint.Y - PickRadius, clientPoint.X + PickRadius, clientPoint.Y + PickRadius));
 

@@ -15,7 +15,7 @@ using MessageBox = System.Windows.Forms.MessageBox;
 namespace Clayoo.Commandos.Elements
 {
 	[System.Runtime.InteropServices.Guid("1712a4a5-80b8-4c5e-979a-de2910c95de2")]
-	[CommandStyle(Style.Hidden)]
+	[CommandStyle(Rhino.Commands.Style.Hidden)]
 	public sealed class ElementsClayooCommand : Command
 	{
 		private static ElementsClayooCommand s_instance;

@@ -36,7 +36,7 @@ namespace Clayoo.Commandos.Help
 
         protected override Result RunCommand(Rhino.RhinoDoc doc, RunMode mode)
         {
-            HelpLauncher.Open("");
+            Gumballs.DocumentTools.OpenUrl("");
 
             return Result.Success;
         }

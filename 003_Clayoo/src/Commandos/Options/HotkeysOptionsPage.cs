@@ -52,7 +52,7 @@ namespace Clayoo.Commandos.Options
         }
         public override void OnHelp()
         {
-            HelpLauncher.OpenUrl(StringLookup.GetString(17944));
+            Gumballs.DocumentTools.OpenUrl(StringLookup.GetString(17944));
             base.OnHelp();
         }
         

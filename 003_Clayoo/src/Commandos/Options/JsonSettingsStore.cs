@@ -18,7 +18,7 @@ namespace Clayoo.Commandos.Options
 		// Write
 		internal void Save<T>(string key, T defaults) {
 			// Serialize
-			var serializer = new DataContractJsonSerializer(this.GetType(), new List<Type>(), Int32.MaxValue, true, new DataContractSurrogate(), false);
+			var serializer = new DataContractJsonSerializer(this.GetType(), new List<Type>(), Int32.MaxValue, true, new Gumballs.ColorReplaceSurrogate(), false);
 			using (MemoryStream stream = new MemoryStream()) {
 				serializer.WriteObject(stream, this);
 				// Rewind so the reader gets the JSON just written; read from the end, it would
@@ -44,7 +44,7 @@ namespace Clayoo.Commandos.Options
 			}
 			
 			// Deserialize
-			var serializer = new DataContractJsonSerializer(typeof(Clay4Rhino.App.Settings), new List<Type>(), Int32.MaxValue, true, new DataContractSurrogate(), false);
+			var serializer = new DataContractJsonSerializer(typeof(Clay4Rhino.App.Settings), new List<Type>(), Int32.MaxValue, true, new Gumballs.ColorReplaceSurrogate(), false);
             using (MemoryStream stream = new MemoryStream()) {
                 StreamWriter sw = new StreamWriter(stream);
                 sw.Write(s);

@@ -18,7 +18,7 @@ namespace Clayoo.Commandos.Options
     /// vertex buffers. Attribute 0 holds positions and attribute 1 holds normals, three floats per
     /// vertex each.
     /// </summary>
-    class SculptRenderer2
+    class SculptRenderer2 : IDisposable
     {
         protected int ExtraSlotOne;
         protected int ExtraSlotTwo;
@@ -102,6 +102,11 @@ namespace Clayoo.Commandos.Options
 
             if (ownsPrimaryProgram)
                 Gl.glDeleteProgram(primaryProgram);
+        }
+
+        public void Dispose()
+        {
+            ReleaseResources();
         }
 
         internal void Draw(bool rebuildBuffers,
@@ -213,11 +218,11 @@ namespace Clayoo.Commandos.Options
 
         }
 
-        private void SetUniforms(float[] colorValue,
-            float[] mousePosValue,
+        private void SetUniforms(float[] mousePosValue,
+            float[] mousePosSymValue,
             float radius,
             int symmetry,
-            float[] mousePosSymValue,
+            float[] colorValue,
             RenderParameters parameters)
         {
             Gl.glUniformMatrix4fv(mvpLocation, 1, false, parameters.MvpMatrix);

@@ -28,8 +28,8 @@ namespace Clayoo.Commandos.ReportFeedback
 		private FileStream _file;
 
 		private string
-			_clayooMail = Settings.Default.ReportMail,
-			_clayooPassword = Settings.Default.ReportPassword,
+			_clayooMail = Properties.Settings.Default.ReportMail,
+			_clayooPassword = Properties.Settings.Default.ReportPassword,
 			_descriptionText = "",
 			_email = string.Empty,
 			_fileName = string.Empty,

@@ -87,7 +87,7 @@ namespace Clayoo.Commandos.Sculpt
         {
             // The leading underscore makes Rhino read the English command name, so the hotkey
             // works in any interface language.
-            RunScriptHelper.Run("_" + Instance.EnglishName);
+            RunScriptHelper.Run("_" + Instance.EnglishName, true);
         }
 
         public static Bitmap HotkeyIcon(Guid guid)
@@ -170,14 +170,14 @@ namespace Clayoo.Commandos.Sculpt
             // selection or the scene.
             if (!ClayooPlugIn.ThePlugIn.Licensing.IsLicensed())
             {
-                DialogHelper.ShowAlert(new LicenseProblemControl(BrandImages.Clayoo_Logo,
+                DialogHelper.ShowAlert(new LicenseProblemControl(ImageResources.Clayoo_Logo,
                     Localization.Localize.sThere_is_a_license_problem, Localization.Localize.sContact, StringLookup.GetString(17713)));
                 return Result.Failure;
             }
 
             // Sculpting is refused while subdivision mode is active. The message goes to the
             // status bar, the command line or a message box, depending on the licence check.
-            if (DisplayState.SubdivisionModeState.IsActive)
+            if (Gumballs.SelectionCallback.Instance.IsActive)
             {
                 if (LicenseChecks.SubdivisionChecks.IsAssured())
                 {
@@ -192,8 +192,8 @@ namespace Clayoo.Commandos.Sculpt
                 return Result.Failure;
             }
             // The gizmo toolbar is turned off before object selection starts.
-            if (GizmoManager.Instance().Enabled)
-                GizmoManager.Instance().EnableToolbar(false, new Plane());
+            if (Gumballs.GumballController.GetCurrent().Enabled)
+                Gumballs.GumballController.GetCurrent().SetEnabled(false, new Plane());
             if (!GetMesh())
                 return Result.Failure;
 

@@ -144,7 +144,7 @@ namespace Clayoo.Kernel.Sculpt
         private bool _control;
         private bool _changeResolution;
 
-        private SculptRenderer _vbrManager;
+        private SculptRenderer2 _vbrManager;
         private System.Threading.Timer _timer;
 
         public event EventHandler OnChangeOperation;
@@ -175,7 +175,7 @@ namespace Clayoo.Kernel.Sculpt
         private float _fIntensity = 50f;
         private float _strengthFactor = 0.5f;
         private float _strengT = 0.1f;
-        private Utils _dataMesh = new Utils();
+        private SculptKernel.Math3d.Utils _dataMesh = new SculptKernel.Math3d.Utils();
         private List<StateGeometry> _ListStateGeometry = new List<StateGeometry>(0);
         private int _numStateUndoRedo = -1;
         private float[] _viewportpoint = new float[4];
@@ -739,7 +739,7 @@ namespace Clayoo.Kernel.Sculpt
             IDisposable vbrDispose = _vbrManager;
             if (vbrDispose != null)
                 vbrDispose.Dispose();
-            _vbrManager = new SculptRenderer(_meshSculpt);
+            _vbrManager = new SculptRenderer2(_meshSculpt);
         }
 
         private void EnableFunctionality(bool isEnabled)
@@ -1035,7 +1035,7 @@ namespace Clayoo.Kernel.Sculpt
             _meshSculpt = _ListStateGeometry[_numStateUndoRedo].getMesh();
             IDisposable vbrDispose = _vbrManager;
             vbrDispose?.Dispose();
-            _vbrManager = new SculptRenderer(_meshSculpt);
+            _vbrManager = new SculptRenderer2(_meshSculpt);
             LoadChanges();
         }
 
@@ -1129,7 +1129,7 @@ namespace Clayoo.Kernel.Sculpt
                 _viewport.camLocation[1] = Convert.ToSingle(e.Viewport.CameraLocation.Y);
                 _viewport.camLocation[2] = Convert.ToSingle(e.Viewport.CameraLocation.Z);
                 _viewport.modelViewMatrix = DisplayHelper.GetViewMatrix(e.Display);
-                _vbrManager.RenderMeshWithPickInfoVBO(_changeGeoRender, _viewportpoint, _viewportpointReflec, _sphereRadius, _modelSimetry, _viewport);
+                _vbrManager.Draw(_changeGeoRender, _viewportpoint, _viewportpointReflec, _sphereRadius, _modelSimetry, _viewport);
                 // The flag is cleared only after a successful render, so a failed upload is
                 // retried on the next frame.
                 _changeGeoRender = false;

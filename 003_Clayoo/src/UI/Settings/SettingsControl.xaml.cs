@@ -5,6 +5,7 @@ using Clay4Rhino.App;
 using Clay4Rhino.Commands;
 using Clayoo.Commandos.Options;
 using ClayKernel;
+using Gumballs;
 using static Clay4Rhino.App.Settings;
 
 namespace Clayoo.UI.Settings
@@ -48,6 +49,8 @@ namespace Clayoo.UI.Settings
 
 namespace Clayoo.Commandos.Options
 {
+	using Settings = Clay4Rhino.App.Settings;
+
 	internal class SettingsViewModel : NotifyPropertyChanged, IDisposable
 	{
 		private Settings _settingsTemp;
@@ -276,19 +279,19 @@ namespace Clayoo.Commandos.Options
 
 			ClaySettings = _settingsTemp;
 			// Dynamic display mode is left as is, whatever SmoothModeCage says.
-			if (DisplayState.SubdivisionModeState.VisualizeMode == VisualizationMode.DisplayDynamic) return;
+			if (SelectionCallback.Instance.DominantVisualization == VisualizationMode.Shaded) return;
 
 			// Smooth and Cage modes are switched to agree with SmoothModeCage; the display is
 			// refreshed only when the mode actually changes.
-			if (DisplayState.SubdivisionModeState.VisualizeMode == VisualizationMode.DisplaySmooth && ClaySettings.SmoothModeCage)
+			if (SelectionCallback.Instance.DominantVisualization == VisualizationMode.Smooth && ClaySettings.SmoothModeCage)
 			{
-				DisplayState.SubdivisionModeState.VisualizeMode = VisualizationMode.DisplayCage;
+				SelectionCallback.Instance.DominantVisualization = VisualizationMode.Cage;
 				UpdateDisplay();
 				return;
 			}
-			if(DisplayState.SubdivisionModeState.VisualizeMode == VisualizationMode.DisplayCage && !ClaySettings.SmoothModeCage)
+			if(SelectionCallback.Instance.DominantVisualization == VisualizationMode.Cage && !ClaySettings.SmoothModeCage)
 			{
-				DisplayState.SubdivisionModeState.VisualizeMode = VisualizationMode.DisplaySmooth;
+				SelectionCallback.Instance.DominantVisualization = VisualizationMode.Smooth;
 				UpdateDisplay();
 			}
 		}
