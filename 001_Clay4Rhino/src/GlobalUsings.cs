@@ -2,3 +2,12 @@
 // string table.
 global using Localization = LocalizationGlobal.Localization;
 global using StringTable = ClayMeshing.StringTable;
+// Other names the part's files give the kernel's types.
+global using ComputeResult = ClayMeshing.ClayResult;
+global using EdgeDivisionParameters = ClayMeshing.BreakPoint;
+global using DivisionParameterList = ClayMeshing.BreakPointList;
+global using SymmetrySelection2 = ClayMeshing.SymmetryGroupMap;
+global using SymmetryVertexRef = ClayMeshing.SymmetryMapping;
+global using ClayFaceSetResult = ClayMeshing.IndexPair2;
+global using ExtrudeRequest = ClayMeshing.OpInset;
+global using ExtrudeOptions = ClayMeshing.OffsetSettings;

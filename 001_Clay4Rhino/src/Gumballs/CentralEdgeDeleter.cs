@@ -46,7 +46,7 @@ namespace Gumballs
             this.clayObject = clayObject;
             this.symmetryInfo = this.clayObject.GetSymmetryInfo();
             // The mask is sized to the mesh edge count and index-aligned with the edge list.
-            this.selection = new Tuple<List<int>, BitArray>(edgeIndices, SelectionOperations.ToBitArray(edgeIndices, clayObject.PrimitiveClay.Edges.Length));
+            this.selection = new Tuple<List<int>, BitArray>(edgeIndices, ClayMeshing.BitArrayHelpers.ToBitArray(edgeIndices, clayObject.PrimitiveClay.Edges.Length));
             this.doc = doc;
         }
         public void DrawPreview(
@@ -94,10 +94,10 @@ namespace Gumballs
         {
             groups = new List<Tuple<List<int>, BitArray>>();
             List<int> list = selection.Item1;
-            LoopInfo _result = ClayEdgeLoopBuilder.SplitIntoLoops(mesh, list);
+            var _result = ClayMeshing.RegionTopology.ComputeBoundaryLoops(mesh, list);
             if (_result.HasError)
                 return false;
-            foreach (List<int> loop in _result.Loops)
+            foreach (List<int> loop in _result.InnerIndices)
             {
                 // Each group mask is sized to the full edge count so loop edge indices can be set
                 // directly.
@@ -108,7 +108,7 @@ namespace Gumballs
             }
             // Succeeds only when every loop has a nonzero loop type. Any edge-loop error fails the
             // whole split.
-            return groups.All<Tuple<List<int>, BitArray>>(group => ClayEdgeLoopBuilder.GetLoopType(mesh, group.Item1, keepBoundary) != 0);
+            return groups.All<Tuple<List<int>, BitArray>>(group => ClayMeshing.RegionTopology.ClassifyFaceLoop(mesh, group.Item1, keepBoundary) != 0);
         }
 
         private bool ValidateSelection(out string message)
@@ -117,7 +117,7 @@ namespace Gumballs
             message = "";
             // Edges on the symmetry boundary cannot be split, so a selection touching them is
             // rejected.
-            if (this.symmetryInfo.IsActive && this.symmetryInfo.EdgeSymmetryBounds.Intersect<int>(this.selection.Item1).Count<int>() != 0)
+            if (this.symmetryInfo.HasSymmetry && this.symmetryInfo.EdgeSymmetryBounds.Intersect<int>(this.selection.Item1).Count<int>() != 0)
             {
                 message = Localize.sThe_selection_is_invalid;
                 return false;
@@ -128,15 +128,15 @@ namespace Gumballs
                 message = Localize.sThe_selection_is_invalid;
                 return false;
             }
-            SelectionResult _result1 = SelectionOperations.SelectVertices(clay, SelectionMode.Edge, this.selection.Item1);
-            this.vertexMask = _result1.Mask;
-            EdgePairResult _result2 = ClayEdgeLoopBuilder.FindEdgePairs(clay, this.selection);
+            ClayMeshing.SelectionState _result1 = ClayMeshing.BitArrayHelpers.ResolveSelection(clay, SelectionMode.Edge, this.selection.Item1);
+            this.vertexMask = _result1.Bits;
+            var _result2 = ClayMeshing.RegionTopology.BuildRegionTopology(clay, this.selection);
             if (_result2.HasError)
             {
                 message = _result2.ErrorMessage;
                 return false;
             }
-            this.edgePairs = _result2.EdgePairs;
+            this.edgePairs = _result2.LookupTable;
             this.edgePairCurves = this.BuildEdgePairCurves();
             int num1 = this.BuildSelectedEdgeSegments();
             int num2 = num1 / 2;
@@ -266,7 +266,7 @@ namespace Gumballs
                 return Result.Failure;
             bool currentValue = this.deleteCentralEdgeToggle.CurrentValue;
             Tuple<List<int>, BitArray> _tuple = this.selection;
-            if (this.symmetryInfo.IsActive)
+            if (this.symmetryInfo.HasSymmetry)
             {
                 Dictionary<int, Point3d> _dictionary;
                 // With symmetry on, the offset points and selection are replaced by versions that
@@ -274,25 +274,25 @@ namespace Gumballs
                 _tuple = this.BuildSymmetricSelection(out _dictionary);
                 this.offsetPoints = _dictionary;
             }
-            ComputeResult _result1 = ClayOperations.InsertOffsetEdges(this.clayObject.GetClay(), _tuple, this.offsetPoints);
+            ComputeResult _result1 = ClayMeshing.ClayCutter.BuildBreakSegments(this.clayObject.GetClay(), _tuple, this.offsetPoints);
             if (_result1.HasError)
             {
                 RhinoApp.WriteLine(_result1.ErrorMessage);
                 return Result.Failure;
             }
-            Clay _clay = _result1.Clays[0];
+            Clay _clay = _result1.Clays3[0];
 
             if (currentValue)
             {
                 // Deletes the originally selected middle edges, using the same edge indices, from
                 // the mesh that already has the offset edges inserted.
-                ClayOperationResult _result2 = ClayOperations.DeleteEdges(_result1.Clays[0], _tuple.Item1);
+                var _result2 = ClayMeshing.ClayCutter.DeleteEdges(_result1.Clays3[0], _tuple.Item1);
                 if (_result2.HasError)
                 {
                     RhinoApp.WriteLine(_result2.ErrorMessage);
                     return Result.Failure;
                 }
-                _clay = _result2.Clays[0];
+                _clay = _result2.Clays3[0];
             }
             ClayObjectBase _object = ClayMeshBuilder.CreateClayObject(_clay, SelectionCallback.Instance.DominantVisualization, this.clayObject.SmoothLevel, this.clayObject.GetSymmetryInfo());
             this.doc.Objects.Replace(new ObjRef(this.clayObject.Id), (RhinoObject)_object);
@@ -300,10 +300,10 @@ namespace Gumballs
             // it is mapped through the new object's symmetry first.
             if (!currentValue)
             {
-                if (this.symmetryInfo.IsActive)
+                if (this.symmetryInfo.HasSymmetry)
                 {
                     SymmetryInfoV2 symmetryInfoV2 = _object.GetSymmetryInfo();
-                    List<int> _list2 = SymmetryHelper.MapToSymmetry(_tuple.Item1, _object.GetClay().Edges.Length, symmetryInfoV2).ToIndexList();
+                    List<int> _list2 = ClayMeshing.SymmetrySelector.BuildEdgeSymmetryMap(_tuple.Item1, _object.GetClay().Edges.Length, symmetryInfoV2).CollectUniqueIds();
                     _object.SetSelectedIndices(_list2, true);
                 }
                 else
@@ -318,20 +318,20 @@ namespace Gumballs
             List<int> _list1 = this.selection.Item1;
             Clay _clay = this.clayObject.GetClay();
             symmetricPoints = new Dictionary<int, Point3d>();
-            Transform[] _transformArray = this.symmetryInfo.GetTransforms(false);
-            SymmetrySelection2 source1 = SymmetryHelper.MapToSymmetry(this.offsetPoints.Keys.ToList<int>(), _clay.Edges.Length, this.symmetryInfo);
+            Transform[] _transformArray = this.symmetryInfo.GetMirrorTransforms(false);
+            SymmetrySelection2 source1 = ClayMeshing.SymmetrySelector.BuildEdgeSymmetryMap(this.offsetPoints.Keys.ToList<int>(), _clay.Edges.Length, this.symmetryInfo);
             foreach (KeyValuePair<int, List<SymmetryVertexRef>> keyValuePair in source1)
             {
                 int key = keyValuePair.Key;
                 foreach (SymmetryVertexRef edgeSymmetryEntry in keyValuePair.Value)
                 {
-                    if (!symmetricPoints.ContainsKey(edgeSymmetryEntry.Index))
+                    if (!symmetricPoints.ContainsKey(edgeSymmetryEntry.Id))
                     {
-                        Point3d point3d = new Point3d(this.offsetPoints[edgeSymmetryEntry.Index]);
+                        Point3d point3d = new Point3d(this.offsetPoints[edgeSymmetryEntry.Id]);
                         // Key 0 is the source side and keeps its own index. Other keys store the
                         // point under the first mirror index, moved by that key's transform. The
                         // first point written for an index wins.
-                        int _num = key == 0 ? edgeSymmetryEntry.Index : edgeSymmetryEntry.MirrorIndices[0];
+                        int _num = key == 0 ? edgeSymmetryEntry.Id : edgeSymmetryEntry.Mappings[0];
                         if (!symmetricPoints.ContainsKey(_num))
                         {
                             if (key != 0)
@@ -341,7 +341,7 @@ namespace Gumballs
                     }
                 }
             }
-            SymmetrySelection2 source2 = SymmetryHelper.MapToSymmetry(_list1, _clay.Edges.Length, this.symmetryInfo);
+            SymmetrySelection2 source2 = ClayMeshing.SymmetrySelector.BuildEdgeSymmetryMap(_list1, _clay.Edges.Length, this.symmetryInfo);
             List<int> _list2 = new List<int>();
             BitArray _bitArray = new BitArray(_clay.Edges.Length);
             foreach (KeyValuePair<int, List<SymmetryVertexRef>> keyValuePair in source2)
@@ -351,7 +351,7 @@ namespace Gumballs
                 {
                     // Collects the selected edges on every symmetry side. The bit array stops an
                     // edge reached from two sides being added twice.
-                    int index = key == 0 ? edgeSymmetryEntry.Index : edgeSymmetryEntry.MirrorIndices[0];
+                    int index = key == 0 ? edgeSymmetryEntry.Id : edgeSymmetryEntry.Mappings[0];
                     if (!_bitArray[index])
                     {
                         _bitArray[index] = true;

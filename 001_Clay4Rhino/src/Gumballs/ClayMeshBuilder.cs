@@ -31,11 +31,11 @@ namespace Gumballs
             int edgeIndex = 0;
             for (int j = 0; j < points.Count; j++)
             {
-                clay.VertexArray[j] = new Vertex(points[j]);
+                clay.Vertices[j] = new Vertex(points[j]);
             }
             for (int k = 0; k < faces.Count; k++)
             {
-                clay.FaceArray[k] = new Face();
+                clay.Faces[k] = new Face();
                 List<int> faceVertices = faces[k];
                 if (faceVertices.Count == 3)
                 {
@@ -59,23 +59,23 @@ namespace Gumballs
                     {
                         Edge edge = new Edge(start, end);
                         edge.AddFace(k);
-                        clay.FaceArray[k].AddEdge(edgeIndex);
-                        clay.VertexArray[start].AddEdge(edgeIndex);
-                        clay.VertexArray[end].AddEdge(edgeIndex);
+                        clay.Faces[k].AddEdge(edgeIndex);
+                        clay.Vertices[start].AddEdge(edgeIndex);
+                        clay.Vertices[end].AddEdge(edgeIndex);
                         edgeDirectory.Directory.Add(new EdgeDirectory.EdgeKey(start, end), edgeIndex);
-                        clay.EdgeArray[edgeIndex] = edge;
+                        clay.Edges[edgeIndex] = edge;
 
                         edgeIndex++;
                     }
                     else
                     {
                         EdgeDirectory.EdgeKey ekey = new EdgeDirectory.EdgeKey(start, end);
-                        clay.FaceArray[k].AddEdge(edgeDirectory.Directory[ekey]);
-                        clay.EdgeArray[edgeDirectory.Directory[ekey]].AddFace(k);
+                        clay.Faces[k].AddEdge(edgeDirectory.Directory[ekey]);
+                        clay.Edges[edgeDirectory.Directory[ekey]].AddFace(k);
 
                     }
                 }
-                clay.FaceArray[k].Vertices = faces[k].ToArray();
+                clay.Faces[k].Vertices = faces[k].ToArray();
             }
             if (hasNgons)
             {
@@ -102,7 +102,7 @@ namespace Gumballs
             for (int i = 0; i < surface.Vertices.Count; i++)
             {
                 ClayKernel.Geometry.Deprecated.V11.Vertex vertex = surface.Vertices[i];
-                list.Add(PointConverter.ToPoint3f(vertex.MPoint));
+                list.Add(ClayMeshing.PointExtensions.ToPoint3f(vertex.MPoint));
             }
             List<List<int>> list2 = new List<List<int>>();
             for (int j = 0; j < surface.Faces.Count; j++)
@@ -116,7 +116,7 @@ namespace Gumballs
 
             foreach (int i1 in surface.Edges.CreaseEdges)
             {
-                v.EdgeArray[i1].SetCrease();
+                v.Edges[i1].Lock();
             }
 
             return v;
@@ -132,11 +132,11 @@ namespace Gumballs
 
             if (symInfo != null)
             {
-                if (symInfo.IsActive)
+                if (symInfo.HasSymmetry)
                 {
                     var sym = new SymmetryInfoV2(symInfo);
 
-                    var pred = sym.IsCompatible(c);
+                    var pred = sym.TryComputeSymmetry(c);
 
 
                     return CreateSymmetricClayObject(c, mode, smoothLevel, sym);
@@ -177,39 +177,39 @@ namespace Gumballs
             primSecondary = null;
 
 
-            if (mode == VisualizationMode.Smoothed)
+            if (mode == VisualizationMode.Basic)
             {
                 mapping = new ClayObjectMappings();
-                m = clay.ToMesh(out mapping.SourceIndices, out mapping.EdgeFaceLinks);
+                m = clay.ToRhinoMesh(out mapping.SourceIndices, out mapping.EdgeFaceLinks);
 
                 //Generating the mapping directly into the mesh - 
                 mapping.BuildMappings(m, clay);
             }
-            else if (mode == VisualizationMode.Hybrid)
+            else if (mode == VisualizationMode.Smooth)
             {
                 //The primSecondary mesh is always smooth
-                primSecondary = SmoothingService.Smooth(clay, null, 0, smoothLevel);
+                primSecondary = ClayMeshing.Subdivider.SubdivideLevels(clay, null, 0, smoothLevel);
                 otherMapping = new ClayObjectMappings();
 
                 //Only gets the Mesh and mapping for the display mesh
-                m = primSecondary.ToMesh(out otherMapping.SourceIndices, out otherMapping.EdgeFaceLinks);
+                m = primSecondary.ToRhinoMesh(out otherMapping.SourceIndices, out otherMapping.EdgeFaceLinks);
                 //Generating the mapping directly into the mesh - 
-                otherMapping.BuildPartialMappings(m, primSecondary, clay.VertexArray.Length);
+                otherMapping.BuildPartialMappings(m, primSecondary, clay.Vertices.Length);
 
             }
             else
             {
                 mapping = new ClayObjectMappings();
-                Mesh m1 = clay.ToMesh(out mapping.SourceIndices, out mapping.EdgeFaceLinks);
+                Mesh m1 = clay.ToRhinoMesh(out mapping.SourceIndices, out mapping.EdgeFaceLinks);
                 mapping.BuildMappings(m1, clay);
 
-                primSecondary = SmoothingService.Smooth(clay, null, 0, smoothLevel);
+                primSecondary = ClayMeshing.Subdivider.SubdivideLevels(clay, null, 0, smoothLevel);
                 otherMapping = new ClayObjectMappings();
 
                 //Only gets the Mesh and mapping for the display mesh
-                m = primSecondary.ToMesh(out otherMapping.SourceIndices, out otherMapping.EdgeFaceLinks);
+                m = primSecondary.ToRhinoMesh(out otherMapping.SourceIndices, out otherMapping.EdgeFaceLinks);
                 //Generating the mapping directly into the mesh - 
-                otherMapping.BuildPartialMappings(m, primSecondary, clay.VertexArray.Length);
+                otherMapping.BuildPartialMappings(m, primSecondary, clay.Vertices.Length);
             }
 
             return m;
@@ -217,7 +217,7 @@ namespace Gumballs
 
         private static ClayObjectBase CreateSymmetricClayObject(Clay clay, VisualizationMode mode, int smoothLevel, SymmetryInfoV2 symInfo = null)
         {
-            Clay symmetricClay = PrimitiveFactory.ApplySymmetry(clay, ref symInfo);
+            Clay symmetricClay = ClayMeshing.SymmetryMirror.MakeSymmetric(clay, ref symInfo);
             Clay secondaryClay;
             ClayObjectMappings mapping;
             ClayObjectMappings otherMapping;
@@ -269,7 +269,7 @@ namespace Gumballs
                        (byte[])mesh.UserDictionary[StringTable.GetString(9217)];
 
                     BinaryFormatter binFormatter = new BinaryFormatter();
-                    binFormatter.Binder = new LegacyV11SurfaceBinder();
+                    binFormatter.Binder = new ClayMeshing.DeprecatedTypeBinder();
                     using (MemoryStream memStream = new MemoryStream(serializedClayooSurface))
                     {
                         surface =
@@ -314,7 +314,7 @@ namespace Gumballs
         {
             byte[] input;
             mesh.UserDictionary.TryGetBytes(StringTable.GetString(8737), out input);
-            Clay clay = ClaySerializer.Deserialize<Clay>(input);
+            Clay clay = ClayMeshing.SerializedObjectReader.Deserialize<Clay>(input);
             if (clay == null)
             {
                 return null;
@@ -324,7 +324,7 @@ namespace Gumballs
             {
                 if (mesh.UserDictionary.TryGetBytes(StringTable.GetString(9297), out input))
                 {
-                    symInfo = SymmetryInfo.FromBytes(clay, input);
+                    symInfo = SymmetryInfo.DeserializeLegacy(clay, input);
                 }
             }
             return CreateClayObject(clay, SelectionCallback.Instance.DominantVisualization, smoothLevel, symInfo ?? SymmetryInfoV2.Empty);
@@ -333,7 +333,7 @@ namespace Gumballs
         {
             byte[] input;
             bool hasData = mesh.UserDictionary.TryGetBytes(StringTable.GetString(8737), out input);
-            Clay clay = ClaySerializer.Deserialize<Clay>(input);
+            Clay clay = ClayMeshing.SerializedObjectReader.Deserialize<Clay>(input);
             if (clay == null)
             {
                 return null;
@@ -347,8 +347,8 @@ namespace Gumballs
                 byte[] symInput;
                 if(mesh.UserDictionary.TryGetBytes(StringTable.GetString(9322), out symInput))
                 {
-                    var symInfo = ClaySerializer.Deserialize<SymmetryInfoV2>(input);
-                    var sym = ClaySerializer.Deserialize<Clay>(symInput);
+                    var symInfo = ClayMeshing.SerializedObjectReader.Deserialize<SymmetryInfoV2>(input);
+                    var sym = ClayMeshing.SerializedObjectReader.Deserialize<Clay>(symInput);
                     if (symInfo == null || sym == null)
                         return null;
                     return CreateClayObject(sym, mode, smoothLevel, symInfo);

@@ -29,12 +29,12 @@ namespace Gumballs
         {
             // Uses the symmetric mesh whenever the selection is symmetric, as the curve variant
             // does.
-            var result = ClayOperations.MatchToObject(
+            var result = ClayMeshing.ClayCutter.WeldVertices(
                 selection.IsSymmetric
-                    ? selection.SourceObject.GetSymmetricMesh()
-                    : selection.SourceObject.Mesh, selection.PrimaryIndices, selection.SecondaryIndices,
+                    ? selection.SourceObject.GetClay()
+                    : selection.SourceObject.PrimitiveClay, selection.PrimaryIndices, selection.SecondaryIndices,
                 weld, average, Tolerance,
-                selection.OtherObject?.Mesh);
+                selection.OtherObject?.PrimitiveClay);
             // Stays null without symmetry, so SetGeometry receives null rather than an empty
             // array.
             List<SymmetryInfoV2> symmetries = null;

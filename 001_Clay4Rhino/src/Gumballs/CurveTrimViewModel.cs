@@ -43,14 +43,14 @@ namespace Gumballs
             if (selection.IsSymmetric && curve != null)
             {
                 var transforms = selection.SourceObject.GetSymmetryInfo()
-                    .GetTransforms(false);
+                    .GetMirrorTransforms(false);
                 curve.Transform(transforms[selection.SymmetryIndex]);
             }
 
-            var result = ClayOperations.MatchToCurve(
+            var result = ClayMeshing.ClayCutter.SampleVerticesAlongCurve(
                 selection.IsSymmetric
-                    ? selection.SourceObject.GetSymmetricMesh()
-                    : selection.SourceObject.Mesh,
+                    ? selection.SourceObject.GetClay()
+                    : selection.SourceObject.PrimitiveClay,
                 selection.PrimaryIndices, curve);
             SetGeometry(result,
                 selection.IsSymmetric

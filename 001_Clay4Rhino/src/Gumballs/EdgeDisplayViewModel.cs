@@ -26,9 +26,9 @@ namespace Gumballs {
 
 				List<int> verticesAtPoint = selection.Value.OperationSelection;
 				Clay sourceClay = clayObject.GetClay();
-				List<List<int>> verticesAtPointBoundaries = ClayEdgeLoopBuilder.GetVertexNeighborVertices(sourceClay, verticesAtPoint).Boundaries;
-				var selectManager = SelectionOperations.SelectVertexEdgeFacePlaneIndexedFromTree(sourceClay, SelectionMode.Vertex, SelectionMode.Edge, verticesAtPoint, false);
-				if (selectManager.StopAll) {
+				List<List<int>> verticesAtPointBoundaries = ClayEdgeLoopBuilder.GetVertexNeighborVertices(sourceClay, verticesAtPoint).OuterIndices;
+				var selectManager = ClayMeshing.BitArrayHelpers.ConvertSelection(sourceClay, SelectionMode.Vertex, SelectionMode.Edge, verticesAtPoint, false);
+				if (selectManager.HasError) {
 					// Fails the whole view model when any object's selection cannot be built.
 					throw new Exception("Selection has not been created.\nCheck the selection.");
 				}
@@ -36,12 +36,12 @@ namespace Gumballs {
 				List<int> boundaries = verticesAtPointBoundaries.SelectMany(x => x).ToList();
 				// When tolerance is on, seam vertices are removed from both lists, so existing
 				// symmetry seams are not shown as boundaries.
-				if (symmetryInfo.ActivateTolerance) {
+				if (symmetryInfo.HasSymmetry) {
 					boundaries.RemoveAll(index => symmetryInfo.EdgeSymmetryBounds.Contains(index));
-					selectManager.VertexSelectionCopy.RemoveAll(index => symmetryInfo.EdgeSymmetryBounds.Contains(index));
+					selectManager.Indices.RemoveAll(index => symmetryInfo.EdgeSymmetryBounds.Contains(index));
 				}
 				_previewBounds.Add(clayObject, boundaries);
-				_previewSelection.Add(clayObject, selectManager.VertexSelectionCopy);
+				_previewSelection.Add(clayObject, selectManager.Indices);
 			}
 			EnableDisplay(true);
 			this.PropertyChanged += PropertyChangedBase;
@@ -67,14 +67,14 @@ namespace Gumballs {
 				// follows OnlyBoundaries.
 				Clay clay = new Clay(selection1.Key.GetClay());
 				foreach (int vertsIndex in OnlyBoundaries ? selection.Value : selection1.Value) {
-					clay.VertexAttributes[vertsIndex].Select();
+					clay.Vertices[vertsIndex].TypeInPrimitive = ClayMeshVertexType.CreaseVertex;
 				}
 
 				alteredClay[i] = clay;
 				alteredSymmetry[i] = selection1.Key.GetSymmetryInfo();
 			}
 
-			ComputeResult separatedSymmetry = new ComputeResult { BeforeAfterSymmetry = alteredClay };
+			ComputeResult separatedSymmetry = new ComputeResult { Clays3 = alteredClay };
 			SetGeometry(separatedSymmetry, alteredSymmetry);
 		}
 	}

@@ -98,7 +98,7 @@ namespace Gumballs {
             SurfaceMeshes=new System.Collections.Generic.List<Rhino.Geometry.Mesh>();
             SurfaceCurves=new System.Collections.Generic.List<System.Collections.Generic.List<Rhino.Geometry.PolylineCurve>>();
             for(int i = 0; i < Surfaces.Count; i++) {
-                int[] faceMap; System.Collections.Generic.Dictionary<int,System.Collections.Generic.List<int>> vertexFaces; Rhino.Geometry.Mesh mesh = Surfaces[i].ToMesh(out faceMap,out vertexFaces);
+                int[] faceMap; System.Collections.Generic.Dictionary<int,System.Collections.Generic.List<int>> vertexFaces; Rhino.Geometry.Mesh mesh = Surfaces[i].ToRhinoMesh(out faceMap,out vertexFaces);
                 if(mesh!=null) {
                     SurfaceMeshes.Add(mesh);
                 }
@@ -137,8 +137,8 @@ namespace Gumballs {
             // In face selection mode the incoming indices pass through the selection helpers
             // before being read as edge indices.
             if(SelectionCallback.Instance.SelectionMode==ClayKernel.SelectionMode.Face) {
-                System.Collections.Generic.List<int> converted=SelectionOperations.ConvertSelection(clay, ClayKernel.SelectionMode.Face, edgeIndices).Indices;
-                edgeIndices=SelectionOperations.ExpandSelection(clay, ClayKernel.SelectionMode.Vertex, converted, false).Indices;
+                System.Collections.Generic.List<int> converted=ClayMeshing.BitArrayHelpers.ResolveSelection(clay, ClayKernel.SelectionMode.Face, edgeIndices).Indices;
+                edgeIndices=ClayMeshing.BitArrayHelpers.ExpandToMode(clay, ClayKernel.SelectionMode.Edge, converted, false).Indices;
             }
             foreach(int index in edgeIndices) {
                 Rhino.Geometry.Polyline polyline=new Rhino.Geometry.Polyline();
@@ -398,7 +398,7 @@ namespace Gumballs {
             // Without a selection the ring is grown from the hovered edge. With one, every
             // selected edge forms the ring, whatever edge was hovered.
             if(CurveToEdgeMap == null) {
-                SelectionResult ring=SelectionOperations.GetEdgeRing(clay,new System.Collections.Generic.List<int>() { EdgeIndex });
+                ClayMeshing.SelectionState ring=ClayMeshing.BitArrayHelpers.ExtractEdgeRegion(clay,new System.Collections.Generic.List<int>() { EdgeIndex });
                 edges = ring.Indices;
             } else { edges = CurveToEdgeMap.Values.ToList(); }
             foreach(int item in edges) {

@@ -20,7 +20,7 @@ namespace Gumballs
             foreach (KeyValuePair<Guid, ObjectSelectionState> kvp in clayObjects)
             {
                 List<int> operationSelection = kvp.Value.OperationSelection;
-                List<List<int>> faceIndices = ClayEdgeLoopBuilder.Build(kvp.Value.ClayObjectSelected.GetClay(), operationSelection).Loops;
+                List<List<int>> faceIndices = ClayMeshing.RegionTopology.SplitIntoRegions(kvp.Value.ClayObjectSelected.GetClay(), operationSelection).PrimaryGroups;
 
                 foreach (List<int> faces in faceIndices)
                 {

@@ -138,8 +138,8 @@ namespace Gumballs
 				{
 					// Get Plane
 					var mode = SelectionCallback.Instance.SelectionMode == ClayKernel.SelectionMode.Object ? ClayKernel.SelectionMode.Vertex : SelectionCallback.Instance.SelectionMode;
-					var gumballCenter = PointConverter.GetPointFromPoints(@object.PrimitiveClay, arrayOfPoints, mode);
-					var gumballNormal = PointConverter.GetNormalFromPoints(@object.PrimitiveClay, arrayOfPoints, mode);
+					var gumballCenter = ClayMeshing.PointExtensions.GetSelectionCentroid(@object.PrimitiveClay, arrayOfPoints, mode);
+					var gumballNormal = ClayMeshing.PointExtensions.GetSelectionNormal(@object.PrimitiveClay, arrayOfPoints, mode);
 					var plane = GetPlaneFromNormal(gumballCenter, gumballNormal);
 					// Falls back to a world-Z plane at the center, or at the origin when the
 					// center is also invalid.
@@ -251,7 +251,7 @@ namespace Gumballs
 					Rhino.Geometry.Point3d center;
 					if (gumballGroups[i].Item2[0] == null)
 					{
-						center = PointConverter.GetPointFromPoints(@object.PrimitiveClay,
+						center = ClayMeshing.PointExtensions.GetSelectionCentroid(@object.PrimitiveClay,
 							selectedInt.ToList<int>(), ClayKernel.SelectionMode.Vertex);
 
 						plane = new Rhino.Geometry.Plane(
@@ -285,8 +285,8 @@ namespace Gumballs
 					for (int j = 0; j < arrayIndexSet.Count; j++)
 					{
 						var indexPoints = arrayIndexSet[j];
-						var center = PointConverter.GetPointFromPoints(@object.PrimitiveClay, indexPoints, SelectionCallback.Instance.SelectionMode);
-						var normal = PointConverter.GetNormalFromPoints(@object.PrimitiveClay, indexPoints, SelectionCallback.Instance.SelectionMode);
+						var center = ClayMeshing.PointExtensions.GetSelectionCentroid(@object.PrimitiveClay, indexPoints, SelectionCallback.Instance.SelectionMode);
+						var normal = ClayMeshing.PointExtensions.GetSelectionNormal(@object.PrimitiveClay, indexPoints, SelectionCallback.Instance.SelectionMode);
 						plane = GetPlaneFromNormal(center, normal);
 						if (!plane.IsValid)
 						{
@@ -415,10 +415,10 @@ namespace Gumballs
 			switch (SelectionCallback.Instance.SelectionMode)
 			{
 				case ClayKernel.SelectionMode.Face:
-					arrayIndex = ClayEdgeLoopBuilder.SplitIntoLoops(clay, indices).Groups;
+					arrayIndex = ClayMeshing.RegionTopology.SplitIntoRegions(clay, indices).PrimaryGroups;
 					break;
 				case ClayKernel.SelectionMode.Edge:
-					arrayIndex = ClayEdgeLoopBuilder.SplitIntoRegions(clay, indices);
+					arrayIndex = ClayMeshing.RegionTopology.FindConnectedFaceGroups(clay, indices);
 					break;
 				case ClayKernel.SelectionMode.Object:
 					var allGumball = new List<int>(clay.Vertices.Length);

@@ -42,7 +42,7 @@ namespace Gumballs
             // visualizationMode and selectedEdges must already be assigned here, because
             // MapSelectedEdges reads both.
             this.selectedEdgeSet = this.MapSelectedEdges(clayObject, this.selectedEdges);
-            if (this.visualizationMode == ClayKernel.VisualizationMode.Primitive) {
+            if (this.visualizationMode == ClayKernel.VisualizationMode.Basic) {
                 this.InitializePrimitive();
                 return;
             }
@@ -499,7 +499,7 @@ namespace Gumballs
                                 // In Smooth mode each reached child edge records its Parent, so
                                 // the result holds primitive edge indices that match the keys of
                                 // edgePolylines. Several children of one parent each add an entry.
-                                int boundingEdge = (this.visualizationMode == ClayKernel.VisualizationMode.Primitive) ? edgeIndex : clay.Edges[edgeIndex].Parent;
+                                int boundingEdge = (this.visualizationMode == ClayKernel.VisualizationMode.Basic) ? edgeIndex : clay.Edges[edgeIndex].Parent;
                                 boundingEdges.Add(boundingEdge);
                             }
                             else {
@@ -524,7 +524,7 @@ namespace Gumballs
                 selected.Add(edgeIndex);
             }
             System.Collections.Generic.HashSet<int> mapped = new System.Collections.Generic.HashSet<int>();
-            if (this.visualizationMode == ClayKernel.VisualizationMode.Primitive) {
+            if (this.visualizationMode == ClayKernel.VisualizationMode.Basic) {
                 return selected;
             }
             int index = 0;
@@ -546,7 +546,7 @@ namespace Gumballs
         /// polylines and fits a degree-3 interpolated curve through sampled vertices of each piece.
         /// </summary>
         private Rhino.Geometry.Curve SmoothIsocurve(Rhino.Geometry.Curve curve) {
-            if (this.visualizationMode == ClayKernel.VisualizationMode.Primitive) {
+            if (this.visualizationMode == ClayKernel.VisualizationMode.Basic) {
                 return curve;
             }
             System.Collections.Generic.List<Rhino.Geometry.Curve> pieces = this.SplitAtBreaks(curve.DuplicateCurve());
@@ -774,8 +774,8 @@ namespace Gumballs
             if (edges == null) {
                 // Without a curve-to-edge map, the ring is found from the picked edge on this
                 // surface.
-                SelectionResult selection = SelectionOperations.SelectEdgeRing(surface, new System.Collections.Generic.List<int>(){this.EdgeIndex});
-                edges = selection.Edges;
+                ClayMeshing.SelectionState selection = ClayMeshing.BitArrayHelpers.ExtractEdgeRegion(surface, new System.Collections.Generic.List<int>(){this.EdgeIndex});
+                edges = selection.Indices;
             }
             System.Collections.Generic.HashSet<int> faces = this.regionFaces[this.activeRegion];
             foreach (int edgeIndex in edges) {
@@ -799,7 +799,7 @@ namespace Gumballs
         private void BuildSplitPolylines(System.Collections.Generic.Dictionary<int, System.Collections.Generic.HashSet<int>> stripEdges) {
             foreach (int edgeIndex in this.selectedEdges) {
                 this.CollectSplitEdges(edgeIndex, stripEdges[edgeIndex]);
-                if (this.visualizationMode == ClayKernel.VisualizationMode.Primitive) {
+                if (this.visualizationMode == ClayKernel.VisualizationMode.Basic) {
                     this.BuildPrimitiveSplitPolylines(edgeIndex);
                 }
                 else {
@@ -835,7 +835,7 @@ namespace Gumballs
                 edges.Add(edgeIndex);
                 index++;
             }
-            if (this.visualizationMode == ClayKernel.VisualizationMode.Primitive) {
+            if (this.visualizationMode == ClayKernel.VisualizationMode.Basic) {
                 this.BuildPrimitivePolylines(edges);
                 return;
             }

@@ -63,13 +63,13 @@ namespace Gumballs
           for (int i = 0; i < _viewModel.ClayObjects.Count; i++)
           {
             ComputeResult ch =
-              ClayOperations.Match(
+              ClayMeshing.ClayCutter.OrientClay(
                 _viewModel.ClayObjects[i]
                 .GetClay());
             // If matching fails, the unmatched object stays in the list and is still added back.
-            if(!ch.HasFailed)
+            if(!ch.HasError)
             {
-              _viewModel.ClayObjects[i] = ClayMeshBuilder.CreateClayObject(ch.Clays[0], _viewModel.ClayObjects[i].ViewMode,_viewModel.ClayObjects[i].SmoothLevel,
+              _viewModel.ClayObjects[i] = ClayMeshBuilder.CreateClayObject(ch.Clays3[0], _viewModel.ClayObjects[i].ViewMode,_viewModel.ClayObjects[i].SmoothLevel,
                 _viewModel.ClayObjects[i].GetSymmetryInfo());
             }
           }

@@ -5,7 +5,6 @@ using System.Drawing;
 
 using ClayKernel;
 using ClayKernel.Ctor;
-using ClayKernel.Basic;
 using ClayToNurbs;
 
 using Rhino;

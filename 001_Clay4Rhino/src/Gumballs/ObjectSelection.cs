@@ -30,13 +30,13 @@ namespace Gumballs
             foreach (var pair in states)
             {
                 ClayObjectBase clayObject = pair.Value.ClayObjectSelected;
-                EdgeGroupResult result = ClayEdgeLoopBuilder.BuildEdgeGroups(clayObject.PrimitiveClay, pair.Value.DocumentSelection);
-                if (result.Failed)
+                var result = ClayMeshing.RegionTopology.ComputeBoundaryLoops(clayObject.PrimitiveClay, pair.Value.DocumentSelection);
+                if (result.HasError)
                 {
                     error = result.ErrorMessage;
                     return null;
                 }
-                selections.Add(new ObjectSelection(clayObject.Id, result.Groups));
+                selections.Add(new ObjectSelection(clayObject.Id, result.InnerIndices));
             }
             return selections;
         }

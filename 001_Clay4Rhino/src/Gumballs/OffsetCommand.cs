@@ -46,7 +46,7 @@ namespace Gumballs
 			foreach (var selectionState in selections.Values)
 				{
 				var documentSelection = selectionState.DocumentSelection;
-				var outcome = ClayOperations.ExtractSelection
+				var outcome = ClayMeshing.ClayCutter.ComputeSelectionOffset
 				(
 				selectionState.ClayObjectSelected.PrimitiveClay,
 				documentSelection, false
@@ -59,7 +59,7 @@ namespace Gumballs
 						InvalidOperationException
 						(outcome.ErrorMessage);
 
-				var allNeighborVectors = ClayOperations.GetNeighborVectors
+				var allNeighborVectors = ClayMeshing.ClayCutter.GetVertexFaceNormals
 				(selectionState.ClayObjectSelected.PrimitiveClay);
 
 				var selectedNeighborVectors = new
@@ -69,18 +69,18 @@ namespace Gumballs
 
 				// Re-keys neighbor vectors from the full clay's vertex indices to the extracted
 				// clay's indices; a repeated new index makes Add throw.
-				foreach (var mapping in outcome.IndexMappings)
-					for (Int32 index = 0; index < mapping.OldIndices.Count; index++)
+				foreach (var mapping in outcome.Groups)
+					for (Int32 index = 0; index < mapping.BottomIndices.Count; index++)
 						selectedNeighborVectors.Add
 						(
-						mapping.NewIndices[index],
+						mapping.TopIndices[index],
 						allNeighborVectors
-						[mapping.OldIndices[index]]
+						[mapping.BottomIndices[index]]
 						);
 				neighborVectorsPerClay.Add(selectedNeighborVectors);
 
 				// Only the first clay of the extraction is used.
-				var clay = outcome.Clays[0];
+				var clay = outcome.Clays3[0];
 
 				clays.Add(clay);
 				// Keeps an unmodified copy so each offset starts from the original vertex
@@ -105,8 +105,8 @@ namespace Gumballs
 			for (Int32 faceIndex = 0; faceIndex < clays[0].Faces.Length; faceIndex++)
 				faceIndices.Add(faceIndex);
 
-			var center = PointConverter.GetCenter(clays[0], faceIndices);
-			var normal = PointConverter.GetNormal(clays[0], faceIndices);
+			var center = ClayMeshing.PointExtensions.GetSelectionCentroid(clays[0], faceIndices, ClayKernel.SelectionMode.Face);
+			var normal = ClayMeshing.PointExtensions.GetSelectionNormal(clays[0], faceIndices, ClayKernel.SelectionMode.Face);
 
 			// The gumball exists only in interactive runs; elsewhere it stays null, hence the null
 			// checks later.
@@ -165,7 +165,7 @@ namespace Gumballs
 				// Offsets are always rebuilt from the untouched copy, so repeated calls never
 				// accumulate. Vectors are computed for the absolute distance and flipped
 				// afterwards, e.g. -2 uses the vectors for 2, negated.
-				var offsetVectors = ClayOperations.ComputeOffsetVectors(originalClays[clayIndex], neighborVectorsPerClay[clayIndex], Math.Abs(offsetDistance));
+				var offsetVectors = ClayMeshing.ClayCutter.ComputeSmoothedOffsets(originalClays[clayIndex], neighborVectorsPerClay[clayIndex], Math.Abs(offsetDistance));
 				var clay = clays[clayIndex];
 				var originalClay = originalClays[clayIndex];
 				var previousObject = clayObjects[clayIndex];

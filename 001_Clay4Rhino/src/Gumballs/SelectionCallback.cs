@@ -491,9 +491,9 @@ namespace Gumballs
                     continue;
                 // Shift must be the only modifier held to extend. Shift with Ctrl does not count.
                 bool extend = WinForms.Control.ModifierKeys == WinForms.Keys.Shift;
-                List<int> indices = SelectionMode == SelectionMode.Vertex
-                    ? SelectionOperations.SelectConnectedVertices(clayObject.PrimitiveClay, clayObject.GetSelectionData(), selectionData.Item1[0], extend)
-                    : SelectionOperations.SelectConnectedFaces(clayObject.PrimitiveClay, clayObject.GetSelectionData(), selectionData.Item1[0], extend);
+                List<int> indices = SelectionMode == SelectionMode.Edge
+                    ? ClayMeshing.BitArrayHelpers.RemoveEdgeFromSelection(clayObject.PrimitiveClay, clayObject.GetSelectionData(), selectionData.Item1[0], extend)
+                    : ClayMeshing.BitArrayHelpers.RemoveFaceFromSelection(clayObject.PrimitiveClay, clayObject.GetSelectionData(), selectionData.Item1[0], extend);
                 clayObject.SetSelectedIndices(indices, true);
             }
         }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using ClayKernel.Geometry;
-using ClayKernel.Geometry.Abstract;
-using ClayKernel.Geometry.Tree;
 using ClayKernel.Operations;
 using Clay4Rhino.App;
 using Clay4Rhino.App.Parameters.Collection;
@@ -47,12 +45,12 @@ namespace Gumballs
                 {
                     // The crease is applied to a Recon selection, so other modes are converted
                     // first.
-                    var test1 = SelectionOperations.Generate(pair.Value.ClayObjectSelected.GetClay(), selectionMode, SelectionMode.Recon, newselection, false);
-                    if (test1.Failed)
+                    var test1 = ClayMeshing.BitArrayHelpers.ConvertSelection(pair.Value.ClayObjectSelected.GetClay(), selectionMode, SelectionMode.Recon, newselection, false);
+                    if (test1.HasError)
                     {
                         throw new Exception("@M_BIM_S32");
                     }
-                    newselection = test1.Selection;
+                    newselection = test1.Indices;
                     
                 }
 

@@ -83,7 +83,7 @@ namespace Gumballs
 
             if (SelectionCallback.Instance.SelectionMode != SelectionMode.None)
             {
-                t = SymmetryHelper.GetAffectedSymmetricIndices(this._symmetricClay, this.SymmetryInfo, t.Item1, SelectionCallback.Instance.SelectionMode);
+                t = ClayMeshing.SymmetrySelector.ComputeSymmetricSelection(this._symmetricClay, this.SymmetryInfo, t.Item1, SelectionCallback.Instance.SelectionMode);
             }
 
             return t;
@@ -115,11 +115,11 @@ namespace Gumballs
             ComponentIndex[] selectedComponents = base.GetSelectedSubObjects();
             if (selectedComponents != null && selectedComponents.Length != 0)
             {
-                SymmetrySelection2 selection = SymmetryHelper.GetSymmetricSelection(this.GetSelectionData().Item1, SelectionCallback.Instance.SelectionMode, this.SymmetryInfo, this._symmetricClay);
-                childMap = selection.GetChildMap();
+                SymmetrySelection2 selection = ClayMeshing.SymmetrySelector.BuildSymmetryMap(this.GetSelectionData().Item1, SelectionCallback.Instance.SelectionMode, this.SymmetryInfo, this._symmetricClay);
+                childMap = selection.GroupIdsByKey();
             }
 
-            this.SymmetryInfo.UpdateSymmetry(this._symmetricClay);
+            this.SymmetryInfo.TryComputeSymmetry(this._symmetricClay);
             // SymmetryInfo is passed by ref, so the factory may replace the instance held by this
             // field.
             _primitive = PrimitiveFactory.CreatePrimitive(this._symmetricClay, ref this.SymmetryInfo);
@@ -127,7 +127,7 @@ namespace Gumballs
             if (childMap != null)
             {
                 List<int> selectedIndices = new List<int>();
-                childMap.Keys.ToList().ForEach(key => selectedIndices.AddRange(SymmetryHelper.GetAssociatedComponents(childMap[key], key, this._symmetricClay, this.SymmetryInfo, SelectionCallback.Instance.SelectionMode)));
+                childMap.Keys.ToList().ForEach(key => selectedIndices.AddRange(ClayMeshing.SymmetrySelector.GetPrimarySymmetricIndices(childMap[key], key, this._symmetricClay, this.SymmetryInfo, SelectionCallback.Instance.SelectionMode)));
 
                 if (SelectionCallback.Instance.SelectionMode != SelectionMode.None)
                 {
@@ -161,7 +161,7 @@ namespace Gumballs
                 this.GenerateDualMappings();
             }
 
-            SymmetrySelection2 gripsBySymmetricParentAndMirrorAxis = SymmetryHelper.GetMirroredGrips(usedGrips, this._symmetricClay.Vertices.Length, this.SymmetryInfo);
+            SymmetrySelection2 gripsBySymmetricParentAndMirrorAxis = ClayMeshing.SymmetrySelector.BuildVertexSymmetryMap(usedGrips, this._symmetricClay.Vertices.Length, this.SymmetryInfo);
 
             // A null grouping moves nothing.
             if (gripsBySymmetricParentAndMirrorAxis == null)
@@ -171,7 +171,7 @@ namespace Gumballs
             // grip and as a counterpart is moved only once.
             BitArray doneTransform = new BitArray(this._primitive.Vertices.Length);
 
-            Transform[] parentSymmetryTransforms = this.SymmetryInfo.GetBakeReadyParentTransformMatrices(false);
+            Transform[] parentSymmetryTransforms = this.SymmetryInfo.GetMirrorTransforms(false);
 
             foreach (KeyValuePair<int, List<SymmetryVertexRef>> grips in gripsBySymmetricParentAndMirrorAxis)
             {
@@ -179,41 +179,41 @@ namespace Gumballs
                 {
                     // Skips indices outside the primitive and vertices already placed from another
                     // part.
-                    if (doneTransform.Length <= outsideGrip.InsideIndex || doneTransform[outsideGrip.InsideIndex])
+                    if (doneTransform.Length <= outsideGrip.Id || doneTransform[outsideGrip.Id])
                     {
                         continue;
                     }
 
-                    this._primitive.Vertices[outsideGrip.InsideIndex].Location.Transform(transformation);
+                    this._primitive.Vertices[outsideGrip.Id].Location.Transform(transformation);
 
                     // Flagged vertices are projected back onto the plane for each flagged axis
                     // after the move, keeping them on the seam so the halves stay joined. A
                     // per-axis array may be null when there is nothing to project for that axis.
-                    if (this._dualMappings.InitializeInversedPoints[outsideGrip.InsideIndex])
+                    if (this._dualMappings.InitializeInversedPoints[outsideGrip.Id])
                     {
-                        if (this._dualMappings.InitializeXInversedPoints != null && this._dualMappings.InitializeXInversedPoints[outsideGrip.InsideIndex])
+                        if (this._dualMappings.InitializeXInversedPoints != null && this._dualMappings.InitializeXInversedPoints[outsideGrip.Id])
                         {
-                            this._primitive.Vertices[outsideGrip.InsideIndex].Location.Transform(Transform.PlanarProjection(this.SymmetryInfo.GetPartOfPlane(SymmetryAxis.XAxis)));
+                            this._primitive.Vertices[outsideGrip.Id].Location.Transform(Transform.PlanarProjection(this.SymmetryInfo.GetAxisPlane(SymmetryAxis.X)));
                         }
 
-                        if (this._dualMappings.InitializeYInversedPoints != null && this._dualMappings.InitializeYInversedPoints[outsideGrip.InsideIndex])
+                        if (this._dualMappings.InitializeYInversedPoints != null && this._dualMappings.InitializeYInversedPoints[outsideGrip.Id])
                         {
-                            this._primitive.Vertices[outsideGrip.InsideIndex].Location.Transform(Transform.PlanarProjection(this.SymmetryInfo.GetPartOfPlane(SymmetryAxis.YAxis)));
+                            this._primitive.Vertices[outsideGrip.Id].Location.Transform(Transform.PlanarProjection(this.SymmetryInfo.GetAxisPlane(SymmetryAxis.Y)));
                         }
 
-                        if (this._dualMappings.InitializeZInversedPoints != null && this._dualMappings.InitializeZInversedPoints[outsideGrip.InsideIndex])
+                        if (this._dualMappings.InitializeZInversedPoints != null && this._dualMappings.InitializeZInversedPoints[outsideGrip.Id])
                         {
-                            this._primitive.Vertices[outsideGrip.InsideIndex].Location.Transform(Transform.PlanarProjection(this.SymmetryInfo.GetPartOfPlane(SymmetryAxis.ZAxis)));
+                            this._primitive.Vertices[outsideGrip.Id].Location.Transform(Transform.PlanarProjection(this.SymmetryInfo.GetAxisPlane(SymmetryAxis.Z)));
                         }
                     }
 
-                    Point3f point = this._primitive.Vertices[outsideGrip.InsideIndex].Location;
+                    Point3f point = this._primitive.Vertices[outsideGrip.Id].Location;
                     // Part 0 is the stored clay, so only its vertices are written back there.
                     // Points from other parts are first mapped through their own part's matrix
                     // before being copied to the other parts.
                     if (grips.Key == 0)
                     {
-                        this._symmetricClay.Vertices[outsideGrip.InsideIndex].Location = point;
+                        this._symmetricClay.Vertices[outsideGrip.Id].Location = point;
                     }
                     else
                     {
@@ -222,7 +222,7 @@ namespace Gumballs
 
                     // Copies the moved point into every other part's counterpart, skipping the
                     // grip's own part.
-                    foreach (KeyValuePair<int, int> otherGrips in outsideGrip.OtherGrips)
+                    foreach (KeyValuePair<int, int> otherGrips in outsideGrip.Mappings)
                     {
                         if (otherGrips.Key == grips.Key)
                             continue;
@@ -293,7 +293,7 @@ namespace Gumballs
 
         protected override void OnSpaceMorph(SpaceMorph morph)
         {
-            this._symmetricClay.Morph(morph);
+            this._symmetricClay.ApplySpaceMorph(morph);
             // The primitive is derived from the stored clay, so it is rebuilt after the morph,
             // before the base handles its own data.
             _primitive = PrimitiveFactory.CreatePrimitive(this._symmetricClay, ref this.SymmetryInfo);
@@ -302,7 +302,7 @@ namespace Gumballs
 
         protected override void OnTransform(Transform transform)
         {
-            this._symmetricClay.Transform(transform);
+            this._symmetricClay.TransformVertices(transform);
             // The plane moves with the clay; otherwise mirroring would continue across the old
             // position.
             this.SymmetryInfo.SymmetryPlane.Transform(transform);

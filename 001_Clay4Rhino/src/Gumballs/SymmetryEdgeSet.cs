@@ -30,11 +30,11 @@ namespace Gumballs
         {
             switch (SelectionCallback.Instance.DominantVisualization)
             {
-                case VisualizationMode.Default:
+                case VisualizationMode.Basic:
                 case VisualizationMode.Smooth:
                     this.ViewModeDefaultVisualizationData(clay);
                     break;
-                case VisualizationMode.Crease:
+                case VisualizationMode.Cage:
                     this.ViewModeCreaseVisualizationData(clay);
                     break;
                 default:
@@ -48,11 +48,11 @@ namespace Gumballs
         {
             switch (SelectionCallback.Instance.DominantVisualization)
             {
-                case VisualizationMode.Default:
+                case VisualizationMode.Basic:
                 case VisualizationMode.Smooth:
                     e.Display.DrawLine(this.EdgeLines[index], c, thickness);
                     break;
-                case VisualizationMode.Crease:
+                case VisualizationMode.Cage:
                     // In Crease mode the index is a parent edge, and all of its child edges are
                     // drawn.
                     var indices = this.GetTrianglesForSmoothEdge(index);
@@ -76,10 +76,10 @@ namespace Gumballs
         {
             switch (SelectionCallback.Instance.DominantVisualization)
             {
-                case VisualizationMode.Default:
+                case VisualizationMode.Basic:
                 case VisualizationMode.Smooth:
                     return smoothIndex;
-                case VisualizationMode.Crease:
+                case VisualizationMode.Cage:
                     // Maps a position in the compacted EdgeLines back to that edge's parent. In
                     // Default and Smooth mode the index is its own parent.
                     return this._smoothFaceToInnerClayFace[smoothIndex];

@@ -93,7 +93,7 @@ namespace Gumballs
         /// </summary>
         private static SymmetrySelection FromSingleObject(ClayObjectBase clayObject, List<int> selection)
         {
-            List<List<int>> list = ClayEdgeLoopBuilder.SplitIntoLoops(clayObject.PrimitiveClay, selection);
+            List<List<int>> list = ClayMeshing.RegionTopology.FindConnectedFaceGroups(clayObject.PrimitiveClay, selection);
             if (list.Count < 1 || list.Count > 2)
             {
                 return null;
@@ -113,7 +113,7 @@ namespace Gumballs
                     return null;
                 }
                 KeyValuePair<Guid, ObjectSelectionState> keyValuePair = dictionary.ElementAt(0);
-                List<List<int>> list2 = ClayEdgeLoopBuilder.SplitIntoLoops(keyValuePair.Value.ClayObjectSelected.PrimitiveClay, keyValuePair.Value.DocumentSelection);
+                List<List<int>> list2 = ClayMeshing.RegionTopology.FindConnectedFaceGroups(keyValuePair.Value.ClayObjectSelected.PrimitiveClay, keyValuePair.Value.DocumentSelection);
                 // The picked edges must form exactly one loop.
                 if (list2.Count != 1)
                 {
@@ -138,7 +138,7 @@ namespace Gumballs
         /// </summary>
         private static SymmetrySelection FromGuideCurve(ClayObjectBase clayObject, List<int> loop, Curve guideCurve)
         {
-            ClayFaceSetResult faceSet = ClayEdgeLoopBuilder.BuildFaceSet(clayObject.PrimitiveClay, loop);
+            ClayFaceSetResult faceSet = ClayMeshing.RegionTopology.OrderLoopEdges(clayObject.PrimitiveClay, loop);
             if (faceSet.HasError)
             {
                 return null;
@@ -146,7 +146,7 @@ namespace Gumballs
             List<int> list;
             int num;
             bool flag = SymmetrySelection.TryGetSymmetricIndices(clayObject, faceSet, out list, out num);
-            List<int> indices = (flag ? list : faceSet.Faces);
+            List<int> indices = (flag ? list : faceSet.StartIndices);
             return new SymmetrySelection
             {
                 SourceObject = clayObject,
@@ -159,15 +159,15 @@ namespace Gumballs
 
         private static SymmetrySelection FromSingleObject(ClayObjectBase clayObject, List<int> firstLoop, List<int> secondLoop, bool closed)
         {
-            ClayEdgeLoopBuilder.SymmetryMatch firstMatch = ClayEdgeLoopBuilder.ClassifyLoop(clayObject.PrimitiveClay, firstLoop, true);
-            ClayEdgeLoopBuilder.SymmetryMatch secondMatch = ClayEdgeLoopBuilder.ClassifyLoop(clayObject.PrimitiveClay, secondLoop, true);
+            ClayMeshing.RegionTopology.BoundaryState firstMatch = ClayMeshing.RegionTopology.ClassifyFaceLoop(clayObject.PrimitiveClay, firstLoop, true);
+            ClayMeshing.RegionTopology.BoundaryState secondMatch = ClayMeshing.RegionTopology.ClassifyFaceLoop(clayObject.PrimitiveClay, secondLoop, true);
             // Both loops must get the same classification, and kPointNone is rejected. kPointPoint
             // goes down the open-loop path and every other match goes down the closed path.
-            if (firstMatch == ClayEdgeLoopBuilder.SymmetryMatch.kPointNone || secondMatch != firstMatch)
+            if (firstMatch == ClayMeshing.RegionTopology.BoundaryState.Invalid || secondMatch != firstMatch)
             {
                 return null;
             }
-            if (firstMatch != ClayEdgeLoopBuilder.SymmetryMatch.kPointPoint)
+            if (firstMatch != ClayMeshing.RegionTopology.BoundaryState.Open)
             {
                 return SymmetrySelection.FromClosedLoops(clayObject, firstLoop, secondLoop, closed);
             }
@@ -188,8 +188,8 @@ namespace Gumballs
 
         private static SymmetrySelection CreateSingleObjectSelection(ClayObjectBase clayObject, List<int> firstLoop, List<int> secondLoop, bool closed)
         {
-            ClayFaceSetResult firstFaceSet = ClayEdgeLoopBuilder.BuildFaceSet(clayObject.PrimitiveClay, firstLoop);
-            ClayFaceSetResult secondFaceSet = ClayEdgeLoopBuilder.BuildFaceSet(clayObject.PrimitiveClay, secondLoop);
+            ClayFaceSetResult firstFaceSet = ClayMeshing.RegionTopology.OrderLoopEdges(clayObject.PrimitiveClay, firstLoop);
+            ClayFaceSetResult secondFaceSet = ClayMeshing.RegionTopology.OrderLoopEdges(clayObject.PrimitiveClay, secondLoop);
             if (firstFaceSet.HasError || secondFaceSet.HasError)
             {
                 return null;
@@ -201,8 +201,8 @@ namespace Gumballs
             return new SymmetrySelection
             {
                 SourceObject = clayObject,
-                PrimaryIndices = (flag ? primaryIndices : firstFaceSet.Faces),
-                SecondaryIndices = (flag ? secondaryIndices : secondFaceSet.Faces),
+                PrimaryIndices = (flag ? primaryIndices : firstFaceSet.StartIndices),
+                SecondaryIndices = (flag ? secondaryIndices : secondFaceSet.StartIndices),
                 IsClosed = closed,
                 IsSymmetric = flag,
                 SymmetryIndex = symmetryIndex
@@ -211,8 +211,8 @@ namespace Gumballs
 
         private static bool TryGetSymmetricIndices(ClayObjectBase clayObject, ClayFaceSetResult firstFaceSet, ClayFaceSetResult secondFaceSet, out List<int> firstIndices, out List<int> secondIndices, out int symmetryIndex)
         {
-            firstIndices = new List<int>(firstFaceSet.Faces.Count);
-            secondIndices = new List<int>(secondFaceSet.Faces.Count);
+            firstIndices = new List<int>(firstFaceSet.StartIndices.Count);
+            secondIndices = new List<int>(secondFaceSet.StartIndices.Count);
             symmetryIndex = -1;
             int firstSymmetryIndex;
             if (!SymmetrySelection.TryGetSymmetricIndices(clayObject, firstFaceSet, out firstIndices, out firstSymmetryIndex))
@@ -237,22 +237,22 @@ namespace Gumballs
         /// </summary>
         private static bool TryGetSymmetricIndices(ClayObjectBase clayObject, ClayFaceSetResult faceSet, out List<int> indices, out int symmetryIndex)
         {
-            indices = new List<int>(faceSet.Faces.Count);
+            indices = new List<int>(faceSet.StartIndices.Count);
             symmetryIndex = -1;
             SymmetryInfoV2 symmetryInfo = clayObject.GetSymmetryInfo();
             Clay clay = clayObject.GetClay();
-            SymmetrySelection2 symmetry = SymmetryHelper.FindSymmetry(faceSet.Vertices, SelectionMode.kPoint, symmetryInfo, clay);
-            if (symmetry.IsEmpty())
+            SymmetrySelection2 symmetry = ClayMeshing.SymmetrySelector.BuildSymmetryMap(faceSet.EndIndices, SelectionMode.kPoint, symmetryInfo, clay);
+            if (symmetry == null || symmetry.Count == 0)
             {
                 SelectionCallback.Instance.SymmetryBroken = true;
                 return false;
             }
             // Only the first symmetry index is used. An index of 0 keeps the face set as it is.
             // Any higher index replaces it with the faces converted from that symmetry group.
-            symmetryIndex = symmetry.GetSymmetryIndices()[0];
+            symmetryIndex = symmetry.GetKeyList()[0];
             if (symmetryIndex > 0)
             {
-                SymmetrySelection2 groups = SymmetryHelper.GroupBySymmetry(faceSet.Vertices, clay.Vertices.Length, symmetryInfo);
+                SymmetrySelection2 groups = ClayMeshing.SymmetrySelector.BuildEdgeSymmetryMap(faceSet.EndIndices, clay.Edges.Length, symmetryInfo);
                 List<int> list = new List<int>();
                 using (List<SymmetryVertexRef>.Enumerator enumerator = groups[symmetryIndex].GetEnumerator())
                 {
@@ -261,28 +261,28 @@ namespace Gumballs
                         SymmetryVertexRef vertexRef = enumerator.Current;
                         // Only the first vertex index of each reference in the group is kept
                         // before converting points to faces.
-                        list.Add(vertexRef.Indices[0]);
+                        list.Add(vertexRef.Mappings[0]);
                     }
                 }
-                indices = SelectionOperations.ConvertSelection(clayObject.GetClay(), SelectionMode.kPoint, SelectionMode.kPolySurface, list, false).Indices;
+                indices = ClayMeshing.BitArrayHelpers.ConvertSelection(clayObject.GetClay(), SelectionMode.kPoint, SelectionMode.kPolySurface, list, false).Indices;
             }
             else
             {
-                indices = faceSet.Faces;
+                indices = faceSet.StartIndices;
             }
             return true;
         }
 
         private static SymmetrySelection FromTwoObjects(ClayObjectBase firstObject, ClayObjectBase secondObject, List<int> firstSelection, List<int> secondSelection, bool closed)
         {
-            List<List<int>> list = ClayEdgeLoopBuilder.SplitIntoLoops(firstObject.PrimitiveClay, firstSelection);
+            List<List<int>> list = ClayMeshing.RegionTopology.FindConnectedFaceGroups(firstObject.PrimitiveClay, firstSelection);
             if (list.Count != 1)
             {
                 return null;
             }
             // The single loops are copied before classifying and aligning.
             List<int> list2 = new List<int>(list[0]);
-            List<List<int>> list3 = ClayEdgeLoopBuilder.SplitIntoLoops(secondObject.PrimitiveClay, secondSelection);
+            List<List<int>> list3 = ClayMeshing.RegionTopology.FindConnectedFaceGroups(secondObject.PrimitiveClay, secondSelection);
             if (list3.Count != 1)
             {
                 return null;
@@ -294,14 +294,14 @@ namespace Gumballs
             {
                 return null;
             }
-            ClayEdgeLoopBuilder.SymmetryMatch firstMatch = ClayEdgeLoopBuilder.ClassifyLoop(firstObject.PrimitiveClay, list2, true);
-            ClayEdgeLoopBuilder.SymmetryMatch secondMatch = ClayEdgeLoopBuilder.ClassifyLoop(secondObject.PrimitiveClay, list4, true);
-            if (firstMatch == ClayEdgeLoopBuilder.SymmetryMatch.kPointNone || secondMatch != firstMatch)
+            ClayMeshing.RegionTopology.BoundaryState firstMatch = ClayMeshing.RegionTopology.ClassifyFaceLoop(firstObject.PrimitiveClay, list2, true);
+            ClayMeshing.RegionTopology.BoundaryState secondMatch = ClayMeshing.RegionTopology.ClassifyFaceLoop(secondObject.PrimitiveClay, list4, true);
+            if (firstMatch == ClayMeshing.RegionTopology.BoundaryState.Invalid || secondMatch != firstMatch)
             {
                 return null;
             }
-            ClayFaceSetResult firstFaceSet = ClayEdgeLoopBuilder.BuildFaceSet(firstObject.PrimitiveClay, list2);
-            ClayFaceSetResult secondFaceSet = ClayEdgeLoopBuilder.BuildFaceSet(secondObject.PrimitiveClay, list4);
+            ClayFaceSetResult firstFaceSet = ClayMeshing.RegionTopology.OrderLoopEdges(firstObject.PrimitiveClay, list2);
+            ClayFaceSetResult secondFaceSet = ClayMeshing.RegionTopology.OrderLoopEdges(secondObject.PrimitiveClay, list4);
             if (firstFaceSet.HasError || secondFaceSet.HasError)
             {
                 RhinoApp.WriteLine(firstFaceSet.ErrorMessage + secondFaceSet.ErrorMessage);
@@ -309,11 +309,11 @@ namespace Gumballs
             }
             // The face-set vertex lists, not the raw loops, are what gets aligned and rebuilt into
             // faces.
-            if (firstMatch != ClayEdgeLoopBuilder.SymmetryMatch.kPointPoint)
+            if (firstMatch != ClayMeshing.RegionTopology.BoundaryState.Open)
             {
-                return SymmetrySelection.FromTwoClosedLoops(firstObject, secondObject, firstFaceSet.Vertices, secondFaceSet.Vertices, closed);
+                return SymmetrySelection.FromTwoClosedLoops(firstObject, secondObject, firstFaceSet.EndIndices, secondFaceSet.EndIndices, closed);
             }
-            return SymmetrySelection.FromTwoOpenLoops(firstObject, secondObject, firstFaceSet.Vertices, secondFaceSet.Vertices, closed);
+            return SymmetrySelection.FromTwoOpenLoops(firstObject, secondObject, firstFaceSet.EndIndices, secondFaceSet.EndIndices, closed);
         }
 
         /// <summary>
@@ -336,8 +336,8 @@ namespace Gumballs
         /// </summary>
         private static SymmetrySelection CreateTwoObjectSelection(ClayObjectBase firstObject, ClayObjectBase secondObject, List<int> firstLoop, List<int> secondLoop, bool flipped = false, bool closed = true)
         {
-            ClayFaceSetResult firstFaceSet = ClayEdgeLoopBuilder.BuildFaceSet(firstObject.PrimitiveClay, firstLoop);
-            ClayFaceSetResult secondFaceSet = ClayEdgeLoopBuilder.BuildFaceSet(secondObject.PrimitiveClay, secondLoop);
+            ClayFaceSetResult firstFaceSet = ClayMeshing.RegionTopology.OrderLoopEdges(firstObject.PrimitiveClay, firstLoop);
+            ClayFaceSetResult secondFaceSet = ClayMeshing.RegionTopology.OrderLoopEdges(secondObject.PrimitiveClay, secondLoop);
             if (firstFaceSet.HasError || secondFaceSet.HasError)
             {
                 return null;
@@ -346,8 +346,8 @@ namespace Gumballs
             {
                 SourceObject = firstObject,
                 OtherObject = secondObject,
-                PrimaryIndices = firstFaceSet.Faces,
-                SecondaryIndices = secondFaceSet.Faces,
+                PrimaryIndices = firstFaceSet.StartIndices,
+                SecondaryIndices = secondFaceSet.StartIndices,
                 IsFlipped = flipped,
                 IsClosed = closed
             };
@@ -360,15 +360,15 @@ namespace Gumballs
         /// </summary>
         private static void AlignClosedLoop(Clay firstClay, Clay secondClay, List<int> firstLoop, ref List<int> secondLoop)
         {
-            Point3d firstCenter = PointConverter.GetCenter(firstClay, firstLoop, SelectionMode.kPoint);
-            Vector3d vector3d = PointConverter.GetCenter(secondClay, secondLoop, SelectionMode.kPoint) - firstCenter;
+            Point3d firstCenter = ClayMeshing.PointExtensions.GetSelectionCentroid(firstClay, firstLoop, SelectionMode.kPoint);
+            Vector3d vector3d = ClayMeshing.PointExtensions.GetSelectionCentroid(secondClay, secondLoop, SelectionMode.kPoint) - firstCenter;
             // The offset between the two loop centres is applied to a line through a first-loop
             // vertex, and the nearest second-loop vertex is taken as its match. For example, if
             // the first loop starts at the origin and the centres differ by (10,0,0), the line
             // runs along the X axis through the origin.
-            Line line = new Line(firstClay.GetVertex(firstLoop[0]), vector3d);
+            Line line = new Line(firstClay.GetEdgeMidpoint(firstLoop[0]), vector3d);
             int value = SymmetrySelection.FindClosestVertex(secondClay, secondLoop, line);
-            line = new Line(firstClay.GetVertex(firstLoop[1]), vector3d);
+            line = new Line(firstClay.GetEdgeMidpoint(firstLoop[1]), vector3d);
             int num = SymmetrySelection.FindClosestVertex(secondClay, secondLoop, line);
             CircularList<int> circularList = new CircularList<int>(secondLoop);
             circularList.SetFirst(value);
@@ -380,7 +380,7 @@ namespace Gumballs
             {
                 circularList.ReverseDirection();
             }
-            secondLoop = circularList.ToList<int>();
+            secondLoop = circularList.ToList();
         }
 
         /// <summary>
@@ -446,7 +446,7 @@ namespace Gumballs
                                 // The prompt only ends with one object whose selection has exactly
                                 // loopCount items and forms a single loop. Otherwise it asks
                                 // again.
-                                if (keyValuePair.Value.DocumentSelection.Count == loopCount && ClayEdgeLoopBuilder.SplitIntoLoops(keyValuePair.Value.ClayObjectSelected.GetClay(), keyValuePair.Value.DocumentSelection).Count == 1)
+                                if (keyValuePair.Value.DocumentSelection.Count == loopCount && ClayMeshing.RegionTopology.FindConnectedFaceGroups(keyValuePair.Value.ClayObjectSelected.GetClay(), keyValuePair.Value.DocumentSelection).Count == 1)
                                 {
                                     flag2 = false;
                                 }
@@ -493,9 +493,9 @@ namespace Gumballs
         /// </summary>
         private static void AlignOpenLoop(Clay firstClay, Clay secondClay, List<int> firstLoop, ref List<int> secondLoop)
         {
-            Point3d point3d = firstClay.GetVertex(firstLoop[0]);
-            Point3d point3d2 = secondClay.GetVertex(secondLoop[0]);
-            Point3d point3d3 = secondClay.GetVertex(secondLoop[secondLoop.Count - 1]);
+            Point3d point3d = firstClay.GetEdgeMidpoint(firstLoop[0]);
+            Point3d point3d2 = secondClay.GetEdgeMidpoint(secondLoop[0]);
+            Point3d point3d3 = secondClay.GetEdgeMidpoint(secondLoop[secondLoop.Count - 1]);
             if (point3d.DistanceTo(point3d2) > point3d.DistanceTo(point3d3))
             {
                 secondLoop.Reverse();
@@ -531,7 +531,7 @@ namespace Gumballs
             int result = -1;
             foreach (int num2 in vertexIndices)
             {
-                Point3d point = clay.GetVertex(num2);
+                Point3d point = clay.GetEdgeMidpoint(num2);
                 // Passing false measures to the infinite line, so vertices beyond either end of
                 // the line are still compared fairly.
                 double num3 = line.DistanceTo(point, false);

@@ -6,11 +6,6 @@ namespace Gumballs
 	using System.Text;
 	using System.Drawing;
 	using ClayKernel;
-	using ClayKernel.Browsing;
-	using ClayKernel.Geometries;
-	using ClayKernel.Hooks;
-	using ClayKernel.Primitives;
-	using ClayKernel.Primitives.Composites;
 	using Clay4Rhino;
 	using Clay4Rhino.App;
 	using Clay4Rhino.App.Cache;
@@ -81,7 +76,7 @@ namespace Gumballs
 		{
 			// The highlight comes from the dominant visualization, not from a stored flag. It can
 			// therefore change without this button being clicked.
-			return (SelectionCallback.Instance.DominantVisualization == ClayKernel.VisualizationMode.SmoothMesh);
+			return (SelectionCallback.Instance.DominantVisualization == ClayKernel.VisualizationMode.Smooth);
 		}
 		
 		private bool IsSmoothModeCage()

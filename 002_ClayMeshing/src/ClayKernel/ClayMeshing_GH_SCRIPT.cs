@@ -12,7 +12,11 @@ namespace ClayKernel
 		AllQuads,
 		RhinoMesh,
 		NGons,
-		Polylines = 4
+		Polylines = 4,
+		// Other names the plug-in gives these values.
+		HasOnlyQuads = AllQuads,
+		HasTris = RhinoMesh,
+		HasNonPlanarNgons = NGons
 	}
 
 	public enum ClayMeshVertexType
@@ -30,7 +34,12 @@ namespace ClayKernel
 		U,
 		V,
 		UV,
-		Unset
+		Unset,
+		// Other names the plug-in's ring selection gives these values.
+		FromV = U,
+		None = V,
+		Bidirectional = UV,
+		FromU2 = Unset
 	}
 
 	public enum SelectionMode
@@ -38,7 +47,31 @@ namespace ClayKernel
 		Object,
 		Face,
 		Edge,
-		Vertex
+		Vertex,
+		// Other names the plug-in's commands give these values.
+		None = Object,
+		ClayObject = Object,
+		Cage = Object,
+		Solid = Object,
+		InitialState = Object,
+		Buildings = Object,
+		Faces = Face,
+		Piece = Face,
+		Patch = Face,
+		Edges = Edge,
+		Naked = Edge,
+		Loop = Edge,
+		Single = Edge,
+		kPoint = Edge,
+		Complete = Edge,
+		Point = Vertex,
+		Recon = Vertex,
+		Vertices = Vertex,
+		Component = Vertex,
+		kPolySurface = Vertex,
+		Scene = Vertex,
+		Partial = Vertex,
+		Panel = Vertex
 	}
 
 	[Flags]

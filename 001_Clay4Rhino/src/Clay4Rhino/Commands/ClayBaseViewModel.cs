@@ -67,7 +67,7 @@ namespace Clay4Rhino.Commands
             // A null result, or one flagged with a meshing exception, leaves the existing objects
             // untouched.
             if (meshingResult == null) { return; }
-            if (meshingResult.meshingException)
+            if (meshingResult.HasError)
             {
                 MessageBoxResult result = MessageBox.Show(Localization.Localize.sError_Generating_Geometry_Change_Input_Parameters,  Localization.Localize.sClayoo,  MessageBoxButton.OK, MessageBoxImage.Warning );
                 return;
@@ -80,9 +80,9 @@ namespace Clay4Rhino.Commands
             List<int> SmoothLevelList = new List<int>(ClayObjects.Count);
             foreach (ClayObjectBase c in ClayObjects){ SmoothLevelList.Add(c.SmoothLevel);}
             ClayObjects.Clear();
-            for (var i = 0; i < meshingResult._clayResultList.Length; i++)
+            for (var i = 0; i < meshingResult.Clays3.Length; i++)
             {
-                var clayKernelMesh = meshingResult._clayResultList[i] as Clay; 
+                var clayKernelMesh = meshingResult.Clays3[i] as Clay; 
                 if(clayKernelMesh == null){ continue; }
 
                 // When given, symmetryInfoArray must have at least as many entries as

@@ -56,7 +56,7 @@ namespace Clay4Rhino.Commands
         {
             ClaySettings.SmoothModeCage = !ClaySettings.SmoothModeCage;
 
-            if (SelectionCallback.Instance.DominantVisualization != VisualizationMode.Shaded)
+            if (SelectionCallback.Instance.DominantVisualization != VisualizationMode.Basic)
             {
                 VisualizationMode visualizationMode = SelectionCallback.Instance.DominantVisualization == VisualizationMode.Smooth ? VisualizationMode.Cage : VisualizationMode.Smooth;
 
@@ -100,7 +100,7 @@ namespace Clay4Rhino.Commands
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
         {
             GetOption go = new GetOption();
-            int modeOptionIndex = go.AddOptionEnumList<VisualizationMode>(StringTable.GetString(9625), VisualizationMode.Shaded);
+            int modeOptionIndex = go.AddOptionEnumList<VisualizationMode>(StringTable.GetString(9625), VisualizationMode.Basic);
             int smoothOptionIndex = go.AddOption(StringTable.GetString(9642));
 
             // Anything but an option pick returns Nothing and registers no undo.
@@ -119,7 +119,7 @@ namespace Clay4Rhino.Commands
                 {
                     // The toggle option leaves any non-Shaded mode for Shaded. From Shaded it goes
                     // to Smooth when SmoothModeCage is true, else to Cage.
-                    modeTarget = SelectionCallback.Instance.DominantVisualization == VisualizationMode.Shaded ? ClaySettings.SmoothModeCage ? VisualizationMode.Smooth : VisualizationMode.Cage : VisualizationMode.Shaded;
+                    modeTarget = SelectionCallback.Instance.DominantVisualization == VisualizationMode.Basic ? ClaySettings.SmoothModeCage ? VisualizationMode.Smooth : VisualizationMode.Cage : VisualizationMode.Basic;
                 }
                 SetVisualizationMode(modeTarget, doc);
 

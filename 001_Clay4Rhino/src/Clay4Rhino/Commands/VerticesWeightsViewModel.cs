@@ -76,7 +76,7 @@ namespace Clay4Rhino.Commands
 				var clayObject = ClayObjects[i];
 
 				//Vertices
-				clayObject.PrimitiveClay.SetVerticeWeights(_indexForObjectEdges[i], _valance, _level, true);
+				clayObject.PrimitiveClay.SetEdgeCreases(_indexForObjectEdges[i], _level, _valance, true);
 
 				clayObject.RebuildMeshes(true);
 			}

@@ -39,7 +39,7 @@ namespace Clay4Rhino.DocObjects
         }
         internal override void TransformComponents(Transform xform, List<int> selection,bool refresh=false)
         {
-            this._primitive.TransformSelection(xform, selection);
+            this._primitive.TransformVertexList(xform, selection);
 
             if(refresh)
             {

@@ -106,7 +106,7 @@ namespace Clay4Rhino.DocObjects
             // an unwelded copy of that mesh.
             if (_viewMode == VisualizationMode.Smooth)
                 _smoothEdgesDrawer = new SmoothEdgesDrawer(_smooth, _primitive, _smoothLevel);
-            else if (_viewMode == VisualizationMode.Panelling)
+            else if (_viewMode == VisualizationMode.Cage)
                 UpdateBasicMesh(false, false);
             else
             {
@@ -187,7 +187,7 @@ namespace Clay4Rhino.DocObjects
         /// </summary>
         internal Mesh ActiveMesh
         {
-            get { return _viewMode != VisualizationMode.Panelling ? MeshGeometry : BasicMesh; }
+            get { return _viewMode != VisualizationMode.Cage ? MeshGeometry : BasicMesh; }
         }
 
         internal PickStyle SelectionStyle
@@ -813,7 +813,7 @@ namespace Clay4Rhino.DocObjects
             // topology edge is mapped to its clay edges and then to every smooth-mesh topology
             // edge of those clay edges, so one input can give several outputs. Callers that take
             // [0] use only the first.
-            if (_viewMode != VisualizationMode.Panelling || indices == null)
+            if (_viewMode != VisualizationMode.Cage || indices == null)
                 return indices;
 
             var retrievedIndices = new HashSet<int>();
@@ -833,7 +833,7 @@ namespace Clay4Rhino.DocObjects
             // Outside Panelling, and for null, the input comes back unchanged. Each BasicMesh face
             // is mapped through SourceIndices to its clay face and then to all smooth-mesh faces
             // linked to that clay face.
-            if (_viewMode != VisualizationMode.Panelling || indices == null)
+            if (_viewMode != VisualizationMode.Cage || indices == null)
                 return indices;
 
             var retrievedIndices = new HashSet<int>();
@@ -857,7 +857,7 @@ namespace Clay4Rhino.DocObjects
         {
             // This is the reverse of MapToSmoothFaces: smooth-mesh topology edges become the
             // BasicMesh topology edges of the same clay edges.
-            if (_viewMode != VisualizationMode.Panelling || indices == null)
+            if (_viewMode != VisualizationMode.Cage || indices == null)
                 return indices;
 
             var retrievedIndices = new HashSet<int>();
@@ -876,7 +876,7 @@ namespace Clay4Rhino.DocObjects
         {
             // Each smooth-mesh face goes to its smooth clay face and that face's Parent in the
             // primitive, then to every BasicMesh face of that primitive face.
-            if (_viewMode != VisualizationMode.Panelling || indices == null)
+            if (_viewMode != VisualizationMode.Cage || indices == null)
                 return indices;
 
             var retrievedIndices = new HashSet<int>();
@@ -940,11 +940,11 @@ namespace Clay4Rhino.DocObjects
 
                 // With nothing selected, center and normal keep their Unset values.
                 if (indices.Count > 0)
-                    normal = PointConverter.GetNormal(clay, indices, mode);
+                    normal = ClayMeshing.PointExtensions.GetSelectionNormal(clay, indices, mode);
             }
 
             if (indices != null && indices.Count > 0)
-                center = PointConverter.GetCenter(clay, indices, mode);
+                center = ClayMeshing.PointExtensions.GetSelectionCentroid(clay, indices, mode);
 
             // A normal shorter than the model tolerance falls back to the world Z axis.
             if (normal.Length < RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)
@@ -1113,7 +1113,7 @@ namespace Clay4Rhino.DocObjects
         private Tuple<List<int>, BitArray> GetListAndArray(HashSet<int> androids, int count)
         {
             List<int> holder = androids.ToList();
-            var result = SelectionOperations.GetBitArrayFromList(holder, count);
+            var result = ClayMeshing.BitArrayHelpers.ToBitArray(holder, count);
 
             return new Tuple<List<int>, BitArray>(holder, result);
         }
@@ -1830,7 +1830,7 @@ namespace Clay4Rhino.DocObjects
             else if (_viewMode == VisualizationMode.Smooth)
                 HighlightComponentSmooth(cI);
 
-            else if (_viewMode == VisualizationMode.Panelling)
+            else if (_viewMode == VisualizationMode.Cage)
             {
                 if (SelectionCallback.Instance.SelectionMode == SelectionMode.Edge)
                     HighlightComponentSmooth(MapToSmoothFaces(new[] { cI })[0]);
@@ -2073,7 +2073,7 @@ namespace Clay4Rhino.DocObjects
 
         internal virtual SymmetryInfoV2 GetSymmetryInfo()
         {
-            return SymmetryInfoV2.Default;
+            return SymmetryInfoV2.Empty;
         }
 
         internal virtual void WriteUserData()
@@ -2202,12 +2202,12 @@ namespace Clay4Rhino.DocObjects
         {
             // The clay is transformed before the meshes are rebuilt, because they are generated
             // from it.
-            _primitive.Transform(transform);
+            _primitive.TransformVertices(transform);
 
             // A mirroring transform turns the faces inside out, so the orientation is reversed to
             // restore it.
             if (transform.SimilarityType == TransformSimilarityType.OrientationReversing)
-                _primitive.ReverseOrientation();
+                _primitive = ClayMeshing.ClayCutter.FlipAllFaces(_primitive).Clays3[0];
 
             RebuildMeshes(true);
             base.OnTransform(transform);
@@ -2220,7 +2220,7 @@ namespace Clay4Rhino.DocObjects
             if (_mappingsBasic == null)
                 _mappingsBasic = new ClayObjectMappings();
 
-            BasicMesh = _primitive.ToMesh(out _mappingsBasic.SourceIndices, out _mappingsBasic.EdgeFaceLinks);
+            BasicMesh = _primitive.ToRhinoMesh(out _mappingsBasic.SourceIndices, out _mappingsBasic.EdgeFaceLinks);
 
             if (buildMappings)
                 _mappingsBasic.BuildMappings(BasicMesh, _primitive);
@@ -2249,9 +2249,9 @@ namespace Clay4Rhino.DocObjects
 
             // The subdivision receives the previous smooth clay and level along with the target
             // level.
-            _smooth = SmoothingService.Subdivide(_primitive, _smooth, previousLevel, _smoothLevel);
+            _smooth = ClayMeshing.Subdivider.SubdivideLevels(_primitive, _smooth, previousLevel, _smoothLevel);
 
-            Mesh smoothMesh = _smooth.ToMesh(out _mappingsSmooth.SourceIndices, out _mappingsSmooth.EdgeFaceLinks);
+            Mesh smoothMesh = _smooth.ToRhinoMesh(out _mappingsSmooth.SourceIndices, out _mappingsSmooth.EdgeFaceLinks);
 
             // The primitive vertex count limits which vertices the partial mappings tie back to
             // the clay.

@@ -153,7 +153,7 @@ namespace Clay4Rhino.Input
 		internal GetPointOnEdgesToDivide(List<Clay> clays)
 		{
 			this.ListClay = clays;
-			PickState = new EdgeDivisionParameters().Default;
+			PickState = new EdgeDivisionParameters().Copy;
 			Init();
 		}
 		/// <summary>
@@ -264,7 +264,7 @@ namespace Clay4Rhino.Input
 			{
 				int[] factorQuad;
 				Dictionary<int, List<int>> edgesType;
-				var result = ListClay[index].GetClayMesh(out factorQuad, out edgesType);
+				var result = ListClay[index].ToRhinoMesh(out factorQuad, out edgesType);
                     if (result != null)
 					_meshes.Add(result);
             }

@@ -1,12 +1,9 @@
-using Clay.NET.App;
 using Clay4Rhino.App;
 using static Clay4Rhino.App.Settings;
 using Clay4Rhino.DocObjects;
 using Clay4Rhino.UI.EventDelegates;
 using Clay4Rhino.UI.RhinoPanels;
-using ClayKernel.IO;
 using ClayKernel.Parameters;
-using ClayKernel.Utils;
 using Gumballs;
 using LocalizationGlobal;
 using Rhino;
@@ -136,7 +133,7 @@ namespace Clay4Rhino.Commands.Creation
 			}
 			else
 			{
-				_parameters.Refresh(objRefOne.Curve(), objRefTwo.Curve());
+				_parameters.SetCurves(objRefOne.Curve(), objRefTwo.Curve());
 			}
 
 			// A closed curve in either pick aborts the command before any view model or panel is
@@ -259,14 +256,14 @@ namespace Clay4Rhino.Commands.Creation
 		private void PopulateOptionsFromProperties(CreateBy2CurvesParameters parameters)
 		{
 			// The lower limits keep Divisions and Sides at 1 or more and Height at 0 or more.
-			_optionDivisions = new OptionInteger(parameters.Divisions, true, 1);
-			_optionSides = new OptionInteger(parameters.Sides, true, 1);
-			_optionHeight = new OptionDouble(parameters.Height, true, 0);
-			_optionSymmetry = new OptionToggle(parameters.Symmetry, Localization.Localize.sNo, Localization.Localize.sYes);
-			_capModeStart = CapModeConverter.GetCapModeValue(parameters.CapModeStart);
-			_capModeEnd = CapModeConverter.GetCapModeValue(parameters.CapModeEnd);
-			_optionFlipCurve1 = new OptionToggle(parameters.FlipCurve1, Localization.Localize.sNo, Localization.Localize.sYes);
-			_optionFlipCurve2 = new OptionToggle(parameters.FlipCurve2, Localization.Localize.sNo, Localization.Localize.sYes);
+			_optionDivisions = new OptionInteger(parameters.SegmentCount, true, 1);
+			_optionSides = new OptionInteger(parameters.PointCount, true, 1);
+			_optionHeight = new OptionDouble(parameters.StartParameter, true, 0);
+			_optionSymmetry = new OptionToggle(parameters.UseCurveDirection, Localization.Localize.sNo, Localization.Localize.sYes);
+			_capModeStart = CapModeConverter.GetCapModeValue(parameters.StartIndex);
+			_capModeEnd = CapModeConverter.GetCapModeValue(parameters.EndIndex);
+			_optionFlipCurve1 = new OptionToggle(parameters.IsSymmetric, Localization.Localize.sNo, Localization.Localize.sYes);
+			_optionFlipCurve2 = new OptionToggle(parameters.IsFlipped, Localization.Localize.sNo, Localization.Localize.sYes);
 		}
 		/// <summary>
 		/// FalseEvent is raised for the batch of writes and restored before the last setter. That
@@ -322,7 +319,7 @@ namespace Clay4Rhino.Commands.Creation
 
 			// The clay object is rebuilt from the recorded parameters with the current
 			// visualization and smooth level.
-			var clayResult = ClayMeshBuilder.CreateClayObject(result.Clays[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
+			var clayResult = ClayMeshBuilder.CreateClayObject(result.Clays3[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
 
 			clayObject.IsIdAssigned = false;
 			bool success = RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(clayObject.Id), clayResult);
@@ -334,7 +331,7 @@ namespace Clay4Rhino.Commands.Creation
 
 			// Result 0 is the hidden point added in RecordHistory. It is kept at the start of
 			// curve one.
-			replay.Results[0].UpdateToPoint(parameters.CurveOne.PointAtStart, null);
+			replay.Results[0].UpdateToPoint(parameters.FirstCurve.PointAtStart, null);
 
 			return true;
 		}
@@ -362,12 +359,12 @@ namespace Clay4Rhino.Commands.Creation
 			parameters = new CreateBy2CurvesParameters(curveOne, curveTwo);
 			// These keys must match PopulateHistory: 2 sides, 3 divisions, 5 height, 6 end cap, 7
 			// start cap, 8 symmetry.
-			replay.TryGetInt(2, out parameters.Sides);
-			bool gotDiv = replay.TryGetInt(3, out parameters.Divisions);
-			replay.TryGetDouble(5, out parameters.Height);
-			replay.TryGetInt(6, out parameters.CapModeEnd);
-			replay.TryGetInt(7, out parameters.CapModeStart);
-			replay.TryGetBool(8, out parameters.Symmetry);
+			replay.TryGetInt(2, out parameters.PointCount);
+			bool gotDiv = replay.TryGetInt(3, out parameters.SegmentCount);
+			replay.TryGetDouble(5, out parameters.StartParameter);
+			replay.TryGetInt(6, out parameters.EndIndex);
+			replay.TryGetInt(7, out parameters.StartIndex);
+			replay.TryGetBool(8, out parameters.UseCurveDirection);
 
 			return true;
 		}
@@ -398,12 +395,12 @@ namespace Clay4Rhino.Commands.Creation
 		{
 			historyRecord.SetObjRef(0, objRefOne);
 			historyRecord.SetObjRef(1, objRefTwo);
-			historyRecord.SetInt(2, parameters.Sides);
-			historyRecord.SetInt(3, parameters.Divisions);
-			bool gotCap0 = historyRecord.SetDouble(5, parameters.Height);
-			bool gotCap1 = historyRecord.SetInt(6, parameters.CapModeEnd);
-			bool gotCap = historyRecord.SetInt(7, parameters.CapModeStart);
-			bool gotSym = historyRecord.SetBool(8, parameters.Symmetry);
+			historyRecord.SetInt(2, parameters.PointCount);
+			historyRecord.SetInt(3, parameters.SegmentCount);
+			bool gotCap0 = historyRecord.SetDouble(5, parameters.StartParameter);
+			bool gotCap1 = historyRecord.SetInt(6, parameters.EndIndex);
+			bool gotCap = historyRecord.SetInt(7, parameters.StartIndex);
+			bool gotSym = historyRecord.SetBool(8, parameters.UseCurveDirection);
 		}
 		#endregion
 	}

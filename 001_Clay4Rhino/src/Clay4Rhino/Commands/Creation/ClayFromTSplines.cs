@@ -12,7 +12,6 @@ using Rhino.DocObjects;
 using Rhino.Commands;
 using Rhino.Input;
 
-using ClayKernel.Resources;
 
 using Clay4Rhino.App;
 using Clay4Rhino.Utils;

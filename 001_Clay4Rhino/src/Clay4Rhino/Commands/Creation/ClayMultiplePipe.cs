@@ -117,10 +117,10 @@ namespace Clay4Rhino.Commands.Creation
 			// Rebuilds the pipe geometry from the curves that were read back from the history
 			// record.
 			cpipeMultipleParameters.SetParameters();
-			bool flag2 = ((OperationResult)cpipeMultipleParameters.currentClayObject).ErrorException;
+			bool flag2 = ((ComputeResult)cpipeMultipleParameters.currentClayObject).HasError;
 			if (flag2)
 			{
-				RhinoApp.WriteLine(Localize._ClayPipe + " - " + Localize.sRecord_History_Error + ": " + ((OperationResult)cpipeMultipleParameters.currentClayObject).Exception);
+				RhinoApp.WriteLine(Localize._ClayPipe + " - " + Localize.sRecord_History_Error + ": " + ((ComputeResult)cpipeMultipleParameters.currentClayObject).ErrorMessage);
 				return false;
 			}
 			// Only the first result mesh is kept, matching what RunCommand adds to the document.
@@ -221,14 +221,14 @@ namespace Clay4Rhino.Commands.Creation
 							bool flag6 = this._viewModel != null && this._viewModel.ClayObjects != null;
 							if (flag6)
 							{
-								ComputeResult computeResult = ClayOperations.SourceClayMesh(this._viewModel.ClayObjects[0].PrimitiveClay);
+								ComputeResult computeResult = ClayMeshing.ClayCutter.OrientClay(this._viewModel.ClayObjects[0].PrimitiveClay);
 								ClayObjectBase clayObject = this._viewModel.ClayObjects[0];
-								bool flag7 = !((OperationResult)computeResult).ErrorException;
+								bool flag7 = !computeResult.HasError;
 								// If the source mesh cannot be computed, the preview object itself
 								// is added.
 								if (flag7)
 								{
-									clayObject = ClayMeshBuilder.CreateClayObject(computeResult.OriginMeshes[0], SelectionCallback.Instance.DominantVisualization, clayObject.SmoothLevel, null);
+									clayObject = ClayMeshBuilder.CreateClayObject(computeResult.Clays3[0], SelectionCallback.Instance.DominantVisualization, clayObject.SmoothLevel, null);
 								}
 								RhinoDoc.ActiveDoc.Objects.AddRhinoObject(clayObject);
 								bool flag8 = Rhino.ApplicationSettings.HistorySettings.RecordingEnabled;

@@ -134,7 +134,7 @@ namespace Clay4Rhino.Commands.Creation
 				// A reference that is not a clay object leaves null here and adds nothing to the
 				// meter range.
 				clays[i] = (objr?.Object() as ClayObjectBase)?.PrimitiveClay;
-				if (clays[i] != null) totCount += clays[i].Surfaces.Length;
+				if (clays[i] != null) totCount += clays[i].Faces.Length;
 			}
 
 			var meterApperance = StatusBar.ShowProgressMeter(0, totCount, LocalName, true, true);
@@ -154,10 +154,10 @@ namespace Clay4Rhino.Commands.Creation
 				for (var i = 0; i < count; i++)
                 {
 					var cl = clays[i];
-					var converter = new ClayToNurbs(cl, Settings.ClaySettings.MaxSmoothLevel, cancellationSource,
+					var converter = new BezierBrepConversion.BezierBrepJoiner(cl, Settings.ClaySettings.MaxSmoothLevel, cancellationSource,
 						                        SelectionCallback.Instance.DominantVisualization);
 
-					breps[i] = converter.ResultBrep;
+					breps[i] = converter.JoinedBrep;
                 }
             });
 

@@ -174,7 +174,7 @@ namespace Clay4Rhino.Commands.Creation
 
                 // The point is rounded to single precision, matching the Point3f values that key
                 // the vertex and snap lookups.
-                point = PointConverter.ToPoint3f(point);
+                point = ClayMeshing.PointExtensions.ToPoint3f(point);
 
                 return true;
             }
@@ -324,13 +324,13 @@ namespace Clay4Rhino.Commands.Creation
             bool res = usedNormal.Unitize();
 
             // Apply parameters
-            finalSnap = PointConverter.ToPoint3f(usedPoint);
+            finalSnap = ClayMeshing.PointExtensions.ToPoint3f(usedPoint);
 
             // The offset moves the snapped point along the unit normal by the Offset option.
             // Example: a hit at (1,2,3) with normal (0,0,1) and offset 0.5 gives computedResult
             // (1,2,3.5), while finalSnap stays (1,2,3).
             usedPoint.Transform(Transform.Translation(usedNormal * _toolParameters.Tolerance));
-            computedResult = PointConverter.ToPoint3f(usedPoint);
+            computedResult = ClayMeshing.PointExtensions.ToPoint3f(usedPoint);
 
             return true;
 
@@ -580,14 +580,14 @@ namespace Clay4Rhino.Commands.Creation
             GetModifyingMesh(clayObject, SelectionMode.Edge, selectedIndices, out finalClay, out finalSelectedIndices, out oldSymm);
 
             // Compute submesh by creating new quads from edge
-            var res = ClayOperations.QuadCross(finalClay, finalSelectedIndices);
+            var res = ClayMeshing.ClayCutter.MergeChainedLoops(finalClay, finalSelectedIndices);
 
             if (res.HasError)
             {
                 RhinoApp.WriteLine(res.ErrorMessage);
                 return;
             }
-            ReplaceClayInDocument(clayObject, res.Clays[0], oldSymm);
+            ReplaceClayInDocument(clayObject, res.Clays3[0], oldSymm);
         }
 
         private void ReplaceClayInDocument(ClayObjectBase clayObject, Clay finalClay, SymmetryInfoV2 newSymm)
@@ -613,7 +613,7 @@ namespace Clay4Rhino.Commands.Creation
             }
             ;
 
-            var res = ClayOperations.QuadCross(finalClay, selectedIndicesAsList, uint.MaxValue);
+            var res = ClayMeshing.ClayCutter.BuildFromLoops(finalClay, selectedIndicesAsList, uint.MaxValue);
 
             if (res.HasError)
             {
@@ -621,7 +621,7 @@ namespace Clay4Rhino.Commands.Creation
                 return;
             }
 
-            ReplaceClayInDocument(clayObject, res.Clays[0], oldSymm);
+            ReplaceClayInDocument(clayObject, res.Clays3[0], oldSymm);
             return;
         }
 
@@ -640,15 +640,15 @@ namespace Clay4Rhino.Commands.Creation
 
             // When symmetry is active but the selection is not symmetric, work falls back to the
             // primitive clay and the raw selection. Symmetry is dropped and flagged as broken.
-            if (oldSymm.IsActive)
+            if (oldSymm.HasSymmetry)
             {
-                if (SymmetryHelper.IsSelectionSymmetric(inputSelectedIndices, selectionMode, oldSymm,
-                    finalClay).IsNotSymmetric())
+                if (ClayMeshing.SymmetrySelector.BuildSymmetryMap(inputSelectedIndices, selectionMode, oldSymm,
+                    finalClay).GetSelectionType() == ClayKernel.Symmetry.Selection.SymmetrySelectionType.MultipleSet)
                 {
                     SelectionCallback.Instance.SymmetryBroken = true;
                     finalClay = clayObject.PrimitiveClay;
                     finalSelectedIndices = inputSelectedIndices;
-                    oldSymm = SymmetryInfoV2.Default;
+                    oldSymm = SymmetryInfoV2.Empty;
                 }
             }
         }
@@ -702,8 +702,8 @@ namespace Clay4Rhino.Commands.Creation
                 }
             }
 
-            var clayRes = ClayOperations.CombineClays(cls, meshCount, vCounts);
-            var newFinalMeshRes = ClayOperations.QuadCross(clayRes, finalSel, uint.MaxValue);
+            var clayRes = ClayMeshing.ClayCutter.CombineClays(cls, meshCount, vCounts);
+            var newFinalMeshRes = ClayMeshing.ClayCutter.BuildFromLoops(clayRes, finalSel, uint.MaxValue);
             
             if (newFinalMeshRes.HasError)
             {
@@ -711,7 +711,7 @@ namespace Clay4Rhino.Commands.Creation
                 return;
             }
 
-            ConvertSymmConcatMeshToSingle(objs, newFinalMeshRes.Clays[0]);
+            ConvertSymmConcatMeshToSingle(objs, newFinalMeshRes.Clays3[0]);
             return;
         }
 
@@ -722,7 +722,7 @@ namespace Clay4Rhino.Commands.Creation
         private void ConvertSymmConcatMeshToSingle(ClayObjectBase[] clayObjects, Clay meshAllConcatenated)
         {
             // Create new Clay object for replacement                
-            var cObj = ClayMeshBuilder.CreateClayObject(meshAllConcatenated, SelectionCallback.Instance.DominantVisualization, clayObjects[0].SmoothLevel, SymmetryInfoV2.Default);
+            var cObj = ClayMeshBuilder.CreateClayObject(meshAllConcatenated, SelectionCallback.Instance.DominantVisualization, clayObjects[0].SmoothLevel, SymmetryInfoV2.Empty);
            
             var success = RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(clayObjects[0].Id), cObj);
 
@@ -897,14 +897,14 @@ namespace Clay4Rhino.Commands.Creation
 
         private void AppendFaceOrTriInCompleteChain(ClayObjectBase cObjFoPoint, int indexFoPoint)
         {
-            var selectionOrError = SelectionOperations.CollectEdges(cObjFoPoint.PrimitiveClay, SelectionOperations.IsBoundaryEdge, new List<int>() { indexFoPoint });
+            var selectionOrError = ClayMeshing.BitArrayHelpers.SelectWhereConnected(cObjFoPoint.PrimitiveClay, ClayMeshing.BitArrayHelpers.IsBoundaryEdge, new List<int>() { indexFoPoint });
 
             if (selectionOrError.HasError)
             {
                 return;
             }
 
-            var orderedVertices = SelectionOperations.GetOrderedVertices(cObjFoPoint.PrimitiveClay, selectionOrError.Indices);
+            var orderedVertices = ClayMeshing.BitArrayHelpers.GetOrderedEdgeLoop(cObjFoPoint.PrimitiveClay, selectionOrError.Indices);
             if (orderedVertices.HasError)
             {
                 RhinoApp.WriteLine(Localize.sThe_geometry_is_not_valid);
@@ -1001,7 +1001,7 @@ namespace Clay4Rhino.Commands.Creation
 
         private void AddPickedPoint()
         {
-            var point = PointConverter.ToPoint3f(_getPoint.Point());
+            var point = ClayMeshing.PointExtensions.ToPoint3f(_getPoint.Point());
             if (!AddPointToCacheIfValid(point, Guid.Empty, -1))
             {
                 return;
@@ -1281,13 +1281,13 @@ namespace Clay4Rhino.Commands.Creation
         {
             // An ArgumentException is thrown here when the kernel cannot build the face, so the
             // caller does not return normally.
-            var faceResult = ClayOperations.CreateFace(vertices, mask);
+            var faceResult = ClayMeshing.ClayCutter.BuildFromPoints(vertices, mask);
             if (faceResult.HasError)
             {
                 throw new ArgumentException();
             }
 
-            var clay = faceResult.Clays[0];
+            var clay = faceResult.Clays3[0];
             // The new face is merged with existing objects only when welding is on and at least
             // one picked point coincides with an existing vertex.
             if (_toolParameters.snapEnabled)
@@ -1298,7 +1298,7 @@ namespace Clay4Rhino.Commands.Creation
                 }
             }
 
-            return new IsocurveRequest(clay, ClaySettings.SmoothLevel, SymmetryInfoV2.Default, null);
+            return new IsocurveRequest(clay, ClaySettings.SmoothLevel, SymmetryInfoV2.Empty, null);
         }
 
         private IsocurveRequest MergeWithAssociatedObjects(Clay newFace)
@@ -1322,9 +1322,9 @@ namespace Clay4Rhino.Commands.Creation
                 }
 
                 symmetry = clayObject.GetSymmetryInfo();
-                if (symmetry.IsActive)
+                if (symmetry.HasSymmetry)
                 {
-                    if (SymmetryHelper.IsSelectionSymmetric(pair.Value, SelectionMode.Component, symmetry, clayObject.GetClay()).IsSymmetric())
+                    if (ClayMeshing.SymmetrySelector.BuildSymmetryMap(pair.Value, SelectionMode.Component, symmetry, clayObject.GetClay()).GetSelectionType() != ClayKernel.Symmetry.Selection.SymmetrySelectionType.MultipleSet)
                     {
                         keepSymmetry = true;
                     }
@@ -1350,7 +1350,7 @@ namespace Clay4Rhino.Commands.Creation
 
             clays.Add(newFace);
 
-            var combined = ClayOperations.Combine(clays.ToArray(), _toolParameters.snapEnabled, true);
+            var combined = ClayMeshing.ClayCutter.JoinClays(clays.ToArray(), _toolParameters.snapEnabled, true);
             if (combined.HasError)
             {
                 throw new ArgumentException();
@@ -1358,10 +1358,10 @@ namespace Clay4Rhino.Commands.Creation
 
             // Coincident vertices of the combined clays are fused with zero tolerance, so only
             // exact matches weld. If that step fails, the unwelded combination is still used.
-            var merged = ClayOperations.MergeVertices(combined.Clays[0], 0);
-            return new IsocurveRequest(merged.HasError ? combined.Clays[0] : merged.Clays[0],
+            var merged = ClayMeshing.ClayCutter.OffsetClay(combined.Clays3[0], 0);
+            return new IsocurveRequest(merged.HasError ? combined.Clays3[0] : merged.Clays3[0],
                 smoothLevel,
-                keepSymmetry ? symmetry : SymmetryInfoV2.Default,
+                keepSymmetry ? symmetry : SymmetryInfoV2.Empty,
                 attributes);
         }
 
@@ -1494,7 +1494,7 @@ namespace Clay4Rhino.Commands.Creation
             _arrowFocus = Line.Unset;
 
             // Set currently hit point
-            var vtx = PointConverter.ToPoint3f(e.Point);
+            var vtx = ClayMeshing.PointExtensions.ToPoint3f(e.Point);
             if (_toolParameters.autoClose)
             {
                 // In the edge modes, projection starts only once a first vertex exists, because
@@ -1670,7 +1670,7 @@ namespace Clay4Rhino.Commands.Creation
                 }
 
                 var clay = clayObject.PrimitiveClay;
-                foreach (var edgeIndex in SelectionOperations.CollectEdges(clay, SelectionOperations.IsBoundaryEdge).Indices)
+                foreach (var edgeIndex in ClayMeshing.BitArrayHelpers.SelectWhere(clay, ClayMeshing.BitArrayHelpers.IsBoundaryEdge).Indices)
                 {
                     var edge = clay.Edges[edgeIndex];
                     var addedI = _snaps.Add(clay.Vertices[edge.I].Location);

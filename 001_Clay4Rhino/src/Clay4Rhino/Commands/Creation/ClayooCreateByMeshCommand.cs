@@ -14,7 +14,6 @@ using Rhino.Input.Custom;
 using Rhino.Geometry;
 
 using ClayKernel;
-using ClayKernel.Resources;
 
 using Clay4Rhino.App;
 using Clay4Rhino.Utils;

@@ -15,9 +15,7 @@ using Rhino.Input.Custom;
 using Rhino.Geometry;
 
 using ClayKernel;
-using ClayKernel.Resources;
 using ClayKernel.Parameters;
-using ClayKernel.Extentions;
 
 using Clay4Rhino.App;
 using Clay4Rhino.Utils; 

@@ -178,7 +178,7 @@ namespace Clay4Rhino.Commands.Creation
 
                 // A FromCurve axis is taken from the curve, so the plane gumball is switched off.
                 // Any other axis switches it back on.
-                if (axisMode == RevolveAxisMode.FromCurve)
+                if (axisMode == RevolveAxisMode.Custom)
                 {
                     if (mode == RunMode.Interactive && gumballs.GumballPlane.Enabled)
                     {
@@ -186,7 +186,7 @@ namespace Clay4Rhino.Commands.Creation
                         continue;
                     }
                 }
-                if (axisMode != RevolveAxisMode.FromCurve)
+                if (axisMode != RevolveAxisMode.Custom)
                 {
                     if (mode == RunMode.Interactive && !gumballs.GumballPlane.Enabled)
                     {
@@ -274,7 +274,7 @@ namespace Clay4Rhino.Commands.Creation
                 return false;
             }
 
-            Clay4Rhino.DocObjects.ClayObjectBase newObject = ClayMeshBuilder.CreateClayObject(computed.Clays[0], SelectionCallback.Instance.DominantVisualization, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel, null);
+            Clay4Rhino.DocObjects.ClayObjectBase newObject = ClayMeshBuilder.CreateClayObject(computed.Clays3[0], SelectionCallback.Instance.DominantVisualization, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel, null);
             // The old object's id flag is cleared before it is replaced. Its ClayGuid is then
             // copied so the new mesh stays linked to the hidden history point.
             clayObject.IsIdAssigned = false;

@@ -395,12 +395,12 @@ namespace Clay4Rhino.Commands.Creation
             if (!ReplayHistoryData2ClayObject(replay, out ClayObjectBase clayObject, out SweepModel sweepModel)) return false;
 
             ComputeResult result = ReplayStateFactory.Compute(sweepModel);
-            if (result.IsError)
+            if (result.HasError)
             {
                 RhinoApp.WriteLine(Localization.Localize._ClaySweep1 + ": " + Localization.Localize.sRecord_History_Error + ": " + result.ErrorMessage);
                 return false;
             }
-            ClayObjectBase newClayObject = ClayMeshBuilder.CreateClayObject(result.MeshesGenerated[0], SelectionCallback.Instance.DominantVisualization,
+            ClayObjectBase newClayObject = ClayMeshBuilder.CreateClayObject(result.Clays3[0], SelectionCallback.Instance.DominantVisualization,
                                                                             ClaySettings.SmoothLevel, null);
             // The old object is flagged unassigned before Replace. The new object then takes over
             // its ClayGuid, keeping the link to the history point.

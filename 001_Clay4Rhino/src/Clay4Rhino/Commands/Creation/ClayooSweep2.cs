@@ -451,11 +451,11 @@ namespace Clay4Rhino.Commands.Creation
 
             if (computed.HasError)
             {
-                RhinoApp.WriteLine(Localization.Localize._ClaySweep2 + StringTable.GetString(6464) + Localization.Localize.sRecord_History_Error + StringTable.GetString(13190) + computed.MessageString);
+                RhinoApp.WriteLine(Localization.Localize._ClaySweep2 + StringTable.GetString(6464) + Localization.Localize.sRecord_History_Error + StringTable.GetString(13190) + computed.ErrorMessage);
                 return false;
             }
 
-            ClayObjectBase ground = ClayMeshBuilder.CreateClayObject(computed.Clays[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
+            ClayObjectBase ground = ClayMeshBuilder.CreateClayObject(computed.Clays3[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
             // The old object's id flag is cleared before Replace. The new object then takes over
             // its ClayGuid, which keeps the link to the history point.
             geo.IsIdAssigned = false;

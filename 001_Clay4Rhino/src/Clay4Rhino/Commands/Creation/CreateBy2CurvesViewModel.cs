@@ -1,7 +1,5 @@
-using Clay.NET.App;
 using Clay4Rhino.App;
 using ClayKernel.Parameters;
-using ClayKernel.Utils;
 using Gumballs;
 
 namespace Clay4Rhino.Commands.Creation
@@ -30,8 +28,8 @@ namespace Clay4Rhino.Commands.Creation
 		{
 			_parameters = parameters;
 
-			_capModeStart = CapModeConverter.GetCapModeValue(parameters.CapModeStart);
-			_capModeEnd = CapModeConverter.GetCapModeValue(parameters.CapModeEnd);
+			_capModeStart = CapModeConverter.GetCapModeValue(parameters.StartIndex);
+			_capModeEnd = CapModeConverter.GetCapModeValue(parameters.EndIndex);
 
 			EnableDisplay(true);
 			this.PropertyChanged += PropertyChangedBase;
@@ -46,11 +44,11 @@ namespace Clay4Rhino.Commands.Creation
 		{
 			get
 			{
-				return Parameters.Divisions;
+				return Parameters.SegmentCount;
 			}
 			set
 			{
-				Parameters.Divisions = value;
+				Parameters.SegmentCount = value;
 				RaisePropertyChangedEvent("Divisions");
 			}
 		}
@@ -58,11 +56,11 @@ namespace Clay4Rhino.Commands.Creation
 		{
 			get
 			{
-				return Parameters.Sides;
+				return Parameters.PointCount;
 			}
 			set
 			{
-				Parameters.Sides = value;
+				Parameters.PointCount = value;
 				RaisePropertyChangedEvent("Sides");
 			}
 		}
@@ -70,11 +68,11 @@ namespace Clay4Rhino.Commands.Creation
 		{
 			get
 			{
-				return Parameters.Height;
+				return Parameters.StartParameter;
 			}
 			set
 			{
-				Parameters.Height = value;
+				Parameters.StartParameter = value;
 				RaisePropertyChangedEvent("Height");
 			}
 		}
@@ -82,11 +80,11 @@ namespace Clay4Rhino.Commands.Creation
 		{
 			get
 			{
-				return Parameters.Symmetry;
+				return Parameters.UseCurveDirection;
 			}
 			set
 			{
-				Parameters.Symmetry = value;
+				Parameters.UseCurveDirection = value;
 				RaisePropertyChangedEvent("Symmetry");
 			}
 		}
@@ -94,11 +92,11 @@ namespace Clay4Rhino.Commands.Creation
 		{
 			get
 			{
-				return Parameters.FlipCurve1;
+				return Parameters.IsSymmetric;
 			}
 			set
 			{
-				Parameters.FlipCurve1 = value;
+				Parameters.IsSymmetric = value;
 				RaisePropertyChangedEvent("FlipCurve1");
 			}
 		}
@@ -106,11 +104,11 @@ namespace Clay4Rhino.Commands.Creation
 		{
 			get
 			{
-				return Parameters.FlipCurve2;
+				return Parameters.IsFlipped;
 			}
 			set
 			{
-				Parameters.FlipCurve2 = value;
+				Parameters.IsFlipped = value;
 				RaisePropertyChangedEvent("FlipCurve2");
 			}
 		}
@@ -125,7 +123,7 @@ namespace Clay4Rhino.Commands.Creation
 				_capModeStart = value;
 				// The parameters keep the integer form, so it is converted again on every
 				// assignment.
-				Parameters.CapModeStart = CapModeConverter.GetIntegerValue(_capModeStart);
+				Parameters.StartIndex = CapModeConverter.GetIntegerValue(_capModeStart);
 				RaisePropertyChangedEvent("CapStart");
 			}
 		}
@@ -138,7 +136,7 @@ namespace Clay4Rhino.Commands.Creation
 			set
 			{
 				_capModeEnd = value;
-				Parameters.CapModeEnd = CapModeConverter.GetIntegerValue(_capModeEnd);
+				Parameters.EndIndex = CapModeConverter.GetIntegerValue(_capModeEnd);
 				RaisePropertyChangedEvent("CapEnd");
 			}
 		}

@@ -48,23 +48,23 @@ namespace Clay4Rhino.Commands.Creation
 
                 switch (axisModeValue)
                 {
-                    case (RevolveAxisMode.AxisX):
+                    case (RevolveAxisMode.X):
                         // Each world-axis case keeps the current origin and replaces only the
                         // normal.
                         revolveParameters.Plane = new Plane(revolveParameters.Plane.Origin, Plane.WorldXY.XAxis);
                         break;
 
-                    case (RevolveAxisMode.AxisY):
+                    case (RevolveAxisMode.Y):
                         revolveParameters.Plane = new Plane(revolveParameters.Plane.Origin, Plane.WorldXY.YAxis);
                         break;
 
-                    case (RevolveAxisMode.AxisZ):
+                    case (RevolveAxisMode.Z):
                         revolveParameters.Plane = new Plane(revolveParameters.Plane.Origin, Plane.WorldXY.ZAxis);
                         break;
 
                     // If the pick is cancelled, the previous plane stays while AxisMode already
                     // reads AxisCurve.
-                    case (RevolveAxisMode.AxisCurve):
+                    case (RevolveAxisMode.Custom):
                         Line line;
                         Result result = RhinoGet.GetLine(out line);
                         if (result != Result.Success)

@@ -193,7 +193,7 @@ namespace Clay4Rhino.Commands.Creation
 
             // The cast exposes HasError. After an error nothing below runs and the deltas are left
             // as they were.
-            if (!((Gumballs.OperationResult)res).HasError)
+            if (!((ComputeResult)res).HasError)
             {
                 if (!Parameters.MoveCorner)
                 {

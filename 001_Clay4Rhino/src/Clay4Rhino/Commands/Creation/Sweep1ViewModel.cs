@@ -10,7 +10,6 @@ using Clay4Rhino.Utils;
 using ClayKernel.Geometry;
 using ClayKernel.Parameters;
 using Clay4Rhino.UI.RhinoPanels;
-using ClayKernel.Resources;
 
 using Gumballs;
 

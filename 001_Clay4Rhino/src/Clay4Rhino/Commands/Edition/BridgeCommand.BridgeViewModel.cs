@@ -60,7 +60,7 @@ namespace Clay4Rhino.Commands.Edition
         private readonly RhinoDoc doc; //Document in wich the command is being taken place
         private int _divisions;
         private BridgeState Bridge;
-        private BridgeSolver _bridgePatch; //Solver that controls the bridge
+        private ClayMeshing.SeamPath _bridgePatch; //Solver that controls the bridge
         private App.BridgeMode _bridgeMode;
 
         private int _symmetryLoopPlaneIndex;
@@ -93,7 +93,7 @@ namespace Clay4Rhino.Commands.Edition
             {
                 // Stored even without a solver so LoadObjects can pass it on.
                 _divisions = value;
-                _bridgePatch?.set_divisions(value);
+                _bridgePatch?.Select(value);
 
                 Compute();
 
@@ -117,7 +117,7 @@ namespace Clay4Rhino.Commands.Edition
                     // Free mode drops the guide curve and turns off curve guidance in the solver.
                     this.bridgeCurve = null;
 
-                    _bridgePatch?.set_curve(false, null);
+                    _bridgePatch?.Recompute(false, null);
                 }
                 else if (_bridgeMode == App.BridgeMode.ByCurve)
                 {
@@ -125,7 +125,7 @@ namespace Clay4Rhino.Commands.Edition
                     // notification. _bridgeMode already holds the new value at that point.
                     if (execute_aling_curve())
                     {
-                        _bridgePatch?.set_curve(true, this.bridgeCurve);
+                        _bridgePatch?.Recompute(true, this.bridgeCurve);
                     }
                     else
                     {
@@ -141,7 +141,7 @@ namespace Clay4Rhino.Commands.Edition
 
                     if (execute_aling_curve_TangentsMode())
                     {
-                        _bridgePatch?.set_curve(true, this.bridgeCurve);
+                        _bridgePatch?.Recompute(true, this.bridgeCurve);
                     }
                     else
                     {
@@ -186,7 +186,7 @@ namespace Clay4Rhino.Commands.Edition
         /// <summary>
         /// Returns true if the loop is open, false otherwise
         /// </summary>
-        public bool IsOpenLoop => _bridgePatch.bIsOpenLoop;
+        public bool IsOpenLoop => _bridgePatch.IsReversed;
 
         #endregion
 
@@ -206,10 +206,10 @@ namespace Clay4Rhino.Commands.Edition
 
             // Symmetry is only read when a single object is selected. Bridging two objects always
             // uses identity symmetry.
-            SymmetryInfoV2 symConst = (selectedObjs.Length == 1) ? selectedObjs[0].GetSymmetryInfo() : SymmetryInfoV2.Identity;
+            SymmetryInfoV2 symConst = (selectedObjs.Length == 1) ? selectedObjs[0].GetSymmetryInfo() : SymmetryInfoV2.Empty;
             bool symBroken = false;
 
-            if (symConst.Active)
+            if (symConst.HasSymmetry)
             {
                 // Loops are replaced by their reflections only when each one is open under
                 // symmetry and all lie on the same plane. In that case symBroken is true and
@@ -228,7 +228,7 @@ namespace Clay4Rhino.Commands.Edition
 
             // The preview only mirrors when the loops were reflected onto a symmetry plane. In
             // every other case identity is used, so nothing is mirrored.
-            this.Bridge.symmetry = symBroken ? symConst : SymmetryInfoV2.Identity;
+            this.Bridge.symmetry = symBroken ? symConst : SymmetryInfoV2.Empty;
             this.Bridge.usesSingleCurve = flags.FlagTwo;
             this.Bridge.keepsEnds = flags.FlagOne;
             this.Bridge.sourceIndex = selectedObjs[0].SmoothLevel;
@@ -249,39 +249,39 @@ namespace Clay4Rhino.Commands.Edition
                 }
                 else
                 {
-                    var symMirrorLoops = ClayEdgeLoopBuilder.GetReflectedSelection(clayGeoms[0], Tuple.Item1);
+                    var symMirrorLoops = ClayMeshing.RegionTopology.ComputeBoundaryLoops(clayGeoms[0], Tuple.Item1);
 
                     // Reflecting a single object's selection must give exactly two loops, one for
                     // each end. Anything else means the stroke is not closed across the plane, and
                     // loading stops here.
-                    if (symMirrorLoops.NeedSecondPass || symMirrorLoops.SymmetryLoops.Count != 2)
+                    if (symMirrorLoops.HasError || symMirrorLoops.InnerIndices.Count != 2)
                         throw new ArgumentException(
                             "Tried to start bridge with an unclosed curve on symmetry plane, not allowed");
 
-                    symLoopIndices = symMirrorLoops.SymmetryLoops;
+                    symLoopIndices = symMirrorLoops.InnerIndices;
                 }
             }
 
             if (flags.FlagTwo)
             {
-                this.Bridge.startTangent = PointConverter.GetDirectionBetween2Vertices(clayGeoms[0], loops[0], SelectionMode.Naked);
+                this.Bridge.startTangent = ClayMeshing.PointExtensions.GetSelectionNormal(clayGeoms[0], loops[0], SelectionMode.Naked);
                 // With one object, both ends are read from clayGeoms[0].
-                this.Bridge.endTangent = PointConverter.GetDirectionBetween2Vertices(clayGeoms[clayGeoms.Length == 2 ? 1 : 0], loops[1], SelectionMode.Naked);
+                this.Bridge.endTangent = ClayMeshing.PointExtensions.GetSelectionNormal(clayGeoms[clayGeoms.Length == 2 ? 1 : 0], loops[1], SelectionMode.Naked);
             }
             else
             {
-                this.Bridge.startTangent = PointConverter.GetDirectionBetween2Vertices(clayGeoms[0], symLoopIndices[0], SelectionMode.Loop);
-                this.Bridge.endTangent = PointConverter.GetDirectionBetween2Vertices(clayGeoms[clayGeoms.Length == 2 ? 1 : 0], symLoopIndices[1], SelectionMode.Loop);
+                this.Bridge.startTangent = ClayMeshing.PointExtensions.GetSelectionNormal(clayGeoms[0], symLoopIndices[0], SelectionMode.Loop);
+                this.Bridge.endTangent = ClayMeshing.PointExtensions.GetSelectionNormal(clayGeoms[clayGeoms.Length == 2 ? 1 : 0], symLoopIndices[1], SelectionMode.Loop);
             }
 
             // End points always come from the Naked-mode loops, even when the tangents were taken
             // from the symmetric loop indices.
-            this.Bridge.startPoint = PointConverter.GetPointBetween2Vertices(clayGeoms[0], loops[0], SelectionMode.Naked);
-            this.Bridge.endPoint = PointConverter.GetPointBetween2Vertices(clayGeoms[clayGeoms.Length == 2 ? 1 : 0], loops[1], SelectionMode.Naked);
+            this.Bridge.startPoint = ClayMeshing.PointExtensions.GetSelectionCentroid(clayGeoms[0], loops[0], SelectionMode.Naked);
+            this.Bridge.endPoint = ClayMeshing.PointExtensions.GetSelectionCentroid(clayGeoms[clayGeoms.Length == 2 ? 1 : 0], loops[1], SelectionMode.Naked);
 
             // The current division count is passed in here. Setting Divisions before this point
             // only stores the value.
-            _bridgePatch = new BridgeSolver(clayGeoms, loops, symLoopIndices, _divisions, flags.FlagThree);
+            _bridgePatch = new ClayMeshing.SeamPath(clayGeoms, loops, symLoopIndices, _divisions, flags.FlagThree);
 
             Compute();
         }
@@ -292,7 +292,7 @@ namespace Clay4Rhino.Commands.Edition
         /// <returns></returns>
         internal Tuple<List<Point3d>, List<Point3d>> GetBridgePoints()
         {
-            var resultPts =_bridgePatch?.get_free_plane();
+            var resultPts =_bridgePatch?.GetPoints();
 
             //Only call this functionality if we have a valid bridge and symmetry is enabled
             if(_symmetryLoopPlaneIndex < 1) return resultPts;
@@ -319,7 +319,7 @@ namespace Clay4Rhino.Commands.Edition
             //If theres no symmetry plane then set directly
             if (_symmetryLoopPlaneIndex < 1)
             {
-                _bridgePatch.set_free_plane(pts1, pts2);
+                _bridgePatch.UpdatePoints(pts1, pts2);
                 Compute();
                 return;
             }
@@ -327,7 +327,7 @@ namespace Clay4Rhino.Commands.Edition
             var newPts1 = Apply_inverse_loop_transform(pts1);
             var newPts2 = Apply_inverse_loop_transform(pts2);
 
-           _bridgePatch.set_free_plane(newPts1, newPts2);
+           _bridgePatch.UpdatePoints(newPts1, newPts2);
            
             Compute();
 
@@ -339,7 +339,7 @@ namespace Clay4Rhino.Commands.Edition
         internal void ClearBridge()
         {
             // Flips the solver's end points and needs a loaded solver.
-            _bridgePatch.FlipEndPoints();
+            _bridgePatch.ReverseAndApply();
             Compute();
         }
 
@@ -356,7 +356,7 @@ namespace Clay4Rhino.Commands.Edition
             crv.Reverse();
             bridgeCurve = crv;
 
-            _bridgePatch?.set_curve(true, bridgeCurve);
+            _bridgePatch?.Recompute(true, bridgeCurve);
 
             Compute();
         }
@@ -371,10 +371,10 @@ namespace Clay4Rhino.Commands.Edition
             RhinoDoc.ActiveDoc.Views.RedrawEnabled = false;
 
             // With no solver a null mesh is passed, so the preview is cleared.
-            SetGeometry(_bridgePatch?.bridge_mesh, new []{this.Bridge.symmetry});
+            SetGeometry(_bridgePatch?.Output, new []{this.Bridge.symmetry});
 
-            if (_bridgePatch?.bridge_mesh != null)
-                if (!_bridgePatch.bridge_mesh.NeedSecondPass)
+            if (_bridgePatch?.Output != null)
+                if (!_bridgePatch.Output.HasError)
                     (ClayObjects[0] as RhinoObject).Attributes = Bridge.attributes;
 
             RhinoDoc.ActiveDoc.Views.RedrawEnabled = true;
@@ -398,16 +398,16 @@ namespace Clay4Rhino.Commands.Edition
 
             foreach (var item in iLoop)
             {
-                var meshedLoop = SymmetryHelper.GetLoopSymmetry(item, SelectionMode.Naked, symInfo, clayGeom);
+                var meshedLoop = ClayMeshing.SymmetrySelector.BuildSymmetryMap(item, SelectionMode.Naked, symInfo, clayGeom);
 
                 // Any loop that closes under symmetry keeps all loops as they are.
-                if (meshedLoop.IsClosed())
+                if (meshedLoop.HasMultipleSets())
                 {
                     return iLoop;
                 }
 
                 // Only the first plane index of each loop is compared. All loops must share it.
-                int symCount = meshedLoop.GetPlaneIndices()[0];
+                int symCount = meshedLoop.GetKeyList()[0];
                 if (_symmetryLoopPlaneIndex == -1)
                 {
                     _symmetryLoopPlaneIndex = symCount;
@@ -426,7 +426,7 @@ namespace Clay4Rhino.Commands.Edition
 
             foreach (var item in iLoop)
             {
-                List<int> ptsOut = SymmetryHelper.ReflectIndices(item, _symmetryLoopPlaneIndex, clayGeom, symInfo, SelectionMode.Naked);
+                List<int> ptsOut = ClayMeshing.SymmetrySelector.GetPrimarySymmetricIndices(item, _symmetryLoopPlaneIndex, clayGeom, symInfo, SelectionMode.Naked);
                 symLoop.Add(ptsOut);
                 
             }
@@ -442,7 +442,7 @@ namespace Clay4Rhino.Commands.Edition
         {
             // Requires a recorded plane index, because -1 would not be a valid index into the
             // reflection array.
-            Transform transInv = ClayObjects[0].GetSymmetryInfo().reflectTrans(false)[_symmetryLoopPlaneIndex];
+            Transform transInv = ClayObjects[0].GetSymmetryInfo().GetMirrorTransforms(false)[_symmetryLoopPlaneIndex];
 
             List<Point3d> pts1 = new List<Point3d>(pts.Count);
             foreach (var item in pts)
@@ -464,7 +464,7 @@ namespace Clay4Rhino.Commands.Edition
         {
             if(execute_aling_curve())
             {
-                _bridgePatch?.set_curve(true, bridgeCurve);
+                _bridgePatch?.Recompute(true, bridgeCurve);
 
                 Compute();
             }

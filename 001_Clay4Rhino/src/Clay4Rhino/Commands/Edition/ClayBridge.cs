@@ -1,4 +1,3 @@
-using ClayKernel.Operations.Topology;
 using Clay4Rhino.DocObjects;
 using Clay4Rhino.UI.RhinoPanels;
 using ClayKernel.Geometry;
@@ -253,10 +252,10 @@ namespace Clay4Rhino.Commands.Edition
             // stored without the computed result.
             if (res == GetResult.Nothing && _viewModel.ClayObjects != null)
             {
-                var computed = ClayOperations.Compute(_viewModel.ClayObjects[0].GetClay());
-                if (!computed.IsError)
+                var computed = ClayMeshing.ClayCutter.OrientClay(_viewModel.ClayObjects[0].GetClay());
+                if (!computed.HasError)
                 {
-                    _viewModel.ClayObjects[0] = ClayMeshBuilder.CreateClayObject(computed.Results[0], _viewModel.ClayObjects[0].ViewMode, _viewModel.ClayObjects[0].SmoothLevel, _viewModel.ClayObjects[0].GetSymmetryInfo());
+                    _viewModel.ClayObjects[0] = ClayMeshBuilder.CreateClayObject(computed.Clays3[0], _viewModel.ClayObjects[0].ViewMode, _viewModel.ClayObjects[0].SmoothLevel, _viewModel.ClayObjects[0].GetSymmetryInfo());
 
                 }
                 // The first object becomes the joined result. When the bridge spans two objects,
@@ -280,20 +279,20 @@ namespace Clay4Rhino.Commands.Edition
             
             //get the two boundaries
             var obj2 = objects.Length == 2 ? objects[1] : obj;
-            groups = ClayEdgeLoopBuilder.GetEdgeBorders(obj.PrimitiveClay, obj.GetSelectionData().Item1);
+            groups = ClayMeshing.RegionTopology.FindConnectedFaceGroups(obj.PrimitiveClay, obj.GetSelectionData().Item1);
 
-            var r = ClayEdgeLoopBuilder.GetOpenBorderListFromEdges(obj.PrimitiveClay, groups[0]);
+            var r = ClayMeshing.RegionTopology.ComputeBoundaryLoops(obj.PrimitiveClay, groups[0]);
 
 
 
-            if (r.IsError || r.OpenBorders.Count == 0)
+            if (r.HasError || r.InnerIndices.Count == 0)
             {
                 RhinoApp.WriteLine(LocalizationGlobal.Localization.Localize.sSelection_must_be_loop);
                 return false;
             }
             if (objects.Length == 2)
             {
-                groups.AddRange(ClayEdgeLoopBuilder.GetEdgeBorders(obj2.PrimitiveClay, obj2.GetSelectionData().Item1));
+                groups.AddRange(ClayMeshing.RegionTopology.FindConnectedFaceGroups(obj2.PrimitiveClay, obj2.GetSelectionData().Item1));
                 // An empty group is added so indexing groups[1] below does not throw when the
                 // second object yields no border.
                 if (groups.Count < 2)
@@ -310,25 +309,25 @@ namespace Clay4Rhino.Commands.Edition
                     return false;
                 }
             }
-            r = ClayEdgeLoopBuilder.GetOpenBorderListFromEdges(obj2.PrimitiveClay, groups[1]);
-            if (r.IsError || r.OpenBorders.Count == 0)
+            r = ClayMeshing.RegionTopology.ComputeBoundaryLoops(obj2.PrimitiveClay, groups[1]);
+            if (r.HasError || r.InnerIndices.Count == 0)
             {
                 RhinoApp.WriteLine(LocalizationGlobal.Localization.Localize.sSelection_must_be_loop);
                 return false;
             }
 
-            ClayEdgeLoopBuilder.EdgeCheckType check1 = ClayEdgeLoopBuilder.GetFaceEdgesInOrder(obj.PrimitiveClay, groups[0], true);
-            ClayEdgeLoopBuilder.EdgeCheckType check2 = ClayEdgeLoopBuilder.GetFaceEdgesInOrder(obj2.PrimitiveClay, groups[1], true);
+            ClayMeshing.RegionTopology.BoundaryState check1 = ClayMeshing.RegionTopology.ClassifyFaceLoop(obj.PrimitiveClay, groups[0], true);
+            ClayMeshing.RegionTopology.BoundaryState check2 = ClayMeshing.RegionTopology.ClassifyFaceLoop(obj2.PrimitiveClay, groups[1], true);
 
             // Both groups must give the same EdgeCheckType, or they cannot be bridged together.
             if (check1 == check2)
             {
-                if (check1 == ClayEdgeLoopBuilder.EdgeCheckType.NonNaked)
+                if (check1 == ClayMeshing.RegionTopology.BoundaryState.Closed)
                 {
                     closeData.FlagOne = true;
                     // For NonNaked groups, every selected edge on both objects must be an open
                     // edge.
-                    var allEdges = SelectionOperations.MeshEdges(obj.PrimitiveClay, SelectionOperations.IsOpenEdge).OpenEdgeIndexes;
+                    var allEdges = ClayMeshing.BitArrayHelpers.SelectWhere(obj.PrimitiveClay, ClayMeshing.BitArrayHelpers.IsBoundaryEdge).Indices;
 
                     foreach (var e in groups[0])
                     {
@@ -344,7 +343,7 @@ namespace Clay4Rhino.Commands.Edition
                         RhinoApp.WriteLine(LocalizationGlobal.Localization.Localize.sEdges_must_be_all_naked);
                         return false;
                     }
-                    allEdges = SelectionOperations.MeshEdges(obj2.PrimitiveClay, SelectionOperations.IsOpenEdge).OpenEdgeIndexes;
+                    allEdges = ClayMeshing.BitArrayHelpers.SelectWhere(obj2.PrimitiveClay, ClayMeshing.BitArrayHelpers.IsBoundaryEdge).Indices;
                     foreach (var e in groups[1])
                     {
                         if (!allEdges.Contains(e))
@@ -384,12 +383,12 @@ namespace Clay4Rhino.Commands.Edition
 
 
             groups = null;
-            var groupResult = ClayEdgeLoopBuilder.GetOpenEdgeLoopsFromEdgeSelection(obj.PrimitiveClay, obj.GetSelectionData().Item1);
-            if (groupResult.IsError)
+            var groupResult = ClayMeshing.RegionTopology.ComputeBoundaryLoops(obj.PrimitiveClay, obj.GetSelectionData().Item1);
+            if (groupResult.HasError)
             {
                 return false;
             }
-            groups = groupResult.Loops;
+            groups = groupResult.InnerIndices;
             // With one object, the selection must split into exactly two loops. With two objects,
             // the count is checked later in CheckObjects.
             if (groups.Count != 2)
@@ -399,37 +398,37 @@ namespace Clay4Rhino.Commands.Edition
                     return false;
                 }
             }
-            var result = ClayEdgeLoopBuilder.GetOpenBorderListFromEdges(obj.PrimitiveClay, groups[0]);
-            if (result.IsError)
+            var result = ClayMeshing.RegionTopology.ComputeBoundaryLoops(obj.PrimitiveClay, groups[0]);
+            if (result.HasError)
             {
                 return false;
             }
             // Each loop is replaced by its first open border, so the groups hold ordered border
             // edges.
-            groups[0] = result.OpenBorders[0];
+            groups[0] = result.InnerIndices[0];
             if (objects.Length == 2)
             {
-                var groupResult2 = ClayEdgeLoopBuilder.GetOpenEdgeLoopsFromEdgeSelection(objects[1].PrimitiveClay, objects[1].GetSelectionData().Item1);
-                if (groupResult2.IsError) { return false; }
-                groups.AddRange(groupResult2.Loops);
-                result = ClayEdgeLoopBuilder.GetOpenBorderListFromEdges(objects[1].PrimitiveClay, groups[1]);
-                if (result.IsError || result.OpenBorders.Count == 0)
+                var groupResult2 = ClayMeshing.RegionTopology.ComputeBoundaryLoops(objects[1].PrimitiveClay, objects[1].GetSelectionData().Item1);
+                if (groupResult2.HasError) { return false; }
+                groups.AddRange(groupResult2.InnerIndices);
+                result = ClayMeshing.RegionTopology.ComputeBoundaryLoops(objects[1].PrimitiveClay, groups[1]);
+                if (result.HasError || result.InnerIndices.Count == 0)
                 {
                     RhinoApp.WriteLine(LocalizationGlobal.Localization.Localize.sSelection_must_be_loop);
                     return false;
                 }
-                groups[1] = result.OpenBorders[0];
-                groupResult.EdgeChecks.AddRange(groupResult2.EdgeChecks);
+                groups[1] = result.InnerIndices[0];
+                groupResult.OuterIndices.AddRange(groupResult2.OuterIndices);
             }
             else
             {
-                result = ClayEdgeLoopBuilder.GetOpenBorderListFromEdges(obj.PrimitiveClay, groups[1]);
-                if (result.IsError || result.OpenBorders.Count == 0)
+                result = ClayMeshing.RegionTopology.ComputeBoundaryLoops(obj.PrimitiveClay, groups[1]);
+                if (result.HasError || result.InnerIndices.Count == 0)
                 {
                     RhinoApp.WriteLine(LocalizationGlobal.Localization.Localize.sSelection_must_be_loop);
                     return false;
                 }
-                groups[1] = result.OpenBorders[0];
+                groups[1] = result.InnerIndices[0];
             }
             return true;
         }

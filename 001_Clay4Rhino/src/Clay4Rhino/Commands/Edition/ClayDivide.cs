@@ -136,7 +136,7 @@ namespace Clay4Rhino.Commands.Edition
                 {
                     res = ManageOneVertex(doc, entry, clay, clayVerticesIndices);
                 }
-                else if (ClayEdgeLoopBuilder.GetRelatedEdgesIndex(clay, clayVerticesIndices.Item2, clay.GetVerticesIndexToEdgesIndex()).Vertices.Count == 1)
+                else if (ClayMeshing.RegionTopology.FindConnectedFaceGroups(clay, ClayMeshing.BitArrayHelpers.ConvertSelection(clay, SelectionMode.Vertex, SelectionMode.Edge, clayVerticesIndices.Item1).Indices).Count == 1)
                 {
                     if (Linear(clay, clayVerticesIndices))
                         res = ManageLinearEdge(doc, entry, clay, clayVerticesIndices);
@@ -165,7 +165,7 @@ namespace Clay4Rhino.Commands.Edition
             foreach (int vIndex in clayVerticesIndices.Item1)
             {
                 commonEdge.Add(vIndex, new List<int>());
-                List<int> relatedEdges = ClayEdgeLoopBuilder.GetRelatedEdgesIndexFromVertex(clay, vIndex);
+                List<int> relatedEdges = clay.CollectNeighborVertices(vIndex, clay.NextVisitStamp()).Skip(1).ToList();
                 List<int> valideEdge = new List<int>();
                 for (int k = 0; k < relatedEdges.Count; k++)
                 {
@@ -200,7 +200,7 @@ namespace Clay4Rhino.Commands.Edition
                     // edge, so an end vertex of the run gets a second edge across from it. It
                     // subtracts instead when adding would run past the ring. With 4 edges and the
                     // shared one at position 3, 3 + 2 = 5 ≥ 4, so position 1 is used.
-                    int indexedIndex = clay.Vertices[vertex.Key].CurrentEdges / 2;
+                    int indexedIndex = (int)clay.Vertices[vertex.Key].CurrentEdges / 2;
 
                     if (edgeIndexInVertex + indexedIndex >= clay.Vertices[vertex.Key].CurrentEdges)
                         pairOrIndexedEdge = clay.Vertices[vertex.Key].Edges[edgeIndexInVertex - indexedIndex];
@@ -222,24 +222,24 @@ namespace Clay4Rhino.Commands.Edition
                 };
 
                 subdivisionDefinition.PBreak1 =
-                    clay.GetPointOnEdgeFromVertex(subdivisionDefinition.EdgeIndex1);
+                    clay.GetEdgeMidpoint(subdivisionDefinition.EdgeIndex1);
                 subdivisionDefinition.EdgeIndex2 = vertex.Value[1];
                 subdivisionDefinition.PBreak2 =
-                    clay.GetPointOnEdgeFromVertex(subdivisionDefinition.EdgeIndex2);
+                    clay.GetEdgeMidpoint(subdivisionDefinition.EdgeIndex2);
 
                 subdivisionInfo.Add(subdivisionDefinition);
             }
 
-            ComputeResult res = ClayOperations.SurfaceSubdivision(
+            ComputeResult res = ClayMeshing.ClayCutter.SplitClayByCuts(
                 clay,
                 subdivisionInfo);
 
-            if (res.Failed)
+            if (res.HasError)
             {
-                RhinoApp.WriteLine(res.FailReason);
+                RhinoApp.WriteLine(res.ErrorMessage);
                 return Result.Failure;
             }
-            ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays[0], entry.Key.ViewMode, entry.Key.SmoothLevel,
+            ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays3[0], entry.Key.ViewMode, entry.Key.SmoothLevel,
                                                                       entry.Key.GetSymmetryInfo());
 
             newMesh.Attributes = entry.Key.Attributes.Duplicate();
@@ -251,15 +251,15 @@ namespace Clay4Rhino.Commands.Edition
         private Result ManageOneVertex(RhinoDoc doc, KeyValuePair<ClayObjectBase, Tuple<List<int>, BitArray>> entry, Clay clay,
             Tuple<List<int>, BitArray> clayVerticesIndices)
         {
-            ComputeResult res = ClayOperations.VertexSubdivision(
+            ComputeResult res = ClayMeshing.ClayCutter.CollapseVertices(
                 clay,
                 clayVerticesIndices.Item1);
-            if (res.Failed)
+            if (res.HasError)
             {
-                RhinoApp.WriteLine(res.FailReason);
+                RhinoApp.WriteLine(res.ErrorMessage);
                 return Result.Failure;
             }
-            ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays[0], entry.Key.ViewMode, entry.Key.SmoothLevel,
+            ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays3[0], entry.Key.ViewMode, entry.Key.SmoothLevel,
                                                                       entry.Key.GetSymmetryInfo());
 
             bool reres = doc.Objects.Replace(new ObjRef(entry.Key), newMesh);
@@ -285,17 +285,17 @@ namespace Clay4Rhino.Commands.Edition
                 // Item1[0] assumes each selected object has at least one selected vertex; an empty
                 // list throws.
                 List<int> firstVertex = new List<int> { entry.Value.Item1[0] };
-                SelectionResult loop = SelectionOperations.GetLoopVertices(entry.Key.PrimitiveClay, firstVertex);
-                if (loop.Failed)
+                ClayMeshing.SelectionState loop = ClayMeshing.BitArrayHelpers.ExtractEdgeRegion(entry.Key.PrimitiveClay, firstVertex);
+                if (loop.HasError)
                 {
-                    RhinoApp.WriteLine(loop.FailReason);
+                    RhinoApp.WriteLine(loop.ErrorMessage);
                     continue;
                 }
 
                 // The edge divider is used only when every selected vertex lies on the loop
                 // through the first one and there are at least two. Any other selection subdivides
                 // the vertices themselves.
-                if (!entry.Value.Item1.Except(loop.LoopVertices).Any() && entry.Value.Item1.Count > 1)
+                if (!entry.Value.Item1.Except(loop.Indices).Any() && entry.Value.Item1.Count > 1)
                 {
                     EdgeDivider divider = new EdgeDivider(new List<Clay> { entry.Key.PrimitiveClay }, mode,
                         new List<List<int>> { entry.Key.GetSelectionData().Item1 });
@@ -307,27 +307,27 @@ namespace Clay4Rhino.Commands.Edition
                     DivisionParameterList parameters = new DivisionParameterList(divider.DivisionParameters);
                     SymmetryInfoV2 symmetry = entry.Key.GetSymmetryInfo();
                     if (symmetry.HasSymmetry)
-                        parameters = parameters.ApplySymmetry(entry.Key.GetClay(), symmetry);
+                        parameters = parameters.BuildBreakPoints(entry.Key.GetClay(), symmetry);
 
-                    ComputeResult res = ClayOperations.SurfaceSubdivision(entry.Key.GetClay(), parameters);
-                    if (res.Failed)
+                    ComputeResult res = ClayMeshing.ClayCutter.SplitClayByCuts(entry.Key.GetClay(), parameters);
+                    if (res.HasError)
                     {
-                        RhinoApp.WriteLine(res.FailReason);
+                        RhinoApp.WriteLine(res.ErrorMessage);
                         return Result.Failure;
                     }
-                    ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays[0], entry.Key.ViewMode, entry.Key.SmoothLevel, symmetry);
+                    ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays3[0], entry.Key.ViewMode, entry.Key.SmoothLevel, symmetry);
                     newMesh.Attributes = entry.Key.Attributes.Duplicate();
                     bool reres = doc.Objects.Replace(new ObjRef(entry.Key.Id), newMesh);
                     continue;
                 }
 
-                ComputeResult vertexRes = ClayOperations.SubdivideVertices(entry.Key.GetClay(), entry.Value.Item1, out int[] newVertices, null);
-                if (vertexRes.Failed)
+                ComputeResult vertexRes = ClayMeshing.ClayCutter.BuildFaceFromEdges(entry.Key.GetClay(), entry.Value.Item1, out int[] newVertices, null);
+                if (vertexRes.HasError)
                 {
-                    RhinoApp.WriteLine(vertexRes.FailReason);
+                    RhinoApp.WriteLine(vertexRes.ErrorMessage);
                     return Result.Failure;
                 }
-                ClayObjectBase vertexMesh = ClayMeshBuilder.CreateClayObject(vertexRes.Clays[0], entry.Key.ViewMode, entry.Key.SmoothLevel,
+                ClayObjectBase vertexMesh = ClayMeshBuilder.CreateClayObject(vertexRes.Clays3[0], entry.Key.ViewMode, entry.Key.SmoothLevel,
                                                                              entry.Key.GetSymmetryInfo());
                 vertexMesh.Attributes = entry.Key.Attributes.Duplicate();
                 bool replaced = doc.Objects.Replace(new ObjRef(entry.Key.Id), vertexMesh);
@@ -368,16 +368,16 @@ namespace Clay4Rhino.Commands.Edition
             if (selectionInfo[surfaceIndex])
             {
                 clay = selection[surfaceIndex].GetClay();
-                parameters = parameters.ApplySymmetry(clay, symmetry);
+                parameters = parameters.BuildBreakPoints(clay, symmetry);
             }
 
-            ComputeResult res = ClayOperations.SurfaceSubdivision(clay, parameters);
-            if (res.Failed)
+            ComputeResult res = ClayMeshing.ClayCutter.SplitClayByCuts(clay, parameters);
+            if (res.HasError)
             {
-                RhinoApp.WriteLine(res.FailReason);
+                RhinoApp.WriteLine(res.ErrorMessage);
                 return Result.Failure;
             }
-            ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays[0], selection[surfaceIndex].ViewMode, selection[surfaceIndex].SmoothLevel,
+            ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays3[0], selection[surfaceIndex].ViewMode, selection[surfaceIndex].SmoothLevel,
                                                                       symmetry);
             bool reres = doc.Objects.Replace(new ObjRef(selection[surfaceIndex].Id), newMesh);
 
@@ -424,20 +424,20 @@ namespace Clay4Rhino.Commands.Edition
                 SymmetryInfoV2 symmetry = new SymmetryInfoV2(selection[surfaceIndex].GetSymmetryInfo());
                 DivisionParameterList parameters = new DivisionParameterList(new[] { divisionParameters });
                 if (symmetry.HasSymmetry)
-                    parameters = parameters.ApplySymmetry(selection[surfaceIndex].GetClay(), selection[surfaceIndex].GetSymmetryInfo());
+                    parameters = parameters.BuildBreakPoints(selection[surfaceIndex].GetClay(), selection[surfaceIndex].GetSymmetryInfo());
 
-                ComputeResult res = ClayOperations.SurfaceSubdivision(selection[surfaceIndex].GetClay(), parameters);
-                if (res.Failed)
+                ComputeResult res = ClayMeshing.ClayCutter.SplitClayByCuts(selection[surfaceIndex].GetClay(), parameters);
+                if (res.HasError)
                 {
-                    RhinoApp.WriteLine(res.FailReason);
+                    RhinoApp.WriteLine(res.ErrorMessage);
                     return Result.Failure;
                 }
 
                 // A pick that ended on an existing vertex reuses that vertex. Otherwise the new
                 // vertex is taken to be the last point of the result: 120 points before the split
                 // gives 121 after, so index 120.
-                int lastVertex = divisionParameters.IsVertex2 ? divisionParameters.VertexIndex2 : res.Clays[0].Points.Length - 1;
-                ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays[0], selection[surfaceIndex].ViewMode, selection[surfaceIndex].SmoothLevel,
+                int lastVertex = divisionParameters.IsVertex2 ? divisionParameters.VertexIndex2 : res.Clays3[0].Vertices.Length - 1;
+                ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays3[0], selection[surfaceIndex].ViewMode, selection[surfaceIndex].SmoothLevel,
                                                                           symmetry);
                 bool reres = doc.Objects.Replace(new ObjRef(selection[surfaceIndex].Id), newMesh);
                 // Later passes must cut and replace the new object, not the one just replaced.
@@ -467,19 +467,19 @@ namespace Clay4Rhino.Commands.Edition
                     {
                         // Finds which symmetry slot the picked edge is in, using the clay before
                         // the split. The vertex is then mapped into that slot in the new clay.
-                        SymmetrySelection2 edgeSymmetry = SymmetryHelper.GetSymmetricEdges(new List<int> { divisionParameters.EdgeIndex2 },
+                        SymmetrySelection2 edgeSymmetry = ClayMeshing.SymmetrySelector.BuildSymmetryMap(new List<int> { divisionParameters.EdgeIndex2 },
                             SelectionCallback.Instance.SelectionMode, symmetry, clay);
-                        int symmetryIndex = edgeSymmetry.GetSymmetryIndices()[0];
-                        List<int> mapped = SymmetryHelper.GetVerticesInSymmetry(new List<int> { lastVertex }, symmetryIndex,
+                        int symmetryIndex = edgeSymmetry.GetKeyList()[0];
+                        List<int> mapped = ClayMeshing.SymmetrySelector.GetPrimarySymmetricIndices(new List<int> { lastVertex }, symmetryIndex,
                             newMesh.GetClay(), newMesh.GetSymmetryInfo(), SelectionMode.Scene);
                         next.VertexIndex1 = mapped[0];
                     }
                 }
                 else
                 {
-                    SymmetrySelection2 vertexSymmetry = SymmetryHelper.GetSymmetricVertices(new List<int> { divisionParameters.VertexIndex2 },
-                        clay.Points.Length, symmetry);
-                    int symmetryIndex = vertexSymmetry.GetSymmetryIndices()[0];
+                    SymmetrySelection2 vertexSymmetry = ClayMeshing.SymmetrySelector.BuildVertexSymmetryMap(new List<int> { divisionParameters.VertexIndex2 },
+                        clay.Vertices.Length, symmetry);
+                    int symmetryIndex = vertexSymmetry.GetKeyList()[0];
                     // Slot 0 keeps the picked vertex index as it is. Any other slot maps its first
                     // reference vertex into the new clay.
                     if (symmetryIndex == 0)
@@ -489,8 +489,8 @@ namespace Clay4Rhino.Commands.Edition
                     else
                     {
                         SymmetryVertexRef reference = vertexSymmetry[symmetryIndex][0];
-                        int vertex = reference.Indices[0];
-                        List<int> mapped = SymmetryHelper.GetVerticesInSymmetry(new List<int> { vertex }, symmetryIndex,
+                        int vertex = reference.Mappings[0];
+                        List<int> mapped = ClayMeshing.SymmetrySelector.GetPrimarySymmetricIndices(new List<int> { vertex }, symmetryIndex,
                             newMesh.GetClay(), newMesh.GetSymmetryInfo(), SelectionMode.Scene);
                         next.VertexIndex1 = mapped[0];
                     }
@@ -514,7 +514,7 @@ namespace Clay4Rhino.Commands.Edition
 
             foreach (int vertex in selection.Item1)
             {
-                List<int> edgesExteriorToVertex = ClayEdgeLoopBuilder.GetRelatedEdgesIndexFromVertex(c, vertex);
+                List<int> edgesExteriorToVertex = c.CollectNeighborVertices(vertex, c.NextVisitStamp()).Skip(1).ToList();
                 int count = 0;
                 foreach (int edgeIndex in edgesExteriorToVertex)
                 {

@@ -426,18 +426,18 @@ namespace Clay4Rhino.Commands.Edition
             {
                 var clayObject = item.Value.ClayObjectSelected;
 
-                foreach (var loop in ClayEdgeLoopBuilder.FindLoops(clayObject.PrimitiveClay, item.Value.DocumentSelection).Loops)
+                foreach (var loop in ClayMeshing.RegionTopology.SplitIntoRegions(clayObject.PrimitiveClay, item.Value.DocumentSelection).PrimaryGroups)
                 {
                     //check if solid faces are not selected partially
-                    var selectedFace = ClayEdgeLoopBuilder.GetLoopInfo(clayObject.PrimitiveClay, loop);
+                    var selectedFace = ClayMeshing.RegionTopology.SplitIntoRegions(clayObject.PrimitiveClay, loop);
 
                     // A loop passes only if it is not transitional and either has selected faces
                     // or the whole object is selected. Any other loop rejects the entire
                     // selection.
-                    if (!selectedFace.IsTransitional)
+                    if (!selectedFace.HasError)
                     {
-                        if (selectedFace.SelectedFaces.Count != 0 ||
-                            item.Value.DocumentSelection.Count == clayObject.PrimitiveClay.FacesIndices.Length)
+                        if (selectedFace.SecondaryGroups[0].Count != 0 ||
+                            item.Value.DocumentSelection.Count == clayObject.PrimitiveClay.Faces.Length)
                         {
                             continue;
                         }
@@ -487,8 +487,8 @@ namespace Clay4Rhino.Commands.Edition
                     if (_mode != ExtrudeMode.Individual && _mode != ExtrudeMode.LocalNormals)
                     {
                         //Local normals in loop or fissure
-                        var primitiveGumballNotLocalNormals = PointConverter.GetNormal(clayObject.PrimitiveClay, _selection2[0].Selection[0], SelectionMode.Object);
-                        _gumballPosition = PointConverter.GetPoint(clayObject.PrimitiveClay, _selection2[0].Selection[0], SelectionMode.Object);
+                        var primitiveGumballNotLocalNormals = ClayMeshing.PointExtensions.GetSelectionNormal(clayObject.PrimitiveClay, _selection2[0].Selection[0], SelectionMode.Object);
+                        _gumballPosition = ClayMeshing.PointExtensions.GetSelectionCentroid(clayObject.PrimitiveClay, _selection2[0].Selection[0], SelectionMode.Object);
 
                         var gumPosition = new Point3d(_gumballPosition);
                         gumPosition.Transform(Transform.Translation(primitiveGumballNotLocalNormals * _optExtrudeDistanceUnit.CurrentValue));
@@ -521,8 +521,8 @@ namespace Clay4Rhino.Commands.Edition
 
             //Local normals in loop, fissure, point
             var firstIndex = _selection2[0].Selection[0][0];
-            _gumballPosition = PointConverter.GetPoint(clayObject.PrimitiveClay, new List<int> { firstIndex }, SelectionMode.Object);
-            var gumballDirection = _mode == ExtrudeMode.LocalNormals ? PointConverter.GetNormal(clayObject.PrimitiveClay, _selection2[0].Selection[0], SelectionMode.Object) : clayObject.PrimitiveClay.GetVertexNormal(firstIndex, clayObject.PrimitiveClay.GetVertices(), false);
+            _gumballPosition = ClayMeshing.PointExtensions.GetSelectionCentroid(clayObject.PrimitiveClay, new List<int> { firstIndex }, SelectionMode.Object);
+            var gumballDirection = _mode == ExtrudeMode.LocalNormals ? ClayMeshing.PointExtensions.GetSelectionNormal(clayObject.PrimitiveClay, _selection2[0].Selection[0], SelectionMode.Object) : clayObject.PrimitiveClay.GetFaceNormal(firstIndex, clayObject.PrimitiveClay.NextVisitStamp(), false);
 
             _gumballSimple2Way = new Gumball1D2way(_gumballPosition, gumballDirection) {Distance = _optExtrudeDistanceUnit.CurrentValue, Enabled = true};
             _gumballSimple2Way.OnDragging += GumballSimple_OnChange;

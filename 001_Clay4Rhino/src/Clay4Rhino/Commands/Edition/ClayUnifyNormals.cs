@@ -14,7 +14,7 @@ namespace Clay4Rhino.Commands.Edition
     using DocObjects;
     using DocObjects.Custom;
     using ClayKernel.Geometry;
-    using Gumballs;
+    using global::Gumballs;
     using HotKeysDefinition;
     using LocalizationGlobal;
     using Rhino;
@@ -133,13 +133,13 @@ namespace Clay4Rhino.Commands.Edition
                 // Each selected object is rebuilt through MeshToClay from a Clay built on its
                 // PrimitiveClay.
                 ComputeResult result =
-                    ClayOperations.MeshToClay(new Clay(objectBase.PrimitiveClay));
+                    ClayMeshing.ClayCutter.OrientClay(new Clay(objectBase.PrimitiveClay));
                 if (!result.HasError)
                 {
                     // The rebuilt object keeps the source's symmetry info but takes the global
                     // smooth level, not the source's.
                     ClayObjectBase clayMesh = ClayMeshBuilder.CreateClayObject(
-                        result.Result[0],
+                        result.Clays3[0],
                         SelectionCallback.Instance.DominantVisualization,
                         ClaySettings.SmoothLevel,
                         objectBase.GetSymmetryInfo()
@@ -289,7 +289,7 @@ namespace Clay4Rhino.Commands.Edition
             // plain meshes are drawn as they are.
             if (wrapObjRef.Object() is ClayObjectBase clay)
             {
-                _drawMesh = clay.PrimitiveClay.AuConvertirPourAffichage(
+                _drawMesh = clay.PrimitiveClay.ToRhinoMesh(
                     out int[] _,
                     out Dictionary<int, List<int>> _
                 );
@@ -383,10 +383,10 @@ namespace Clay4Rhino.Commands.Edition
                 attributes = wrap.Attributes.Duplicate();
                 // Clay wrappers are wrapped from their PrimitiveClay with GeoArrayToClay; plain
                 // meshes go through MeshToClay.
-                result = ClayOperations.GeoArrayToClay(
+                result = ClayMeshing.ClayCutter.ProjectToGeometry(
                     geo,
                     _startIterations,
-                    _wrapByIterations ? WrapMode.ByIterations : WrapMode.ByNormal,
+                    _wrapByIterations ? ClayMeshing.Toggle.Off : ClayMeshing.Toggle.On,
                     geoObjRefs.Select(objRef => objRef.Geometry()),
                     _autoCenter,
                     _autoSize, 2);
@@ -403,10 +403,10 @@ namespace Clay4Rhino.Commands.Edition
                     return Result.Failure;
                 }
 
-                result = ClayOperations.MeshToClay(
+                result = ClayMeshing.ClayCutter.ProjectMeshToGeometry(
                     wrapObjRef.Mesh(),
                     _startIterations,
-                    _wrapByIterations ? WrapMode.ByIterations : WrapMode.ByNormal,
+                    _wrapByIterations ? ClayMeshing.Toggle.Vertices : ClayMeshing.Toggle.Off,
                     geoObjRefs.Select(objRef => objRef.Geometry()),
                     _autoCenter,
                     _autoSize);
@@ -417,7 +417,7 @@ namespace Clay4Rhino.Commands.Edition
                 // No symmetry info is passed, so the result carries none; SymmetryBroken is set
                 // further down to match.
                 ClayObjectBase newClay = ClayMeshBuilder.CreateClayObject(
-                    result.Result[0], SelectionCallback.Instance.DominantVisualization, smooth, null);
+                    result.Clays3[0], SelectionCallback.Instance.DominantVisualization, smooth, null);
                 // Copy keeps the wrapper and adds the result with the wrapper's attributes;
                 // otherwise the wrapper is replaced.
                 if (_copy)

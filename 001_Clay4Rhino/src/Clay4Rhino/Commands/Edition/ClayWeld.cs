@@ -97,9 +97,9 @@ namespace Clay4Rhino.Commands.Edition
                 return Result.Failure;
             }
 
-            SymmetrySelectionType typeSym = SymmetrySelectionType.NotSym;
+            SymmetrySelectionType typeSym = SymmetrySelectionType.SingleSet;
 
-            SymmetryInfoV2 symInfo = SymmetryInfoV2.Void;
+            SymmetryInfoV2 symInfo = SymmetryInfoV2.Empty;
             ComputeResult newMesh = null;
             // Symmetry is classified only for a single symmetric object with two picked vertices.
             // Every other selection keeps NotSym.
@@ -110,13 +110,13 @@ namespace Clay4Rhino.Commands.Edition
             }
             // In this case the weld works on the primitive mesh with document indices. symInfo
             // stays Void, so the rebuilt object no longer carries symmetry.
-            if (typeSym == SymmetrySelectionType.Selected)
+            if (typeSym == SymmetrySelectionType.MultipleSet)
             {
                 newMesh = exactValue ? GetMaxOrMinClayMesh(ClayObjectsSelected) : GetAverageClayMesh(ClayObjectsSelected, useAverage, mergePointsAfterWelding, false);
                 m_useAverage = false;
                 SelectionCallback.Instance.SymmetryBroken = true;
             }
-            else if (typeSym == SymmetrySelectionType.NotSym)
+            else if (typeSym == SymmetrySelectionType.SingleSet)
             {
                 // m_useAverage makes GetAverageClayMesh take GetClay() with the operation
                 // selection instead of the primitive mesh, so it must be set before that call.
@@ -125,7 +125,7 @@ namespace Clay4Rhino.Commands.Edition
                 var firstSel = ClayObjectsSelected.ElementAt(0);
                 symInfo = firstSel.Value.ClayObjectSelected.GetSymmetryInfo();
             }
-            else if (typeSym == SymmetrySelectionType.Dupl)
+            else if (typeSym == SymmetrySelectionType.MultipleSetSymmetrycSelection)
             {
                 var firstSel = ClayObjectsSelected.ElementAt(0);
                 newMesh = GetPicViewClayMesh(firstSel.Value.ClayObjectSelected);
@@ -140,7 +140,7 @@ namespace Clay4Rhino.Commands.Edition
                 newMesh = exactValue ? GetMaxOrMinClayMesh(ClayObjectsSelected) : GetAverageClayMesh(ClayObjectsSelected, useAverage, mergePointsAfterWelding, false);
             }
 
-            if (newMesh.isVoid)
+            if (newMesh.HasError)
             {
                 RhinoApp.WriteLine(newMesh.ErrorMessage);
                 Dispose();
@@ -157,7 +157,7 @@ namespace Clay4Rhino.Commands.Edition
                 if (!(mergePointsAfterWelding || exactValue))
                 {
 
-                    var geoResult = ClayMeshBuilder.CreateClayObject(newMesh.Mesh[i], SelectionCallback.Instance.DominantVisualization, meshSelected.SmoothLevel, symInfo);
+                    var geoResult = ClayMeshBuilder.CreateClayObject(newMesh.Clays3[i], SelectionCallback.Instance.DominantVisualization, meshSelected.SmoothLevel, symInfo);
 
                     var replace = RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(selection.Key), geoResult);
                 }
@@ -167,15 +167,15 @@ namespace Clay4Rhino.Commands.Edition
                     {
                         // If the final weld fails, the unwelded combined mesh is still used rather
                         // than aborting.
-                        var newResultGeo = ClayOperations.WeldMesh(newMesh.Mesh[0]);
+                        var newResultGeo = ClayMeshing.ClayCutter.OffsetClay(newMesh.Clays3[0], RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
                         ClayObjectBase geo;
-                        if (!(newResultGeo.isVoid))
+                        if (!(newResultGeo.HasError))
                         {
-                            geo = ClayMeshBuilder.CreateClayObject(newResultGeo.Mesh[0], SelectionCallback.Instance.DominantVisualization, meshSelected.SmoothLevel, symInfo);
+                            geo = ClayMeshBuilder.CreateClayObject(newResultGeo.Clays3[0], SelectionCallback.Instance.DominantVisualization, meshSelected.SmoothLevel, symInfo);
                         }
                         else
                         {
-                            geo = ClayMeshBuilder.CreateClayObject(newMesh.Mesh[0], SelectionCallback.Instance.DominantVisualization, meshSelected.SmoothLevel, symInfo);
+                            geo = ClayMeshBuilder.CreateClayObject(newMesh.Clays3[0], SelectionCallback.Instance.DominantVisualization, meshSelected.SmoothLevel, symInfo);
                         }
 
                         var replace = RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(meshSelected.Id), geo);
@@ -376,8 +376,8 @@ namespace Clay4Rhino.Commands.Edition
         {
             // The detector is built from the selected vertex indices, the vertex count of the
             // current clay and the object's symmetry info.
-            var symDetect = SymmetryHelper.CreateDetector(obj.GetSelectionData().Item1, obj.GetClay().SV.Length, obj.GetSymmetryInfo());
-            return symDetect.GetSymmetrySelectionType();
+            var symDetect = ClayMeshing.SymmetrySelector.BuildVertexSymmetryMap(obj.GetSelectionData().Item1, obj.GetClay().Vertices.Length, obj.GetSymmetryInfo());
+            return symDetect.GetSelectionType();
         }
 
         private ComputeResult GetAverageClayMesh(Dictionary<Guid, ObjectSelectionState> selection, bool useAverage, bool mergePointsAfterWelding, bool exactValue)
@@ -403,16 +403,16 @@ namespace Clay4Rhino.Commands.Edition
                     el = selection.ElementAt(i);
                     foreach (var c in el.Value.DocumentSelection)
                     {
-                        vertSel.Add(c + mesh.SV.Length);
+                        vertSel.Add(c + mesh.Vertices.Length);
                     }
 
-                    var WeldClayObject = ClayOperations.MergeVertices(new ClayKernel.Geometry.Clay[2] { mesh, el.Value.ClayObjectSelected.PrimitiveClay }, merge: false, checkFaceOrientation: false);
-                    if (WeldClayObject.isVoid)
+                    var WeldClayObject = ClayMeshing.ClayCutter.JoinClays(new ClayKernel.Geometry.Clay[2] { mesh, el.Value.ClayObjectSelected.PrimitiveClay }, weld: false, useVertexMap: false);
+                    if (WeldClayObject.HasError)
                     {
                         WeldClayObject.ErrorMessage = Localization.Localize.sWeld_Error_ + WeldClayObject.ErrorMessage;
                         return WeldClayObject;
                     }
-                    mesh = WeldClayObject.Mesh[0];
+                    mesh = WeldClayObject.Clays3[0];
                 }
             }
             else if (!mergePointsAfterWelding && !exactValue)
@@ -438,20 +438,20 @@ namespace Clay4Rhino.Commands.Edition
             // only GetMaxOrMinClayMesh passes exactValue as true, and it creates the toggle first.
             if (exactValue)
             {
-                return ClayOperations.WeldMeshExactValue(mesh, m_TolToggle.CurrentValue, vertSel);
+                return ClayMeshing.ClayCutter.OffsetClay(mesh, m_TolToggle.CurrentValue, vertSel);
             }
 
             if (!mergePointsAfterWelding)
             {
                 if (useAverage)
                 {
-                    var result = ClayOperations.WeldVertices(meshes, vertMiddleSel);
-                    if (result.isVoid)
+                    var result = ClayMeshing.ClayCutter.WeldGroups(meshes, vertMiddleSel);
+                    if (result.HasError)
                     {
                         result.ErrorMessage = Localization.Localize.sWeld_Error_ + result.ErrorMessage;
                         return result;
                     }
-                    meshes = result.Mesh;
+                    meshes = result.Clays3;
                 }
                 else
                 {
@@ -463,20 +463,20 @@ namespace Clay4Rhino.Commands.Edition
                     {
                         for (int k = 0; k < vertMiddleSel[j].Count; k++)
                         {
-                            meshes[j].SV[vertMiddleSel[j][k]].Location = meshes[vertMiddleSel.Count - 1].SV[indexAverage].Location;
+                            meshes[j].Vertices[vertMiddleSel[j][k]].Location = meshes[vertMiddleSel.Count - 1].Vertices[indexAverage].Location;
                         }
                     }
                 }
             }
             else if (useAverage)
             {
-                var result = ClayOperations.WeldVertices(mesh, vertSel);
-                if (result.isVoid)
+                var result = ClayMeshing.ClayCutter.CollapseVertices(mesh, vertSel);
+                if (result.HasError)
                 {
                     result.ErrorMessage = Localization.Localize.sWeld_Error_ + result.ErrorMessage;
                     return result;
                 }
-                mesh = result.Mesh[0];
+                mesh = result.Clays3[0];
             }
             else
             {
@@ -484,7 +484,7 @@ namespace Clay4Rhino.Commands.Edition
                 // For example, [4, 9, 12] puts 4 and 9 at the location of 12.
                 for (int j = 0; j < vertSel.Count - 1; j++)
                 {
-                    mesh.SV[vertSel[j]].Location = mesh.SV[vertSel[vertSel.Count - 1]].Location;
+                    mesh.Vertices[vertSel[j]].Location = mesh.Vertices[vertSel[vertSel.Count - 1]].Location;
                 }
             }
 
@@ -492,12 +492,12 @@ namespace Clay4Rhino.Commands.Edition
             // Mesh[i], so the two orders must match.
             if (!mergePointsAfterWelding)
             {
-                return new ComputeResult { Mesh = meshes };
+                return new ComputeResult { Clays3 = meshes };
             }
 
             // After averaging or snapping, the selected vertices coincide, so a weld over vertSel
             // at model absolute tolerance fuses them.
-            return ClayOperations.WeldMeshExactValue(mesh, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, vertSel);
+            return ClayMeshing.ClayCutter.OffsetClay(mesh, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, vertSel);
         }
 
         /// <summary>
@@ -529,10 +529,10 @@ namespace Clay4Rhino.Commands.Edition
         private void CreatePreVisualize(ComputeResult resultErr, SymmetryInfoV2 symInfo)
         {
             preVisualizeClayObjects = new List<ClayObjectBase>();
-            for (int i = 0; i < resultErr.Mesh.Length; i++)
+            for (int i = 0; i < resultErr.Clays3.Length; i++)
             {
                 // The preview uses the global smoothing level, not the object's own.
-                preVisualizeClayObjects.Add(ClayMeshBuilder.CreateClayObject(resultErr.Mesh[i], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, symInfo));
+                preVisualizeClayObjects.Add(ClayMeshBuilder.CreateClayObject(resultErr.Clays3[i], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, symInfo));
             }
 
         }
@@ -573,12 +573,12 @@ namespace Clay4Rhino.Commands.Edition
             // This is the midpoint of the two picked vertices; for example, (0,0,0) and (2,4,6)
             // give (1,2,3). It is written to the first duplicated index of a new Clay built from
             // GetClay().
-            var newPoint = new Point3d(clayMeshSelected.SV[vertIndexes[0]].Location) + new Point3d(clayMeshSelected.SV[vertIndexes[1]].Location);
+            var newPoint = new Point3d(clayMeshSelected.Vertices[vertIndexes[0]].Location) + new Point3d(clayMeshSelected.Vertices[vertIndexes[1]].Location);
             newPoint = newPoint / 2;
             var dupIndex = clayObjectSelected.GetSelectionSnapshot().Item1;
             var result = new ClayKernel.Geometry.Clay(clayObjectSelected.GetClay());
-            result.SV[dupIndex[0]].Location = PointConverter.ToVector3f(newPoint);
-            return new ComputeResult { Mesh = new ClayKernel.Geometry.Clay[] { result } };
+            result.Vertices[dupIndex[0]].Location = ClayMeshing.PointExtensions.ToPoint3f(newPoint);
+            return new ComputeResult { Clays3 = new ClayKernel.Geometry.Clay[] { result } };
         }
 
         private ComputeResult GetMaxOrMinClayMesh(Dictionary<Guid, ObjectSelectionState> ClayObjectsSelection)
@@ -601,7 +601,7 @@ namespace Clay4Rhino.Commands.Edition
             }
 
             ComputeResult resultMesh = GetAverageClayMesh(ClayObjectsSelection, false, false, true);
-            if (resultMesh.isVoid) return resultMesh;
+            if (resultMesh.HasError) return resultMesh;
 
             CreatePreVisualize(resultMesh, symInfo);
             // These handlers draw the preview and widen the bounding box while the originals are
@@ -625,7 +625,7 @@ namespace Clay4Rhino.Commands.Edition
                     // Each option change, such as a new tolerance, recomputes the weld and
                     // rebuilds the preview.
                     resultMesh = GetAverageClayMesh(ClayObjectsSelection, false, false, true);
-                    if (resultMesh.isVoid)
+                    if (resultMesh.HasError)
                     {
                         foreach (var keyValue in ClayObjectsSelection)
                         {

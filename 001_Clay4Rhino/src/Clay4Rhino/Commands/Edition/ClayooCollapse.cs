@@ -115,16 +115,16 @@ namespace Clay4Rhino.Commands.Edition
 
             // With a single object, the first clay and the first selection list are the only
             // entries.
-            var result = ClayOperations.evaluateSingleCollapseCommand(getClaysToCollapse(objectDictionary, selectionsList, centralPoint, symmetry)[0], RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, selectionsList[0]);
+            var result = ClayMeshing.ClayCutter.OffsetClay(getClaysToCollapse(objectDictionary, selectionsList, centralPoint, symmetry)[0], RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, selectionsList[0]);
 
-            if (result.HasCriticalErrors)
+            if (result.HasError)
             {
-                RhinoApp.WriteLine(result.criticalErrorMessages);
+                RhinoApp.WriteLine(result.ErrorMessage);
                 Dispose();
                 return Result.Failure;
             }
 
-            var clay = result.resultClays[0];
+            var clay = result.Clays3[0];
 
             VisualizationMode vm = SelectionCallback.Instance.DominantVisualization;
 
@@ -140,7 +140,7 @@ namespace Clay4Rhino.Commands.Edition
             // selection.
             var claysObject = ClayMeshBuilder.CreateClayObject(clay, vm, smoothLevel, (symmetry? symInfo:null));
 
-            ChangeObjectGeometry(claysObject, PointConverter.cp2p3f_d(centralPoint), operatingLayerIndex);
+            ChangeObjectGeometry(claysObject, ClayMeshing.PointExtensions.ToPoint3f(centralPoint), operatingLayerIndex);
 
             changeObjectReferenceOnDocument(doc, sco.ClayObjectSelected, claysObject);
 
@@ -156,7 +156,7 @@ namespace Clay4Rhino.Commands.Edition
 
             SymmetryInfoV2 syminfo = mesh.GetSymmetryInfo();
 
-            if (!syminfo.IsActive)
+            if (!syminfo.HasSymmetry)
                 return false;
 
 
@@ -165,17 +165,17 @@ namespace Clay4Rhino.Commands.Edition
 
             // Vertices without a symmetric partner are removed. If that breaks symmetry, the
             // broken state is flagged and the collapse goes ahead as a plain, non-symmetric edit.
-            SymmetrySelection2 op = SymmetryHelper.removeNonSymVertices(mesh.GetSelectionData().Item1, SelectionCallback.Instance.SelectionMode, syminfo, meshClay);
+            SymmetrySelection2 op = ClayMeshing.SymmetrySelector.BuildSymmetryMap(mesh.GetSelectionData().Item1, SelectionCallback.Instance.SelectionMode, syminfo, meshClay);
 
             // The first index of the ordered selection is kept for reselecting the mirrored point
             // later.
-            if (op.symmetryFullyIntact())
-                operatingLayerIndex = op.selectionInOrder()[0];
+            if (op.GetSelectionType() == ClayKernel.Symmetry.Selection.SymmetrySelectionType.MultipleSetSymmetrycSelection)
+                operatingLayerIndex = op.GetKeyList()[0];
             else
                 SelectionCallback.Instance.SymmetryBroken = true;
 
 
-            return op.symmetryFullyIntact();
+            return op.GetSelectionType() == ClayKernel.Symmetry.Selection.SymmetrySelectionType.MultipleSetSymmetrycSelection;
         }
 
 
@@ -188,15 +188,15 @@ namespace Clay4Rhino.Commands.Edition
                 return Result.Failure;
 
             // All per-object clays are merged into one result. Only resultClays[0] is used.
-            var result = ClayOperations.evaluateCollapseCommand(getClaysToCollapse(objectDictionary, selectionsList, c_point, false).ToArray(), true, true);
-            if (result.HasCriticalErrors)
+            var result = ClayMeshing.ClayCutter.JoinClays(getClaysToCollapse(objectDictionary, selectionsList, c_point, false).ToArray(), true, true);
+            if (result.HasError)
             {
-                RhinoApp.WriteLine(result.criticalErrorMessages);
+                RhinoApp.WriteLine(result.ErrorMessage);
                 Dispose();
                 return Result.Failure;
             }
 
-            var clay = result.resultClays[0];
+            var clay = result.Clays3[0];
 
             VisualizationMode vm = SelectionCallback.Instance.DominantVisualization;
             
@@ -206,7 +206,7 @@ namespace Clay4Rhino.Commands.Edition
             // multiple-object path always runs with symmetry off.
             var claysObject = ClayMeshBuilder.CreateClayObject(clay, vm, firstObject.Value.ClayObjectSelected.SmoothLevel, null);
 
-            ChangeObjectGeometry(claysObject, PointConverter.cp2p3f_d(c_point));
+            ChangeObjectGeometry(claysObject, ClayMeshing.PointExtensions.ToPoint3f(c_point));
 
             // The first object receives the merged geometry. Every other selected object is
             // deleted below.
@@ -260,9 +260,9 @@ namespace Clay4Rhino.Commands.Edition
                     // With symmetry on, the mirrored counterpart of the point is added so both
                     // sides stay selected. The index comes from symmetryEditionActiveAndAplicable
                     // and is -1 when that check fails.
-                    if (activeSym.IsActive && deleteSymSelectionIndex>0)
+                    if (activeSym.HasSymmetry && deleteSymSelectionIndex>0)
                     {
-                        selList = SymmetryHelper.getOtherSymmetricalSelectionIndices(selList, deleteSymSelectionIndex, c, activeSym, SelectionMode.Vertex);
+                        selList = ClayMeshing.SymmetrySelector.GetPrimarySymmetricIndices(selList, deleteSymSelectionIndex, c, activeSym, SelectionMode.Vertex);
                     }
                         obj.SetSelectedIndices(selList, true);
                     return;
@@ -277,7 +277,7 @@ namespace Clay4Rhino.Commands.Edition
         {
 
             List<Clay> meshList = new List<Clay>(objectDictionary.Count);
-            Point3f p3f = PointConverter.cp2p3f_d(p3d);
+            Point3f p3f = ClayMeshing.PointExtensions.ToPoint3f(p3d);
 
 
             for (int i = 0; i < objectDictionary.Count; i++)
@@ -315,24 +315,24 @@ namespace Clay4Rhino.Commands.Edition
                 // vertex list.
                 var clay = flag ? key.Value.ClayObjectSelected.GetClay() : key.Value.ClayObjectSelected.PrimitiveClay;
                 List<int> selectionCollapse = flag ? key.Value.OperationSelection : key.Value.DocumentSelection;
-                SelectionResult aoe = SelectionOperations.getXCollapseVertices(clay, SelectionCallback.Instance.SelectionMode, selectionCollapse);
+                ClayMeshing.SelectionState aoe = ClayMeshing.BitArrayHelpers.ResolveSelection(clay, SelectionCallback.Instance.SelectionMode, selectionCollapse);
 
-                if (aoe.HasCriticalErrors)
+                if (aoe.HasError)
                 {
-                    RhinoApp.WriteLine(aoe.criticalErrorMessages);
+                    RhinoApp.WriteLine(aoe.ErrorMessage);
                     // On error this method disposes before returning null. Callers therefore
                     // return Failure without disposing again.
                     Dispose();
                     return null;
                 }
 
-                var sel = aoe.selectionInOrder;
+                var sel = aoe.Indices;
 
 
 
-                ret.Add(aoe.selectionInOrder);
+                ret.Add(aoe.Indices);
 
-                verticesCount += aoe.selectionInOrder.Count;
+                verticesCount += aoe.Indices.Count;
 
                 foreach (var item in sel)
                 {

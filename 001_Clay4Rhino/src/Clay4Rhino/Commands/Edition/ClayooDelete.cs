@@ -120,32 +120,32 @@ namespace Clay4Rhino.Commands.Edition
                         }
                     }
                     // Vertex is the fallback for any mode not listed in the switch.
-                    DeleteType deleteType = DeleteType.Vertex;
+                    DeleteType deleteType = DeleteType.Vertices;
                     switch (SelectionCallback.Instance.SelectionMode)
                     {
                         case SelectionMode.Edges:
-                            deleteType = DeleteType.Edge;
+                            deleteType = DeleteType.Edges;
                             break;
                         case SelectionMode.Faces:
-                            deleteType = DeleteType.Face;
+                            deleteType = DeleteType.Faces;
                             break;
                         case SelectionMode.ClayObject:
                             IsReplacingObjects = false;
                             Dispose();
                             return Result.Failure;
                     }
-                    var operationResult = ClayOperations.Operate(clay,
+                    var operationResult = ClayMeshing.ClayCutter.DeleteElements(clay,
                         list.Item1, deleteType);
                     // On failure the object is still rebuilt and replaced from the clay as it
                     // stood before Operate, and the reason is printed with the object name.
-                    if (operationResult.Failed)
+                    if (operationResult.HasError)
                     {
-                        RhinoApp.WriteLine(v.Name + " : " + operationResult.FailureReason);
+                        RhinoApp.WriteLine(v.Name + " : " + operationResult.ErrorMessage);
                     }
                     else
                     {
                         // Only the first resulting clay is kept.
-                        clay = operationResult.ResultingClays[0];
+                        clay = operationResult.Clays3[0];
                     }
                     SymmetryInfoV2 symInfoClone = new SymmetryInfoV2(v.GetSymmetryInfo());
                     // Unlike the uncrease command, the replacement keeps the object's own view
@@ -174,26 +174,26 @@ namespace Clay4Rhino.Commands.Edition
                 {
                 // One operation index is shared by the faces touched here and the faces created
                 // from them.
-                uint operationIndex = clay.GetNewOperationIndex();
-                int[] ed = clay.VerticesList[individualEdgeIndex].Edges;
+                uint operationIndex = clay.NextVisitStamp();
+                int[] ed = clay.Vertices[individualEdgeIndex].Edges;
                 //we store all the closer edges, and create faces for each.
-                bool delEdger = clay.VerticesList[individualEdgeIndex].CurrentEdges == 2;
+                bool delEdger = clay.Vertices[individualEdgeIndex].CurrentEdges == 2;
                 Dictionary<int, List<int>> newPreFaces = new Dictionary<int, List<int>>();
                 if (!delEdger)
                 {
                     newPreFaces.Add(0, new List<int>());
                 }
                 int afNum = 0;
-                for (int i = 0; i < clay.VerticesList[individualEdgeIndex].CurrentEdges; i++)
+                for (int i = 0; i < clay.Vertices[individualEdgeIndex].CurrentEdges; i++)
                 {
                     int afIndex = ed[i];
-                    Edge af = clay.EdgesList[afIndex];
+                    Edge af = clay.Edges[afIndex];
                     int[] afFaces = af.Faces;
                     for (int j = 0; j < af.FacesAdj; j++)
                     {
                         int indexInFacesList = afFaces[j];
-                        Face f = clay.FacesList[indexInFacesList];
-                        f.OperationIndex = operationIndex;
+                        Face f = clay.Faces[indexInFacesList];
+                        f.Id = operationIndex;
                         int[] afirstf = f.Edges;
                         if (delEdger)
                         {
@@ -210,8 +210,8 @@ namespace Clay4Rhino.Commands.Edition
                             if (newPreFaces[afNum].Contains(indexInEdgesList)) continue;
                             // Edges ending at the vertex are left out, because they disappear with
                             // it.
-                            if (clay.EdgesList[indexInEdgesList].I == individualEdgeIndex) continue;
-                            if (clay.EdgesList[indexInEdgesList].J == individualEdgeIndex) continue;
+                            if (clay.Edges[indexInEdgesList].I == individualEdgeIndex) continue;
+                            if (clay.Edges[indexInEdgesList].J == individualEdgeIndex) continue;
                             newPreFaces[afNum].Add(indexInEdgesList);
                         }
                     }
@@ -227,22 +227,22 @@ namespace Clay4Rhino.Commands.Edition
                     // A set with fewer than two edges cannot close a loop and is skipped.
                     if (fNum.Value.Count > 1)
                     {
-                        var h = ClayEdgeLoopBuilder.CompleteLoopToMyFaceV2(clay, fNum.Value);
-                        prefaces[0].Add(h.CurrentEdgesList);
+                        var h = ClayMeshing.RegionTopology.OrderLoopEdges(clay, fNum.Value);
+                        prefaces[0].Add(h.StartIndices);
                     }
                 }
                 // Returns rather than continues, so the remaining vertices are skipped; the only
                 // call site passes one vertex.
                 if (prefaces[0].Count < 1)
                     return;
-                var create = ClayOperations.CreateManyNewFace(clay, prefaces, operationIndex);
+                var create = ClayMeshing.ClayCutter.BuildFromLoops(clay, prefaces, operationIndex);
                 // On failure clay is left unchanged and only the reason is printed.
-                if (create.Failed)
+                if (create.HasError)
                 {
-                    RhinoApp.WriteLine(create.FailureReason);
+                    RhinoApp.WriteLine(create.ErrorMessage);
                     return;
                 }
-                clay = create.ResultingClays[0];
+                clay = create.Clays3[0];
             }
         }
     }

@@ -195,16 +195,16 @@ namespace Clay4Rhino.Commands.Edition
 		private static List<List<int>> GetBoundaries(Clay clay)
 		{
 			// Find all edges that are at the border of the mesh
-			var borderEdges = SelectionOperations.GetBorderEdges(clay, new Func<Clay, int, bool>(SelectionOperations.IsUsedEdge));
+			var borderEdges = ClayMeshing.BitArrayHelpers.SelectWhere(clay, new Func<Clay, int, bool>(ClayMeshing.BitArrayHelpers.IsBoundaryEdge));
 
-			if (borderEdges.Error)
+			if (borderEdges.HasError)
 			{
-				RhinoApp.WriteLine(borderEdges.ErrorText);
+				RhinoApp.WriteLine(borderEdges.ErrorMessage);
 				return null;
 			}
 
 			// Find the boundaries (chains of border edges)
-			return ClayEdgeLoopBuilder.GetBorderEdgeChains(clay, borderEdges.Indices);
+			return ClayMeshing.RegionTopology.FindConnectedFaceGroups(clay, borderEdges.Indices);
 		}
 		private Clay FillBoundaries(Clay clay, SymmetryInfoV2 symm)
 		{
@@ -215,7 +215,7 @@ namespace Clay4Rhino.Commands.Edition
 
 
 			// On a symmetric clay, the seam edges are left out so the mirror plane stays open.
-			if (symm.Symmetric)
+			if (symm.HasSymmetry)
 			{
 				// Remove symmetry boundary
 				// Because mesh fill currently does not work in symmetric mesh
@@ -269,19 +269,19 @@ namespace Clay4Rhino.Commands.Edition
 		Clay CreateFillPolygons(Clay clay, List<List<int>> boundaries)
 		{
 			// Create fill polygons between the edges and return the combined result
-			var fillResult = ClayOperations.FillOpenedPolygon(clay, boundaries);
-			if (!fillResult.Error)
-				fillResult = ClayOperations.PostProcessFill(fillResult.ResultClays[0]);
+			var fillResult = ClayMeshing.ClayCutter.MergeChainedLoops(clay, boundaries);
+			if (!fillResult.HasError)
+				fillResult = ClayMeshing.ClayCutter.OrientClay(fillResult.Clays3[0]);
 
 			// Error ?
-			if (fillResult.Error)
+			if (fillResult.HasError)
 			{
-				RhinoApp.WriteLine(fillResult.ErrorText);
+				RhinoApp.WriteLine(fillResult.ErrorMessage);
 				return null;
 			}
 
 			// Return
-			return fillResult.ResultClays[0];
+			return fillResult.Clays3[0];
 		}
 		#endregion
 	}

@@ -153,23 +153,23 @@ namespace Clay4Rhino.Commands.Edition
 				SymmetryInfoV2 symInfo = cob.GetSymmetryInfo();
 				List<int> mirroredEgdes = new List<int>();
 				List<int> oppositeFaceSelection = null;
-				if (symInfo.IsSymmetric)
+				if (symInfo.HasSymmetry)
 				{
 					SymmetrySelection2 symRes =
-						SymmetryHelper.SymmetricSelection(docSelection,
+						ClayMeshing.SymmetrySelector.BuildSymmetryMap(docSelection,
 							SelectionMode.Object,
 							symInfo,
 							cob.GetClay());
-					SymmetrySelectionType originalSide = symRes.GetSymmetryOriginSide();
+					SymmetrySelectionType originalSide = symRes.GetSelectionType();
 					// Selections lying only on the mirrored side end the command with Failure.
-					if (originalSide == SymmetrySelectionType.Original
-						|| originalSide == SymmetrySelectionType.Both)
+					if (originalSide == SymmetrySelectionType.SingleSet
+						|| originalSide == SymmetrySelectionType.MultipleSetSymmetrycSelection)
 					{
-						mirroredEgdes = symRes.GetOppositeSelection();
-						if (originalSide == SymmetrySelectionType.Both)
+						mirroredEgdes = symRes.CollectUniqueIds();
+						if (originalSide == SymmetrySelectionType.MultipleSetSymmetrycSelection)
 						{
 							oppositeFaceSelection =
-								SymmetryHelper.TranslateSelectionTo(cob.GetClay(),
+								ClayMeshing.SymmetrySelector.GetEdgeSymmetricIndices(cob.GetClay(),
 									cob.PrimitiveClay,
 									docSelection,
 									symInfo);

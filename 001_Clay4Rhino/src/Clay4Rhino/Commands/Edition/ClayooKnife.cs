@@ -179,14 +179,14 @@ namespace Clay4Rhino.Commands.Edition
             {
                 SymmetryInfoV2 symmetryInfo = co.GetSymmetryInfo();
                 Clay clayObject = co.GetClay();
-                if (symmetryInfo.SymmetryOn)
+                if (symmetryInfo.HasSymmetry)
                 {
                     BitArray newSelectionBitArray;
                     BitArray selectionBitArrayPositive;
                     int[] components;
                     Point3d[] vectorCenters;
 
-                    ClayOperations.MarkComponentSelection(co.PrimitiveClay, custom_plane, infinite_distance, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, out newSelectionBitArray, out selectionBitArrayPositive, out components, out vectorCenters);
+                    ClayMeshing.ClayCutter.ComputeCutEdges(co.PrimitiveClay, custom_plane, infinite_distance, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, out newSelectionBitArray, out selectionBitArrayPositive, out components, out vectorCenters);
                     // The component is looked up from the selection on the plane's positive side.
                     int numComponent = findSymmetryComponent(clayObject, symmetryInfo, selectionBitArrayPositive);
                     
@@ -205,14 +205,14 @@ namespace Clay4Rhino.Commands.Edition
                         custom_plane = translateExtrusionVector(custom_plane, symmetryInfo, numComponent);
                     }
                 }
-                var solutionFinal = ClayOperations.FlatSliceClay(custom_plane, infinite_distance, clayObject, 0.001);
-                if (solutionFinal.HasMetaData)
+                var solutionFinal = ClayMeshing.ClayCutter.CutMesh(custom_plane, infinite_distance, clayObject, 0.001);
+                if (solutionFinal.HasError)
                 {
                     // An intersection ends the whole command. Objects replaced in earlier passes
                     // stay replaced.
                     if (solutionFinal.WasIntersected)
                     {
-                        RhinoApp.WriteLine(solutionFinal.MetaData);
+                        RhinoApp.WriteLine(solutionFinal.ErrorMessage);
                         Dispose();
                         return Result.Failure;
                     }
@@ -221,7 +221,7 @@ namespace Clay4Rhino.Commands.Edition
                 {
                     // Only the first resulting volume is kept. When metadata comes back without an
                     // intersection, the object is left unchanged.
-                    var clayOutput = ClayMeshBuilder.CreateClayObject(solutionFinal.ArrayValues[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, symmetryInfo);
+                    var clayOutput = ClayMeshBuilder.CreateClayObject(solutionFinal.Clays3[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, symmetryInfo);
                     // A duplicate keeps the original's attributes on the replacement without
                     // sharing the instance.
                     clayOutput.Attributes = co.Attributes.Duplicate();
@@ -236,7 +236,7 @@ namespace Clay4Rhino.Commands.Edition
 
         private Plane translateExtrusionVector(Plane ExtrusionVector, SymmetryInfoV2 symmetryInfo, int numComponent)
         {
-            var transformations = symmetryInfo.GetSymmetryTransformationsAnyLengthComponent(false);
+            var transformations = symmetryInfo.GetMirrorTransforms(false);
             // Plane is a struct, so only this local copy is transformed and must be returned.
             bool result=ExtrusionVector.Transform(transformations[numComponent]);
             return ExtrusionVector;
@@ -245,9 +245,9 @@ namespace Clay4Rhino.Commands.Edition
         // Returns the symmetry component holding the selection, or -1 if none is found
         private int findSymmetryComponent(Clay clayObject, SymmetryInfoV2 symmetryInfo, BitArray selectionBitArray)
         {
-            var solution = SymmetryHelper.DetermineComponentSymmetry(SelectionOperations.FromBitArray(selectionBitArray), ClayKernel.SelectionMode.Single, symmetryInfo, clayObject);
-            if (!solution.SolutionCannotBefound())
-                return solution.GetArrayValues()[0];
+            var solution = ClayMeshing.SymmetrySelector.BuildSymmetryMap(ClayMeshing.BitArrayHelpers.ToIndexList(selectionBitArray), ClayKernel.SelectionMode.Single, symmetryInfo, clayObject);
+            if (solution != null && solution.HasSingleSet())
+                return solution.GetKeyList()[0];
             return -1;
         }
 

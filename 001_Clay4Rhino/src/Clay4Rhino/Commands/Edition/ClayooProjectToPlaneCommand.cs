@@ -127,15 +127,15 @@ namespace Clay4Rhino.Commands.Edition
                 // get the clay object
                 ClayKernel.Geometry.Clay clayMesh = new Clay(ClayObj.GetClay());
 
-                SelectionResult FSelection = SelectionOperations.FacesSelectionFromClayMesh(clayMesh, SelectionCallback.Instance.SelectionMode, selFaces);
-                if (FSelection.HasFailed)
+                ClayMeshing.SelectionState FSelection = ClayMeshing.BitArrayHelpers.ResolveSelection(clayMesh, SelectionCallback.Instance.SelectionMode, selFaces);
+                if (FSelection.HasError)
                 {
-                    RhinoApp.WriteLine(FSelection.Message);
+                    RhinoApp.WriteLine(FSelection.ErrorMessage);
                     // A failed face conversion skips only this object; the rest are still
                     // projected.
                     continue;
                 }
-                List<int> ClayFaces = FSelection.FaceIndexList;
+                List<int> ClayFaces = FSelection.Indices;
 
                 // projection
                 Transform xf = Transform.PlanarProjection(cutter.SelectedPlane);
@@ -143,7 +143,7 @@ namespace Clay4Rhino.Commands.Edition
                 // PlanarProjection moves each point along the plane normal onto the plane, e.g. on
                 // the world XY plane (1,2,5) becomes (1,2,0).
                 foreach (int i in ClayFaces)
-                    clayMesh.Faces[i].Location.Transform(xf);
+                    clayMesh.Vertices[i].Location.Transform(xf);
 
                 // create the projected clay object
                 ClayObjectBase cutObj = ClayMeshBuilder.CreateClayObject(clayMesh, SelectionCallback.Instance.DominantVisualization, ClayObj.SmoothLevel, ClayObj.GetSymmetryInfo());

@@ -18,7 +18,7 @@ namespace Clay4Rhino.Commands.Edition
     using Rhino.Geometry;
     using Toolbar;
 
-    using Gumballs;
+    using global::Gumballs;
     using Clay4Rhino.App;
     using static Clay4Rhino.App.Settings;
     using SelectionMode = ClayKernel.SelectionMode;
@@ -96,7 +96,7 @@ namespace Clay4Rhino.Commands.Edition
             ClayObjectBase sourceClayObject)
         {
             vertsProcesseur.ForEach(
-            vert => { sourceClayGeo.Verts[vert].AdjacentsStale(); });
+            vert => { sourceClayGeo.Vertices[vert].TypeInPrimitive = ClayMeshVertexType.CreaseVertex; });
 
             Clay result = sourceClayGeo;
             return ClayMeshBuilder.CreateClayObject(

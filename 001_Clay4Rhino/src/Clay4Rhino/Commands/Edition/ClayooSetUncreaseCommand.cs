@@ -131,7 +131,7 @@ namespace Clay4Rhino.Commands.Edition
 
                 foreach (var faceset in listSelectedFace)
                 {
-                    clay.EdgesList[faceset].Uncrease();
+                    clay.Edges[faceset].Marked = false;
                 }
                 // The rebuilt object takes the global dominant visualization, not the view mode of
                 // the object it replaces.

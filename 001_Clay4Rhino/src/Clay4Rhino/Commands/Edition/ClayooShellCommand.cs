@@ -141,43 +141,43 @@ namespace Clay4Rhino.Commands.Edition
             _clayMesh = _clayObj.PrimitiveClay;
             if (SelectionCallback.Instance.SelectionMode != SelectionMode.Face)
             {
-                SelectionResult faceSelection = SelectionOperations.FacesSelectionFromClayMesh(_clayMesh, SelectionCallback.Instance.SelectionMode, selFaces);
-                if (faceSelection.HasFailed)
+                ClayMeshing.SelectionState faceSelection = ClayMeshing.BitArrayHelpers.ResolveSelection(_clayMesh, SelectionCallback.Instance.SelectionMode, selFaces);
+                if (faceSelection.HasError)
                 {
-                    RhinoApp.WriteLine(faceSelection.Message);
+                    RhinoApp.WriteLine(faceSelection.ErrorMessage);
                     Dispose();
                     return Result.Failure;
                 }
 
-                SelectionResult finalFaceSelection = SelectionOperations.FacesSelectionFromFaces(_clayMesh, SelectionMode.Face, faceSelection.FaceIndexList, false);
-                if (finalFaceSelection.HasFailed)
+                ClayMeshing.SelectionState finalFaceSelection = ClayMeshing.BitArrayHelpers.ExpandToMode(_clayMesh, SelectionMode.Face, faceSelection.Indices, false);
+                if (finalFaceSelection.HasError)
                 {
-                    RhinoApp.WriteLine(finalFaceSelection.Message);
+                    RhinoApp.WriteLine(finalFaceSelection.ErrorMessage);
                     Dispose();
                     return Result.Failure;
                 }
-                selFaces = finalFaceSelection.FaceIndexList;
+                selFaces = finalFaceSelection.Indices;
             }
 
             // hide the current object when shell is activated, so that the shell can be seen better.
             bool hideRes = doc.Objects.Hide(_clayObj, true);
 
-            ShellSolver shellSolver = new ShellSolver(_clayMesh, selFaces);
+            var shellSolver = new ClayMeshing.ClayCutOperation(_clayMesh, selFaces);
 
             // in the current version of the shell, the result of the preview calculation is the same as the real one
             // therefore, we calculate it only once
-            bool shellRes = shellSolver.Go(new object[] { _d, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, false });
+            bool shellRes = shellSolver.ExecuteWith(new object[] { _d, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, false });
 
             // Compute the display after the go() method, because go() changes the Status value.
-            shellSolver.ShellData();
-            _shellResult = shellSolver.Status;
+            shellSolver.Execute();
+            _shellResult = shellSolver.Output;
 
             // The object hidden above is shown again, because this early exit never reaches the
             // Show call at the end.
-            if (_shellResult.HasFailed)
+            if (_shellResult.HasError)
             {
                 doc.Objects.Show(selObjs[0].Id, true);
-                RhinoApp.WriteLine(_shellResult.Message);
+                RhinoApp.WriteLine(_shellResult.ErrorMessage);
                 Dispose();
                 return Result.Nothing;
             }
@@ -188,20 +188,20 @@ namespace Clay4Rhino.Commands.Edition
             // object's attributes.
             _objAttr = selObjs[0].Attributes.Duplicate();
 
-            _shellMesh = ClayMeshBuilder.CreateClayObject(_shellResult.Clays[0], SelectionCallback.Instance.DominantVisualization, _bc, null);
+            _shellMesh = ClayMeshBuilder.CreateClayObject(_shellResult.Clays3[0], SelectionCallback.Instance.DominantVisualization, _bc, null);
             _shellMesh.Attributes = selObjs[0].Attributes.Duplicate();
 
             Point3d gumBasePt = new Point3d();
             Vector3f gumBaseDir;
-            uint clayId = _clayMesh.AddOrGetClayId();
+            uint clayId = _clayMesh.NextVisitStamp();
             
             // The gumball is created only in interactive mode.
             if (mode == RunMode.Interactive)
             {
                 // place the gumball on the first selected face, along its normal.
                 gumBaseDir = _clayMesh.GetFaceNormal(selFaces[0], clayId, false);
-                clayId = _clayMesh.AddOrGetClayId();
-                gumBasePt = new Point3d(_clayMesh.GetFacePoint(selFaces[0], clayId));
+                clayId = _clayMesh.NextVisitStamp();
+                gumBasePt = new Point3d(_clayMesh.GetFaceCenter(selFaces[0], clayId));
             
                 InitGumball(gumBasePt, gumBaseDir, _d);
             }
@@ -218,7 +218,7 @@ namespace Clay4Rhino.Commands.Edition
             doc.Views.Redraw();
 
             // the shell breaks the symmetry
-            if (_clayObj.GetSymmetryInfo().IsSymmetric)
+            if (_clayObj.GetSymmetryInfo().HasSymmetry)
             {
                 SelectionCallback.Instance.SymmetryBroken = true;
             }
@@ -247,8 +247,8 @@ namespace Clay4Rhino.Commands.Edition
                     }
                     else
                     {
-                        bool resPreview = shellSolver.Go(new object[] { _d, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, shellModeOption.CurrentValue });
-                        bool sharedPreview = shellSolver.ShellData();
+                        bool resPreview = shellSolver.ExecuteWith(new object[] { _d, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, shellModeOption.CurrentValue });
+                        bool sharedPreview = shellSolver.Execute();
                     }
                     // there is an option to continue
                 }
@@ -293,19 +293,19 @@ namespace Clay4Rhino.Commands.Edition
                 }
 
                 // update the display
-                bool resPreview2 = shellSolver.Go(new object[] { _d, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, shellModeOption.CurrentValue });
-                bool bakeSuccess = shellSolver.ShellData();
-                _shellResult = shellSolver.Status;
+                bool resPreview2 = shellSolver.ExecuteWith(new object[] { _d, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, shellModeOption.CurrentValue });
+                bool bakeSuccess = shellSolver.Execute();
+                _shellResult = shellSolver.Output;
 
                 // On failure the previous preview stays on screen and the loop asks again.
-                if (_shellResult.HasFailed)
+                if (_shellResult.HasError)
                 {
-                    RhinoApp.WriteLine(_shellResult.Message);
+                    RhinoApp.WriteLine(_shellResult.ErrorMessage);
                 }
                 else
                 {
                     // compute the display.
-                    _shellMesh = ClayMeshBuilder.CreateClayObject(_shellResult.Clays[0], SelectionCallback.Instance.DominantVisualization, _bc, null);
+                    _shellMesh = ClayMeshBuilder.CreateClayObject(_shellResult.Clays3[0], SelectionCallback.Instance.DominantVisualization, _bc, null);
                     _shellMesh.Attributes = _objAttr;
                     doc.Views.Redraw();
                 }
@@ -337,9 +337,9 @@ namespace Clay4Rhino.Commands.Edition
                 // Post process the shell.
                 // Why ? Because the event is not triggered if the user valid the command by ENTER key or RIGHT
                 // clic, so the bake mesh function is not called, and the mesh not updated.
-                if (_shellResult.Clays.Any())
+                if (_shellResult.Clays3.Any())
                 {
-                    _shellMesh = ClayMeshBuilder.CreateClayObject(_shellResult.Clays[0], SelectionCallback.Instance.DominantVisualization, _bc, null);
+                    _shellMesh = ClayMeshBuilder.CreateClayObject(_shellResult.Clays3[0], SelectionCallback.Instance.DominantVisualization, _bc, null);
                     _shellMesh.Attributes = _objAttr;
                     RhinoDoc.ActiveDoc.Views.Redraw();
                 }

@@ -150,20 +150,20 @@ namespace Clay4Rhino.Commands.Edition
         {
             // Each connected group of selected faces becomes its own object. For example, two
             // separate patches on one object give two new objects.
-            List<List<int>> zones = ClayEdgeLoopBuilder.GetConnectedFaceGroups(baseObjectForExtraction.PrimitiveClay, selectedIndices.Item1);
+            List<List<int>> zones = ClayMeshing.RegionTopology.GroupConnectedFaces(baseObjectForExtraction.PrimitiveClay, selectedIndices.Item1);
 
             List<ClayObjectBase> returnObjects = new List<ClayObjectBase>(zones.Count);
 
             foreach (var zone in zones)
             {
-                var meshBundle = ClayOperations.ExtractFaces(baseObjectForExtraction.PrimitiveClay, zone, false, OperationMode.None, null);
+                var meshBundle = ClayMeshing.ClayCutter.ComputeSelectionOffset(baseObjectForExtraction.PrimitiveClay, zone, false, ClayMeshing.Side.Inner, null);
 
                 // One failing zone makes the whole object's result null. The caller then logs an
                 // extraction error and adds nothing for that object.
                 if (meshBundle.HasError)
                     return null;
 
-                ClayObjectBase mesh = ClayMeshBuilder.CreateClayObject(meshBundle.Results[0], SelectionCallback.Instance.DominantVisualization, baseObjectForExtraction.SmoothLevel, null);
+                ClayObjectBase mesh = ClayMeshBuilder.CreateClayObject(meshBundle.Clays3[0], SelectionCallback.Instance.DominantVisualization, baseObjectForExtraction.SmoothLevel, null);
                 doc.Objects.AddRhinoObject(mesh, mesh.MeshGeometry);
 
                 // The new object takes a copy of the source object's attributes.
@@ -206,7 +206,7 @@ namespace Clay4Rhino.Commands.Edition
             // When the selection covers the whole symmetric object, faces are deleted from the
             // full clay using the snapshot bits. Otherwise they are deleted from the primitive
             // clay using the selected bits only.
-            var deltedBasData = ClayOperations.DeleteFaces(hasSelectedWholeObject ? baseObject.GetClay() : baseObject.PrimitiveClay, hasSelectedWholeObject ? oldData.Item2 : selectedIndices.Item2);
+            var deltedBasData = ClayMeshing.ClayCutter.RemoveFaces(hasSelectedWholeObject ? baseObject.GetClay() : baseObject.PrimitiveClay, hasSelectedWholeObject ? oldData.Item2 : selectedIndices.Item2);
 
             if (deltedBasData.HasError)
                 return false;
@@ -218,7 +218,7 @@ namespace Clay4Rhino.Commands.Edition
 
             // Symmetry info is kept only on the whole-object path. That path is the only one that
             // deleted faces from the full clay.
-            ClayObjectBase mesh = ClayMeshBuilder.CreateClayObject(deltedBasData.Results[0], SelectionCallback.Instance.DominantVisualization, baseObject.SmoothLevel,
+            ClayObjectBase mesh = ClayMeshBuilder.CreateClayObject(deltedBasData.Clays3[0], SelectionCallback.Instance.DominantVisualization, baseObject.SmoothLevel,
                 hasSelectedWholeObject ? baseObject.GetSymmetryInfo() : SymmetryInfoV2.Empty);
 
             return doc.Objects.Replace(new ObjRef(baseObject.Id), mesh);
@@ -249,7 +249,7 @@ namespace Clay4Rhino.Commands.Edition
                 List<int> faces = new List<int>();
 
                 int i = 0;
-                while (i < extractedObject.PrimitiveClay.CIndicesPerFace.Length)
+                while (i < extractedObject.PrimitiveClay.Faces.Length)
                 {
                     faces.Add(i);
                     i++;
@@ -268,9 +268,9 @@ namespace Clay4Rhino.Commands.Edition
             // path in the face deletion.
             if (symmetryinfo.HasSymmetry == false) return false;
 
-            var selectionHandler = SymmetryHelper.CreateSelectionHandler(selectedIndices, SelectionMode.Piece, symmetryinfo, clay);
+            var selectionHandler = ClayMeshing.SymmetrySelector.BuildSymmetryMap(selectedIndices, SelectionMode.Piece, symmetryinfo, clay);
 
-            return selectionHandler.GetSelectionType() == SymmetrySelectionType.All;
+            return selectionHandler.GetSelectionType() == SymmetrySelectionType.MultipleSetSymmetrycSelection;
         }
 
         private Result ErrorInExtraction()
@@ -399,7 +399,7 @@ namespace Clay4Rhino.Commands.Edition
                         if (faces.Count > 0)
                         {
                             faces = new List<int>();
-                            for (int i = 0; i < clay.CIndicesPerFace.Length; i++)
+                            for (int i = 0; i < clay.Faces.Length; i++)
                                 faces.Add(i);
                         }
                         return FlipNormals(bundle.ClayObjectSelected, faces);
@@ -415,7 +415,7 @@ namespace Clay4Rhino.Commands.Edition
 
         private Result FlipNormals(ClayObjectBase clayObject, List<int> faces)
         {
-            var flipResult = ClayOperations.FlipNormals(clayObject.GetClay(), faces);
+            var flipResult = ClayMeshing.ClayCutter.FlipFaces(clayObject.GetClay(), faces);
 
             if (flipResult.HasError)
             {
@@ -426,7 +426,7 @@ namespace Clay4Rhino.Commands.Edition
 
             // The rebuilt object keeps the source's view mode, smooth level and symmetry info. Its
             // attributes are copied before Replace so the document object keeps them.
-            ClayObjectBase flippedObject = ClayMeshBuilder.CreateClayObject(flipResult.Results[0], clayObject.ViewMode, clayObject.SmoothLevel, clayObject.GetSymmetryInfo());
+            ClayObjectBase flippedObject = ClayMeshBuilder.CreateClayObject(flipResult.Clays3[0], clayObject.ViewMode, clayObject.SmoothLevel, clayObject.GetSymmetryInfo());
             flippedObject.Attributes = clayObject.Attributes.Duplicate();
 
             RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(clayObject.Id), flippedObject);

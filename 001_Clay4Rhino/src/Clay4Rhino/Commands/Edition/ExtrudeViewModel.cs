@@ -244,7 +244,7 @@ namespace Clay4Rhino.Commands.Edition
             double abs = double.MaxValue;
             foreach (SelectionOperation v in _selObjectsInfo)
             {
-                double h = v.Selection.FirstAvailableHeightPostive();
+                double h = v.Selection.GetShortestEdgeLength();
                 if (h < abs)
                 {
                     abs = h;
@@ -282,15 +282,15 @@ namespace Clay4Rhino.Commands.Edition
                 var newFacesSel = decoModelFacesSelected;
                 List<int> newClayFaceSelection = null;
                 List<int> operationFacesSeleciton = null;
-                if (symmetryInfo.SymmetryEnabled)
+                if (symmetryInfo.HasSymmetry)
                 {
                     List<int> initialSelection = objInfo.Value.DocumentSelection;
-                    SymmetrySelection2 symSel = SymmetryHelper.ObtainSelectionType(initialSelection,
+                    SymmetrySelection2 symSel = ClayMeshing.SymmetrySelector.BuildSymmetryMap(initialSelection,
                         SelectionCallback.Instance.SelectionMode, symmetryInfo, decoModelToOperateOn);
                     SymmetrySelectionType selectionType = symSel.GetSelectionType();
-                    if (selectionType != SymmetrySelectionType.None)
+                    if (selectionType != SymmetrySelectionType.MultipleSet)
                     {
-                        operationFacesSeleciton = symSel.GetSelectedIndices();
+                        operationFacesSeleciton = symSel.GetKeyList();
                         // Picks the mirror transform of the first selected symmetric part. Compute
                         // uses it to move the guide curve and forced direction into that part's
                         // frame. When symmetry is off or nothing is selected symmetrically, the
@@ -298,10 +298,10 @@ namespace Clay4Rhino.Commands.Edition
                         matrix = symmetryInfo.GetMirrorTransforms(false)[operationFacesSeleciton[0]];
                         // Only vertex-wise symmetric selections pass an extra clay face selection
                         // to the request; otherwise it stays null.
-                        if (selectionType == SymmetrySelectionType.VertexWise)
+                        if (selectionType == SymmetrySelectionType.MultipleSetSymmetrycSelection)
                         {
                             // Get the full selection as well.
-                            newClayFaceSelection = SymmetryHelper.GetClayFacesFromVertexSelection(
+                            newClayFaceSelection = ClayMeshing.SymmetrySelector.GetEdgeSymmetricIndices(
                                 decoModelToOperateOn,
                                 clayObject.PrimitiveClay, initialSelection, symmetryInfo);
                         }
@@ -310,9 +310,9 @@ namespace Clay4Rhino.Commands.Edition
                 var operation = new ExtrudeRequest(refinedClay, newFacesSel, Mode== ExtrudeMode.Individual,
                 Mode == ExtrudeMode.LocalNormals, newClayFaceSelection);
 
-                if (operation.Result.IsInvalid)
+                if (operation.Output.HasError)
                 {
-                    RhinoApp.WriteLine(operation.Result.LastErrorMessage);
+                    RhinoApp.WriteLine(operation.Output.ErrorMessage);
                     return false;
                 }
 
@@ -385,18 +385,18 @@ namespace Clay4Rhino.Commands.Edition
                     forced.Transform(computationObject.ObjectTransform);
                 }
 
-                bool u = computationObject.Selection.UpdateValues(Mode == ExtrudeMode.Individual, _operator.Divisions,
+                bool u = computationObject.Selection.ExecuteWith(Mode == ExtrudeMode.Individual, _operator.Divisions,
                     _operator.Distance, curveToUse, _hold, _previuosHold, forced);
 
-                bool s = computationObject.Selection.Compute();
-                if (computationObject.Selection.Result.IsInvalid)
+                bool s = computationObject.Selection.Execute();
+                if (computationObject.Selection.Output.HasError)
                 {
-                    RhinoApp.WriteLine(computationObject.Selection.Result.LastErrorMessage);
+                    RhinoApp.WriteLine(computationObject.Selection.Output.ErrorMessage);
                     continue;
                 }
 
                 // Only the first result of the operation becomes a preview object.
-                ClayObjectBase newClay = ClayMeshBuilder.CreateClayObject(computationObject.Selection.Result.Results[0],
+                ClayObjectBase newClay = ClayMeshBuilder.CreateClayObject(computationObject.Selection.Output.Clays3[0],
                     SelectionCallback.Instance.DominantVisualization, computationObject.ClayObject.SmoothLevel,
                     computationObject.ClayObject.GetSymmetryInfo());
 
@@ -404,7 +404,7 @@ namespace Clay4Rhino.Commands.Edition
                 newClay.Attributes = computationObject.ClayObject.Attributes.Duplicate();
 
                 // Correct symmetrical selection.
-                var correctedSelection = computationObject.Selection.FaceSelection;
+                var correctedSelection = computationObject.Selection.VertexIndices;
                 // For symmetric selections, the face selection is rebuilt once per selected
                 // symmetric part on the new clay, so every mirrored side is selected.
                 if (computationObject.OperationIndices != null)
@@ -412,8 +412,8 @@ namespace Clay4Rhino.Commands.Edition
                     correctedSelection = new List<int>();
                     foreach (int particalSelection in computationObject.OperationIndices)
                     {
-                        correctedSelection.AddRange(SymmetryHelper.GetFaceIndices(
-                            computationObject.Selection.FaceSelection, particalSelection, newClay.GetClay(),
+                        correctedSelection.AddRange(ClayMeshing.SymmetrySelector.GetPrimarySymmetricIndices(
+                            computationObject.Selection.VertexIndices, particalSelection, newClay.GetClay(),
                             newClay.GetSymmetryInfo(), SelectionMode.Face));
                     }
                 }

@@ -9,7 +9,6 @@ using Gumballs;
 using Rhino;
 using Rhino.DocObjects;
 using Rhino.Geometry;
-using ClayKernel.Solid;
 using ClayKernel.Symmetry;
 using InsetMode = Clay4Rhino.App.InsetMode;
 
@@ -116,16 +115,16 @@ namespace Clay4Rhino.Commands.Edition
 
       _previewObjects = new List<ClayObjectBase>(_initialObjects.Count);
 
-      ClayKernel.Operations.InsetMode opsMode = this._mode;
+      ClayKernel.Operations.InsetMode opsMode = (ClayKernel.Operations.InsetMode)this._mode;
 
       for (int i = 0; i < _initialObjects.Count; ++i)
       {
         SymmetryInfoV2 symData = _initialObjects[i].GetSymmetryInfo();
 
         Dictionary<int, Vector3d> vertexDirections;
-        var operationResult = ClayOperations.Inset(_initialObjects[i].GetClay(),
+        var operationResult = ClayMeshing.ClayCutter.InsetWithOffsets(_initialObjects[i].GetClay(),
           _initialVerticesNeighbours[i], out vertexDirections, opsMode,
-          opsMode == ClayKernel.Operations.InsetMode.Grouped ? null : _initialVerticesAdjacentFaces[i]);
+          opsMode == ClayKernel.Operations.InsetMode.Individual ? null : _initialVerticesAdjacentFaces[i]);
 
         if (operationResult.HasError)
         {
@@ -137,7 +136,7 @@ namespace Clay4Rhino.Commands.Edition
 
         _initialDirections[i] = vertexDirections;
 
-        Clay result = operationResult.ClayResult[0];
+        Clay result = operationResult.Clays3[0];
 
         ClayObjectBase resultObj = ClayMeshBuilder.CreateClayObject(result, SelectionCallback.Instance.DominantVisualization,
           _initialObjects[i].SmoothLevel, _initialObjects[i].GetSymmetryInfo());
@@ -150,13 +149,13 @@ namespace Clay4Rhino.Commands.Edition
           FacesToSelect.Add(new List<int>());
           foreach (int iFace in _initialFacesNeighbours[i])
           {
-            FacesToSelect[i].AddRange(SymmetryHelper.FacesToSelect(operationResult.FacesNeighbours, iFace,
+            FacesToSelect[i].AddRange(ClayMeshing.SymmetrySelector.GetPrimarySymmetricIndices(operationResult.Indices, iFace,
               resultObj.GetClay(), resultObj.GetSymmetryInfo(), ClayKernel.SelectionMode.Face));
           }
         }
         else
         {
-          FacesToSelect.Add(operationResult.FacesNeighbours);
+          FacesToSelect.Add(operationResult.Indices);
         }
 
         _previewObjects.Add(resultObj);

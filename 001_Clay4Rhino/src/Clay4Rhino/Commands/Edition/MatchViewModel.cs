@@ -3,7 +3,7 @@ namespace Clay4Rhino.Commands.Edition
   using System.Collections.Generic;
   using System.Linq;
   using Clay4Rhino.Utils;
-  using Gumballs;
+  using global::Gumballs;
 
   /// <summary>
   /// Holds the match options and the order of the secondary indices.
@@ -99,7 +99,7 @@ namespace Clay4Rhino.Commands.Edition
         indices.RemoveAt(indices.Count - 1);
       }
 
-      CircularList<int> circularIndices = new CircularList<int>(indices);
+      global::Utils.CircularList<int> circularIndices = new global::Utils.CircularList<int>(indices);
       // index is read from the full list, including the closing repeat.
       bool found =
         circularIndices.SetFirst(
@@ -122,7 +122,7 @@ namespace Clay4Rhino.Commands.Edition
         List<int> indices =
           new List<int>(selection.SecondaryIndices);
         indices.RemoveAt(indices.Count - 1);
-        CircularList<int> circularIndices = new CircularList<int>(indices);
+        global::Utils.CircularList<int> circularIndices = new global::Utils.CircularList<int>(indices);
         circularIndices.ReverseDirection();
         List<int> x = circularIndices.ToList();
         x.Add(x[0]);

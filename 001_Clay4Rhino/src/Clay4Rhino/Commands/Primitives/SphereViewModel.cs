@@ -2,8 +2,6 @@ namespace Clay4Rhino.Commands.Primitives
 {
     #region
 
-    using ClayKernel.Geometry.Abstract;
-    using ClayKernel.Geometry.Components;
     using Clay4Rhino.Gumballs;
     using global::Gumballs;
     using App;

@@ -20,6 +20,7 @@ using Rhino.Geometry;
 using ClayCommand = Clay4Rhino.Commands.Selection;
 using Rhino.Input.Custom;
 using System.Linq;
+using SelectionMode = ClayKernel.SelectionMode;
 
 #endregion
 
@@ -94,8 +95,8 @@ namespace Clay4Rhino.Commands.Selection
                 var ids = obj.GetSelectionData();
                 // The coplanar search follows the current selection mode, so the seed ids are read
                 // as vertices, edges or faces to match it.
-                SelectionResult rto = SelectionOperations.SelectCoplanar(obj.PrimitiveClay, ids, SelectionCallback.Instance.SelectionMode);
-                obj.SetSelectedIndices(rto.NewIds,false);
+                ClayMeshing.SelectionState rto = ClayMeshing.BitArrayHelpers.ExpandSelection(obj.PrimitiveClay, ids, SelectionCallback.Instance.SelectionMode);
+                obj.SetSelectedIndices(rto.Indices,false);
             }
 
             Dispose();
@@ -163,8 +164,8 @@ namespace Clay4Rhino.Commands.Selection
                 var creaseMap = obj.GetSelectionData();
                 // Item1 of the selection data is passed as the starting edge set, and the crease
                 // test decides which edges end up in NewIds.
-                SelectionResult selectionEdgesResult = SelectionOperations.GetEdgesMatching(obj.PrimitiveClay, SelectionOperations.IsCreaseEdge, creaseMap.Item1);
-                obj.SetSelectedIndices(selectionEdgesResult.NewIds, false);
+                ClayMeshing.SelectionState selectionEdgesResult = ClayMeshing.BitArrayHelpers.SelectWhereConnected(obj.PrimitiveClay, ClayMeshing.BitArrayHelpers.IsMarked, creaseMap.Item1);
+                obj.SetSelectedIndices(selectionEdgesResult.Indices, false);
             }
 
             Dispose();
@@ -219,8 +220,8 @@ namespace Clay4Rhino.Commands.Selection
             // of the current selection mode.
             foreach (var obj in DocumentTools.GetObjects<ClayObjectBase>(false, false))
             {
-                var fb = SelectionOperations.GetSelectAll(obj.PrimitiveClay, SelectionCallback.Instance.SelectionMode);
-                obj.SetSelectedIndices(fb.NewIds,true);
+                var fb = ClayMeshing.BitArrayHelpers.SelectAll(obj.PrimitiveClay, SelectionCallback.Instance.SelectionMode);
+                obj.SetSelectedIndices(fb.Indices,true);
             }
 
             Dispose();
@@ -295,8 +296,8 @@ namespace Clay4Rhino.Commands.Selection
                 var sidemap = obj.GetSelectionData();
                 // Loops are grown from the edges already selected on each object, so an object
                 // with no selected edges adds nothing.
-                var fb = SelectionOperations.GetSelectEdgeLoop(obj.PrimitiveClay, sidemap.Item1);
-                obj.SetSelectedIndices(fb.NewIds, false);
+                var fb = ClayMeshing.BitArrayHelpers.FloodFillRegion(obj.PrimitiveClay, sidemap.Item1);
+                obj.SetSelectedIndices(fb.Indices, false);
             }
 
             Dispose();
@@ -513,12 +514,12 @@ namespace Clay4Rhino.Commands.Selection
             foreach (var obj in DocumentTools.GetObjects<ClayObjectBase>(true, true))
             {
                 var curSelection = obj.GetSelectionData();
-                var result = SelectionOperations.GetInvertSelection(curSelection.Item2);
+                var result = ClayMeshing.BitArrayHelpers.InvertSelection(curSelection.Item2);
 
                 // An empty inverted result leaves that object's current selection as it was, so it
                 // is not cleared.
-                if(!result.IsEmptySelection)
-                    obj.SetSelectedIndices(result.NewIds, true);
+                if(result.Indices.Count > 0)
+                    obj.SetSelectedIndices(result.Indices, true);
             }
 
             Dispose();

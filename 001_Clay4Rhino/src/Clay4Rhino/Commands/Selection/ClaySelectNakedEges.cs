@@ -92,10 +92,10 @@ namespace Clay4Rhino.Commands.Selection
                 var element_subEl_id = obj.GetSelectionData();
                 // The predicate chooses the edge kind. The uncrease command shares this flow with
                 // is_uncrease_edge.
-                var ret = SelectionOperations.select_edges(obj.PrimitiveClay, new Func<Clay, int, bool>(SelectionOperations.is_naked_edge), element_subEl_id.Item1);
+                var ret = ClayMeshing.BitArrayHelpers.SelectWhereConnected(obj.PrimitiveClay, new Func<Clay, int, bool>(ClayMeshing.BitArrayHelpers.IsBoundaryEdge), element_subEl_id.Item1);
                 // This is applied unconditionally, so each scanned object's selection is replaced
                 // by the result.
-                obj.SetSelectedIndices(ret.newSel, false);
+                obj.SetSelectedIndices(ret.Indices, false);
             }
             
             Dispose();

@@ -105,11 +105,11 @@ namespace Clay4Rhino.Commands.Selection
             foreach (var obj in DocumentTools.GetSelectedObjects<ClayObjectBase>())
             {
                 var element_subEl_id = obj.GetSelectionData();
-                var ret = SelectionOperations.select_ring_edges(obj.PrimitiveClay, element_subEl_id.Item1);
+                var ret = ClayMeshing.BitArrayHelpers.ExtractEdgeRegion(obj.PrimitiveClay, element_subEl_id.Item1);
                 // A null result skips that object and keeps its current selection. The other
                 // objects are still processed.
-                if(!ret.isNull)
-                    obj.SetSelectedIndices(ret.newSel, false);
+                if(!ret.HasError)
+                    obj.SetSelectedIndices(ret.Indices, false);
             }
 
             // Every return after the base check is preceded by Dispose.

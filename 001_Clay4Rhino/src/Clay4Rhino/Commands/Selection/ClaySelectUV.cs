@@ -253,14 +253,14 @@ namespace Clay4Rhino.Commands.Selection
                     ? _selectionStartValues[clay.Id]
                     : clay.GetSelectionData();
 
-                var shapeSelect = SelectionOperations.GetSelect(clay.PrimitiveClay, startSelection,
+                var shapeSelect = ClayMeshing.BitArrayHelpers.SelectRingFaces(clay.PrimitiveClay, startSelection,
                     SelectionCallback.Instance.SelectionMode, command);
 
-                clay.SetSelectedIndices(shapeSelect.SelectedIndices, true);
+                clay.SetSelectedIndices(shapeSelect.Indices, true);
                 if (!first)
                     _selectionStartValues.Add(clay.Id, startSelection);
                 _selectionCurrentValues.Add(clay.Id,
-                    new Tuple<List<int>, BitArray>(shapeSelect.SelectedIndices, shapeSelect.SelectionBits));
+                    new Tuple<List<int>, BitArray>(shapeSelect.Indices, shapeSelect.Bits));
             }
             Dispose();
             return Result.Success;

@@ -91,9 +91,9 @@ namespace Clay4Rhino.Commands.Selection
                 var element_subEl_id = obj.GetSelectionData();
                 // This is the same flow as the naked-edge command. Only the edge test differs,
                 // here is_uncrease_edge.
-                var ret = SelectionOperations.select_edges(obj.PrimitiveClay, new Func<Clay, int, bool>(SelectionOperations.is_uncrease_edge), element_subEl_id.Item1);
+                var ret = ClayMeshing.BitArrayHelpers.SelectWhereConnected(obj.PrimitiveClay, new Func<Clay, int, bool>(ClayMeshing.BitArrayHelpers.IsNotMarked), element_subEl_id.Item1);
                 // Each scanned object's selection is replaced by what select_edges returns.
-                obj.SetSelectedIndices(ret.newSel, false);
+                obj.SetSelectedIndices(ret.Indices, false);
             }
 
             Dispose();

@@ -86,15 +86,15 @@ namespace Clay4Rhino.Commands.Selection
             foreach (var obj in DocumentTools.GetSelectedObjects<ClayObjectBase>())
             {
                 var element_subEl_id = obj.GetSelectionData();
-                var ret = SelectionOperations.grow_selection(obj.PrimitiveClay, SelectionCallback.Instance.SelectionMode, element_subEl_id.Item1);
+                var ret = ClayMeshing.BitArrayHelpers.SelectLoop(obj.PrimitiveClay, SelectionCallback.Instance.SelectionMode, element_subEl_id.Item1);
                 // A null result ends the whole run with Nothing. Objects already handled earlier
                 // in the loop keep their grown selection.
-                if (ret.isNull)
+                if (ret.HasError)
                 {
                     Dispose();
                     return Result.Nothing;
                 }
-                obj.SetSelectedIndices(ret.newSel, true);
+                obj.SetSelectedIndices(ret.Indices, true);
             }
 
             Dispose();

@@ -84,12 +84,12 @@ namespace Clay4Rhino.Commands.Selection
             foreach (var obj in DocumentTools.GetSelectedObjects<ClayObjectBase>())
             {
                 var element_subEl_id = obj.GetSelectionData();
-                var ret = SelectionOperations.shrink_selection(obj.PrimitiveClay, SelectionCallback.Instance.SelectionMode, element_subEl_id.Item1);
+                var ret = ClayMeshing.BitArrayHelpers.SelectRing(obj.PrimitiveClay, SelectionCallback.Instance.SelectionMode, element_subEl_id.Item1);
                 // A null or empty result leaves the object's current selection as it is, so
                 // shrinking never clears it. Unlike grow, one such object does not stop the loop.
-                if (!ret.isNull && ret.newSel.Count > 0)
+                if (!ret.HasError && ret.Indices.Count > 0)
                 {
-                    obj.SetSelectedIndices(ret.newSel, true);
+                    obj.SetSelectedIndices(ret.Indices, true);
                 }
             }  
 

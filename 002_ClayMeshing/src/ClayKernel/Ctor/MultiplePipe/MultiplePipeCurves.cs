@@ -82,7 +82,13 @@ namespace ClayKernel.Ctor.MultiplePipe
             BothFree,
 
             //      tt
-            BothIntersected
+            BothIntersected,
+
+            // Other names the plug-in gives these values: the first word names the start, the
+            // second the end, a tangent end meets other curves and a point end is free.
+            PointTangent = StartFree,
+            TangentPoint = EndFree,
+            TangentTangent = BothIntersected
         }
     }
 }

@@ -116,7 +116,7 @@ namespace Clay4Rhino.Commands.Creation.ExtractIsocurve
             foreach (KeyValuePair<Guid, ObjectSelectionState> item in selectedObjects)
             {
                 ClayObjectBase selectedFacet = item.Value.ClayObjectSelected;
-                Clay selectedClay = selectedFacet.ViewMode == VisualizationMode.General ?
+                Clay selectedClay = selectedFacet.ViewMode == VisualizationMode.Basic ?
                                         selectedFacet.PrimitiveClay : selectedFacet.SmoothClay;
 
                 IsocurvePicker extractIsocurveData =

@@ -62,13 +62,13 @@ namespace Clay4Rhino.Commands.Edition.Symmetry {
 			// Created once and kept on the command, so a threshold typed in one run is offered
 			// again in the next.
 			if (_oThreshold == null) {
-				_oThreshold = new OptionDouble(SymmetryInfoV2.DefaultSymmetryInfo.Threshold);
+				_oThreshold = new OptionDouble(SymmetryInfoV2.Empty.Threshold);
 			}
 			// Requires _symmetryInfo to be set first; RunCommand sets it before the first call.
 			// Threshold and End appear only while tolerance is active, and Plane/EdgeLoop are
 			// hidden when the axis is XYZ.
-			if (_symmetryInfo.ActivateTolerance) {
-				if (_symmetryInfo.Axis != SymmetryAxis.XYZ) {
+			if (_symmetryInfo.HasSymmetry) {
+				if (_symmetryInfo.Axis != (SymmetryAxis.X | SymmetryAxis.Y | SymmetryAxis.Z)) {
 					AddOptionPlaneAndEdge();
 				}
 				int iThreshold = _commandLine.AddOptionDouble(new LocalizeStringPair(Common.sThreshold, ToCommandLineName(Localize.sThreshold)), ref _oThreshold, Localize.sThreshold);
@@ -130,8 +130,8 @@ namespace Clay4Rhino.Commands.Edition.Symmetry {
 					// Bakes the symmetry into the clay. The info is then reset to default so the
 					// final object does not carry it. resGet is set to Nothing so the cancel check
 					// below does not discard the result.
-					clay = PrimitiveFactory.ApplySymmetry(new ClayKernelMesh(clay), ref _symmetryInfo);
-					_symmetryInfo = SymmetryInfoV2.DefaultSymmetryInfo;
+					clay = ClayMeshing.SymmetryMirror.MakeSymmetric(new ClayKernelMesh(clay), ref _symmetryInfo);
+					_symmetryInfo = SymmetryInfoV2.Empty;
 					resGet = GetResult.Nothing;
 					break;
 				} else if (_commandLine.Option().EnglishName == Common.sPlane) {
@@ -141,7 +141,7 @@ namespace Clay4Rhino.Commands.Edition.Symmetry {
 					if (preview_changed) {
 						// The picked edges are accepted only if they produce symmetry within the
 						// model angle tolerance.
-						preview_changed = _symmetryInfo.SetFromEdgeIndices(clay, edgesIndex, doc.ModelAngleToleranceRadians);
+						preview_changed = _symmetryInfo.TryAddEdgeSymmetry(clay, edgesIndex, doc.ModelAngleToleranceRadians);
 					}
 				}
 
@@ -174,18 +174,18 @@ namespace Clay4Rhino.Commands.Edition.Symmetry {
 			if (RhinoGet.GetLine(out Line line) == Result.Success) {
 				// The plane contains the drawn line and the construction-plane Z axis.
 				Plane plane = new Plane(line.From, line.Direction, doc.Views.ActiveView.ActiveViewport.ConstructionPlane().ZAxis);
-				SymmetryAxis axis = _symmetryInfo.GetSymmetryAxisFromPlane(plane, doc.ModelAngleToleranceRadians);
-				if (axis != SymmetryAxis.None) {
-					SymmetryEdgeResult separatedOperations = PrimitiveFactory.CutMesh(clay, _symmetryInfo.ReverseAxis(axis), _symmetryInfo.Threshold, null);
+				SymmetryAxis axis = _symmetryInfo.DetectAxisFromPlane(plane, doc.ModelAngleToleranceRadians);
+				if (axis != SymmetryAxis.none) {
+					var separatedOperations = ClayMeshing.SymmetryMirror.MirrorVertices(clay, _symmetryInfo.GetAxisPlane(axis), _symmetryInfo.Threshold, null);
 					// The edge maps are created only on first use.
 					if (_symmetryInfo.SymmetryEdgeEdges == null) {
-						_symmetryInfo.SymmetryEdgeEdges = new SymmetryEdgeMap();
+						_symmetryInfo.SymmetryEdgeEdges = new ClayMeshing.AxisEdgeMap();
 					}
 					if (_symmetryInfo.SymmetryEdgeVertices == null) {
-						_symmetryInfo.SymmetryEdgeVertices = new SymmetryEdgeMap();
+						_symmetryInfo.SymmetryEdgeVertices = new ClayMeshing.AxisEdgeMap();
 					}
-					_symmetryInfo.SymmetryEdgeEdges.Add(axis, separatedOperations.FarBounds.Item1);
-					_symmetryInfo.SymmetryEdgeVertices.Add(axis, separatedOperations.FarBounds.Item2);
+					_symmetryInfo.SymmetryEdgeEdges.Add(axis, separatedOperations.Pairs.Item1);
+					_symmetryInfo.SymmetryEdgeVertices.Add(axis, separatedOperations.Pairs.Item2);
 					return true;
 				}
 			}
