@@ -251,7 +251,7 @@ namespace Clay4Rhino.Commands.Edition
         private Result ManageOneVertex(RhinoDoc doc, KeyValuePair<ClayObjectBase, Tuple<List<int>, BitArray>> entry, Clay clay,
             Tuple<List<int>, BitArray> clayVerticesIndices)
         {
-            ComputeResult res = ClayMeshing.ClayCutter.CollapseVertices(
+            ComputeResult res = ClayMeshing.ClayCutter.CutBetweenVertices(
                 clay,
                 clayVerticesIndices.Item1);
             if (res.HasError)
