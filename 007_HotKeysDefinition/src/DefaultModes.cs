@@ -32,9 +32,11 @@ namespace HotKeysDefinition
         Edit,
         EditionMode,
         Item,
+        Item0,
         Modeless,
         ModellingMode,
         NOT,
+        NOT_PRESENT,
         NoDefaultMode,
         NoKey,
         None,
@@ -45,6 +47,7 @@ namespace HotKeysDefinition
         RhinoAndPlugins,
         SingleAutoHide,
         Standard,
+        Standard6F,
         edition
     }
 }

@@ -1099,5 +1099,41 @@ namespace Gumballs {
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Linear.
+        /// </summary>
+        internal static string message_prompt_invalidSelection {
+            get {
+                return ResourceManager.GetString("message_prompt_invalidSelection", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Align.
+        /// </summary>
+        internal static string message_startBridge {
+            get {
+                return ResourceManager.GetString("message_startBridge", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Divisions.
+        /// </summary>
+        internal static string property_bridgeDivisions {
+            get {
+                return ResourceManager.GetString("property_bridgeDivisions", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to BridgeMode.
+        /// </summary>
+        internal static string property_bridgeMode {
+            get {
+                return ResourceManager.GetString("property_bridgeMode", resourceCulture);
+            }
+        }
     }
 }

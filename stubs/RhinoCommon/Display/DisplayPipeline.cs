@@ -60,6 +60,7 @@ namespace Rhino.Display
     public void DrawBrepWires(Brep brep, Color color) { }
     public void DrawBrepWires(Brep brep, Color color, int wireDensity) { }
     public void DrawSprite(DisplayBitmap bitmap, Point2d screenLocation, float size) { }
+    public void Draw2dRectangle(Rectangle rectangle, Color strokeColor, int thickness, Color fillColor) { }
     public void DrawSprite(DisplayBitmap bitmap, Point3d worldLocation, float size) { }
     public void DrawSprite(DisplayBitmap bitmap, Point3d worldLocation, float size, Color blendColor) { }
     public void Draw2dText(string text, Color color, Point2d screenCoordinate, bool middleJustified) { }

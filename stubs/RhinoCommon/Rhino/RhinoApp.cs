@@ -28,6 +28,10 @@ namespace Rhino
     /// <summary>Raised when a typed line has run and the application waits for the next.</summary>
     public static event EventHandler Idle;
 
+    /// <summary>The virtual-key code of a key typed in the host; the console host types none.</summary>
+    public delegate void KeyboardHookEvent(int key);
+    public static event KeyboardHookEvent KeyboardEvent;
+
     /// <summary>Runs the method at once: the console host has one thread.</summary>
     public static void InvokeOnUiThread(Delegate method, params object[] args) => method.DynamicInvoke(args);
 

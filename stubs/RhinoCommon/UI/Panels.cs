@@ -24,6 +24,8 @@ namespace Rhino.UI
     }
     public static void ClosePanel(Guid panelId) => s_open.Remove(panelId);
     public static bool IsPanelVisible(Guid panelId) => s_open.Contains(panelId);
+    /// <summary>The panel control the host created for the document: none is created here.</summary>
+    public static object GetPanel(Guid panelId, RhinoDoc doc) => null;
   }
 }
 

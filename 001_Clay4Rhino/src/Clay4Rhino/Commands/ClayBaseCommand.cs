@@ -66,7 +66,7 @@ namespace Clay4Rhino.Commands
             _viewModel?.Dispose();
             if (_mode == RunMode.Interactive)
             {
-                RhinoPanels.ClayControlWpf.RefreshView();
+                RhinoPanels.ClayControlWpf.HideHmi();
             }
 
             RhinoDoc.ActiveDoc.Views.Redraw();
@@ -211,7 +211,7 @@ namespace Clay4Rhino.Commands
 
             ClaySetViewMode.Instance.ViewModeChanged += OnEndCommand;
             _mode = mode;
-            var panel = PanelLocator.PanelInstance<RhinoPanels.ClayControlWpf>(doc, PanelId);
+            var panel = PanelLocator.GetPanelFromId<RhinoPanels.ClayControlWpf>(doc, PanelId);
 
             // Panel-less commands end here, already subscribed and with _mode set.
             if (!ShowPanel)

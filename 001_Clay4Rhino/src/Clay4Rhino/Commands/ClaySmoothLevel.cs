@@ -24,17 +24,17 @@ namespace Clay4Rhino.Commands
 	/// </summary>
 	[Guid("2b524251-f62c-4392-7bc6-e45dfb5bc532")]
 	[
-		HotKeysDefinition(
+		HotKeysDefinition.HotKeysDefinition(
 			guid: "ED764B00-BCD2-4046-8682-B270BB3CCD3D", mode: DefaultModes.ClayNoObjSel, category: UiCategory.ClayNewEditSubd,
-			position: 14, commandType: typeof(ClaySmoothLevel), methodName: "HotkeyDecrease",
-			iconMehotName: "HotkeyIcon", nameMehotName: "HotkeyTitle", key: Keys.OemMinus,
-			modifier: Keys.Control),
+			position: 14, commandType: typeof(ClaySmoothLevel), hotkeyMethod: "HotkeyDecrease",
+			iconMethod: "HotkeyIcon", titleMethod: "HotkeyTitle", key: Keys.OemMinus,
+			specialKey: Keys.Control),
 
-		HotKeysDefinition(
+		HotKeysDefinition.HotKeysDefinition(
 			guid: "119DEB12-91F4-41D3-9228-2D1CF6BE7FDF", mode: DefaultModes.ClayNoObjSel, category: UiCategory.ClayNewEditSubd,
-			position: 13, commandType: typeof(ClaySmoothLevel), methodName: "HotkeyIncrease",
-			iconMehotName: "HotkeyIcon", nameMehotName: "HotkeyTitle", key: Keys.Oemplus,
-			modifier: Keys.Control)
+			position: 13, commandType: typeof(ClaySmoothLevel), hotkeyMethod: "HotkeyIncrease",
+			iconMethod: "HotkeyIcon", titleMethod: "HotkeyTitle", key: Keys.Oemplus,
+			specialKey: Keys.Control)
 	]
 	public sealed class ClaySmoothLevel : ClayBaseCommand<ClayBaseViewModel>
 	{

@@ -15,12 +15,12 @@ namespace Clay4Rhino.Commands
 	/// </summary>
 	[Guid("cb5a9972-e62d-2295-1ad3-e6ef16a4b432")]
 	[
-		HotKeysDefinition(
+		HotKeysDefinition.HotKeysDefinition(
 			guid: "6E4A3D8A-4FB3-4288-A252-9554DA6DB0B6", mode: DefaultModes.ClayCatchSelectHide,
 			category: UiCategory.ClayNewEditSubd, position: 11,
-			commandType: typeof(ClayTemporarilyDisableHotkeys), methodName: "Hotkey",
-			iconMehotName: "HotkeyIcon", nameMehotName: "HotkeyTitle", key: Keys.OemPipe,
-			modifier: Keys.None)
+			commandType: typeof(ClayTemporarilyDisableHotkeys), hotkeyMethod: "Hotkey",
+			iconMethod: "HotkeyIcon", titleMethod: "HotkeyTitle", key: Keys.OemPipe,
+			specialKey: Keys.None)
 	]
 	public sealed class ClayTemporarilyDisableHotkeys : ClayBaseCommand<ClayBaseViewModel>
 	{

@@ -159,7 +159,7 @@ namespace Clay4Rhino.Commands
 			// options alone.
 			if (mode == RunMode.Interactive)
 			{
-				ClayControlWpf.Display(new ValanceEdgeView(_viewModel), LocalizationGlobal.Localization.Localize.cVerticesWeights,
+				ClayControlWpf.ShowHmi(new ValanceEdgeView(_viewModel), LocalizationGlobal.Localization.Localize.cVerticesWeights,
 					ImageResources.ICO_CLAYOO_32);
 			}
 

@@ -13,7 +13,7 @@ namespace Clay4Rhino.SelectionSets
             InitializeComponent();
 
             // Runs after InitializeComponent, so the XAML content exists when borders load.
-            Clay4Rhino.UI.ResourcesLoader.LoadBorders(this);
+            Clay4Rhino.UI.ResourcesLoader.AddResources(this);
         }
     }
 }

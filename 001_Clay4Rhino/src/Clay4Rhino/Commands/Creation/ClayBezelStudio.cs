@@ -174,7 +174,7 @@ namespace Clay4Rhino.Commands.Creation
             // the command line alone.
             if (mode==RunMode.Interactive)
             {
-                UI.RhinoPanels.ClayControlWpf.ShowPanel(new ClayBezelView(_viewModel), HotkeyTitle(Guid.Empty), HotkeyIcon(Guid.Empty));
+                UI.RhinoPanels.ClayControlWpf.ShowHmi(new ClayBezelView(_viewModel), HotkeyTitle(Guid.Empty), HotkeyIcon(Guid.Empty));
                 gumballs = new BezelGumballController(_viewModel);
                 gumballs.SetGumballEvents(true);
             }

@@ -193,7 +193,7 @@ namespace Clay4Rhino.Commands.Creation
             InitCommandLine(HotkeyTitle(Guid.Empty));
             UpdateOptions();
             PopulateCommandLine();
-            UI.RhinoPanels.ClayControlWpf.ShowPanel(new ClayBluePrintView(_viewModel), HotkeyTitle(Guid.Empty), HotkeyIcon(Guid.Empty));
+            UI.RhinoPanels.ClayControlWpf.ShowHmi(new ClayBluePrintView(_viewModel), HotkeyTitle(Guid.Empty), HotkeyIcon(Guid.Empty));
 
 
             GetResult result = GetResult.NoResult;

@@ -160,7 +160,7 @@ namespace Clay4Rhino.Commands.Creation
 			if (mode == RunMode.Interactive)
 			{
 				//Initialize the UI panel with this command and associated viewmodel
-				ClayControlWpf.SetControl(new Commands.Creation.CreateBy2Curves.CreateBy2CurvesView(_viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_CREATE_CREATE_BY_2_CURVES);
+				ClayControlWpf.ShowHmi(new Commands.Creation.CreateBy2Curves.CreateBy2CurvesView(_viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_CREATE_CREATE_BY_2_CURVES);
 			}
 
 			//Update the display every time the viewmodel recomputes

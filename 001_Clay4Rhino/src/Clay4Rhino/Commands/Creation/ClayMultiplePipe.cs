@@ -181,7 +181,7 @@ namespace Clay4Rhino.Commands.Creation
 						{
 							// The panel is opened only in interactive mode; scripted runs use the
 							// command line alone.
-							ClayControlWpf.StartChildDialog(new MultiplePipeView(this._viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_CREATE_PIPE);
+							ClayControlWpf.ShowHmi(new MultiplePipeView(this._viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_CREATE_PIPE);
 						}
 						this._undoDocSettings = new MultiplePipeEditor(ref this._viewModel);
 						// Panel edits reach the loop below as custom messages posted by

@@ -13,7 +13,6 @@ using Rhino.Input;
 using Rhino.Input.Custom;
 using Rhino.UI;
 using ClayKernel.Geometry;
-using Clay4Rhino.Properties;
 using Gumballs;
 using StatusBar = Rhino.UI.StatusBar;
 using Settings = Clay4Rhino.App.Settings;
@@ -52,7 +51,7 @@ namespace Clay4Rhino.Commands.Creation
 		// ReSharper disable once UnusedMember.Local
 		public static void Hotkey()
 		{
-			RunScriptHelper.Run(Resources.ClayCmds.Run_command + LocalizationGlobal.Localization.Common._ClayToNurbs, true, "");
+			RunScriptHelper.Run(StringTable.GetString(9510) + LocalizationGlobal.Localization.Common._ClayToNurbs, true, "");
 		}
 
 		/// <remarks>Do not remove parameter. HotKeys seeks method with guid as parameter</remarks>

@@ -105,7 +105,7 @@ namespace Clay4Rhino.Commands.Creation {
 			PopulateCommandLine();
 
 			if (mode == RunMode.Interactive) {
-				ClayControlWpf.ShowControl(new CreateByCurveView(_viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_CREATE_CREATE_BY_CURVE);
+				ClayControlWpf.ShowHmi(new CreateByCurveView(_viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_CREATE_CREATE_BY_CURVE);
 
 				SetupGumball(plane);
 			}

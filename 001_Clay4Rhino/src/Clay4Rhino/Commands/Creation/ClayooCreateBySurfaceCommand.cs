@@ -168,7 +168,7 @@ namespace Clay4Rhino.Commands.Creation
             // The panel opens only in interactive mode. Scripted runs use the command-line options
             // alone.
             if (mode == RunMode.Interactive)
-                ClayControlWpf.OpenClayPanel(new CreateBySurfaceView(_viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_CREATE_CREATE_BY_SURFACES);
+                ClayControlWpf.ShowHmi(new CreateBySurfaceView(_viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_CREATE_CREATE_BY_SURFACES);
             _viewModel.FalseEvent = false;
             _viewModel.PropertyChanged += OptionsChanged;
 

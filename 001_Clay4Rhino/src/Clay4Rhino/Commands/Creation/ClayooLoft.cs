@@ -119,7 +119,7 @@ namespace Clay4Rhino.Commands.Creation
 			// Add a LoftView for this view model as a tab of the Clay panel
 			if (mode == RunMode.Interactive)
 			{
-				ClayControlWpf.AddView(view:new LoftView(viewModel:_viewModel), localViewName:Localization.Localize.cLoft, icon:ImageResources.ICO_CLAYOO_CREATE_LOFT);
+				ClayControlWpf.ShowHmi(view:new LoftView(viewModel:_viewModel), title:Localization.Localize.cLoft, icon:ImageResources.ICO_CLAYOO_CREATE_LOFT);
 				OnPanelOpen(isPanelOpen:true);
 			}
 

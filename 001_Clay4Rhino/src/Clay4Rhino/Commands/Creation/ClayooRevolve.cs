@@ -123,7 +123,7 @@ namespace Clay4Rhino.Commands.Creation
             _viewModel = new RevolveViewModel(ref revolveData);
             if (mode == RunMode.Interactive)
             {
-                ClayControlWpf.ShowControl(new RevolveView(_viewModel), LocalizationGlobal.Localization.Localize.cRevolve, ImageResources.ICO_CLAYOO_CREATE_REVOLVE);
+                ClayControlWpf.ShowHmi(new RevolveView(_viewModel), LocalizationGlobal.Localization.Localize.cRevolve, ImageResources.ICO_CLAYOO_CREATE_REVOLVE);
                 // Gumballs exist only in interactive mode. Every later use checks the mode or uses
                 // a null-conditional.
                 gumballs = new PrimitiveGumballs(_viewModel.Plane, false, false, false, Clay4Rhino.Gumballs.Gumball1D.Gumball1DMode.Length, Clay4Rhino.Gumballs.Gumball1D.Gumball1DMode.Length, Clay4Rhino.Gumballs.Gumball1D.Gumball1DMode.Length, true);

@@ -146,7 +146,7 @@ namespace Clay4Rhino.Commands.Creation
             if (mode == RunMode.Interactive)
             {
                 // Here the panel can be created
-                ClayControlWpf.OpenPanel(new RingView(_viewModel), Localization.Localize._ClayRing, ImageResources.ICO_CLAYOO_CREATE_RING);
+                ClayControlWpf.ShowHmi(new RingView(_viewModel), Localization.Localize._ClayRing, ImageResources.ICO_CLAYOO_CREATE_RING);
 
                 // Init all gumballs
                 InitGumballs();

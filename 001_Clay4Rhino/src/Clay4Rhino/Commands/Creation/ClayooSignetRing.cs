@@ -169,7 +169,7 @@ namespace Clay4Rhino.Commands.Creation
             // add gumballs            
             if (mode == RunMode.Interactive)
             {
-                ClayControlWpf.CreateClayControlPanel(new SignetRingView(_viewModel), LocalizationGlobal.Localization.Localize.cSignetRing, global::Gumballs.ImageResources.ICO_CLAYOO_CREATE_SIGNET_RING);
+                ClayControlWpf.ShowHmi(new SignetRingView(_viewModel), LocalizationGlobal.Localization.Localize.cSignetRing, global::Gumballs.ImageResources.ICO_CLAYOO_CREATE_SIGNET_RING);
                 AddGumballs();                
             }
 

@@ -100,7 +100,7 @@ namespace Clay4Rhino.Commands.Creation
 
             if (mode == RunMode.Interactive)
             {
-                ClayControlWpf.ShowPanel(new Sweep1View(_viewModel), Localization.Localize.cSweep1, ImageResources.ICO_CLAYOO_CREATE_SWEEP_1_RAIL);
+                ClayControlWpf.ShowHmi(new Sweep1View(_viewModel), Localization.Localize.cSweep1, ImageResources.ICO_CLAYOO_CREATE_SWEEP_1_RAIL);
                 // Seam gumballs are only created for interactive runs. ResetObjectList disposes
                 // them under the same condition.
                 CreateupCurveClosestPoint();

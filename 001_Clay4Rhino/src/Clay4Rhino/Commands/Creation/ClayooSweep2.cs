@@ -25,14 +25,14 @@ namespace Clay4Rhino.Commands.Creation
 {
     [Guid("feeabc18-465d-43e0-8f5e-bb102dcb1ea9")]
     [HotKeysDefinition.HotKeysDefinition(guid: "A33ACD33-CABB-46BF-AA90-96924A597C99",
-        modes: DefaultModes.Standard6F,
-        uiCategory: UiCategory.Creation,
-        sortOrder: 5,
+        mode: DefaultModes.Standard6F,
+        category: UiCategory.Creation,
+        position: 5,
         commandType: typeof(ClayooSweep2),
-        functionMethod: "Hotkey",
+        hotkeyMethod: "Hotkey",
         iconMethod: "HotkeyIcon",
-        displayNameMethod: "HotkeyTitle",
-        alt: Keys.None)]
+        titleMethod: "HotkeyTitle",
+        specialKey: Keys.None)]
     public sealed class ClayooSweep2 : ClayBaseCommand<Sweep2ViewModel>
     {
         private static ClayooSweep2 _theInstance;
@@ -127,7 +127,7 @@ namespace Clay4Rhino.Commands.Creation
             PopulateCommandLine();
             if (mode == RunMode.Interactive)
             {
-                ClayControlWpf.ShowPanel(new Sweep2View(_viewModel), Localization.Localize.cSweep2, ImageResources.ICO_CLAYOO_CREATE_SWEEP_2_RAILS);
+                ClayControlWpf.ShowHmi(new Sweep2View(_viewModel), Localization.Localize.cSweep2, ImageResources.ICO_CLAYOO_CREATE_SWEEP_2_RAILS);
                 DisplayCurveControlPoints();
             }
             // This runs before the PropertyChanged handler is attached, so the initial values are

@@ -10,7 +10,7 @@ namespace Clay4Rhino.Commands.Creation
         /// </summary>
         public LoftView(LoftViewModel viewModel) {
             InitializeComponent();
-            ResourcesLoader.LoadResources(this);
+            ResourcesLoader.AddResources(this);
             DataContext = viewModel;
         }
     }

@@ -9,7 +9,7 @@ namespace Clay4Rhino.Commands.Creation
         public RevolveView(RevolveViewModel model)
         {
             InitializeComponent();
-            ResourcesLoader.LoadResource(this);
+            ResourcesLoader.AddResources(this);
             DataContext = model;
             // The combo box items must follow RevolveAxisMode order, because the enum value is
             // used as the index.

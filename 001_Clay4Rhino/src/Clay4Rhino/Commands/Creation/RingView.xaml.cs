@@ -8,7 +8,7 @@ namespace Clay4Rhino.Commands.Creation
 		public RingView(ClayBaseViewModel model)
 		{
 			this.InitializeComponent();
-			ResourcesLoader.Lang(this);
+			ResourcesLoader.AddResources(this);
 			// Child controls bind to the model set here.
 			this.DataContext = model;
 		}

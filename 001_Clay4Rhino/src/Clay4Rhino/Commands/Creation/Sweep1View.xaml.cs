@@ -11,7 +11,7 @@ namespace Clay4Rhino.Commands.Creation
         public Sweep1View(Sweep1ViewModel viewModel)
         {
             InitializeComponent();
-            ResourcesLoader.LoadControlResources(this);
+            ResourcesLoader.AddResources(this);
             DataContext = viewModel;
         }
     }

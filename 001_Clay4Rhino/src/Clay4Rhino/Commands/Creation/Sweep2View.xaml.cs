@@ -9,7 +9,7 @@ namespace Clay4Rhino.Commands.Creation
             InitializeComponent();
             // Loads the shared resource dictionaries into the control before the view model is
             // bound.
-            Clay4Rhino.UI.ResourcesLoader.LoadDictionary(this);
+            Clay4Rhino.UI.ResourcesLoader.AddResources(this);
             this.DataContext = viewModel;
         }
     }

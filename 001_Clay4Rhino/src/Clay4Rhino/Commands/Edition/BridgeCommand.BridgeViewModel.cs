@@ -21,7 +21,7 @@ using RhinoWindows.Input;
 using Gumballs;
 using Control = System.Windows.Controls.Control;
 using MessageBox = System.Windows.MessageBox;
-using Resources = Clay4Rhino.App.Properties.Resources;
+using Resources = global::Gumballs.ImageResources;
 using Clay4Rhino.App;
 using Clay4Rhino.UI;
 using Triangulation;

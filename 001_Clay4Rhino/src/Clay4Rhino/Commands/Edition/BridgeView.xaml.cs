@@ -22,7 +22,7 @@ namespace Clay4Rhino.Commands.Edition
         public BridgeView(BridgeViewModel dataContext)
         {
             this.InitializeComponent();
-            ResourcesLoader.AddTo(this);
+            ResourcesLoader.AddResources(this);
             this.DataContext = dataContext;
             ByCurveEditor.DataContext = dataContext;
         }

@@ -159,7 +159,7 @@ namespace Clay4Rhino.Commands.Edition
 
 
             if (mode == RunMode.Interactive)
-                ClayControlWpf.Display(new BridgeView(_viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_EDITION_BRIDGE);
+                ClayControlWpf.ShowHmi(new BridgeView(_viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_EDITION_BRIDGE);
 
             // This is copied before the PropertyChanged handler is attached, so the first
             // assignment does not post a custom message back to the command line.

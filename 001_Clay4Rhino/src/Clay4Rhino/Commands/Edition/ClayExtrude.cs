@@ -180,7 +180,7 @@ namespace Clay4Rhino.Commands.Edition
             if (mode == RunMode.Interactive)
             {
                 //wpf panel
-                ClayControlWpf.ShowControlBar(new ExtrudeView(_viewModel), Localization.Localize.cExtrude, ImageResources.ICO_CLAYOO_EDITION_EXTRUDE);
+                ClayControlWpf.ShowHmi(new ExtrudeView(_viewModel), Localization.Localize.cExtrude, ImageResources.ICO_CLAYOO_EDITION_EXTRUDE);
             }
             // While FalseEvent is true, property changes are not copied back into the command-line
             // options or posted as messages, so the view model can be seeded from the options

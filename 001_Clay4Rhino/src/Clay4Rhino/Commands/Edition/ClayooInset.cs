@@ -208,7 +208,7 @@ namespace Clay4Rhino.Commands.Edition
 				mirroredFacesToSelect,
 				!_cageEnabled);
 			if (mode == RunMode.Interactive)
-				ClayControlWpf.ShowDialog(
+				ClayControlWpf.ShowHmi(
 					new InsetView(_viewModel),
 					"" + Localization.Localize.cInset,
 					ImageResources.ICO_CLAYOO_EDITION_INSET);

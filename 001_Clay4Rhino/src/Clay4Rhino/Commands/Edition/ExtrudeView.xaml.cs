@@ -17,7 +17,7 @@ namespace Clay4Rhino.Commands.Edition
         {
             InitializeComponent();
 
-            ResourcesLoader.ApplyCommonAndSpecificResources(this);
+            ResourcesLoader.AddResources(this);
 
 
             this.DataContext = model;

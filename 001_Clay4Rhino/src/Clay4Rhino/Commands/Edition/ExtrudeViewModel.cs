@@ -446,7 +446,7 @@ namespace Clay4Rhino.Commands.Edition
         public InsetView(InsetViewModel viewModel)
         {
             InitializeComponent();
-            Clay4Rhino.UI.ResourcesLoader.LoadResources(this);
+            Clay4Rhino.UI.ResourcesLoader.AddResources(this);
             DataContext = viewModel;
         }
 

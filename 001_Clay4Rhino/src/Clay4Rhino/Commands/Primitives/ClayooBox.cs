@@ -108,7 +108,7 @@ namespace Clay4Rhino.Commands.Primitives
       // The panel tab and the drag handles exist only in interactive runs. Scripted runs set
       // everything through options.
       if (mode == RunMode.Interactive)
-        ClayControlWpf.AddTab(new BoxView(_viewModel), HotkeyTitle(Guid.Empty), HotkeyIcon(Guid.Empty));
+        ClayControlWpf.ShowHmi(new BoxView(_viewModel), HotkeyTitle(Guid.Empty), HotkeyIcon(Guid.Empty));
 
       _viewModel.FalseEvent = false;
       _viewModel.PropertyChanged += _viewModel_PropertyChanged;

@@ -103,7 +103,7 @@ public sealed class ClayooCone : ClayBaseCommand<ConeViewModel>
 		_viewModel = new ConeViewModel(ref _parameters);
 		if (mode == RunMode.Interactive)
 		{
-			ClayControlWpf.ShowControl(new ConeView(_viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_PRIMITIVE_CONE);
+			ClayControlWpf.ShowHmi(new ConeView(_viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_PRIMITIVE_CONE);
 		}
 		if (mode == RunMode.Interactive)
 		{

@@ -129,7 +129,7 @@ namespace Clay4Rhino.Commands.Primitives
       // Only show panel in StandAlone mode
       if (mode == RunMode.Interactive)
       {
-        RhinoPanels.ClayControlWpf.SetContent(new ConeTruncatedView(_viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_PRIMITIVE_TRUNCATED_CONE);
+        RhinoPanels.ClayControlWpf.ShowHmi(new ConeTruncatedView(_viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_PRIMITIVE_TRUNCATED_CONE);
       }
 
       // WPF events

@@ -112,7 +112,7 @@ namespace Clay4Rhino.Commands.Primitives
       _viewModel = new CylinderViewModel(ref _parameters);
 
       if (mode == RunMode.Interactive)
-        ClayControlWpf.AddTab(new CylinderView(_viewModel), Localization.Localize.cCylinder,
+        ClayControlWpf.ShowHmi(new CylinderView(_viewModel), Localization.Localize.cCylinder,
           ImageResources.ICO_CLAYOO_PRIMITIVE_CYLINDER);
 
       if (mode == RunMode.Interactive)
@@ -178,8 +178,8 @@ namespace Clay4Rhino.Commands.Primitives
 
     private void InitCommandLineOptions(CylinderParameters parameters)
     {
-      _divX = new OptionInteger(parameters.DivZ, true, 1);
-      _divY = new OptionInteger(parameters.DivX, true, 1);
+      _divX = new OptionInteger(parameters.SegmentsX, true, 1);
+      _divY = new OptionInteger(parameters.SegmentsY, true, 1);
 
       _optionRad = new OptionDouble(parameters.Radius, true, 0.01);
       _optionHeight = new OptionDouble(parameters.Height, true, 0.01);

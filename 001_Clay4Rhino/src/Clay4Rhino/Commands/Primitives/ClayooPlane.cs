@@ -88,7 +88,7 @@ namespace Clay4Rhino.Commands.Primitives
             _viewModel = new PlaneViewModel(ref _defaultClass1);
             if (mode == RunMode.Interactive)
             {
-                ClayControlWpf.CreateCustomClayNonEmbeddableTab(new PlaneView(_viewModel),
+                ClayControlWpf.ShowHmi(new PlaneView(_viewModel),
                     LocalizationGlobal.Localization.Localize.cPlane, ImageResources.ICO_CLAYOO_PRIMITIVE_PLANE);
             }
             // Panel edits copy every setting back into the command-line options. They then post a

@@ -36,11 +36,11 @@ namespace Clay4Rhino.Commands.Primitives
         "27218E03-A2D0-416A-86C9-3EA369963664",
         mode: DefaultModes.AllDesignModes,
         category: UiCategory.ClayTools,
-        order: 2,
-        className: typeof (ClayooSphere),
-        methodName: "Hotkey",
-        iconMethodName: nameof(HotkeyIcon),
-        descriptionMethodName: nameof(HotkeyTitle)
+        position: 2,
+        commandType: typeof (ClayooSphere),
+        hotkeyMethod: "Hotkey",
+        iconMethod: nameof(HotkeyIcon),
+        titleMethod: nameof(HotkeyTitle)
         )]
     [Guid("7549AC39-7653-463A-842D-B88D1699C1A0")]
     public sealed class ClayooSphere : ClayBaseCommand<SphereViewModel>
@@ -160,7 +160,7 @@ namespace Clay4Rhino.Commands.Primitives
             _viewModel = new SphereViewModel(ref _primitiveTempSettings);
             if (mode == RunMode.Interactive)
             {
-                ClayControlWpf.ShowPanel(new SphereView(_viewModel), Localization.Localize.cSphere,
+                ClayControlWpf.ShowHmi(new SphereView(_viewModel), Localization.Localize.cSphere,
                    ImageResources.ICO_CLAYOO_PRIMITIVE_SPHERE);
             }
             if (mode == RunMode.Interactive)

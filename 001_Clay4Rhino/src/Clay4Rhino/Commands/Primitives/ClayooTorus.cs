@@ -102,7 +102,7 @@ namespace Clay4Rhino.Commands.Primitives
             _viewModel = new TorusViewModel(ref _defaultClass1);
             if (mode == RunMode.Interactive)
             {
-                ClayControlWpf.CreateCustomClayNonEmbeddableTab(new TorusView(_viewModel),
+                ClayControlWpf.ShowHmi(new TorusView(_viewModel),
                     LocalizationGlobal.Localization.Localize.cTorus, ImageResources.ICO_CLAYOO_PRIMITIVE_TORUS);
             }
             // Panel edits copy every setting back into the command-line options. They then post a

@@ -9,7 +9,7 @@ namespace Clay4Rhino.Commands.Primitives
     public ConeTruncatedView(ConeTruncatedViewModel model)
     {
       InitializeComponent();
-      ResourcesLoader.LoadKernel(this);
+      ResourcesLoader.AddResources(this);
       // Resources are loaded before the model becomes the DataContext.
       this.DataContext = model;
     }

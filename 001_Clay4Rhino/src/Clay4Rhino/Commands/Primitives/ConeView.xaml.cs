@@ -8,7 +8,7 @@ namespace Clay4Rhino.Commands.Primitives
     public ConeView(ClayBaseViewModel viewModel)
     {
       InitializeComponent();
-      ResourcesLoader.LoadKernel(this);
+      ResourcesLoader.AddResources(this);
       // Takes the base view model type, so any ClayBaseViewModel can be shown.
       this.DataContext = viewModel;
     }

@@ -19,7 +19,7 @@ public class CylinderView : UserControl, System.Windows.Markup.IComponentConnect
     public CylinderView(CylinderViewModel model)
     {
         InitializeComponent();
-        ResourcesLoader.LoadResources(this);
+        ResourcesLoader.AddResources(this);
         DataContext = model;
     }
 

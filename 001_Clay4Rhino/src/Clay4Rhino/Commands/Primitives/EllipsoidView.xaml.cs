@@ -13,7 +13,7 @@ namespace Clay4Rhino.Commands.Primitives
         public EllipsoidView(ClayBaseViewModel model)
         {
             InitializeComponent();
-            ResourcesLoader.LoadClayResources(this);
+            ResourcesLoader.AddResources(this);
             DataContext = model;
           
         }

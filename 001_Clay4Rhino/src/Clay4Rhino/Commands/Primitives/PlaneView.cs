@@ -14,7 +14,7 @@ namespace Clay4Rhino.Commands.Primitives
         public PlaneView(ClayBaseViewModel model)
         {
             this.InitializeComponent();
-            UI.ResourcesLoader.ResourcesLoad(this);
+            UI.ResourcesLoader.AddResources(this);
             // The data context is set last, after the XAML and shared resources are loaded, so
             // bindings resolve against this model.
             this.DataContext = model;

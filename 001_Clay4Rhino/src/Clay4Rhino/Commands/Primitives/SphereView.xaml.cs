@@ -19,7 +19,7 @@ namespace Clay4Rhino.Commands.Primitives
         public SphereView(SphereViewModel model)
         {
             InitializeComponent();
-            ResourcesLoader.LoadComponent(this);
+            ResourcesLoader.AddResources(this);
             DataContext = model;
         }
 

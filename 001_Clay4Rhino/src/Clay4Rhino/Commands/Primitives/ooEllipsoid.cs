@@ -21,7 +21,7 @@ using Rhino.Input.Custom;
 
 namespace Clay4Rhino.Commands.Primitives
 {
-    [HotkeysDefinition("19A0542E-9D2E-455A-B118-731DD1356F3B", DefaultModes.None, UiCategory.Commands, 5, typeof(ClayooEllipsoid), "Hotkey", "HotkeyIcon", "HotkeyTitle", Keys.None, Keys.None)]
+    [HotKeysDefinition.HotKeysDefinition("19A0542E-9D2E-455A-B118-731DD1356F3B", DefaultModes.None, UiCategory.Commands, 5, typeof(ClayooEllipsoid), "Hotkey", "HotkeyIcon", "HotkeyTitle", Keys.None, Keys.None)]
     [Guid("fc6d4131-8d7f-4f6a-898b-a5bfcbbd3fd2")]
     public sealed class ClayooEllipsoid : ClayBaseCommand<EllipsoidViewModel>
     {
@@ -172,7 +172,7 @@ namespace Clay4Rhino.Commands.Primitives
             // values left by the previous run.
             if (_attributes == null)
             {
-                _attributes = EllipsoidParameters.GetDefaultAttributes();
+                _attributes = EllipsoidParameters.CreateDefaultQuad();
             }
 
             InitCommandLine(Localization.Localize.cEllipsoid);
@@ -205,7 +205,7 @@ namespace Clay4Rhino.Commands.Primitives
             _viewModel = new EllipsoidViewModel(ref _attributes);
             if (mode == RunMode.Interactive)
             {
-                ClayControlWpf.RegisterPanel(new EllipsoidView(_viewModel), Localization.Localize.cEllipsoid, ImageResources.ICO_CLAYOO_PRIMITIVE_ELLIPSOID);
+                ClayControlWpf.ShowHmi(new EllipsoidView(_viewModel), Localization.Localize.cEllipsoid, ImageResources.ICO_CLAYOO_PRIMITIVE_ELLIPSOID);
             }
 
             _viewModel.PropertyChanged += _attributes_PropertyChanged;

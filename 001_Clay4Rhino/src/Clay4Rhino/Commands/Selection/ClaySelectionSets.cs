@@ -90,7 +90,7 @@ namespace Clay4Rhino.Commands.Selection
             }
 
             // A null lookup ends the command with Failure and nothing is shown.
-            var panel = PanelLocator.GetPanel<SelectionSetsControlWpf>(doc, SelectionSetsControlWpf.Id);
+            var panel = PanelLocator.GetPanelFromId<SelectionSetsControlWpf>(doc, SelectionSetsControlWpf.Id);
             if (panel != null)
             {
                 // The content is replaced by a fresh SelectionSetSingleView on every run, so view

@@ -21,7 +21,7 @@ namespace Clay4Rhino.UI.CustomUserControls
             SetValue(CapModeRegister, InitMode);
             InitializeComponent();
 
-            ResourcesLoader.RegisterResources(this);
+            ResourcesLoader.AddResources(this);
 
             // Syncs the combo box explicitly, since no callback fired for the initial value.
             SetComboBoxSelectedIndex(InitMode);

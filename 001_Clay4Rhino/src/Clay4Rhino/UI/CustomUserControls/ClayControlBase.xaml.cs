@@ -18,7 +18,7 @@ namespace Clay4Rhino.UI.CustomUserControls
         {
             InitializeComponent();
 
-            ResourcesLoader.RegisterResources(this);
+            ResourcesLoader.AddResources(this);
 
             // This must come after InitializeComponent, because ContentHost is created by the
             // XAML.

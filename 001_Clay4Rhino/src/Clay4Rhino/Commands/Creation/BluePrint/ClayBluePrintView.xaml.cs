@@ -16,7 +16,7 @@ namespace Clay4Rhino.Commands.Creation.BluePrint
     public ClayBluePrintView(ClayBluePrintViewModel model)
     {
       InitializeComponent();
-      this.RegisterResources();
+      this.AddResources();
       _model = model;
       _model.PropertyChanged += _model_PropertyChanged;
       DataContext = model;

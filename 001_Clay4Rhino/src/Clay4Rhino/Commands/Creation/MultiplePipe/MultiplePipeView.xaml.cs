@@ -11,7 +11,7 @@ namespace Clay4Rhino.Commands.Creation.MultiplePipe
     public MultiplePipeView(MultiplepipeViewModel dataContext)
     {
       InitializeComponent();
-      this.RegisterResources();
+      this.AddResources();
       this.DataContext = dataContext;
     }
   }

@@ -21,7 +21,7 @@ namespace Clay4Rhino.UI.CustomUserControls.RingRegion
     public RingRegionView()
     {
       InitializeComponent();
-      ResourcesLoader.LoadResourcesFromAssembly(this);
+      ResourcesLoader.AddResources(this);
 
       _ringRegionList = RingRegionList.LoadRingRegions();
       int selectedIndex = 0;
