@@ -820,6 +820,12 @@ namespace LocalizationGlobal.Localization {
                 return ResourceManager.GetString("_ClayWrap", resourceCulture);
             }
         }
+
+        public static string sAlign {
+            get {
+                return ResourceManager.GetString("sAlign", resourceCulture);
+            }
+        }
         
         public static string Move {
             get {

@@ -4420,6 +4420,12 @@ namespace LocalizationGlobal.Localization {
                 return ResourceManager.GetString("sRecord", resourceCulture);
             }
         }
+
+        public static string sRecord_History {
+            get {
+                return ResourceManager.GetString("sRecord_History", resourceCulture);
+            }
+        }
         
         public static string sRecord_History_Error {
             get {

@@ -5,7 +5,6 @@ namespace Gumballs
     using System;
     using System.Text;
 
-    using Clay4Rhino.Form;
     using Clay4Rhino.Gumballs;
     using Rhino;
     using Rhino.Commands;

@@ -5,9 +5,7 @@ using System.Windows.Forms;
 using System.Drawing.Design;
 using System.Windows.Forms.Design;
 using ClayMetrics;
-using Clay;
 using Rhino.Display;
-using Triangulation.AdvancingFront.Geometry;
 
 namespace Gumballs
 {

@@ -13,9 +13,7 @@ using Rhino;
 using Rhino.Geometry;
 using Rhino.Display;
 
-using Clay4Rhino.Utils;
 using Clay4Rhino.Gumballs;
-using Clay4Rhino.TimelineRhConduits;
 using Clay4Rhino.Commands.Creation.MultiplePipe;
 
 using Plane = Rhino.Geometry.Plane;

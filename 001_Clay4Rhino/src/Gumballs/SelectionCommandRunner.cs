@@ -5,25 +5,18 @@ using ClayKernel.Geometry.Abstract;
 using ClayKernel.Geometry.Tree;
 using ClayKernel.Operations;
 using Clay4Rhino.App;
-using Clay4Rhino.App.Parameters.Collection;
-using Clay4Rhino.App.To_Do_Objects;
 using Clay4Rhino.Commands.Edition;
-using Clay4Rhino.Kernel.SysCall;
-using Clay4Rhino.Operations.Selection;
 using Rhino;
 using Rhino.Commands;
 using Rhino.DocObjects;
 using Rhino.Display;
-using Clay4Rhino.UI.Tools;
 using Rhino.DocObjects.Custom;
 using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
-using Globals = Clay4Rhino.Kernel.Globals;
 using SelectionMode = ClayKernel.SelectionMode;
 using Clay4Rhino.DocObjects;
 using Clay4Rhino.UI.RhinoPanels;
-using MoreLinq;
 namespace Gumballs
 {
     /// <summary>

@@ -380,7 +380,7 @@ namespace Gumballs
             {
                 circularList.ReverseDirection();
             }
-            secondLoop = circularList.ToList<int>();
+            secondLoop = circularList.ToList();
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace Clay4Rhino.App
   using System.Reflection;
   using System.Windows.Data;
 
-  using Gumballs;
+  using global::Gumballs;
 
   using LocalizationGlobal.Localization;
 

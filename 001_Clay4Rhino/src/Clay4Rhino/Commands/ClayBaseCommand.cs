@@ -48,7 +48,7 @@ namespace Clay4Rhino.Commands
 
         public virtual bool MandatoryEdit => false;
 
-        public virtual Guid PanelId => RhinoPanels.ClayControlWpf.Id;
+        public virtual Guid PanelId => UI.RhinoPanels.ClayControlWpf.Id;
 
         public virtual bool ShowPanel => false;
 
@@ -66,7 +66,7 @@ namespace Clay4Rhino.Commands
             _viewModel?.Dispose();
             if (_mode == RunMode.Interactive)
             {
-                RhinoPanels.ClayControlWpf.HideHmi();
+                UI.RhinoPanels.ClayControlWpf.HideHmi();
             }
 
             RhinoDoc.ActiveDoc.Views.Redraw();
@@ -211,7 +211,7 @@ namespace Clay4Rhino.Commands
 
             ClaySetViewMode.Instance.ViewModeChanged += OnEndCommand;
             _mode = mode;
-            var panel = PanelLocator.GetPanelFromId<RhinoPanels.ClayControlWpf>(doc, PanelId);
+            var panel = UI.RhinoPanels.PanelLocator.GetPanelFromId<UI.RhinoPanels.ClayControlWpf>(doc, PanelId);
 
             // Panel-less commands end here, already subscribed and with _mode set.
             if (!ShowPanel)

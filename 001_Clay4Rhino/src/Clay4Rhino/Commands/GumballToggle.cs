@@ -2,7 +2,6 @@ using System;
 using System.Text;
 using System.Windows;
 using Clay4Rhino.App;
-using Clay4Rhino.App.Helpers;
 using Clay4Rhino.DocObjects;
 using Gumballs;
 using ClayKernel;

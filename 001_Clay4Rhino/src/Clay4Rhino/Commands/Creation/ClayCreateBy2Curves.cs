@@ -1,8 +1,6 @@
-using Clay.NET.App;
 using Clay4Rhino.App;
 using static Clay4Rhino.App.Settings;
 using Clay4Rhino.DocObjects;
-using Clay4Rhino.UI.EventDelegates;
 using Clay4Rhino.UI.RhinoPanels;
 using ClayKernel.IO;
 using ClayKernel.Parameters;

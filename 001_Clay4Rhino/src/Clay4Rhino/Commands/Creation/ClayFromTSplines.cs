@@ -15,8 +15,6 @@ using Rhino.Input;
 using ClayKernel.Resources;
 
 using Clay4Rhino.App;
-using Clay4Rhino.Utils;
-using Clay4Rhino.ClayObject;
 using Clay4Rhino.Commands;
 using static Clay4Rhino.App.Settings;
 using Clay4Rhino.DocObjects;

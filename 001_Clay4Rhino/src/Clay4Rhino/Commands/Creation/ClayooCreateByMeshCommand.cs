@@ -17,10 +17,7 @@ using ClayKernel;
 using ClayKernel.Resources;
 
 using Clay4Rhino.App;
-using Clay4Rhino.Utils;
 using static Clay4Rhino.App.Settings;
-using Clay4Rhino.App.ViewModel;
-using Clay4Rhino.ClayObject;
 using Clay4Rhino.DocObjects;
 using Clay4Rhino.UI.RhinoPanels;
 

@@ -20,16 +20,10 @@ using ClayKernel.Parameters;
 using ClayKernel.Extentions;
 
 using Clay4Rhino.App;
-using Clay4Rhino.Utils; 
-using Clay4Rhino.ClayCommands;
-using Clay4Rhino.ClayObject;
 using Clay4Rhino.Commands;
 using static Clay4Rhino.App.Settings;
-using Clay4Rhino.App.ViewModel;
 using Clay4Rhino.DocObjects;
-using Clay4Rhino.IO.CsObj;
 using Clay4Rhino.UI.RhinoPanels;
-using Clay4Rhino.Utils.UserData;
 
 using Gumballs;
 

@@ -5,7 +5,6 @@ using System.Linq;
 using Clay4Rhino.App;
 using Clay4Rhino.DocObjects;
 using Clay4Rhino.UI.RhinoPanels;
-using Clay4Rhino.Views;
 using Gumballs;
 using HotKeysDefinition;
 using LocalizationGlobal;

@@ -4,8 +4,6 @@ using System.Drawing;
 using System.Windows.Controls;
 using Clay4Rhino.App;
 using static Clay4Rhino.App.Settings;
-using Clay4Rhino.Commands.Management;
-using Clay4Rhino.ConduitCustomDisplay;
 using Clay4Rhino.DocObjects;
 using Clay4Rhino.UI;
 using Clay4Rhino.UI.RhinoPanels;
@@ -53,7 +51,7 @@ namespace Clay4Rhino.Commands.Creation
         {
             // Runs the command by its English name with the script verb prefix, so the hotkey does
             // not depend on the UI language.
-            RunScriptHelper.Run(LocalUtils.GlobalAuxFunctions.cSCRIPT_VERB_CLAY + Localization.Common._ClaySweep1, true, "");
+            RunScriptHelper.Run(StringTable.GetString(9510) + Localization.Common._ClaySweep1, true, "");
         }
         public static Bitmap HotkeyIcon(Guid guid)
         {

@@ -17,7 +17,6 @@ using Rhino.DocObjects.Custom;
 using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.Input.Custom;
-using Clay4Rhino.UI.RhinoPanels.Views;
 using Rhino.Display;
 using LocalizationGlobal;
 

@@ -1,4 +1,3 @@
-using Clay.NET.App;
 using Clay4Rhino.App;
 using ClayKernel.Parameters;
 using ClayKernel.Utils;

@@ -1,6 +1,5 @@
 using Clay4Rhino.App;
 using Rhino.Geometry;
-using Clay4Rhino.Geometry;
 using Gumballs;
 
 namespace Clay4Rhino.Commands.Creation {

@@ -72,7 +72,7 @@ namespace Clay4Rhino.Commands.Creation
             var meshes = new System.Collections.Generic.List<Rhino.Geometry.Mesh>();
             // A surface that fails to convert is skipped, and the rest are still combined.
             foreach (var surface in Parameters.Breps)
-                if (Gumballs.PointConverter.ConvertSurfaceToMesh(surface, Parameters.DivisionsX, Parameters.DivisionsY, out var m)) meshes.Add(m);
+                if (global::Gumballs.PointConverter.ConvertSurfaceToMesh(surface, Parameters.DivisionsX, Parameters.DivisionsY, out var m)) meshes.Add(m);
             var bigM = new Rhino.Geometry.Mesh();
             foreach (var m in meshes)
             {
@@ -90,9 +90,9 @@ namespace Clay4Rhino.Commands.Creation
                 // ClayObjects holds at most one entry: the first Compute adds it and later ones
                 // replace slot 0.
                 if (ClayObjects.Count == 0)
-                    ClayObjects.Add(Gumballs.ClayMeshBuilder.CreateClayObject(clay, Gumballs.SelectionCallback.Instance.DominantVisualization, App.Settings.ClaySettings.SmoothLevel, null));
+                    ClayObjects.Add(global::Gumballs.ClayMeshBuilder.CreateClayObject(clay, global::Gumballs.SelectionCallback.Instance.DominantVisualization, App.Settings.ClaySettings.SmoothLevel, null));
                 else
-                    ClayObjects[0] = Gumballs.ClayMeshBuilder.CreateClayObject(clay, Gumballs.SelectionCallback.Instance.DominantVisualization, App.Settings.ClaySettings.SmoothLevel, null);
+                    ClayObjects[0] = global::Gumballs.ClayMeshBuilder.CreateClayObject(clay, global::Gumballs.SelectionCallback.Instance.DominantVisualization, App.Settings.ClaySettings.SmoothLevel, null);
             }
             else Rhino.RhinoApp.WriteLine(LocalizationGlobal.Localization.Localize._ClayConvertSurface + " -" +
                                 LocalizationGlobal.Localization.Localize.sError_converting);

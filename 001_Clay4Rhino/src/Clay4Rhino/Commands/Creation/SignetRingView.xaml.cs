@@ -28,7 +28,7 @@ namespace Clay4Rhino.Commands.Creation
     /// </summary>
     public sealed class SignetRingViewModel : ClayBaseViewModel
     {
-        internal Gumballs.SignetParameters Parameters;
+        internal global::Gumballs.SignetParameters Parameters;
         /// <summary>
         /// Corner size reported by the builder, refreshed only while no manual corner move has been
         /// made.
@@ -39,7 +39,7 @@ namespace Clay4Rhino.Commands.Creation
 
 
 
-        internal SignetRingViewModel(Gumballs.SignetParameters parameters)
+        internal SignetRingViewModel(global::Gumballs.SignetParameters parameters)
         {
             Parameters = parameters;
             EnableDisplay(true);
@@ -188,12 +188,12 @@ namespace Clay4Rhino.Commands.Creation
 
         protected override void Compute()
         {
-           var res = Gumballs.ReplayStateFactory.CreateSignet(Parameters);
+           var res = global::Gumballs.ReplayStateFactory.CreateSignet(Parameters);
            SetGeometry(res, null);
 
             // The cast exposes HasError. After an error nothing below runs and the deltas are left
             // as they were.
-            if (!((Gumballs.OperationResult)res).HasError)
+            if (!((global::Gumballs.OperationResult)res).HasError)
             {
                 if (!Parameters.MoveCorner)
                 {

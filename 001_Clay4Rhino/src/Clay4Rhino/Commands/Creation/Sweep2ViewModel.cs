@@ -1,12 +1,7 @@
 using System;
 
 using static Clay4Rhino.App.Settings;
-using Clay4Rhino.App.ViewModel;
-using Clay4Rhino.ClayCommands;
-using Clay4Rhino.ClayObject;
 using Clay4Rhino.DocObjects;
-using Clay4Rhino.IO.CsObj;
-using Clay4Rhino.Utils;
 using ClayKernel.Geometry;
 using ClayKernel.Parameters;
 using Clay4Rhino.UI.RhinoPanels;

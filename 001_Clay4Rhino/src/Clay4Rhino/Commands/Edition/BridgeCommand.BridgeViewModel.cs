@@ -13,7 +13,6 @@ using Rhino.Input.Custom;
 using Rhino.UI;
 using LocalizationGlobal;
 using ClayKernel.Geometry;
-using Clay4Rhino.UI.Views;
 using ClayKernel;
 using ClayKernel.Symmetry;
 using ClayToNurbs;

@@ -9,12 +9,12 @@ namespace Clay4Rhino.Commands.Edition
     using System.Runtime.InteropServices;
     using System.Windows.Forms;
     using App;
-    using App.Settings;
+    using static App.Settings;
     using ClayKernel;
     using DocObjects;
     using DocObjects.Custom;
     using ClayKernel.Geometry;
-    using Gumballs;
+    using global::Gumballs;
     using HotKeysDefinition;
     using LocalizationGlobal;
     using Rhino;
@@ -30,7 +30,7 @@ namespace Clay4Rhino.Commands.Edition
 
     #endregion
 
-    [HotKeysDefinition.HotKeysDefinition(
+    [global::HotKeysDefinition.HotKeysDefinition(
         "58D3F859-1931-4CF3-98A4-B1C3E3D77FF0",
         DefaultModes.Standard,
         UiCategory.Clayoo4Rhino,
@@ -172,7 +172,7 @@ namespace Clay4Rhino.Commands.Edition
     }
 
     [Guid("33ac5a85-2667-4d80-9373-95a31747a8e5")]
-    [HotKeysDefinition.HotKeysDefinition(
+    [global::HotKeysDefinition.HotKeysDefinition(
         "A2058D46-2B77-47B5-A279-E4B4CE67F36A",
         DefaultModes.Standard,
         UiCategory.Clayoo4Rhino,

@@ -13,7 +13,6 @@ using LocalizationGlobal;
 using Clay4Rhino.DocObjects;
 using Rhino.DocObjects;
 using HotKeysDefinition;
-using Clay4Rhino.Utils;
 using Gumballs;
 
 namespace Clay4Rhino.Commands.Edition

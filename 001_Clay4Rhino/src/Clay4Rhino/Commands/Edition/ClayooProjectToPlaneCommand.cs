@@ -14,7 +14,7 @@ using Clay4Rhino.DocObjects;
 using ClayKernel;
 using ClayKernel.Geometry;
 using Gumballs;
-using static LocalizationGlobal.Localization;
+using LocalizationGlobal.Localization;
 
 namespace Clay4Rhino.Commands.Edition
 {

@@ -18,13 +18,13 @@ namespace Clay4Rhino.Commands.Edition
     using Rhino.Geometry;
     using Toolbar;
 
-    using Gumballs;
+    using global::Gumballs;
     using Clay4Rhino.App;
     using static Clay4Rhino.App.Settings;
     using SelectionMode = ClayKernel.SelectionMode;
 
 
-    [HotKeysDefinition.HotKeysDefinition(
+    [global::HotKeysDefinition.HotKeysDefinition(
         "EE35555D-6C9D-4599-A05A-DF8EADEEF257",
         DefaultModes.Standard,
         UiCategory.Clayoo4Rhino,

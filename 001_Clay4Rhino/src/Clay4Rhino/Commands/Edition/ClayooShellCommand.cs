@@ -16,7 +16,7 @@ using Clay4Rhino.Gumballs;
 using Gumballs;
 
 using ClayKernel;
-using static LocalizationGlobal.Localization;
+using LocalizationGlobal.Localization;
 using Clay = ClayKernel.Geometry.Clay;
 
 namespace Clay4Rhino.Commands.Edition

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Clay4Rhino.App;
 using Clay4Rhino.DocObjects;
-using Clay4Rhino.Tools;
 using ClayKernel.Geometry;
 using ClayKernel.Operations;
 using Gumballs;

@@ -2,8 +2,8 @@ namespace Clay4Rhino.Commands.Edition
 {
   using System.Collections.Generic;
   using System.Linq;
-  using Clay4Rhino.Utils;
-  using Gumballs;
+  using Utils;
+  using global::Gumballs;
 
   /// <summary>
   /// Holds the match options and the order of the secondary indices.

@@ -117,7 +117,7 @@ namespace Clay4Rhino.Commands.Primitives
         /// </summary>
         protected override void Compute()
         {
-            var arg = ReplayStateFactory.BuildBox(Parameters);
+            var arg = ReplayStateFactory.Compute(Parameters);
             SetGeometry(arg, null);
         }
     }

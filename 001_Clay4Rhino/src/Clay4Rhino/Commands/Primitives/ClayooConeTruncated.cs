@@ -129,7 +129,7 @@ namespace Clay4Rhino.Commands.Primitives
       // Only show panel in StandAlone mode
       if (mode == RunMode.Interactive)
       {
-        RhinoPanels.ClayControlWpf.ShowHmi(new ConeTruncatedView(_viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_PRIMITIVE_TRUNCATED_CONE);
+        UI.RhinoPanels.ClayControlWpf.ShowHmi(new ConeTruncatedView(_viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_PRIMITIVE_TRUNCATED_CONE);
       }
 
       // WPF events
@@ -223,15 +223,15 @@ namespace Clay4Rhino.Commands.Primitives
       // Generate the gumballs
       _gumballs = new PrimitiveGumballs(
         model.Plane,
-        mirrorXdir: true,
-        mirrorYdir: true,
-        mirrorZdir: true,
-        gumballXMode: Gumball1D.Gumball1DMode.Length,
-        gumballYMode: Gumball1D.Gumball1DMode.Length,
-        gumballZMode: Gumball1D.Gumball1DMode.Length,
-        onlySetParameters: true);
+        x: true,
+        y: true,
+        z: true,
+        xMode: Gumball1D.Gumball1DMode.Length,
+        yMode: Gumball1D.Gumball1DMode.Length,
+        zMode: Gumball1D.Gumball1DMode.Length,
+        enablePlaneGumball: true);
 
-      _gumballs.AdjustGumballs(radiusBot: model.RadiusBot, radiusTop: model.RadiusTop, height: model.Height);
+      _gumballs.AdjustGumballs(x: model.RadiusBot, y: model.RadiusTop, z: model.Height);
       _gumballs.GumballY.SetOrigin(model.Plane.Origin + _gumballs.GumballZ.DirectionUnitized() * _optH.CurrentValue);
 
       // Hook up to gumballs events

@@ -104,7 +104,7 @@ namespace Clay4Rhino.Commands.Primitives
                 _divY.CurrentValue = _viewModel.DivY;
                 _x.CurrentValue = _viewModel.X;
                 _y.CurrentValue = _viewModel.Y;
-                PostCustomMessage(args.PropertyName);
+                GetBaseClass.PostCustomMessage(args.PropertyName);
             };
             // Add 3d gumballs
             if (mode == RunMode.Interactive)

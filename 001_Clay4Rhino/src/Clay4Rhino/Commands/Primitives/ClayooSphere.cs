@@ -18,8 +18,6 @@ using Rhino.Input.Custom;
 using Rhino.UI;
 using AccountManager;
 using LocalizationGlobal;
-using Globals = Clay4Rhino.Kernel.Globals;
-using Clay4Rhino.App.Guis;
 using Clay4Rhino.UI.CustomUserControls;
 using Clay4Rhino.UI.RhinoPanels;
 using Gumballs;

@@ -116,12 +116,12 @@ namespace Clay4Rhino.Commands.Primitives
                     // assignments do not echo back here.
                     if (tvm.FalseEvent) return;
 
-                    var settings = tvm.Settings;
+                    var settings = tvm.parameters;
                     _thick.CurrentValue = settings.Thick;
                     _radius.CurrentValue = settings.Radius;
-                    _segments.CurrentValue = settings.Segments;
-                    _facesOnSegment.CurrentValue = settings.FacesOnSegment;
-                    PostCustomMessage(args.PropertyName);
+                    _segments.CurrentValue = settings.DivX;
+                    _facesOnSegment.CurrentValue = settings.DivY;
+                    GetBaseClass.PostCustomMessage(args.PropertyName);
                 }
             };
             // Add 3d gumballs
@@ -227,8 +227,8 @@ namespace Clay4Rhino.Commands.Primitives
             // Sizes are kept at 0.01 or more, and segment counts at 1 or more.
             _thick = new OptionDouble(defaultClass.Thick, true, 0.01);
             _radius = new OptionDouble(defaultClass.Radius, true, 0.01);
-            _segments = new OptionInteger(defaultClass.Segments, true, 1);
-            _facesOnSegment = new OptionInteger(defaultClass.FacesOnSegment, true, 1);
+            _segments = new OptionInteger(defaultClass.DivX, true, 1);
+            _facesOnSegment = new OptionInteger(defaultClass.DivY, true, 1);
         }
     }
 }

@@ -106,7 +106,7 @@ public sealed class ConeViewModel : ClayBaseViewModel
 
     protected override void Compute()
     {
-        ComputeResult result = ReplayStateFactory.ComputeCone(parameters);
+        ComputeResult result = ReplayStateFactory.Compute(parameters);
         SetGeometry(result, null);
     }
 }

@@ -123,7 +123,7 @@ public sealed class CylinderViewModel : ClayBaseViewModel
 
 	protected override void Compute()
 	{
-		ComputeResult result = ReplayStateFactory.ComputeCylinder(parameters);
+		ComputeResult result = ReplayStateFactory.Compute(parameters);
 		SetGeometry(result, null);
 	}
 }

@@ -29,7 +29,7 @@ namespace Clay4Rhino.Commands.Primitives
             {
                 // The cast requires the DataContext to be an EllipsoidViewModel.
                 var vm = (EllipsoidViewModel)DataContext;
-                ModeSelector.SelectedItem = vm.Mode.GetType().GetDescriptions(vm.Mode)[0];
+                ModeSelector.SelectedItem = EnumerateExtension.GetDescriptions(vm.Mode.GetType(), vm.Mode)[0];
 
             }
         }

@@ -135,7 +135,7 @@ namespace Clay4Rhino.Commands.Primitives
 
         protected override void Compute()
         {
-            ComputeResult package = ReplayStateFactory.CreateEllipsoidPackage(Data);
+            ComputeResult package = ReplayStateFactory.Compute(Data);
             SetGeometry(package, null);
         }
 

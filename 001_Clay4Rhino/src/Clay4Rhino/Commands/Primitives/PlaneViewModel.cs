@@ -83,7 +83,7 @@ namespace Clay4Rhino.Commands.Primitives
         /// </summary>
         protected override void Compute()
         {
-            ComputeResult package = ReplayStateFactory.CreatePlanePackage(Model);
+            ComputeResult package = ReplayStateFactory.Compute(Model);
             SetGeometry(package, null);
         }
 

@@ -34,7 +34,7 @@ namespace Clay4Rhino.Commands.Primitives
             if (ModeComboBox.SelectedIndex == -1)
             {
                 var vm = (SphereViewModel)DataContext;
-                ModeComboBox.SelectedItem = (vm.Mode).GetType().GetDescriptions(vm.Mode)[0];
+                ModeComboBox.SelectedItem = EnumerateExtension.GetDescriptions((vm.Mode).GetType(), vm.Mode)[0];
             }
         }
     }

@@ -7,7 +7,6 @@ namespace Clay4Rhino.Commands.Primitives
     using Clay4Rhino.Gumballs;
     using global::Gumballs;
     using App;
-    using Kernel;
     using Rhino;
     using Rhino.Geometry;
 
@@ -34,7 +33,7 @@ namespace Clay4Rhino.Commands.Primitives
 
         protected override void Compute()
         {
-            var result = ReplayStateFactory.Create(Parameters);
+            var result = ReplayStateFactory.Compute(Parameters);
             SetGeometry(result, null);
         }
         #endregion

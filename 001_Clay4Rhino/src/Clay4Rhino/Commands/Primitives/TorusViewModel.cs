@@ -87,7 +87,7 @@ public sealed class TorusViewModel : ClayBaseViewModel
 
     protected override void Compute()
     {
-        ComputeResult result = ReplayStateFactory.ComputeTorus(parameters);
+        ComputeResult result = ReplayStateFactory.Compute(parameters);
         SetGeometry(result, null);
     }
 }

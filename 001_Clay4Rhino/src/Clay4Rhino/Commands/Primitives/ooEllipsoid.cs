@@ -32,7 +32,7 @@ namespace Clay4Rhino.Commands.Primitives
 
         private OptionInteger _optSegX;
         private OptionInteger _optSegY;
-        private FacesMode4Primitves _facesMode = FacesMode4Primitves.Quadrangular;
+        private FacesMode4Primitves _facesMode = FacesMode4Primitves.Quad;
 
         private PrimitiveGumballs _grips;
         private int _iOptMode = 0;
@@ -67,12 +67,12 @@ namespace Clay4Rhino.Commands.Primitives
             if (_viewModel == null || _viewModel.FalseEvent) return;
             EllipsoidParameters val = _viewModel.Data;
 
-            _optSegX.CurrentValue = val.SegX;
-            _optSegY.CurrentValue = val.SegY;
+            _optSegX.CurrentValue = val.DivX;
+            _optSegY.CurrentValue = val.DivY;
 
-            _optDistX.CurrentValue = val.RadiusX;
-            _optDistY.CurrentValue = val.RadiusY;
-            _optDistZ.CurrentValue = val.RadiusZ;
+            _optDistX.CurrentValue = val.X;
+            _optDistY.CurrentValue = val.Y;
+            _optDistZ.CurrentValue = val.Z;
 
             _facesMode = _viewModel.Mode;
             // This keeps the list index in step with the panel, so the next PopulateCommandLine
@@ -180,16 +180,16 @@ namespace Clay4Rhino.Commands.Primitives
             #region Init options
 
             // The true flag with 1 sets a lower limit, so segment counts can't drop below 1.
-            _optSegX = new OptionInteger(_attributes.SegX, true, 1);
-            _optSegY = new OptionInteger(_attributes.SegY, true, 1);
+            _optSegX = new OptionInteger(_attributes.DivX, true, 1);
+            _optSegY = new OptionInteger(_attributes.DivY, true, 1);
 
             // Radii get a lower limit of 0.01.
-            _optDistX = new OptionDouble(_attributes.RadiusX, true, 0.01);
-            _optDistY = new OptionDouble(_attributes.RadiusY, true, 0.01);
-            _optDistZ = new OptionDouble(_attributes.RadiusZ, true, 0.01);
+            _optDistX = new OptionDouble(_attributes.X, true, 0.01);
+            _optDistY = new OptionDouble(_attributes.Y, true, 0.01);
+            _optDistZ = new OptionDouble(_attributes.Z, true, 0.01);
 
 
-            _facesMode = (_attributes.IsQuadrangular ? FacesMode4Primitves.Quadrangular : FacesMode4Primitves.Polygonal);
+            _facesMode = (_attributes.IsQuad ? FacesMode4Primitves.Quad : FacesMode4Primitves.Polygonal);
 
             if (_optListFaces == null)
             {

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using HotKeysDefinition;
-using Parameters;
 using ClayToNurbs;
 
 namespace Clay4Rhino.UI.CustomUserControls.Hotkeys
