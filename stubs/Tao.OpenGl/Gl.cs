@@ -8,6 +8,7 @@ namespace Tao.OpenGl
 {
   public static class Gl
   {
+    public const int GL_NO_ERROR = 0;
     public const int GL_LINES = 0x0001;
     public const int GL_TRIANGLES = 0x0004;
     public const int GL_SRC_ALPHA = 0x0302;
@@ -33,6 +34,8 @@ namespace Tao.OpenGl
     public const int GL_INFO_LOG_LENGTH = 0x8B84;
     public const int GL_CURRENT_PROGRAM = 0x8B8D;
 
+    /// <summary>Nothing was drawn, so nothing went wrong.</summary>
+    public static int glGetError() => GL_NO_ERROR;
     public static void glEnable(int cap) { }
     public static void glDisable(int cap) { }
     public static void glBlendFunc(int sfactor, int dfactor) { }

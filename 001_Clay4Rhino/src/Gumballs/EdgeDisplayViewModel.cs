@@ -53,7 +53,7 @@ namespace Gumballs {
 			get => _onlyBoundaries;
 			set {
 				_onlyBoundaries = value;
-				RaisePropertyChangedEvent();
+				RaisePropertyChangedEvent(nameof(OnlyBoundaries));
 			}
 		}
 

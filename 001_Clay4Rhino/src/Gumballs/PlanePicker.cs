@@ -189,7 +189,7 @@ namespace Gumballs
                             new PlanePicker2(LocalizationGlobal.Localization.Localize.
                                                                    sSelect_projection_plane_);
                         // If the dynamic pick fails, the loop prompts again.
-                        if (dynamicPicker.GetPlane())
+                        if (dynamicPicker.Get())
                         {
                             plane = dynamicPicker.Plane;
                             running = false;

@@ -73,6 +73,22 @@ namespace Gumballs
         internal void Remove(SelectionSetData selectionSet)
             => items.Remove(selectionSet);
 
+        /// <summary>Adds the set unless the collection already holds it.</summary>
+        internal void AddSelectionSetMaybe(SelectionSetData selectionSet)
+        {
+            if (!items.Contains(selectionSet))
+                items.Add(selectionSet);
+        }
+
+        /// <summary>
+        /// Keeps the recorded set; true when it is the last one, so a new empty set should follow.
+        /// </summary>
+        internal bool TryToAddSelection(SelectionSetData selectionSet)
+        {
+            AddSelectionSetMaybe(selectionSet);
+            return IsLast(selectionSet);
+        }
+
         internal void SetAt(int index,
                             SelectionSetData item)
         {

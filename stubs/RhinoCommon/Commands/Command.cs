@@ -43,6 +43,9 @@ namespace Rhino.Commands
 
     /// <summary>True while a command runs.</summary>
     public static bool InCommand() => s_running.Count > 0;
+    /// <summary>The command that ran last, and how it ended.</summary>
+    public static Guid LastCommandId { get; private set; }
+    public static Result LastCommandResult { get; private set; }
     /// <summary>The ids of the running commands, the outermost first.</summary>
     public static Guid[] GetCommandStack() => s_running.Select(c => c.Id).ToArray();
 
@@ -83,6 +86,8 @@ namespace Rhino.Commands
       {
         EndCommand?.Invoke(this, new CommandEventArgs(this, result));
         s_running.Remove(this);
+        LastCommandId = Id;
+        LastCommandResult = result;
         if (s_running.Count == 0) Input.Custom.GetBaseClass.ClearCustomMessages();
       }
       return result;

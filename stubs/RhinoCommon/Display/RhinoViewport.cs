@@ -108,6 +108,18 @@ namespace Rhino.Display
       SetRow(ref xform, 2, pz * dir, -pz * (o * dir) + qz);
       return xform;
     }
+    /// <summary>
+    /// The map between world and clip coordinates (the whole client rectangle spanning -1..1), as the
+    /// pick transform of the client rectangle; the same system both ways is the identity.
+    /// </summary>
+    public Transform GetTransform(CoordinateSystem sourceSystem, CoordinateSystem destinationSystem)
+    {
+      if (sourceSystem == destinationSystem) return Transform.Identity;
+      var worldToClip = GetPickTransform(new Rectangle(System.Drawing.Point.Empty, m_size));
+      if (sourceSystem == CoordinateSystem.World && destinationSystem == CoordinateSystem.Clip) return worldToClip;
+      if (sourceSystem == CoordinateSystem.Clip && destinationSystem == CoordinateSystem.World && worldToClip.TryGetInverse(out var clipToWorld)) return clipToWorld;
+      return Transform.Unset;
+    }
     public Transform GetPickTransform(System.Drawing.Point clientPoint) =>
       GetPickTransform(Rectangle.FromLTRB(clientPoint.X - PickRadius, clientPoint.Y - PickRadius, clientPoint.X + PickRadius, clientPoint.Y + PickRadius));
 

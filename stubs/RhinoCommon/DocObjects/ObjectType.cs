@@ -3,6 +3,9 @@ using System;
 
 namespace Rhino.DocObjects
 {
+  /// <summary>The spaces a viewport maps between.</summary>
+  public enum CoordinateSystem { World = 0, Camera = 1, Clip = 2, Screen = 3 }
+
   [Flags]
   public enum ObjectType : uint
   {

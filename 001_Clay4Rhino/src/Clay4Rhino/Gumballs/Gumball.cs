@@ -8,6 +8,7 @@ using Rhino.Display;
 using Rhino.Geometry;
 using Rhino.Input;
 using Rhino.UI;
+using Point = System.Drawing.Point;
 
 namespace Clay4Rhino.Gumballs {
 	/// <summary>

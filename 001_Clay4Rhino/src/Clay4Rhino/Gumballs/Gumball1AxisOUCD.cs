@@ -4,6 +4,7 @@ using Rhino;
 using Rhino.Display;
 using Rhino.Geometry;
 using Rhino.UI;
+using Point = System.Drawing.Point;
 
 namespace Clay4Rhino.Gumballs {
 	/// <summary>

@@ -11,6 +11,7 @@ using Gumballs;
 using Rhino.ApplicationSettings;
 using Rhino.Collections;
 using Rhino.Geometry.Intersect;
+using Point = System.Drawing.Point;
 
 namespace Clay4Rhino.Input
 {

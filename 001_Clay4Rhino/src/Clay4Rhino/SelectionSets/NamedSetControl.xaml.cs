@@ -33,7 +33,7 @@ namespace Clay4Rhino.SelectionSets
         {
             // The set is created with the next free name and offered to the collection at once,
             // before anything is recorded.
-            _selection = new SelectionSetData(SelectionService.Collection.NextSetName(), SelectionCallback.Instance.SelectionMode);
+            _selection = new SelectionSetData(SelectionService.Collection.NextDefaultName(), SelectionCallback.Instance.SelectionMode);
             SetName = _selection.Name;
 
             SelectionService.Collection.AddSelectionSetMaybe(_selection);
@@ -143,7 +143,7 @@ namespace Clay4Rhino.SelectionSets
         private void OnDelete()
         {
             // Removed from the collection before the panel drops this row.
-            SelectionService.Collection.DeleteSelection(_selection);
+            SelectionService.Collection.Remove(_selection);
 
             UI.RhinoPanels.SelectionSetsControlWpf.GetInstance().OnDelete(this);
         }

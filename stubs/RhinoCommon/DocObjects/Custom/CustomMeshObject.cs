@@ -7,5 +7,12 @@ namespace Rhino.DocObjects.Custom
   {
     protected CustomMeshObject() : base(new Mesh()) { }
     protected CustomMeshObject(Mesh mesh) : base(mesh) { }
+    /// <summary>Replaces the object's mesh; the old one is returned.</summary>
+    protected Mesh SetMesh(Mesh mesh)
+    {
+      var old = MeshGeometry;
+      m_geometry = mesh;
+      return old;
+    }
   }
 }

@@ -24,8 +24,6 @@ using Gumballs;
 
 using LocalizationGlobal;
 
-using Misc = Clay4Rhino.App.Settings.Misc;
-
 namespace Clay4Rhino.Commands.Creation
 {
     /// <summary>

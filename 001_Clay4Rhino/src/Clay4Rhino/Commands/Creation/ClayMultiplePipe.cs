@@ -245,7 +245,7 @@ namespace Clay4Rhino.Commands.Creation
 						this._undoDocSettings.Dispose();
 						this._undoDocSettings = null;
 						this.Dispose();
-						result = ClayBaseCommand<MultiplepipeViewModel>.GetCommandResult(getResult);
+						result = GetCommandResult(getResult);
 					}
 				}
 			}

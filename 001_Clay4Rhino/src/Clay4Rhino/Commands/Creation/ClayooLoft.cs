@@ -51,7 +51,7 @@ namespace Clay4Rhino.Commands.Creation
 
 		public static void Hotkey()
 		{
-			RunScriptHelper.Run(commandName:"_-" + Localization.Common._ClayLoft, echo:true);
+			RunScriptHelper.Run(script:"_-" + Localization.Common._ClayLoft, echo:true);
 		}
 
 		public static Bitmap HotkeyIcon(Guid guid) => ImageResources.ICO_CLAYOO_CREATE_LOFT;
@@ -109,7 +109,7 @@ namespace Clay4Rhino.Commands.Creation
 				_clayLoft.UpdateCurves(curves);
 			}
 
-			InitCommandLine(factoryClassName:Localization.Localize.cLoft);
+			InitCommandLine(prompt:Localization.Localize.cLoft);
 			InitOptions(clayLoft:_clayLoft);
 			PopulateCommandLine();
 
@@ -196,7 +196,7 @@ namespace Clay4Rhino.Commands.Creation
 
 			_commandLine.Dispose();
 
-			return GetCommandResult(result:get_result);
+			return GetCommandResult(getResult:get_result);
 		}
 
 		private void InitOptions(CurveBlend clayLoft)

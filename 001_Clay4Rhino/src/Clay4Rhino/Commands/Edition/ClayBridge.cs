@@ -500,22 +500,22 @@ namespace Clay4Rhino.Commands.Edition
 
                 gp.DynamicDraw += delegate (object sender, GetPointDrawEventArgs e)
                 {
-                    e.Display.DrawPoint(pointPairs.Item1[0], ApplicationSettings.AppearanceSettings.FeedbackColor);
+                    e.Display.DrawPoint(pointPairs.Item1[0], Rhino.ApplicationSettings.AppearanceSettings.FeedbackColor);
                     // The preview shows each side's start point, an arrow toward its second point,
                     // and a line joining the two starts.
-                    e.Display.DrawDirectionArrow(pointPairs.Item1[0], direction, ApplicationSettings.AppearanceSettings.FeedbackColor);
-                    e.Display.DrawLine(pointPairs.Item1[0], pointPairs.Item2[0], ApplicationSettings.AppearanceSettings.FeedbackColor, 1);
+                    e.Display.DrawDirectionArrow(pointPairs.Item1[0], direction, Rhino.ApplicationSettings.AppearanceSettings.FeedbackColor);
+                    e.Display.DrawLine(pointPairs.Item1[0], pointPairs.Item2[0], Rhino.ApplicationSettings.AppearanceSettings.FeedbackColor, 1);
                     var zEnd = pointPairs.Item2[1] - pointPairs.Item2[0];
                     zEnd.Unitize();
-                    e.Display.DrawDirectionArrow(pointPairs.Item2[0], zEnd, ApplicationSettings.AppearanceSettings.FeedbackColor);
+                    e.Display.DrawDirectionArrow(pointPairs.Item2[0], zEnd, Rhino.ApplicationSettings.AppearanceSettings.FeedbackColor);
 
                     foreach (var cp in pointPairs.Item1)
                     {
-                        e.Display.DrawPoint(cp, ApplicationSettings.AppearanceSettings.TrackingColor);
+                        e.Display.DrawPoint(cp, Rhino.ApplicationSettings.AppearanceSettings.TrackingColor);
                     }
                     foreach (var cp in pointPairs.Item2)
                     {
-                        e.Display.DrawPoint(cp, ApplicationSettings.AppearanceSettings.TrackingColor);
+                        e.Display.DrawPoint(cp, Rhino.ApplicationSettings.AppearanceSettings.TrackingColor);
                     }
 
 

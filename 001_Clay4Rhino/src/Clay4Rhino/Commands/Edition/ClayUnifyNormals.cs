@@ -88,7 +88,7 @@ namespace Clay4Rhino.Commands.Edition
         /// This method must be static for all commands that need it.
         /// </summary>
         public static void Hotkey() =>
-            RunScriptHelper.Run(Common.CLAYOO_IN_RHINO + Localization.Common._ClayUnifyNormals);
+            RunScriptHelper.Run(Common.CLAYOO_IN_RHINO + Localization.Common._ClayUnifyNormals, true);
 
         public static string HotkeyTitle(Guid guid) => Localization.Localize.cUnifyNormals;
 
@@ -250,7 +250,7 @@ namespace Clay4Rhino.Commands.Edition
         /// Gets the hotkey method for the definition.
         /// This method must be static for all commands that need it.
         /// </summary>
-        public static void Hotkey() => RunScriptHelper.Run(Common.CLAYOO_IN_RHINO + Localization.Common._ClayWrap);
+        public static void Hotkey() => RunScriptHelper.Run(Common.CLAYOO_IN_RHINO + Localization.Common._ClayWrap, true);
 
         public static string HotkeyTitle(Guid guid) => Localization.Localize.cWrap;
 

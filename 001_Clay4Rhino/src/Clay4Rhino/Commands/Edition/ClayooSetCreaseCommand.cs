@@ -67,7 +67,7 @@ namespace Clay4Rhino.Commands.Edition
         /// This method must be static for all commands that need it.
         /// </summary>
         public static void Hotkey() =>
-            RunScriptHelper.Run(Common.CLAYOO_IN_RHINO + Localization.Common._ClayCrease);
+            RunScriptHelper.Run(Common.CLAYOO_IN_RHINO + Localization.Common._ClayCrease, true);
 
         /// <summary>
         /// Gets the hotkey title for the definition.

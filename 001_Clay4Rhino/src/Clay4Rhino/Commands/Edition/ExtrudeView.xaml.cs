@@ -33,7 +33,7 @@ namespace Clay4Rhino.Commands.Edition
             {
                 ExtrudeViewModel myDataContext = (ExtrudeViewModel)this.DataContext;
                 modeComboBox.SelectedItem =
-                    ((object)myDataContext.Mode).GetType().GetDescriptions(
+                    EnumerateExtension.GetDescriptions(((object)myDataContext.Mode).GetType(),
                         myDataContext.Mode)[0];
             }
         }

@@ -457,7 +457,7 @@ namespace Clay4Rhino.Commands.Edition
             if (modeComboBox.SelectedIndex == -1)
             {
                 var vmodel = (InsetViewModel)DataContext;
-                modeComboBox.SelectedItem = vmodel.Mode.GetType().GetDescriptions(vmodel.Mode)[0];
+                modeComboBox.SelectedItem = EnumerateExtension.GetDescriptions(vmodel.Mode.GetType(), vmodel.Mode)[0];
             }
         }
     }

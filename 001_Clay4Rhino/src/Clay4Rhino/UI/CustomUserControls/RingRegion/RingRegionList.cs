@@ -7,6 +7,9 @@ namespace Clay4Rhino.UI.CustomUserControls.RingRegion
 {
     public class RingRegionList : List<RingRegion>
     {
+        /// <summary>The name of the region, and of the size, that the user sets by hand.</summary>
+        public const string Custom = "Custom";
+
         public RingRegionList()
         {
         }
