@@ -1,5 +1,8 @@
+using System.Collections.Generic;
 using Clay4Rhino.Commands.Primitives;
+using ClayKernel.Parameters;
 using ClayMeshing;
+using Rhino.Geometry;
 
 namespace Gumballs
 {
@@ -59,6 +62,26 @@ namespace Gumballs
                 ConstructionPlane = p.Plane, LoftWidth = p.Radius, LoftHeight = p.Height,
                 LoftSegmentsU = p.DivX, LoftSegmentsV = p.DivY, SelectedIndex = p.Cap, IsFlipped = p.Cap > -1
             });
+
+        internal static ClayResult Compute(RevolveParameters p) => ClayFactory.RevolveProfile(p);
+
+        internal static ClayResult Compute(CurveSequence p) => ClayFactory.BuildLoftedSolid(p);
+
+        /// <summary>A cap index above -1 closes that end of the extruded profile.</summary>
+        internal static ClayResult Compute(CurveProfile p)
+        {
+            p.IsFlipped = p.LastIndex > -1;
+            p.IsDirty = p.SelectedIndex > -1;
+            return ClayFactory.CreateCurveClay(p);
+        }
+
+        internal static ClayResult Compute(CreateBy2CurvesParameters p) => ClayFactory.CreateClayFromCurves(p);
+
+        internal static ClayResult Compute(DivisionSettings p) => ClayFactory.BuildRoundedSquareMesh(p);
+
+        /// <summary>The ring's top, middle and bottom sections, with their planes, in that order.</summary>
+        internal static void GetProfiles(DivisionSettings p, out List<Curve> curves, out List<Plane> planes) =>
+            ClayFactory.BuildProfileCurves(p, out curves, out planes);
 
         internal static ClayResult Compute(TruncatedConeParameters p) =>
             ClayFactory.CreatePolarClay(new TrimSettings

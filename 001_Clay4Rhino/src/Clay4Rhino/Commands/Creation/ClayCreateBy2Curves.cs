@@ -311,7 +311,7 @@ namespace Clay4Rhino.Commands.Creation
 			if (!GetSettingsFromHistory(replay, out var clayObject, out var parameters))
 				return false;
 
-			ComputeResult result = ReplayStateFactory.Create(parameters);
+			ComputeResult result = ReplayStateFactory.Compute(parameters);
 			if (result.HasError)
 			{
 				RhinoApp.WriteLine(Localization.Localize._ClayFrom2Curves + Localization.Localize.sRecord_History + Localization.Localize.sRecord_History_Error + result.ErrorMessage);

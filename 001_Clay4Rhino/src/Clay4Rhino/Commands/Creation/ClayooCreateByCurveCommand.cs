@@ -90,9 +90,9 @@ namespace Clay4Rhino.Commands.Creation {
 				_objBefore = new CreateByCurveParameters(objRef.Curve(), plane);
 			}
 			else {
-				_objBefore.Curve = objRef.Curve();
-				_objBefore.Plane = plane;
-				_objBefore.Normal = plane.Normal;
+				_objBefore.ProfileCurve = objRef.Curve();
+				_objBefore.ProfilePlane = plane;
+				_objBefore.PlaneNormal = plane.Normal;
 			}
 
 			// Holding the parameters by reference keeps the command and the view model editing one
@@ -167,13 +167,13 @@ namespace Clay4Rhino.Commands.Creation {
 				return false;
 			}
 
-			var r = ReplayStateFactory.BuildResult(model);
+			var r = ReplayStateFactory.Compute(model);
 			if (r.HasError) {
 				RhinoApp.WriteLine(LocalizationGlobal.Localization.Localize._ClayFromCurve + ": " + LocalizationGlobal.Localization.Localize.sRecord_History_Error + " " + r.ErrorMessage);
 				return false;
 			}
 
-			var m = ClayMeshBuilder.CreateClayObject(r.Clays[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
+			var m = ClayMeshBuilder.CreateClayObject(r.Clays3[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
 
 			// The old object gives up its link before it is replaced, and the new object takes
 			// over its ClayGuid so it stays tied to the hidden history point.
@@ -184,7 +184,7 @@ namespace Clay4Rhino.Commands.Creation {
 			m.IsIdAssigned = true;
 
 			//add point for gumball
-			replay.Results[0].UpdateToPoint(model.Curve.PointAtStart, null);
+			replay.Results[0].UpdateToPoint(model.ProfileCurve.PointAtStart, null);
 
 			return true;
 		}
@@ -217,14 +217,14 @@ namespace Clay4Rhino.Commands.Creation {
 
 			// A slot that is missing leaves the default from the constructor in place.
 			if (replay.TryGetInt(2, out var d2)) {
-				model.DivisionsCurve = d2;
+				model.PointCount = d2;
 			}
 
-			_ = replay.TryGetInt(3, out model.DivisionsHeight);
-			_ = replay.TryGetDouble(4, out model.Distance);
-			_ = replay.TryGetInt(6, out model.CapEnd);
-			_ = replay.TryGetInt(7, out model.CapStart);
-			_ = replay.TryGetBool(8, out model.BothSides);
+			_ = replay.TryGetInt(3, out model.StartIndex);
+			_ = replay.TryGetDouble(4, out model.Margin);
+			_ = replay.TryGetInt(6, out model.LastIndex);
+			_ = replay.TryGetInt(7, out model.SelectedIndex);
+			_ = replay.TryGetBool(8, out model.IsSelected);
 
 			return true;
 		}
@@ -250,12 +250,12 @@ namespace Clay4Rhino.Commands.Creation {
 
 		private void GetInputs(HistoryRecord historyRecord, ObjRef cp, CreateByCurveParameters model) {
 			var a = historyRecord.SetObjRef(0, cp);
-			var b = historyRecord.SetInt(2, model.DivisionsCurve);
-			var c = historyRecord.SetInt(3, model.DivisionsHeight);
-			_ = historyRecord.SetDouble(4, model.Distance);
-			_ = historyRecord.SetInt(6, model.CapEnd);
-			var e = historyRecord.SetInt(7, model.CapStart);
-			var f = historyRecord.SetBool(8, model.BothSides);
+			var b = historyRecord.SetInt(2, model.PointCount);
+			var c = historyRecord.SetInt(3, model.StartIndex);
+			_ = historyRecord.SetDouble(4, model.Margin);
+			_ = historyRecord.SetInt(6, model.LastIndex);
+			var e = historyRecord.SetInt(7, model.SelectedIndex);
+			var f = historyRecord.SetBool(8, model.IsSelected);
 		}
 
 		private void DisposeGimball() {
@@ -296,13 +296,13 @@ namespace Clay4Rhino.Commands.Creation {
 
 		private void InitParameter(CreateByCurveParameters parameter) {
 			// Distance may not go below 0, and both segment counts must be at least 1.
-			_distance = new OptionDouble(parameter.Distance, true, 0d);
-			_divisionsCurve = new OptionInteger(parameter.DivisionsCurve, true, 1);
-			_divisionsHeight = new OptionInteger(parameter.DivisionsHeight, true, 1);
-			_bothSides = new OptionToggle(parameter.BothSides, StringTable.GetString(14413), StringTable.GetString(14420));
+			_distance = new OptionDouble(parameter.Margin, true, 0d);
+			_divisionsCurve = new OptionInteger(parameter.PointCount, true, 1);
+			_divisionsHeight = new OptionInteger(parameter.StartIndex, true, 1);
+			_bothSides = new OptionToggle(parameter.IsSelected, StringTable.GetString(14413), StringTable.GetString(14420));
 
-			_capStart = CapModeConverter.GetCapModeValue(parameter.CapStart);
-			_capEnd = CapModeConverter.GetCapModeValue(parameter.CapEnd);
+			_capStart = CapModeConverter.GetCapModeValue(parameter.SelectedIndex);
+			_capEnd = CapModeConverter.GetCapModeValue(parameter.LastIndex);
 		}
 
 		private void ViewModelPropertyChanged(object sender, PropertyChangedEventArgs e) {

@@ -106,7 +106,7 @@ namespace Clay4Rhino.Commands.Creation
 			}
 			else
 			{
-				_clayLoft.UpdateCurves(curves);
+				_clayLoft.SetCurves(curves);
 			}
 
 			InitCommandLine(prompt:Localization.Localize.cLoft);
@@ -202,11 +202,11 @@ namespace Clay4Rhino.Commands.Creation
 		private void InitOptions(CurveBlend clayLoft)
 		{
 			// Divisions and steps have a lower limit of 1.
-			optInt_Divisions = new OptionInteger(clayLoft.Divisions, true, 1);
-			optInt_Steps = new OptionInteger(clayLoft.Steps, true, 1);
-			optToggle_Close = new OptionToggle(clayLoft.Closed, Localization.Localize.sRegular, Localization.Localize.sClose);
-			m_capStart = CapModeConverter.GetCapModeValue(clayLoft.CapStart);
-			m_capEnd = CapModeConverter.GetCapModeValue(clayLoft.CapEnd);
+			optInt_Divisions = new OptionInteger(clayLoft.MaxPointCount, true, 1);
+			optInt_Steps = new OptionInteger(clayLoft.DefaultSampleCount, true, 1);
+			optToggle_Close = new OptionToggle(clayLoft.IsClosed, Localization.Localize.sRegular, Localization.Localize.sClose);
+			m_capStart = CapModeConverter.GetCapModeValue(clayLoft.FirstIndex);
+			m_capEnd = CapModeConverter.GetCapModeValue(clayLoft.LastIndex);
 		}
 
 		private void ViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -284,7 +284,7 @@ namespace Clay4Rhino.Commands.Creation
 					// The seam is stored as a normalized parameter, so a domain of [0,10] with t =
 					// 2.5 gives 0.25.
 					double param = domain.NormalizedParameterAt(t.CurveParameter);
-					_viewModel.model.CurveDuplicateDataParameters[curve_index] = param;
+					_viewModel.model.Parameters[curve_index] = param;
 				}
 			}
 
@@ -317,14 +317,14 @@ namespace Clay4Rhino.Commands.Creation
 				return false;
 			}
 
-			var createObj = ReplayStateFactory.DoInternal(oldClayLoft);
-			if (createObj.Error)
+			var createObj = ReplayStateFactory.Compute(oldClayLoft);
+			if (createObj.HasError)
 			{
 				RhinoApp.WriteLine(Localization.Localize._ClayLoft + ": " + Localization.Localize.sRecord_History_Error + ": " + createObj.ErrorMessage);
 				return false;
 			}
 
-			ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(createObj.Geometry[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
+			ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(createObj.Clays3[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
 
 			// The flag stays false while Replace runs and is set again only after the new mesh
 			// takes over the ClayGuid, which is the id of the hidden history point.
@@ -370,11 +370,11 @@ namespace Clay4Rhino.Commands.Creation
 			// Create CurveBlend with loftCurves
 			oldClayLoft = new CurveBlend(loftCurves);
 
-			replay.TryGetInt(2, out oldClayLoft.Divisions);
-			replay.TryGetInt(3, out oldClayLoft.Steps);
-			replay.TryGetBool(14, out oldClayLoft.Closed);
-			replay.TryGetInt(6, out oldClayLoft.CapEnd);
-			replay.TryGetInt(7, out oldClayLoft.CapStart);
+			replay.TryGetInt(2, out oldClayLoft.MaxPointCount);
+			replay.TryGetInt(3, out oldClayLoft.DefaultSampleCount);
+			replay.TryGetBool(14, out oldClayLoft.IsClosed);
+			replay.TryGetInt(6, out oldClayLoft.LastIndex);
+			replay.TryGetInt(7, out oldClayLoft.FirstIndex);
 
 			return true;
 		}
@@ -409,11 +409,11 @@ namespace Clay4Rhino.Commands.Creation
 			}
 
 			bool set2 = record.SetInt(13, clayLoft.Curves.Count);
-			bool set3 = record.SetInt(2, clayLoft.Divisions);
-			bool set4 = record.SetInt(3, clayLoft.Steps);
-			bool set5 = record.SetBool(14, clayLoft.Closed);
-			bool set6 = record.SetInt(6, clayLoft.CapEnd);
-			bool set7 = record.SetInt(7, clayLoft.CapStart);
+			bool set3 = record.SetInt(2, clayLoft.MaxPointCount);
+			bool set4 = record.SetInt(3, clayLoft.DefaultSampleCount);
+			bool set5 = record.SetBool(14, clayLoft.IsClosed);
+			bool set6 = record.SetInt(6, clayLoft.LastIndex);
+			bool set7 = record.SetInt(7, clayLoft.FirstIndex);
 		}
 	}
 }

@@ -112,7 +112,7 @@ namespace Clay4Rhino.Commands.Creation
             }
             else
             {
-                revolveData.Curve = curve;
+                revolveData.Profile = curve;
             }
 
             InitCommandLine(LocalizationGlobal.Localization.Localize.cRevolve);
@@ -223,13 +223,13 @@ namespace Clay4Rhino.Commands.Creation
         private void InitOptions(RevolveData data)
         {
             // Division counts have a lower limit of 1.
-            divXOption = new OptionInteger(data.DivX, true, 1);
-            divYOption = new OptionInteger(data.DivY, true, 1);
+            divXOption = new OptionInteger(data.PointCount, true, 1);
+            divYOption = new OptionInteger(data.StepCount, true, 1);
             // Angle to fill is limited to 1–360 degrees.
-            angleOption = new OptionDouble(data.AngleToFill, 1d, 360d);
+            angleOption = new OptionDouble(data.SweepAngle, 1d, 360d);
             axisMode = data.Axis;
-            capStart = CapModeConverter.GetCapModeValue(data.CapStart);
-            capEnd = CapModeConverter.GetCapModeValue(data.CapEnd);
+            capStart = CapModeConverter.GetCapModeValue(data.StartIndex);
+            capEnd = CapModeConverter.GetCapModeValue(data.EndIndex);
         }
 
         private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
@@ -267,7 +267,7 @@ namespace Clay4Rhino.Commands.Creation
                 return false;
             }
 
-            ComputeResult computed = ReplayStateFactory.CreateRevolve(data);
+            ComputeResult computed = ReplayStateFactory.Compute(data);
             if (computed.HasError)
             {
                 RhinoApp.WriteLine(LocalizationGlobal.Localization.Localize._ClayRevolve + StringTable.GetString(6464) + LocalizationGlobal.Localization.Localize.sRecord_History_Error + StringTable.GetString(13190) + computed.ErrorMessage);
@@ -282,7 +282,7 @@ namespace Clay4Rhino.Commands.Creation
             newObject.ClayGuid = clayObject.ClayGuid;
             newObject.IsIdAssigned = true;
             // Moves the hidden history point to the start of the edited curve.
-            replay.Results[0].UpdateToPoint(data.Curve.PointAtStart, null);
+            replay.Results[0].UpdateToPoint(data.Profile.PointAtStart, null);
             return true;
         }
 
@@ -306,7 +306,7 @@ namespace Clay4Rhino.Commands.Creation
             }
 
             Plane plane;
-            // Nonplanar curves fall back to the active construction plane. data.Plane is then
+            // Nonplanar curves fall back to the active construction plane. data.WorkPlane is then
             // replaced by the recorded origin and normal.
             if (!curve.IsPlanar() || !curve.TryGetPlane(out plane))
             {
@@ -316,16 +316,16 @@ namespace Clay4Rhino.Commands.Creation
             data = new RevolveData(curve, plane);
             // Slot numbers must match WriteHistory: 2 DivX, 3 DivY, 10 angle, 6 cap end, 7 cap
             // start, 12 origin, 11 normal.
-            replay.TryGetInt(2, out data.DivX);
-            replay.TryGetInt(3, out data.DivY);
-            replay.TryGetDouble(10, out data.AngleToFill);
-            replay.TryGetInt(6, out data.CapEnd);
-            replay.TryGetInt(7, out data.CapStart);
+            replay.TryGetInt(2, out data.PointCount);
+            replay.TryGetInt(3, out data.StepCount);
+            replay.TryGetDouble(10, out data.SweepAngle);
+            replay.TryGetInt(6, out data.EndIndex);
+            replay.TryGetInt(7, out data.StartIndex);
             Point3d origin;
             replay.TryGetPoint3d(12, out origin);
             Vector3d normal;
             replay.TryGetVector3d(11, out normal);
-            data.Plane = new Plane(origin, normal);
+            data.WorkPlane = new Plane(origin, normal);
             return true;
         }
 
@@ -345,15 +345,15 @@ namespace Clay4Rhino.Commands.Creation
         private void WriteHistory(HistoryRecord record, ObjRef curveRef, RevolveData data)
         {
             record.SetObjRef(0, curveRef);
-            record.SetInt(2, data.DivX);
-            record.SetInt(3, data.DivY);
-            record.SetDouble(10, data.AngleToFill);
-            record.SetInt(6, data.CapEnd);
-            record.SetInt(7, data.CapStart);
+            record.SetInt(2, data.PointCount);
+            record.SetInt(3, data.StepCount);
+            record.SetDouble(10, data.SweepAngle);
+            record.SetInt(6, data.EndIndex);
+            record.SetInt(7, data.StartIndex);
             // Only the origin and normal are stored, so the replayed Plane(origin, normal) chooses
             // its own in-plane axes.
-            record.SetPoint3d(12, data.Plane.Origin);
-            record.SetVector3d(11, data.Plane.Normal);
+            record.SetPoint3d(12, data.WorkPlane.Origin);
+            record.SetVector3d(11, data.WorkPlane.Normal);
         }
     }
 }

@@ -322,7 +322,7 @@ namespace Clay4Rhino.Commands.Creation
                 var c = new List<Curve>();
 
                 // Profiles come back in top, middle, bottom order at indices 0, 1 and 2.
-                ReplayStateFactory.GetTopMidBottomProfiles(_viewModel.Parameters, out c, out p);
+                ReplayStateFactory.GetProfiles(_viewModel.Parameters, out c, out p);
                 _gumTop?.SetValues(c[0], p[0]);
                 _gumMid?.SetValues(c[1], p[1]);
                 _gumBot?.SetValues(c[2], p[2]);

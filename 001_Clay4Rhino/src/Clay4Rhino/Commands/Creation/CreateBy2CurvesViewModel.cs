@@ -163,7 +163,7 @@ namespace Clay4Rhino.Commands.Creation
 		{
 			// This uses the same factory as history replay, so the preview and the replayed object
 			// are built alike.
-			ComputeResult result = ReplayStateFactory.Create(Parameters);
+			ComputeResult result = ReplayStateFactory.Compute(Parameters);
 			SetGeometry(result, null);
 		}
 		#endregion

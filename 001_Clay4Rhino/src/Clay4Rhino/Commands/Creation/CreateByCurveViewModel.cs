@@ -17,8 +17,8 @@ namespace Clay4Rhino.Commands.Creation {
 
             // Caps are kept both as CapMode for the panel and as integers in the parameters, and
             // each setter updates both.
-            _capStart = CapModeConverter.GetCapModeValue(parameter.CapStart);
-            _capEnd = CapModeConverter.GetCapModeValue(parameter.CapEnd);
+            _capStart = CapModeConverter.GetCapModeValue(parameter.SelectedIndex);
+            _capEnd = CapModeConverter.GetCapModeValue(parameter.LastIndex);
 
             EnableDisplay(true);
             PropertyChanged += PropertyChangedBase;
@@ -26,9 +26,9 @@ namespace Clay4Rhino.Commands.Creation {
         }
 
         public bool BothSides {
-            get => parameters.BothSides;
+            get => parameters.IsSelected;
             set {
-                parameters.BothSides = value;
+                parameters.IsSelected = value;
                 RaisePropertyChangedEvent(nameof(BothSides));
             }
         }
@@ -37,7 +37,7 @@ namespace Clay4Rhino.Commands.Creation {
             get => _capEnd;
             set {
                 _capEnd = value;
-                parameters.CapEnd = CapModeConverter.GetIntegerValue(value);
+                parameters.LastIndex = CapModeConverter.GetIntegerValue(value);
                 RaisePropertyChangedEvent(nameof(CapEnd));
             }
         }
@@ -46,31 +46,31 @@ namespace Clay4Rhino.Commands.Creation {
             get => _capStart;
             set {
                 _capStart = value;
-                parameters.CapStart = CapModeConverter.GetIntegerValue(value);
+                parameters.SelectedIndex = CapModeConverter.GetIntegerValue(value);
                 RaisePropertyChangedEvent(nameof(CapStart));
             }
         }
 
         public double Distance {
-            get => parameters.Distance;
+            get => parameters.Margin;
             set {
-                parameters.Distance = value;
+                parameters.Margin = value;
                 RaisePropertyChangedEvent(nameof(Distance));
             }
         }
 
         public int DivisionsCurve {
-            get => parameters.DivisionsCurve;
+            get => parameters.PointCount;
             set {
-                parameters.DivisionsCurve = value;
+                parameters.PointCount = value;
                 RaisePropertyChangedEvent(nameof(DivisionsCurve));
             }
         }
 
         public int DivisionsHeight {
-            get => parameters.DivisionsHeight;
+            get => parameters.StartIndex;
             set {
-                parameters.DivisionsHeight = value;
+                parameters.StartIndex = value;
                 RaisePropertyChangedEvent(nameof(DivisionsHeight));
             }
         }
@@ -85,7 +85,7 @@ namespace Clay4Rhino.Commands.Creation {
         /// </summary>
         protected override void Compute() {
             try {
-                var clay = ReplayStateFactory.BuildResult(parameters);
+                var clay = ReplayStateFactory.Compute(parameters);
                 SetGeometry(clay, null);
             } catch (System.Exception) {
             }

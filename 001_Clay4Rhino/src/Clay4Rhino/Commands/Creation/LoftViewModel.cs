@@ -25,8 +25,8 @@ namespace Clay4Rhino.Commands.Creation
         {
             model = givenCommand;
 
-            _capstart = CapModeConverter.GetCapModeValue(givenCommand.CapStart);
-            _capend = CapModeConverter.GetCapModeValue(givenCommand.CapEnd);
+            _capstart = CapModeConverter.GetCapModeValue(givenCommand.FirstIndex);
+            _capend = CapModeConverter.GetCapModeValue(givenCommand.LastIndex);
 
             EnableDisplay(true);
             PropertyChanged += PropertyChangedBase;
@@ -45,7 +45,7 @@ namespace Clay4Rhino.Commands.Creation
             set
             {
                 _capstart = value;
-                model.CapStart = CapModeConverter.GetIntegerValue(value);
+                model.FirstIndex = CapModeConverter.GetIntegerValue(value);
                 RaisePropertyChangedEvent(nameof(CapStart));
             }
         }
@@ -56,7 +56,7 @@ namespace Clay4Rhino.Commands.Creation
             set
             {
                 _capend = value;
-                model.CapEnd = CapModeConverter.GetIntegerValue(value);
+                model.LastIndex = CapModeConverter.GetIntegerValue(value);
                 RaisePropertyChangedEvent(nameof(CapEnd));
 
             }
@@ -77,30 +77,30 @@ namespace Clay4Rhino.Commands.Creation
 
         public int Divisions
         {
-            get { return model.Divisions; }
+            get { return model.MaxPointCount; }
             set
             {
-                model.Divisions = value;
+                model.MaxPointCount = value;
                 RaisePropertyChangedEvent(nameof(Divisions));
             }
         }
 
         public int Steps
         {
-            get { return model.Steps; }
+            get { return model.DefaultSampleCount; }
             set
             {
-                model.Steps = value;
+                model.DefaultSampleCount = value;
                 RaisePropertyChangedEvent(nameof(Steps));
             }
         }
 
         public bool Closed
         {
-            get { return model.Closed; }
+            get { return model.IsClosed; }
             set
             {
-                model.Closed = value;
+                model.IsClosed = value;
                 RaisePropertyChangedEvent(nameof(Closed));
             }
         }
@@ -113,7 +113,7 @@ namespace Clay4Rhino.Commands.Creation
         /// </summary>
         protected override void Compute()
         {
-            SetGeometry(ReplayStateFactory.ComputeLoft(model), null);
+            SetGeometry(ReplayStateFactory.Compute(model), null);
         }
 
         #endregion

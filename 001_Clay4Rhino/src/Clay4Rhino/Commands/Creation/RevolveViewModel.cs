@@ -22,44 +22,44 @@ namespace Clay4Rhino.Commands.Creation
             // Runs before the cap modes are read, so the profile's direction is settled from the
             // initial plane.
             CheckAxisDirection();
-            _capStart = CapModeConverter.GetCapModeValue(revolveParameters.CapStart);
-            _capEnd = CapModeConverter.GetCapModeValue(revolveParameters.CapEnd);
+            _capStart = CapModeConverter.GetCapModeValue(revolveParameters.StartIndex);
+            _capEnd = CapModeConverter.GetCapModeValue(revolveParameters.EndIndex);
             EnableDisplay(true);
             PropertyChanged += PropertyChangedBase;
         }
 
         public double AngleToFill
         {
-            get { return revolveParameters.AngleToFill; }
+            get { return revolveParameters.SweepAngle; }
             set
             {
-                revolveParameters.AngleToFill = value;
+                revolveParameters.SweepAngle = value;
                 RaisePropertyChangedEvent("AngleToFill");
             }
         }
 
         public int AxisMode
         {
-            get { return (int)revolveParameters.AxisMode; }
+            get { return (int)revolveParameters.Axis; }
             set
             {
-                revolveParameters.AxisMode = (RevolveAxisMode)value;
-                var axisModeValue = revolveParameters.AxisMode;
+                revolveParameters.Axis = (RevolveAxisMode)value;
+                var axisModeValue = revolveParameters.Axis;
 
                 switch (axisModeValue)
                 {
                     case (RevolveAxisMode.AxisX):
                         // Each world-axis case keeps the current origin and replaces only the
                         // normal.
-                        revolveParameters.Plane = new Plane(revolveParameters.Plane.Origin, Plane.WorldXY.XAxis);
+                        revolveParameters.WorkPlane = new Plane(revolveParameters.WorkPlane.Origin, Plane.WorldXY.XAxis);
                         break;
 
                     case (RevolveAxisMode.AxisY):
-                        revolveParameters.Plane = new Plane(revolveParameters.Plane.Origin, Plane.WorldXY.YAxis);
+                        revolveParameters.WorkPlane = new Plane(revolveParameters.WorkPlane.Origin, Plane.WorldXY.YAxis);
                         break;
 
                     case (RevolveAxisMode.AxisZ):
-                        revolveParameters.Plane = new Plane(revolveParameters.Plane.Origin, Plane.WorldXY.ZAxis);
+                        revolveParameters.WorkPlane = new Plane(revolveParameters.WorkPlane.Origin, Plane.WorldXY.ZAxis);
                         break;
 
                     // If the pick is cancelled, the previous plane stays while AxisMode already
@@ -69,7 +69,7 @@ namespace Clay4Rhino.Commands.Creation
                         Result result = RhinoGet.GetLine(out line);
                         if (result != Result.Success)
                             break;
-                        revolveParameters.Plane = new Plane(line.From, line.UnitTangent);
+                        revolveParameters.WorkPlane = new Plane(line.From, line.UnitTangent);
                         break;
 
                     default:
@@ -89,7 +89,7 @@ namespace Clay4Rhino.Commands.Creation
             set
             {
                 _capEnd = value;
-                revolveParameters.CapEnd = CapModeConverter.GetIntegerValue(_capEnd);
+                revolveParameters.EndIndex = CapModeConverter.GetIntegerValue(_capEnd);
                 RaisePropertyChangedEvent("CapEnd");
             }
         }
@@ -100,27 +100,27 @@ namespace Clay4Rhino.Commands.Creation
             set
             {
                 _capStart = value;
-                revolveParameters.CapStart = CapModeConverter.GetIntegerValue(_capStart);
+                revolveParameters.StartIndex = CapModeConverter.GetIntegerValue(_capStart);
                 RaisePropertyChangedEvent("CapStart");
             }
         }
 
         public int DivX
         {
-            get { return revolveParameters.DivX; }
+            get { return revolveParameters.PointCount; }
             set
             {
-                revolveParameters.DivX = value;
+                revolveParameters.PointCount = value;
                 RaisePropertyChangedEvent("DivX");
             }
         }
 
         public int DivY
         {
-            get { return revolveParameters.DivY; }
+            get { return revolveParameters.StepCount; }
             set
             {
-                revolveParameters.DivY = value;
+                revolveParameters.StepCount = value;
                 RaisePropertyChangedEvent("DivY");
             }
         }
@@ -132,11 +132,11 @@ namespace Clay4Rhino.Commands.Creation
 
         public Plane Plane
         {
-            get { return revolveParameters.Plane; }
+            get { return revolveParameters.WorkPlane; }
             set
             {
                 // Only the origin is taken; the axis orientation comes from AxisMode.
-                revolveParameters.Plane.Origin = value.Origin;
+                revolveParameters.WorkPlane.Origin = value.Origin;
                 RaisePropertyChangedEvent("Plane");
             }
         }
@@ -144,7 +144,7 @@ namespace Clay4Rhino.Commands.Creation
         protected override void Compute()
         {
             // Builds the model from the current parameters on every recompute.
-            var model = ReplayStateFactory.CreateModel(revolveParameters);
+            var model = ReplayStateFactory.Compute(revolveParameters);
             SetGeometry(model, null);
         }
 
@@ -157,14 +157,14 @@ namespace Clay4Rhino.Commands.Creation
         private void CheckAxisDirection()
         {
             var axis = new Line(Plane.Origin, Plane.Normal);
-            var startParameter = axis.ClosestParameter(revolveParameters.Line3D.PointAtStart);
-            var endParameter = axis.ClosestParameter(revolveParameters.Line3D.PointAtEnd);
+            var startParameter = axis.ClosestParameter(revolveParameters.Profile.PointAtStart);
+            var endParameter = axis.ClosestParameter(revolveParameters.Profile.PointAtEnd);
             if (0 < startParameter && 0 < endParameter && endParameter < startParameter)
-                revolveParameters.Line3D.Reverse();
+                revolveParameters.Profile.Reverse();
             else if (0 > startParameter && 0 > endParameter && startParameter < endParameter)
-                revolveParameters.Line3D.Reverse();
+                revolveParameters.Profile.Reverse();
             else if (0 < startParameter && 0 > endParameter)
-                revolveParameters.Line3D.Reverse();
+                revolveParameters.Profile.Reverse();
         }
     }
 }

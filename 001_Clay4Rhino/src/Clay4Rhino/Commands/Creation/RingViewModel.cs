@@ -6,11 +6,11 @@ namespace Clay4Rhino.Commands.Creation
     /// </summary>
     public sealed class RingViewModel : ClayBaseViewModel
     {
-        internal global::Gumballs.RingParameters Parameters;
+        internal RingParameters Parameters;
 
         public RingViewModel()
         {
-            Parameters = new global::Gumballs.RingParameters();
+            Parameters = new RingParameters();
             EnableDisplay(true);
             // Unlike the surface and signet models, this constructor does not call Compute.
             PropertyChanged += PropertyChangedBase;
@@ -150,7 +150,7 @@ namespace Clay4Rhino.Commands.Creation
         protected override void Compute()
         {
             // The whole ring is rebuilt from the current Parameters on every Compute.
-            SetGeometry(global::Gumballs.ReplayStateFactory.CreateRing(Parameters), null);
+            SetGeometry(global::Gumballs.ReplayStateFactory.Compute(Parameters), null);
         }
     }
 }

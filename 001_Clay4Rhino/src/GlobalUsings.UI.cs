@@ -1,0 +1,5 @@
+// Other names the command and panel files give the kernel's classes.
+global using RevolveData = ClayMeshing.RevolveParameters;
+global using CurveBlend = ClayMeshing.CurveSequence;
+global using CreateByCurveParameters = ClayMeshing.CurveProfile;
+global using RingParameters = ClayMeshing.DivisionSettings;
