@@ -83,6 +83,12 @@ namespace Gumballs
         internal static void GetProfiles(DivisionSettings p, out List<Curve> curves, out List<Plane> planes) =>
             ClayFactory.BuildProfileCurves(p, out curves, out planes);
 
+        internal static IntervalResult Compute(ClayProfile p) => ClayFactory.BuildClayResult(p);
+
+        /// <summary>The signet ring's seal sections, with their planes.</summary>
+        internal static void GetProfiles(ClayProfile p, out List<Curve> curves, out List<Plane> planes) =>
+            ClayFactory.BuildSealProfile(p, out curves, out planes);
+
         internal static ClayResult Compute(TruncatedConeParameters p) =>
             ClayFactory.CreatePolarClay(new TrimSettings
             {

@@ -47,7 +47,7 @@ namespace Clay4Rhino.Commands.Creation
         GumballProfile2D _middleProfile;
         GumballProfile2D _bottomProfile;      
 
-        global::Gumballs.SignetRingModel _signetRingModel;
+        SignetRingModel _signetRingModel;
         bool _moveCorner = false;
         #endregion
 
@@ -137,7 +137,7 @@ namespace Clay4Rhino.Commands.Creation
             var geo = objEnumartor.Current.Geometry;
             // If the key is missing, _signetRingModel is not set here and the null check below
             // fails the command.
-            if (geo.UserDictionary.ContainsKey(global::Gumballs.SignetRingTemplateSerializer.ClaySignetRingTemplateParameters))
+            if (geo.UserDictionary.ContainsKey(SignetRingTemplateSerializer.LookupText))
             {
                 ClayObjectBase _model = global::Gumballs.ClayMeshBuilder.ReadClayObject(geo as Mesh, ClaySettings.SmoothLevel);
                 if (_model == null)
@@ -146,8 +146,8 @@ namespace Clay4Rhino.Commands.Creation
                     Dispose();
                     return Result.Failure;
                 }
-                Dictionary<string, List<int>> parameters = GetValuesFromDic(geo.UserDictionary[global::Gumballs.SignetRingTemplateSerializer.ClaySignetRingTemplateParameters] as byte[]);
-                _signetRingModel = new global::Gumballs.SignetRingModel(_model.PrimitiveClay, parameters);
+                Dictionary<string, List<int>> parameters = GetValuesFromDic(geo.UserDictionary[SignetRingTemplateSerializer.LookupText] as byte[]);
+                _signetRingModel = new SignetRingModel(_model.PrimitiveClay, parameters);
             }
 
             // The template is no longer needed once the model is built from it.
@@ -253,7 +253,7 @@ namespace Clay4Rhino.Commands.Creation
         /// Create a OptionDouble for diferent values 
         /// </summary>
         /// <param name="signetRingModel"></param>
-        private void CreateOptions(global::Gumballs.SignetRingModel signetRingModel)
+        private void CreateOptions(SignetRingModel signetRingModel)
         {
             // The model stores a radius, but the option shows the diameter, so a radius of 9 shows
             // as 18.
@@ -276,7 +276,7 @@ namespace Clay4Rhino.Commands.Creation
         private Dictionary<string, List<int>> GetValuesFromDic(byte []bytes)
         {
             Dictionary<string, List<int>> parameters = new Dictionary<string, List<int>>();
-            var dictionary = global::Gumballs.SignetRingTemplateSerializer.Deserialize(bytes);
+            var dictionary = SignetRingTemplateSerializer.DeserializeTemplate(bytes);
 
             foreach (var item in dictionary.Items)
             {

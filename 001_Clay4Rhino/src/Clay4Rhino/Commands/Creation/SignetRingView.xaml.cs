@@ -28,7 +28,7 @@ namespace Clay4Rhino.Commands.Creation
     /// </summary>
     public sealed class SignetRingViewModel : ClayBaseViewModel
     {
-        internal global::Gumballs.SignetParameters Parameters;
+        internal SignetParameters Parameters;
         /// <summary>
         /// Corner size reported by the builder, refreshed only while no manual corner move has been
         /// made.
@@ -39,7 +39,7 @@ namespace Clay4Rhino.Commands.Creation
 
 
 
-        internal SignetRingViewModel(global::Gumballs.SignetParameters parameters)
+        internal SignetRingViewModel(SignetParameters parameters)
         {
             Parameters = parameters;
             EnableDisplay(true);
@@ -188,17 +188,17 @@ namespace Clay4Rhino.Commands.Creation
 
         protected override void Compute()
         {
-           var res = global::Gumballs.ReplayStateFactory.CreateSignet(Parameters);
+           var res = global::Gumballs.ReplayStateFactory.Compute(Parameters);
            SetGeometry(res, null);
 
             // The cast exposes HasError. After an error nothing below runs and the deltas are left
             // as they were.
-            if (!((global::Gumballs.OperationResult)res).HasError)
+            if (!((OperationResult)res).HasError)
             {
                 if (!Parameters.MoveCorner)
                 {
-                   SavedCornerWidth = res.SavedCornerWidth;
-                   SavedCornerDepth = res.SavedCornerDepth;
+                   SavedCornerWidth = res.Maximum;
+                   SavedCornerDepth = res.Minimum;
                 }
                 // Cleared after a successful build so the same move is not applied again.
                 Parameters.MoveCornerWidth = 0.0;
