@@ -31,10 +31,10 @@ namespace Gumballs
             // does.
             var result = ClayOperations.MatchToObject(
                 selection.IsSymmetric
-                    ? selection.SourceObject.GetSymmetricMesh()
-                    : selection.SourceObject.Mesh, selection.PrimaryIndices, selection.SecondaryIndices,
+                    ? selection.SourceObject.GetClay()
+                    : selection.SourceObject.PrimitiveClay, selection.PrimaryIndices, selection.SecondaryIndices,
                 weld, average, Tolerance,
-                selection.OtherObject?.Mesh);
+                selection.OtherObject?.PrimitiveClay);
             // Stays null without symmetry, so SetGeometry receives null rather than an empty
             // array.
             List<SymmetryInfoV2> symmetries = null;

@@ -49,8 +49,8 @@ namespace Gumballs
 
             var result = ClayOperations.MatchToCurve(
                 selection.IsSymmetric
-                    ? selection.SourceObject.GetSymmetricMesh()
-                    : selection.SourceObject.Mesh,
+                    ? selection.SourceObject.GetClay()
+                    : selection.SourceObject.PrimitiveClay,
                 selection.PrimaryIndices, curve);
             SetGeometry(result,
                 selection.IsSymmetric

@@ -271,7 +271,7 @@ namespace Gumballs
 					// that end's first vertex on the first clay object's contour. At a tangent end
 					// it uses the plane's X axis. The first word of the type names the start, the
 					// second the end.
-					xAxis = (Point3d)_vm.ClayObjects[0].ContourCurve.Vertices[crvData.StartVertices[0]].Location - crvData.Planes[1].Origin;
+					xAxis = (Point3d)_vm.ClayObjects[0].PrimitiveClay.Vertices[crvData.StartVertices[0]].Location - crvData.Planes[1].Origin;
 				}
 				Gumball1D gb0 = new Gumball1D(new Plane(crvData.Planes[1].Origin, xAxis), Gumball1D.Gumball1DMode.Radius)
 				{
@@ -286,7 +286,7 @@ namespace Gumballs
 				}
 				else
 				{
-					xAxis = (Point3d)_vm.ClayObjects[0].ContourCurve.Vertices[crvData.EndVertices[0]].Location - crvData.Planes[crvData.Planes.Count - 2].Origin;
+					xAxis = (Point3d)_vm.ClayObjects[0].PrimitiveClay.Vertices[crvData.EndVertices[0]].Location - crvData.Planes[crvData.Planes.Count - 2].Origin;
 				}
 				Gumball1D gb1 = new Gumball1D(new Plane(crvData.Planes[crvData.Planes.Count - 2].Origin, xAxis), Gumball1D.Gumball1DMode.Radius)
 				{
@@ -458,7 +458,7 @@ namespace Gumballs
 			}
 			else
 			{
-				xAxis = (Point3d)_vm.ClayObjects[0].ContourCurve.Vertices[_vm.InputCurves[idx].StartVertices[0]].Location - _vm.InputCurves[idx].Planes[1].Origin;
+				xAxis = (Point3d)_vm.ClayObjects[0].PrimitiveClay.Vertices[_vm.InputCurves[idx].StartVertices[0]].Location - _vm.InputCurves[idx].Planes[1].Origin;
 			}
 			bool b = _dictGumballAmplitude[idx].Item1.SetPlane(new Plane(_vm.InputCurves[idx].Planes[1].Origin, xAxis), true);
 			_dictGumballAmplitude[idx].Item1.Distance = amplitude;
@@ -472,7 +472,7 @@ namespace Gumballs
 			}
 			else
 			{
-				xAxis = (Point3d)_vm.ClayObjects[0].ContourCurve.Vertices[_vm.InputCurves[idx].EndVertices[0]].Location - _vm.InputCurves[idx].Planes[_vm.InputCurves[idx].Planes.Count - 2].Origin;
+				xAxis = (Point3d)_vm.ClayObjects[0].PrimitiveClay.Vertices[_vm.InputCurves[idx].EndVertices[0]].Location - _vm.InputCurves[idx].Planes[_vm.InputCurves[idx].Planes.Count - 2].Origin;
 			}
 			bool be = _dictGumballAmplitude[idx].Item2.SetPlane(new Plane(_vm.InputCurves[idx].Planes[_vm.InputCurves[idx].Planes.Count - 2].Origin, xAxis), true);
 			_dictGumballAmplitude[idx].Item2.Distance = amplitude;

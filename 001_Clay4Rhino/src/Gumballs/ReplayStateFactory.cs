@@ -89,6 +89,10 @@ namespace Gumballs
         internal static void GetProfiles(ClayProfile p, out List<Curve> curves, out List<Plane> planes) =>
             ClayFactory.BuildSealProfile(p, out curves, out planes);
 
+        internal static ClayResult Compute(RailCurveSet p) => ClayFactory.CreateSweepOneRailClay(p);
+
+        internal static ClayResult Compute(DualRailCurveSet p) => ClayFactory.CreateSweepTwoRailClay(p);
+
         internal static ClayResult Compute(TruncatedConeParameters p) =>
             ClayFactory.CreatePolarClay(new TrimSettings
             {

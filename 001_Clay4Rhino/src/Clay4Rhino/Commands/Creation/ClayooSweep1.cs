@@ -82,8 +82,8 @@ namespace Clay4Rhino.Commands.Creation
             {
                 if (_viewModel != null)
                 {
-                    _viewModel.SweepModel.DeleteDisplayObjects(RhinoDoc.ActiveDoc);
-                    _viewModel.SweepModel.HideRhinoObjects(RhinoDoc.ActiveDoc);
+                    _viewModel.SweepModel.ShowRailObject(RhinoDoc.ActiveDoc);
+                    _viewModel.SweepModel.HideRailObjects(RhinoDoc.ActiveDoc);
                 }
 
                 base.Dispose();
@@ -146,7 +146,7 @@ namespace Clay4Rhino.Commands.Creation
                     
                     if (Rhino.ApplicationSettings.HistorySettings.RecordingEnabled)
                     {
-                        AddHistory(_viewModel.SweepModel.RailObjRef, _viewModel.SweepModel.ProfileObjRefs, _viewModel.ClayObjects[0]);
+                        AddHistory(_viewModel.SweepModel.RailObject, _viewModel.SweepModel.RailObjects, _viewModel.ClayObjects[0]);
                     }
                 }
             }
@@ -164,9 +164,9 @@ namespace Clay4Rhino.Commands.Creation
         {
             if (_viewModel?.SweepModel != null)
             {
-                e.Display.DrawCurve(_viewModel.SweepModel.Rail, ClaySettings.ColorSelected);
+                e.Display.DrawCurve(_viewModel.SweepModel.RailCurve, ClaySettings.ColorSelected);
 
-                foreach (Curve prof in _viewModel.SweepModel.Profiles)
+                foreach (Curve prof in _viewModel.SweepModel.SectionCurves)
                 {
                     e.Display.DrawCurve(prof, ClaySettings.ColorSelected);
                 }
@@ -186,8 +186,8 @@ namespace Clay4Rhino.Commands.Creation
             _ucRail?.Dispose();
             _ucRail = null;
 
-            _viewModel.SweepModel.DeleteDisplayObjects(RhinoDoc.ActiveDoc);
-            _viewModel.SweepModel.HideRhinoObjects(RhinoDoc.ActiveDoc);
+            _viewModel.SweepModel.ShowRailObject(RhinoDoc.ActiveDoc);
+            _viewModel.SweepModel.HideRailObjects(RhinoDoc.ActiveDoc);
         }
 
         /// <summary>
@@ -198,16 +198,16 @@ namespace Clay4Rhino.Commands.Creation
         private void CreateupCurveClosestPoint()
         {
             Point3d avgProfilePointsLocation = new Point3d(0, 0, 0);
-            foreach (Curve prof in _viewModel.SweepModel.Profiles)
+            foreach (Curve prof in _viewModel.SweepModel.SectionCurves)
             {
                 avgProfilePointsLocation += prof.PointAtStart;
             }
 
-            avgProfilePointsLocation /= _viewModel.SweepModel.Profiles.Count;
+            avgProfilePointsLocation /= _viewModel.SweepModel.SectionCurves.Count;
 
             _ucProfiles = new List<GumballOnCurve>();
 
-            foreach (Curve prof in _viewModel.SweepModel.Profiles)
+            foreach (Curve prof in _viewModel.SweepModel.SectionCurves)
             {
                 if (prof.ClosestPoint(avgProfilePointsLocation, out double param))
                 {
@@ -238,7 +238,7 @@ namespace Clay4Rhino.Commands.Creation
                 _ucProfiles.Add(ucProf);
             }
 
-            _ucRail = new GumballOnCurve(_viewModel.SweepModel.Rail, _viewModel.SweepModel.Rail.Domain.Min)
+            _ucRail = new GumballOnCurve(_viewModel.SweepModel.RailCurve, _viewModel.SweepModel.RailCurve.Domain.Min)
             {
                 ShowDirection = true,
                 ColorCurve    = ClaySettings.ColorSelected,
@@ -262,7 +262,7 @@ namespace Clay4Rhino.Commands.Creation
             _viewModel = new Sweep1ViewModel(rail);
 
 
-            _viewModel.SweepModel.CreateDisplayObjects(doc);
+            _viewModel.SweepModel.HideRailObject(doc);
             // DrawOverlay is removed on every return path below, so the highlight never outlives
             // picking.
             DisplayPipeline.DrawOverlay += OnDrawOverlay;
@@ -274,7 +274,7 @@ namespace Clay4Rhino.Commands.Creation
 
                 ObjRef objRef;
                 Result objGet;
-                if (_viewModel.SweepModel.Profiles.Count >= 1)
+                if (_viewModel.SweepModel.SectionCurves.Count >= 1)
                 {
                     // acceptNothing is true here, so Enter returns Success with a null objRef, and
                     // the loop ends. Escape returns a non-success result and aborts.
@@ -288,7 +288,7 @@ namespace Clay4Rhino.Commands.Creation
 
                 if (objGet != Result.Success)
                 {
-                    _viewModel.SweepModel.HideRhinoObjects(RhinoDoc.ActiveDoc);
+                    _viewModel.SweepModel.HideRailObjects(RhinoDoc.ActiveDoc);
                     DisplayPipeline.DrawOverlay -= OnDrawOverlay;
                     return false;
                 }
@@ -299,15 +299,15 @@ namespace Clay4Rhino.Commands.Creation
                 }
                 else
                 {
-                    _viewModel.SweepModel.AddCrv(objRef, doc);
+                    _viewModel.SweepModel.AddRailObject(objRef, doc);
                 }
 
                 doc = RhinoDoc.ActiveDoc;
             }
 
-            if (_viewModel.SweepModel.PreProcess())
+            if (_viewModel.SweepModel.NormalizeSeams())
             {
-                _viewModel.SweepModel.ShowRhinoObjects(RhinoDoc.ActiveDoc);
+                _viewModel.SweepModel.ShowRailObjects(RhinoDoc.ActiveDoc);
                 DisplayPipeline.DrawOverlay -= OnDrawOverlay;
 
                 return true;
@@ -327,7 +327,7 @@ namespace Clay4Rhino.Commands.Creation
                 int i = _ucProfiles.FindIndex(c => (object)c == sender);
                 if (i >= 0)
                 {
-                    bool isSeamChanged = _viewModel.SweepModel.Profiles[i]
+                    bool isSeamChanged = _viewModel.SweepModel.SectionCurves[i]
                                                    .ChangeClosedCurveSeam(_ucProfiles[i].CurveParameter);
                     // The self-assignment runs the FlipRail setter again after the seam has moved.
                     _viewModel.FlipRail = _viewModel.FlipRail;
@@ -347,8 +347,8 @@ namespace Clay4Rhino.Commands.Creation
             // 1 segment, and the default is 5 when there is no model.
             if (_sweep1OptionSegValue1 == null)
             {
-                _sweep1OptionSegValue1 = new OptionInteger(_viewModel?.SweepModel?.DivX ?? 5, true, 1);
-                _sweep1OptionSegValue2 = new OptionInteger(_viewModel?.SweepModel?.DivY ?? 5, true, 1);
+                _sweep1OptionSegValue1 = new OptionInteger(_viewModel?.SweepModel?.InitialPointCount ?? 5, true, 1);
+                _sweep1OptionSegValue2 = new OptionInteger(_viewModel?.SweepModel?.MaxPointCount ?? 5, true, 1);
                 _sweep1OptionFlipRail  = new OptionToggle(_viewModel?.SweepModel != null && _viewModel.FlipRail, Localization.Localize.sNo, Localization.Localize.sYes);
             }
             else
@@ -408,7 +408,7 @@ namespace Clay4Rhino.Commands.Creation
             newClayObject.IsIdAssigned = true;
 
             // Moves the recorded history result point to the rail's start.
-            ret = replay.Results[0].UpdateToPoint(sweepModel.Rail.PointAtStart, null);
+            ret = replay.Results[0].UpdateToPoint(sweepModel.RailCurve.PointAtStart, null);
 
             return true;
         }
@@ -432,11 +432,11 @@ namespace Clay4Rhino.Commands.Creation
             for (int i = 100; i < 100 + profilesCount; i++)
             {
                 ObjRef profile = data.GetRhinoObjRef(i);
-                sweepModel.AddCrv(profile, null);
+                sweepModel.AddRailObject(profile, null);
             }
 
-            bool ret = data.TryGetInt(2, out sweepModel.DivX);
-            ret = data.TryGetInt(3, out sweepModel.DivY);
+            bool ret = data.TryGetInt(2, out sweepModel.InitialPointCount);
+            ret = data.TryGetInt(3, out sweepModel.MaxPointCount);
 
             return true;
         }
@@ -456,9 +456,9 @@ namespace Clay4Rhino.Commands.Creation
 
         private void Sweep1ViewModel2HistoryData(HistoryRecord historyRecord, ObjRef rail1, ObjRef[] profiles, SweepModel sweepModel)
         {
-            bool inBuilt = historyRecord.SetInt(13, sweepModel.Profiles.Count);
-            historyRecord.SetInt(2, sweepModel.DivX);
-            inBuilt      = historyRecord.SetInt(3, sweepModel.DivY);
+            bool inBuilt = historyRecord.SetInt(13, sweepModel.SectionCurves.Count);
+            historyRecord.SetInt(2, sweepModel.InitialPointCount);
+            inBuilt      = historyRecord.SetInt(3, sweepModel.MaxPointCount);
 
             inBuilt = historyRecord.SetObjRef(0, rail1);
 

@@ -34,11 +34,11 @@ namespace Clay4Rhino.Commands.Creation
         {
             get
             {
-                return SweepModel.DivisionsX;
+                return SweepModel.InitialPointCount;
             }
             set
             {
-                SweepModel.DivisionsX = value;
+                SweepModel.InitialPointCount = value;
                 this.RaisePropertyChangedEvent("DivX");
             }
         }
@@ -47,11 +47,11 @@ namespace Clay4Rhino.Commands.Creation
         {
             get
             {
-                return SweepModel.DivisionsY;
+                return SweepModel.MaxPointCount;
             }
             set
             {
-                SweepModel.DivisionsY = value;
+                SweepModel.MaxPointCount = value;
                 this.RaisePropertyChangedEvent("DivY");
             }
         }
@@ -70,7 +70,7 @@ namespace Clay4Rhino.Commands.Creation
                 if (_flipRail != value)
                     if (!this.FalseEvent)
                     {
-                        bool b = SweepModel.Rail.Reverse();
+                        bool b = SweepModel.RailCurve.Reverse();
                     }
                 _flipRail = value;
                 this.RaisePropertyChangedEvent("FlipRail");
@@ -82,15 +82,15 @@ namespace Clay4Rhino.Commands.Creation
             // Preview display is switched off first, then the temporary sections and profile are
             // removed from the active document.
             this.EnableDisplay(false);
-            SweepModel.DeleteSections(RhinoDoc.ActiveDoc);
-            SweepModel.HideProfile(RhinoDoc.ActiveDoc);
+            SweepModel.ShowRailObject(RhinoDoc.ActiveDoc);
+            SweepModel.HideRailObjects(RhinoDoc.ActiveDoc);
         }
 
         protected override void Compute()
         {
             // Parameters are read from the model at each compute, so the current divisions and
             // rail direction are used.
-            var parameters = ReplayStateFactory.FromSweep(this.SweepModel);
+            var parameters = ReplayStateFactory.Compute(this.SweepModel);
             base.SetGeometry(parameters, null);
         }
     }
