@@ -34,13 +34,14 @@ namespace Tao.OpenGl
     public const int GL_INFO_LOG_LENGTH = 0x8B84;
     public const int GL_CURRENT_PROGRAM = 0x8B8D;
 
+    /// <summary>Nothing was drawn, so nothing went wrong.</summary>
+    public static int glGetError() => GL_NO_ERROR;
     public static void glEnable(int cap) { }
     public static void glDisable(int cap) { }
     public static void glBlendFunc(int sfactor, int dfactor) { }
     public static void glLineWidth(float width) { }
     public static void glFlush() { }
     public static void glGetIntegerv(int pname, out int @params) { @params = 0; }
-    public static int glGetError() => GL_NO_ERROR;
 
     public static void glGenBuffers(int n, int[] buffers) { }
     public static void glDeleteBuffers(int n, int[] buffers) { }

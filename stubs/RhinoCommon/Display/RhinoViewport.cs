@@ -109,11 +109,17 @@ namespace Rhino.Display
       return xform;
     }
     /// <summary>
-    /// From world to clip coordinates: the pick coordinates of the whole client rectangle. No other
-    /// pair of coordinate systems is kept here; they give Transform.Unset.
+    /// The map between world and clip coordinates (the whole client rectangle spanning -1..1), as the
+    /// pick transform of the client rectangle; the same system both ways is the identity.
     /// </summary>
-    public Transform GetTransform(CoordinateSystem sourceSystem, CoordinateSystem destinationSystem) =>
-      sourceSystem == CoordinateSystem.World && destinationSystem == CoordinateSystem.Clip ? GetPickTransform(new Rectangle(System.Drawing.Point.Empty, m_size)) : Transform.Unset;
+    public Transform GetTransform(CoordinateSystem sourceSystem, CoordinateSystem destinationSystem)
+    {
+      if (sourceSystem == destinationSystem) return Transform.Identity;
+      var worldToClip = GetPickTransform(new Rectangle(System.Drawing.Point.Empty, m_size));
+      if (sourceSystem == CoordinateSystem.World && destinationSystem == CoordinateSystem.Clip) return worldToClip;
+      if (sourceSystem == CoordinateSystem.Clip && destinationSystem == CoordinateSystem.World && worldToClip.TryGetInverse(out var clipToWorld)) return clipToWorld;
+      return Transform.Unset;
+    }
     public Transform GetPickTransform(System.Drawing.Point clientPoint) =>
       GetPickTransform(Rectangle.FromLTRB(clientPoint.X - PickRadius, clientPoint.Y - PickRadius, clientPoint.X + PickRadius, clientPoint.Y + PickRadius));
 

@@ -1,7 +1,6 @@
 using Clay4Rhino.App;
 using static Clay4Rhino.App.Settings;
 using Clay4Rhino.DocObjects;
-using Clay4Rhino.UI.EventDelegates;
 using Clay4Rhino.UI.RhinoPanels;
 using ClayKernel.Parameters;
 using Gumballs;
@@ -157,7 +156,7 @@ namespace Clay4Rhino.Commands.Creation
 			if (mode == RunMode.Interactive)
 			{
 				//Initialize the UI panel with this command and associated viewmodel
-				ClayControlWpf.SetControl(new Commands.Creation.CreateBy2Curves.CreateBy2CurvesView(_viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_CREATE_CREATE_BY_2_CURVES);
+				ClayControlWpf.ShowHmi(new Commands.Creation.CreateBy2Curves.CreateBy2CurvesView(_viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_CREATE_CREATE_BY_2_CURVES);
 			}
 
 			//Update the display every time the viewmodel recomputes
@@ -310,7 +309,7 @@ namespace Clay4Rhino.Commands.Creation
 			if (!GetSettingsFromHistory(replay, out var clayObject, out var parameters))
 				return false;
 
-			ComputeResult result = ReplayStateFactory.Create(parameters);
+			ComputeResult result = ReplayStateFactory.Compute(parameters);
 			if (result.HasError)
 			{
 				RhinoApp.WriteLine(Localization.Localize._ClayFrom2Curves + Localization.Localize.sRecord_History + Localization.Localize.sRecord_History_Error + result.ErrorMessage);

@@ -14,8 +14,6 @@ using Rhino.Input;
 
 
 using Clay4Rhino.App;
-using Clay4Rhino.Utils;
-using Clay4Rhino.ClayObject;
 using Clay4Rhino.Commands;
 using static Clay4Rhino.App.Settings;
 using Clay4Rhino.DocObjects;
@@ -24,8 +22,6 @@ using Clay4Rhino.UI.RhinoPanels;
 using Gumballs;
 
 using LocalizationGlobal;
-
-using Misc = Clay4Rhino.App.Settings.Misc;
 
 namespace Clay4Rhino.Commands.Creation
 {

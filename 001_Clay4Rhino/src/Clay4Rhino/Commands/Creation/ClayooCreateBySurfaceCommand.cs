@@ -18,16 +18,10 @@ using ClayKernel;
 using ClayKernel.Parameters;
 
 using Clay4Rhino.App;
-using Clay4Rhino.Utils; 
-using Clay4Rhino.ClayCommands;
-using Clay4Rhino.ClayObject;
 using Clay4Rhino.Commands;
 using static Clay4Rhino.App.Settings;
-using Clay4Rhino.App.ViewModel;
 using Clay4Rhino.DocObjects;
-using Clay4Rhino.IO.CsObj;
 using Clay4Rhino.UI.RhinoPanels;
-using Clay4Rhino.Utils.UserData;
 
 using Gumballs;
 
@@ -166,7 +160,7 @@ namespace Clay4Rhino.Commands.Creation
             // The panel opens only in interactive mode. Scripted runs use the command-line options
             // alone.
             if (mode == RunMode.Interactive)
-                ClayControlWpf.OpenClayPanel(new CreateBySurfaceView(_viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_CREATE_CREATE_BY_SURFACES);
+                ClayControlWpf.ShowHmi(new CreateBySurfaceView(_viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_CREATE_CREATE_BY_SURFACES);
             _viewModel.FalseEvent = false;
             _viewModel.PropertyChanged += OptionsChanged;
 

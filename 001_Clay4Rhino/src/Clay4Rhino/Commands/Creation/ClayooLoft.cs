@@ -5,7 +5,6 @@ using System.Linq;
 using Clay4Rhino.App;
 using Clay4Rhino.DocObjects;
 using Clay4Rhino.UI.RhinoPanels;
-using Clay4Rhino.Views;
 using Gumballs;
 using HotKeysDefinition;
 using LocalizationGlobal;
@@ -52,7 +51,7 @@ namespace Clay4Rhino.Commands.Creation
 
 		public static void Hotkey()
 		{
-			RunScriptHelper.Run(commandName:"_-" + Localization.Common._ClayLoft, echo:true);
+			RunScriptHelper.Run(script:"_-" + Localization.Common._ClayLoft, echo:true);
 		}
 
 		public static Bitmap HotkeyIcon(Guid guid) => ImageResources.ICO_CLAYOO_CREATE_LOFT;
@@ -107,10 +106,10 @@ namespace Clay4Rhino.Commands.Creation
 			}
 			else
 			{
-				_clayLoft.UpdateCurves(curves);
+				_clayLoft.SetCurves(curves);
 			}
 
-			InitCommandLine(factoryClassName:Localization.Localize.cLoft);
+			InitCommandLine(prompt:Localization.Localize.cLoft);
 			InitOptions(clayLoft:_clayLoft);
 			PopulateCommandLine();
 
@@ -119,7 +118,7 @@ namespace Clay4Rhino.Commands.Creation
 			// Add a LoftView for this view model as a tab of the Clay panel
 			if (mode == RunMode.Interactive)
 			{
-				ClayControlWpf.AddView(view:new LoftView(viewModel:_viewModel), localViewName:Localization.Localize.cLoft, icon:ImageResources.ICO_CLAYOO_CREATE_LOFT);
+				ClayControlWpf.ShowHmi(view:new LoftView(viewModel:_viewModel), title:Localization.Localize.cLoft, icon:ImageResources.ICO_CLAYOO_CREATE_LOFT);
 				OnPanelOpen(isPanelOpen:true);
 			}
 
@@ -197,17 +196,17 @@ namespace Clay4Rhino.Commands.Creation
 
 			_commandLine.Dispose();
 
-			return GetCommandResult(result:get_result);
+			return GetCommandResult(getResult:get_result);
 		}
 
 		private void InitOptions(CurveBlend clayLoft)
 		{
 			// Divisions and steps have a lower limit of 1.
-			optInt_Divisions = new OptionInteger(clayLoft.Divisions, true, 1);
-			optInt_Steps = new OptionInteger(clayLoft.Steps, true, 1);
-			optToggle_Close = new OptionToggle(clayLoft.Closed, Localization.Localize.sRegular, Localization.Localize.sClose);
-			m_capStart = CapModeConverter.GetCapModeValue(clayLoft.CapStart);
-			m_capEnd = CapModeConverter.GetCapModeValue(clayLoft.CapEnd);
+			optInt_Divisions = new OptionInteger(clayLoft.MaxPointCount, true, 1);
+			optInt_Steps = new OptionInteger(clayLoft.DefaultSampleCount, true, 1);
+			optToggle_Close = new OptionToggle(clayLoft.IsClosed, Localization.Localize.sRegular, Localization.Localize.sClose);
+			m_capStart = CapModeConverter.GetCapModeValue(clayLoft.FirstIndex);
+			m_capEnd = CapModeConverter.GetCapModeValue(clayLoft.LastIndex);
 		}
 
 		private void ViewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
@@ -285,7 +284,7 @@ namespace Clay4Rhino.Commands.Creation
 					// The seam is stored as a normalized parameter, so a domain of [0,10] with t =
 					// 2.5 gives 0.25.
 					double param = domain.NormalizedParameterAt(t.CurveParameter);
-					_viewModel.model.CurveDuplicateDataParameters[curve_index] = param;
+					_viewModel.model.Parameters[curve_index] = param;
 				}
 			}
 
@@ -318,14 +317,14 @@ namespace Clay4Rhino.Commands.Creation
 				return false;
 			}
 
-			var createObj = ReplayStateFactory.DoInternal(oldClayLoft);
-			if (createObj.Error)
+			var createObj = ReplayStateFactory.Compute(oldClayLoft);
+			if (createObj.HasError)
 			{
 				RhinoApp.WriteLine(Localization.Localize._ClayLoft + ": " + Localization.Localize.sRecord_History_Error + ": " + createObj.ErrorMessage);
 				return false;
 			}
 
-			ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(createObj.Geometry[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
+			ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(createObj.Clays3[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
 
 			// The flag stays false while Replace runs and is set again only after the new mesh
 			// takes over the ClayGuid, which is the id of the hidden history point.
@@ -371,11 +370,11 @@ namespace Clay4Rhino.Commands.Creation
 			// Create CurveBlend with loftCurves
 			oldClayLoft = new CurveBlend(loftCurves);
 
-			replay.TryGetInt(2, out oldClayLoft.Divisions);
-			replay.TryGetInt(3, out oldClayLoft.Steps);
-			replay.TryGetBool(14, out oldClayLoft.Closed);
-			replay.TryGetInt(6, out oldClayLoft.CapEnd);
-			replay.TryGetInt(7, out oldClayLoft.CapStart);
+			replay.TryGetInt(2, out oldClayLoft.MaxPointCount);
+			replay.TryGetInt(3, out oldClayLoft.DefaultSampleCount);
+			replay.TryGetBool(14, out oldClayLoft.IsClosed);
+			replay.TryGetInt(6, out oldClayLoft.LastIndex);
+			replay.TryGetInt(7, out oldClayLoft.FirstIndex);
 
 			return true;
 		}
@@ -410,11 +409,11 @@ namespace Clay4Rhino.Commands.Creation
 			}
 
 			bool set2 = record.SetInt(13, clayLoft.Curves.Count);
-			bool set3 = record.SetInt(2, clayLoft.Divisions);
-			bool set4 = record.SetInt(3, clayLoft.Steps);
-			bool set5 = record.SetBool(14, clayLoft.Closed);
-			bool set6 = record.SetInt(6, clayLoft.CapEnd);
-			bool set7 = record.SetInt(7, clayLoft.CapStart);
+			bool set3 = record.SetInt(2, clayLoft.MaxPointCount);
+			bool set4 = record.SetInt(3, clayLoft.DefaultSampleCount);
+			bool set5 = record.SetBool(14, clayLoft.IsClosed);
+			bool set6 = record.SetInt(6, clayLoft.LastIndex);
+			bool set7 = record.SetInt(7, clayLoft.FirstIndex);
 		}
 	}
 }

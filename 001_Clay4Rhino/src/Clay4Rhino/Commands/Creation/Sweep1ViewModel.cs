@@ -1,12 +1,7 @@
 using System;
 
 using static Clay4Rhino.App.Settings;
-using Clay4Rhino.App.ViewModel;
-using Clay4Rhino.ClayCommands;
-using Clay4Rhino.ClayObject;
 using Clay4Rhino.DocObjects;
-using Clay4Rhino.IO.CsObj;
-using Clay4Rhino.Utils;
 using ClayKernel.Geometry;
 using ClayKernel.Parameters;
 using Clay4Rhino.UI.RhinoPanels;
@@ -38,11 +33,11 @@ namespace Clay4Rhino.Commands.Creation
         {
             get
             {
-                return SweepModel.DivisionsX;
+                return SweepModel.InitialPointCount;
             }
             set
             {
-                SweepModel.DivisionsX = value;
+                SweepModel.InitialPointCount = value;
                 this.RaisePropertyChangedEvent("DivX");
             }
         }
@@ -51,11 +46,11 @@ namespace Clay4Rhino.Commands.Creation
         {
             get
             {
-                return SweepModel.DivisionsY;
+                return SweepModel.MaxPointCount;
             }
             set
             {
-                SweepModel.DivisionsY = value;
+                SweepModel.MaxPointCount = value;
                 this.RaisePropertyChangedEvent("DivY");
             }
         }
@@ -74,7 +69,7 @@ namespace Clay4Rhino.Commands.Creation
                 if (_flipRail != value)
                     if (!this.FalseEvent)
                     {
-                        bool b = SweepModel.Rail.Reverse();
+                        bool b = SweepModel.RailCurve.Reverse();
                     }
                 _flipRail = value;
                 this.RaisePropertyChangedEvent("FlipRail");
@@ -86,15 +81,15 @@ namespace Clay4Rhino.Commands.Creation
             // Preview display is switched off first, then the temporary sections and profile are
             // removed from the active document.
             this.EnableDisplay(false);
-            SweepModel.DeleteSections(RhinoDoc.ActiveDoc);
-            SweepModel.HideProfile(RhinoDoc.ActiveDoc);
+            SweepModel.ShowRailObject(RhinoDoc.ActiveDoc);
+            SweepModel.HideRailObjects(RhinoDoc.ActiveDoc);
         }
 
         protected override void Compute()
         {
             // Parameters are read from the model at each compute, so the current divisions and
             // rail direction are used.
-            var parameters = ReplayStateFactory.FromSweep(this.SweepModel);
+            var parameters = ReplayStateFactory.Compute(this.SweepModel);
             base.SetGeometry(parameters, null);
         }
     }

@@ -446,7 +446,7 @@ namespace Clay4Rhino.Commands.Edition
         public InsetView(InsetViewModel viewModel)
         {
             InitializeComponent();
-            Clay4Rhino.UI.ResourcesLoader.LoadResources(this);
+            Clay4Rhino.UI.ResourcesLoader.AddResources(this);
             DataContext = viewModel;
         }
 
@@ -457,7 +457,7 @@ namespace Clay4Rhino.Commands.Edition
             if (modeComboBox.SelectedIndex == -1)
             {
                 var vmodel = (InsetViewModel)DataContext;
-                modeComboBox.SelectedItem = vmodel.Mode.GetType().GetDescriptions(vmodel.Mode)[0];
+                modeComboBox.SelectedItem = EnumerateExtension.GetDescriptions(vmodel.Mode.GetType(), vmodel.Mode)[0];
             }
         }
     }

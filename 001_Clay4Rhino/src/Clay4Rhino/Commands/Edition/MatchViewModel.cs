@@ -2,7 +2,7 @@ namespace Clay4Rhino.Commands.Edition
 {
   using System.Collections.Generic;
   using System.Linq;
-  using Clay4Rhino.Utils;
+  using Utils;
   using global::Gumballs;
 
   /// <summary>

@@ -88,7 +88,7 @@ namespace Clay4Rhino.Commands.Primitives
             _viewModel = new PlaneViewModel(ref _defaultClass1);
             if (mode == RunMode.Interactive)
             {
-                ClayControlWpf.CreateCustomClayNonEmbeddableTab(new PlaneView(_viewModel),
+                ClayControlWpf.ShowHmi(new PlaneView(_viewModel),
                     LocalizationGlobal.Localization.Localize.cPlane, ImageResources.ICO_CLAYOO_PRIMITIVE_PLANE);
             }
             // Panel edits copy every setting back into the command-line options. They then post a
@@ -104,7 +104,7 @@ namespace Clay4Rhino.Commands.Primitives
                 _divY.CurrentValue = _viewModel.DivY;
                 _x.CurrentValue = _viewModel.X;
                 _y.CurrentValue = _viewModel.Y;
-                PostCustomMessage(args.PropertyName);
+                GetBaseClass.PostCustomMessage(args.PropertyName);
             };
             // Add 3d gumballs
             if (mode == RunMode.Interactive)

@@ -5,7 +5,6 @@ namespace Clay4Rhino.Commands.Primitives
     using Clay4Rhino.Gumballs;
     using global::Gumballs;
     using App;
-    using Kernel;
     using Rhino;
     using Rhino.Geometry;
 
@@ -32,7 +31,7 @@ namespace Clay4Rhino.Commands.Primitives
 
         protected override void Compute()
         {
-            var result = ReplayStateFactory.Create(Parameters);
+            var result = ReplayStateFactory.Compute(Parameters);
             SetGeometry(result, null);
         }
         #endregion
