@@ -3989,6 +3989,12 @@ namespace LocalizationGlobal.Localization {
             }
         }
         
+        public static string sOnly_8_minus_24_minus_and_32_minus_bit_images_are_supported {
+            get {
+                return ResourceManager.GetString("sOnly_8_minus_24_minus_and_32_minus_bit_images_are_supported", resourceCulture);
+            }
+        }
+        
         public static string sOpearation_Curve {
             get {
                 return ResourceManager.GetString("sOpearation_Curve", resourceCulture);

@@ -33,6 +33,7 @@ namespace DevComponents.DotNetBar
   public class ColorEx
   {
     public eColorSchemePart ColorSchemePart { get; set; }
+    public Color Color { get; set; }
   }
 
   /// <summary>The style of a PanelEx.</summary>

@@ -43,7 +43,7 @@ namespace EmbossOptions
         Stream stream = executingAssembly.GetManifestResourceStream( requestedAssemblyShortName );
         // The resource bytes go through ResourceDecoder before loading, so raw bytes are not a
         // loadable image.
-        byte[] aryBytes = ResourceDecoder.ReadResourceSafe( 97, stream );
+        byte[] aryBytes = ResourceDecoder.ReadResource( 97, stream );
         Assembly assemblyFromResourceStream = Assembly.Load( aryBytes );
         return assemblyFromResourceStream;
       }

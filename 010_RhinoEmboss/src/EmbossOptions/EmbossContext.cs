@@ -14,10 +14,8 @@ using Rhino.Input.Custom;
 using Rhino.PlugIns;
 using Rhino.UI;
 
-using RhinoEmboss.Clipper;
 using RhinoEmboss.Kernel;
 using RhinoEmboss.Kernel.Libraries;
-using RhinoEmboss.KernelUI;
 using RhinoEmboss.UI.Controls;
 
 namespace EmbossOptions

@@ -39,6 +39,13 @@ namespace Rhino.Collections
     public bool Set(string key, Vector3d val) => SetValue(key, val);
     /// <summary>Byte sequences are kept as arrays.</summary>
     public bool Set(string key, IEnumerable<byte> val) => val != null && SetValue(key, val.ToArray());
+    /// <summary>Float sequences are kept as arrays.</summary>
+    public bool Set(string key, IEnumerable<float> val) => val != null && SetValue(key, val.ToArray());
+    public bool Set(string key, System.Drawing.Color val) => SetValue(key, val);
+    public bool Set(string key, Interval val) => SetValue(key, val);
+    public bool Set(string key, Plane val) => SetValue(key, val);
+    /// <summary>Geometry is kept as a copy, as Rhino archives it.</summary>
+    public bool Set(string key, GeometryBase val) => val != null && SetValue(key, val.Duplicate());
 
     private bool TryGet<T>(string key, out T value)
     {

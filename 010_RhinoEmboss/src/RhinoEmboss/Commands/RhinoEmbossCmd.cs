@@ -4,7 +4,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using EmbossOptions;
-using LocalizationGlobal;
+using Localization = LocalizationGlobal.Localization;
 using Rhino;
 using Rhino.Commands;
 using Rhino.DocObjects;

@@ -6,7 +6,6 @@ namespace RhinoEmboss.Kernel
     using System.ComponentModel;
     using System.Drawing;
     using System.Linq;
-    using Tools;
 
     /// <summary>
     /// Samples a mesh over a grid of vertical lines and writes the hit heights as a grayscale

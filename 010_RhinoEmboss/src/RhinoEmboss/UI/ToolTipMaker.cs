@@ -1,4 +1,3 @@
-using RhinoEmboss.Plugin;
 using System.Windows.Forms;
 
 namespace RhinoEmboss.UI

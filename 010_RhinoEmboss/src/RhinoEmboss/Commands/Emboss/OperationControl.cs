@@ -29,16 +29,16 @@ namespace RhinoEmboss.Commands.Emboss
     private void DrawForeground(object sender, DrawEventArgs e)
     {
       // Draw gumball curve, if shown
-      if (cebb021cefdea48c0bf9983f0e0be1cde is EmbossOperationByProfile)
+      if (Operation is EmbossOperationByProfile)
       {
         // The `is` test above is false for a null operation, so no separate null check is needed
         // in this block.
-        if (cebb021cefdea48c0bf9983f0e0be1cde.ShowGumballs)
+        if (Operation.ShowGumballs)
         {
-          EmbossOperationByProfile profileOperation = cebb021cefdea48c0bf9983f0e0be1cde as EmbossOperationByProfile;
+          EmbossOperationByProfile profileOperation = Operation as EmbossOperationByProfile;
 
           // With uniform inflate every inflate curve is drawn. Otherwise only the single curve in
-          // c10fcb585d2e5753704dc87646997f2c7 is drawn, and only when it is set.
+          // inflateCurve is drawn, and only when it is set.
           if (profileOperation.InflateUniform)
           {
             if (profileOperation.InflateCurves != null)
@@ -47,27 +47,27 @@ namespace RhinoEmboss.Commands.Emboss
               {
                 foreach (Curve curve in profileOperation.InflateCurves)
                 {
-                  e.Display.DrawCurve(curve, cebb021cefdea48c0bf9983f0e0be1cde.Color, 3);
+                  e.Display.DrawCurve(curve, Operation.Color, 3);
                 }
               }
             }
           }
-          else if (c10fcb585d2e5753704dc87646997f2c7 != null)
+          else if (inflateCurve != null)
           {
-            e.Display.DrawCurve(c10fcb585d2e5753704dc87646997f2c7, cebb021cefdea48c0bf9983f0e0be1cde.Color, 3);
+            e.Display.DrawCurve(inflateCurve, Operation.Color, 3);
           }
         }
       }
 
       // Draw selected curves
-      if ((c4f18ea360699f3c11d0b08bfcf6c2419)
-       && (cebb021cefdea48c0bf9983f0e0be1cde != null) )
+      if ((highlighted)
+       && (Operation != null) )
       {
         // Stamp operations highlight solids as brep wires. All other operations highlight their
         // open and nested curves.
-        if (cebb021cefdea48c0bf9983f0e0be1cde is EmbossOperationStamp)
+        if (Operation is EmbossOperationStamp)
         {
-          EmbossOperationStamp stampOperation = cebb021cefdea48c0bf9983f0e0be1cde as EmbossOperationStamp;
+          EmbossOperationStamp stampOperation = Operation as EmbossOperationStamp;
 
           List<EmbossedBrepObject> breps = stampOperation.GetBreps();
           if (breps.Any())
@@ -86,19 +86,19 @@ namespace RhinoEmboss.Commands.Emboss
         }
         else
         {
-          List<PolylineCurve> openCurves = cebb021cefdea48c0bf9983f0e0be1cde.GetOpenCurves();
+          List<PolylineCurve> openCurves = Operation.GetOpenCurves();
           if (openCurves != null)
           {
             if (openCurves.Any())
             {
               foreach (PolylineCurve polyline in openCurves)
               {
-                e.Display.DrawCurve(polyline, cebb021cefdea48c0bf9983f0e0be1cde.Color, 3);
+                e.Display.DrawCurve(polyline, Operation.Color, 3);
               }
             }
           }
 
-          List<NestedCurvesOneLevel> nestedCurves = cebb021cefdea48c0bf9983f0e0be1cde.GetNestedCurves();
+          List<NestedCurvesOneLevel> nestedCurves = Operation.GetNestedCurves();
           if (nestedCurves != null)
           {
             if (nestedCurves.Any())
@@ -106,14 +106,14 @@ namespace RhinoEmboss.Commands.Emboss
               foreach (NestedCurvesOneLevel nested in nestedCurves)
               {
                 // Each nesting level draws its top curve and then any inside curves.
-                e.Display.DrawCurve(nested.TopCurve, cebb021cefdea48c0bf9983f0e0be1cde.Color, 3);
+                e.Display.DrawCurve(nested.TopCurve, Operation.Color, 3);
                 if (nested.InsideCurves != null)
                 {
                   if (nested.InsideCurves.Any())
                   {
                     foreach (PolylineCurve polyline in nested.InsideCurves)
                     {
-                      e.Display.DrawCurve(polyline, cebb021cefdea48c0bf9983f0e0be1cde.Color, 3);
+                      e.Display.DrawCurve(polyline, Operation.Color, 3);
                     }
                   }
                 }
@@ -131,7 +131,7 @@ namespace RhinoEmboss.Commands.Emboss
       // dispose always runs last.
       if (disposing)
       {
-        if (cc19265f4cf56752890eb6fcdfc29fffb != null) cc19265f4cf56752890eb6fcdfc29fffb.Dispose();
+        if (components != null) components.Dispose();
       }
 
       base.Dispose(disposing);

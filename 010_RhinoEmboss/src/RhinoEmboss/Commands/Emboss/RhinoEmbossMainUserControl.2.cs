@@ -409,8 +409,8 @@ namespace RhinoEmboss.Commands.Emboss
 
         private void UpdateDropIndicator(object sender, EventArgs e)
         {
-            Point pCursor = Cursor.Position;
-            Point pContainer = operationPanel.PointToClient(pCursor);
+            System.Drawing.Point pCursor = Cursor.Position;
+            System.Drawing.Point pContainer = operationPanel.PointToClient(pCursor);
 
             if (hasPendingChanges)
             {

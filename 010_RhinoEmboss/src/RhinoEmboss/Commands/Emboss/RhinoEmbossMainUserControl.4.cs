@@ -183,7 +183,7 @@ namespace RhinoEmboss.Commands.Emboss
       // empty mesh instead of a stale one.
       if (project.PlaceImageBitmapOriginal == null) return;
 
-      string texturePath = Path.Combine(Path.GetTempPath(), StringTable.Get(20170));
+      string texturePath = Path.Combine(Path.GetTempPath(), StringTable.GetString(20170));
 
       // recreate the display material with the picture as texture
       if (project.PlaceImageDisplayMaterial != null)

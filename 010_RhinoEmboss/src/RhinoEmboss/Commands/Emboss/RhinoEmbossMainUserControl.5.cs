@@ -26,7 +26,6 @@ using RhinoEmboss.Kernel.Operations;
 using RhinoEmboss.Kernel.Tools;
 using RhinoEmboss.Properties;
 using RhinoEmboss.UI.Controls;
-using static RhinoEmboss.Commands.Emboss.EmbossCommand;
 
 namespace RhinoEmboss.Commands.Emboss
 {

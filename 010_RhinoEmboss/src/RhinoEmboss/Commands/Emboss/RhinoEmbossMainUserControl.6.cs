@@ -22,46 +22,46 @@ namespace RhinoEmboss.Commands.Emboss
 		{
 			if (subscribe)
 			{
-				operationControl.OnSculptSwitched += new EventHandler(operationControl_OnSculptSwitched);
+				operationControl.OnSculptSwitched += new EventHandler(ToggleMouseOperation);
 				operationControl.OnDeleteClick += new EventHandler(RemoveOperation);
-				operationControl.OnVisibilityChanged += new EventHandler(operationControl_OnVisibilityChanged);
-				operationControl.OnMouseDraggingDown += new EventHandler(operationControl_OnMouseDraggingDown);
-				operationControl.OnMouseDraggingUp += new EventHandler(operationControl_OnMouseDraggingUp);
-				operationControl.OnMouseDraggingMove += new EventHandler(operationControl_OnMouseDraggingMove);
-				operationControl.OnLabelNumClick += new EventHandler(operationControl_OnLabelNumClick);
-				operationControl.OnShowSettings += new EventHandler(operationControl_OnShowSettings);
-				operationControl.OnOperationTypeChanged += new EventHandler(operationControl_OnOperationTypeChanged);
-				operationControl.OnStartSelectingCurve += new EventHandler(operationControl_OnStartSelectingCurve);
-				operationControl.OnEndSelectingCurve += new EventHandler(operationControl_OnEndSelectingCurve);
-				operationControl.OnDuplicateClick += new EventHandler(operationControl_OnDuplicateClick);
-				operationControl.OnSettingsChanged += new EventHandler(operationControl_OnSettingsChanged);
-				operationControl.OnShowGumballsShiftClick += new EventHandler(operationControl_OnShowGumballsShiftClick);
-				operationControl.OnControlMouseEnter += new EventHandler(operationControl_OnControlMouseEnter);
-				operationControl.OnPlaceImageRequired += new EventHandler(operationControl_OnPlaceImageRequired);
-				operationControl.OnUndoClick += new EventHandler(operationControl_OnUndoClick);
+				operationControl.OnVisibilityChanged += new EventHandler(ToggleOperationEnabled);
+				operationControl.OnMouseDraggingDown += new EventHandler(BeginReorderDrag);
+				operationControl.OnMouseDraggingUp += new EventHandler(EndReorderDrag);
+				operationControl.OnMouseDraggingMove += new EventHandler(UpdateDropIndicator);
+				operationControl.OnLabelNumClick += new EventHandler(ActivateControlAtPosition);
+				operationControl.OnShowSettings += new EventHandler(RefreshOperationList);
+				operationControl.OnOperationTypeChanged += new EventHandler(RemoveInvalidCurves);
+				operationControl.OnStartSelectingCurve += new EventHandler(OnDragEnded);
+				operationControl.OnEndSelectingCurve += new EventHandler(HandleOperationActivated);
+				operationControl.OnDuplicateClick += new EventHandler(DuplicateOperation);
+				operationControl.OnSettingsChanged += new EventHandler(MarkOperationsForRecalculate);
+				operationControl.OnShowGumballsShiftClick += new EventHandler(SyncGumballsVisibility);
+				operationControl.OnControlMouseEnter += new EventHandler(ClearOtherHighlights);
+				operationControl.OnPlaceImageRequired += new EventHandler(OnRefreshRequested);
+				operationControl.OnUndoClick += new EventHandler(OnMouseOperationSelected);
 				return;
 			}
 
 			// Removing with a new delegate works because delegates compare equal when their target
 			// and method match. This must pair with a previous subscribe call, or the handlers
 			// stay attached.
-			operationControl.OnSculptSwitched -= new EventHandler(operationControl_OnSculptSwitched);
+			operationControl.OnSculptSwitched -= new EventHandler(ToggleMouseOperation);
 			operationControl.OnDeleteClick -= new EventHandler(RemoveOperation);
-			operationControl.OnVisibilityChanged -= new EventHandler(operationControl_OnVisibilityChanged);
-			operationControl.OnMouseDraggingDown -= new EventHandler(operationControl_OnMouseDraggingDown);
-			operationControl.OnMouseDraggingUp -= new EventHandler(operationControl_OnMouseDraggingUp);
-			operationControl.OnMouseDraggingMove -= new EventHandler(operationControl_OnMouseDraggingMove);
-			operationControl.OnLabelNumClick -= new EventHandler(operationControl_OnLabelNumClick);
-			operationControl.OnShowSettings -= new EventHandler(operationControl_OnShowSettings);
-			operationControl.OnOperationTypeChanged -= new EventHandler(operationControl_OnOperationTypeChanged);
-			operationControl.OnStartSelectingCurve -= new EventHandler(operationControl_OnStartSelectingCurve);
-			operationControl.OnEndSelectingCurve -= new EventHandler(operationControl_OnEndSelectingCurve);
-			operationControl.OnDuplicateClick -= new EventHandler(operationControl_OnDuplicateClick);
-			operationControl.OnSettingsChanged -= new EventHandler(operationControl_OnSettingsChanged);
-			operationControl.OnShowGumballsShiftClick -= new EventHandler(operationControl_OnShowGumballsShiftClick);
-			operationControl.OnControlMouseEnter -= new EventHandler(operationControl_OnControlMouseEnter);
-			operationControl.OnPlaceImageRequired -= new EventHandler(operationControl_OnPlaceImageRequired);
-			operationControl.OnUndoClick -= new EventHandler(operationControl_OnUndoClick);
+			operationControl.OnVisibilityChanged -= new EventHandler(ToggleOperationEnabled);
+			operationControl.OnMouseDraggingDown -= new EventHandler(BeginReorderDrag);
+			operationControl.OnMouseDraggingUp -= new EventHandler(EndReorderDrag);
+			operationControl.OnMouseDraggingMove -= new EventHandler(UpdateDropIndicator);
+			operationControl.OnLabelNumClick -= new EventHandler(ActivateControlAtPosition);
+			operationControl.OnShowSettings -= new EventHandler(RefreshOperationList);
+			operationControl.OnOperationTypeChanged -= new EventHandler(RemoveInvalidCurves);
+			operationControl.OnStartSelectingCurve -= new EventHandler(OnDragEnded);
+			operationControl.OnEndSelectingCurve -= new EventHandler(HandleOperationActivated);
+			operationControl.OnDuplicateClick -= new EventHandler(DuplicateOperation);
+			operationControl.OnSettingsChanged -= new EventHandler(MarkOperationsForRecalculate);
+			operationControl.OnShowGumballsShiftClick -= new EventHandler(SyncGumballsVisibility);
+			operationControl.OnControlMouseEnter -= new EventHandler(ClearOtherHighlights);
+			operationControl.OnPlaceImageRequired -= new EventHandler(OnRefreshRequested);
+			operationControl.OnUndoClick -= new EventHandler(OnMouseOperationSelected);
 		}
 
 		private void PlaceImage()
@@ -107,19 +107,19 @@ namespace RhinoEmboss.Commands.Emboss
 
 			if (subscribe)
 			{
-				EmbossContext.Instance.Project.OnChange += new EventHandler(project_OnChange);
-				EmbossContext.Instance.Project.OnComputeFinish += new EventHandler<ProjectFinishEventArgs>(project_OnComputeFinish);
-				EmbossContext.Instance.Project.OnProgressChanged += new EventHandler<ProjectProgressEventArgs>(project_OnProgressChanged);
-				EmbossContext.Instance.Project.OnTextInfoChanged += new EventHandler<ProjectInfoTextEventArgs>(project_OnTextInfoChanged);
-				EmbossContext.Instance.Project.OnMeshLowDensityGenerated += new EventHandler(project_OnMeshLowDensityGenerated);
+				EmbossContext.Instance.Project.OnChange += new EventHandler(RefreshAfterChange);
+				EmbossContext.Instance.Project.OnComputeFinish += new EventHandler<ProjectFinishEventArgs>(OnProjectLoaded);
+				EmbossContext.Instance.Project.OnProgressChanged += new EventHandler<ProjectProgressEventArgs>(OnProjectProgressUpdated);
+				EmbossContext.Instance.Project.OnTextInfoChanged += new EventHandler<ProjectInfoTextEventArgs>(OnProjectInfoTextChanged);
+				EmbossContext.Instance.Project.OnMeshLowDensityGenerated += new EventHandler(InitializeIntersectionMesh);
 				return;
 			}
 
-			EmbossContext.Instance.Project.OnChange -= new EventHandler(project_OnChange);
-			EmbossContext.Instance.Project.OnComputeFinish -= new EventHandler<ProjectFinishEventArgs>(project_OnComputeFinish);
-			EmbossContext.Instance.Project.OnProgressChanged -= new EventHandler<ProjectProgressEventArgs>(project_OnProgressChanged);
-			EmbossContext.Instance.Project.OnTextInfoChanged -= new EventHandler<ProjectInfoTextEventArgs>(project_OnTextInfoChanged);
-			EmbossContext.Instance.Project.OnMeshLowDensityGenerated -= new EventHandler(project_OnMeshLowDensityGenerated);
+			EmbossContext.Instance.Project.OnChange -= new EventHandler(RefreshAfterChange);
+			EmbossContext.Instance.Project.OnComputeFinish -= new EventHandler<ProjectFinishEventArgs>(OnProjectLoaded);
+			EmbossContext.Instance.Project.OnProgressChanged -= new EventHandler<ProjectProgressEventArgs>(OnProjectProgressUpdated);
+			EmbossContext.Instance.Project.OnTextInfoChanged -= new EventHandler<ProjectInfoTextEventArgs>(OnProjectInfoTextChanged);
+			EmbossContext.Instance.Project.OnMeshLowDensityGenerated -= new EventHandler(InitializeIntersectionMesh);
 		}
 
 		private void RefreshOperationControls()
@@ -202,7 +202,7 @@ namespace RhinoEmboss.Commands.Emboss
 				// Controls are stacked with a 2-pixel gap, so with a height of 40 the tops fall at
 				// 2, 44, 86 and so on. Every control uses the moved control's height, so all
 				// operation controls are expected to be the same height.
-				control.Location = new Point(0, 2 + position * (movedControl.Size.Height + 2));
+				control.Location = new System.Drawing.Point(0, 2 + position * (movedControl.Size.Height + 2));
 				this.operationPanel.Controls.Add(control);
 				control.Operation.Position = position;
 				control.labelNumOperation.Text = position.ToString();
@@ -316,7 +316,7 @@ namespace RhinoEmboss.Commands.Emboss
 					EmbossContext.Instance.Project.Geometry = pGeometry;
 				}
 
-				if (this.SaveInfoToRhinoObj(EmbossContext.Instance.Project.Geometry, this.EditingCoreCavityMesh))
+				if (SaveInfoToRhinoObj(EmbossContext.Instance.Project.Geometry, this.EditingCoreCavityMesh))
 				{
 					// The object is shown before Replace and hidden again afterwards. The relief
 					// preview is drawn separately, so the stored object stays hidden.
@@ -477,7 +477,7 @@ namespace RhinoEmboss.Commands.Emboss
 				OperationControl controlOperation = item as OperationControl;
 				if (controlOperation != null)
 				{
-					controlOperation.Location = new Point(0, controlOperation.Location.Y);
+					controlOperation.Location = new System.Drawing.Point(0, controlOperation.Location.Y);
 					controlOperation.Size = new Size(width, controlOperation.Size.Height);
 				}
 			}

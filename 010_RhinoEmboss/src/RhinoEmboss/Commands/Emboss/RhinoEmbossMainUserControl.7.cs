@@ -9,10 +9,8 @@ using EmbossOptions;
 using RhinoEmboss.UI;
 using RhinoEmboss.UI.Controls;
 using RhinoEmboss.Kernel;
-using RhinoEmboss.Kernel.Graphics;
 using RhinoEmboss.Kernel.OpenGL;
 using RhinoEmboss.Kernel.Operations;
-using RhinoEmboss.Kernel.Graphics.BitmapHeightsData;
 
 
 namespace RhinoEmboss.Commands.Emboss

@@ -147,7 +147,7 @@ namespace RhinoEmboss.Commands.Emboss
       this.moveDownButton.FocusCuesEnabled = false;
       this.moveDownButton.Image = IconResources.ReliefVisibleOn;
       this.moveDownButton.Location = new System.Drawing.Point(74, 4);
-      this.moveDownButton.Name = StringTable.Get(20250);
+      this.moveDownButton.Name = StringTable.GetString(20250);
       this.moveDownButton.Size = new System.Drawing.Size(35, 30);
       this.moveDownButton.TabIndex = 51;
       this.moveDownButton.Click += new System.EventHandler(this.OnReliefToggleClick);
@@ -161,7 +161,7 @@ namespace RhinoEmboss.Commands.Emboss
       // A negative Y and Visible = false keep this button out of view, although it stays in the
       // left-docked row.
       this.cancelButton2.Location = new System.Drawing.Point(28, -63);
-      this.cancelButton2.Name = StringTable.Get(20277);
+      this.cancelButton2.Name = StringTable.GetString(20277);
       this.cancelButton2.Size = new System.Drawing.Size(26, 32);
       this.cancelButton2.Style = DevComponents.DotNetBar.eDotNetBarStyle.StyleManagerControlled;
       this.cancelButton2.TabIndex = 50;
@@ -177,7 +177,7 @@ namespace RhinoEmboss.Commands.Emboss
       this.addOperationButton.FocusCuesEnabled = false;
       this.addOperationButton.Image = IconResources.ReliefAdd;
       this.addOperationButton.Location = new System.Drawing.Point(4, 4);
-      this.addOperationButton.Name = StringTable.Get(20298);
+      this.addOperationButton.Name = StringTable.GetString(20298);
       this.addOperationButton.Size = new System.Drawing.Size(35, 30);
       this.addOperationButton.TabIndex = 2;
       this.addOperationButton.Click += new System.EventHandler(this.OnAddProfileOperationClick);
@@ -191,11 +191,11 @@ namespace RhinoEmboss.Commands.Emboss
       this.operationPanel.Dock = System.Windows.Forms.DockStyle.Fill;
       this.operationPanel.Location = new System.Drawing.Point(5, 43);
       this.operationPanel.Margin = new System.Windows.Forms.Padding(0);
-      this.operationPanel.Name = StringTable.Get(20335);
+      this.operationPanel.Name = StringTable.GetString(20335);
       this.operationPanel.Size = new System.Drawing.Size(1126, 493);
       this.operationPanel.TabIndex = 49;
-      this.operationPanel.Paint += new System.Windows.Forms.PaintEventHandler(this.OnOperationPanelPaint);
-      this.operationPanel.MouseEnter += new System.EventHandler(this.OnOperationPanelMouseEnter);
+      this.operationPanel.Paint += new System.Windows.Forms.PaintEventHandler(this.PaintDropIndicator);
+      this.operationPanel.MouseEnter += new System.EventHandler(this.ClearAllHighlights);
       //
       // addOperationButton2
       //
@@ -206,7 +206,7 @@ namespace RhinoEmboss.Commands.Emboss
       this.addOperationButton2.FocusCuesEnabled = false;
       this.addOperationButton2.Image = IconResources.ReliefRecompute;
       this.addOperationButton2.Location = new System.Drawing.Point(39, 4);
-      this.addOperationButton2.Name = StringTable.Get(20366);
+      this.addOperationButton2.Name = StringTable.GetString(20366);
       this.addOperationButton2.Size = new System.Drawing.Size(35, 30);
       this.addOperationButton2.TabIndex = 3;
       this.addOperationButton2.Click += new System.EventHandler(this.OnCalculateClick);
@@ -219,9 +219,9 @@ namespace RhinoEmboss.Commands.Emboss
       this.addProfileOperationButton.AccessibleRole = System.Windows.Forms.AccessibleRole.PushButton;
       this.addProfileOperationButton.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left;
       this.addProfileOperationButton.ColorTable = DevComponents.DotNetBar.eButtonColor.Flat;
-      this.addProfileOperationButton.Image = (System.Drawing.Image)resources.GetObject(StringTable.Get(20397));
+      this.addProfileOperationButton.Image = (System.Drawing.Image)resources.GetObject(StringTable.GetString(20397));
       this.addProfileOperationButton.Location = new System.Drawing.Point(67, 2);
-      this.addProfileOperationButton.Name = StringTable.Get(673);
+      this.addProfileOperationButton.Name = StringTable.GetString(673);
       this.addProfileOperationButton.Size = new System.Drawing.Size(26, 32);
       this.addProfileOperationButton.Style = DevComponents.DotNetBar.eDotNetBarStyle.StyleManagerControlled;
       this.addProfileOperationButton.TabIndex = 48;
@@ -232,9 +232,9 @@ namespace RhinoEmboss.Commands.Emboss
       this.loadButton.AccessibleRole = System.Windows.Forms.AccessibleRole.PushButton;
       this.loadButton.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left;
       this.loadButton.ColorTable = DevComponents.DotNetBar.eButtonColor.Flat;
-      this.loadButton.Image = (System.Drawing.Image)resources.GetObject(StringTable.Get(20430));
+      this.loadButton.Image = (System.Drawing.Image)resources.GetObject(StringTable.GetString(20430));
       this.loadButton.Location = new System.Drawing.Point(35, 2);
-      this.loadButton.Name = StringTable.Get(365);
+      this.loadButton.Name = StringTable.GetString(365);
       this.loadButton.Size = new System.Drawing.Size(26, 32);
       this.loadButton.Style = DevComponents.DotNetBar.eDotNetBarStyle.StyleManagerControlled;
       this.loadButton.TabIndex = 47;
@@ -245,9 +245,9 @@ namespace RhinoEmboss.Commands.Emboss
       this.clearButton.AccessibleRole = System.Windows.Forms.AccessibleRole.PushButton;
       this.clearButton.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left;
       this.clearButton.ColorTable = DevComponents.DotNetBar.eButtonColor.Flat;
-      this.clearButton.Image = (System.Drawing.Image)resources.GetObject(StringTable.Get(20469));
+      this.clearButton.Image = (System.Drawing.Image)resources.GetObject(StringTable.GetString(20469));
       this.clearButton.Location = new System.Drawing.Point(3, 2);
-      this.clearButton.Name = StringTable.Get(20500);
+      this.clearButton.Name = StringTable.GetString(20500);
       this.clearButton.Size = new System.Drawing.Size(26, 32);
       this.clearButton.Style = DevComponents.DotNetBar.eDotNetBarStyle.StyleManagerControlled;
       this.clearButton.TabIndex = 46;
@@ -259,7 +259,7 @@ namespace RhinoEmboss.Commands.Emboss
       this.progressBar.Dock = System.Windows.Forms.DockStyle.Bottom;
       this.progressBar.Location = new System.Drawing.Point(5, 536);
       this.progressBar.Margin = new System.Windows.Forms.Padding(0);
-      this.progressBar.Name = StringTable.Get(20519);
+      this.progressBar.Name = StringTable.GetString(20519);
       this.progressBar.Size = new System.Drawing.Size(1126, 19);
       this.progressBar.TabIndex = 11;
       this.progressBar.TextVisible = true;
@@ -273,9 +273,9 @@ namespace RhinoEmboss.Commands.Emboss
       this.calculateButton.ColorTable = DevComponents.DotNetBar.eButtonColor.Flat;
       this.calculateButton.Dock = System.Windows.Forms.DockStyle.Left;
       this.calculateButton.FocusCuesEnabled = false;
-      this.calculateButton.Image = (System.Drawing.Image)resources.GetObject(StringTable.Get(20554));
+      this.calculateButton.Image = (System.Drawing.Image)resources.GetObject(StringTable.GetString(20554));
       this.calculateButton.Location = new System.Drawing.Point(109, 4);
-      this.calculateButton.Name = StringTable.Get(20599);
+      this.calculateButton.Name = StringTable.GetString(20599);
       this.calculateButton.Size = new System.Drawing.Size(35, 30);
       this.calculateButton.TabIndex = 52;
       this.calculateButton.Click += new System.EventHandler(this.OnClearClick);
@@ -289,7 +289,7 @@ namespace RhinoEmboss.Commands.Emboss
       this.cancelButton.FocusCuesEnabled = false;
       this.cancelButton.Image = IconResources.ReliefSettingsKey;
       this.cancelButton.Location = new System.Drawing.Point(179, 4);
-      this.cancelButton.Name = StringTable.Get(20632);
+      this.cancelButton.Name = StringTable.GetString(20632);
       this.cancelButton.Size = new System.Drawing.Size(35, 30);
       this.cancelButton.TabIndex = 6;
       this.cancelButton.Click += new System.EventHandler(this.OnProjectSettingsClick);
@@ -306,7 +306,7 @@ namespace RhinoEmboss.Commands.Emboss
       this.topPanel.Dock = System.Windows.Forms.DockStyle.Top;
       this.topPanel.Location = new System.Drawing.Point(5, 5);
       this.topPanel.Margin = new System.Windows.Forms.Padding(0);
-      this.topPanel.Name = StringTable.Get(17869);
+      this.topPanel.Name = StringTable.GetString(17869);
       // A padding of 4 is why the first button starts at (4, 4), and why the panel height is 30 +
       // 4 + 4 = 38.
       this.topPanel.Padding = new System.Windows.Forms.Padding(4);
@@ -325,7 +325,7 @@ namespace RhinoEmboss.Commands.Emboss
       // 35 x 30 button like the zoomed icons beside it.
       this.exportButton.ImageFixedSize = new System.Drawing.Size(28, 28);
       this.exportButton.Location = new System.Drawing.Point(144, 4);
-      this.exportButton.Name = StringTable.Get(20661);
+      this.exportButton.Name = StringTable.GetString(20661);
       this.exportButton.Size = new System.Drawing.Size(35, 30);
       this.exportButton.TabIndex = 53;
       this.exportButton.Click += new System.EventHandler(this.OnSaveImageClick);
@@ -338,7 +338,7 @@ namespace RhinoEmboss.Commands.Emboss
       this.bottomPanel.Dock = System.Windows.Forms.DockStyle.Bottom;
       this.bottomPanel.Location = new System.Drawing.Point(5, 555);
       this.bottomPanel.Margin = new System.Windows.Forms.Padding(0);
-      this.bottomPanel.Name = StringTable.Get(15911);
+      this.bottomPanel.Name = StringTable.GetString(15911);
       this.bottomPanel.Size = new System.Drawing.Size(1126, 38);
       this.bottomPanel.TabIndex = 0;
       //
@@ -347,7 +347,7 @@ namespace RhinoEmboss.Commands.Emboss
       this.AutoScaleDimensions = new System.Drawing.SizeF(96f, 96f);
       this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
       this.DoubleBuffered = true;
-      this.Name = StringTable.Get(20684);
+      this.Name = StringTable.GetString(20684);
       this.Size = new System.Drawing.Size(1146, 627);
       // The initialization handler is attached to Load, so it runs once before the control is
       // first shown.

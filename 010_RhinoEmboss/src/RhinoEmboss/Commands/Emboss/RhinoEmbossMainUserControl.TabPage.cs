@@ -15,15 +15,11 @@ using Rhino.UI.Gumball;
 using Rhino.UI.Controls;
 
 using RhinoEmboss.Kernel.Operations;
-using RhinoEmboss.Kernel.Primitives;
 using RhinoEmboss.Kernel;
 using RhinoEmboss.Kernel.Interfaces;
-using RhinoEmboss.Kernel.UI;
 using RhinoEmboss.Properties;
 using RhinoEmboss.Kernel.OpenGL;
-using RhinoEmboss.UI.Tabs;
 
-using RhinoEmbossSettingsBags = RhinoEmboss.Settings;
 using DevComponents.DotNetBar;
 using System.ComponentModel;
 using EmbossOptions;

@@ -7,7 +7,7 @@ using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using EmbossOptions;
-using LocalizationGlobal;
+using Localization = LocalizationGlobal.Localization;
 using Rhino;
 using Rhino.Display;
 using Rhino.DocObjects;
@@ -748,7 +748,7 @@ namespace RhinoEmboss.Commands.Emboss
                 operationControl.Operation.Position -= 1;
                 // Each following control moves up one row, that is its height plus the 2 pixel gap
                 // between rows.
-                operationControl.Location = new Point(operationControl.Location.X, operationControl.Location.Y - num - 2);
+                operationControl.Location = new System.Drawing.Point(operationControl.Location.X, operationControl.Location.Y - num - 2);
                 operationControl.Operation.NeedToBeCalculate = true;
                 // A red number marks an operation whose position changed and which must be
                 // recalculated.

@@ -1,7 +1,6 @@
 using System;
 using RhinoEmboss.UI.Controls;
 using Rhino;
-using LocalizationGlobal;
 using Rhino.Commands;
 using EmbossOptions;
 

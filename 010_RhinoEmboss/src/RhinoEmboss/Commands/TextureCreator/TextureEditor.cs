@@ -2,7 +2,7 @@ using System;
 using RhinoEmboss.UI.Controls;
 using Rhino;
 using Rhino.Commands;
-using LocalizationGlobal;
+using Localization = LocalizationGlobal.Localization;
 using EmbossOptions;
 
 namespace RhinoEmboss.Commands.TextureCreator

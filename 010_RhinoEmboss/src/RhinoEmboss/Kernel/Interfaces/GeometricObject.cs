@@ -5,7 +5,6 @@ using Rhino.DocObjects;
 using Rhino.Display;
 using System.Drawing.Drawing2D;
 using Kitware.VTK;
-using IXVANOR_Librarium;
 
 namespace RhinoEmboss.Kernel.Interfaces
 {

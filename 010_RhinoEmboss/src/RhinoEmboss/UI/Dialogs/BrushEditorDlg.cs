@@ -100,7 +100,7 @@ namespace RhinoEmboss.UI.Dialogs
 
         private void button_Help_Click(object sender, EventArgs e)
         {
-            HelpLauncher.OpenHelp(StringTable.Get(592));
+            HelpLauncher.OpenHelp(StringTable.GetString(592));
         }
 
         private void Button_OK_Click(object sender, EventArgs e)
@@ -167,11 +167,11 @@ namespace RhinoEmboss.UI.Dialogs
             // textBoxName
             // 
             textBoxName.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-            textBoxName.Font = new Font(StringTable.Get(621), 8.25f);
+            textBoxName.Font = new Font(StringTable.GetString(621), 8.25f);
             textBoxName.ForeColor = Color.FromArgb(37, 66, 100);
             textBoxName.Location = new Point(10, 10);
             textBoxName.Margin = new Padding(3, 2, 3, 2);
-            textBoxName.Name = StringTable.Get(650);
+            textBoxName.Name = StringTable.GetString(650);
             textBoxName.Size = new Size(240, 21);
             textBoxName.TabIndex = 42;
             // 
@@ -183,7 +183,7 @@ namespace RhinoEmboss.UI.Dialogs
             button_Help.Image = IconResources.ICO_BUTTON_HELP;
             button_Help.Location = new Point(65, 280);
             button_Help.Margin = new Padding(3, 2, 3, 2);
-            button_Help.Name = StringTable.Get(673);
+            button_Help.Name = StringTable.GetString(673);
             button_Help.Size = new Size(27, 26);
             button_Help.Style = DevComponents.DotNetBar.eDotNetBarStyle.StyleManagerControlled;
             button_Help.TabIndex = 51;
@@ -197,7 +197,7 @@ namespace RhinoEmboss.UI.Dialogs
             button_Cancel.Image = IconResources.ICO_BUTTON_CANCEL;
             button_Cancel.Location = new Point(38, 280);
             button_Cancel.Margin = new Padding(3, 2, 3, 2);
-            button_Cancel.Name = StringTable.Get(365);
+            button_Cancel.Name = StringTable.GetString(365);
             button_Cancel.Size = new Size(22, 26);
             button_Cancel.Style = DevComponents.DotNetBar.eDotNetBarStyle.StyleManagerControlled;
             button_Cancel.TabIndex = 50;
@@ -211,7 +211,7 @@ namespace RhinoEmboss.UI.Dialogs
             button_OK.Image = IconResources.ICO_BUTTON_OK;
             button_OK.Location = new Point(10, 280);
             button_OK.Margin = new Padding(3, 2, 3, 2);
-            button_OK.Name = StringTable.Get(694);
+            button_OK.Name = StringTable.GetString(694);
             button_OK.Size = new Size(22, 26);
             button_OK.Style = DevComponents.DotNetBar.eDotNetBarStyle.StyleManagerControlled;
             button_OK.TabIndex = 49;
@@ -230,7 +230,7 @@ namespace RhinoEmboss.UI.Dialogs
             panelExControl.Dock = DockStyle.Fill;
             panelExControl.Location = new Point(0, 0);
             panelExControl.Margin = new Padding(3, 2, 3, 2);
-            panelExControl.Name = StringTable.Get(428);
+            panelExControl.Name = StringTable.GetString(428);
             panelExControl.Size = new Size(262, 314);
             panelExControl.Style.Alignment = StringAlignment.Center;
             panelExControl.Style.BackColor1.ColorSchemePart = DevComponents.DotNetBar.eColorSchemePart.PanelBackground;
@@ -245,7 +245,7 @@ namespace RhinoEmboss.UI.Dialogs
             // 
             rubbingControl.Brush = null;
             rubbingControl.Location = new Point(10, 35);
-            rubbingControl.Name = StringTable.Get(713);
+            rubbingControl.Name = StringTable.GetString(713);
             rubbingControl.Size = new Size(240, 240);
             rubbingControl.TabIndex = 53;
             // 
@@ -254,10 +254,10 @@ namespace RhinoEmboss.UI.Dialogs
             button_Undo.AccessibleRole = AccessibleRole.PushButton;
             button_Undo.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
             button_Undo.ColorTable = DevComponents.DotNetBar.eButtonColor.OrangeWithBackground;
-            button_Undo.Image = (Image)resources.GetObject(StringTable.Get(744));
+            button_Undo.Image = (Image)resources.GetObject(StringTable.GetString(744));
             button_Undo.Location = new Point(223, 280);
             button_Undo.Margin = new Padding(3, 2, 3, 2);
-            button_Undo.Name = StringTable.Get(779);
+            button_Undo.Name = StringTable.GetString(779);
             button_Undo.Size = new Size(27, 26);
             button_Undo.Style = DevComponents.DotNetBar.eDotNetBarStyle.StyleManagerControlled;
             button_Undo.TabIndex = 52;
@@ -270,7 +270,7 @@ namespace RhinoEmboss.UI.Dialogs
             button_OK_library.Image = IconResources.ICO_BUTTON_OK;
             button_OK_library.Location = new Point(10, 221);
             button_OK_library.Margin = new Padding(3, 2, 3, 2);
-            button_OK_library.Name = StringTable.Get(802);
+            button_OK_library.Name = StringTable.GetString(802);
             button_OK_library.Size = new Size(22, 26);
             button_OK_library.Style = DevComponents.DotNetBar.eDotNetBarStyle.StyleManagerControlled;
             button_OK_library.TabIndex = 49;
@@ -284,7 +284,7 @@ namespace RhinoEmboss.UI.Dialogs
             button_Cancel_library.Image = IconResources.ICO_BUTTON_CANCEL;
             button_Cancel_library.Location = new Point(38, 280);
             button_Cancel_library.Margin = new Padding(3, 2, 3, 2);
-            button_Cancel_library.Name = StringTable.Get(823);
+            button_Cancel_library.Name = StringTable.GetString(823);
             button_Cancel_library.Size = new Size(22, 26);
             button_Cancel_library.Style = DevComponents.DotNetBar.eDotNetBarStyle.StyleManagerControlled;
             button_Cancel_library.TabIndex = 50;
@@ -299,8 +299,8 @@ namespace RhinoEmboss.UI.Dialogs
             Margin = new Padding(3, 2, 3, 2);
             MaximizeBox = false;
             MinimizeBox = false;
-            Name = StringTable.Get(840);
-            Text = StringTable.Get(869);
+            Name = StringTable.GetString(840);
+            Text = StringTable.GetString(869);
             Load += new EventHandler(BrushEditorDlg_Load);
             ResizeEnd += new EventHandler(RubbingDlg_ResizeEnd);
             Resize += new EventHandler(RubbingDlg_Resize);
