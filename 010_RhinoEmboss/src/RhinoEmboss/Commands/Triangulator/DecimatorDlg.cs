@@ -111,7 +111,7 @@ namespace RhinoEmboss.Commands.Triangulator
     /// <summary>
     /// Collapses the shortest edges into their middles until the triangle count falls to target or
     /// no edge shorter than maxLength is left. An edge whose collapse would turn a triangle over
-    /// is kept.
+    /// is kept, and so is the open border.
     /// </summary>
     private static void Collapse(List<Point3d> points, List<int[]> triangles, int target, double maxLength)
     {
@@ -122,6 +122,22 @@ namespace RhinoEmboss.Commands.Triangulator
       for (int f = 0; f < triangles.Count; f++)
         foreach (int v in triangles[f])
           faces[v].Add(f);
+      // Points of the open border stay where they are, so the outline is kept.
+      Dictionary<long, int> edgeUse = new Dictionary<long, int>();
+      foreach (int[] t in triangles)
+      {
+        for (int k = 0; k < 3; k++)
+        {
+          long key = Math.Min(t[k], t[(k + 1) % 3]) * (long)points.Count + Math.Max(t[k], t[(k + 1) % 3]);
+          edgeUse[key] = edgeUse.TryGetValue(key, out int n) ? n + 1 : 1;
+        }
+      }
+      bool[] border = new bool[points.Count];
+      foreach (long key in edgeUse.Where(e => e.Value == 1).Select(e => e.Key))
+      {
+        border[key / points.Count] = true;
+        border[key % points.Count] = true;
+      }
       bool[] removed = new bool[triangles.Count];
       int alive = triangles.Count;
       SortedSet<Tuple<double, int, int>> queue = new SortedSet<Tuple<double, int, int>>();
@@ -145,7 +161,16 @@ namespace RhinoEmboss.Commands.Triangulator
         double length = points[a].DistanceTo(points[b]);
         if (Math.Abs(length - edge.Item1) > 1e-12)
           continue;
-        Point3d middle = (points[a] + points[b]) / 2.0;
+        if (border[a] && border[b])
+          continue;
+        if (border[b])
+        {
+          // The border point stays: the other one moves onto it.
+          int swap = a;
+          a = b;
+          b = swap;
+        }
+        Point3d middle = border[a] ? points[a] : (points[a] + points[b]) / 2.0;
         List<int> around = faces[a].Union(faces[b]).Where(f => !removed[f]).ToList();
         bool flips = false;
         foreach (int f in around)

@@ -217,11 +217,19 @@ namespace RhinoEmboss.Kernel.Operations
           for (int i = minX; i <= maxX; i++)
           {
             Point3d p = project.GetPoint(i, j);
-            if (!Tools.Geometry.Contains(top, p.X, p.Y) || holes.Any(h => Tools.Geometry.Contains(h, p.X, p.Y)))
-              continue;
+            // Samples on an edge belong to the region, at distance 0.
             double distance = Tools.Geometry.DistanceTo(top, p.X, p.Y);
+            if (distance > RhinoMath.SqrtEpsilon && !Tools.Geometry.Contains(top, p.X, p.Y))
+              continue;
+            bool inHole = false;
             foreach (Polyline hole in holes)
-              distance = Math.Min(distance, Tools.Geometry.DistanceTo(hole, p.X, p.Y));
+            {
+              double toHole = Tools.Geometry.DistanceTo(hole, p.X, p.Y);
+              inHole |= toHole > RhinoMath.SqrtEpsilon && Tools.Geometry.Contains(hole, p.X, p.Y);
+              distance = Math.Min(distance, toHole);
+            }
+            if (inHole)
+              continue;
             action(project.Get1DPositionFrom2D(i, j), level, distance);
           }
         }

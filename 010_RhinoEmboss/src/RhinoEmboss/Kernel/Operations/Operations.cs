@@ -81,7 +81,8 @@ namespace RhinoEmboss.Kernel.Operations
       {
         double width = widths[level] > 0 ? widths[level] : deepest[level];
         double t = width > 0 ? Math.Min(1.0, distance / width) : 1.0;
-        double v = Height * profile[(int)Math.Round(t * 256)];
+        int i0 = Math.Min(255, (int)(t * 256));
+        double v = Height * (profile[i0] + (profile[i0 + 1] - profile[i0]) * (t * 256 - i0));
         values[index] = float.IsNaN(values[index]) ? (float)v : Math.Max(values[index], (float)v);
       });
     }

@@ -1,0 +1,274 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using EmbossOptions;
+using IXVANOR.Product;
+using IXVANOR.UI;
+using Kitware.VTK;
+using Rhino;
+using Rhino.Commands;
+using Rhino.Geometry;
+using Rhino.PlugIns;
+using Rhino.UI;
+using RhinoEmboss.Commands;
+using RhinoEmboss.Commands.Decimator;
+using RhinoEmboss.Commands.Emboss;
+using RhinoEmboss.Commands.Emboss.OutputMesh;
+using RhinoEmboss.Commands.TextOnCurve;
+using RhinoEmboss.Commands.TextureCreator;
+using RhinoEmboss.Commands.Triangulator;
+using RhinoEmboss.Kernel;
+using RhinoEmboss.Kernel.Libraries;
+using RhinoEmboss.Kernel.Operations;
+using RhinoEmboss.UI.Controls;
+using Xunit;
+
+namespace Clayoo.Tests
+{
+    /// <summary>
+    /// Joins the emboss tool to the program as ClayooPlugIn does: its sealed commands registered,
+    /// its panel registered, and the host's licence manager (which refuses) handed to the tool.
+    /// </summary>
+    public class EmbossHost : PlugIn
+    {
+        private static EmbossHost joined;
+
+        public static RhinoDoc Join()
+        {
+            if (joined == null)
+            {
+                joined = new EmbossHost();
+                foreach (Type type in typeof(RhinoEmbossCmd).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(Command)) && t.IsSealed))
+                    joined.RegisterCommand((Command)Activator.CreateInstance(type));
+                Panels.RegisterPanel(joined, typeof(RhinoEmbossControl), "Emboss", (Icon)null);
+                EmbossContext.Instance.Manager = new HostManager(new LicenseManager(AccountColor.AccountDefault, new IxvanorProduct("Clayoo 2 for Rhino", "2.0")));
+            }
+            return RhinoDoc.ActiveDoc ?? RhinoDoc.Create(null);
+        }
+
+        /// <summary>Runs a typed command line and gives the command's result.</summary>
+        public static Result Run(string script)
+        {
+            Result result = Result.Nothing;
+            EventHandler<CommandEventArgs> ended = (s, e) => result = e.CommandResult;
+            Command.EndCommand += ended;
+            RhinoApp.RunScript(script, false);
+            Command.EndCommand -= ended;
+            return result;
+        }
+    }
+
+    public class RhinoEmbossTests
+    {
+        private static Guid AddSquare(RhinoDoc doc, double half)
+        {
+            return doc.Objects.AddCurve(new PolylineCurve(new[] { new Point3d(-half, -half, 0), new Point3d(half, -half, 0), new Point3d(half, half, 0), new Point3d(-half, half, 0), new Point3d(-half, -half, 0) }));
+        }
+
+        /// <summary>Computes the project's heights as the refresh button does and waits for them.</summary>
+        private static void Compute(EmbossProject project)
+        {
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                EventHandler<ProjectFinishEventArgs> finished = (s, e) => { Assert.Null(e.Object); done.Set(); };
+                project.OnComputeFinish += finished;
+                project.Preview();
+                Assert.True(done.Wait(60000));
+                project.OnComputeFinish -= finished;
+            }
+        }
+
+        private static float HeightAt(EmbossProject project, double x, double y)
+        {
+            int i = (int)Math.Round((x - project.Translation.X) / project.PixelSizeMmX);
+            int j = (int)Math.Round((y - project.Translation.Y) / project.PixelSizeMmY);
+            return project.HeightsDataForShader[project.Get1DPositionFrom2D(i, j)];
+        }
+
+        [Fact]
+        public void EmbossLaysAnImageInsideACurveOntoTheOutputMesh()
+        {
+            RhinoDoc doc = EmbossHost.Join();
+            Assert.Equal(Result.Failure, EmbossHost.Run("_-ClayEmboss"));
+
+            // Behind the licence check: a new 20 x 20 project with a core, as the settings dialog
+            // makes it, and an image laid inside a square.
+            using (new RhinoEmbossMainUserControl(20, 20, 40, 40, ProjectCapType.Core, false, true))
+            {
+                EmbossProject project = EmbossContext.Instance.Project;
+                Bitmap image = new Bitmap(8, 8);
+                using (Graphics g = Graphics.FromImage(image))
+                    g.Clear(Color.White);
+                EmbossOperationHeightField field = new EmbossOperationHeightField { Height = 2, BitmapInput = image };
+                field.CurvesID = new List<Guid> { AddSquare(doc, 5) };
+                Assert.True(project.AddOperation(field));
+                Compute(project);
+                Assert.Equal(2f, HeightAt(project, 0, 0), 3);
+                Assert.Equal(0f, HeightAt(project, 8, 8), 3);
+
+                int meshes = doc.Objects.Count(o => o.Geometry is Mesh);
+                using (OutputMeshDlg output = new OutputMeshDlg(Guid.Empty, Guid.Empty))
+                    output.ShowDialog();
+                Mesh mesh = doc.Objects.Where(o => o.Geometry is Mesh).Select(o => (Mesh)o.Geometry).Skip(meshes).Single();
+                BoundingBox box = mesh.GetBoundingBox(true);
+                Assert.Equal(2.0, box.Max.Z, 3);
+                Assert.Equal(20.0, box.Max.X - box.Min.X, 3);
+                Assert.True(box.Min.Z < 0);
+                Assert.True(mesh.IsClosed);
+                Assert.True(mesh.UserDictionary.ContainsKey(RhinoEmboss.Properties.Settings.Default.keyTextInfo));
+            }
+        }
+
+        [Fact]
+        public void DecimatorRemovesHalfTheTrianglesOfAMesh()
+        {
+            RhinoDoc doc = EmbossHost.Join();
+            Guid id = doc.Objects.AddMesh(Mesh.CreateFromSphere(new Sphere(Point3d.Origin, 10), 24, 16));
+            Assert.Equal(Result.Failure, EmbossHost.Run("_-ClayEmbossDecimator"));
+
+            // Behind the licence check: the command's conversion and decimation windows.
+            Mesh mesh = ((Mesh)doc.Objects.Find(id).Geometry).DuplicateMesh();
+            mesh.Faces.ConvertQuadsToTriangles();
+            int triangles = mesh.Faces.Count;
+            vtkPolyData data;
+            using (ConvertRhinoMeshDlg convert = new ConvertRhinoMeshDlg(mesh))
+            {
+                Assert.Equal(DialogResult.OK, convert.ShowDialog());
+                data = convert.PolyData;
+            }
+            using (DecimatorDlg decimator = new DecimatorDlg(data, id))
+                Assert.NotNull(decimator.Decimate(new DecimationByPercentageParametrs { Percentage = 50, SmmothFactor = 1 }));
+            Mesh result = (Mesh)doc.Objects.Find(id).Geometry;
+            Assert.InRange(result.Faces.Count, triangles * 4 / 10, triangles * 6 / 10);
+            BoundingBox box = result.GetBoundingBox(true);
+            Assert.InRange(box.Max.X - box.Min.X, 16.0, 20.0);
+        }
+
+        [Fact]
+        public void DecimatingByDistanceCollapsesOnlyEdgesShorterThanIt()
+        {
+            // A 10 x 10 grid of unit squares: no edge is shorter than 1.
+            Mesh grid = new Mesh();
+            for (int j = 0; j <= 10; j++)
+                for (int i = 0; i <= 10; i++)
+                    grid.Vertices.Add(i, j, 0);
+            for (int j = 0; j < 10; j++)
+                for (int i = 0; i < 10; i++)
+                    grid.Faces.AddFace(j * 11 + i, j * 11 + i + 1, (j + 1) * 11 + i + 1, (j + 1) * 11 + i);
+            vtkPolyData data = ConvertRhinoMeshDlg.ToPolyData(grid);
+            Assert.Equal(200, DecimatorDlg.Decimate(data, new DecimationByDistanceParametrs { Error = 0.5 }).Faces.Count);
+            Mesh coarse = DecimatorDlg.Decimate(data, new DecimationByDistanceParametrs { Error = 2.5 });
+            Assert.InRange(coarse.Faces.Count, 1, 199);
+            // The plane stays flat and keeps its outline.
+            BoundingBox box = coarse.GetBoundingBox(true);
+            Assert.Equal(0.0, box.Max.Z - box.Min.Z, 6);
+            Assert.Equal(10.0, box.Max.X - box.Min.X, 6);
+        }
+
+        [Fact]
+        public void TextOnCurveAddsTheLetterOutlinesStandingOnTheCurve()
+        {
+            RhinoDoc doc = EmbossHost.Join();
+            Guid line = doc.Objects.AddCurve(new LineCurve(new Point3d(0, 0, 0), new Point3d(100, 0, 0)));
+            Assert.Equal(Result.Failure, EmbossHost.Run("_-ClayEmbossTextOnCurve"));
+
+            // Behind the licence check: the control the command puts in the panel.
+            using (UserControlTextOnCurve control = new UserControlTextOnCurve { CurveId = line })
+            {
+                List<Guid> ids = control.Create();
+                Assert.True(ids.Count >= 4);
+                foreach (Guid id in ids)
+                {
+                    Curve outline = (Curve)doc.Objects.Find(id).Geometry;
+                    Assert.True(outline.IsClosed);
+                    BoundingBox box = outline.GetBoundingBox(true);
+                    Assert.InRange(box.Min.X, 0.0, 100.0);
+                    Assert.InRange(box.Min.Y, -2.0, 8.0);
+                    Assert.InRange(box.Max.Y, 0.0, 8.0);
+                }
+            }
+        }
+
+        [Fact]
+        public void TextureCreatorSamplesAMeshIntoAGrayTexture()
+        {
+            RhinoDoc doc = EmbossHost.Join();
+            Assert.Equal(Result.Failure, EmbossHost.Run("_-ClayEmbossTextureCreator"));
+
+            // Behind the licence check: a pyramid sampled from above into the texture library.
+            string folder = Path.Combine(Path.GetTempPath(), "EmbossTextures" + Guid.NewGuid().ToString("N"));
+            EmbossContext.Instance.TexturesFolder = folder;
+            EmbossContext.Instance.TextureLibrary = new TexturesLibrary();
+            Mesh pyramid = new Mesh();
+            pyramid.Vertices.Add(0, 0, 0);
+            pyramid.Vertices.Add(10, 0, 0);
+            pyramid.Vertices.Add(10, 10, 0);
+            pyramid.Vertices.Add(0, 10, 0);
+            pyramid.Vertices.Add(5, 5, 5);
+            for (int i = 0; i < 4; i++)
+                pyramid.Faces.AddFace(i, (i + 1) % 4, 4);
+            Texture texture = TextureCreatorUserControl.CreateTexture(pyramid, "Pyramid", new Size(20, 20), true);
+            Assert.NotNull(texture);
+            Assert.True(File.Exists(Path.Combine(folder, "Pyramid.png")));
+            Assert.Equal(new Size(20, 20), texture.Size);
+            Assert.True(texture.Bitmap.GetPixel(10, 10).R > 200);
+            Assert.True(texture.Bitmap.GetPixel(1, 1).R < 60);
+            // A second texture of the same name is refused.
+            Assert.Null(TextureCreatorUserControl.CreateTexture(pyramid, "Pyramid", new Size(20, 20), true));
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
+        public void OperationsCombineByTypeAndInsideCurvesCutHoles()
+        {
+            RhinoDoc doc = EmbossHost.Join();
+            EmbossProject project = new EmbossProject(20, 20, 41, 41, ProjectCapType.None);
+            EmbossContext.Instance.Project = project;
+            Guid outer = AddSquare(doc, 8), inner = AddSquare(doc, 2), small = AddSquare(doc, 5);
+
+            EmbossOperationExtrude ring = new EmbossOperationExtrude { Height = 2 };
+            ring.CurvesID = new List<Guid> { outer, inner };
+            project.AddOperation(ring);
+            EmbossOperationExtrude engrave = new EmbossOperationExtrude { Height = 0.5, OperationType = EmbossOperation.OperationTypeEnum.Subtract };
+            engrave.CurvesID = new List<Guid> { small };
+            project.AddOperation(engrave);
+            Compute(project);
+            Assert.Equal(0f - 0.5f, HeightAt(project, 0, 0), 3);   // in the hole, engraved
+            Assert.Equal(1.5f, HeightAt(project, 4, 0), 3);        // ring, engraved
+            Assert.Equal(2f, HeightAt(project, 7, 0), 3);          // ring only
+            Assert.Equal(0f, HeightAt(project, 9, 9), 3);          // outside
+
+            // Filled instead of cut, the hole rises with the ring.
+            ring.DeleteInsideNestedCurves = false;
+            ring.NeedToBeCalculate = true;
+            Compute(project);
+            Assert.Equal(1.5f, HeightAt(project, 0, 0), 3);
+        }
+
+        [Fact]
+        public void ProfileRisesFromTheEdgeAndDeletedBaseLeavesAnOpenRelief()
+        {
+            RhinoDoc doc = EmbossHost.Join();
+            EmbossProject project = new EmbossProject(20, 20, 41, 41, ProjectCapType.Thickness) { DeleteBase = true };
+            EmbossContext.Instance.Project = project;
+            EmbossOperationByProfile profile = new EmbossOperationByProfile { Brush = null, Height = 3 };
+            profile.CurvesID = new List<Guid> { AddSquare(doc, 5) };
+            project.AddOperation(profile);
+            Compute(project);
+            // Without a brush the profile is a straight ramp from the edge to the middle.
+            Assert.Equal(3f, HeightAt(project, 0, 0), 3);
+            Assert.Equal(1.2f, HeightAt(project, 3, 0), 3);
+            Assert.True(float.IsNaN(HeightAt(project, 8, 8)));
+
+            Mesh mesh = project.CreateMesh(null);
+            Assert.True(mesh.IsClosed);
+            BoundingBox box = mesh.GetBoundingBox(true);
+            Assert.Equal(10.0, box.Max.X - box.Min.X, 3);
+            Assert.Equal(3.0, box.Max.Z, 3);
+        }
+    }
+}
