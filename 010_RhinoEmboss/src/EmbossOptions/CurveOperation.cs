@@ -4,7 +4,6 @@ namespace EmbossOptions
   using System.Collections.Generic;
   using System.Linq;
   using Rhino;
-  using Rhino.DocObjects;
   using Rhino.Geometry;
   using RhinoEmboss.Kernel;
   using RhinoEmboss.Kernel.Interfaces;

@@ -19,6 +19,9 @@ namespace DevComponents.DotNetBar.Controls
 
   public class Slider : TrackBar
   {
+    /// <summary>Like DotNetBar's slider, it may sit on a transparent background.</summary>
+    public Slider() { SetStyle(ControlStyles.SupportsTransparentBackColor, true); }
+
     public ElementStyle BackgroundStyle { get; } = new ElementStyle();
     public eSliderLabelPosition LabelPosition { get; set; }
     public int LabelWidth { get; set; }

@@ -6,7 +6,6 @@ namespace RhinoEmboss.Kernel
   using System.Drawing;
   using System.Linq;
   using System.Threading;
-  using EmbossOptions;
   using Rhino.Display;
   using Rhino.Geometry;
   using RhinoEmboss.Kernel.Operations;

@@ -2,7 +2,6 @@ namespace RhinoEmboss.Kernel
 {
   using System;
   using System.Globalization;
-  using EmbossOptions;
   using IXVANOR;
   using RhinoEmboss.Kernel.OpenGL;
 

@@ -26,18 +26,18 @@ namespace RhinoEmboss.Commands.Emboss
   public partial class OperationControl
   {
     /// <summary>The kinds of step the kind menu offers, with their names.</summary>
-    private static readonly KeyValuePair<string, Func<EmbossOperation>>[] Kinds =
+    private static readonly KeyValuePair<string, Type>[] Kinds =
     {
-      new KeyValuePair<string, Func<EmbossOperation>>(Localize.sBy_Brush, () => new EmbossOperationByProfile()),
-      new KeyValuePair<string, Func<EmbossOperation>>(Localize.sExtrude, () => new EmbossOperationExtrude()),
-      new KeyValuePair<string, Func<EmbossOperation>>(Localize.sCurves, () => new EmbossOperationByCurves()),
-      new KeyValuePair<string, Func<EmbossOperation>>(Localize.sImage, () => new EmbossOperationHeightField()),
-      new KeyValuePair<string, Func<EmbossOperation>>(Localize.sPlace_Image, () => new EmbossOperationHeightOnly()),
-      new KeyValuePair<string, Func<EmbossOperation>>(Localize.sStamps, () => new EmbossOperationStamp()),
-      new KeyValuePair<string, Func<EmbossOperation>>(Localize.sObjects, () => new CurveOperation()),
-      new KeyValuePair<string, Func<EmbossOperation>>(Localize.sSculpt, () => new EmbossOperationSculpt()),
-      new KeyValuePair<string, Func<EmbossOperation>>(Localize.sSmooth, () => new EmbossOperationSmooth()),
-      new KeyValuePair<string, Func<EmbossOperation>>(Localize.sCarbon_Copy_by_Brush, () => new EmbossOperationCarbonBrush()),
+      new KeyValuePair<string, Type>(Localize.sBy_Brush, typeof(EmbossOperationByProfile)),
+      new KeyValuePair<string, Type>(Localize.sExtrude, typeof(EmbossOperationExtrude)),
+      new KeyValuePair<string, Type>(Localize.sCurves, typeof(EmbossOperationByCurves)),
+      new KeyValuePair<string, Type>(Localize.sImage, typeof(EmbossOperationHeightField)),
+      new KeyValuePair<string, Type>(Localize.sPlace_Image, typeof(EmbossOperationHeightOnly)),
+      new KeyValuePair<string, Type>(Localize.sStamps, typeof(EmbossOperationStamp)),
+      new KeyValuePair<string, Type>(Localize.sObjects, typeof(CurveOperation)),
+      new KeyValuePair<string, Type>(Localize.sSculpt, typeof(EmbossOperationSculpt)),
+      new KeyValuePair<string, Type>(Localize.sSmooth, typeof(EmbossOperationSmooth)),
+      new KeyValuePair<string, Type>(Localize.sCarbon_Copy_by_Brush, typeof(EmbossOperationCarbonBrush)),
     };
 
     private IContainer components;
@@ -105,7 +105,7 @@ namespace RhinoEmboss.Commands.Emboss
     {
       labelNumOperation.Text = Operation.Position.ToString(CultureInfo.InvariantCulture);
       labelNumOperation.ForeColor = Operation.NeedToBeCalculate ? Color.Red : Color.Black;
-      radialMenu1.Text = Kinds.FirstOrDefault(k => k.Value().GetType() == Operation.GetType()).Key;
+      radialMenu1.Text = Kinds.FirstOrDefault(k => k.Value == Operation.GetType()).Key;
       buttonVisible.Checked = Operation.Enable;
       buttonShowGumballs.Checked = Operation.ShowGumballs;
       BackColor = Operation.Enable ? SystemColors.Control : SystemColors.ControlDark;
@@ -200,10 +200,10 @@ namespace RhinoEmboss.Commands.Emboss
     private void KindMenuClick(object sender, EventArgs e)
     {
       ContextMenuStrip menu = new ContextMenuStrip();
-      foreach (KeyValuePair<string, Func<EmbossOperation>> kind in Kinds)
+      foreach (KeyValuePair<string, Type> kind in Kinds)
       {
-        Func<EmbossOperation> create = kind.Value;
-        menu.Items.Add(kind.Key, null, (s, a) => ChangeKind(create()));
+        Type type = kind.Value;
+        menu.Items.Add(kind.Key, null, (s, a) => ChangeKind((EmbossOperation)Activator.CreateInstance(type)));
       }
       menu.Show(radialMenu1, new System.Drawing.Point(0, radialMenu1.Height));
     }

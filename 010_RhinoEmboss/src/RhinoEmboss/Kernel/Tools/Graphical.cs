@@ -3,7 +3,6 @@ namespace RhinoEmboss.Kernel.Tools
   using System;
   using System.ComponentModel;
   using System.Drawing;
-  using System.Drawing.Drawing2D;
   using System.Drawing.Imaging;
   using System.IO;
   using System.Linq;
