@@ -7,3 +7,5 @@ global using SignetParameters = ClayMeshing.ClayProfile;
 global using SignetRingModel = ClayMeshing.ClayProfile;
 global using SignetRingTemplateSerializer = ClayMeshing.SignetRingSerializer;
 global using OperationResult = ClayMeshing.ResultBase;
+global using PipeCurveSet = ClayMeshing.MultiPipeMesher;
+global using BezelParameters = ClayMeshing.PipeFrameBuilder;

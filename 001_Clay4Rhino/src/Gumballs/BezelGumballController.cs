@@ -171,18 +171,18 @@ namespace Gumballs
             {
                 _isGlobalAngle = true;
                 _vm.SeatLength = _seatAngleGP.DistanceMoved();
-                _vm.SeatAngle = RhinoMath.ToDegrees(_seatAngleGP.AngleMovedFrom(_vm.model.SeatGumballAngle0.Origin));
+                _vm.SeatAngle = RhinoMath.ToDegrees(_seatAngleGP.AngleMovedFrom(_vm.model.ReferencePlane.Origin));
             }
 
             if (sender == _globalAngleGP)
             {
                 _isGlobalAngle = true;
                 var dividingPlane = new Plane(_globalAngleGP.CurrentPlane.Origin, -_globalAngleGP.CurrentPlane.Normal);
-                _vm.GlobalAngle = RhinoMath.ToDegrees(_globalAngleGP.AngleMovedFrom(-_vm.model.SeatGumballAngle0.Normal, dividingPlane));
+                _vm.GlobalAngle = RhinoMath.ToDegrees(_globalAngleGP.AngleMovedFrom(-_vm.model.ReferencePlane.Normal, dividingPlane));
                 // The dragged distance is scaled by the cosine of AngleOfSeatAndGirdle, which
                 // Math.Cos takes in radians. For example, a distance of 2 at π/3 gives a height of
                 // 1.
-                _vm.GlobalHeight = _globalAngleGP.DistanceMoved() * Math.Cos(_vm.model.AngleOfSeatAndGirdle);
+                _vm.GlobalHeight = _globalAngleGP.DistanceMoved() * Math.Cos(_vm.model.SpacingLength);
             }
             _vm.FalseEvent = falseEvent;
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Clay4Rhino.Commands.Creation;
 using Clay4Rhino.Commands.Primitives;
 using ClayKernel.Parameters;
 using ClayMeshing;
@@ -92,6 +93,11 @@ namespace Gumballs
         internal static ClayResult Compute(RailCurveSet p) => ClayFactory.CreateSweepOneRailClay(p);
 
         internal static ClayResult Compute(DualRailCurveSet p) => ClayFactory.CreateSweepTwoRailClay(p);
+
+        internal static ClayResult Compute(DoubleRailSweep p) => ClayFactory.CreateSweepTwoRailClay(p.ToRailSet());
+
+        /// <summary>The bezel's clay with its seven handle planes.</summary>
+        internal static PlaneCollection Compute(PipeFrameBuilder p) => ClayFactory.BuildPanels(p);
 
         internal static ClayResult Compute(TruncatedConeParameters p) =>
             ClayFactory.CreatePolarClay(new TrimSettings

@@ -57,7 +57,7 @@ namespace Clay4Rhino.Commands.Creation
         /// Holds the model from the previous run; the next run scales its new view model by it.
         /// Before any run it holds the defaults.
         /// </summary>
-        private BezelParameters lastParameters = BezelParameters.Default();
+        private BezelParameters lastParameters = BezelParameters.Create();
 
 
         public ClayBezelStudio()
@@ -257,7 +257,7 @@ namespace Clay4Rhino.Commands.Creation
                 if (SectionCurveBuilder.IsSectionBlock(objRef.Object()))
                 {
                     parameters = SectionCurveBuilder.BuildSectionFromInstance(objRef);
-                    parameters.SmoothLevel = App.Settings.ClaySettings.SmoothLevel;
+                    parameters.Multiplier = App.Settings.ClaySettings.SmoothLevel;
                 }
                 else if (plugInBridge.IsInstanceOf(objRef.Object()))
                 {
@@ -271,7 +271,7 @@ namespace Clay4Rhino.Commands.Creation
 
                     parameters = new BezelParameters(curve, plane)
                     {
-                        SmoothLevel = App.Settings.ClaySettings.SmoothLevel,
+                        Multiplier = App.Settings.ClaySettings.SmoothLevel,
                     };
                 }
                 else
@@ -286,7 +286,7 @@ namespace Clay4Rhino.Commands.Creation
                     // passed.
                     parameters = new BezelParameters(curve, default(Plane))
                     {
-                        SmoothLevel = App.Settings.ClaySettings.SmoothLevel,
+                        Multiplier = App.Settings.ClaySettings.SmoothLevel,
                     };
                 }
 

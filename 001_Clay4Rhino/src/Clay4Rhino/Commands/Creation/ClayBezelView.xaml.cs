@@ -44,96 +44,96 @@ namespace Clay4Rhino.Commands.Creation
         #region Properties
         public double DomeHeight
         {
-            get { return model.TopVertical; }
+            get { return model.RadiusRatio; }
             set
             {
-                model.TopVertical = value;
+                model.RadiusRatio = value;
                 RaisePropertyChangedEvent(nameof(DomeHeight));
             }
         }
 
         public double TopThickness
         {
-            get { return model.TopThickness; }
+            get { return model.HalfRatio; }
             set
             {
-                model.TopThickness = value;
+                model.HalfRatio = value;
                 RaisePropertyChangedEvent(nameof(TopThickness));
             }
         }
 
         public double SeatHeight
         {
-            get { return model.SeatVertical; }
+            get { return model.OffsetRatio; }
             set
             {
                 // Vertical rise implied by the current tilt, using the old seat height and
                 // thickness: height 2 at 30° gives hyp 2.309 and rise 1.155.
-                double hyp = (model.SeatThickness + model.SeatVertical) / Math.Cos(model.GlobalAngle);
+                double hyp = (model.ScaleFactor + model.OffsetRatio) / Math.Cos(model.SpacingLength);
                 double correctedAngleForNegativeTrig;
-                if (model.GlobalAngle > Math.PI) { correctedAngleForNegativeTrig = model.GlobalAngle - _tau; }
-                else { correctedAngleForNegativeTrig = model.GlobalAngle; }
+                if (model.SpacingLength > Math.PI) { correctedAngleForNegativeTrig = model.SpacingLength - _tau; }
+                else { correctedAngleForNegativeTrig = model.SpacingLength; }
                 double rise = hyp * Math.Sin(correctedAngleForNegativeTrig);
-                double rad = model.SeatThickness + value;
+                double rad = model.ScaleFactor + value;
                 // Re-solves the tilt so the rise stays the same for the new height. With rad 4,
                 // asin(1.155 / 4.163) is about 16.1°. This must run before SeatVertical is
                 // overwritten, because hyp reads the old value.
                 GlobalAngle = RhinoMath.ToDegrees(Math.Asin(rise / Math.Sqrt(rad * rad + rise * rise)));
-                model.SeatVertical = value;
+                model.OffsetRatio = value;
                 RaisePropertyChangedEvent(nameof(SeatHeight));
             }
         }
 
         public double SeatLength
         {
-            get { return model.SeatLength; }
+            get { return model.ShrinkRatio; }
             set
             {
-                model.SeatLength = value;
+                model.ShrinkRatio = value;
                 RaisePropertyChangedEvent(nameof(SeatLength));
             }
         }
 
         public double SeatAngle
         {
-            get { return RhinoMath.ToDegrees(model.SeatAngle); }
+            get { return RhinoMath.ToDegrees(model.QuarterTurnAngle); }
             set
             {
                 // The model holds radians and the box shows degrees.
-                model.SeatAngle = RhinoMath.ToRadians(value);
+                model.QuarterTurnAngle = RhinoMath.ToRadians(value);
                 RaisePropertyChangedEvent(nameof(SeatAngle));
             }
         }
 
         public double GlobalHeight
         {
-            get { return model.SeatThickness + model.SeatVertical; }
+            get { return model.ScaleFactor + model.OffsetRatio; }
             set
             {
                 // Keeps SeatVertical fixed and puts the whole change into SeatThickness.
-                model.SeatThickness = value - model.SeatVertical;
+                model.ScaleFactor = value - model.OffsetRatio;
                 RaisePropertyChangedEvent(nameof(GlobalHeight));
             }
         }
 
         public double GlobalAngle
         {
-            get { return RhinoMath.ToDegrees(model.GlobalAngle); }
+            get { return RhinoMath.ToDegrees(model.SpacingLength); }
             set
             {
                 double angle = RhinoMath.ToRadians(value);
                 // Angles past π are stored as negatives, so 350° becomes -10° and its sine keeps
                 // the right sign.
                 if (angle > Math.PI) { angle = -Math.Abs(_tau - angle); }
-                model.GlobalAngle = angle;
+                model.SpacingLength = angle;
                 RaisePropertyChangedEvent(nameof(GlobalAngle));
             }
         }
 
         public double BottomThickness
         {
-            get { return model.BottomThickness; }
-            set { model.BottomThickness = value; RaisePropertyChangedEvent(nameof(BottomThickness)); }
+            get { return model.TaperRatio; }
+            set { model.TaperRatio = value; RaisePropertyChangedEvent(nameof(BottomThickness)); }
         }
         #endregion
 
@@ -145,7 +145,7 @@ namespace Clay4Rhino.Commands.Creation
             double oldGlobalAngle = GlobalAngle;
             // Old plane Z over new, so 10 over 5 scales every length by 2. A new Z of zero gives
             // an infinite or NaN scale.
-            double scale = model.NewPlaneZ / newData.NewPlaneZ;
+            double scale = model.DefaultRadius / newData.DefaultRadius;
 
             DomeHeight *= scale;
             TopThickness *= scale;
@@ -160,7 +160,7 @@ namespace Clay4Rhino.Commands.Creation
 
         protected override void Compute()
         {
-            var bezelData = ReplayStateFactory.ClayBezelPlane(model);
+            var bezelData = ReplayStateFactory.Compute(model);
             Planes = bezelData.Planes;
             SetGeometry(bezelData, null);
         }

@@ -116,15 +116,15 @@ namespace Clay4Rhino.Commands.Creation
 			}
 			// Rebuilds the pipe geometry from the curves that were read back from the history
 			// record.
-			cpipeMultipleParameters.SetParameters();
-			bool flag2 = ((ComputeResult)cpipeMultipleParameters.currentClayObject).HasError;
+			cpipeMultipleParameters.Build();
+			bool flag2 = ((ComputeResult)cpipeMultipleParameters.Result).HasError;
 			if (flag2)
 			{
-				RhinoApp.WriteLine(Localize._ClayPipe + " - " + Localize.sRecord_History_Error + ": " + ((ComputeResult)cpipeMultipleParameters.currentClayObject).ErrorMessage);
+				RhinoApp.WriteLine(Localize._ClayPipe + " - " + Localize.sRecord_History_Error + ": " + ((ComputeResult)cpipeMultipleParameters.Result).ErrorMessage);
 				return false;
 			}
 			// Only the first result mesh is kept, matching what RunCommand adds to the document.
-			ClayObjectBase previewMesh = ClayMeshBuilder.CreateClayObject(cpipeMultipleParameters.currentClayObject.OriginMeshes[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
+			ClayObjectBase previewMesh = ClayMeshBuilder.CreateClayObject(cpipeMultipleParameters.Result.Clays3[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
 			// The id flag is cleared before Replace and set again afterwards, with the old
 			// ClayGuid copied over, so the new object stays linked to its hidden history point.
 			clayObjectBase.IsIdAssigned = false;
@@ -133,7 +133,7 @@ namespace Clay4Rhino.Commands.Creation
 			previewMesh.IsIdAssigned = true;
 			// The history record is attached to a hidden point, so that point is the replay
 			// result; it is moved to the start of the first curve.
-			bool flag4 = replay.Results[0].UpdateToPoint(cpipeMultipleParameters.abstractCurves[0].InCurve.PointAtStart, null);
+			bool flag4 = replay.Results[0].UpdateToPoint(cpipeMultipleParameters.PipeCurves[0].InCurve.PointAtStart, null);
 			return true;
 		}
 

@@ -114,9 +114,9 @@ namespace Clay4Rhino.Commands.Creation
                     Dispose();
                     return Result.Failure;
                 }
-                _viewModel.SweepModel.DeleteCtrlPoints(RhinoDoc.ActiveDoc);
+                _viewModel.SweepModel.HideRailObjects(RhinoDoc.ActiveDoc);
                 _viewModel.SweepModel.Dispose(RhinoDoc.ActiveDoc);
-                _viewModel.SweepModel.ShowControlPoints(RhinoDoc.ActiveDoc);
+                _viewModel.SweepModel.ShowRailObject(RhinoDoc.ActiveDoc);
                 Dispose();
                 return Result.Failure;
             }
@@ -169,7 +169,7 @@ namespace Clay4Rhino.Commands.Creation
 
                     if (Rhino.ApplicationSettings.HistorySettings.RecordingEnabled)
                     {
-                        AddHistory(_viewModel.SweepModel.FirstRailObjRef, _viewModel.SweepModel.SecondRailObjRef, _viewModel.SweepModel.ObjRefsProfiles, _viewModel.ClayObjects[0]);
+                        AddHistory(_viewModel.SweepModel.RailObject, _viewModel.SweepModel.SecondRailObjRef, _viewModel.SweepModel.RailObjects, _viewModel.ClayObjects[0]);
                     }
                 }
             }
@@ -188,10 +188,10 @@ namespace Clay4Rhino.Commands.Creation
             if (_viewModel?.SweepModel != null)
             {
                 e.Display.DrawCurve(_viewModel.SweepModel.CurveRails2, ClaySettings.ColorSelected);
-                e.Display.DrawCurve(_viewModel.SweepModel.CurveRails1, ClaySettings.ColorSelected);
-                for (int i = 0; i < _viewModel.SweepModel.CurvesProfiles.Count; i++)
+                e.Display.DrawCurve(_viewModel.SweepModel.RailCurve, ClaySettings.ColorSelected);
+                for (int i = 0; i < _viewModel.SweepModel.SectionCurves.Count; i++)
                 {
-                    e.Display.DrawCurve(_viewModel.SweepModel.CurvesProfiles[i], ClaySettings.ColorSelected);
+                    e.Display.DrawCurve(_viewModel.SweepModel.SectionCurves[i], ClaySettings.ColorSelected);
                 }
             }
         }
@@ -221,8 +221,8 @@ namespace Clay4Rhino.Commands.Creation
             }
             _ctrlRail2 = null;
 
-            _viewModel.SweepModel.ShowControlPoints(RhinoDoc.ActiveDoc);
-            _viewModel.SweepModel.DeleteCtrlPoints(RhinoDoc.ActiveDoc);
+            _viewModel.SweepModel.ShowRailObject(RhinoDoc.ActiveDoc);
+            _viewModel.SweepModel.HideRailObjects(RhinoDoc.ActiveDoc);
             _viewModel.SweepModel.Dispose(RhinoDoc.ActiveDoc);
 
         }
@@ -232,13 +232,13 @@ namespace Clay4Rhino.Commands.Creation
             // The seam anchor is the average of all profile start points. Starts at (0,0,0) and
             // (2,0,4) give (1,0,2). Each profile's seam is then moved to the point closest to it.
             Point3d origin = new Point3d(0, 0, 0);
-            foreach (var rail in _viewModel.SweepModel.CurvesProfiles)
+            foreach (var rail in _viewModel.SweepModel.SectionCurves)
                 origin += rail.PointAtStart;
-            origin /= _viewModel.SweepModel.CurvesProfiles.Count;
+            origin /= _viewModel.SweepModel.SectionCurves.Count;
 
             double rParam;
             _ctrlHorizontal = new List<GumballOnCurve>();
-            foreach (var curveProfile in _viewModel.SweepModel.CurvesProfiles)
+            foreach (var curveProfile in _viewModel.SweepModel.SectionCurves)
             {
                 if (curveProfile.ClosestPoint(origin, out rParam))
                 {
@@ -252,7 +252,7 @@ namespace Clay4Rhino.Commands.Creation
                 ctrlHorizontal.DrawCurve = true;
                 // Seam handles can be dragged only when the sweep model is valid for rebuild.
                 // Otherwise they are shown but stay fixed.
-                if (_viewModel.SweepModel.IsValidForRebuild)
+                if (_viewModel.SweepModel.RotateProfile)
                 {
                     ctrlHorizontal.OnChange += SeamFromPointCurve;
                     ctrlHorizontal.Dragged += SeamFromPointCurve;
@@ -274,7 +274,7 @@ namespace Clay4Rhino.Commands.Creation
             _ctrlRail1.CurveRebuilt += Redraw;
             _ctrlRail1.Enabled = true;
 
-            _ctrlRail2 = new GumballOnCurve(_viewModel.SweepModel.CurveRails1, _viewModel.SweepModel.CurveRails1.Domain.Min);
+            _ctrlRail2 = new GumballOnCurve(_viewModel.SweepModel.RailCurve, _viewModel.SweepModel.RailCurve.Domain.Min);
             _ctrlRail2.ShowDirection = true;
             _ctrlRail2.ColorCurve = ClaySettings.ColorSelected;
             _ctrlRail2.DrawCurve = true;
@@ -299,7 +299,7 @@ namespace Clay4Rhino.Commands.Creation
                 return false;
 
             _viewModel = new Sweep2ViewModel(orA, orB);
-            _viewModel.SweepModel.UpdateSweeper(doc);
+            _viewModel.SweepModel.HideRailObject(doc);
             _viewModel.SweepModel.UpdateTempObject(doc);
             // The rail and profile overlay is drawn only while curves are being picked. Every exit
             // path below removes it.
@@ -313,7 +313,7 @@ namespace Clay4Rhino.Commands.Creation
                 ObjRef orProfile;
 
                 // select profiles
-                if (_viewModel.SweepModel.CurvesProfiles.Count >= 1)
+                if (_viewModel.SweepModel.SectionCurves.Count >= 1)
                     result = RhinoGet.GetOneObject(Localization.Localize.sPick_next_profile_or_enter, true, ObjectType.Curve, out orProfile);
                 else
                 {
@@ -325,7 +325,7 @@ namespace Clay4Rhino.Commands.Creation
 
                 if (result != Result.Success)
                 {
-                    _viewModel.SweepModel.DeleteCtrlPoints(RhinoDoc.ActiveDoc);
+                    _viewModel.SweepModel.HideRailObjects(RhinoDoc.ActiveDoc);
                     _viewModel.SweepModel.Dispose(RhinoDoc.ActiveDoc);
                     DisplayPipeline.DrawOverlay -= DoObjectConduitCalculationsAndDrawing;
                     return false;
@@ -337,14 +337,14 @@ namespace Clay4Rhino.Commands.Creation
                     again = true;
                 else
                     //Add profile from screen
-                    _viewModel.SweepModel.AddValidCurveProfile(orProfile, doc);
+                    _viewModel.SweepModel.AddRailObject(orProfile, doc);
 
                 doc = RhinoDoc.ActiveDoc;
             }
 
             if (_viewModel.SweepModel.IsValidSweeper())
             {
-                _viewModel.SweepModel.PreviewSweep2(RhinoDoc.ActiveDoc);
+                _viewModel.SweepModel.ShowRailObjects(RhinoDoc.ActiveDoc);
                 DisplayPipeline.DrawOverlay -= DoObjectConduitCalculationsAndDrawing;
                 return true;
             }
@@ -359,7 +359,7 @@ namespace Clay4Rhino.Commands.Creation
                 int j = _ctrlHorizontal.FindIndex(c => c == sender);
                 if (j >= 0)
                 {
-                    bool flipped = _viewModel.SweepModel.CurvesProfiles[j].ChangeClosedCurveSeam(_ctrlHorizontal[j].CurveParameter);
+                    bool flipped = _viewModel.SweepModel.SectionCurves[j].ChangeClosedCurveSeam(_ctrlHorizontal[j].CurveParameter);
                     // Reassigning FlipRail2 its own value goes through the view model setter, so
                     // whatever it runs on change runs again after the seam move, while the flip
                     // state stays the same.
@@ -381,8 +381,8 @@ namespace Clay4Rhino.Commands.Creation
                 if (_viewModel?.SweepModel != null)
                 {
                     // Both division options have a lower limit of 1.
-                    _dbDivCrvU = new OptionInteger(_viewModel.SweepModel.DivisionU, true, 1);
-                    _dbDivCrvV = new OptionInteger(_viewModel.SweepModel.DivisionV, true, 1);
+                    _dbDivCrvU = new OptionInteger(_viewModel.SweepModel.InitialPointCount, true, 1);
+                    _dbDivCrvV = new OptionInteger(_viewModel.SweepModel.MaxPointCount, true, 1);
                     _flipRail1 = new OptionToggle(_viewModel.FlipRail1, Localization.Localize.sNo, Localization.Localize.sYes);
                     _flipRail2 = new OptionToggle(_viewModel.FlipRail2, Localization.Localize.sNo, Localization.Localize.sYes);
                 }
@@ -484,12 +484,12 @@ namespace Clay4Rhino.Commands.Creation
             for (int i = 100; i < 100 + count; i++)
             {
                 ObjRef orprof = replayData.GetRhinoObjRef(i);
-                sweep.AddValidCurveProfile(orprof, null);
+                sweep.AddRailObject(orprof, null);
 
             }
 
-            bool b3 = replayData.TryGetInt(2, out sweep.DivisionU);
-            bool b4 = replayData.TryGetInt(3, out sweep.DivisionV);
+            bool b3 = replayData.TryGetInt(2, out sweep.InitialPointCount);
+            bool b4 = replayData.TryGetInt(3, out sweep.MaxPointCount);
             return true;
         }
 
@@ -517,10 +517,10 @@ namespace Clay4Rhino.Commands.Creation
         /// </summary>
         private void WriteHistory(HistoryRecord history, ObjRef orRail1, ObjRef orRail2, ObjRef[] objRefsProfiles, DoubleRailSweep sweep)
         {
-            bool b1 = history.SetInt(13, sweep.CurvesProfiles.Count);
+            bool b1 = history.SetInt(13, sweep.SectionCurves.Count);
 
-            bool b2 = history.SetInt(2, sweep.DivisionU);
-            bool b3 = history.SetInt(3, sweep.DivisionV);
+            bool b2 = history.SetInt(2, sweep.InitialPointCount);
+            bool b3 = history.SetInt(3, sweep.MaxPointCount);
 
             bool b4 = history.SetObjRef(0, orRail1);
             history.SetObjRef(1, orRail2);

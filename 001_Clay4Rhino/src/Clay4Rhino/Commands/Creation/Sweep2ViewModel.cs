@@ -36,11 +36,11 @@ namespace Clay4Rhino.Commands.Creation
         {
             get
             {
-                return ((SweepModel)SweepModel).DivisionsX;
+                return ((SweepModel)SweepModel).InitialPointCount;
             }
             set
             {
-                ((SweepModel)SweepModel).DivisionsX = value;
+                ((SweepModel)SweepModel).InitialPointCount = value;
                 this.RaisePropertyChangedEvent("DivX");
             }
         }
@@ -49,11 +49,11 @@ namespace Clay4Rhino.Commands.Creation
         {
             get
             {
-                return ((SweepModel)SweepModel).DivisionsY;
+                return ((SweepModel)SweepModel).MaxPointCount;
             }
             set
             {
-                ((SweepModel)SweepModel).DivisionsY = value;
+                ((SweepModel)SweepModel).MaxPointCount = value;
                 this.RaisePropertyChangedEvent("DivY");
             }
         }
@@ -69,7 +69,7 @@ namespace Clay4Rhino.Commands.Creation
                 // The rail is reversed only on a real change, so repeated sets of the same value
                 // keep the current direction. FalseEvent is not checked in this setter.
                 if (_flipRail1 != value)
-                    ((SweepModel)SweepModel).Rail.Reverse();
+                    ((SweepModel)SweepModel).RailCurve.Reverse();
                 _flipRail1 = value;
                 this.RaisePropertyChangedEvent("FlipRail1");
             }
@@ -86,7 +86,7 @@ namespace Clay4Rhino.Commands.Creation
                 // Same rule for the second rail: it is reversed once for each change of the flag.
                 if (_flipRail2 != value)
                 {
-                    var b = SweepModel.Rail2.Reverse();
+                    var b = SweepModel.CurveRails2.Reverse();
                 }
                 _flipRail2 = value;
                 this.RaisePropertyChangedEvent("FlipRail2");
@@ -96,11 +96,11 @@ namespace Clay4Rhino.Commands.Creation
         public override void Dispose()
         {
             this.EnableDisplay(false);
-            ((SweepModel)SweepModel).DeleteSections(RhinoDoc.ActiveDoc);
-            ((SweepModel)SweepModel).HideProfile(RhinoDoc.ActiveDoc);
-            // The second rail has its own display, so it is hidden separately from the shared
-            // profile.
-            SweepModel.HideSecondRail(RhinoDoc.ActiveDoc);
+            ((SweepModel)SweepModel).ShowRailObject(RhinoDoc.ActiveDoc);
+            ((SweepModel)SweepModel).HideRailObjects(RhinoDoc.ActiveDoc);
+            // The second rail is the two-rail model's own, so it is shown again separately from
+            // the shared profile.
+            SweepModel.Dispose(RhinoDoc.ActiveDoc);
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace Clay4Rhino.Commands.Creation
         protected override void Compute()
         {
             // Reads both rails, their directions and the divisions as they are at this call.
-            var parameters = ReplayStateFactory.FromDoubleRailSweep(this.SweepModel);
+            var parameters = ReplayStateFactory.Compute(this.SweepModel);
             base.SetGeometry(parameters, null);
         }
     }

@@ -43,15 +43,15 @@ namespace Clay4Rhino.Commands.Creation.MultiplePipe
       get
       {
         var value = 0;
-        for (var i = 0; i < _curves.Pipes.Count; i++)
-          value += _curves.Pipes[i].Divisions;
-        return value / _curves.Pipes.Count;
+        for (var i = 0; i < _curves.PipeCurves.Count; i++)
+          value += _curves.PipeCurves[i].Divisions;
+        return value / _curves.PipeCurves.Count;
       }
 
       set
       {
-        for (var i = 0; i < _curves.Pipes.Count; i++)
-          _curves.Pipes[i].Divisions = value;
+        for (var i = 0; i < _curves.PipeCurves.Count; i++)
+          _curves.PipeCurves[i].Divisions = value;
         RaisePropertyChangedEvent("DivisionsGlobal");
       }
     }
@@ -61,9 +61,9 @@ namespace Clay4Rhino.Commands.Creation.MultiplePipe
       get
       {
         var value = 0.0;
-        for (var i = 0; i < _curves.Pipes.Count; i++)
-          value += _curves.Pipes[i].RadiusStart;
-        return value / _curves.Pipes.Count;
+        for (var i = 0; i < _curves.PipeCurves.Count; i++)
+          value += _curves.PipeCurves[i].RadiusStart;
+        return value / _curves.PipeCurves.Count;
       }
       set
       {
@@ -71,8 +71,8 @@ namespace Clay4Rhino.Commands.Creation.MultiplePipe
         // stored through this setter.
         if (value <= 0)
           value = 0.01;
-        for (var i = 0; i < _curves.Pipes.Count; i++)
-          _curves.Pipes[i].RadiusStart = value;
+        for (var i = 0; i < _curves.PipeCurves.Count; i++)
+          _curves.PipeCurves[i].RadiusStart = value;
         RaisePropertyChangedEvent("RadiusStartGlobal");
       }
     }
@@ -82,11 +82,11 @@ namespace Clay4Rhino.Commands.Creation.MultiplePipe
       get
       {
         // Rotation is stored in radians and shown in degrees. Entering 90 stores about 1.5708.
-        return Rhino.RhinoMath.ToDegrees(_curves.Pipes[SelectedIndex].RotationStart);
+        return Rhino.RhinoMath.ToDegrees(_curves.PipeCurves[SelectedIndex].RotationStart);
       }
       set
       {
-        _curves.Pipes[SelectedIndex].RotationStart = Rhino.RhinoMath.ToRadians(value);
+        _curves.PipeCurves[SelectedIndex].RotationStart = Rhino.RhinoMath.ToRadians(value);
         RaisePropertyChangedEvent("AngleStart");
       }
     }
@@ -95,11 +95,11 @@ namespace Clay4Rhino.Commands.Creation.MultiplePipe
     {
       get
       {
-        return Rhino.RhinoMath.ToDegrees(_curves.Pipes[SelectedIndex].RotationEnd);
+        return Rhino.RhinoMath.ToDegrees(_curves.PipeCurves[SelectedIndex].RotationEnd);
       }
       set
       {
-        _curves.Pipes[SelectedIndex].RotationEnd = Rhino.RhinoMath.ToRadians(value); 
+        _curves.PipeCurves[SelectedIndex].RotationEnd = Rhino.RhinoMath.ToRadians(value); 
         RaisePropertyChangedEvent("AngleEnd");
       }
     }
@@ -109,16 +109,16 @@ namespace Clay4Rhino.Commands.Creation.MultiplePipe
       get
       {
         var value = 0.0;
-        for (var i = 0; i < _curves.Pipes.Count; i++)
-          value += _curves.Pipes[i].RadiusEnd;
-        return value/_curves.Pipes.Count;
+        for (var i = 0; i < _curves.PipeCurves.Count; i++)
+          value += _curves.PipeCurves[i].RadiusEnd;
+        return value/_curves.PipeCurves.Count;
       }
       set
       {
         if (value <= 0)
           value = 0.01;
-        for (var i = 0; i < _curves.Pipes.Count; i++)
-          _curves.Pipes[i].RadiusEnd = value;
+        for (var i = 0; i < _curves.PipeCurves.Count; i++)
+          _curves.PipeCurves[i].RadiusEnd = value;
         RaisePropertyChangedEvent("RadiusEndGlobal");
       }
     }
@@ -132,21 +132,21 @@ namespace Clay4Rhino.Commands.Creation.MultiplePipe
       get
       {
         var value = 0.0;
-        for (var i = 0; i < _curves.Pipes.Count; i++)
+        for (var i = 0; i < _curves.PipeCurves.Count; i++)
         {
-          value += _curves.Pipes[i].RadiusEnd;
-          value += _curves.Pipes[i].RadiusStart;
+          value += _curves.PipeCurves[i].RadiusEnd;
+          value += _curves.PipeCurves[i].RadiusStart;
         }     
-        return value / (_curves.Pipes.Count *2);
+        return value / (_curves.PipeCurves.Count *2);
       }
       set
       {
         if (value <= 0)
           value = 0.01;
-        for (var i = 0; i < _curves.Pipes.Count; i++)
+        for (var i = 0; i < _curves.PipeCurves.Count; i++)
         {
-          _curves.Pipes[i].RadiusEnd = value;
-          _curves.Pipes[i].RadiusStart = value;
+          _curves.PipeCurves[i].RadiusEnd = value;
+          _curves.PipeCurves[i].RadiusStart = value;
         }
         RaisePropertyChangedEvent("RadiusGlobal");
       }
@@ -160,19 +160,19 @@ namespace Clay4Rhino.Commands.Creation.MultiplePipe
       get
       {
         var value = 0.0;
-        for (var i = 0; i < _curves.Pipes.Count; i++)
+        for (var i = 0; i < _curves.PipeCurves.Count; i++)
         {
-          value += _curves.Pipes[i].DistEnd;
-          value += _curves.Pipes[i].DistStart;
+          value += _curves.PipeCurves[i].DistEnd;
+          value += _curves.PipeCurves[i].DistStart;
         }
-        return value / (_curves.Pipes.Count * 2);
+        return value / (_curves.PipeCurves.Count * 2);
       }
       set
       {
-        for (var i = 0; i < _curves.Pipes.Count; i++)
+        for (var i = 0; i < _curves.PipeCurves.Count; i++)
         {
-          _curves.Pipes[i].DistEnd = value;
-          _curves.Pipes[i].DistStart = value;
+          _curves.PipeCurves[i].DistEnd = value;
+          _curves.PipeCurves[i].DistStart = value;
         }
         RaisePropertyChangedEvent("DistanceGlobal");
       }
@@ -182,11 +182,11 @@ namespace Clay4Rhino.Commands.Creation.MultiplePipe
     {
       get
       {
-        return _curves.Pipes[SelectedIndex].Divisions;
+        return _curves.PipeCurves[SelectedIndex].Divisions;
       }
       set
       {
-        _curves.Pipes[SelectedIndex].Divisions = value;
+        _curves.PipeCurves[SelectedIndex].Divisions = value;
         RaisePropertyChangedEvent("Divisions");
       } 
     }
@@ -195,14 +195,14 @@ namespace Clay4Rhino.Commands.Creation.MultiplePipe
     {
       get
       {
-        return _curves.Pipes[SelectedIndex].RadiusStart;
+        return _curves.PipeCurves[SelectedIndex].RadiusStart;
       }
       set
       {
         // Same 0.01 floor as the global radius setters.
         if (value <= 0)
           value = 0.01;
-        _curves.Pipes[SelectedIndex].RadiusStart = value;
+        _curves.PipeCurves[SelectedIndex].RadiusStart = value;
         RaisePropertyChangedEvent("RadiusStart");
       }
     }
@@ -211,13 +211,13 @@ namespace Clay4Rhino.Commands.Creation.MultiplePipe
     {
       get
       {
-        return _curves.Pipes[SelectedIndex].RadiusEnd;
+        return _curves.PipeCurves[SelectedIndex].RadiusEnd;
       }
       set
       {
         if (value <= 0)
           value = 0.01;
-        _curves.Pipes[SelectedIndex].RadiusEnd = value;
+        _curves.PipeCurves[SelectedIndex].RadiusEnd = value;
         RaisePropertyChangedEvent("RadiusEnd");
       }
     }
@@ -226,11 +226,11 @@ namespace Clay4Rhino.Commands.Creation.MultiplePipe
     {
       get
       {
-        return _curves.Pipes[SelectedIndex].DistEnd;
+        return _curves.PipeCurves[SelectedIndex].DistEnd;
       }
       set
       {
-        _curves.Pipes[SelectedIndex].DistEnd = value;
+        _curves.PipeCurves[SelectedIndex].DistEnd = value;
         RaisePropertyChangedEvent("DistanceEnd");
       }
     }
@@ -239,11 +239,11 @@ namespace Clay4Rhino.Commands.Creation.MultiplePipe
     {
       get
       {
-        return _curves.Pipes[SelectedIndex].DistStart;
+        return _curves.PipeCurves[SelectedIndex].DistStart;
       }
       set
       {
-        _curves.Pipes[SelectedIndex].DistStart = value;
+        _curves.PipeCurves[SelectedIndex].DistStart = value;
         RaisePropertyChangedEvent("DistanceStart");
       }
     }
@@ -261,23 +261,23 @@ namespace Clay4Rhino.Commands.Creation.MultiplePipe
     /// </summary>
     internal List<MultiplePipeCurves> InputCurves
     {
-      get { return _curves.Pipes; }
+      get { return _curves.PipeCurves; }
     }
     #endregion
     #region Private Methods
     internal void RotateStartVertices()
     {
-      var vertices = _curves.Pipes[SelectedIndex].StartVerticesGuide;
+      var vertices = _curves.PipeCurves[SelectedIndex].StartVerticesGuide;
       // Cyclic shift by one: [a, b, c, d] becomes [d, a, b, c]. Four presses restore the original
       // order. The guide must hold at least four vertices.
-      _curves.Pipes[SelectedIndex].StartVerticesGuide = new[] { vertices[3], vertices[0], vertices[1], vertices[2] };
+      _curves.PipeCurves[SelectedIndex].StartVerticesGuide = new[] { vertices[3], vertices[0], vertices[1], vertices[2] };
       RaisePropertyChangedEvent("ALIGNSTART");
     }
 
     internal void RotateEndVertices()
     {
-      var vertices = _curves.Pipes[SelectedIndex].EndVerticesGuide;
-      _curves.Pipes[SelectedIndex].EndVerticesGuide = new[] { vertices[3], vertices[0], vertices[1], vertices[2] };
+      var vertices = _curves.PipeCurves[SelectedIndex].EndVerticesGuide;
+      _curves.PipeCurves[SelectedIndex].EndVerticesGuide = new[] { vertices[3], vertices[0], vertices[1], vertices[2] };
       RaisePropertyChangedEvent("ALIGNEND");
     }
     #endregion
@@ -285,8 +285,8 @@ namespace Clay4Rhino.Commands.Creation.MultiplePipe
     protected override void Compute()
     {
         // Rebuilds every pipe and replaces the displayed geometry with the result.
-        _curves.Compute();
-        SetGeometry(_curves.Output, null);
+        _curves.Build();
+        SetGeometry(_curves.Result, null);
     }
     #endregion
   }
