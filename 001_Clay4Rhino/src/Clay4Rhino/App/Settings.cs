@@ -459,7 +459,7 @@ namespace Clay4Rhino.App
         {
             // Picks hotkey configuration 1 or 0 from this check. The result is stored and not
             // re-evaluated on later loads.
-            if(InputHelper.c526cd74fea9a4a8423f70b6b0c143f60())
+            if(InputHelper.IsMouseWheelPresent())
             return 1;
             return 0;
         }

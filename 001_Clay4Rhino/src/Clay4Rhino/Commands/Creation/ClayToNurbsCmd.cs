@@ -144,7 +144,7 @@ namespace Clay4Rhino.Commands.Creation
 			// counts, so two clays with 6 and 4 surfaces give a range of 0 to 10.
 			EventHandler h = (s, e) => { var num = StatusBar.UpdateProgressMeter(1, false); };
 
-            NurbsConversionEvents.SurfaceConverted += h;
+            BezierBrepConversion.BezierBrepBuilder.Progress += h;
 
 			var breps = new Brep[count];
 

@@ -111,9 +111,9 @@ namespace Clay4Rhino.Commands.Edition
             {
                 _bridgeMode = value;
 
-                if (_bridgeMode == App.BridgeMode.Free)
+                if (_bridgeMode == App.BridgeMode.Linear)
                 {
-                    // Free mode drops the guide curve and turns off curve guidance in the solver.
+                    // Linear mode drops the guide curve and turns off curve guidance in the solver.
                     this.bridgeCurve = null;
 
                     _bridgePatch?.Recompute(false, null);
