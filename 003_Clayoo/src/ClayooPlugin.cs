@@ -180,6 +180,7 @@ namespace Clayoo
             {
                 RegisterCommandClasses(nameof(Clayoo));
                 RegisterCommandClasses(nameof(Clay4Rhino));
+                RegisterCommandClasses(nameof(RhinoEmboss));
             }
             catch (ReflectionTypeLoadException ex)
             {
@@ -250,7 +251,7 @@ namespace Clayoo
         {
             Panels.RegisterPanel(ThePlugIn, typeof(ClayControlWpf), Localize.sClayoo, ImageResources.clayoo2_icon);
             Panels.RegisterPanel(ThePlugIn, typeof(SelectionSetsControlWpf), Localize.sClayoo + " / " + Localize.sSelection_Sets, ImageResources.Clayoo_sets);
-            Panels.RegisterPanel(ThePlugIn, typeof(RhinoEmbossControl), Localize.sEmboss, PanelIconResources.RhinoEmboss);
+            Panels.RegisterPanel(ThePlugIn, typeof(RhinoEmbossControl), Localize.sEmboss, EmbossOptions.IconResources.RhinoEmboss);
         }
         private static void InitLocalization()
         {
@@ -385,6 +386,7 @@ namespace Clayoo
 
             Gumballs.SelectionCallback.Instance.Licensing = Licensing;
             SculptManagerHost.Instance.Manager = Licensing;
+            EmbossOptions.EmbossContext.Instance.Manager = new EmbossOptions.HostManager(Licensing);
         }
 
         private void OnAccountChanged(object sender, EventArgs e)

@@ -71,7 +71,20 @@ namespace GrasshopperHost
         string value = arg.Substring(eq + 1);
         if (value.Length > 0) param.AddVolatileData(new GH_Path(0), param.VolatileDataCount, Parse(param.Type, value));
       }
+      // The user's part: a modal dialog the solve opens (the licence notice) is printed and
+      // answered, so the solve goes on without a user.
+      var answer = new System.Windows.Forms.Timer { Interval = 200 };
+      answer.Tick += (s, e) =>
+      {
+        foreach (var form in System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>().ToList())
+        {
+          Console.WriteLine($"Dialog: {form.Text}: {string.Join(" ", form.Controls.Cast<System.Windows.Forms.Control>().Select(c => c.Text).Where(t => t.Length > 0))}");
+          form.Close();
+        }
+      };
+      answer.Start();
       component.ComputeData();
+      answer.Stop();
       foreach (var active in component.Params.Input.OfType<GH_ActiveObject>().Append(component))
         foreach (GH_RuntimeMessageLevel level in new[] { GH_RuntimeMessageLevel.Error, GH_RuntimeMessageLevel.Warning, GH_RuntimeMessageLevel.Remark })
           foreach (var message in active.RuntimeMessages(level)) Console.WriteLine($"{level} ({active.NickName}): {message}");

@@ -2,6 +2,7 @@
 // assembly and its PlugIn class as Rhino does (construct, CreateCommands, OnLoad), then runs each line
 // of standard input through RhinoApp.RunScript, printing the command's result and the document's objects.
 // usage: mono RhinoHost.exe [PLUGIN.dll] < commands.txt   (default: the built Clayoo.dll of 003_Clayoo)
+// The plug-in expects a skinned Rhino (it reads the active skin on load), so the host starts with one.
 using System;
 using System.IO;
 using Rhino;
@@ -17,6 +18,7 @@ namespace RhinoHost
     {
       var path = args.Length > 0 ? args[0]
         : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "003_Clayoo", "bin", "Debug", "Clayoo.dll");
+      new HostSkin();
       var doc = RhinoDoc.Create(null);
       Command.EndCommand += (sender, e) =>
       {
@@ -35,6 +37,11 @@ namespace RhinoHost
       }
       PlugIn.ShutdownAll();
       return 0;
+    }
+
+    sealed class HostSkin : Rhino.Runtime.Skin
+    {
+      public override string ToString() => "RhinoHost";
     }
 
     static void PrintObjects(RhinoDoc doc)

@@ -36,6 +36,11 @@ namespace Gumballs
         internal SelectionState2 PickSettings;
         internal bool IsSelectionActive;
         internal VisualizationMode DominantVisualization;
+        // Set by the plug-in: its licence, whether its sculpt mode is on, and the work plane state
+        // it keeps with the document.
+        internal IXVANOR.UI.LicenseManager Licensing;
+        internal bool Sculpting;
+        internal int HideWP;
 
         private readonly ViewportModeToolbar toolbar;
         private HashSet<Guid> unselectedBeforeMerge;
@@ -107,6 +112,17 @@ namespace Gumballs
         {
             get { return symmetryBroken; }
             set { symmetryBroken = value; }
+        }
+
+        /// <summary>
+        /// Forgets the picks of the document that was left.
+        /// </summary>
+        internal void ClearState()
+        {
+            pendingPicks.Clear();
+            releasedPicks?.Clear();
+            unselectedBeforeMerge = null;
+            symmetryBroken = false;
         }
 
         public void OnObjectsDeselected(object sender, RhinoObjectSelectionEventArgs e)

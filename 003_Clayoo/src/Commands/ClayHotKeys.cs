@@ -90,7 +90,7 @@ namespace Clayoo.Commands
             {
                 defaultMode = HotKeysDefinition.DefaultModes.ClaySculpt;
             }
-            else if(Gumballs.SelectionCallback.Instance.ClayHotkeysMode)
+            else if(Gumballs.SelectionCallback.Instance.IsActive)
             {
                 defaultMode = HotKeysDefinition.DefaultModes.ClayOnly;
             }   

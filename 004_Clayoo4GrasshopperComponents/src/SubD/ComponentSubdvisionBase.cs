@@ -1,4 +1,5 @@
 using Grasshopper.Kernel;
+using LocalizationGlobal.Localization;
 using Grasshopper.Kernel.Types;
 using Rhino.Geometry;
 using Rhino;
@@ -21,7 +22,7 @@ namespace Clayoo4Grasshopper.Components.SubD
         /// Fixes the subcategory, so subclasses supply only name, nickname and description.
         /// </summary>
         public ComponentSubdvisionBase(string name, string nickName, string description)
-            : base(name, nickName, description, LocalizationGlobal.Localization.Localize.sSubDivision)
+            : base(name, nickName, description, Localize.sSubDivision)
         {
             
         }

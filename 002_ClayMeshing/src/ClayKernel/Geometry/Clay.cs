@@ -38,6 +38,12 @@ namespace ClayKernel.Geometry
             set { _extensionData = value; }
         }
 
+        /// <summary>The Korean text when the user interface is in Korean, else the English text.</summary>
+        public static string T(string korean, string english)
+        {
+            return System.Globalization.CultureInfo.CurrentUICulture.TwoLetterISOLanguageName == "ko" ? korean : english;
+        }
+
         #region "DataMembers"
 
         //Type of mesh, either mesh type or brep type.

@@ -11,7 +11,7 @@ namespace Clayoo.UI.Sculpt
             DataContext = viewModel;
             InitializeComponent();
             // Translation runs after InitializeComponent, once the named elements exist.
-            Clay4Rhino.UI.ResourcesLoader.DynamicTranslation(this);
+            Clay4Rhino.UI.ResourcesLoader.AddResources(this);
         }
     }
 }

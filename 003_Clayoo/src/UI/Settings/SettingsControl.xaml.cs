@@ -279,7 +279,7 @@ namespace Clayoo.Commandos.Options
 
 			ClaySettings = _settingsTemp;
 			// Dynamic display mode is left as is, whatever SmoothModeCage says.
-			if (SelectionCallback.Instance.DominantVisualization == VisualizationMode.Shaded) return;
+			if (SelectionCallback.Instance.DominantVisualization == VisualizationMode.Basic) return;
 
 			// Smooth and Cage modes are switched to agree with SmoothModeCage; the display is
 			// refreshed only when the mode actually changes.
@@ -314,7 +314,7 @@ namespace Clayoo.Commandos.Options
 
 		private static void UpdateDisplay()
 		{
-			ClaySetViewMode.ChangeDisplayMode();
+			ClaySetViewMode.Instance.SetVisualizationMode(SelectionCallback.Instance.DominantVisualization, Rhino.RhinoDoc.ActiveDoc);
 		}
 	}
 }
