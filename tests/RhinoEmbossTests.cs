@@ -29,39 +29,6 @@ using Xunit;
 
 namespace Clayoo.Tests
 {
-    /// <summary>
-    /// Joins the emboss tool to the program as ClayooPlugIn does: its sealed commands registered,
-    /// its panel registered, and the host's licence manager (which refuses) handed to the tool.
-    /// </summary>
-    public class EmbossHost : PlugIn
-    {
-        private static EmbossHost joined;
-
-        public static RhinoDoc Join()
-        {
-            if (joined == null)
-            {
-                joined = new EmbossHost();
-                foreach (Type type in typeof(RhinoEmbossCmd).Assembly.GetTypes().Where(t => t.IsSubclassOf(typeof(Command)) && t.IsSealed))
-                    joined.RegisterCommand((Command)Activator.CreateInstance(type));
-                Panels.RegisterPanel(joined, typeof(RhinoEmbossControl), "Emboss", (Icon)null);
-                EmbossContext.Instance.Manager = new HostManager(new LicenseManager(AccountColor.AccountDefault, new IxvanorProduct("Clayoo 2 for Rhino", "2.0")));
-            }
-            return RhinoDoc.ActiveDoc ?? RhinoDoc.Create(null);
-        }
-
-        /// <summary>Runs a typed command line and gives the command's result.</summary>
-        public static Result Run(string script)
-        {
-            Result result = Result.Nothing;
-            EventHandler<CommandEventArgs> ended = (s, e) => result = e.CommandResult;
-            Command.EndCommand += ended;
-            RhinoApp.RunScript(script, false);
-            Command.EndCommand -= ended;
-            return result;
-        }
-    }
-
     public class RhinoEmbossTests
     {
         private static Guid AddSquare(RhinoDoc doc, double half)
@@ -92,8 +59,8 @@ namespace Clayoo.Tests
         [Fact]
         public void EmbossLaysAnImageInsideACurveOntoTheOutputMesh()
         {
-            RhinoDoc doc = EmbossHost.Join();
-            Assert.Equal(Result.Failure, EmbossHost.Run("_-ClayEmboss"));
+            RhinoDoc doc = ClayooHost.Start();
+            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayEmboss"));
 
             // Behind the licence check: a new 20 x 20 project with a core, as the settings dialog
             // makes it, and an image laid inside a square.
@@ -126,9 +93,9 @@ namespace Clayoo.Tests
         [Fact]
         public void DecimatorRemovesHalfTheTrianglesOfAMesh()
         {
-            RhinoDoc doc = EmbossHost.Join();
+            RhinoDoc doc = ClayooHost.Start();
             Guid id = doc.Objects.AddMesh(Mesh.CreateFromSphere(new Sphere(Point3d.Origin, 10), 24, 16));
-            Assert.Equal(Result.Failure, EmbossHost.Run("_-ClayEmbossDecimator"));
+            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayEmbossDecimator"));
 
             // Behind the licence check: the command's conversion and decimation windows.
             Mesh mesh = ((Mesh)doc.Objects.Find(id).Geometry).DuplicateMesh();
@@ -172,9 +139,9 @@ namespace Clayoo.Tests
         [Fact]
         public void TextOnCurveAddsTheLetterOutlinesStandingOnTheCurve()
         {
-            RhinoDoc doc = EmbossHost.Join();
+            RhinoDoc doc = ClayooHost.Start();
             Guid line = doc.Objects.AddCurve(new LineCurve(new Point3d(0, 0, 0), new Point3d(100, 0, 0)));
-            Assert.Equal(Result.Failure, EmbossHost.Run("_-ClayEmbossTextOnCurve"));
+            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayEmbossTextOnCurve"));
 
             // Behind the licence check: the control the command puts in the panel.
             using (UserControlTextOnCurve control = new UserControlTextOnCurve { CurveId = line })
@@ -196,8 +163,8 @@ namespace Clayoo.Tests
         [Fact]
         public void TextureCreatorSamplesAMeshIntoAGrayTexture()
         {
-            RhinoDoc doc = EmbossHost.Join();
-            Assert.Equal(Result.Failure, EmbossHost.Run("_-ClayEmbossTextureCreator"));
+            RhinoDoc doc = ClayooHost.Start();
+            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayEmbossTextureCreator"));
 
             // Behind the licence check: a pyramid sampled from above into the texture library.
             string folder = Path.Combine(Path.GetTempPath(), "EmbossTextures" + Guid.NewGuid().ToString("N"));
@@ -225,7 +192,7 @@ namespace Clayoo.Tests
         [Fact]
         public void OperationsCombineByTypeAndInsideCurvesCutHoles()
         {
-            RhinoDoc doc = EmbossHost.Join();
+            RhinoDoc doc = ClayooHost.Start();
             EmbossProject project = new EmbossProject(20, 20, 41, 41, ProjectCapType.None);
             EmbossContext.Instance.Project = project;
             Guid outer = AddSquare(doc, 8), inner = AddSquare(doc, 2), small = AddSquare(doc, 5);
@@ -252,7 +219,7 @@ namespace Clayoo.Tests
         [Fact]
         public void ProfileRisesFromTheEdgeAndDeletedBaseLeavesAnOpenRelief()
         {
-            RhinoDoc doc = EmbossHost.Join();
+            RhinoDoc doc = ClayooHost.Start();
             EmbossProject project = new EmbossProject(20, 20, 41, 41, ProjectCapType.Thickness) { DeleteBase = true };
             EmbossContext.Instance.Project = project;
             EmbossOperationByProfile profile = new EmbossOperationByProfile { Brush = null, Height = 3 };
