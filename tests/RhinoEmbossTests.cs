@@ -46,6 +46,8 @@ namespace Clayoo.Tests
                 project.Preview();
                 Assert.True(done.Wait(60000));
                 project.OnComputeFinish -= finished;
+                // The worker ends just after raising the event; a refresh while it runs is ignored.
+                Assert.True(SpinWait.SpinUntil(() => !project.IsComputing, 60000));
             }
         }
 
