@@ -213,10 +213,10 @@ namespace Clayoo4Grasshopper.Components.Edition
         /// </summary>
         private Curve GetCurve(Clay clayFrom, Clay clayTo, List<int> faces1, List<int> faces2, List<int> vertices1, List<int> vertices2)
         {
-            var start1 = VertexSelector.CenterOfVertices(clayFrom, faces1, SelectionMode.ComponentIndices);
-            var start2 = VertexSelector.CenterOfVertices(clayTo, faces2, SelectionMode.ComponentIndices);
-            var dir1 = VertexSelector.Normal(clayFrom, vertices1, SelectionMode.FaceIndices);
-            var dir2 = VertexSelector.Normal(clayTo, vertices2, SelectionMode.FaceIndices);
+            var start1 = VertexSelector.CenterOfVertices(clayFrom, faces1, SelectionMode.Edge);
+            var start2 = VertexSelector.CenterOfVertices(clayTo, faces2, SelectionMode.Edge);
+            var dir1 = VertexSelector.Normal(clayFrom, vertices1, SelectionMode.Face);
+            var dir2 = VertexSelector.Normal(clayTo, vertices2, SelectionMode.Face);
             return Curve.CreateInterpolatedCurve(new Point3d[] { start1, start2}, 3, CurveKnotStyle.Uniform, dir1, -dir2);
         }
         #endregion

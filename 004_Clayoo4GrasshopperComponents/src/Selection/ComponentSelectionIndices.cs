@@ -9,6 +9,7 @@ using Rhino;
 using Rhino.Geometry;
 using LocalizationGlobal.Localization;
 using static Clay4Rhino.App.Settings;
+using ClayoSettings = Gumballs.SelectionCallback;
 
 namespace Clayoo4Grasshopper.Components.Selection
 {
@@ -84,7 +85,7 @@ namespace Clayoo4Grasshopper.Components.Selection
         {
             if (m_NeedCheck)
             {
-                if (!ClayoSettings.Instance.ClayooOn)
+                if (!ClayoSettings.Instance.IsActive)
                 {
                     AddParameterError(Localize.sClayoo_must_be_turned_on);
                     return false;
