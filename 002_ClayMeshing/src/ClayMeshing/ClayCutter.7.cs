@@ -218,7 +218,7 @@ namespace ClayMeshing
 
         static Vector3d ComputeOffsetVector(Clay clay, BitArray edgeMask, BitArray faceMask, int vertexIndex, int otherVertex, Vector3d offset, Plane plane, double distance, bool useCosine, uint stamp)
         {
-            var vertexEdges = BitArrayHelpers.GetVertexEdges(clay, otherVertex);
+            var vertexEdges = BitArrayHelpers.GetVertexEdgeSet(clay, otherVertex);
             var edgeFaces = BitArrayHelpers.GetFacesOfEdgesMasked(clay, new Tuple<List<int>, BitArray>(vertexEdges.Indices, vertexEdges.Bits), faceMask);
             // One adjacent masked face uses a scaled offset, two faces use an in-plane offset, and
             // zero or three or more faces use the closest-face search.
@@ -234,7 +234,7 @@ namespace ClayMeshing
 
         static Vector3d ComputeBoundaryOffset(Clay clay, BitArray edgeMask, BitArray faceMask, int vertexIndex, Vector3d offset, double distance, bool useCosine, uint stamp)
         {
-            var vertexEdges = BitArrayHelpers.GetVertexEdges(clay, vertexIndex);
+            var vertexEdges = BitArrayHelpers.GetVertexEdgeSet(clay, vertexIndex);
             var edgeFaces = BitArrayHelpers.GetFacesOfEdgesMasked(clay, new Tuple<List<int>, BitArray>(vertexEdges.Indices, vertexEdges.Bits), faceMask);
             // A single face gets a scaled offset. Any other count falls back to the closest-face
             // search.

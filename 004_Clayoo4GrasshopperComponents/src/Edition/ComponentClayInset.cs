@@ -71,7 +71,7 @@ namespace Clayoo4Grasshopper.Components.Edition
 
 			// The normals dictionary is keyed by face indices of the inset result, which are used
 			// below on outGeom.
-			var result = ClayUtils.Insets.ClayUtils_Inset(_inClayObject.Geometry, _indicesFaces, out var faceNormalsById, mode);
+			var result = ClayUtils.Insets.ClayUtils_Inset(_inClayObject.GetClay(), _indicesFaces, out var faceNormalsById, mode);
 
 			if (result.FailedOperation)
 			{
@@ -85,7 +85,7 @@ namespace Clayoo4Grasshopper.Components.Edition
 			// plain inset and a negative value pushes the faces inward.
 			foreach (var kv in faceNormalsById)
 			{
-				outGeom.Faces[kv.Key].Location.Transform(
+				outGeom.Vertices[kv.Key].Location.Transform(
 					Transform.Translation(kv.Value * _distance));
 			}
 

@@ -77,8 +77,8 @@ namespace Clayoo4Grasshopper.Components.Edition
 			// The whole-object branch is reached only if CheckInputParameters allows an empty face
 			// list, which it currently rejects even though the face input is optional.
 			var shellHelper = _indicesFaces.Any() ?
-				new ClayUtils.Shelled.ClayUtils_Shelled_Helper(_inClayObject.Geometry, _indicesFaces) :
-				new ClayUtils.Shelled.ClayUtils_Shelled_Helper(_inClayObject.Geometry);
+				new ClayUtils.Shelled.ClayUtils_Shelled_Helper(_inClayObject.GetClay(), _indicesFaces) :
+				new ClayUtils.Shelled.ClayUtils_Shelled_Helper(_inClayObject.GetClay());
 
 			// Uses the active document's absolute tolerance, so results depend on the open Rhino
 			// document's units and settings.

@@ -68,7 +68,7 @@ namespace Clayoo4Grasshopper.Components.Edition
 
 			// faceNormalsById maps face indices of the inset result to their normals, so the keys
 			// index outGeom, not the input geometry.
-			var result = ClayUtils.Insets.ClayUtils_Inset(_inClayObject.Geometry, _indicesFaces, out var faceNormalsById, mode);
+			var result = ClayUtils.Insets.ClayUtils_Inset(_inClayObject.GetClay(), _indicesFaces, out var faceNormalsById, mode);
 
 			if (result.FailedOperation)
 			{
@@ -82,7 +82,7 @@ namespace Clayoo4Grasshopper.Components.Edition
 			// a negative distance moves it the other way.
 			foreach (var kv in faceNormalsById)
 			{
-				outGeom.Faces[kv.Key].Location.Transform(
+				outGeom.Vertices[kv.Key].Location.Transform(
 					Transform.Translation(kv.Value * _distance));
 			}
 

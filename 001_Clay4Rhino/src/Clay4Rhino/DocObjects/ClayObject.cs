@@ -24,6 +24,14 @@ namespace Clay4Rhino.DocObjects
             : base(clay, displayMesh, mapping, secMapping, smoothLevel, secondaryClay, mode)
         {
         }
+        /// <summary>
+        /// A clay object of the clay with this object's view mode and smooth level, and the given
+        /// symmetry (none when null).
+        /// </summary>
+        internal ClayObjectBase GetNew(Clay clay, ClayKernel.Symmetry.SymmetryInfoV2 symmetry = null)
+        {
+            return ClayMeshBuilder.CreateClayObject(clay, ViewMode, SmoothLevel, symmetry);
+        }
         #region Overrides
         public override string ShortDescription(bool plural)
         {

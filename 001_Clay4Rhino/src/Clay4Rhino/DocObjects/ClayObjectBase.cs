@@ -181,6 +181,13 @@ namespace Clay4Rhino.DocObjects
         }
 
         /// <summary>
+        /// The layer and material of the object's attributes.
+        /// </summary>
+        internal int LayerIndex => Attributes.LayerIndex;
+
+        internal int Material => Attributes.MaterialIndex;
+
+        /// <summary>
         /// In Panelling the displayed geometry is the smooth mesh, but picking, face overlays and
         /// edge overlays work on BasicMesh. Indices taken from ActiveMesh must go through the
         /// MapTo* helpers before they are compared with the stored selection.
