@@ -338,7 +338,8 @@ namespace Gumballs
       // The fixed suffix is added only when a subject is given. An empty subject searches with an
       // empty query.
       string newly = string.IsNullOrEmpty(subject) ? string.Empty : "#cl";
-      Process.Start("https://wiki.clay4rhino.com/index.php?search=" + subject + newly);
+      // The wiki's address is the WikiUrl application setting; without it, a wiki on this machine.
+      Process.Start((System.Configuration.ConfigurationManager.AppSettings["WikiUrl"] ?? "http://localhost/wiki/") + "index.php?search=" + subject + newly);
     }
 
     internal static void ShowOrHideObjects(RhinoDoc doc, IEnumerable<ClayObjectBase> objects, bool show)

@@ -27,8 +27,10 @@ namespace Rhino.Commands
 
     protected Command() { }
 
-    /// <summary>The command's id: the class's GuidAttribute.</summary>
-    public virtual Guid Id => GetType().GUID;
+    /// <summary>The command's id: the class's GuidAttribute; without one, an id made from the class's full
+    /// name, as .NET makes it (Mono gives every such class the empty id).</summary>
+    public virtual Guid Id => GetType().GUID != Guid.Empty ? GetType().GUID
+      : new Guid(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(GetType().AssemblyQualifiedName)));
     public abstract string EnglishName { get; }
     public virtual string LocalName => EnglishName;
     public PlugIn PlugIn { get; internal set; }

@@ -249,7 +249,7 @@ namespace Clayoo.Kernel.Sculpt
                 // the sculpt display mode lookup fails below.
                 OldDisplayMode = RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.DisplayMode;
 
-                var displayMode = Rhino.Display.DisplayModeDescription.GetDisplayMode(new Guid(StringLookup.GetString(315)));
+                var displayMode = Rhino.Display.DisplayModeDescription.GetDisplayMode(new Guid(ClayooPlugIn.DisplayModeSculptId));
 
                 if (displayMode == null)
                 {
