@@ -165,7 +165,7 @@ namespace Rhino.DocObjects.Tables
     public int UnselectAll(bool ignorePersistentSelections)
     {
       int count = 0;
-      foreach (var o in m_objects) if (o.m_selected) { o.m_selected = false; count++; }
+      foreach (var o in m_objects) if (o.IsSelected(true) != 0) { o.m_selected = false; o.UnselectAllSubObjects(); count++; }
       if (count > 0) m_doc.OnDeselectAll(count);
       return count;
     }
