@@ -606,8 +606,7 @@ namespace ClayKernel.Geometry
 
         internal Vector3f ComputeCornerNormal(int face, uint target, int corner)
         {
-            // Marks the face as visited for this pass even though its stored normal is only read
-            // here.
+            // Marks the face as visited for this pass; its normal is computed here.
             _faces[face].Op = target;
             int count = _faces[face].Vertices.Length;
             int next = (corner + 1) % count;
@@ -619,7 +618,7 @@ namespace ClayKernel.Geometry
                 _faces[face].Vertices[corner], _faces[face].Vertices[next], _faces[face].Vertices[previous]
             };
             Vector3f normal = ComputeTriangleNormal(triangle);
-            Vector3f faceNormal = _faces[face].Normal;
+            Vector3f faceNormal = ComputeFaceNormal(face);
             // A degenerate corner falls back to the stored face normal.
             if (normal.Length < 1e-12)
             {
