@@ -24,14 +24,14 @@ namespace Gumballs {
 			foreach (KeyValuePair<Guid, ObjectSelectionState> selection in firstSelectionGuidsAndIndices) {
 				ClayObjectBase clayObject = selection.Value.ClayObjectSelected;
 
-				List<int> verticesAtPoint = selection.Value.OperationSelection;
 				Clay sourceClay = clayObject.GetClay();
-				List<List<int>> verticesAtPointBoundaries = ClayEdgeLoopBuilder.GetVertexNeighborVertices(sourceClay, verticesAtPoint).OuterIndices;
-				var selectManager = ClayMeshing.BitArrayHelpers.ConvertSelection(sourceClay, SelectionMode.Vertex, SelectionMode.Edge, verticesAtPoint, false);
+				// The crease command routes face selections here: their vertices are creased.
+				var selectManager = ClayMeshing.BitArrayHelpers.ConvertSelection(sourceClay, SelectionMode.Face, SelectionMode.Vertex, selection.Value.OperationSelection, false);
 				if (selectManager.HasError) {
 					// Fails the whole view model when any object's selection cannot be built.
 					throw new Exception("Selection has not been created.\nCheck the selection.");
 				}
+				List<List<int>> verticesAtPointBoundaries = ClayEdgeLoopBuilder.GetVertexNeighborVertices(sourceClay, selectManager.Indices).OuterIndices;
 				SymmetryInfoV2 symmetryInfo = clayObject.GetSymmetryInfo();
 				List<int> boundaries = verticesAtPointBoundaries.SelectMany(x => x).ToList();
 				// When tolerance is on, seam vertices are removed from both lists, so existing

@@ -444,7 +444,7 @@ namespace Clay4Rhino.Commands.Selection
                 }
                 else
                 {
-                    if (SelectionCallback.Instance.SelectionMode == SelectionMode.Faces)
+                    if (SelectionCallback.Instance.SelectionMode == SelectionMode.Object)
                         curSelectionMap.Add(1);
                     else
                     {
