@@ -23,8 +23,17 @@ namespace Clayoo.Tests
     /// The edition and selection commands of Clay4Rhino, each run from right behind its licence
     /// check on a 6 x 6 x 6 box clay (2 x 2 x 2 faces a side, centred on the origin) in the document.
     /// </summary>
-    public class Clay4RhinoEditionTests
+    public class Clay4RhinoEditionTests : IDisposable
     {
+        private readonly List<Guid> added = new List<Guid>();
+
+        /// <summary>Removes what the test added to the shared document and leaves object selection mode.</summary>
+        public void Dispose()
+        {
+            added.ForEach(id => RhinoDoc.ActiveDoc.Objects.Delete(id, true));
+            SelectionCallback.Instance.SelectionMode = SelectionMode.Object;
+        }
+
         /// <summary>Runs the registered command T from the command line: the licence refuses it.</summary>
         private static void AssertRefused<T>(Result refused = Result.Failure) where T : Command =>
             Assert.Equal(refused, ClayooHost.Run("_-" + ClayooPlugIn.ThePlugIn.GetCommands().OfType<T>().Single().EnglishName));
@@ -38,11 +47,12 @@ namespace Clayoo.Tests
         }
 
         /// <summary>A clay object (the box by default) added to the document with the components picked in the mode.</summary>
-        private static ClayObjectBase Box(SelectionMode mode, Func<Clay, IEnumerable<int>> picked = null, Clay clay = null)
+        private ClayObjectBase Box(SelectionMode mode, Func<Clay, IEnumerable<int>> picked = null, Clay clay = null)
         {
             var box = ClayMeshBuilder.CreateClayObject(clay ?? BoxClay(), SelectionCallback.Instance.DominantVisualization, 2);
             RhinoDoc.ActiveDoc.Objects.UnselectAll();
             RhinoDoc.ActiveDoc.Objects.AddRhinoObject(box);
+            added.Add(box.Id);
             SelectionCallback.Instance.SelectionMode = mode;
             box.SetSelectedIndices(picked?.Invoke(box.PrimitiveClay).ToList());
             return box;
@@ -88,27 +98,24 @@ namespace Clayoo.Tests
                 Assert.Empty(Naked(bridged));
                 Assert.Equal(8, Vertices(bridged, p => Math.Abs(p.Z - 5) < 1e-3).Count());
             }
-            doc.Objects.Delete(lower, true);
-            doc.Objects.Delete(upper, true);
         }
 
         [Fact]
         public void DivideCutsAFaceBetweenTwoVertices()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClayDivide>();
             var box = Box(SelectionMode.Partial, c => Vertices(c, p => p.Z == 3 && (p.X == -3 && p.Y == -3 || p.X == 0 && p.Y == 0)));
             var result = ClayMeshing.ClayCutter.CutBetweenVertices(box.GetClay(), box.GetSelectionData().Item1);
             Assert.False(result.HasError);
             Assert.Equal(25, result.Clays3[0].Faces.Length);
             Assert.Equal(49, result.Clays3[0].Edges.Length);
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void ExtrudePushesTheSelectedFaceOut()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClayExtrude>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3 && p.X > 0 && p.Y > 0));
             using (var model = new ExtrudeViewModel { FalseEvent = true, Divisions = 1 })
@@ -121,13 +128,12 @@ namespace Clayoo.Tests
                 Assert.Equal(5, Bounds(extruded).Max.Z, 3);
                 Assert.Equal(4, Vertices(extruded, p => Math.Abs(p.Z - 5) < 1e-3).Count());
             }
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void UnifyNormalsTurnsAFlippedFaceBackOut()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClayUnifyNormals>();
             var flipped = ClayMeshing.ClayCutter.FlipFaces(BoxClay(), new List<int> { 5 }).Clays3[0];
             Assert.True(flipped.GetFaceNormal(5, flipped.NextVisitStamp(), false).Z < 0);
@@ -136,13 +142,12 @@ namespace Clayoo.Tests
             Assert.False(result.HasError);
             var c = result.Clays3[0];
             Assert.All(Enumerable.Range(0, c.Faces.Length), f => Assert.True(new Vector3d(c.GetFaceNormal(f, c.NextVisitStamp(), false)) * new Vector3d(c.GetFaceCenter(f, c.NextVisitStamp())) > 0));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void WrapShrinksTheClayOntoTheGeometry()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClayWrap>();
             var box = Box(SelectionMode.Object);
             var sphere = Mesh.CreateFromSphere(new Sphere(new Point3d(20, 0, 0), 10), 24, 24);
@@ -151,7 +156,6 @@ namespace Clayoo.Tests
             // The cage is pushed out so that its smoothed surface lies on the sphere.
             var smooth = ClayMeshing.Subdivider.SubdivideLevels(result.Clays3[0], null, 0, 2);
             Assert.All(smooth.Vertices.Take(26), v => Assert.InRange(((Point3d)v.Location).DistanceTo(new Point3d(20, 0, 0)), 9.5, 10.5));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
@@ -166,7 +170,6 @@ namespace Clayoo.Tests
             var welded = ClayMeshing.ClayCutter.OffsetClay(collapsed.Clays3[0], doc.ModelAbsoluteTolerance, picked).Clays3[0];
             Assert.Equal(25, welded.Vertices.Length);
             Assert.Single(Vertices(welded, p => p.DistanceTo(new Point3d(-1.5, -3, 3)) < 1e-3));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
@@ -182,26 +185,24 @@ namespace Clayoo.Tests
             Assert.False(result.HasError);
             Assert.Equal(18, result.Clays3[0].Vertices.Length);
             Assert.Equal(20, result.Clays3[0].Faces.Length);
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void DeleteRemovesTheSelectedFaces()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClayooDelete>();
             var box = Box(SelectionMode.Faces, c => Faces(c, p => p.Z == 3));
             var result = ClayMeshing.ClayCutter.DeleteElements(new Clay(box.GetClay()), box.GetSelectionSnapshot().Item1, DeleteType.Faces);
             Assert.False(result.HasError);
             Assert.Equal(20, result.Clays3[0].Faces.Length);
             Assert.Equal(8, result.Clays3[0].Edges.Count(e => e.FacesAdj == 1));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void FillClosesTheHoleOfTheSelectedBorder()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClayooFillCommand>();
             var open = Without(BoxClay(), p => p.Z == 3);
             var box = Box(SelectionMode.Edge, c => Edges(c, (a, b) => a.Z == 3 && b.Z == 3 && a.Y == -3 && b.Y == -3).Take(1), open);
@@ -212,13 +213,12 @@ namespace Clayoo.Tests
             var closed = ClayMeshing.ClayCutter.OrientClay(filled.Clays3[0]).Clays3[0];
             Assert.DoesNotContain(closed.Edges, e => e.FacesAdj == 1);
             Assert.Equal(3, Bounds(closed).Max.Z, 3);
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void KnifeCutsALoopAlongThePlane()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClayooKnife>();
             var box = Box(SelectionMode.Object);
             // A knife stroke at height 1.5 from x = -10 over 20 units.
@@ -226,7 +226,6 @@ namespace Clayoo.Tests
             Assert.False(cut.HasError);
             Assert.Equal(32, cut.Clays3[0].Faces.Length);
             Assert.Equal(8, Vertices(cut.Clays3[0], p => Math.Abs(p.Z - 1.5) < 1e-3).Count());
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
@@ -245,27 +244,24 @@ namespace Clayoo.Tests
                 Assert.Empty(Naked(matched));
                 Assert.Equal(8, Vertices(matched, p => Math.Abs(p.Z - 5) < 1e-3).Count());
             }
-            doc.Objects.Delete(lower, true);
-            doc.Objects.Delete(upper, true);
         }
 
         [Fact]
         public void OffsetCopiesTheSelectedFacesAlongTheirNormals()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClayooOffsetCommand>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3));
             var offset = new OffsetCommand(ObjectSelectionState.CreateSelectionStates(new List<ClayObjectBase> { box }), RunMode.Scripted);
             Assert.True(offset.TryGetOffset(out var copies, out _));
             Assert.Equal(4, copies.Single().PrimitiveClay.Faces.Length);
             Assert.All(copies.Single().PrimitiveClay.Vertices, v => Assert.Equal(4, v.Location.Z, 3));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void ProjectToPlaneFlattensTheSelectionOntoThePickedPlane()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClayooProjectToPlaneCommand>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3));
             var picker = new PlanePicker(box.MeshGeometry.GetBoundingBox(false), RunMode.Scripted);
@@ -275,7 +271,6 @@ namespace Clayoo.Tests
             foreach (int v in ClayMeshing.BitArrayHelpers.ResolveSelection(clay, SelectionMode.Face, box.GetSelectionSnapshot().Item1).Indices)
                 clay.Vertices[v].Location.Transform(Transform.PlanarProjection(picker.SelectedPlane));
             Assert.Equal(0, Bounds(clay).Max.Z, 3);
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
@@ -287,13 +282,12 @@ namespace Clayoo.Tests
             Assert.Equal(Result.Success, SelectionCommandRunner.RunSelectionCommand(doc, RunMode.Scripted, SelectionMode.Edge, ObjectSelectionState.CreateSelectionStates(new List<ClayObjectBase> { box })));
             var creased = InDoc(box).PrimitiveClay;
             Assert.Equal(Vertices(creased, p => p.Z == 0 && p.Y == -3), Vertices(creased, p => true).Where(v => creased.Vertices[v].TypeInPrimitive == ClayMeshVertexType.CreaseVertex));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void SetUncreaseUnmarksTheSelectedEdges()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClayooSetUncreaseCommand>();
             var marked = new Clay(BoxClay());
             foreach (var e in marked.Edges) e.Marked = true;
@@ -303,7 +297,6 @@ namespace Clayoo.Tests
             var uncreased = ClayMeshBuilder.CreateClayObject(clay, SelectionCallback.Instance.DominantVisualization, box.SmoothLevel, box.GetSymmetryInfo()).PrimitiveClay;
             Assert.Equal(12, uncreased.Edges.Count(e => !e.Marked));
             Assert.All(Edges(uncreased, (a, b) => a.Z < 3 || b.Z < 3), e => Assert.True(uncreased.Edges[e].Marked));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
@@ -320,13 +313,12 @@ namespace Clayoo.Tests
             Assert.Equal(20 + 20 + 8, c.Faces.Length);
             Assert.DoesNotContain(c.Edges, e => e.FacesAdj == 1);
             Assert.Equal(new BoundingBox(-4, -4, -4, 4, 4, 3), Bounds(c));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void ExtractTakesTheSelectedFacesOutAsAnObject()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClayooExtract>();
             var box = Box(SelectionMode.Piece, c => Faces(c, p => p.Z == 3 && p.Y < 0));
             var selected = box.GetSelectionData();
@@ -337,20 +329,18 @@ namespace Clayoo.Tests
             Assert.Equal(6, extracted.Clays3[0].Vertices.Length);
             var rest = ClayMeshing.ClayCutter.RemoveFaces(box.PrimitiveClay, selected.Item2);
             Assert.Equal(22, rest.Clays3[0].Faces.Length);
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void FlipTurnsTheSelectedFaceInward()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClayooFlip>();
             var box = Box(SelectionMode.Piece, c => Faces(c, p => p.Z == 3 && p.X > 0 && p.Y > 0));
             int face = box.GetSelectionData().Item1.Single();
             var flipped = ClayMeshing.ClayCutter.FlipFaces(box.GetClay(), new List<int> { face }).Clays3[0];
             Assert.True(flipped.GetFaceNormal(face, flipped.NextVisitStamp(), false).Z < -0.99);
             Assert.True(flipped.GetFaceNormal(face - 1, flipped.NextVisitStamp(), false).Z > 0.99);
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
@@ -366,7 +356,6 @@ namespace Clayoo.Tests
             var split = InDoc(box).PrimitiveClay;
             Assert.Equal(24 + 16, split.Faces.Length);
             Assert.Equal(8, Vertices(split, p => Math.Abs(p.Z - 1) < 1e-3).Count());
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
@@ -386,13 +375,12 @@ namespace Clayoo.Tests
             Assert.Equal(24, whole.Faces.Length);
             Assert.Equal(-3, Bounds(whole).Min.X, 3);
             Assert.Equal(3, Bounds(whole).Max.X, 3);
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void CreaseEdgeCommandCreasesTheFacesOrTheirBorder()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             // Not a command of its own: the crease command runs it on a face selection.
             AssertRefused<ClayooSetCreaseCommand>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3));
@@ -403,7 +391,6 @@ namespace Clayoo.Tests
                 model.OnlyBoundaries = true;
                 Assert.Equal(Vertices(box.PrimitiveClay, p => p.Z == 3 && (p.X != 0 || p.Y != 0)), creased(model.ClayObjects[0].PrimitiveClay).OrderBy(v => v));
             }
-            doc.Objects.Delete(box, true);
         }
 
         // Selection
@@ -422,24 +409,22 @@ namespace Clayoo.Tests
             var painted = box.GetSelectionData().Item1.Union(box.GetSelectionDataFor(new[] { picked.ComponentIndex }).Item1).ToList();
             box.SetSelectedIndices(painted, true);
             Assert.Equal(Faces(box.PrimitiveClay, p => p.Z == 3 && p.X * p.Y > 0), box.GetSelectionData().Item1.OrderBy(f => f));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void SelectAllSelectsEveryFace()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClaySelectAll>();
             var box = Box(SelectionMode.Face);
             box.SetSelectedIndices(ClayMeshing.BitArrayHelpers.SelectAll(box.PrimitiveClay, SelectionMode.Face).Indices, true);
             Assert.Equal(Enumerable.Range(0, 24), box.GetSelectionData().Item1.OrderBy(f => f));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void SelectCreaseSelectsTheMarkedEdges()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClaySelectCrease>();
             var marked = new Clay(BoxClay());
             var top = Edges(marked, (a, b) => a.Z == 3 && b.Z == 3).ToList();
@@ -447,143 +432,132 @@ namespace Clayoo.Tests
             var box = Box(SelectionMode.Edges, null, marked);
             box.SetSelectedIndices(ClayMeshing.BitArrayHelpers.SelectWhereConnected(box.PrimitiveClay, ClayMeshing.BitArrayHelpers.IsMarked, box.GetSelectionData().Item1).Indices, false);
             Assert.Equal(top, box.GetSelectionData().Item1.OrderBy(e => e));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void SelectEdgeLoopFollowsTheLoopAroundTheBox()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClaySelectEdgeLoop>();
             var box = Box(SelectionMode.Edges, c => Edges(c, (a, b) => a.Z == 0 && b.Z == 0 && a.Y == -3 && b.Y == -3 && a.X == -3));
             box.SetSelectedIndices(ClayMeshing.BitArrayHelpers.FloodFillRegion(box.PrimitiveClay, box.GetSelectionData().Item1).Indices, false);
             Assert.Equal(Edges(box.PrimitiveClay, (a, b) => a.Z == 0 && b.Z == 0), box.GetSelectionData().Item1.OrderBy(e => e));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void SelectInvertSelectsTheOtherFaces()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClaySelectInvert>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == -3));
             box.SetSelectedIndices(ClayMeshing.BitArrayHelpers.InvertSelection(box.GetSelectionData().Item2).Indices, true);
             Assert.Equal(Faces(box.PrimitiveClay, p => p.Z > -3), box.GetSelectionData().Item1.OrderBy(f => f));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void SelectCoplanarSelectsTheFacesInTheSamePlane()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClaySelectionCoplanar>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.X == 3 && p.Y > 0 && p.Z > 0));
             box.SetSelectedIndices(ClayMeshing.BitArrayHelpers.ExpandSelection(box.PrimitiveClay, box.GetSelectionData(), SelectionMode.Face).Indices, false);
             Assert.Equal(Faces(box.PrimitiveClay, p => p.X == 3), box.GetSelectionData().Item1.OrderBy(f => f));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void SelectNakedEdgesSelectsTheOpenBorder()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClaySelectNakedEges>();
             var open = Without(BoxClay(), p => p.Z == 3);
             var box = Box(SelectionMode.Edge, null, open);
             box.SetSelectedIndices(ClayMeshing.BitArrayHelpers.SelectWhereConnected(box.PrimitiveClay, ClayMeshing.BitArrayHelpers.IsBoundaryEdge, box.GetSelectionData().Item1).Indices, false);
             Assert.Equal(Edges(box.PrimitiveClay, (a, b) => a.Z == 3 && b.Z == 3), box.GetSelectionData().Item1.OrderBy(e => e));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void SelectNoneClearsTheSelection()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClaySelectNone>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3));
             box.SetSelectedIndices(null, true);
             Assert.Empty(box.GetSelectionData().Item1);
             Assert.DoesNotContain(box, DocumentTools.GetSelectedObjects<ClayObjectBase>());
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void SelectRingEdgesSelectsTheEdgesAcrossTheFaces()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClaySelectRingEdges>();
             var box = Box(SelectionMode.Edge, c => Edges(c, (a, b) => a.Z == 0 && b.Z == 0 && a.Y == -3 && b.Y == -3 && a.X == -3));
             var ring = ClayMeshing.BitArrayHelpers.ExtractEdgeRegion(box.PrimitiveClay, box.GetSelectionData().Item1);
             Assert.False(ring.HasError);
             box.SetSelectedIndices(ring.Indices, false);
             Assert.Equal(Edges(box.PrimitiveClay, (a, b) => a.X == -3 && b.X == 0 && a.Y == b.Y && a.Z == b.Z && (Math.Abs(a.Y) == 3 || Math.Abs(a.Z) == 3)), box.GetSelectionData().Item1.OrderBy(e => e));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void SelectUVSelectsTheRingOfFacesThroughTheSelection()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClaySelectUV>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3 && p.X > 0 && p.Y > 0));
             // A first "v" grows the ring with no repeat direction.
             var ring = ClayMeshing.BitArrayHelpers.SelectRingFaces(box.PrimitiveClay, box.GetSelectionData(), SelectionMode.Face, RingDirection.None);
             box.SetSelectedIndices(ring.Indices, true);
             Assert.Equal(Faces(box.PrimitiveClay, p => p.Y == 1.5), box.GetSelectionData().Item1.OrderBy(f => f));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void SelectUncreaseSelectsTheUnmarkedEdges()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClaySelectUncrease>();
             var marked = new Clay(BoxClay());
             Edges(marked, (a, b) => a.Z < 3 || b.Z < 3).ToList().ForEach(e => marked.Edges[e].Marked = true);
             var box = Box(SelectionMode.Edges, null, marked);
             box.SetSelectedIndices(ClayMeshing.BitArrayHelpers.SelectWhereConnected(box.PrimitiveClay, ClayMeshing.BitArrayHelpers.IsNotMarked, box.GetSelectionData().Item1).Indices, false);
             Assert.Equal(Edges(box.PrimitiveClay, (a, b) => a.Z == 3 && b.Z == 3), box.GetSelectionData().Item1.OrderBy(e => e));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void SelectionGrowAddsTheNeighbouringFaces()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClaySelectionGrow>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3 && p.X > 0 && p.Y > 0));
             var grown = ClayMeshing.BitArrayHelpers.SelectLoop(box.PrimitiveClay, SelectionMode.Face, box.GetSelectionData().Item1);
             Assert.False(grown.HasError);
             box.SetSelectedIndices(grown.Indices, true);
             Assert.Equal(Faces(box.PrimitiveClay, p => p.Z == 3 || p.Z > 0 && (p.X == 3 || p.Y == 3)), box.GetSelectionData().Item1.OrderBy(f => f));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void SelectionSetsRecordAndReplayASelection()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClaySelectionSets>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3));
-            var set = new SelectionSetData("Top", SelectionMode.Face);
+            // What a row of the (WPF) selection sets panel runs: REC records the selection, PLAY selects it again.
+            var set = new SelectionSetData(SelectionService.Collection.NextDefaultName(), SelectionMode.Face);
             Assert.True(SelectionService.CaptureSelection(set));
             box.SetSelectedIndices(null, true);
             Assert.True(SelectionService.ApplySelection(set));
             Assert.Equal(Faces(box.PrimitiveClay, p => p.Z == 3), InDoc(box).GetSelectionData().Item1.OrderBy(f => f));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
         public void SelectionShrinkDropsTheFacesOnTheBorder()
         {
-            RhinoDoc doc = ClayooHost.Start();
+            ClayooHost.Start();
             AssertRefused<ClaySelectionShrink>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z > 0));
             var shrunk = ClayMeshing.BitArrayHelpers.SelectRing(box.PrimitiveClay, SelectionMode.Face, box.GetSelectionData().Item1);
             Assert.False(shrunk.HasError);
             box.SetSelectedIndices(shrunk.Indices, true);
             Assert.Equal(Faces(box.PrimitiveClay, p => p.Z == 3), box.GetSelectionData().Item1.OrderBy(f => f));
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
@@ -600,7 +574,6 @@ namespace Clayoo.Tests
             Assert.Equal(new Point3d(1, 2, 3), viewport.ConstructionPlane().Origin);
             Assert.Equal(-Vector3d.YAxis, viewport.ConstructionPlane().ZAxis);
             viewport.SetConstructionPlane(before);
-            doc.Objects.Delete(box, true);
         }
 
         [Fact]
