@@ -6,6 +6,10 @@ using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Clay4Rhino.App;
+using Clay4Rhino.SelectionSets;
+using Clay4Rhino.UI.CustomUserControls;
+using Clay4Rhino.UI.CustomUserControls.Hotkeys;
+using Clay4Rhino.UI.RhinoPanels;
 using Clayoo.Commandos.About;
 using Clayoo.Commandos.Options;
 using Clayoo.Commandos.ReportFeedback;
@@ -13,12 +17,14 @@ using Clayoo.Commandos.Sculpt;
 using Clayoo.Commandos.Settings;
 using Clayoo.Kernel.Sculpt;
 using Clayoo.UI.RhinoGoldPanels;
+using Clayoo.UI.Sculpt;
 using HotKeysDefinition;
 using LocalizationGlobal.Localization;
 using Rhino;
 using Rhino.Commands;
 using Rhino.Geometry;
 using Rhino.UI;
+using IXVANOR.UI;
 using RhinoEmboss.UI.Controls;
 using Xunit;
 using Point = System.Drawing.Point;
@@ -242,6 +248,62 @@ namespace Clayoo.Tests
             var subd = new PanelSubD();
             var bars = subd.Controls[0].Controls.OfType<DevComponents.DotNetBar.RibbonBar>().Select(b => b.Text).ToList();
             Assert.Superset(new[] { Localize.sPrimitives, Localize.sCreation, Localize.sEdition, Localize.sSelection, Localize.sMore }.ToHashSet(), bars.ToHashSet());
+        }
+
+        [Fact]
+        public void OpeningTheClayPanelsCreatesTheirControls()
+        {
+            ClayooHost.Start();
+            // Sculpt opens the clay panel and shows its view there, under its title.
+            ClaySculpt.ShowPanel(true);
+            Assert.True(Panels.IsPanelVisible(ClayControlWpf.Id));
+            var panel = (ClayControlWpf)typeof(ClayControlWpf).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var control = Assert.IsType<ClayControlBase>(panel.Child);
+            Assert.IsType<SculptView>(control.ContentHost.Content);
+            Assert.Equal(Localize.cSculpt, control.TitleText.Text);
+            Assert.Equal(System.Windows.Visibility.Visible, ClaySculpt.Instance.ViewModel.ControlsVisibility);
+            ClaySculpt.ShowPanel(false);
+            Assert.Null(control.ContentHost.Content);
+
+            Panels.OpenPanel(SelectionSetsControlWpf.Id);
+            var sets = SelectionSetsControlWpf.GetInstance();
+            Assert.True(Panels.IsPanelVisible(SelectionSetsControlWpf.Id));
+            Assert.NotNull(Assert.IsType<SelectionSetView>(sets.Child).SelectionPanel);
+        }
+
+        [Fact]
+        public void OptionsDialogGetsTheClayooPageWithItsLicenceHotkeysAndAnalyticsPages()
+        {
+            ClayooHost.Start();
+            var pages = new System.Collections.Generic.List<OptionsDialogPage>();
+            typeof(ClayooPlugIn).GetMethod("OptionsDialogPages", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(PlugIn, new object[] { pages });
+            var root = Assert.IsType<ClayOptionsPage>(pages.Single());
+            Assert.Equal(Localize.sClayoo, root.EnglishPageTitle);
+            var settings = (Clayoo.UI.Settings.SettingsControl)((ClayOptionsWpf)root.PageControl).Child;
+            Assert.Equal(Settings.ClaySettings.SmoothLevel, ((SettingsViewModel)settings.DataContext).SmoothLevel);
+            Assert.Collection(root.Children, p => Assert.IsType<LicenseOptionsPage>(p), p => Assert.IsType<HotkeysOptionsPage>(p), p => Assert.IsType<AnalyticsOptionsPage>(p));
+            Assert.True(root.ShowDefaultsButton);
+        }
+
+        [Fact]
+        public void HotkeysPageLoadsTheManagersHotkeysAndAppliesTheActiveConfiguration()
+        {
+            ClayooHost.Start();
+            var page = new HotkeysOptionsPage();
+            var host = (ClayControlHotkeysWpf)page.PageControl;
+            // Shown, the page loads one configuration a tab from the hotkey manager. (Its list of commands then stops at the
+            // gumball modes' titles, found by ids that are hidden strings, blank here.)
+            host.CreateControl();
+            var view = (HotkeysBaseControl)host.FrameworkElement;
+            var twist = new Guid("A52051CC-5DC4-4026-8871-7E995DA403E5");
+            Assert.All(view.HotkeysViewModel.TabSettings, tab => Assert.Equal(twist, tab.ModesHotkeys[DefaultModes.Clay][new Hotkey(Keys.None, Keys.T)]));
+            try
+            {
+                Assert.True(page.OnApply());
+                Assert.Same(view.HotkeysViewModel.TabSettings[Settings.ClaySettings.HotkeyConfigActive], PlugIn.HotKeys.Settings);
+                Assert.True(File.Exists(HotkeysViewModel.GetCurrentPath(2)));
+            }
+            finally { foreach (var tab in new[] { 0, 1, 2 }) File.Delete(HotkeysViewModel.GetCurrentPath(tab)); }
         }
     }
 }

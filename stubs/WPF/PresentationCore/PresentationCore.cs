@@ -1,9 +1,70 @@
 // Stand-in for WPF's PresentationCore (WPF does not run under Mono): only the types the parts' types
-// derive from or hold, so that they load; nothing is drawn.
+// derive from or hold and the members their code calls; nothing is drawn and no element takes focus.
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+
 namespace System.Windows
 {
   public enum Visibility { Visible, Hidden, Collapsed }
-  public class UIElement : Media.Visual { }
+  public enum RoutingStrategy { Tunnel, Bubble, Direct }
+
+  public sealed class RoutedEvent
+  {
+    internal RoutedEvent(string name) { Name = name; }
+    public string Name { get; }
+  }
+
+  public class RoutedEventArgs : EventArgs
+  {
+    public RoutedEventArgs(RoutedEvent routedEvent, object source) { RoutedEvent = routedEvent; Source = source; }
+    public RoutedEvent RoutedEvent { get; }
+    public bool Handled { get; set; }
+    public object Source { get; }
+  }
+
+  public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
+
+  public static class EventManager
+  {
+    public static RoutedEvent RegisterRoutedEvent(string name, RoutingStrategy routingStrategy, Type handlerType, Type ownerType)
+      => new RoutedEvent(name);
+
+    /// <summary>Class handlers answer input and focus, which never come here: nothing is kept.</summary>
+    public static void RegisterClassHandler(Type classType, RoutedEvent routedEvent, Delegate handler) { }
+  }
+
+  public class UIElement : Media.Visual
+  {
+    public static readonly RoutedEvent GotFocusEvent = EventManager.RegisterRoutedEvent("GotFocus", RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(UIElement));
+
+    private readonly Dictionary<RoutedEvent, Delegate> _handlers = new Dictionary<RoutedEvent, Delegate>();
+
+    public void AddHandler(RoutedEvent routedEvent, Delegate handler)
+    {
+      _handlers.TryGetValue(routedEvent, out Delegate handlers);
+      _handlers[routedEvent] = Delegate.Combine(handlers, handler);
+    }
+
+    public void RemoveHandler(RoutedEvent routedEvent, Delegate handler)
+    {
+      if (_handlers.TryGetValue(routedEvent, out Delegate handlers))
+        _handlers[routedEvent] = Delegate.Remove(handlers, handler);
+    }
+
+    /// <summary>Calls this element's handlers of the event; with no tree laid out, the event travels no further.</summary>
+    public void RaiseEvent(RoutedEventArgs e)
+    {
+      if (!_handlers.TryGetValue(e.RoutedEvent, out Delegate handlers) || handlers == null) return;
+      try { handlers.DynamicInvoke(this, e); }
+      catch (TargetInvocationException x) { ExceptionDispatchInfo.Capture(x.InnerException).Throw(); }
+    }
+
+    /// <summary>Keys reach no element here: these events are never raised.</summary>
+    public event Input.KeyEventHandler KeyDown;
+    public event Input.KeyEventHandler PreviewKeyDown;
+  }
 }
 
 namespace System.Windows.Media
@@ -15,14 +76,25 @@ namespace System.Windows.Media
 
 namespace System.Windows.Media.Imaging
 {
+  public enum BitmapCacheOption { Default, OnDemand = 0, OnLoad, None }
+
   public abstract class BitmapSource : ImageSource { }
-  public class BitmapImage : BitmapSource { }
+
+  /// <summary>An image set up from a stream; it is never decoded, as nothing is drawn.</summary>
+  public class BitmapImage : BitmapSource
+  {
+    public Stream StreamSource { get; set; }
+    public BitmapCacheOption CacheOption { get; set; }
+    public void BeginInit() { }
+    public void EndInit() { }
+  }
 }
 
 namespace System.Windows.Input
 {
   public class MouseWheelEventArgs : EventArgs { }
   public class KeyEventArgs : EventArgs { }
+  public delegate void KeyEventHandler(object sender, KeyEventArgs e);
   public class KeyboardFocusChangedEventArgs : EventArgs { }
   public class TextCompositionEventArgs : EventArgs { }
 }

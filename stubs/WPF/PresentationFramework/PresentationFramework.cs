@@ -1,29 +1,137 @@
 // Stand-in for WPF's PresentationFramework (WPF does not run under Mono): only the types the parts'
-// types derive from, implement or hold, so that they load; nothing is shown.
+// types derive from, implement or hold and the members their code calls; nothing is laid out, bound or shown.
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Globalization;
+using System.Linq;
 
 namespace System.Windows
 {
-  public class FrameworkElement : UIElement { }
-  public class ResourceDictionary { }
+  public class FrameworkElement : UIElement
+  {
+    public static readonly RoutedEvent LoadedEvent = EventManager.RegisterRoutedEvent("Loaded", RoutingStrategy.Direct, typeof(RoutedEventHandler), typeof(FrameworkElement));
+
+    private ResourceDictionary _resources;
+
+    /// <summary>The element's own data context (no binding reads it here).</summary>
+    public object DataContext { get; set; }
+    public ResourceDictionary Resources => _resources ?? (_resources = new ResourceDictionary());
+
+    /// <summary>Raised when the element's host puts it on screen (an ElementHost, when its window is created).</summary>
+    public event RoutedEventHandler Loaded { add => AddHandler(LoadedEvent, value); remove => RemoveHandler(LoadedEvent, value); }
+  }
+
+  public class ResourceDictionary
+  {
+    private readonly Dictionary<object, object> _values = new Dictionary<object, object>();
+    private Collection<ResourceDictionary> _merged;
+
+    public object this[object key] { set => _values[key] = value; }
+    public Collection<ResourceDictionary> MergedDictionaries => _merged ?? (_merged = new Collection<ResourceDictionary>());
+  }
+
   public class Window : Controls.ContentControl { }
+
+  /// <summary>The logical tree as the stand-in keeps it: panels' children and controls' content.</summary>
+  public static class LogicalTreeHelper
+  {
+    public static IEnumerable GetChildren(DependencyObject current)
+    {
+      if (current is Controls.Panel panel) return panel.Children.Cast<object>().ToList();
+      if (current is Controls.ContentControl control && control.Content != null) return new[] { control.Content };
+      return new object[0];
+    }
+  }
 }
 
 namespace System.Windows.Controls
 {
   public class Control : FrameworkElement { }
-  public class ContentControl : Control { }
+
+  public class ContentControl : Control
+  {
+    private object _content;
+
+    public object Content
+    {
+      get => _content;
+      set
+      {
+        var old = _content;
+        if (Equals(old, value)) return;
+        _content = value;
+        OnContentChanged(old, value);
+      }
+    }
+
+    protected virtual void OnContentChanged(object oldContent, object newContent) { }
+  }
+
   public class UserControl : ContentControl { }
-  public class Button : ContentControl { }
-  public class CheckBox : ContentControl { }
-  public class TextBox : Control { }
-  public class ComboBox : Control { }
-  public class TabControl : Control { }
-  public class TextBlock : FrameworkElement { }
-  public class Image : FrameworkElement { }
-  public class Panel : FrameworkElement { }
+  public class HeaderedContentControl : ContentControl { }
+  public class GroupBox : HeaderedContentControl { }
+  public class Label : ContentControl { }
+  public class ScrollViewer : ContentControl { }
+  public class Button : Primitives.ButtonBase { }
+  public class CheckBox : Primitives.ToggleButton { }
+
+  public class TextBox : Primitives.TextBoxBase
+  {
+    public string Text { get; set; } = "";
+  }
+
+  public class ItemsControl : Control { }
+  public class ComboBox : Primitives.Selector { }
+  public class TabControl : Primitives.Selector { }
+
+  public class TextBlock : FrameworkElement
+  {
+    public string Text { get; set; } = "";
+  }
+
+  public class Image : FrameworkElement
+  {
+    public Media.ImageSource Source { get; set; }
+  }
+
+  public class UIElementCollection : IEnumerable
+  {
+    private readonly List<UIElement> _items = new List<UIElement>();
+
+    public int Add(UIElement element) { _items.Add(element); return _items.Count - 1; }
+    public void Remove(UIElement element) => _items.Remove(element);
+    public void Clear() => _items.Clear();
+    public IEnumerator GetEnumerator() => _items.GetEnumerator();
+  }
+
+  public class Panel : FrameworkElement
+  {
+    public UIElementCollection Children { get; } = new UIElementCollection();
+  }
+
   public class StackPanel : Panel { }
   public class DockPanel : Panel { }
+  public class Grid : Panel { }
+}
+
+namespace System.Windows.Controls.Primitives
+{
+  public class ButtonBase : ContentControl { }
+
+  public class ToggleButton : ButtonBase
+  {
+    public bool? IsChecked { get; set; } = false;
+  }
+
+  public class TextBoxBase : Control { }
+
+  public class Selector : ItemsControl
+  {
+    public int SelectedIndex { get; set; } = -1;
+  }
+
+  public class UniformGrid : Panel { }
 }
 
 namespace System.Windows.Data
