@@ -107,6 +107,9 @@ namespace Rhino.Geometry
     public static Transform Rotation(double sinAngle, double cosAngle, Vector3d rotationAxis, Point3d rotationCenter)
     {
       var a = rotationAxis; a.Unitize();
+      // Rhino kills the noise of a quarter or whole turn, so a full turn maps a point onto itself exactly.
+      if (Math.Abs(sinAngle) >= 1 - RhinoMath.SqrtEpsilon && Math.Abs(cosAngle) <= RhinoMath.SqrtEpsilon) { cosAngle = 0; sinAngle = Math.Sign(sinAngle); }
+      if (Math.Abs(cosAngle) >= 1 - RhinoMath.SqrtEpsilon && Math.Abs(sinAngle) <= RhinoMath.SqrtEpsilon) { cosAngle = Math.Sign(cosAngle); sinAngle = 0; }
       double c = cosAngle, s = sinAngle, t = 1 - c;
       var r = Identity;
       r.M00 = t * a.X * a.X + c; r.M01 = t * a.X * a.Y - s * a.Z; r.M02 = t * a.X * a.Z + s * a.Y;

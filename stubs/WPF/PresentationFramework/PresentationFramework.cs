@@ -7,6 +7,16 @@ namespace System.Windows
   public class FrameworkElement : UIElement { }
   public class ResourceDictionary { }
   public class Window : Controls.ContentControl { }
+  public enum MessageBoxButton { OK = 0, OKCancel = 1, YesNoCancel = 3, YesNo = 4 }
+  public enum MessageBoxImage { None = 0, Error = 16, Question = 32, Warning = 48, Information = 64 }
+  public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
+
+  public sealed class MessageBox
+  {
+    // Not shown: answers with its first button.
+    public static MessageBoxResult Show(string text, string caption, MessageBoxButton button, MessageBoxImage icon) =>
+      button <= MessageBoxButton.OKCancel ? MessageBoxResult.OK : MessageBoxResult.Yes;
+  }
 }
 
 namespace System.Windows.Controls
