@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Threading;
 using Clay4Rhino.Commands;
 using Clay4Rhino.Commands.Creation;
@@ -14,6 +15,7 @@ using Rhino;
 using Rhino.Commands;
 using Rhino.DocObjects;
 using Rhino.Geometry;
+using Rhino.PlugIns;
 using Xunit;
 using ClayMeshing;
 using Clay = ClayKernel.Geometry.Clay;
@@ -21,6 +23,15 @@ using ClayObjectBuilder = Gumballs.ClayMeshBuilder;
 
 namespace Clayoo.Tests
 {
+    /// <summary>Runs code that reads typed input, as a command behind its licence check does.</summary>
+    [Guid("0b6e7f51-3c2a-4d8e-9f10-2a3b4c5d6e7f")]
+    public class BehindTheCheckCommand : Command
+    {
+        internal static Func<RunMode, Result> Body;
+        public override string EnglishName => "TestBehindTheCheck";
+        protected override Result RunCommand(RhinoDoc doc, RunMode mode) => Body(mode);
+    }
+
     /// <summary>
     /// The creation, primitive and mode commands of Clay4Rhino: each run from the command line
     /// (licensed ones fail at the licence), then from right behind the check.
@@ -182,17 +193,23 @@ namespace Clayoo.Tests
         }
 
         [Fact]
-        public void SetGumballOriginLocksTheGumballAtThePickedPoint()
+        public void SetGumballOriginMovesTheGumballToThePickedPointAndLocksIt()
         {
-            ClayooHost.Start();
+            var doc = ClayooHost.Start();
+            var clayObject = AddClayBox(doc);
             if (!SelectionCallback.Instance.IsActive) ClayooHost.Run("_-ClayEdit");
-            var gumball = GumballController.GetCurrent();
-            gumball.IsLock = false;
+            doc.Objects.Select(clayObject.Id);
+            var gumball = (GumballSession)GumballController.GetCurrent();
+            Assert.Equal(new Point3d(1, 1, 1), gumball.GetWorkPlane().Origin);
 
-            Assert.Equal(Result.Success, ClayooHost.Run("_-ClayGumballSetOrigin 1,2,3"));
+            Assert.Equal(Result.Success, ClayooHost.Run("_-ClayGumballSetOrigin 5,6,7"));
+            Assert.Equal(new Point3d(5, 6, 7), gumball.GetWorkPlane().Origin);
             Assert.True(gumball.IsLock);
+
             gumball.IsLock = false;
+            doc.Objects.UnselectAll();
             ClayooHost.Run("_-ClayEdit");
+            doc.Objects.Delete(clayObject.Id, true);
         }
 
         [Fact]
@@ -546,6 +563,33 @@ namespace Clayoo.Tests
             Assert.Equal(6, mesh.Faces.Count);
             Assert.Equal(new BoundingBox(-100, -50, 0, 100, 50, 50), mesh.GetBoundingBox(true));
             doc.Objects.Delete(blueprint.Id, true);
+        }
+
+        [Fact]
+        public void ExtractIsocurveGivesTheLoopThroughThePickedPointAcrossTheSelectedEdge()
+        {
+            var doc = ClayooHost.Start();
+            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayExtractIsocurve"));
+            PlugIn.LoadPlugIn(typeof(TestPlugIn).Assembly.Location, out _);
+
+            // Behind the check: a selected edge of a box, along X on its top, and a point picked on the top.
+            var clayObject = AddClayBox(doc);
+            var clay = clayObject.PrimitiveClay;
+            int edge = Enumerable.Range(0, clay.Edges.Length).First(i => new[] { clay.Edges[i].I, clay.Edges[i].J }.All(v => clay.Vertices[v].Location.Z == 2 && clay.Vertices[v].Location.Y == 0));
+            Curve isocurve = null;
+            BehindTheCheckCommand.Body = mode =>
+            {
+                var picker = new IsocurvePicker(clayObject, clay, VisualizationMode.Basic, mode, new List<int> { edge });
+                if (picker.PickIsocurve()) isocurve = picker.Isocurve;
+                return Result.Success;
+            };
+            Assert.Equal(Result.Success, ClayooHost.Run("_-TestBehindTheCheck 0.5,1,2"));
+
+            // The loop round the box at x = 0.5, across the strip of faces the edge starts.
+            Assert.True(isocurve.IsClosed);
+            Assert.Equal(8, isocurve.GetLength(), 6);
+            Assert.Equal(new BoundingBox(0.5, 0, 0, 0.5, 2, 2), isocurve.GetBoundingBox(true));
+            doc.Objects.Delete(clayObject.Id, true);
         }
     }
 }

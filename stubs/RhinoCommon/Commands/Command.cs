@@ -28,7 +28,10 @@ namespace Rhino.Commands
     protected Command() { }
 
     /// <summary>The command's id: the class's GuidAttribute.</summary>
-    public virtual Guid Id => GetType().GUID;
+    public virtual Guid Id => TypeId(GetType());
+    /// <summary>The type's GUID: Mono gives none to a type without a Guid attribute, where .NET derives one from its name.</summary>
+    internal static Guid TypeId(Type type) =>
+      type.GUID != Guid.Empty ? type.GUID : new Guid(System.Security.Cryptography.MD5.Create().ComputeHash(System.Text.Encoding.UTF8.GetBytes(type.AssemblyQualifiedName)));
     public abstract string EnglishName { get; }
     public virtual string LocalName => EnglishName;
     public PlugIn PlugIn { get; internal set; }

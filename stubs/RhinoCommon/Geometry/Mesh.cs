@@ -1,7 +1,6 @@
 // Stand-in for RhinoCommon (Rhino's SDK, not served): polygon meshes with their vertices, faces,
 // normals and topology, computed here for real, as are closest points, naked edges, orientation,
-// welding, spheres and grids of untrimmed brep faces. Meshing a trimmed brep face is a Rhino
-// algorithm that no package serves.
+// welding, spheres, grids of untrimmed brep faces and fans of trimmed ones.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -428,14 +427,27 @@ namespace Rhino.Geometry
       return mesh;
     }
 
-    /// <summary>One grid mesh per face when every face is untrimmed (a face reversed to the brep
-    /// is flipped); null when a face is trimmed, as meshing trimmed faces is not served.</summary>
+    /// <summary>One mesh per face: a grid on an untrimmed face, a fan from the middle of the outer
+    /// loop on a trimmed one (whole for a convex trim, as a cap's circle); a face reversed to the
+    /// brep is flipped.</summary>
     public static Mesh[] CreateFromBrep(Brep brep)
     {
-      if (brep == null || brep.Faces.Count == 0 || brep.Faces.Any(f => !f.IsSurface)) return null;
+      if (brep == null || brep.Faces.Count == 0) return null;
       var meshes = new List<Mesh>();
       foreach (var face in brep.Faces)
       {
+        var loop = face.IsSurface ? null : face.OuterLoopPoints(32);
+        if (loop != null)
+        {
+          var fan = new Mesh();
+          fan.m_vertices.Add((Point3f)face.PointAt(loop.Average(p => p.X), loop.Average(p => p.Y)));
+          foreach (var p in loop) fan.m_vertices.Add((Point3f)face.PointAt(p.X, p.Y));
+          for (int i = 0; i < loop.Length; i++) fan.m_faces.Add(new MeshFace(0, 1 + i, 1 + (i + 1) % loop.Length));
+          if (face.OrientationIsReversed) fan.Flip(false, false, true);
+          fan.Normals.ComputeNormals();
+          meshes.Add(fan);
+          continue;
+        }
         Interval du = face.Domain(0), dv = face.Domain(1);
         int nu = Math.Min(64, face.SpanCount(0) * (face.Degree(0) > 1 ? 8 : 1)), nv = Math.Min(64, face.SpanCount(1) * (face.Degree(1) > 1 ? 8 : 1));
         var mesh = new Mesh();

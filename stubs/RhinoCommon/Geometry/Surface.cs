@@ -106,6 +106,12 @@ namespace Rhino.Geometry
     public Surface UnderlyingSurface() => Wrap(((R3G.BrepFace)m_native).UnderlyingSurface());
     /// <summary>True when the face is its whole surface, untrimmed.</summary>
     public bool IsSurface => ((R3G.BrepFace)m_native).IsSurface;
+    /// <summary>Points evenly along the face's outer loop, in its parameter space.</summary>
+    internal Point2d[] OuterLoopPoints(int count)
+    {
+      var loop = ((R3G.BrepFace)m_native).OuterLoop.To2dCurve();
+      return Enumerable.Range(0, count).Select(i => loop.PointAt(loop.Domain.ParameterAt(i / (double)count))).Select(p => new Point2d(p.X, p.Y)).ToArray();
+    }
   }
 
   public class PlaneSurface : Surface

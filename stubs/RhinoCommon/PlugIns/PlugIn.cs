@@ -27,7 +27,7 @@ namespace Rhino.PlugIns
     public string Name => Assembly.GetCustomAttribute<AssemblyTitleAttribute>()?.Title ?? Assembly.GetName().Name;
     public string Version => Assembly.GetName().Version.ToString();
     /// <summary>The assembly's GuidAttribute.</summary>
-    public Guid Id => Guid.TryParse(Assembly.GetCustomAttribute<System.Runtime.InteropServices.GuidAttribute>()?.Value, out var id) ? id : GetType().GUID;
+    public Guid Id => Guid.TryParse(Assembly.GetCustomAttribute<System.Runtime.InteropServices.GuidAttribute>()?.Value, out var id) ? id : Command.TypeId(GetType());
     public virtual PlugInLoadTime LoadTime => PlugInLoadTime.WhenNeeded;
     public PersistentSettings Settings => m_settings ?? (m_settings = new PersistentSettings());
 

@@ -78,8 +78,12 @@ namespace Rhino.Input.Custom
     public GetResult Get(bool onMouseUp) => Read();
     /// <summary>The active view of the document.</summary>
     public RhinoView View() => RhinoDoc.ActiveDoc?.Views.ActiveView;
-    /// <summary>The window point of the pick: typed points have none.</summary>
-    public System.Drawing.Point Point2d() => System.Drawing.Point.Empty;
+    /// <summary>The window point of the pick: where the typed point shows in the active view.</summary>
+    public System.Drawing.Point Point2d()
+    {
+      var p = View()?.ActiveViewport.WorldToClient(m_point) ?? default(Geometry.Point2d);
+      return new System.Drawing.Point((int)Math.Round(p.X), (int)Math.Round(p.Y));
+    }
 
     internal override GetResult Answer(string token)
     {
