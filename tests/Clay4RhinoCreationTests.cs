@@ -10,6 +10,7 @@ using Clay4Rhino.Commands.Creation.MultiplePipe;
 using Clay4Rhino.Commands.Primitives;
 using Clay4Rhino.DocObjects;
 using ClayKernel;
+using ClayMeshing;
 using Gumballs;
 using Rhino;
 using Rhino.Commands;
@@ -17,7 +18,6 @@ using Rhino.DocObjects;
 using Rhino.Geometry;
 using Rhino.PlugIns;
 using Xunit;
-using ClayMeshing;
 using Clay = ClayKernel.Geometry.Clay;
 using ClayObjectBuilder = Gumballs.ClayMeshBuilder;
 
@@ -69,7 +69,9 @@ namespace Clayoo.Tests
             Assert.Equal(Result.Success, ClayooHost.Run("_-ClayEdit"));
             Assert.True(SelectionCallback.Instance.IsActive && GumballController.GetCurrent().Enabled);
             // Each clay object is rebuilt from its own clay.
-            Assert.Equal(6, ((ClayObjectBase)doc.Objects.Find(clayObject.Id)).PrimitiveClay.Faces.Length);
+            var rebuilt = (ClayObjectBase)doc.Objects.Find(clayObject.Id);
+            Assert.NotSame(clayObject, rebuilt);
+            Assert.Equal(6, rebuilt.PrimitiveClay.Faces.Length);
 
             Assert.Equal(Result.Success, ClayooHost.Run("_-ClayEdit"));
             Assert.False(SelectionCallback.Instance.IsActive || GumballController.GetCurrent().Enabled);
