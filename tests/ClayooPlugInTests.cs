@@ -257,7 +257,7 @@ namespace Clayoo.Tests
             // Sculpt opens the clay panel and shows its view there, under its title.
             ClaySculpt.ShowPanel(true);
             Assert.True(Panels.IsPanelVisible(ClayControlWpf.Id));
-            var panel = (ClayControlWpf)typeof(ClayControlWpf).GetField("_instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var panel = Clay4Rhino.UI.RhinoPanels.PanelLocator.GetPanelFromId<ClayControlWpf>(RhinoDoc.ActiveDoc, ClayControlWpf.Id);
             var control = Assert.IsType<ClayControlBase>(panel.Child);
             Assert.IsType<SculptView>(control.ContentHost.Content);
             Assert.Equal(Localize.cSculpt, control.TitleText.Text);

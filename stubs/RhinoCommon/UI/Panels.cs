@@ -32,8 +32,8 @@ namespace Rhino.UI
     }
     public static void ClosePanel(Guid panelId) => s_open.Remove(panelId);
     public static bool IsPanelVisible(Guid panelId) => s_open.Contains(panelId);
-    /// <summary>The panel control the host created for the document: none is created here.</summary>
-    public static object GetPanel(Guid panelId, RhinoDoc doc) => null;
+    /// <summary>The panel control the host created when the panel was opened, or null.</summary>
+    public static object GetPanel(Guid panelId, RhinoDoc doc) => s_controls.TryGetValue(panelId, out object control) ? control : null;
   }
 }
 
