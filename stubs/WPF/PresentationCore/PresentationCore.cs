@@ -26,6 +26,12 @@ namespace System.Windows
 
   public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
+  public class UIPropertyMetadata : PropertyMetadata
+  {
+    public UIPropertyMetadata(object defaultValue, PropertyChangedCallback propertyChangedCallback, CoerceValueCallback coerceValueCallback)
+      : base(defaultValue, propertyChangedCallback, coerceValueCallback) { }
+  }
+
   public static class EventManager
   {
     public static RoutedEvent RegisterRoutedEvent(string name, RoutingStrategy routingStrategy, Type handlerType, Type ownerType)
@@ -70,8 +76,32 @@ namespace System.Windows
 namespace System.Windows.Media
 {
   public abstract class Visual : DependencyObject { }
-  public struct Color { }
   public abstract class ImageSource { }
+  public abstract class Brush { }
+
+  public struct Color
+  {
+    public byte A { get; set; }
+    public byte R { get; set; }
+    public byte G { get; set; }
+    public byte B { get; set; }
+  }
+
+  public sealed class ColorConverter
+  {
+    /// <summary>Reads "#RRGGBB" or "#AARRGGBB" into a boxed Color.</summary>
+    public static object ConvertFromString(string value)
+    {
+      var argb = Convert.ToUInt32(value.TrimStart('#'), 16) | (value.Length == 7 ? 0xff000000 : 0);
+      return new Color { A = (byte)(argb >> 24), R = (byte)(argb >> 16), G = (byte)(argb >> 8), B = (byte)argb };
+    }
+  }
+
+  public sealed class SolidColorBrush : Brush
+  {
+    public SolidColorBrush(Color color) { Color = color; }
+    public Color Color { get; }
+  }
 }
 
 namespace System.Windows.Media.Imaging
@@ -83,6 +113,9 @@ namespace System.Windows.Media.Imaging
   /// <summary>An image set up from a stream; it is never decoded, as nothing is drawn.</summary>
   public class BitmapImage : BitmapSource
   {
+    public BitmapImage() { }
+    public BitmapImage(Uri uriSource) { UriSource = uriSource; }
+    public Uri UriSource { get; set; }
     public Stream StreamSource { get; set; }
     public BitmapCacheOption CacheOption { get; set; }
     public void BeginInit() { }

@@ -21,6 +21,7 @@ namespace System.Windows
     public static void LoadComponent(object component, Uri resourceLocator)
     {
       var path = resourceLocator.OriginalString.TrimStart('/');
+      if (!path.Contains(";component/")) throw new IOException($"Cannot locate resource '{path}'.");
       var assemblyName = path.Substring(0, path.IndexOf(';'));
       var key = Path.ChangeExtension(path.Substring(path.IndexOf(";component/", StringComparison.Ordinal) + 11), ".baml").ToLowerInvariant();
       var assembly = AppDomain.CurrentDomain.GetAssemblies().FirstOrDefault(a => a.GetName().Name == assemblyName) ?? Assembly.Load(assemblyName);
@@ -34,9 +35,10 @@ namespace System.Windows
     /// <summary>The WPF element types the parts' XAML names, under their fixed BAML numbers.</summary>
     private static readonly Dictionary<short, Type> KnownTypes = new Dictionary<short, Type>
     {
-      { -74, typeof(CheckBox) }, { -163, typeof(DockPanel) }, { -254, typeof(Grid) }, { -264, typeof(GroupBox) },
-      { -281, typeof(Image) }, { -346, typeof(Label) }, { -550, typeof(ScrollViewer) }, { -601, typeof(StackPanel) },
-      { -623, typeof(TabControl) }, { -638, typeof(TextBlock) }, { -639, typeof(TextBox) }, { -703, typeof(UniformGrid) },
+      { -55, typeof(Button) }, { -74, typeof(CheckBox) }, { -92, typeof(ComboBox) }, { -163, typeof(DockPanel) },
+      { -254, typeof(Grid) }, { -264, typeof(GroupBox) }, { -281, typeof(Image) }, { -346, typeof(Label) },
+      { -550, typeof(ScrollViewer) }, { -601, typeof(StackPanel) }, { -623, typeof(TabControl) }, { -638, typeof(TextBlock) },
+      { -639, typeof(TextBox) }, { -703, typeof(UniformGrid) },
     };
 
     /// <summary>Sizes of the fixed-size records by record type; the others carry their size.</summary>

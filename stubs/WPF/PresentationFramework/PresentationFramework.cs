@@ -16,10 +16,31 @@ namespace System.Windows
 
     /// <summary>The element's own data context (no binding reads it here).</summary>
     public object DataContext { get; set; }
+    public double Width { get; set; } = double.NaN;
+    public double Height { get; set; } = double.NaN;
+    public Thickness Margin { get; set; }
     public ResourceDictionary Resources => _resources ?? (_resources = new ResourceDictionary());
 
     /// <summary>Raised when the element's host puts it on screen (an ElementHost, when its window is created).</summary>
     public event RoutedEventHandler Loaded { add => AddHandler(LoadedEvent, value); remove => RemoveHandler(LoadedEvent, value); }
+  }
+
+  public struct Thickness
+  {
+    public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+    public double Left { get; }
+    public double Top { get; }
+    public double Right { get; }
+    public double Bottom { get; }
+  }
+
+  [Flags] public enum FrameworkPropertyMetadataOptions { None = 0, BindsTwoWayByDefault = 256 }
+
+  /// <summary>The options tell bindings and layout, which are not done here: they are not kept.</summary>
+  public class FrameworkPropertyMetadata : UIPropertyMetadata
+  {
+    public FrameworkPropertyMetadata(object defaultValue, FrameworkPropertyMetadataOptions flags, PropertyChangedCallback propertyChangedCallback, CoerceValueCallback coerceValueCallback)
+      : base(defaultValue, propertyChangedCallback, coerceValueCallback) { }
   }
 
   public class ResourceDictionary
@@ -57,7 +78,10 @@ namespace System.Windows
 
 namespace System.Windows.Controls
 {
-  public class Control : FrameworkElement { }
+  public class Control : FrameworkElement
+  {
+    public Media.Brush Foreground { get; set; }
+  }
 
   public class ContentControl : Control
   {
@@ -69,13 +93,16 @@ namespace System.Windows.Controls
       set
       {
         var old = _content;
-        if (Equals(old, value)) return;
+        if (Same(old, value)) return;
         _content = value;
         OnContentChanged(old, value);
       }
     }
 
     protected virtual void OnContentChanged(object oldContent, object newContent) { }
+
+    /// <summary>Equality as WPF has it: elements are the same by reference (Mono's DependencyObject.Equals throws).</summary>
+    internal static bool Same(object a, object b) => a is DependencyObject || b is DependencyObject ? a == b : Equals(a, b);
   }
 
   public class UserControl : ContentControl { }
@@ -91,7 +118,28 @@ namespace System.Windows.Controls
     public string Text { get; set; } = "";
   }
 
-  public class ItemsControl : Control { }
+  public class ItemsControl : Control
+  {
+    public ItemCollection Items { get; } = new ItemCollection();
+  }
+
+  public sealed class ItemCollection : Data.CollectionView
+  {
+    public int Add(object newItem) { List.Add(newItem); return List.Count - 1; }
+    public void Clear() => List.Clear();
+    public object this[int index] => List[index];
+  }
+
+  public enum Orientation { Horizontal, Vertical }
+
+  public class SelectionChangedEventArgs : RoutedEventArgs
+  {
+    public SelectionChangedEventArgs(RoutedEvent id, IList removedItems, IList addedItems) : base(id, null) { AddedItems = addedItems; }
+    public IList AddedItems { get; }
+  }
+
+  public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
+
   public class ComboBox : Primitives.Selector { }
   public class TabControl : Primitives.Selector { }
 
@@ -110,7 +158,7 @@ namespace System.Windows.Controls
     private readonly List<UIElement> _items = new List<UIElement>();
 
     public int Add(UIElement element) { _items.Add(element); return _items.Count - 1; }
-    public void Remove(UIElement element) => _items.Remove(element);
+    public void Remove(UIElement element) { int i = _items.FindIndex(e => e == element); if (i >= 0) _items.RemoveAt(i); }
     public void Clear() => _items.Clear();
     public IEnumerator GetEnumerator() => _items.GetEnumerator();
   }
@@ -120,14 +168,21 @@ namespace System.Windows.Controls
     public UIElementCollection Children { get; } = new UIElementCollection();
   }
 
-  public class StackPanel : Panel { }
+  public class StackPanel : Panel
+  {
+    public Orientation Orientation { get; set; } = Orientation.Vertical;
+  }
   public class DockPanel : Panel { }
   public class Grid : Panel { }
 }
 
 namespace System.Windows.Controls.Primitives
 {
-  public class ButtonBase : ContentControl { }
+  public class ButtonBase : ContentControl
+  {
+    /// <summary>Clicks never come here: the event is never raised.</summary>
+    public event RoutedEventHandler Click;
+  }
 
   public class ToggleButton : ButtonBase
   {
@@ -139,6 +194,10 @@ namespace System.Windows.Controls.Primitives
   public class Selector : ItemsControl
   {
     public int SelectedIndex { get; set; } = -1;
+    public object SelectedItem { get => SelectedIndex >= 0 && SelectedIndex < Items.Count ? Items[SelectedIndex] : null; set => SelectedIndex = Items.IndexOf(value); }
+
+    /// <summary>Nothing is selected by the user here: the event is never raised.</summary>
+    public event SelectionChangedEventHandler SelectionChanged;
   }
 
   public class UniformGrid : Panel { }
@@ -146,6 +205,16 @@ namespace System.Windows.Controls.Primitives
 
 namespace System.Windows.Data
 {
+  /// <summary>The items as a plain list; no view sorts, filters or groups them here.</summary>
+  public class CollectionView : IEnumerable
+  {
+    internal readonly List<object> List = new List<object>();
+
+    public virtual int Count => List.Count;
+    public virtual int IndexOf(object item) => List.FindIndex(i => Controls.ContentControl.Same(i, item));
+    public IEnumerator GetEnumerator() => List.GetEnumerator();
+  }
+
   public interface IValueConverter
   {
     object Convert(object value, Type targetType, object parameter, CultureInfo culture);
