@@ -110,7 +110,7 @@ namespace System.Windows.Media.Imaging
 
   public abstract class BitmapSource : ImageSource { }
 
-  /// <summary>An image set up from a stream; it is never decoded, as nothing is drawn.</summary>
+  /// <summary>An image set up from a stream or an address; it is never decoded, as nothing is drawn.</summary>
   public class BitmapImage : BitmapSource
   {
     public BitmapImage() { }
