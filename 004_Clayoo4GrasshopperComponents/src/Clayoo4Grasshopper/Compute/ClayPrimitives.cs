@@ -1,12 +1,14 @@
+using Clay4Rhino.Commands.Primitives;
 using ClayKernel.Geometry;
 using ClayMeshing;
+using Gumballs;
 using Rhino.Geometry;
 
 namespace Clayoo4Grasshopper.Compute
 {
     /// <summary>
-    /// The sphere, ellipsoid and plane primitives of the components, built by the kernel on the
-    /// given referential.
+    /// The sphere, ellipsoid and plane primitives of the components, built on the given referential
+    /// as the primitive commands build theirs.
     /// </summary>
     public static class ClayPrimitives
     {
@@ -49,39 +51,26 @@ namespace Clayoo4Grasshopper.Compute
 
         public static ClayPrimitiveResult CreateClaySphere(ClaySphereParameters p)
         {
-            return ToResult(ClayFactory.CreateMesh(new TransitionSettings
+            return ToResult(ReplayStateFactory.Compute(new SphereParameters
             {
-                ConstructionPlane = p.referential,
-                IsCapped = p.sphereType,
-                TransitionWidth = p.radius,
-                TransitionSegmentsU = p.segmentsX,
-                TransitionSegmentsV = p.segmentsY
+                Plane = p.referential, IsQuad = p.sphereType, Radius = p.radius, DivX = p.segmentsX, DivY = p.segmentsY
             }));
         }
 
         public static ClayPrimitiveResult CreateClayEllipsoid(ClayEllipsoidParameters p)
         {
-            return ToResult(ClayFactory.BuildScaledDisc(new BlendSettings
+            return ToResult(ReplayStateFactory.Compute(new EllipsoidParameters
             {
-                ConstructionPlane = p.referential,
-                IsSmooth = p.ellipsoidType,
-                StartRadius = p.radiusX,
-                EndRadius = p.radiusY,
-                Thickness = p.radiusZ,
-                BlendSegmentsU = p.segmentsX,
-                BlendSegmentsV = p.segmentsY
+                Plane = p.referential, IsQuad = p.ellipsoidType, X = p.radiusX, Y = p.radiusY, Z = p.radiusZ,
+                DivX = p.segmentsX, DivY = p.segmentsY
             }));
         }
 
         public static ClayPrimitiveResult CreateClayPlane(ClayPlaneParameters p)
         {
-            return ToResult(ClayFactory.CreateGridGeometry(new WorldPlaneSettings
+            return ToResult(ReplayStateFactory.Compute(new PlaneParameters
             {
-                ConstructionPlane = p.referential,
-                Width = p.sizeX,
-                Depth = p.sizeY,
-                GridCountU = p.segmentsX,
-                GridCountV = p.segmentsY
+                Plane = p.referential, X = p.sizeX, Y = p.sizeY, DivX = p.segmentsX, DivY = p.segmentsY
             }));
         }
 
