@@ -1,5 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using Clay4Rhino.Commands;
 using Clayoo;
+using HarmonyLib;
 using Rhino;
 using Rhino.Commands;
 using Rhino.PlugIns;
@@ -43,6 +49,37 @@ namespace Clayoo.Tests
             RhinoApp.RunScript(script, false);
             Command.EndCommand -= ended;
             return result;
+        }
+
+        private static readonly Harmony Harmony = new Harmony("Clayoo.Tests.BehindTheCheck");
+
+        /// <summary>The licence checks the commands ask: Clay4Rhino's command base and the emboss commands.</summary>
+        private static readonly string[] Checks = { "CheckLicenseString", "GetValidToUse" };
+
+        /// <summary>
+        /// For the scope of a test, the given command method (by default Clay4Rhino's command base,
+        /// which every one of its commands runs first) goes on at the line right behind its licence
+        /// check, so that the test begins there. The licence client still refuses, and a run outside
+        /// the scope stops at the check.
+        /// </summary>
+        public static IDisposable BehindTheCheck(MethodBase method = null)
+        {
+            method = method ?? typeof(ClayBaseCommand<ClayBaseViewModel>).GetMethod("RunCommand", BindingFlags.Instance | BindingFlags.NonPublic);
+            Harmony.Patch(method, transpiler: new HarmonyMethod(typeof(ClayooHost).GetMethod(nameof(PastTheCheck), BindingFlags.Static | BindingFlags.NonPublic)));
+            return new Scope(() => Harmony.Unpatch(method, HarmonyPatchType.Transpiler, Harmony.Id));
+        }
+
+        /// <summary>Each call to a check (an instance method without arguments) leaves true in its place.</summary>
+        private static IEnumerable<CodeInstruction> PastTheCheck(IEnumerable<CodeInstruction> code) =>
+            code.SelectMany(i => i.operand is MethodInfo m && Checks.Contains(m.Name)
+                ? new[] { new CodeInstruction(OpCodes.Pop).MoveLabelsFrom(i), new CodeInstruction(OpCodes.Ldc_I4_1) }
+                : new[] { i });
+
+        private sealed class Scope : IDisposable
+        {
+            private readonly Action end;
+            public Scope(Action end) { this.end = end; }
+            public void Dispose() => end();
         }
     }
 }
