@@ -37,8 +37,9 @@ namespace Gumballs
           // Convert reads only the value, so no target type, parameter or culture is given.
           string localized = (string)converter.Convert(value, null, null, null);
           // The key is the member name. The text is the localized string with a fixed table string
-          // removed.
-          pairs.Add(new LocalizeStringPair(value.ToString(), localized.Replace(StringTable.GetString(6464), string.Empty)));
+          // removed, where the table gives one.
+          string removed = StringTable.GetString(6464);
+          pairs.Add(new LocalizeStringPair(value.ToString(), removed.Length == 0 ? localized : localized.Replace(removed, string.Empty)));
         }
 
         cache.Add(enumType, pairs);
