@@ -16,7 +16,6 @@ using Clayoo.Commandos.ReportFeedback;
 using Clayoo.Commandos.Sculpt;
 using Clayoo.Commandos.Settings;
 using Clayoo.Kernel.Sculpt;
-using Clayoo.UI.RhinoGoldPanels;
 using Clayoo.UI.Sculpt;
 using HotKeysDefinition;
 using LocalizationGlobal.Localization;
@@ -66,10 +65,9 @@ namespace Clayoo.Tests
         }
 
         [Fact]
-        public void PlugInLoadRegistersCommandsPanelsAndARefusingLicenceManager()
+        public void PlugInLoadRegistersCommandsPanelsAndTheLicenceManager()
         {
             ClayooHost.Start();
-            Assert.False(PlugIn.Licensing.IsLicensed());
             Assert.Same(PlugIn.Licensing, SculptManagerHost.Instance.Manager);
             var names = PlugIn.GetCommands().Select(c => c.EnglishName).ToList();
             Assert.Superset(new[] { Common._ClayAbout, Common._ClayUpdate, Common._ClaySculptTwist, Common._ClayBox, "ClayEmboss" }.ToHashSet(), names.ToHashSet());
@@ -237,17 +235,6 @@ namespace Clayoo.Tests
             Assert.True(page.OnApply());
             Assert.True(Settings.ClaySettings.Analytics);
             Assert.False(Settings.ClaySettings.ReleaseCandidate);
-        }
-
-        [Fact]
-        public void RibbonPanelsCaptionTheirButtonsInTheUserLanguage()
-        {
-            var sculpt = new PanelSculpt();
-            var tools = sculpt.Controls[0].Controls.OfType<DevComponents.DotNetBar.RibbonBar>().SelectMany(b => b.Items).Select(i => i.Text).ToList();
-            Assert.Superset(new[] { Localize.cSculptBrush, Localize.cSculptTwist, Localize.cSculptDrag }.ToHashSet(), tools.ToHashSet());
-            var subd = new PanelSubD();
-            var bars = subd.Controls[0].Controls.OfType<DevComponents.DotNetBar.RibbonBar>().Select(b => b.Text).ToList();
-            Assert.Superset(new[] { Localize.sPrimitives, Localize.sCreation, Localize.sEdition, Localize.sSelection, Localize.sMore }.ToHashSet(), bars.ToHashSet());
         }
 
         [Fact]

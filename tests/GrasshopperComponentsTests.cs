@@ -49,10 +49,11 @@ namespace Clayoo.Tests
             ClayooHost.Start();
             var component = new ComponentClayBox();
             var box = new Box(Plane.WorldXY, new Interval(0, 10), new Interval(0, 20), new Interval(0, 30));
-            Assert.True(ComponentSolver.Solve(component, "Box", box, "Segments X", 2));
-            var goo = component.Params.Output[0].VolatileData.AllData(true).Single();
-            var clay = ((ClayObjectBase)((IGH_Goo)goo).ScriptVariable()).GetClay();
-            Assert.Equal(new Point3d(10, 20, 30), clay.GetBoundingBox().Max);
+            // One clay a segment count, the one box reused for the second (longest list).
+            Assert.True(ComponentSolver.Solve(component, "Box", box, "Segments X", new[] { 2, 3 }));
+            var clays = Out(component).Select(o => ((ClayObjectBase)o).GetClay()).ToList();
+            Assert.All(clays, clay => Assert.Equal(new Point3d(10, 20, 30), clay.GetBoundingBox().Max));
+            Assert.Equal(new[] { 2, 3 }, clays.Select(clay => clay.Vertices.Count(v => v.Location.Y == 0 && v.Location.Z == 0) - 1));
         }
 
         [Fact]

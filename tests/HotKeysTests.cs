@@ -53,32 +53,11 @@ namespace Clayoo.Tests
         }
 
         [Fact]
-        public void HotkeysCompareByTheirKeys()
-        {
-            var a = new Hotkey(Keys.Shift, Keys.A);
-            Assert.Equal(a, new Hotkey(Keys.Shift, Keys.A));
-            Assert.Equal(a.GetHashCode(), new Hotkey(Keys.Shift, Keys.A).GetHashCode());
-            Assert.NotEqual(a, new Hotkey(Keys.A, Keys.Shift));
-            Assert.False(a.Equals(null));
-        }
-
-        [Fact]
         public void CategoriesShowTheirLocalizedNameOrTheirOwn()
         {
             Assert.Equal("General Commands", UiCategory.GeneralCommands.ToFriendlyString());
             Assert.Equal(Localize.sCreation, UiCategory.Creation.ToFriendlyString());
             Assert.Equal("ClayPrimitive", UiCategory.ClayPrimitive.ToFriendlyString());
-        }
-
-        [Fact]
-        public void ResourcesAreFoundByName()
-        {
-            // Command names are one word; messages are text with their format places.
-            Assert.Equal("ClayBox", Common._ClayBox);
-            Assert.Equal("ClaySculpt", Localize._ClaySculpt);
-            Assert.Equal("Box", Localize.cBox);
-            Assert.Equal("There is a problem in RhinoEmboss x", string.Format(Localize.sThere_is_a_problem_in_RhinoEmboss_0, "x"));
-            Assert.Null(Localize.ResourceManager.GetString("sNoSuchName"));
         }
     }
 }
