@@ -65,7 +65,6 @@ namespace Grasshopper.Kernel
       private readonly List<IGH_Param> m_params;
       internal GH_ParamManager(List<IGH_Param> parameters) { m_params = parameters; }
 
-      public int ParamCount => m_params.Count;
       public IGH_Param this[int index] => m_params[index];
 
       public int AddParameter(IGH_Param param) { m_params.Add(param); return m_params.Count - 1; }

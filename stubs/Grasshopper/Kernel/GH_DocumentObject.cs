@@ -51,7 +51,6 @@ namespace Grasshopper.Kernel
       if (!m_messages.Contains(message)) m_messages.Add(message);
     }
     public IList<string> RuntimeMessages(GH_RuntimeMessageLevel level) => m_messages.Where(m => m.Key == level).Select(m => m.Value).ToList();
-    public GH_RuntimeMessageLevel RuntimeMessageLevel => m_messages.Count == 0 ? GH_RuntimeMessageLevel.Blank : m_messages.Max(m => m.Key);
     public void ClearRuntimeMessages() => m_messages.Clear();
 
     public abstract void CollectData();

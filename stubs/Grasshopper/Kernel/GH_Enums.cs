@@ -3,5 +3,4 @@ namespace Grasshopper.Kernel
 {
   public enum GH_ParamAccess { item = 0, list = 1, tree = 2 }
   public enum GH_RuntimeMessageLevel { Blank = 0, Remark = 1, Warning = 10, Error = 20 }
-  public enum GH_GetterResult { success = 0, cancel = 1, accept = 2 }
 }

@@ -100,8 +100,5 @@ namespace Grasshopper.Kernel
       ClearData();
       for (int i = 0; i < PersistentData.PathCount; i++) m_data.AppendRange(PersistentData.get_DataList(i), PersistentData.Paths[i]);
     }
-    /// <summary>Prompts set the data from the Rhino viewport, which the stand-in doesn't show.</summary>
-    protected virtual GH_GetterResult Prompt_Singular(ref T value) => GH_GetterResult.cancel;
-    protected virtual GH_GetterResult Prompt_Plural(ref List<T> values) => GH_GetterResult.cancel;
   }
 }

@@ -46,7 +46,6 @@ namespace Rhino.DocObjects
     public string Name => Attributes.Name;
     public bool IsHidden => m_hidden;
     public bool IsLocked => m_locked;
-    public bool IsDeleted => Document == null || Document.Objects.Find(Id) != this;
     public bool Visible => !m_hidden;
 
     /// <summary>0 unselected, 2 selected; with checkSubObjects, 3 when only parts of it are selected.</summary>
@@ -151,7 +150,6 @@ namespace Rhino.DocObjects
   public class PointObject : RhinoObject
   {
     internal PointObject(Point point) : base(point) { }
-    public Point PointGeometry => (Point)m_geometry;
   }
 
   /// <summary>A block instance: its definition's objects placed by a transform. The document here holds none.</summary>

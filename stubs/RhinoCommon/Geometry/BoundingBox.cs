@@ -30,14 +30,6 @@ namespace Rhino.Geometry
     public bool IsValid => m_min.X <= m_max.X && m_min.Y <= m_max.Y && m_min.Z <= m_max.Z && m_min.IsValid && m_max.IsValid;
     public Point3d Center => 0.5 * (m_min + m_max);
     public Vector3d Diagonal => m_max - m_min;
-    public double Area
-    {
-      get { var d = Diagonal; return IsValid ? 2.0 * (d.X * d.Y + d.Y * d.Z + d.Z * d.X) : 0; }
-    }
-    public double Volume
-    {
-      get { var d = Diagonal; return IsValid ? d.X * d.Y * d.Z : 0; }
-    }
 
     public Point3d Corner(bool minX, bool minY, bool minZ) =>
       new Point3d(minX ? m_min.X : m_max.X, minY ? m_min.Y : m_max.Y, minZ ? m_min.Z : m_max.Z);

@@ -21,8 +21,6 @@ namespace Rhino.Geometry
   [Flags]
   public enum CurveSimplifyOptions { None = 0, SplitAtFullyMultipleKnots = 1, RebuildLines = 2, RebuildArcs = 4, RebuildRationals = 8, AdjustG1 = 16, Merge = 32, All = 63 }
 
-  public enum CurveOrientation { Undefined = 0, CounterClockwise = 1, Clockwise = -1 }
-
   public abstract partial class Curve : GeometryBase
   {
     internal R3G.Curve m_native;
@@ -52,7 +50,6 @@ namespace Rhino.Geometry
       set => m_native.Domain = value.ToR3();
     }
     public int Degree => m_native.Degree;
-    public int Dimension => m_native.Dimension;
     public int SpanCount => m_native.SpanCount;
     public bool IsClosed => m_native.IsClosed;
     public bool IsPeriodic => m_native.IsPeriodic;
@@ -63,7 +60,6 @@ namespace Rhino.Geometry
 
     public Point3d PointAt(double t) => m_native.PointAt(t).ToRh();
     public Vector3d TangentAt(double t) => m_native.TangentAt(t).ToRh();
-    public Vector3d CurvatureAt(double t) => m_native.CurvatureAt(t).ToRh();
     public Vector3d[] DerivativeAt(double t, int derivativeCount) => m_native.DerivativeAt(t, derivativeCount)?.Select(v => v.ToRh()).ToArray();
     public bool FrameAt(double t, out Plane plane)
     {
@@ -75,8 +71,6 @@ namespace Rhino.Geometry
     public bool IsLinear(double tolerance) => m_native.IsLinear(tolerance);
     public bool IsArc() => m_native.IsArc();
     public bool IsArc(double tolerance) => m_native.IsArc(tolerance);
-    public bool IsCircle() => m_native.IsCircle();
-    public bool IsCircle(double tolerance) => m_native.IsCircle(tolerance);
     public bool IsPolyline() => m_native.IsPolyline();
     public bool IsPlanar() => m_native.IsPlanar();
     public bool IsPlanar(double tolerance) => m_native.IsPlanar(tolerance);
@@ -87,17 +81,9 @@ namespace Rhino.Geometry
       plane = rc ? p.ToRh() : Plane.Unset;
       return rc;
     }
-    public bool IsInPlane(Plane testPlane) => IsInPlane(testPlane, RhinoMath.ZeroTolerance);
-    public bool IsInPlane(Plane testPlane, double tolerance) => m_native.IsInPlane(testPlane.ToR3(), tolerance);
-    public CurveOrientation ClosedCurveOrientation() => (CurveOrientation)(int)m_native.ClosedCurveOrientation();
-    public CurveOrientation ClosedCurveOrientation(Vector3d upDirection) => (CurveOrientation)(int)m_native.ClosedCurveOrientation(upDirection.ToR3());
-    public CurveOrientation ClosedCurveOrientation(Plane plane) => (CurveOrientation)(int)m_native.ClosedCurveOrientation(plane.ToR3());
 
     public bool Reverse() => m_native.Reverse();
-    public bool SetStartPoint(Point3d point) => m_native.SetStartPoint(point.ToR3());
-    public bool SetEndPoint(Point3d point) => m_native.SetEndPoint(point.ToR3());
     public bool ChangeClosedCurveSeam(double t) => m_native.ChangeClosedCurveSeam(t);
-    public bool IsContinuous(Continuity continuityType, double t) => m_native.IsContinuous(continuityType.ToR3(), t);
     public bool GetNextDiscontinuity(Continuity continuityType, double t0, double t1, out double t) =>
       m_native.GetNextDiscontinuity(continuityType.ToR3(), t0, t1, out t);
 
@@ -375,9 +361,6 @@ namespace Rhino.Geometry
     public override bool Transform(Transform xform) => m_native.Transform(xform.ToR3());
     public override BoundingBox GetBoundingBox(bool accurate) => m_native.GetBoundingBox(accurate).ToRh();
 
-    public static Curve CreateControlPointCurve(IEnumerable<Point3d> points, int degree) =>
-      Wrap(R3G.Curve.CreateControlPointCurve(points.Select(p => p.ToR3()), degree));
-    public static Curve CreateControlPointCurve(IEnumerable<Point3d> points) => CreateControlPointCurve(points, 3);
     public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves) => JoinCurves(inputCurves, 0.0);
     public static Curve[] JoinCurves(IEnumerable<Curve> inputCurves, double joinTolerance) =>
       R3G.Curve.JoinCurves(inputCurves.Select(c => c.m_native), joinTolerance)?.Select(Wrap).ToArray();
@@ -421,8 +404,6 @@ namespace Rhino.Geometry
     internal ArcCurve(R3G.ArcCurve native) : base(native) { }
     public ArcCurve(Arc arc) : base(new R3G.ArcCurve(arc.m_native)) { }
     public double Radius => ((R3G.ArcCurve)m_native).Radius;
-    public bool IsCompleteCircle => ((R3G.ArcCurve)m_native).IsCompleteCircle;
-    public double AngleRadians => ((R3G.ArcCurve)m_native).AngleRadians;
   }
 
   public class PolyCurve : Curve
@@ -431,7 +412,6 @@ namespace Rhino.Geometry
     public PolyCurve() : base(new R3G.PolyCurve()) { }
     private R3G.PolyCurve Poly => (R3G.PolyCurve)m_native;
     public int SegmentCount => Poly.SegmentCount;
-    public Curve SegmentCurve(int index) => Wrap(Poly.SegmentCurve(index));
     public bool Append(Curve curve) => Poly.Append(curve.m_native);
     public bool Append(Line line) => Poly.Append(line.ToR3());
     public Curve[] Explode() => Poly.Explode()?.Select(Wrap).ToArray();

@@ -8,7 +8,6 @@ namespace Rhino.Geometry
   {
     public abstract DocObjects.ObjectType ObjectType { get; }
     public virtual bool IsValid => true;
-    public bool IsDocumentControlled => false;
     /// <summary>True for the geometry that Brep.TryConvertBrep converts: breps and surfaces.</summary>
     public bool HasBrepForm => this is Brep || this is Surface;
 

@@ -17,9 +17,7 @@ namespace Rhino.Geometry
     public double Mid => 0.5 * (T0 + T1);
     public double Length => T1 - T0;
     public bool IsValid => RhinoMath.IsValidDouble(T0) && RhinoMath.IsValidDouble(T1);
-    public bool IsIncreasing => T0 < T1;
     public bool IsDecreasing => T0 > T1;
-    public bool IsSingleton => IsValid && T0 == T1;
     public double this[int index]
     {
       get { return index == 0 ? T0 : index == 1 ? T1 : throw new IndexOutOfRangeException(); }
@@ -27,25 +25,9 @@ namespace Rhino.Geometry
     }
     public double ParameterAt(double normalizedParameter) => T0 + normalizedParameter * (T1 - T0);
     public double NormalizedParameterAt(double intervalParameter) => T1 != T0 ? (intervalParameter - T0) / (T1 - T0) : (intervalParameter == T0 ? 0.0 : RhinoMath.UnsetValue);
-    public bool IncludesParameter(double t) => IncludesParameter(t, false);
-    public bool IncludesParameter(double t, bool strict) => strict ? (Min < t && t < Max) : (Min <= t && t <= Max);
-    public bool IncludesInterval(Interval interval) => IncludesParameter(interval.T0) && IncludesParameter(interval.T1);
     public void MakeIncreasing() { if (T0 > T1) Swap(); }
     public void Swap() { double t = T0; T0 = T1; T1 = t; }
     public void Reverse() { double t = T0; T0 = -T1; T1 = -t; }
-    public void Grow(double value)
-    {
-      if (!RhinoMath.IsValidDouble(value)) return;
-      if (!IsValid) { T0 = T1 = value; return; }
-      if (IsDecreasing) { if (value > T0) T0 = value; if (value < T1) T1 = value; }
-      else { if (value < T0) T0 = value; if (value > T1) T1 = value; }
-    }
-    public static Interval FromUnion(Interval a, Interval b) => new Interval(Math.Min(a.Min, b.Min), Math.Max(a.Max, b.Max));
-    public static Interval FromIntersection(Interval a, Interval b)
-    {
-      double min = Math.Max(a.Min, b.Min), max = Math.Min(a.Max, b.Max);
-      return min <= max ? new Interval(min, max) : Unset;
-    }
     public static Interval operator +(Interval interval, double number) => new Interval(interval.T0 + number, interval.T1 + number);
     public static Interval operator -(Interval interval, double number) => new Interval(interval.T0 - number, interval.T1 - number);
     public static Interval operator *(Interval interval, double number) => new Interval(interval.T0 * number, interval.T1 * number);

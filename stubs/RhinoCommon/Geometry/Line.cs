@@ -21,9 +21,6 @@ namespace Rhino.Geometry
     public double FromX { get => From.X; set => From = new Point3d(value, From.Y, From.Z); }
     public double FromY { get => From.Y; set => From = new Point3d(From.X, value, From.Z); }
     public double FromZ { get => From.Z; set => From = new Point3d(From.X, From.Y, value); }
-    public double ToX { get => To.X; set => To = new Point3d(value, To.Y, To.Z); }
-    public double ToY { get => To.Y; set => To = new Point3d(To.X, value, To.Z); }
-    public double ToZ { get => To.Z; set => To = new Point3d(To.X, To.Y, value); }
 
     public static Line Unset => new Line(Point3d.Unset, Point3d.Unset);
     public bool IsValid => From.IsValid && To.IsValid && From != To;
@@ -37,7 +34,6 @@ namespace Rhino.Geometry
     public BoundingBox BoundingBox => new BoundingBox(new[] { From, To });
 
     public Point3d PointAt(double t) => From + (To - From) * t;
-    public Point3d PointAtLength(double distance) => From + UnitTangent * distance;
     public double ClosestParameter(Point3d testPoint)
     {
       var d = Direction;
@@ -61,13 +57,6 @@ namespace Rhino.Geometry
     }
     public void Flip() { var t = From; From = To; To = t; }
     public bool Transform(Transform xform) { From = xform * From; To = xform * To; return true; }
-    public bool Extend(double startLength, double endLength)
-    {
-      var d = UnitTangent;
-      if (d.IsZero) return false;
-      From = From - d * startLength; To = To + d * endLength;
-      return true;
-    }
     public NurbsCurve ToNurbsCurve() => NurbsCurve.CreateFromLine(this);
     public bool EpsilonEquals(Line other, double epsilon) => From.EpsilonEquals(other.From, epsilon) && To.EpsilonEquals(other.To, epsilon);
 

@@ -55,21 +55,9 @@ namespace Rhino.Geometry
     public MeshingParameters(double density) { }
     public MeshingParameters(double density, double minimumEdgeLength) { MinimumEdgeLength = minimumEdgeLength; }
     public static MeshingParameters Default => new MeshingParameters();
-    public static MeshingParameters FastRenderMesh => new MeshingParameters();
-    public static MeshingParameters QualityRenderMesh => new MeshingParameters();
-    public static MeshingParameters Minimal => new MeshingParameters();
     public static MeshingParameters Smooth => new MeshingParameters();
-    public bool JaggedSeams { get; set; }
-    public bool RefineGrid { get; set; } = true;
-    public bool SimplePlanes { get; set; }
-    public double GridAngle { get; set; }
-    public double GridAspectRatio { get; set; }
-    public int GridMinCount { get; set; }
-    public int GridMaxCount { get; set; }
     public double MinimumEdgeLength { get; set; }
-    public double MaximumEdgeLength { get; set; }
     public double Tolerance { get; set; }
-    public double RefineAngle { get; set; }
   }
 
   [Serializable]
@@ -92,7 +80,6 @@ namespace Rhino.Geometry
     public MeshFaceList Faces => new MeshFaceList(this);
     public MeshVertexNormalList Normals => new MeshVertexNormalList(this);
     public MeshFaceNormalList FaceNormals => new MeshFaceNormalList(this);
-    public MeshVertexColorList VertexColors => new MeshVertexColorList(this);
     public MeshTextureCoordinateList TextureCoordinates => new MeshTextureCoordinateList(this);
     public MeshTopologyVertexList TopologyVertices => new MeshTopologyVertexList(Topology, this);
     public MeshTopologyEdgeList TopologyEdges => new MeshTopologyEdgeList(Topology, this);
@@ -597,10 +584,6 @@ namespace Rhino.Geometry.Collections
     public int Add(Point3d vertex) => Add((Point3f)vertex);
     public void AddVertices(IEnumerable<Point3f> vertices) { V.AddRange(vertices); m_mesh.Changed(); }
     public void AddVertices(IEnumerable<Point3d> vertices) { V.AddRange(vertices.Select(p => (Point3f)p)); m_mesh.Changed(); }
-    public bool SetVertex(int index, Point3f vertex) { this[index] = vertex; return true; }
-    public bool SetVertex(int index, Point3d vertex) { this[index] = (Point3f)vertex; return true; }
-    public bool SetVertex(int index, double x, double y, double z) => SetVertex(index, new Point3d(x, y, z));
-    public Point3d Point3dAt(int index) => V[index];
     public Point3d[] ToPoint3dArray() => V.Select(p => (Point3d)p).ToArray();
     public Point3f[] ToPoint3fArray() => V.ToArray();
     public float[] ToFloatArray() => V.SelectMany(p => new[] { p.X, p.Y, p.Z }).ToArray();
@@ -643,14 +626,6 @@ namespace Rhino.Geometry.Collections
       return changed;
     }
 
-    /// <summary>Removes vertices no face uses.</summary>
-    public int CullUnused()
-    {
-      int before = V.Count;
-      m_mesh.Compact();
-      return before - V.Count;
-    }
-
     public IEnumerator<Point3f> GetEnumerator() => V.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
   }
@@ -673,9 +648,6 @@ namespace Rhino.Geometry.Collections
     public int AddFace(int a, int b, int c, int d) => AddFace(new MeshFace(a, b, c, d));
     public int AddFace(MeshFace face) { F.Add(face); m_mesh.m_faceNormals.Clear(); m_mesh.Changed(); return F.Count - 1; }
     public int[] AddFaces(IEnumerable<MeshFace> faces) => faces.Select(AddFace).ToArray();
-    public bool SetFace(int index, MeshFace face) { this[index] = face; return true; }
-    public bool SetFace(int index, int a, int b, int c) => SetFace(index, new MeshFace(a, b, c));
-    public bool SetFace(int index, int a, int b, int c, int d) => SetFace(index, new MeshFace(a, b, c, d));
     public MeshFace GetFace(int index) => F[index];
     public void Clear() { F.Clear(); m_mesh.m_faceNormals.Clear(); m_mesh.Changed(); }
 
@@ -698,14 +670,6 @@ namespace Rhino.Geometry.Collections
       foreach (var i in c) sum += (Point3d)m_mesh.m_vertices[i];
       return sum / c.Length;
     }
-    public bool GetFaceVertices(int faceIndex, out Point3f a, out Point3f b, out Point3f c, out Point3f d)
-    {
-      var f = F[faceIndex];
-      var v = m_mesh.m_vertices;
-      a = v[f.A]; b = v[f.B]; c = v[f.C]; d = v[f.D];
-      return true;
-    }
-    public BoundingBox GetFaceBoundingBox(int faceIndex) => new BoundingBox(F[faceIndex].Corners.Select(i => (Point3d)m_mesh.m_vertices[i]));
 
     /// <summary>Splits every quad along its shorter diagonal.</summary>
     public bool ConvertQuadsToTriangles()
@@ -825,11 +789,6 @@ namespace Rhino.Geometry.Collections
       foreach (var s in sums) { var n = s; n.Unitize(); N.Add((Vector3f)n); }
       return true;
     }
-    public bool UnitizeNormals()
-    {
-      for (int i = 0; i < N.Count; i++) { var n = N[i]; n.Unitize(); N[i] = n; }
-      return true;
-    }
     public void Flip() { for (int i = 0; i < N.Count; i++) N[i] = -N[i]; }
     public Vector3f[] ToArray() => N.ToArray();
 
@@ -866,25 +825,8 @@ namespace Rhino.Geometry.Collections
       foreach (var f in m_mesh.m_faces) N.Add((Vector3f)MeshVertexNormalList.FaceNormalOf(m_mesh.m_vertices, f, true));
       return N.Count > 0;
     }
-    public int AddFaceNormal(Vector3f normal) { N.Add(normal); return N.Count - 1; }
     public void Clear() => N.Clear();
     public IEnumerator<Vector3f> GetEnumerator() => N.GetEnumerator();
-    IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
-  }
-
-  public sealed class MeshVertexColorList : IEnumerable<System.Drawing.Color>
-  {
-    private readonly Mesh m_mesh;
-    internal MeshVertexColorList(Mesh mesh) { m_mesh = mesh; }
-    private List<System.Drawing.Color> C => m_mesh.m_colors;
-    public int Count => C.Count;
-    public System.Drawing.Color this[int index] { get => C[index]; set => C[index] = value; }
-    public int Add(System.Drawing.Color color) { C.Add(color); return C.Count - 1; }
-    public int Add(int red, int green, int blue) => Add(System.Drawing.Color.FromArgb(red, green, blue));
-    public bool SetColor(int index, System.Drawing.Color color) { C[index] = color; return true; }
-    public bool SetColors(System.Drawing.Color[] colors) { C.Clear(); C.AddRange(colors); return true; }
-    public void Clear() => C.Clear();
-    public IEnumerator<System.Drawing.Color> GetEnumerator() => C.GetEnumerator();
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
   }
 
@@ -948,23 +890,6 @@ namespace Rhino.Geometry.Collections
         if (pair.I == topologyVertexIndex || pair.J == topologyVertexIndex) faces.UnionWith(m_topology.EdgeFaces[e]);
       }
       return faces.ToArray();
-    }
-    public int[] ConnectedTopologyVertices(int topologyVertexIndex)
-    {
-      var result = new List<int>();
-      foreach (var pair in m_topology.Edges)
-      {
-        if (pair.I == topologyVertexIndex) result.Add(pair.J);
-        else if (pair.J == topologyVertexIndex) result.Add(pair.I);
-      }
-      return result.ToArray();
-    }
-    public int[] ConnectedEdges(int topologyVertexIndex)
-    {
-      var result = new List<int>();
-      for (int e = 0; e < m_topology.Edges.Count; e++)
-        if (m_topology.Edges[e].I == topologyVertexIndex || m_topology.Edges[e].J == topologyVertexIndex) result.Add(e);
-      return result.ToArray();
     }
   }
 

@@ -38,7 +38,6 @@ namespace Rhino.Geometry
     public NurbsCurveKnotList Knots => new NurbsCurveKnotList(this);
 
     public bool IncreaseDegree(int desiredDegree) => Nurbs.IncreaseDegree(desiredDegree);
-    public bool MakePiecewiseBezier(bool setEndWeightsToOne) => Nurbs.MakePiecewiseBezier(setEndWeightsToOne);
     public override NurbsCurve ToNurbsCurve() => new NurbsCurve(this);
 
     public static NurbsCurve Create(bool periodic, int degree, IEnumerable<Point3d> points) =>

@@ -40,8 +40,6 @@ namespace Rhino.Geometry
     public Plane(Plane other) { this = other; }
 
     public Point3d Origin { get => m_origin; set => m_origin = value; }
-    public double OriginX { get => m_origin.X; set => m_origin.X = value; }
-    public double OriginY { get => m_origin.Y; set => m_origin.Y = value; }
     public double OriginZ { get => m_origin.Z; set => m_origin.Z = value; }
     public Vector3d XAxis { get => m_xaxis; set => m_xaxis = value; }
     public Vector3d YAxis { get => m_yaxis; set => m_yaxis = value; }
@@ -64,10 +62,6 @@ namespace Rhino.Geometry
     public bool IsValid =>
       m_origin.IsValid && m_zaxis.IsValid && Math.Abs(m_xaxis.Length - 1) < 1e-6 && Math.Abs(m_yaxis.Length - 1) < 1e-6 &&
       Math.Abs(m_zaxis.Length - 1) < 1e-6 && Math.Abs(m_xaxis * m_yaxis) < 1e-6;
-
-    /// <summary>The coefficients a, b, c, d of the equation a*x + b*y + c*z + d = 0.</summary>
-    public double[] GetPlaneEquation() => new[] { m_zaxis.X, m_zaxis.Y, m_zaxis.Z, -(m_zaxis.X * m_origin.X + m_zaxis.Y * m_origin.Y + m_zaxis.Z * m_origin.Z) };
-    public double ValueAt(Point3d p) => (p - m_origin) * m_zaxis;
 
     public Point3d PointAt(double u, double v) => m_origin + u * m_xaxis + v * m_yaxis;
     public Point3d PointAt(double u, double v, double w) => m_origin + u * m_xaxis + v * m_yaxis + w * m_zaxis;
@@ -104,17 +98,6 @@ namespace Rhino.Geometry
     public bool Rotate(double angle, Vector3d axis) => Rotate(angle, axis, m_origin);
     public bool Rotate(double angle, Vector3d axis, Point3d centerOfRotation) => Transform(Geometry.Transform.Rotation(angle, axis, centerOfRotation));
     public bool Rotate(double sinAngle, double cosAngle, Vector3d axis) => Rotate(Math.Atan2(sinAngle, cosAngle), axis);
-    public bool ExtendThroughBox(BoundingBox box, out Interval s, out Interval t)
-    {
-      s = Interval.Unset; t = Interval.Unset;
-      if (!box.IsValid) return false;
-      foreach (var c in box.GetCorners())
-      {
-        ClosestParameter(c, out double u, out double v);
-        s.Grow(u); t.Grow(v);
-      }
-      return true;
-    }
 
     public bool EpsilonEquals(Plane other, double epsilon) =>
       m_origin.EpsilonEquals(other.m_origin, epsilon) && m_xaxis.EpsilonEquals(other.m_xaxis, epsilon) &&

@@ -20,7 +20,5 @@ namespace Rhino.Geometry
   {
     public abstract Point3d MorphPoint(Point3d point);
     public double Tolerance { get; set; }
-    public bool QuickPreview { get; set; }
-    public bool PreserveStructure { get; set; }
   }
 }

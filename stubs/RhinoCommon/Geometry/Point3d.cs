@@ -43,10 +43,6 @@ namespace Rhino.Geometry
     }
 
     public void Transform(Transform xform) { this = xform * this; }
-    public void Interpolate(Point3d pA, Point3d pB, double t)
-    {
-      X = pA.X + t * (pB.X - pA.X); Y = pA.Y + t * (pB.Y - pA.Y); Z = pA.Z + t * (pB.Z - pA.Z);
-    }
     public bool EpsilonEquals(Point3d other, double epsilon) =>
       RhinoMath.EpsilonEquals(X, other.X, epsilon) && RhinoMath.EpsilonEquals(Y, other.Y, epsilon) && RhinoMath.EpsilonEquals(Z, other.Z, epsilon);
 
@@ -55,20 +51,6 @@ namespace Rhino.Geometry
     public static Vector3d Subtract(Point3d point1, Point3d point2) => point1 - point2;
     public static Point3d Multiply(Point3d point, double t) => point * t;
     public static Point3d Divide(Point3d point, double t) => point / t;
-    public static Point3d FromPoint3f(Point3f point) => new Point3d(point);
-
-    public static Point3d[] CullDuplicates(IEnumerable<Point3d> points, double tolerance)
-    {
-      if (points == null) return null;
-      var result = new List<Point3d>();
-      foreach (var p in points)
-      {
-        bool dup = false;
-        foreach (var q in result) if (p.DistanceTo(q) <= tolerance) { dup = true; break; }
-        if (!dup) result.Add(p);
-      }
-      return result.ToArray();
-    }
 
     public static bool TryParse(string input, out Point3d result)
     {

@@ -36,14 +36,6 @@ namespace Rhino.Geometry
       int i = Math.Max(0, Math.Min(SegmentCount - 1, (int)Math.Floor(t)));
       return SegmentAt(i).PointAt(t - i);
     }
-    public Point3d CenterPoint()
-    {
-      if (Count == 0) return Point3d.Unset;
-      int n = IsClosed ? Count - 1 : Count;
-      var sum = new Point3d();
-      for (int i = 0; i < n; i++) sum += this[i];
-      return sum / n;
-    }
     /// <summary>The point of the polyline nearest the test point.</summary>
     public Point3d ClosestPoint(Point3d testPoint)
     {
@@ -126,7 +118,6 @@ namespace Rhino.Collections
     public Point3dList(params Geometry.Point3d[] initialPoints) : base(initialPoints) { }
     public void Add(double x, double y, double z) => Add(new Geometry.Point3d(x, y, z));
     public Geometry.BoundingBox BoundingBox => new Geometry.BoundingBox(this);
-    public int ClosestIndex(Geometry.Point3d testPoint) => ClosestIndexInList(this, testPoint);
     public static int ClosestIndexInList(IList<Geometry.Point3d> list, Geometry.Point3d testPoint)
     {
       int best = -1; double d = double.MaxValue;
@@ -136,11 +127,6 @@ namespace Rhino.Collections
         if (di < d) { d = di; best = i; }
       }
       return best;
-    }
-    public static Geometry.Point3d ClosestPointInList(IList<Geometry.Point3d> list, Geometry.Point3d testPoint)
-    {
-      int i = ClosestIndexInList(list, testPoint);
-      return i < 0 ? Geometry.Point3d.Unset : list[i];
     }
   }
 }

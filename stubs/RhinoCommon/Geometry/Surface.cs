@@ -9,7 +9,6 @@ using R3G = R3::Rhino.Geometry;
 
 namespace Rhino.Geometry
 {
-  public enum IsoStatus { None = 0, X = 1, Y = 2, West = 3, South = 4, East = 5, North = 6 }
   public enum LoftType { Normal = 0, Loose = 1, Tight = 2, Straight = 3, Developable = 4, Uniform = 5 }
 
   public class Surface : GeometryBase
@@ -23,7 +22,6 @@ namespace Rhino.Geometry
     public override DocObjects.ObjectType ObjectType => DocObjects.ObjectType.Surface;
     public override bool IsValid => m_native != null && m_native.IsValid;
     public Interval Domain(int direction) => m_native.Domain(direction).ToRh();
-    public bool SetDomain(int direction, Interval domain) => m_native.SetDomain(direction, domain.ToR3());
     public int Degree(int direction) => m_native.Degree(direction);
     public int SpanCount(int direction) => m_native.SpanCount(direction);
     public bool IsClosed(int direction) => m_native.IsClosed(direction);
@@ -37,7 +35,6 @@ namespace Rhino.Geometry
       frame = rc ? p.ToRh() : Plane.Unset;
       return rc;
     }
-    public Curve IsoCurve(int direction, double constantParameter) => Curve.Wrap(m_native.IsoCurve(direction, constantParameter));
     public NurbsSurface ToNurbsSurface() => m_native.ToNurbsSurface() is R3G.NurbsSurface n ? new NurbsSurface(n) : null;
     public Brep ToBrep() => Brep.Wrap(m_native.ToBrep());
     public Surface Reverse(int direction) => Wrap(m_native.Reverse(direction));
@@ -88,8 +85,6 @@ namespace Rhino.Geometry
     internal NurbsSurface(R3G.NurbsSurface native) : base(native) { }
     internal R3G.NurbsSurface Nurbs => (R3G.NurbsSurface)m_native;
     public bool IsRational => Nurbs.IsRational;
-    public int OrderU => Nurbs.OrderU;
-    public int OrderV => Nurbs.OrderV;
 
     public static NurbsSurface Create(int dimension, bool isRational, int order0, int order1, int controlPointCount0, int controlPointCount1) =>
       R3G.NurbsSurface.Create(dimension, isRational, order0, order1, controlPointCount0, controlPointCount1) is R3G.NurbsSurface n ? new NurbsSurface(n) : null;
@@ -103,7 +98,6 @@ namespace Rhino.Geometry
     public Brep Brep { get; }
     public int FaceIndex => ((R3G.BrepFace)m_native).FaceIndex;
     public bool OrientationIsReversed => ((R3G.BrepFace)m_native).OrientationIsReversed;
-    public Surface UnderlyingSurface() => Wrap(((R3G.BrepFace)m_native).UnderlyingSurface());
     /// <summary>True when the face is its whole surface, untrimmed.</summary>
     public bool IsSurface => ((R3G.BrepFace)m_native).IsSurface;
     /// <summary>Points evenly along the face's outer loop, in its parameter space.</summary>
@@ -139,7 +133,6 @@ namespace Rhino.Geometry
     public override DocObjects.ObjectType ObjectType => DocObjects.ObjectType.Brep;
     public override bool IsValid => m_native.IsValid;
     public BrepFaceList Faces => new BrepFaceList(this);
-    public bool IsSolid => m_native.IsSolid;
     public bool IsSurface => m_native.IsSurface;
 
     /// <summary>The nearest point over all faces (trims are not taken into account).</summary>

@@ -15,7 +15,6 @@ namespace Rhino.Geometry
     }
 
     public static Transform Identity => new Transform(1.0);
-    public static Transform ZeroTransformation => new Transform();
     public static Transform Unset
     {
       get
@@ -176,12 +175,6 @@ namespace Rhino.Geometry
     }
     /// <summary>Maps coordinates relative to plane0 to coordinates relative to plane1.</summary>
     public static Transform ChangeBasis(Plane plane0, Plane plane1) => PlaneToPlane(plane1, Plane.WorldXY) * PlaneToPlane(Plane.WorldXY, plane0);
-    public static Transform Shear(Plane plane, Vector3d x, Vector3d y, Vector3d z)
-    {
-      var s = Identity;
-      s.M00 = x.X; s.M10 = x.Y; s.M20 = x.Z; s.M01 = y.X; s.M11 = y.Y; s.M21 = y.Z; s.M02 = z.X; s.M12 = z.Y; s.M22 = z.Z;
-      return ChangeBasis(plane, Plane.WorldXY) * s * ChangeBasis(Plane.WorldXY, plane);
-    }
     public static Transform Multiply(Transform a, Transform b) => a * b;
 
     public bool TryGetInverse(out Transform inverseTransform)

@@ -33,8 +33,6 @@ namespace Rhino.Geometry
     public double Length => IsValid ? Math.Sqrt(X * X + Y * Y + Z * Z) : 0.0;
     public double SquareLength => X * X + Y * Y + Z * Z;
     public bool IsZero => X == 0 && Y == 0 && Z == 0;
-    public bool IsTiny() => IsTiny(RhinoMath.ZeroTolerance);
-    public bool IsTiny(double tolerance) => Math.Abs(X) <= tolerance && Math.Abs(Y) <= tolerance && Math.Abs(Z) <= tolerance;
     public bool IsUnitVector => Math.Abs(Length - 1.0) <= RhinoMath.SqrtEpsilon;
     public double MaximumCoordinate => Math.Max(Math.Abs(X), Math.Max(Math.Abs(Y), Math.Abs(Z)));
     public double MinimumCoordinate => Math.Min(Math.Abs(X), Math.Min(Math.Abs(Y), Math.Abs(Z)));
@@ -73,13 +71,6 @@ namespace Rhino.Geometry
       if (cos <= -cosTol) return -1;
       return 0;
     }
-    public bool IsPerpendicularTo(Vector3d other) => IsPerpendicularTo(other, RhinoMath.DefaultAngleTolerance);
-    public bool IsPerpendicularTo(Vector3d other, double angleTolerance)
-    {
-      double ll = Length * other.Length;
-      if (ll <= 0) return false;
-      return Math.Abs((this * other) / ll) <= Math.Sin(angleTolerance);
-    }
     public int IsParallelTo(Vector3f other, double angleTolerance) => IsParallelTo(new Vector3d(other), angleTolerance);
 
     /// <summary>Sets this to a unit vector perpendicular to other.</summary>
@@ -107,7 +98,6 @@ namespace Rhino.Geometry
     public static Vector3d Add(Vector3d a, Vector3d b) => a + b;
     public static Vector3d Subtract(Vector3d a, Vector3d b) => a - b;
     public static Vector3d Divide(Vector3d v, double t) => v / t;
-    public static Vector3d Negate(Vector3d v) => -v;
 
     /// <summary>Angle in radians between two vectors, in [0, pi]; RhinoMath.UnsetValue for zero vectors.</summary>
     public static double VectorAngle(Vector3d a, Vector3d b)
@@ -129,7 +119,6 @@ namespace Rhino.Geometry
       return angle;
     }
     public static double VectorAngle(Vector3d a, Vector3d b, Vector3d vNormal) => VectorAngle(a, b, new Plane(Point3d.Origin, vNormal));
-    public static bool AreParallel(Vector3d a, Vector3d b) => a.IsParallelTo(b) != 0;
 
     public static Vector3d operator +(Vector3d a, Vector3d b) => new Vector3d(a.X + b.X, a.Y + b.Y, a.Z + b.Z);
     public static Vector3d operator -(Vector3d a, Vector3d b) => new Vector3d(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
@@ -169,8 +158,6 @@ namespace Rhino.Geometry
     public double Length => Math.Sqrt((double)X * X + (double)Y * Y + (double)Z * Z);
     public double SquareLength => (double)X * X + (double)Y * Y + (double)Z * Z;
     public bool IsZero => X == 0 && Y == 0 && Z == 0;
-    public bool IsTiny() => IsTiny(RhinoMath.ZeroTolerance);
-    public bool IsTiny(double tolerance) => Math.Abs(X) <= tolerance && Math.Abs(Y) <= tolerance && Math.Abs(Z) <= tolerance;
 
     public bool Unitize()
     {

@@ -59,13 +59,7 @@ namespace Rhino
     }
 
     public double ModelAbsoluteTolerance { get; set; } = 0.001;
-    public double ModelRelativeTolerance { get; set; } = 0.0;
     public double ModelAngleToleranceRadians { get; set; } = Math.PI / 180.0;
-    public double ModelAngleToleranceDegrees
-    {
-      get => RhinoMath.ToDegrees(ModelAngleToleranceRadians);
-      set => ModelAngleToleranceRadians = RhinoMath.ToRadians(value);
-    }
 
   }
 }

@@ -9,7 +9,6 @@ namespace Rhino.UI
   {
     protected OptionsDialogPage(string englishPageTitle) { EnglishPageTitle = englishPageTitle; }
     public string EnglishPageTitle { get; }
-    public virtual string LocalPageTitle => EnglishPageTitle;
     /// <summary>The pages shown under this one.</summary>
     public List<OptionsDialogPage> Children { get; } = new List<OptionsDialogPage>();
     public virtual object PageControl => null;

@@ -26,7 +26,6 @@ namespace Grasshopper.Kernel.Data
     /// <summary>True when the tree holds no item, even if it has empty branches.</summary>
     public bool IsEmpty => DataCount == 0;
     public IList<GH_Path> Paths => m_data.Keys;
-    public IList<List<T>> Branches => m_data.Values;
 
     public List<T> get_DataList(int index) => m_data.Values[index];
     public List<T> get_Branch(GH_Path path) => m_data.TryGetValue(path, out var branch) ? branch : null;

@@ -56,7 +56,6 @@ namespace Rhino.DocObjects.Tables
     public Guid AddPoint(Point3d point, ObjectAttributes attributes, HistoryRecord history, bool reference) => Add(new PointObject(new Point(point)), attributes, history);
     public Guid AddPoint(Point3f point) => AddPoint((Point3d)point);
     public Guid AddLine(Point3d from, Point3d to) => AddCurve(new LineCurve(from, to));
-    public Guid AddPolyline(IEnumerable<Point3d> points) => AddCurve(new PolylineCurve(points));
     /// <summary>Adds a plug-in's own object (a custom object) to the document.</summary>
     public void AddRhinoObject(Custom.CustomMeshObject obj) => Add(obj, null);
     public void AddRhinoObject(Custom.CustomMeshObject obj, Mesh mesh) { obj.m_geometry = mesh; Add(obj, null); }
@@ -64,7 +63,6 @@ namespace Rhino.DocObjects.Tables
     public void AddRhinoObject(Custom.CustomBrepObject obj) => Add(obj, null);
 
     public RhinoObject Find(Guid objectId) => m_objects.FirstOrDefault(o => o.Id == objectId);
-    public RhinoObject FindId(Guid id) => Find(id);
     public IEnumerable<RhinoObject> GetObjectList(ObjectType typeFilter) => m_objects.Where(o => (o.ObjectType & typeFilter) != 0).ToList();
     public IEnumerable<RhinoObject> GetObjectList(Type typeFilter) => m_objects.Where(typeFilter.IsInstanceOfType).ToList();
     public IEnumerable<RhinoObject> GetObjectList(ObjectEnumeratorSettings settings) =>
