@@ -121,16 +121,16 @@ namespace Clayoo4Grasshopper.Components.Primitives {
                 CapBottom = (_capBottom == 0) ? -1 : (_capBottom == 1) ? 1 : 0,
             };
 
-            var outInfo = ClayBuildPrimitiveExecuter.BuildTruncatedCone(properties);
+            var outInfo = Compute.ClayPrimitives.BuildTruncatedCone(properties);
             // On failure only the component name is reported, and _clayObject keeps its previous
             // value.
-            if (outInfo.Error) {
+            if (outInfo.IsError) {
                 AddComputeError(Name);
                 return false;
             }
             // Uses only the first subresult and builds it at the global smooth level from
             // ClaySettings.
-            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(outInfo.SubresultsRes[0], VisualizationMode.Smooth,
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(outInfo.createdClayObject[0], VisualizationMode.Smooth,
                                                                 ClaySettings.SmoothLevel);
             return true;
         }

@@ -113,13 +113,13 @@ namespace Clayoo4Grasshopper.Components.Primitives {
                 CapBottom = (_capBottom == 0) ? -1 : (_capBottom == 1) ? 1 : 0,
             };
 
-            var outInfo = ClayBuildPrimitiveExecuter.BuildCylinder(properties);
-            if (outInfo.Error) {
+            var outInfo = Compute.ClayPrimitives.BuildCylinder(properties);
+            if (outInfo.IsError) {
                 AddComputeError(Name);
                 return false;
             }
             // Only the first subresult becomes the output, at the smooth level from ClaySettings.
-            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(outInfo.SubresultsRes[0], VisualizationMode.Smooth,
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(outInfo.createdClayObject[0], VisualizationMode.Smooth,
                                                                 ClaySettings.SmoothLevel);
             return true;
         }

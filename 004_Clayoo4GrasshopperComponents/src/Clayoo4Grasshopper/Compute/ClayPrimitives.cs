@@ -1,13 +1,14 @@
 using Clay4Rhino.Commands.Primitives;
 using ClayKernel.Geometry;
 using ClayMeshing;
+using Clayoo4Grasshopper.Components.Primitives;
 using Gumballs;
 using Rhino.Geometry;
 
 namespace Clayoo4Grasshopper.Compute
 {
     /// <summary>
-    /// The sphere, ellipsoid and plane primitives of the components, built on the given referential
+    /// The sphere, ellipsoid, plane, cylinder and truncated cone primitives of the components, built
     /// as the primitive commands build theirs.
     /// </summary>
     public static class ClayPrimitives
@@ -71,6 +72,24 @@ namespace Clayoo4Grasshopper.Compute
             return ToResult(ReplayStateFactory.Compute(new PlaneParameters
             {
                 Plane = p.referential, X = p.sizeX, Y = p.sizeY, DivX = p.segmentsX, DivY = p.segmentsY
+            }));
+        }
+
+        public static ClayPrimitiveResult BuildCylinder(ClayCylinderProperties p)
+        {
+            return ToResult(ReplayStateFactory.Compute(new CylinderParameters
+            {
+                Plane = p.BasePlane, Radius = p.Radius, Height = p.Height, SegmentsX = p.Segments, SegmentsY = p.SegmentsZ,
+                CapTop = p.CapTop, CapBottom = p.CapBottom
+            }));
+        }
+
+        public static ClayPrimitiveResult BuildTruncatedCone(ClayConeTruncatedProperties p)
+        {
+            return ToResult(ReplayStateFactory.Compute(new TruncatedConeParameters
+            {
+                Plane = p.BasePlane, RadTop = p.RadiusA, RadBot = p.RadiusB, H = p.Height, DivX = p.Segments, DivY = p.SegmentsZ,
+                CapTopId = p.CapTop, CapBotId = p.CapBottom
             }));
         }
 
