@@ -93,9 +93,7 @@ namespace ClayKernel.Geometry
 
         internal void AddFace(int faceIndex)
         {
-            int n = Faces.Length;
-            Array.Resize(ref Faces, n + 1);
-            Faces[n] = faceIndex;
+            Faces = Utils.ArrayTools.AddItemArray(ref Faces, new[] { faceIndex });
         }
 
         internal void MarkBoundary()

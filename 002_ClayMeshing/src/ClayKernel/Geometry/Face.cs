@@ -89,9 +89,7 @@ namespace ClayKernel.Geometry
 
         internal void AddEdge(int edgeIndex)
         {
-            int n = Edges.Length;
-            System.Array.Resize(ref Edges, n + 1);
-            Edges[n] = edgeIndex;
+            Edges = Utils.ArrayTools.AddItemArray(ref Edges, new[] { edgeIndex });
         }
 
         /// <summary>

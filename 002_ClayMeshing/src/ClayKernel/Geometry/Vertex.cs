@@ -66,9 +66,7 @@ namespace ClayKernel.Geometry
 
         internal void AddEdge(int edgeIndex)
         {
-            int n = Edges.Length;
-            System.Array.Resize(ref Edges, n + 1);
-            Edges[n] = edgeIndex;
+            Edges = Utils.ArrayTools.AddItemArray(ref Edges, new[] { edgeIndex });
         }
 
         internal void AddCommonEdge(int edgeIndex)
