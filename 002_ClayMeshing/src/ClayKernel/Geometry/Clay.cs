@@ -619,7 +619,7 @@ namespace ClayKernel.Geometry
             };
             Vector3f normal = ComputeTriangleNormal(triangle);
             Vector3f faceNormal = ComputeFaceNormal(face);
-            // A degenerate corner falls back to the stored face normal.
+            // A degenerate corner falls back to the computed face normal.
             if (normal.Length < 1e-12)
             {
                 normal = faceNormal;
