@@ -272,7 +272,7 @@ namespace Clayoo.Tests
         }
 
         [Fact]
-        public void OptionsDialogGetsTheClayooPageWithItsLicenceHotkeysAndAnalyticsPages()
+        public void OptionsDialogGetsTheClayooPageWithItsLicenceHotkeysAnalyticsAndTextureLibraryPages()
         {
             ClayooHost.Start();
             var pages = new System.Collections.Generic.List<OptionsDialogPage>();
@@ -281,7 +281,7 @@ namespace Clayoo.Tests
             Assert.Equal(Localize.sClayoo, root.EnglishPageTitle);
             var settings = (Clayoo.UI.Settings.SettingsControl)((ClayOptionsWpf)root.PageControl).Child;
             Assert.Equal(Settings.ClaySettings.SmoothLevel, ((SettingsViewModel)settings.DataContext).SmoothLevel);
-            Assert.Collection(root.Children, p => Assert.IsType<LicenseOptionsPage>(p), p => Assert.IsType<HotkeysOptionsPage>(p), p => Assert.IsType<AnalyticsOptionsPage>(p));
+            Assert.Collection(root.Children, p => Assert.IsType<LicenseOptionsPage>(p), p => Assert.IsType<HotkeysOptionsPage>(p), p => Assert.IsType<AnalyticsOptionsPage>(p), p => Assert.IsType<EmbossOptions.TextureManagerOptionsPage>(p));
             Assert.True(root.ShowDefaultsButton);
         }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using EmbossOptions;
@@ -11,6 +12,7 @@ using IXVANOR.UI;
 using Kitware.VTK;
 using Rhino;
 using Rhino.Commands;
+using Rhino.DocObjects;
 using Rhino.Geometry;
 using Rhino.PlugIns;
 using Rhino.UI;
@@ -18,6 +20,7 @@ using RhinoEmboss.Commands;
 using RhinoEmboss.Commands.Decimator;
 using RhinoEmboss.Commands.Emboss;
 using RhinoEmboss.Commands.Emboss.OutputMesh;
+using RhinoEmboss.Commands.Emboss.Selectors;
 using RhinoEmboss.Commands.TextOnCurve;
 using RhinoEmboss.Commands.TextureCreator;
 using RhinoEmboss.Commands.Triangulator;
@@ -58,38 +61,77 @@ namespace Clayoo.Tests
             return project.HeightsDataForShader[project.Get1DPositionFrom2D(i, j)];
         }
 
-        [Fact]
-        public void EmbossLaysAnImageInsideACurveOntoTheOutputMesh()
+        /// <summary>Calls a private event handler of a form or control, as its click does.</summary>
+        private static void Click(object target, string handler)
         {
+            target.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(target, new object[] { target, EventArgs.Empty });
+        }
+
+        /// <summary>ClayEmboss behind its licence check; a project selector it opens is answered by double-clicking the given project.</summary>
+        private static Result EmbossBehindTheCheck(Guid project)
+        {
+            using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    foreach (SelectorProjectDlg selector in Application.OpenForms.OfType<SelectorProjectDlg>().ToList())
+                    {
+                        selector.listViewProjects.Items.Cast<ListViewItem>().Single(i => (i.Tag as RhinoObject)?.Id == project).Selected = true;
+                        Click(selector, "ListViewProjectsDoubleClick");
+                    }
+                };
+                timer.Start();
+                using (ClayooHost.BehindTheCheck(typeof(RhinoEmbossCmd).GetMethod("RunCommand", BindingFlags.Instance | BindingFlags.NonPublic)))
+                    return ClayooHost.Run("_-ClayEmboss");
+            }
+        }
+
+        [Fact]
+        public void EmbossFromAFreshStartMakesAProjectThatReopensFromItsOutputMeshAsSaved()
+        {
+            // A fresh start: no emboss project in the document, the emboss panel closed.
             RhinoDoc doc = ClayooHost.Start();
+            string key = RhinoEmboss.Properties.Settings.Default.keyTextInfo;
+            foreach (RhinoObject project in doc.Objects.Where(o => o.Geometry.UserDictionary.ContainsKey(key)).ToList())
+                doc.Objects.Delete(project, true);
+            RhinoEmbossControl.GetCurrentControl()?.Dispose();
+            Panels.ClosePanel(RhinoEmbossControl.Id);
             Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayEmboss"));
 
-            // Behind the licence check: a new 20 x 20 project with a core, as the settings dialog
-            // makes it, and an image laid inside a square.
-            using (new RhinoEmbossMainUserControl(20, 20, 40, 40, ProjectCapType.Core, false, true))
-            {
-                EmbossProject project = EmbossContext.Instance.Project;
-                Bitmap image = new Bitmap(8, 8);
-                using (Graphics g = Graphics.FromImage(image))
-                    g.Clear(Color.White);
-                EmbossOperationHeightField field = new EmbossOperationHeightField { Height = 2, BitmapInput = image };
-                field.CurvesID = new List<Guid> { AddSquare(doc, 5) };
-                Assert.True(project.AddOperation(field));
-                Compute(project);
-                Assert.Equal(2f, HeightAt(project, 0, 0), 3);
-                Assert.Equal(0f, HeightAt(project, 8, 8), 3);
+            // Behind the check the settings dialog opens: a 30 x 20 project at resolution 2, a
+            // 60 x 40 bitmap, with a white image inside a square, refreshed.
+            Assert.Equal(Result.Success, EmbossBehindTheCheck(Guid.Empty));
+            ProjectSettingsDlg settings = Application.OpenForms.OfType<ProjectSettingsDlg>().Single();
+            NumericUpDown Box(string name) => (NumericUpDown)typeof(ProjectSettingsDlg).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(settings);
+            Box("numericUpDownSizeX").Value = 30;
+            Box("numericUpDownSizeY").Value = 20;
+            Box("numericUpDownResolution").Value = 2;
+            Click(settings, "buttonXOk_Click");
+            EmbossProject saved = EmbossContext.Instance.Project;
+            Bitmap image = new Bitmap(8, 8);
+            using (Graphics g = Graphics.FromImage(image))
+                g.Clear(Color.White);
+            Guid square = AddSquare(doc, 5);
+            EmbossOperationHeightField field = new EmbossOperationHeightField { Height = 2, BitmapInput = image };
+            field.CurvesID = new List<Guid> { square };
+            Assert.True(saved.AddOperation(field));
+            Compute(saved);
 
-                int meshes = doc.Objects.Count(o => o.Geometry is Mesh);
-                using (OutputMeshDlg output = new OutputMeshDlg(Guid.Empty, Guid.Empty))
-                    output.ShowDialog();
-                Mesh mesh = doc.Objects.Where(o => o.Geometry is Mesh).Select(o => (Mesh)o.Geometry).Skip(meshes).Single();
-                BoundingBox box = mesh.GetBoundingBox(true);
-                Assert.Equal(2.0, box.Max.Z, 3);
-                Assert.Equal(20.0, box.Max.X - box.Min.X, 3);
-                Assert.True(box.Min.Z < 0);
-                Assert.True(mesh.IsClosed);
-                Assert.True(mesh.UserDictionary.ContainsKey(RhinoEmboss.Properties.Settings.Default.keyTextInfo));
-            }
+            // The panel's output button makes the mesh and closes the project.
+            Click(RhinoEmbossControl.GetCurrentControl().Controls[0], "OnOutputMeshClick");
+            Assert.True(SpinWait.SpinUntil(() => { Application.DoEvents(); return !Application.OpenForms.OfType<OutputMeshDlg>().Any(); }, 60000));
+            RhinoObject output = doc.Objects.Single(o => o.Geometry.UserDictionary.ContainsKey(key));
+            Assert.Equal(2.0, output.Geometry.GetBoundingBox(true).Max.Z, 3);
+
+            // Reopened through the project selector, it has its grid and its heights back.
+            Assert.Equal(Result.Success, EmbossBehindTheCheck(output.Id));
+            EmbossProject reopened = EmbossContext.Instance.Project;
+            Assert.Equal(new Size(61, 41), new Size(reopened.SamplesX, reopened.SamplesY));
+            Assert.Equal(2f, HeightAt(reopened, 0, 0), 3);
+            Assert.Equal(0f, HeightAt(reopened, 8, 8), 3);
+            RhinoEmbossControl.GetCurrentControl().Dispose();
+            doc.Objects.Delete(output, true);
+            doc.Objects.Delete(square, true);
         }
 
         [Fact]

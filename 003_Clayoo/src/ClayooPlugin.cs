@@ -243,6 +243,7 @@ namespace Clayoo
             clayooRoot.Children.Add(licensePage);
             clayooRoot.Children.Add(hotkeys);
             clayooRoot.Children.Add(analytics);
+            clayooRoot.Children.Add(new EmbossOptions.TextureManagerOptionsPage());
             pages.Add(clayooRoot);
             base.OptionsDialogPages(pages);
         }

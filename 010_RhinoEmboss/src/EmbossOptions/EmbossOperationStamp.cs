@@ -54,9 +54,9 @@ namespace EmbossOptions
       foreach (EmbossedBrepObject brep in GetBreps())
       {
         BoundingBox box = ((RhinoObject)brep).Geometry.GetBoundingBox(true);
-        for (int j = 0; j < project.BitmapY; j++)
+        for (int j = 0; j < project.SamplesY; j++)
         {
-          for (int i = 0; i < project.BitmapX; i++)
+          for (int i = 0; i < project.SamplesX; i++)
           {
             Point3d p = project.GetPoint(i, j);
             if (p.X < box.Min.X || p.X > box.Max.X || p.Y < box.Min.Y || p.Y > box.Max.Y)

@@ -192,8 +192,7 @@ namespace RhinoEmboss.Commands
                 }
                 else
                 {
-                    // Unlike CreateEmbossControl, this branch does not call ShowPanel, so with no
-                    // panel open the command fails here before any dialog appears.
+                    EmbossContext.ShowPanel();
                     currentControl = RhinoEmbossControl.GetCurrentControl();
                     if (currentControl == null)
                         return Result.Failure;

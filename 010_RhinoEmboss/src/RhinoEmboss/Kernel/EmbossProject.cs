@@ -11,7 +11,7 @@ namespace RhinoEmboss.Kernel
   using RhinoEmboss.Kernel.Operations;
 
   /// <summary>
-  /// An emboss project: a grid of BitmapX x BitmapY height samples over an X x Y area centred on the
+  /// An emboss project: a grid of SamplesX x SamplesY height samples over an X x Y area centred on the
   /// origin, raised by its operations in order of position. Preview computes the heights on a
   /// worker thread; CreateMesh turns them into the output mesh with the project's cap.
   /// </summary>
@@ -21,12 +21,12 @@ namespace RhinoEmboss.Kernel
     private Thread thread;
     private volatile bool cancel;
 
-    public EmbossProject(double x, double y, int bitmapX, int bitmapY, ProjectCapType capType)
+    public EmbossProject(double x, double y, int samplesX, int samplesY, ProjectCapType capType)
     {
       X = x;
       Y = y;
-      BitmapX = bitmapX;
-      BitmapY = bitmapY;
+      SamplesX = samplesX;
+      SamplesY = samplesY;
       ProjectCapType = capType;
       FactorResolution = 1;
       BlackList = new List<int>();
@@ -50,9 +50,13 @@ namespace RhinoEmboss.Kernel
     public double X { get; private set; }
     public double Y { get; private set; }
 
+    /// <summary>Size of the bitmap along X and along Y, one sample fewer than the grid.</summary>
+    public int BitmapX => SamplesX - 1;
+    public int BitmapY => SamplesY - 1;
+
     /// <summary>Height samples along X and along Y.</summary>
-    public int BitmapX { get; private set; }
-    public int BitmapY { get; private set; }
+    public int SamplesX { get; private set; }
+    public int SamplesY { get; private set; }
 
     /// <summary>Bitmap points per unit of size, as chosen in the settings dialog.</summary>
     public int FactorResolution { get; set; }
@@ -74,8 +78,8 @@ namespace RhinoEmboss.Kernel
     /// <summary>Corner of the area: the sample (0, 0) lies at Translation.</summary>
     public Vector3d Translation { get; set; }
 
-    public double PixelSizeMmX => X / Math.Max(1, BitmapX - 1);
-    public double PixelSizeMmY => Y / Math.Max(1, BitmapY - 1);
+    public double PixelSizeMmX => X / Math.Max(1, SamplesX - 1);
+    public double PixelSizeMmY => Y / Math.Max(1, SamplesY - 1);
 
     /// <summary>Size of one sample, the larger of its two sides.</summary>
     public double PixelSizeMm => Math.Max(PixelSizeMmX, PixelSizeMmY);
@@ -130,7 +134,7 @@ namespace RhinoEmboss.Kernel
 
     public int Get1DPositionFrom2D(int x, int y)
     {
-      return y * BitmapX + x;
+      return y * SamplesX + x;
     }
 
     /// <summary>Point of a sample on the XY plane.</summary>
@@ -144,12 +148,12 @@ namespace RhinoEmboss.Kernel
     {
       X = x;
       Y = y;
-      BitmapX = bitmapX + 1;
-      BitmapY = bitmapY + 1;
+      SamplesX = bitmapX + 1;
+      SamplesY = bitmapY + 1;
       ProjectCapType = capType;
       DeleteBase = deleteBase;
       Translation = new Vector3d(-x / 2.0, -y / 2.0, 0.0);
-      if (HeightsDataForShader != null && HeightsDataForShader.Length != BitmapX * BitmapY)
+      if (HeightsDataForShader != null && HeightsDataForShader.Length != SamplesX * SamplesY)
         HeightsDataForShader = null;
       foreach (EmbossOperation operation in operations)
       {
@@ -271,7 +275,7 @@ namespace RhinoEmboss.Kernel
     /// <summary>A flat grid at zero, or without base when it is deleted.</summary>
     internal float[] NewHeights()
     {
-      float[] heights = new float[BitmapX * BitmapY];
+      float[] heights = new float[SamplesX * SamplesY];
       if (DeleteBase)
       {
         for (int i = 0; i < heights.Length; i++)
@@ -294,7 +298,7 @@ namespace RhinoEmboss.Kernel
           MaxZ = heights[i];
       }
       BoundingBox = new BoundingBox(new Point3d(Translation), new Point3d(Translation) + new Vector3d(X, Y, MaxZ));
-      LowDensityMesh = CreateGridMesh(heights, Math.Max(1, Math.Max(BitmapX, BitmapY) / 100));
+      LowDensityMesh = CreateGridMesh(heights, Math.Max(1, Math.Max(SamplesX, SamplesY) / 100));
       UpdateShader = true;
       OnMeshLowDensityGenerated?.Invoke(this, EventArgs.Empty);
     }
@@ -316,9 +320,9 @@ namespace RhinoEmboss.Kernel
         yield break;
       List<Polyline> polylines = outlines == null ? new List<Polyline>() : outlines.Select(c => c.ToPolyline()).ToList();
       int minX = Math.Max(0, (int)((center.X - radius - Translation.X) / PixelSizeMmX));
-      int maxX = Math.Min(BitmapX - 1, (int)Math.Ceiling((center.X + radius - Translation.X) / PixelSizeMmX));
+      int maxX = Math.Min(SamplesX - 1, (int)Math.Ceiling((center.X + radius - Translation.X) / PixelSizeMmX));
       int minY = Math.Max(0, (int)((center.Y - radius - Translation.Y) / PixelSizeMmY));
-      int maxY = Math.Min(BitmapY - 1, (int)Math.Ceiling((center.Y + radius - Translation.Y) / PixelSizeMmY));
+      int maxY = Math.Min(SamplesY - 1, (int)Math.Ceiling((center.Y + radius - Translation.Y) / PixelSizeMmY));
       for (int j = minY; j <= maxY; j++)
       {
         for (int i = minX; i <= maxX; i++)
@@ -366,8 +370,8 @@ namespace RhinoEmboss.Kernel
         float[] before = (float[])HeightsDataForShader.Clone();
         foreach (KeyValuePair<int, double> sample in samples)
         {
-          int i = sample.Key % BitmapX;
-          int j = sample.Key / BitmapX;
+          int i = sample.Key % SamplesX;
+          int j = sample.Key / SamplesX;
           double sum = 0;
           int count = 0;
           for (int dj = -1; dj <= 1; dj++)
@@ -375,7 +379,7 @@ namespace RhinoEmboss.Kernel
             for (int di = -1; di <= 1; di++)
             {
               int ni = i + di, nj = j + dj;
-              if (ni < 0 || nj < 0 || ni >= BitmapX || nj >= BitmapY)
+              if (ni < 0 || nj < 0 || ni >= SamplesX || nj >= SamplesY)
                 continue;
               float h = before[Get1DPositionFrom2D(ni, nj)];
               if (float.IsNaN(h))
@@ -411,7 +415,7 @@ namespace RhinoEmboss.Kernel
       float[] alone = operation.HeightsDataForShaderAlone;
       foreach (KeyValuePair<int, double> sample in SamplesAround(finalPoint, operation.Size, null).ToList())
       {
-        Point3d p = GetPoint(sample.Key % BitmapX, sample.Key / BitmapX) + offset;
+        Point3d p = GetPoint(sample.Key % SamplesX, sample.Key / SamplesX) + offset;
         int px = (int)((p.X - Translation.X) / X * gray.GetLength(0));
         int py = gray.GetLength(1) - 1 - (int)((p.Y - Translation.Y) / Y * gray.GetLength(1));
         if (px < 0 || py < 0 || px >= gray.GetLength(0) || py >= gray.GetLength(1))
@@ -434,10 +438,10 @@ namespace RhinoEmboss.Kernel
     {
       if (HeightsDataForShader == null)
         return false;
-      float[,] coord = new float[BitmapX, BitmapY];
-      for (int j = 0; j < BitmapY; j++)
-        for (int i = 0; i < BitmapX; i++)
-          coord[i, BitmapY - 1 - j] = HeightsDataForShader[Get1DPositionFrom2D(i, j)];
+      float[,] coord = new float[SamplesX, SamplesY];
+      for (int j = 0; j < SamplesY; j++)
+        for (int i = 0; i < SamplesX; i++)
+          coord[i, SamplesY - 1 - j] = HeightsDataForShader[Get1DPositionFrom2D(i, j)];
       return Tools.Graphical.GenerateBitmapGrayScale(fileName, coord, worker, 0, 100);
     }
 
@@ -448,7 +452,7 @@ namespace RhinoEmboss.Kernel
     /// </summary>
     public Mesh CreateMesh(BackgroundWorker worker)
     {
-      if (HeightsDataForShader == null || HeightsDataForShader.Length != BitmapX * BitmapY)
+      if (HeightsDataForShader == null || HeightsDataForShader.Length != SamplesX * SamplesY)
         return null;
       Mesh mesh = CreateGridMesh(HeightsDataForShader, 1, worker);
       if (mesh == null || mesh.Faces.Count == 0)
@@ -464,8 +468,8 @@ namespace RhinoEmboss.Kernel
     private Mesh CreateGridMesh(float[] heights, int step, BackgroundWorker worker = null)
     {
       Mesh mesh = new Mesh();
-      int countX = (BitmapX - 1) / step + 1;
-      int countY = (BitmapY - 1) / step + 1;
+      int countX = (SamplesX - 1) / step + 1;
+      int countY = (SamplesY - 1) / step + 1;
       int[] index = new int[countX * countY];
       for (int j = 0; j < countY; j++)
       {
@@ -553,7 +557,6 @@ namespace RhinoEmboss.Kernel
       if (PlaceImageDisplayMaterial != null)
         PlaceImageDisplayMaterial.Dispose();
       PlaceImageDisplayMaterial = null;
-      HeightsDataForShader = null;
       HeightsDataForShaderCopy = null;
       LowDensityMesh = null;
     }

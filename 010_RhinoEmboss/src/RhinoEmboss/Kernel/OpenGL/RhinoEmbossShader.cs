@@ -54,11 +54,11 @@ namespace RhinoEmboss.Kernel.OpenGL
       mesh = null;
     }
 
-    /// <summary>Grid of bitmapX x bitmapY samples over a sizeX x sizeY area.</summary>
+    /// <summary>Grid of the samples of a bitmapX x bitmapY bitmap, one more on each axis, over a sizeX x sizeY area.</summary>
     public void ChangeSize(uint bitmapX, uint bitmapY, double x, double y, float maxZ, int step)
     {
-      countX = bitmapX;
-      countY = bitmapY;
+      countX = bitmapX + 1;
+      countY = bitmapY + 1;
       sizeX = x;
       sizeY = y;
       ZLights = maxZ;

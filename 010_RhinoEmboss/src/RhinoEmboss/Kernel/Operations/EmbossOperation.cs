@@ -209,9 +209,9 @@ namespace RhinoEmboss.Kernel.Operations
         List<Polyline> holes = DeleteInsideNestedCurves ? level.InsideCurves.Select(c => c.ToPolyline()).ToList() : new List<Polyline>();
         BoundingBox box = top.BoundingBox;
         int minX = Math.Max(0, (int)Math.Floor((box.Min.X - project.Translation.X) / project.PixelSizeMmX));
-        int maxX = Math.Min(project.BitmapX - 1, (int)Math.Ceiling((box.Max.X - project.Translation.X) / project.PixelSizeMmX));
+        int maxX = Math.Min(project.SamplesX - 1, (int)Math.Ceiling((box.Max.X - project.Translation.X) / project.PixelSizeMmX));
         int minY = Math.Max(0, (int)Math.Floor((box.Min.Y - project.Translation.Y) / project.PixelSizeMmY));
-        int maxY = Math.Min(project.BitmapY - 1, (int)Math.Ceiling((box.Max.Y - project.Translation.Y) / project.PixelSizeMmY));
+        int maxY = Math.Min(project.SamplesY - 1, (int)Math.Ceiling((box.Max.Y - project.Translation.Y) / project.PixelSizeMmY));
         for (int j = minY; j <= maxY; j++)
         {
           for (int i = minX; i <= maxX; i++)

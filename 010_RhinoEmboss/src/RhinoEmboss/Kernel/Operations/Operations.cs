@@ -133,9 +133,9 @@ namespace RhinoEmboss.Kernel.Operations
       }
       if (points.Count == 0)
         return;
-      for (int j = 0; j < project.BitmapY; j++)
+      for (int j = 0; j < project.SamplesY; j++)
       {
-        for (int i = 0; i < project.BitmapX; i++)
+        for (int i = 0; i < project.SamplesX; i++)
         {
           Point3d p = project.GetPoint(i, j);
           double sum = 0, weights = 0;
@@ -251,9 +251,9 @@ namespace RhinoEmboss.Kernel.Operations
       EmbossProject project = EmbossContext.Instance.Project;
       if (project == null)
         return null;
-      if (recompute || HeightsDataForShaderAlone == null || HeightsDataForShaderAlone.Length != project.BitmapX * project.BitmapY)
+      if (recompute || HeightsDataForShaderAlone == null || HeightsDataForShaderAlone.Length != project.SamplesX * project.SamplesY)
       {
-        float[] values = Enumerable.Repeat(float.NaN, project.BitmapX * project.BitmapY).ToArray();
+        float[] values = Enumerable.Repeat(float.NaN, project.SamplesX * project.SamplesY).ToArray();
         ComputeHeights(project, values);
         HeightsDataForShaderAlone = values;
       }
@@ -279,7 +279,7 @@ namespace RhinoEmboss.Kernel.Operations
       Plane plane = Plane;
       ForEachSampleInside(project, (index, level, distance) =>
       {
-        Point3d p = project.GetPoint(index % project.BitmapX, index / project.BitmapX);
+        Point3d p = project.GetPoint(index % project.SamplesX, index / project.SamplesX);
         Vector3d v = p - plane.Origin;
         double x = v * plane.XAxis, y = v * plane.YAxis;
         double u = (x * cos + y * sin - IntervalX.Min) / sizeX;
@@ -315,9 +315,9 @@ namespace RhinoEmboss.Kernel.Operations
       // The image is centred on the area, one pixel per PixelSizeMm.
       double left = project.Translation.X + (project.X - w * project.PixelSizeMm) / 2.0;
       double bottom = project.Translation.Y + (project.Y - h * project.PixelSizeMm) / 2.0;
-      for (int j = 0; j < project.BitmapY; j++)
+      for (int j = 0; j < project.SamplesY; j++)
       {
-        for (int i = 0; i < project.BitmapX; i++)
+        for (int i = 0; i < project.SamplesX; i++)
         {
           Point3d p = project.GetPoint(i, j);
           int px = (int)Math.Floor((p.X - left) / project.PixelSizeMm);

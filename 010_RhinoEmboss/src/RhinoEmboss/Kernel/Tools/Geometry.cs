@@ -72,8 +72,8 @@ namespace RhinoEmboss.Kernel.Tools
       EmbossProject project = EmbossOptions.EmbossContext.Instance.Project;
       minX = Math.Max(0, minX);
       minY = Math.Max(0, minY);
-      maxX = Math.Min(project.BitmapX - 1, maxX);
-      maxY = Math.Min(project.BitmapY - 1, maxY);
+      maxX = Math.Min(project.SamplesX - 1, maxX);
+      maxY = Math.Min(project.SamplesY - 1, maxY);
       for (int j = minY; j <= maxY; j++)
       {
         for (int i = minX; i <= maxX; i++)
@@ -87,7 +87,7 @@ namespace RhinoEmboss.Kernel.Tools
             for (int di = -1; di <= 1 && !naked; di++)
             {
               int ni = i + di, nj = j + dj;
-              if (ni < 0 || nj < 0 || ni >= project.BitmapX || nj >= project.BitmapY)
+              if (ni < 0 || nj < 0 || ni >= project.SamplesX || nj >= project.SamplesY)
                 continue;
               naked = float.IsNegativeInfinity(data[project.Get1DPositionFrom2D(ni, nj)]);
             }
