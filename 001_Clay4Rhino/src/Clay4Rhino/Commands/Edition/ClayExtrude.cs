@@ -116,13 +116,12 @@ namespace Clay4Rhino.Commands.Edition
                 return Result.Failure;
 
 
-            // Leaving a sub-object mode clears the selection, so leftover sub-object picks are not
-            // read as object picks.
-            if (SelectionCallback.Instance.SelectionMode != SelectionMode.Object)
+            // Leaving another mode clears the selection, so leftover picks are not read as faces.
+            if (SelectionCallback.Instance.SelectionMode != SelectionMode.Face)
             {
                 RhinoDoc.ActiveDoc.Objects.UnselectAll();
             }
-            SelectionCallback.Instance.SelectionMode = SelectionMode.Object;
+            SelectionCallback.Instance.SelectionMode = SelectionMode.Face;
 
 
 
@@ -132,7 +131,7 @@ namespace Clay4Rhino.Commands.Edition
             if (currentObjectSelection.Count == 0)
             {
                 //select faces
-                if (!DocumentTools.PickObjects(Localization.Localize.sSelect_faces, SelectionMode.Object,
+                if (!DocumentTools.PickObjects(Localization.Localize.sSelect_faces, SelectionMode.Face,
                         out currentObjectSelection, 0, 0))
                 {
                     Dispose();

@@ -117,11 +117,10 @@ namespace Clay4Rhino.Commands.Edition
 			if (base.RunCommand(doc, mode) != Result.Success)
 				return Result.Failure;
 
-			// A selection made in another selection mode is cleared rather than read as an object
-			// selection.
-			if (SelectionCallback.Instance.SelectionMode != SelectionMode.Object)
+			// A selection made in another selection mode is cleared rather than read as faces.
+			if (SelectionCallback.Instance.SelectionMode != SelectionMode.Face)
 				Rhino.RhinoDoc.ActiveDoc.Objects.UnselectAll();
-			SelectionCallback.Instance.SelectionMode = SelectionMode.Object;
+			SelectionCallback.Instance.SelectionMode = SelectionMode.Face;
 
 			List<ClayObjectBase> objectsSelected = DocumentTools.GetSelectedObjects<ClayObjectBase>();
 			Dictionary<Guid, ObjectSelectionState> guidToPicking;
@@ -129,7 +128,7 @@ namespace Clay4Rhino.Commands.Edition
 			{
 				string strSelect = string.Format(Localization.Localize.sSelect_a_face_or_a_group_of_faces, new object[0]);
 				DocumentTools.PickObjects(strSelect,
-					SelectionMode.Object, out guidToPicking, 0, 0);
+					SelectionMode.Face, out guidToPicking, 0, 0);
 				objectsSelected = DocumentTools.GetSelectedObjects<ClayObjectBase>();
 				if (objectsSelected.Count == 0)
 				{
@@ -157,7 +156,7 @@ namespace Clay4Rhino.Commands.Edition
 				{
 					SymmetrySelection2 symRes =
 						ClayMeshing.SymmetrySelector.BuildSymmetryMap(docSelection,
-							SelectionMode.Object,
+							SelectionMode.Face,
 							symInfo,
 							cob.GetClay());
 					SymmetrySelectionType originalSide = symRes.GetSelectionType();

@@ -125,8 +125,10 @@ namespace Clay4Rhino.Commands.Edition
                 else if (index == wyz_option) custom_plane = Rhino.Geometry.Plane.WorldYZ;
                 else if (index == wzx_option) custom_plane = Rhino.Geometry.Plane.WorldZX;
                 else return_canceled = true;
-                // A standard plane has no picked extent, so the slice distance is made unbounded.
+                // A standard plane has no picked extent, so the slice distance is made unbounded
+                // and starts far behind the origin: the cut spans the whole plane.
                 infinite_distance = double.MaxValue;
+                custom_plane.Origin -= custom_plane.XAxis * (infinite_distance / 2);
             }
             else
             {

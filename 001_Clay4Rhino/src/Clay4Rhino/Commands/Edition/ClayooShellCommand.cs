@@ -243,7 +243,8 @@ namespace Clay4Rhino.Commands.Edition
                     {
                         _d = currentDist.CurrentValue;
                         // Moves the gumball handle to match the typed distance.
-                        _gumball.Distance = _d;
+                        if (_gumball != null)
+                            _gumball.Distance = _d;
                     }
                     else
                     {
@@ -260,7 +261,8 @@ namespace Clay4Rhino.Commands.Edition
                     ToggleDraw(false);
 
                     // Clear Gumball.
-                    _gumball.Enabled = false;
+                    if (_gumball != null)
+                        _gumball.Enabled = false;
 
                     // update status of gumball.
                     GumballController.GetCurrent().SetEnabled(true, default(Plane));
@@ -278,6 +280,10 @@ namespace Clay4Rhino.Commands.Edition
                 }
                 else if (res == Rhino.Input.GetResult.Nothing)
                 {
+                    // Scripted, there is no gumball: Enter ends with the shell.
+                    if (_gumball == null)
+                        break;
+
                     // Clear the gumball manipulators.
                     if (_d == 1d)
                     {

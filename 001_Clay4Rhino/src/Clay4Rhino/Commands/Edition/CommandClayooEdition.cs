@@ -386,6 +386,7 @@ namespace Clay4Rhino.Commands.Edition
                 bundles = ObjectSelectionState.CreateSelectionStates(selectedObjects);
             }
 
+            Result result = Result.Success;
             foreach (var bundle in bundles.Values)
             {
                 List<int> faces = bundle.OperationSelection;
@@ -402,15 +403,17 @@ namespace Clay4Rhino.Commands.Edition
                             for (int i = 0; i < clay.Faces.Length; i++)
                                 faces.Add(i);
                         }
-                        return FlipNormals(bundle.ClayObjectSelected, faces);
+                        result = FlipNormals(bundle.ClayObjectSelected, faces);
+                        break;
                     case SelectionMode.Piece:
-                        return FlipNormals(bundle.ClayObjectSelected, faces);
+                        result = FlipNormals(bundle.ClayObjectSelected, faces);
+                        break;
                 }
             }
 
             RhinoDoc.ActiveDoc.Objects.UnselectAll();
             Dispose();
-            return Result.Success;
+            return result;
         }
 
         private Result FlipNormals(ClayObjectBase clayObject, List<int> faces)
