@@ -9,12 +9,10 @@ using Clayoo;
 using ClayKernel;
 using ClayKernel.Geometry;
 using ClayKernel.Operations;
-using ClayKernel.Symmetry;
 using Gumballs;
 using Rhino;
 using Rhino.Commands;
 using Rhino.Geometry;
-using Rhino.PlugIns;
 using Xunit;
 
 namespace Clayoo.Tests
@@ -34,9 +32,20 @@ namespace Clayoo.Tests
             SelectionCallback.Instance.SelectionMode = SelectionMode.Object;
         }
 
-        /// <summary>Runs the registered command T from the command line: the licence refuses it.</summary>
-        private static void AssertRefused<T>(Result refused = Result.Failure) where T : Command =>
-            Assert.Equal(refused, ClayooHost.Run("_-" + ClayooPlugIn.ThePlugIn.GetCommands().OfType<T>().Single().EnglishName));
+        /// <summary>Clay editing on (the edition commands need it), nothing selected.</summary>
+        public Clay4RhinoEditionTests()
+        {
+            if (!SelectionCallback.Instance.IsActive) ClayooHost.Run("_-ClayEdit");
+            RhinoDoc.ActiveDoc.Objects.UnselectAll();
+        }
+
+        /// <summary>Command T typed with the options: refused at the licence, then run from right behind the check.</summary>
+        private static Result Run<T>(string options = "", Result refused = Result.Failure) where T : Command
+        {
+            string name = "_-" + ClayooPlugIn.ThePlugIn.GetCommands().OfType<T>().Single().EnglishName;
+            Assert.Equal(refused, ClayooHost.Run(name));
+            using (ClayooHost.BehindTheCheck()) return ClayooHost.Run(name + " " + options);
+        }
 
         /// <summary>The box clay as ClayooBox computes it, centred at the given height.</summary>
         private static Clay BoxClay(double z = 0)
@@ -50,7 +59,6 @@ namespace Clayoo.Tests
         private ClayObjectBase Box(SelectionMode mode, Func<Clay, IEnumerable<int>> picked = null, Clay clay = null)
         {
             var box = ClayMeshBuilder.CreateClayObject(clay ?? BoxClay(), SelectionCallback.Instance.DominantVisualization, 2);
-            RhinoDoc.ActiveDoc.Objects.UnselectAll();
             RhinoDoc.ActiveDoc.Objects.AddRhinoObject(box);
             added.Add(box.Id);
             SelectionCallback.Instance.SelectionMode = mode;
@@ -58,6 +66,9 @@ namespace Clayoo.Tests
             return box;
         }
 
+        private static IEnumerable<int> Top(Clay c) => Faces(c, p => p.Z == c.Vertices.Max(v => v.Location.Z) && p.X > 0 && p.Y > 0);
+        private static bool Outward(Clay c, int f) =>
+            new Vector3d(c.GetFaceNormal(f, c.NextVisitStamp(), false)) * (new Point3d(c.GetFaceCenter(f, c.NextVisitStamp())) - Bounds(c).Center) > 0;
         private static Point3d At(Clay c, int vertex) => c.Vertices[vertex].Location;
         private static IEnumerable<int> Faces(Clay c, Func<Point3d, bool> centre) =>
             Enumerable.Range(0, c.Faces.Length).Where(f => centre(new Point3d(c.Faces[f].Vertices.Aggregate(Point3d.Origin, (s, v) => s + At(c, v)) / c.Faces[f].Vertices.Length)));
@@ -68,291 +79,244 @@ namespace Clayoo.Tests
         private static IEnumerable<int> Naked(Clay c) => Enumerable.Range(0, c.Edges.Length).Where(e => c.Edges[e].FacesAdj == 1);
         private static BoundingBox Bounds(Clay c) => new BoundingBox(c.Vertices.Select(v => (Point3d)v.Location));
         private static ClayObjectBase InDoc(ClayObjectBase box) => (ClayObjectBase)RhinoDoc.ActiveDoc.Objects.Find(box.Id);
+        private static IEnumerable<int> All(Clay c) => Enumerable.Range(0, c.Faces.Length);
+        private static List<int> Selected(ClayObjectBase box) => InDoc(box).GetSelectionData().Item1.OrderBy(i => i).ToList();
 
-        /// <summary>A typed command line answers the prompts of code run as Rhino runs a command.</summary>
-        private sealed class Typed : Command
+        /// <summary>The clay objects in the document that were not in it before, removed after the test.</summary>
+        private List<ClayObjectBase> New(List<Guid> before)
         {
-            internal static Action Body;
-            public override string EnglishName => "ClayTestTyped";
-            protected override Result RunCommand(RhinoDoc doc, RunMode mode) { Body(); return Result.Success; }
+            var found = RhinoDoc.ActiveDoc.Objects.OfType<ClayObjectBase>().Where(o => !before.Contains(o.Id)).ToList();
+            added.AddRange(found.Select(o => o.Id));
+            return found;
         }
-        private sealed class TypedHost : PlugIn { internal TypedHost() { RegisterCommand(new Typed()); } }
-        private static void Type(string input, Action body) { new TypedHost(); Typed.Body = body; RhinoApp.RunScript("-ClayTestTyped " + input, false); }
+        private static List<Guid> Ids() => RhinoDoc.ActiveDoc.Objects.Select(o => o.Id).ToList();
 
         [Fact]
         public void BridgeJoinsTheOpenEndsOfTwoObjects()
         {
-            RhinoDoc doc = ClayooHost.Start();
-            AssertRefused<ClayBridge>(Result.Cancel);
             // The lower box open at its top and the upper one at its bottom, both open borders picked.
-            var upper = Box(SelectionMode.Edge, Naked, Without(BoxClay(10), p => p.Z == 7));
             var lower = Box(SelectionMode.Edge, Naked, Without(BoxClay(), p => p.Z == 3));
-            upper.SetSelectedIndices(Naked(upper.PrimitiveClay).ToList());
-            var groups = ClayMeshing.RegionTopology.FindConnectedFaceGroups(lower.PrimitiveClay, lower.GetSelectionData().Item1);
-            groups.AddRange(ClayMeshing.RegionTopology.FindConnectedFaceGroups(upper.PrimitiveClay, upper.GetSelectionData().Item1));
-            using (var model = new BridgeViewModel(doc) { Divisions = 2 })
-            {
-                model.LoadObjects(new[] { lower, upper }, groups, new FlagSet { FlagOne = true, FlagTwo = true });
-                var bridged = model.ClayObjects[0].PrimitiveClay;
-                Assert.Equal(20 + 20 + 16, bridged.Faces.Length);
-                Assert.Empty(Naked(bridged));
-                Assert.Equal(8, Vertices(bridged, p => Math.Abs(p.Z - 5) < 1e-3).Count());
-            }
+            var upper = Box(SelectionMode.Edge, Naked, Without(BoxClay(10), p => p.Z == 7));
+            Assert.Equal(Result.Success, Run<ClayBridge>("Segments 2 BridgeMode Tangential Enter", Result.Cancel));
+            Assert.Null(RhinoDoc.ActiveDoc.Objects.Find(upper.Id));
+            var bridged = InDoc(lower).PrimitiveClay;
+            Assert.Equal(20 + 20 + 16, bridged.Faces.Length);
+            Assert.Empty(Naked(bridged));
+            Assert.Equal(8, Vertices(bridged, p => Math.Abs(p.Z - 5) < 1e-3).Count());
         }
 
         [Fact]
         public void DivideCutsAFaceBetweenTwoVertices()
         {
-            ClayooHost.Start();
-            AssertRefused<ClayDivide>();
             var box = Box(SelectionMode.Partial, c => Vertices(c, p => p.Z == 3 && (p.X == -3 && p.Y == -3 || p.X == 0 && p.Y == 0)));
-            var result = ClayMeshing.ClayCutter.CutBetweenVertices(box.GetClay(), box.GetSelectionData().Item1);
-            Assert.False(result.HasError);
-            Assert.Equal(25, result.Clays3[0].Faces.Length);
-            Assert.Equal(49, result.Clays3[0].Edges.Length);
+            Assert.Equal(Result.Success, Run<ClayDivide>());
+            var divided = InDoc(box).PrimitiveClay;
+            Assert.Equal(25, divided.Faces.Length);
+            Assert.Equal(49, divided.Edges.Length);
         }
 
         [Fact]
-        public void ExtrudePushesTheSelectedFaceOut()
+        public void ExtrudePushesEachSelectedFaceOutOnItsOwn()
         {
-            ClayooHost.Start();
-            AssertRefused<ClayExtrude>();
-            var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3 && p.X > 0 && p.Y > 0));
-            using (var model = new ExtrudeViewModel { FalseEvent = true, Divisions = 1 })
-            {
-                Assert.True(model.LoadSelection(ObjectSelectionState.CreateSelectionStates(new List<ClayObjectBase> { box })));
-                model.FalseEvent = false;
-                model.Distance = 2;
-                var extruded = model.ClayObjects[0].PrimitiveClay;
-                Assert.Equal(28, extruded.Faces.Length);
-                Assert.Equal(5, Bounds(extruded).Max.Z, 3);
-                Assert.Equal(4, Vertices(extruded, p => Math.Abs(p.Z - 5) < 1e-3).Count());
-            }
+            var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3 && p.Y > 0));
+            Assert.Equal(Result.Success, Run<ClayExtrude>("ExtrudeMode Individual Height 2 Segments 2 Enter"));
+            var extruded = InDoc(box).PrimitiveClay;
+            // Each face gets its own four sides a segment (as a group they would share one).
+            Assert.Equal(24 + 2 * 8, extruded.Faces.Length);
+            Assert.Equal(5, Bounds(extruded).Max.Z, 3);
+            Assert.Equal(8, Vertices(extruded, p => Math.Abs(p.Z - 4) < 1e-3).Count());
+        }
+
+        [Fact]
+        public void InsetMakesAFaceInsideEachSelectedOne()
+        {
+            var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3 && p.Y > 0));
+            Assert.Equal(Result.Success, Run<ClayooInset>("Mode Individual Distance 0.5 Enter"));
+            var inset = InDoc(box).PrimitiveClay;
+            Assert.Equal(24 + 2 * 4, inset.Faces.Length);
+            Assert.Equal(new BoundingBox(-2.5, 0.5, 3, -0.5, 2.5, 3), new BoundingBox(inset.Vertices.Skip(26).Take(4).Select(v => (Point3d)v.Location)));
+            Assert.Equal(new BoundingBox(0.5, 0.5, 3, 2.5, 2.5, 3), new BoundingBox(inset.Vertices.Skip(30).Select(v => (Point3d)v.Location)));
         }
 
         [Fact]
         public void UnifyNormalsTurnsAFlippedFaceBackOut()
         {
-            ClayooHost.Start();
-            AssertRefused<ClayUnifyNormals>();
-            var flipped = ClayMeshing.ClayCutter.FlipFaces(BoxClay(), new List<int> { 5 }).Clays3[0];
-            Assert.True(flipped.GetFaceNormal(5, flipped.NextVisitStamp(), false).Z < 0);
-            var box = Box(SelectionMode.Object, null, flipped);
-            var result = ClayMeshing.ClayCutter.OrientClay(new Clay(box.PrimitiveClay));
-            Assert.False(result.HasError);
-            var c = result.Clays3[0];
-            Assert.All(Enumerable.Range(0, c.Faces.Length), f => Assert.True(new Vector3d(c.GetFaceNormal(f, c.NextVisitStamp(), false)) * new Vector3d(c.GetFaceCenter(f, c.NextVisitStamp())) > 0));
+            var box = Box(SelectionMode.Object, All, ClayMeshing.ClayCutter.FlipFaces(BoxClay(), new List<int> { 5 }).Clays3[0]);
+            Assert.False(Outward(box.PrimitiveClay, 5));
+            Assert.Equal(Result.Success, Run<ClayUnifyNormals>());
+            var c = InDoc(box).PrimitiveClay;
+            Assert.All(All(c), f => Assert.True(Outward(c, f)));
         }
 
         [Fact]
-        public void WrapShrinksTheClayOntoTheGeometry()
+        public void WrapShrinksACopyOfTheClayOntoTheGeometry()
         {
-            ClayooHost.Start();
-            AssertRefused<ClayWrap>();
-            var box = Box(SelectionMode.Object);
-            var sphere = Mesh.CreateFromSphere(new Sphere(new Point3d(20, 0, 0), 10), 24, 24);
-            var result = ClayMeshing.ClayCutter.ProjectToGeometry(box.PrimitiveClay, 40, ClayMeshing.Toggle.On, new GeometryBase[] { sphere }, true, true, 2);
-            Assert.False(result.HasError);
+            var box = Box(SelectionMode.Object, All);
+            var sphere = RhinoDoc.ActiveDoc.Objects.AddMesh(Mesh.CreateFromSphere(new Sphere(new Point3d(20, 0, 0), 10), 24, 24));
+            added.Add(sphere);
+            var before = Ids();
+            Assert.Equal(Result.Success, Run<ClayWrap>(sphere + " Copy=Yes Enter"));
+            Assert.Equal(24, InDoc(box).PrimitiveClay.Faces.Length);
             // The cage is pushed out so that its smoothed surface lies on the sphere.
-            var smooth = ClayMeshing.Subdivider.SubdivideLevels(result.Clays3[0], null, 0, 2);
+            var smooth = ClayMeshing.Subdivider.SubdivideLevels(New(before).Single().PrimitiveClay, null, 0, 2);
             Assert.All(smooth.Vertices.Take(26), v => Assert.InRange(((Point3d)v.Location).DistanceTo(new Point3d(20, 0, 0)), 9.5, 10.5));
         }
 
         [Fact]
-        public void WeldMergesTwoVerticesAtTheirMidpoint()
+        public void WeldMergesTheVerticesWithinTheTolerance()
         {
-            RhinoDoc doc = ClayooHost.Start();
-            AssertRefused<ClayWeld>();
-            var box = Box(SelectionMode.Component, c => Vertices(c, p => p.Z == 3 && p.Y == -3 && (p.X == -3 || p.X == 0)));
-            var picked = ObjectSelectionState.CreateSelectionStates(new List<ClayObjectBase> { box }).Values.Single().OperationSelection;
-            Assert.Equal(2, picked.Count);
-            var collapsed = ClayMeshing.ClayCutter.CollapseVertices(new Clay(box.GetClay()), picked);
-            var welded = ClayMeshing.ClayCutter.OffsetClay(collapsed.Clays3[0], doc.ModelAbsoluteTolerance, picked).Clays3[0];
+            var box = Box(SelectionMode.Component, c => Vertices(c, p => p.Z == 3 && (p.Y == -3 && p.X < 3 || p.X == 3 && p.Y == 3)));
+            Assert.Equal(Result.Success, Run<ClayWeld>("Tolerance 3.5 Enter"));
+            var welded = InDoc(box).PrimitiveClay;
             Assert.Equal(25, welded.Vertices.Length);
-            Assert.Single(Vertices(welded, p => p.DistanceTo(new Point3d(-1.5, -3, 3)) < 1e-3));
+            Assert.Equal(new Point3d(-1.5, -3, 3), At(welded, Vertices(welded, p => p.Y == -3 && p.Z == 3 && p.X < 3).Single()));
         }
 
         [Fact]
         public void CollapseMergesTheSelectedFacesIntoOnePoint()
         {
-            RhinoDoc doc = ClayooHost.Start();
-            AssertRefused<ClayooCollapse>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3));
-            var vertices = ClayMeshing.BitArrayHelpers.ResolveSelection(box.PrimitiveClay, SelectionMode.Face, box.GetSelectionData().Item1).Indices;
-            var clay = new Clay(box.PrimitiveClay);
-            vertices.ForEach(v => clay.Vertices[v].Location = new Point3f(0, 0, 3));
-            var result = ClayMeshing.ClayCutter.OffsetClay(clay, doc.ModelAbsoluteTolerance, vertices);
-            Assert.False(result.HasError);
-            Assert.Equal(18, result.Clays3[0].Vertices.Length);
-            Assert.Equal(20, result.Clays3[0].Faces.Length);
+            Assert.Equal(Result.Success, Run<ClayooCollapse>());
+            var collapsed = InDoc(box).PrimitiveClay;
+            Assert.Equal(18, collapsed.Vertices.Length);
+            Assert.Equal(20, collapsed.Faces.Length);
+            Assert.Single(Vertices(collapsed, p => p == new Point3d(0, 0, 3)));
         }
 
         [Fact]
         public void DeleteRemovesTheSelectedFaces()
         {
-            ClayooHost.Start();
-            AssertRefused<ClayooDelete>();
             var box = Box(SelectionMode.Faces, c => Faces(c, p => p.Z == 3));
-            var result = ClayMeshing.ClayCutter.DeleteElements(new Clay(box.GetClay()), box.GetSelectionSnapshot().Item1, DeleteType.Faces);
-            Assert.False(result.HasError);
-            Assert.Equal(20, result.Clays3[0].Faces.Length);
-            Assert.Equal(8, result.Clays3[0].Edges.Count(e => e.FacesAdj == 1));
+            Assert.Equal(Result.Success, Run<ClayooDelete>());
+            var c = InDoc(box).PrimitiveClay;
+            Assert.Equal(20, c.Faces.Length);
+            Assert.Equal(8, Naked(c).Count());
         }
 
         [Fact]
         public void FillClosesTheHoleOfTheSelectedBorder()
         {
-            ClayooHost.Start();
-            AssertRefused<ClayooFillCommand>();
-            var open = Without(BoxClay(), p => p.Z == 3);
-            var box = Box(SelectionMode.Edge, c => Edges(c, (a, b) => a.Z == 3 && b.Z == 3 && a.Y == -3 && b.Y == -3).Take(1), open);
-            var borders = ClayMeshing.RegionTopology.FindConnectedFaceGroups(box.GetClay(), ClayMeshing.BitArrayHelpers.SelectWhere(box.GetClay(), ClayMeshing.BitArrayHelpers.IsBoundaryEdge).Indices);
-            var picked = ObjectSelectionState.CreateSelectionStates(new List<ClayObjectBase> { box }).Values.Single().OperationSelection;
-            var filled = ClayMeshing.ClayCutter.MergeChainedLoops(box.GetClay(), borders.Where(b => b.Intersect(picked).Any()).ToList());
-            Assert.False(filled.HasError);
-            var closed = ClayMeshing.ClayCutter.OrientClay(filled.Clays3[0]).Clays3[0];
-            Assert.DoesNotContain(closed.Edges, e => e.FacesAdj == 1);
+            var box = Box(SelectionMode.Edge, c => Edges(c, (a, b) => a.Z == 3 && b.Z == 3 && a.Y == -3 && b.Y == -3).Take(1), Without(BoxClay(), p => p.Z == 3));
+            Assert.Equal(Result.Success, Run<ClayooFillCommand>());
+            var closed = InDoc(box).PrimitiveClay;
+            Assert.Empty(Naked(closed));
             Assert.Equal(3, Bounds(closed).Max.Z, 3);
         }
 
         [Fact]
         public void KnifeCutsALoopAlongThePlane()
         {
-            ClayooHost.Start();
-            AssertRefused<ClayooKnife>();
-            var box = Box(SelectionMode.Object);
-            // A knife stroke at height 1.5 from x = -10 over 20 units.
-            var cut = ClayMeshing.ClayCutter.CutMesh(new Plane(new Point3d(-10, 0, 1.5), Vector3d.XAxis, Vector3d.YAxis), 20, box.GetClay(), 0.001);
-            Assert.False(cut.HasError);
-            Assert.Equal(32, cut.Clays3[0].Faces.Length);
-            Assert.Equal(8, Vertices(cut.Clays3[0], p => Math.Abs(p.Z - 1.5) < 1e-3).Count());
+            // The box stands from z = -1.5 to 4.5 and the knife takes the world XY plane.
+            var box = Box(SelectionMode.Object, null, BoxClay(1.5));
+            Run<ClayooKnife>("WorldXY");
+            var cut = InDoc(box).PrimitiveClay;
+            Assert.Equal(32, cut.Faces.Length);
+            Assert.Equal(8, Vertices(cut, p => Math.Abs(p.Z) < 1e-3).Count());
         }
 
         [Fact]
         public void MatchWeldsTheOpenEndsOfTwoObjects()
         {
-            RhinoDoc doc = ClayooHost.Start();
-            AssertRefused<ClayooMatchCommand>();
-            var upper = Box(SelectionMode.Edge, Naked, Without(BoxClay(10), p => p.Z == 7));
-            var lower = Box(SelectionMode.Edge, Naked, Without(BoxClay(), p => p.Z == 3));
-            upper.SetSelectedIndices(Naked(upper.PrimitiveClay).ToList());
-            var selection = SymmetrySelection.FromSelection();
-            using (var model = new CurveTrimOptionsViewModel(selection, true, true, doc.ModelAbsoluteTolerance))
-            {
-                var matched = model.ClayObjects[0].PrimitiveClay;
-                Assert.Equal(40, matched.Faces.Length);
-                Assert.Empty(Naked(matched));
-                Assert.Equal(8, Vertices(matched, p => Math.Abs(p.Z - 5) < 1e-3).Count());
-            }
+            Box(SelectionMode.Edge, Naked, Without(BoxClay(), p => p.Z == 3));
+            Box(SelectionMode.Edge, Naked, Without(BoxClay(10), p => p.Z == 7));
+            var before = Ids();
+            Assert.Equal(Result.Success, Run<ClayooMatchCommand>("Average=No Enter"));
+            var matched = New(before).Single().PrimitiveClay;
+            Assert.Equal(40, matched.Faces.Length);
+            Assert.Empty(Naked(matched));
+            // Without averaging, the first border moves onto the second.
+            Assert.Equal(new BoundingBox(-3, -3, -3, 3, 3, 13), Bounds(matched));
+            Assert.Equal(8, Vertices(matched, p => p.Z == 7).Count());
         }
 
         [Fact]
         public void OffsetCopiesTheSelectedFacesAlongTheirNormals()
         {
-            ClayooHost.Start();
-            AssertRefused<ClayooOffsetCommand>();
-            var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3));
-            var offset = new OffsetCommand(ObjectSelectionState.CreateSelectionStates(new List<ClayObjectBase> { box }), RunMode.Scripted);
-            Assert.True(offset.TryGetOffset(out var copies, out _));
-            Assert.Equal(4, copies.Single().PrimitiveClay.Faces.Length);
-            Assert.All(copies.Single().PrimitiveClay.Vertices, v => Assert.Equal(4, v.Location.Z, 3));
+            Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3));
+            var before = Ids();
+            Assert.Equal(Result.Success, Run<ClayooOffsetCommand>("2 2"));
+            var copy = New(before).Single().PrimitiveClay;
+            Assert.Equal(4, copy.Faces.Length);
+            Assert.All(copy.Vertices, v => Assert.Equal(5, v.Location.Z, 3));
         }
 
         [Fact]
         public void ProjectToPlaneFlattensTheSelectionOntoThePickedPlane()
         {
-            ClayooHost.Start();
-            AssertRefused<ClayooProjectToPlaneCommand>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3));
-            var picker = new PlanePicker(box.MeshGeometry.GetBoundingBox(false), RunMode.Scripted);
-            Type(LocalizationGlobal.Localization.Localize.sCPlane, picker.PickPlane);
-            Assert.Equal(Plane.WorldXY.Normal, picker.SelectedPlane.Normal);
-            var clay = new Clay(box.GetClay());
-            foreach (int v in ClayMeshing.BitArrayHelpers.ResolveSelection(clay, SelectionMode.Face, box.GetSelectionSnapshot().Item1).Indices)
-                clay.Vertices[v].Location.Transform(Transform.PlanarProjection(picker.SelectedPlane));
-            Assert.Equal(0, Bounds(clay).Max.Z, 3);
+            Assert.Equal(Result.Success, Run<ClayooProjectToPlaneCommand>("CPlane"));
+            var c = InDoc(box).PrimitiveClay;
+            Assert.Equal(0, Bounds(c).Max.Z, 3);
+            Assert.Equal(9 + 8, Vertices(c, p => p.Z == 0).Count());
         }
 
         [Fact]
         public void SetCreaseCreasesTheSelectedEdges()
         {
-            RhinoDoc doc = ClayooHost.Start();
-            AssertRefused<ClayooSetCreaseCommand>();
             var box = Box(SelectionMode.Edge, c => Edges(c, (a, b) => a.Z == 0 && b.Z == 0 && a.Y == -3 && b.Y == -3));
-            Assert.Equal(Result.Success, SelectionCommandRunner.RunSelectionCommand(doc, RunMode.Scripted, SelectionMode.Edge, ObjectSelectionState.CreateSelectionStates(new List<ClayObjectBase> { box })));
+            Assert.Equal(Result.Success, Run<ClayooSetCreaseCommand>());
             var creased = InDoc(box).PrimitiveClay;
             Assert.Equal(Vertices(creased, p => p.Z == 0 && p.Y == -3), Vertices(creased, p => true).Where(v => creased.Vertices[v].TypeInPrimitive == ClayMeshVertexType.CreaseVertex));
         }
 
         [Fact]
+        public void CreaseEdgeCommandCreasesTheBorderOfTheSelectedFaces()
+        {
+            // The crease command runs it on a face selection; its option turns to the border only.
+            var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3));
+            Run<ClayooSetCreaseCommand>("CreaseEdges Enter");
+            var creased = InDoc(box).PrimitiveClay;
+            Assert.Equal(Vertices(creased, p => p.Z == 3 && (p.X != 0 || p.Y != 0)), Vertices(creased, p => true).Where(v => creased.Vertices[v].TypeInPrimitive == ClayMeshVertexType.CreaseVertex));
+        }
+
+        [Fact]
         public void SetUncreaseUnmarksTheSelectedEdges()
         {
-            ClayooHost.Start();
-            AssertRefused<ClayooSetUncreaseCommand>();
             var marked = new Clay(BoxClay());
             foreach (var e in marked.Edges) e.Marked = true;
             var box = Box(SelectionMode.Edges, c => Edges(c, (a, b) => a.Z == 3 && b.Z == 3), marked);
-            var clay = new Clay(box.GetClay());
-            box.GetSelectionSnapshot().Item1.ForEach(e => clay.Edges[e].Marked = false);
-            var uncreased = ClayMeshBuilder.CreateClayObject(clay, SelectionCallback.Instance.DominantVisualization, box.SmoothLevel, box.GetSymmetryInfo()).PrimitiveClay;
-            Assert.Equal(12, uncreased.Edges.Count(e => !e.Marked));
-            Assert.All(Edges(uncreased, (a, b) => a.Z < 3 || b.Z < 3), e => Assert.True(uncreased.Edges[e].Marked));
+            Assert.Equal(Result.Success, Run<ClayooSetUncreaseCommand>());
+            var uncreased = InDoc(box).PrimitiveClay;
+            Assert.Equal(Edges(uncreased, (a, b) => a.Z == 3 && b.Z == 3), Enumerable.Range(0, uncreased.Edges.Length).Where(e => !uncreased.Edges[e].Marked));
         }
 
         [Fact]
         public void ShellGivesTheOpenedClayAThickness()
         {
-            RhinoDoc doc = ClayooHost.Start();
-            AssertRefused<ClayooShellCommand>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3));
-            var shell = new ClayMeshing.ClayCutOperation(box.PrimitiveClay, box.GetSelectionData().Item1);
-            shell.ExecuteWith(new object[] { 1d, doc.ModelAbsoluteTolerance, false });
-            shell.Execute();
-            Assert.False(shell.Output.HasError);
-            var c = shell.Output.Clays3[0];
+            Assert.Equal(Result.Success, Run<ClayooShellCommand>("Distance 0.5 Enter"));
+            var c = InDoc(box).PrimitiveClay;
             Assert.Equal(20 + 20 + 8, c.Faces.Length);
-            Assert.DoesNotContain(c.Edges, e => e.FacesAdj == 1);
-            Assert.Equal(new BoundingBox(-4, -4, -4, 4, 4, 3), Bounds(c));
+            Assert.Empty(Naked(c));
+            Assert.Equal(new BoundingBox(-3.5, -3.5, -3.5, 3.5, 3.5, 3), Bounds(c));
         }
 
         [Fact]
-        public void ExtractTakesTheSelectedFacesOutAsAnObject()
+        public void ExtractTakesACopyOfTheSelectedFacesOutAsAnObject()
         {
-            ClayooHost.Start();
-            AssertRefused<ClayooExtract>();
             var box = Box(SelectionMode.Piece, c => Faces(c, p => p.Z == 3 && p.Y < 0));
-            var selected = box.GetSelectionData();
-            var zones = ClayMeshing.RegionTopology.GroupConnectedFaces(box.PrimitiveClay, selected.Item1);
-            var extracted = ClayMeshing.ClayCutter.ComputeSelectionOffset(box.PrimitiveClay, zones.Single(), false, ClayMeshing.Side.Inner, null);
-            Assert.False(extracted.HasError);
-            Assert.Equal(2, extracted.Clays3[0].Faces.Length);
-            Assert.Equal(6, extracted.Clays3[0].Vertices.Length);
-            var rest = ClayMeshing.ClayCutter.RemoveFaces(box.PrimitiveClay, selected.Item2);
-            Assert.Equal(22, rest.Clays3[0].Faces.Length);
+            var before = Ids();
+            Assert.Equal(Result.Success, Run<ClayooExtract>("Yes"));
+            var extracted = New(before).Single().PrimitiveClay;
+            Assert.Equal(2, extracted.Faces.Length);
+            Assert.Equal(6, extracted.Vertices.Length);
+            Assert.Equal(24, InDoc(box).PrimitiveClay.Faces.Length);
         }
 
         [Fact]
-        public void FlipTurnsTheSelectedFaceInward()
+        public void FlipTurnsTheSelectedFacesOfEveryObjectInward()
         {
-            ClayooHost.Start();
-            AssertRefused<ClayooFlip>();
-            var box = Box(SelectionMode.Piece, c => Faces(c, p => p.Z == 3 && p.X > 0 && p.Y > 0));
-            int face = box.GetSelectionData().Item1.Single();
-            var flipped = ClayMeshing.ClayCutter.FlipFaces(box.GetClay(), new List<int> { face }).Clays3[0];
-            Assert.True(flipped.GetFaceNormal(face, flipped.NextVisitStamp(), false).Z < -0.99);
-            Assert.True(flipped.GetFaceNormal(face - 1, flipped.NextVisitStamp(), false).Z > 0.99);
+            var boxes = new[] { Box(SelectionMode.Piece, Top), Box(SelectionMode.Piece, Top, BoxClay(10)) };
+            Assert.Equal(Result.Success, Run<ClayooFlip>());
+            foreach (var c in boxes.Select(b => InDoc(b).PrimitiveClay))
+                Assert.Equal(All(c).Except(Top(c)), All(c).Where(f => Outward(c, f)));
         }
 
         [Fact]
         public void SplitSidesAddsAnEdgeOnEachSideOfTheSelectedOnes()
         {
-            RhinoDoc doc = ClayooHost.Start();
-            AssertRefused<ClayooSplitSides>();
             var box = Box(SelectionMode.Edge, c => Edges(c, (a, b) => a.Z == 0 && b.Z == 0));
-            var splitter = new CentralEdgeDeleter(box, box.GetSelectionData().Item1, doc);
-            Result result = Result.Nothing;
-            Type(LocalizationGlobal.Localization.Localize.sDistance + " 1 Enter", () => result = splitter.RunWithOptions());
-            Assert.Equal(Result.Success, result);
+            Assert.Equal(Result.Success, Run<ClayooSplitSides>("Distance 1 Enter"));
             var split = InDoc(box).PrimitiveClay;
             Assert.Equal(24 + 16, split.Faces.Length);
             Assert.Equal(8, Vertices(split, p => Math.Abs(p.Z - 1) < 1e-3).Count());
@@ -361,235 +325,151 @@ namespace Clayoo.Tests
         [Fact]
         public void SymmetryMirrorsHalfAClayAcrossThePlane()
         {
-            RhinoDoc doc = ClayooHost.Start();
-            AssertRefused<Clay4Rhino.Commands.Edition.Symmetry.ClaySymmetry>();
-            var half = Without(BoxClay(), p => p.X > 0);
-            var box = Box(SelectionMode.Object, null, half);
-            var symmetry = new SymmetryInfoV2(box.GetSymmetryInfo());
-            var axis = symmetry.DetectAxisFromPlane(new Plane(Point3d.Origin, Vector3d.YAxis, Vector3d.ZAxis), doc.ModelAngleToleranceRadians);
-            var seam = ClayMeshing.SymmetryMirror.MirrorVertices(half, symmetry.GetAxisPlane(axis), symmetry.Threshold, null);
-            symmetry.SymmetryEdgeEdges = new ClayMeshing.AxisEdgeMap { { axis, seam.Pairs.Item1 } };
-            symmetry.SymmetryEdgeVertices = new ClayMeshing.AxisEdgeMap { { axis, seam.Pairs.Item2 } };
-            Assert.True(ClayMeshBuilder.CreateClayObject(half, VisualizationMode.Basic, 2, symmetry).GetSymmetryInfo().HasSymmetry);
-            var whole = ClayMeshing.SymmetryMirror.MakeSymmetric(half, ref symmetry);
+            var box = Box(SelectionMode.Object, All, Without(BoxClay(), p => p.X > 0));
+            Assert.Equal(Result.Success, Run<Clay4Rhino.Commands.Edition.Symmetry.ClaySymmetry>("Plane 0,-1,0 0,1,0 EndSymmetry"));
+            var whole = InDoc(box).PrimitiveClay;
             Assert.Equal(24, whole.Faces.Length);
-            Assert.Equal(-3, Bounds(whole).Min.X, 3);
-            Assert.Equal(3, Bounds(whole).Max.X, 3);
-        }
-
-        [Fact]
-        public void CreaseEdgeCommandCreasesTheFacesOrTheirBorder()
-        {
-            ClayooHost.Start();
-            // Not a command of its own: the crease command runs it on a face selection.
-            AssertRefused<ClayooSetCreaseCommand>();
-            var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3));
-            Func<Clay, IEnumerable<int>> creased = c => Vertices(c, p => true).Where(v => c.Vertices[v].TypeInPrimitive == ClayMeshVertexType.CreaseVertex);
-            using (var model = new EdgeDisplayViewModel(ObjectSelectionState.CreateSelectionStates(new List<ClayObjectBase> { box }), false) { FalseEvent = false })
-            {
-                Assert.Equal(Vertices(box.PrimitiveClay, p => p.Z == 3), creased(model.ClayObjects[0].PrimitiveClay));
-                model.OnlyBoundaries = true;
-                Assert.Equal(Vertices(box.PrimitiveClay, p => p.Z == 3 && (p.X != 0 || p.Y != 0)), creased(model.ClayObjects[0].PrimitiveClay).OrderBy(v => v));
-            }
+            Assert.Equal(new BoundingBox(-3, -3, -3, 3, 3, 3), Bounds(whole));
         }
 
         // Selection
 
         [Fact]
-        public void PaintSelectionAddsTheFaceUnderTheCursor()
+        public void PaintSelectionKeepsTheSelectionWithoutAStroke()
         {
-            RhinoDoc doc = ClayooHost.Start();
-            AssertRefused<ClayPaintSelection>();
-            var box = Box(SelectionMode.Faces, c => Faces(c, p => p.Z == 3 && p.X < 0 && p.Y < 0));
-            var viewport = doc.Views.ActiveView.ActiveViewport;
-            var pick = new Rhino.Input.Custom.PickContext { PickStyle = Rhino.Input.Custom.PickStyle.PointPick, View = doc.Views.ActiveView };
-            var screen = viewport.WorldToClient(new Point3d(1.5, 1.5, 3));
-            pick.SetPickTransform(viewport.GetPickTransform(new System.Drawing.Point((int)screen.X, (int)screen.Y)));
-            Assert.True(box.PickFrustum(pick, SelectionMode.Faces, out _, out _, out var picked));
-            var painted = box.GetSelectionData().Item1.Union(box.GetSelectionDataFor(new[] { picked.ComponentIndex }).Item1).ToList();
-            box.SetSelectedIndices(painted, true);
-            Assert.Equal(Faces(box.PrimitiveClay, p => p.Z == 3 && p.X * p.Y > 0), box.GetSelectionData().Item1.OrderBy(f => f));
+            // The faces are painted while the left button drags over them; no mouse, no stroke.
+            var box = Box(SelectionMode.Faces, Top);
+            Assert.Equal(Result.Success, Run<ClayPaintSelection>("1.5,1.5,3"));
+            Assert.Equal(Top(box.PrimitiveClay), Selected(box));
         }
 
         [Fact]
         public void SelectAllSelectsEveryFace()
         {
-            ClayooHost.Start();
-            AssertRefused<ClaySelectAll>();
             var box = Box(SelectionMode.Face);
-            box.SetSelectedIndices(ClayMeshing.BitArrayHelpers.SelectAll(box.PrimitiveClay, SelectionMode.Face).Indices, true);
-            Assert.Equal(Enumerable.Range(0, 24), box.GetSelectionData().Item1.OrderBy(f => f));
+            Assert.Equal(Result.Success, Run<ClaySelectAll>());
+            Assert.Equal(All(box.PrimitiveClay), Selected(box));
         }
 
         [Fact]
         public void SelectCreaseSelectsTheMarkedEdges()
         {
-            ClayooHost.Start();
-            AssertRefused<ClaySelectCrease>();
             var marked = new Clay(BoxClay());
             var top = Edges(marked, (a, b) => a.Z == 3 && b.Z == 3).ToList();
             top.ForEach(e => marked.Edges[e].Marked = true);
             var box = Box(SelectionMode.Edges, null, marked);
-            box.SetSelectedIndices(ClayMeshing.BitArrayHelpers.SelectWhereConnected(box.PrimitiveClay, ClayMeshing.BitArrayHelpers.IsMarked, box.GetSelectionData().Item1).Indices, false);
-            Assert.Equal(top, box.GetSelectionData().Item1.OrderBy(e => e));
+            Assert.Equal(Result.Success, Run<ClaySelectCrease>());
+            Assert.Equal(top, Selected(box));
         }
 
         [Fact]
         public void SelectEdgeLoopFollowsTheLoopAroundTheBox()
         {
-            ClayooHost.Start();
-            AssertRefused<ClaySelectEdgeLoop>();
             var box = Box(SelectionMode.Edges, c => Edges(c, (a, b) => a.Z == 0 && b.Z == 0 && a.Y == -3 && b.Y == -3 && a.X == -3));
-            box.SetSelectedIndices(ClayMeshing.BitArrayHelpers.FloodFillRegion(box.PrimitiveClay, box.GetSelectionData().Item1).Indices, false);
-            Assert.Equal(Edges(box.PrimitiveClay, (a, b) => a.Z == 0 && b.Z == 0), box.GetSelectionData().Item1.OrderBy(e => e));
+            Assert.Equal(Result.Success, Run<ClaySelectEdgeLoop>());
+            Assert.Equal(Edges(box.PrimitiveClay, (a, b) => a.Z == 0 && b.Z == 0), Selected(box));
         }
 
         [Fact]
         public void SelectInvertSelectsTheOtherFaces()
         {
-            ClayooHost.Start();
-            AssertRefused<ClaySelectInvert>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == -3));
-            box.SetSelectedIndices(ClayMeshing.BitArrayHelpers.InvertSelection(box.GetSelectionData().Item2).Indices, true);
-            Assert.Equal(Faces(box.PrimitiveClay, p => p.Z > -3), box.GetSelectionData().Item1.OrderBy(f => f));
+            Assert.Equal(Result.Success, Run<ClaySelectInvert>());
+            Assert.Equal(Faces(box.PrimitiveClay, p => p.Z > -3), Selected(box));
         }
 
         [Fact]
         public void SelectCoplanarSelectsTheFacesInTheSamePlane()
         {
-            ClayooHost.Start();
-            AssertRefused<ClaySelectionCoplanar>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.X == 3 && p.Y > 0 && p.Z > 0));
-            box.SetSelectedIndices(ClayMeshing.BitArrayHelpers.ExpandSelection(box.PrimitiveClay, box.GetSelectionData(), SelectionMode.Face).Indices, false);
-            Assert.Equal(Faces(box.PrimitiveClay, p => p.X == 3), box.GetSelectionData().Item1.OrderBy(f => f));
+            Assert.Equal(Result.Success, Run<ClaySelectionCoplanar>());
+            Assert.Equal(Faces(box.PrimitiveClay, p => p.X == 3), Selected(box));
         }
 
         [Fact]
         public void SelectNakedEdgesSelectsTheOpenBorder()
         {
-            ClayooHost.Start();
-            AssertRefused<ClaySelectNakedEges>();
-            var open = Without(BoxClay(), p => p.Z == 3);
-            var box = Box(SelectionMode.Edge, null, open);
-            box.SetSelectedIndices(ClayMeshing.BitArrayHelpers.SelectWhereConnected(box.PrimitiveClay, ClayMeshing.BitArrayHelpers.IsBoundaryEdge, box.GetSelectionData().Item1).Indices, false);
-            Assert.Equal(Edges(box.PrimitiveClay, (a, b) => a.Z == 3 && b.Z == 3), box.GetSelectionData().Item1.OrderBy(e => e));
+            var box = Box(SelectionMode.Edge, null, Without(BoxClay(), p => p.Z == 3));
+            Assert.Equal(Result.Success, Run<ClaySelectNakedEges>());
+            Assert.Equal(Edges(box.PrimitiveClay, (a, b) => a.Z == 3 && b.Z == 3), Selected(box));
         }
 
         [Fact]
         public void SelectNoneClearsTheSelection()
         {
-            ClayooHost.Start();
-            AssertRefused<ClaySelectNone>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3));
-            box.SetSelectedIndices(null, true);
-            Assert.Empty(box.GetSelectionData().Item1);
-            Assert.DoesNotContain(box, DocumentTools.GetSelectedObjects<ClayObjectBase>());
+            Assert.Equal(Result.Success, Run<ClaySelectNone>());
+            Assert.Empty(Selected(box));
+            Assert.DoesNotContain(InDoc(box), DocumentTools.GetSelectedObjects<ClayObjectBase>());
         }
 
         [Fact]
         public void SelectRingEdgesSelectsTheEdgesAcrossTheFaces()
         {
-            ClayooHost.Start();
-            AssertRefused<ClaySelectRingEdges>();
             var box = Box(SelectionMode.Edge, c => Edges(c, (a, b) => a.Z == 0 && b.Z == 0 && a.Y == -3 && b.Y == -3 && a.X == -3));
-            var ring = ClayMeshing.BitArrayHelpers.ExtractEdgeRegion(box.PrimitiveClay, box.GetSelectionData().Item1);
-            Assert.False(ring.HasError);
-            box.SetSelectedIndices(ring.Indices, false);
-            Assert.Equal(Edges(box.PrimitiveClay, (a, b) => a.X == -3 && b.X == 0 && a.Y == b.Y && a.Z == b.Z && (Math.Abs(a.Y) == 3 || Math.Abs(a.Z) == 3)), box.GetSelectionData().Item1.OrderBy(e => e));
+            Assert.Equal(Result.Success, Run<ClaySelectRingEdges>());
+            Assert.Equal(Edges(box.PrimitiveClay, (a, b) => a.X == -3 && b.X == 0 && a.Y == b.Y && a.Z == b.Z && (Math.Abs(a.Y) == 3 || Math.Abs(a.Z) == 3)), Selected(box));
         }
 
         [Fact]
         public void SelectUVSelectsTheRingOfFacesThroughTheSelection()
         {
-            ClayooHost.Start();
-            AssertRefused<ClaySelectUV>();
-            var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3 && p.X > 0 && p.Y > 0));
-            // A first "v" grows the ring with no repeat direction.
-            var ring = ClayMeshing.BitArrayHelpers.SelectRingFaces(box.PrimitiveClay, box.GetSelectionData(), SelectionMode.Face, RingDirection.None);
-            box.SetSelectedIndices(ring.Indices, true);
-            Assert.Equal(Faces(box.PrimitiveClay, p => p.Y == 1.5), box.GetSelectionData().Item1.OrderBy(f => f));
+            var box = Box(SelectionMode.Face, Top);
+            Assert.Equal(Result.Success, Run<ClaySelectUV>("v"));
+            Assert.Equal(Faces(box.PrimitiveClay, p => p.Y == 1.5), Selected(box));
         }
 
         [Fact]
         public void SelectUncreaseSelectsTheUnmarkedEdges()
         {
-            ClayooHost.Start();
-            AssertRefused<ClaySelectUncrease>();
             var marked = new Clay(BoxClay());
             Edges(marked, (a, b) => a.Z < 3 || b.Z < 3).ToList().ForEach(e => marked.Edges[e].Marked = true);
             var box = Box(SelectionMode.Edges, null, marked);
-            box.SetSelectedIndices(ClayMeshing.BitArrayHelpers.SelectWhereConnected(box.PrimitiveClay, ClayMeshing.BitArrayHelpers.IsNotMarked, box.GetSelectionData().Item1).Indices, false);
-            Assert.Equal(Edges(box.PrimitiveClay, (a, b) => a.Z == 3 && b.Z == 3), box.GetSelectionData().Item1.OrderBy(e => e));
+            Assert.Equal(Result.Success, Run<ClaySelectUncrease>());
+            Assert.Equal(Edges(box.PrimitiveClay, (a, b) => a.Z == 3 && b.Z == 3), Selected(box));
         }
 
         [Fact]
         public void SelectionGrowAddsTheNeighbouringFaces()
         {
-            ClayooHost.Start();
-            AssertRefused<ClaySelectionGrow>();
-            var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3 && p.X > 0 && p.Y > 0));
-            var grown = ClayMeshing.BitArrayHelpers.SelectLoop(box.PrimitiveClay, SelectionMode.Face, box.GetSelectionData().Item1);
-            Assert.False(grown.HasError);
-            box.SetSelectedIndices(grown.Indices, true);
-            Assert.Equal(Faces(box.PrimitiveClay, p => p.Z == 3 || p.Z > 0 && (p.X == 3 || p.Y == 3)), box.GetSelectionData().Item1.OrderBy(f => f));
+            var box = Box(SelectionMode.Face, Top);
+            Assert.Equal(Result.Success, Run<ClaySelectionGrow>());
+            Assert.Equal(Faces(box.PrimitiveClay, p => p.Z == 3 || p.Z > 0 && (p.X == 3 || p.Y == 3)), Selected(box));
         }
 
         [Fact]
         public void SelectionSetsRecordAndReplayASelection()
         {
-            ClayooHost.Start();
-            AssertRefused<ClaySelectionSets>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3));
-            // What a row of the (WPF) selection sets panel runs: REC records the selection, PLAY selects it again.
-            var set = new SelectionSetData(SelectionService.Collection.NextDefaultName(), SelectionMode.Face);
-            Assert.True(SelectionService.CaptureSelection(set));
+            Assert.Equal(Result.Success, Run<ClaySelectionSets>());
+            // The REC and PLAY buttons of the row the command puts in its panel.
+            var row = ((Clay4Rhino.SelectionSets.SelectionSetView)Clay4Rhino.UI.RhinoPanels.SelectionSetsControlWpf.GetInstance().Child).SelectionPanel.Children.OfType<System.Windows.FrameworkElement>().Single();
+            var set = (Clay4Rhino.SelectionSets.SelectionSetViewModel)row.DataContext;
+            set.REC.Execute(null);
             box.SetSelectedIndices(null, true);
-            Assert.True(SelectionService.ApplySelection(set));
-            Assert.Equal(Faces(box.PrimitiveClay, p => p.Z == 3), InDoc(box).GetSelectionData().Item1.OrderBy(f => f));
+            set.PLAY.Execute(null);
+            Assert.Equal(Faces(box.PrimitiveClay, p => p.Z == 3), Selected(box));
         }
 
         [Fact]
         public void SelectionShrinkDropsTheFacesOnTheBorder()
         {
-            ClayooHost.Start();
-            AssertRefused<ClaySelectionShrink>();
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z > 0));
-            var shrunk = ClayMeshing.BitArrayHelpers.SelectRing(box.PrimitiveClay, SelectionMode.Face, box.GetSelectionData().Item1);
-            Assert.False(shrunk.HasError);
-            box.SetSelectedIndices(shrunk.Indices, true);
-            Assert.Equal(Faces(box.PrimitiveClay, p => p.Z == 3), box.GetSelectionData().Item1.OrderBy(f => f));
+            Assert.Equal(Result.Success, Run<ClaySelectionShrink>());
+            Assert.Equal(Faces(box.PrimitiveClay, p => p.Z == 3), Selected(box));
         }
 
         [Fact]
-        public void SetPlaneSetsTheConstructionPlaneByThreePoints()
+        public void SetPlaneSetsTheConstructionPlaneByThreePointsAndResetCPlaneRestoresIt()
         {
-            RhinoDoc doc = ClayooHost.Start();
-            AssertRefused<ClayooSetPlane>();
-            var box = Box(SelectionMode.Object);
-            var viewport = doc.Views.ActiveView.ActiveViewport;
-            var before = viewport.GetConstructionPlane();
-            var picker = new PlanePicker2("");
-            Type("1,2,3 2,2,3 1,2,4", () => picker.Get());
-            viewport.SetConstructionPlane(new Rhino.DocObjects.ConstructionPlane { Plane = picker.Plane });
+            Box(SelectionMode.Object); // the command asks for a clay object in the document
+            var viewport = RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport;
+            var before = viewport.ConstructionPlane();
+            Assert.Equal(Result.Success, Run<ClayooSetPlane>("1,2,3 2,2,3 1,2,4"));
             Assert.Equal(new Point3d(1, 2, 3), viewport.ConstructionPlane().Origin);
             Assert.Equal(-Vector3d.YAxis, viewport.ConstructionPlane().ZAxis);
-            viewport.SetConstructionPlane(before);
-        }
-
-        [Fact]
-        public void ResetCPlaneRestoresThePlaneFromBeforeSetPlane()
-        {
-            RhinoDoc doc = ClayooHost.Start();
-            AssertRefused<ClayResetCPlane>();
-            var viewport = doc.Views.ActiveView.ActiveViewport;
-            var before = viewport.GetConstructionPlane();
-            // ClayooSetPlane keeps the viewport's first plane, then sets the new one.
-            var saved = ClayooSetPlane.Instance.savedPlanes;
-            if (!saved.ContainsKey(viewport.Id))
-                saved.Add(viewport.Id, viewport.GetConstructionPlane());
-            viewport.SetConstructionPlane(new Rhino.DocObjects.ConstructionPlane { Plane = Plane.WorldYZ });
-            viewport.SetConstructionPlane(saved[viewport.Id]);
-            Assert.Equal(before.Plane, viewport.ConstructionPlane());
+            Assert.Equal(Result.Success, Run<ClayResetCPlane>());
+            Assert.Equal(before, viewport.ConstructionPlane());
         }
     }
 }

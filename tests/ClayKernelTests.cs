@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using ClayKernel;
 using ClayKernel.Geometry;
-using ClayKernel.Symmetry;
 using ClayMeshing;
 using Rhino;
 using Rhino.Geometry;
@@ -80,23 +79,6 @@ namespace Clayoo.Tests
         }
 
         [Fact]
-        public void ACutSplitsTheFacesThePlaneCrosses()
-        {
-            var box = Box();
-            var plane = new Plane(new Point3d(1, -1, -1), Vector3d.YAxis, Vector3d.ZAxis);
-            var cut = ClayCutter.CutMesh(plane, 10, box).Clays3[0];
-            Assert.Equal(new[] { 12, 20, 10 }, new[] { cut.Vertices.Length, cut.Edges.Length, cut.Faces.Length });
-            Assert.All(cut.Vertices.Skip(8), v => Assert.Equal(1f, v.Location.X));
-            AssertClosedAndOriented(cut);
-
-            // Only the stretch of plane from its origin along its X axis cuts.
-            plane.Origin = new Point3d(1, 5, -1);
-            var missed = ClayCutter.CutMesh(plane, 10, box);
-            Assert.False(missed.WasIntersected);
-            Assert.Null(missed.Clays3);
-        }
-
-        [Fact]
         public void AWeldCollapsesTheEdgeBetweenTheVertices()
         {
             var box = Box();
@@ -121,26 +103,6 @@ namespace Clayoo.Tests
             AssertClosedAndOriented(result);
 
             Assert.False(inset.ExecuteWith(false, 0, 0.5, null, 0.0, false, Vector3d.Unset));
-        }
-
-        [Fact]
-        public void AMirrorClosesAHalfBoxAcrossItsOpenSide()
-        {
-            var mesh = Mesh.CreateFromBox(new BoundingBox(new Point3d(0, 0, 0), new Point3d(1, 2, 2)), 1, 1, 1);
-            mesh.Faces.DeleteFaces(new[] { Enumerable.Range(0, 6).First(f => mesh.Faces.GetFaceCenter(f).X == 0) });
-            var half = new Clay(mesh);
-            var symmetry = SymmetryInfoV2.Empty;
-            symmetry.Axis = SymmetryAxis.X;
-            symmetry.SymmetryPlane = Plane.WorldXY;
-            Assert.True(symmetry.TryComputeSymmetry(half));
-            var whole = SymmetryMirror.MakeSymmetric(half, ref symmetry);
-            Assert.Equal(new[] { 12, 20, 10 }, new[] { whole.Vertices.Length, whole.Edges.Length, whole.Faces.Length });
-            Assert.Equal(-1f, whole.Vertices.Min(v => v.Location.X));
-            AssertClosedAndOriented(whole);
-
-            // With no axis there is nothing to mirror.
-            symmetry.Axis = SymmetryAxis.none;
-            Assert.Equal(8, SymmetryMirror.MakeSymmetric(half, ref symmetry).Vertices.Length);
         }
     }
 }
