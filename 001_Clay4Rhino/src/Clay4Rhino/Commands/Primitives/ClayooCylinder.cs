@@ -184,8 +184,8 @@ namespace Clay4Rhino.Commands.Primitives
       _optionRad = new OptionDouble(parameters.Radius, true, 0.01);
       _optionHeight = new OptionDouble(parameters.Height, true, 0.01);
 
-      _cap = CapModeConverter.GetCapModeValue(parameters.CapBottom);
-      _capBot = CapModeConverter.GetCapModeValue(parameters.CapTop);
+      _cap = CapModeConverter.GetCapModeValue(parameters.CapTop);
+      _capBot = CapModeConverter.GetCapModeValue(parameters.CapBottom);
     }
 
     void _viewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
