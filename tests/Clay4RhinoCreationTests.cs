@@ -2,61 +2,112 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading;
 using Clay4Rhino.Commands;
-using Clay4Rhino.Commands.Creation;
-using Clay4Rhino.Commands.Creation.MultiplePipe;
-using Clay4Rhino.Commands.Primitives;
 using Clay4Rhino.DocObjects;
 using ClayKernel;
-using ClayMeshing;
 using Gumballs;
 using Rhino;
 using Rhino.Commands;
 using Rhino.DocObjects;
 using Rhino.Geometry;
-using Rhino.PlugIns;
 using Xunit;
 using Clay = ClayKernel.Geometry.Clay;
 using ClayObjectBuilder = Gumballs.ClayMeshBuilder;
 
 namespace Clayoo.Tests
 {
-    /// <summary>Runs code that reads typed input, as a command behind its licence check does.</summary>
-    [Guid("0b6e7f51-3c2a-4d8e-9f10-2a3b4c5d6e7f")]
-    public class BehindTheCheckCommand : Command
-    {
-        internal static Func<RunMode, Result> Body;
-        public override string EnglishName => "TestBehindTheCheck";
-        protected override Result RunCommand(RhinoDoc doc, RunMode mode) => Body(mode);
-    }
-
     /// <summary>
-    /// The creation, primitive and mode commands of Clay4Rhino: each run from the command line
-    /// (licensed ones fail at the licence), then from right behind the check.
+    /// The creation, primitive and mode commands of Clay4Rhino: each refused at the licence from the
+    /// command line, then typed right behind the check and read from the document.
     /// </summary>
-    public class Clay4RhinoCreationTests
+    public class Clay4RhinoCreationTests : IDisposable
     {
-        private static Clay ClayOf(ClayBaseViewModel viewModel) => viewModel.ClayObjects.Single().PrimitiveClay;
+        private readonly List<Guid> added = new List<Guid>();
+        private readonly bool editing;
 
-        /// <summary>The clay's bounding box, "minX,minY,minZ maxX,maxY,maxZ" rounded to 3 decimals.</summary>
-        private static string Bounds(Clay clay)
+        public Clay4RhinoCreationTests()
         {
-            var box = new BoundingBox(clay.Vertices.Select(v => (Point3d)v.Location));
+            ClayooHost.Start();
+            editing = SelectionCallback.Instance.IsActive;
+        }
+
+        /// <summary>
+        /// Removes what the test added to the shared document, leaves object selection mode and
+        /// turns clay editing (which a command run behind the check turns on) back as it was.
+        /// </summary>
+        public void Dispose()
+        {
+            RhinoDoc.ActiveDoc.Objects.UnselectAll();
+            SelectionCallback.Instance.SelectionMode = SelectionMode.Object;
+            added.ForEach(id => RhinoDoc.ActiveDoc.Objects.Delete(id, true));
+            if (SelectionCallback.Instance.IsActive != editing) ClayooHost.Run("_-ClayEdit");
+        }
+
+        /// <summary>The bounding box, "minX,minY,minZ maxX,maxY,maxZ" rounded to 3 decimals.</summary>
+        private static string Bounds(Clay clay) => Bounds(clay.Vertices.Select(v => (Point3d)v.Location));
+
+        private static string Bounds(IEnumerable<Point3d> points)
+        {
+            var box = new BoundingBox(points);
             return string.Join(" ", new[] { box.Min, box.Max }.Select(p => string.Join(",", new[] { p.X, p.Y, p.Z }.Select(d => (System.Math.Round(d, 3) + 0.0).ToString(System.Globalization.CultureInfo.InvariantCulture)))));
         }
+
+        private static IEnumerable<Point3d> NakedEnds(Clay clay) => clay.Edges.Where(e => e.FacesAdj < 2).SelectMany(e => new Point3d[] { clay.Vertices[e.I].Location, clay.Vertices[e.J].Location });
 
         private static int Naked(Clay clay) => clay.Edges.Count(e => e.FacesAdj < 2);
 
         private static PolylineCurve Square(double half, double z) =>
             new PolylineCurve(new[] { new Point3d(-half, -half, z), new Point3d(half, -half, z), new Point3d(half, half, z), new Point3d(-half, half, z), new Point3d(-half, -half, z) });
 
+        /// <summary>Adds the curves to the document and gives their ids as they are typed at an object get.</summary>
+        private string Ids(params Curve[] curves)
+        {
+            var ids = curves.Select(c => RhinoDoc.ActiveDoc.Objects.AddCurve(c)).ToList();
+            added.AddRange(ids);
+            return string.Join(" ", ids);
+        }
+
         private static ClayObjectBase AddClayBox(RhinoDoc doc, VisualizationMode mode = VisualizationMode.Basic)
         {
             var clayObject = ClayObjectBuilder.CreateClayObject(new Clay(Mesh.CreateFromBox(new BoundingBox(0, 0, 0, 2, 2, 2), 1, 1, 1)), mode, 1, null);
             doc.Objects.AddRhinoObject(clayObject);
             return clayObject;
+        }
+
+        /// <summary>The clay object, removed after the test, with the components picked in the selection mode.</summary>
+        private ClayObjectBase Picked(ClayObjectBase clayObject, SelectionMode mode, Func<Clay, IEnumerable<int>> picked)
+        {
+            added.Add(clayObject.Id);
+            SelectionCallback.Instance.SelectionMode = mode;
+            clayObject.SetSelectedIndices(picked(clayObject.PrimitiveClay).ToList());
+            return clayObject;
+        }
+
+        private static int TopFace(Clay c) => Enumerable.Range(0, c.Faces.Length).First(i => c.Faces[i].Vertices.All(v => c.Vertices[v].Location.Z == 2));
+
+        /// <summary>Clay editing on, which the gumball and mode commands ask for.</summary>
+        private static void EditMode()
+        {
+            if (!SelectionCallback.Instance.IsActive) ClayooHost.Run("_-ClayEdit");
+        }
+
+        /// <summary>The command is refused at the licence from the command line, then typed right behind the check.</summary>
+        private static void Typed(string command, string typed = "")
+        {
+            Assert.Equal(Result.Failure, ClayooHost.Run("_-" + command));
+            using (ClayooHost.BehindTheCheck()) Assert.Equal(Result.Success, ClayooHost.Run($"_-{command} {typed}"));
+        }
+
+        /// <summary>The clay that the command, typed right behind its check, adds to the document.</summary>
+        private Clay Created(string command, string typed)
+        {
+            var doc = ClayooHost.Start();
+            var before = new HashSet<Guid>(doc.Objects.Select(o => o.Id));
+            Typed(command, typed);
+            var clayObject = doc.Objects.OfType<ClayObjectBase>().Single(o => !before.Contains(o.Id));
+            added.Add(clayObject.Id);
+            return clayObject.PrimitiveClay;
         }
 
         [Fact]
@@ -105,93 +156,77 @@ namespace Clayoo.Tests
         }
 
         [Fact]
-        public void SmoothLevelRaisesTheSubdivisionOfAClayObject()
+        public void SmoothLevelRaisesTheSubdivisionOfTheSelectedClayObject()
         {
             var doc = ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClaySubdivisionLevel _Increase"));
-
-            // Behind the check: each clay object is stepped up by one and replaced.
             var clayObject = AddClayBox(doc, VisualizationMode.Smooth);
-            var stepped = ClayObjectBuilder.DuplicateClayObject(clayObject, true);
-            stepped.SetSmoothLevel(clayObject.SmoothLevel + 1);
-            stepped.RebuildMeshes(true);
-            Assert.True(doc.Objects.Replace(new ObjRef(clayObject.Id), stepped));
+            added.Add(clayObject.Id);
+            doc.Objects.Select(clayObject.Id);
+            Typed("ClaySubdivisionLevel", "_Increase");
 
             var replaced = (ClayObjectBase)doc.Objects.Find(clayObject.Id);
             Assert.Equal(2, replaced.SmoothLevel);
             Assert.Equal(6 * 16, replaced.SmoothClay.Faces.Length);
             Assert.Equal(6 * 16, replaced.MeshGeometry.Faces.Count);
-            doc.Objects.Delete(clayObject.Id, true);
         }
 
         [Fact]
-        public void TemporarilyDisableHotkeysStopsTheKeyCapture()
+        public void TemporarilyDisableHotkeysStopsTheKeyCaptureUntilTheNextCommand()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayTemporarilyDisableHotkeys"));
-
             var hotkeys = SelectionCallback.Instance.Hotkeys;
-            hotkeys.EnableCapture(hotkeys.CurrentType);
+            // The keys captured, as while editing with hotkeys on.
+            hotkeys.EnableCapture(HotKeysDefinition.DefaultModes.Clay);
+            Typed("ClayTemporarilyDisableHotkeys");
+            Assert.True(!hotkeys.IsHooking && hotkeys.TemporarilyDisableHotkeys);
+
+            // Any later command brings the capture back.
+            ClayooHost.Run("_-ClayHistoryHeler");
+            Assert.True(hotkeys.IsHooking && !hotkeys.TemporarilyDisableHotkeys);
             hotkeys.DisableCapture();
-            hotkeys.TemporarilyDisableHotkeys = true;
-            Assert.False(hotkeys.IsHooking);
-            hotkeys.TemporarilyDisableHotkeys = false;
         }
 
         [Fact]
-        public void VerticesWeightsCreaseTheSelectedEdgesOfACopy()
+        public void VerticesWeightsCreaseTheSelectedEdges()
         {
             var doc = ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayVerticesWeights"));
+            var clayObject = Picked(AddClayBox(doc), SelectionMode.Edge, c => new[] { 0, 1 });
+            Typed("ClayVerticesWeights", "Valence 3 Level 2 Enter");
 
-            var clayObject = AddClayBox(doc);
-            var viewModel = new VerticesWeightsViewModel(new List<ClayObjectBase> { clayObject }, new List<List<int>> { new List<int> { 0, 1 } }) { FalseEvent = true, Level = 2 };
-            viewModel.FalseEvent = false;
-            viewModel.Valance = 3;
-
-            var edges = viewModel.ClayObjects[0].PrimitiveClay.Edges;
-            Assert.All(new[] { edges[0], edges[1] }, e => Assert.Equal((2.0, 3), ((double)e.CreaseLevel, (int)e.Valance)));
-            Assert.All(edges.Skip(2).Concat(clayObject.PrimitiveClay.Edges), e => Assert.Equal(0, (double)e.CreaseLevel));
-            viewModel.Dispose();
-            doc.Objects.Delete(clayObject.Id, true);
+            var edges = ((ClayObjectBase)doc.Objects.Find(clayObject.Id)).PrimitiveClay.Edges;
+            Assert.All(edges.Take(2), e => Assert.Equal((2.0, 3), ((double)e.CreaseLevel, (int)e.Valance)));
+            Assert.All(edges.Skip(2), e => Assert.Equal(0, (double)e.CreaseLevel));
         }
 
         [Fact]
         public void GumballToggleSwitchesTheGumball()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayGumballToggle"));
-
+            EditMode();
             var gumball = GumballController.GetCurrent();
             bool enabled = gumball.Enabled;
-            gumball.SetEnabled(!gumball.Enabled, default(Plane));
+            Typed("ClayGumballToggle");
             Assert.NotEqual(enabled, gumball.Enabled);
             gumball.SetEnabled(enabled, default(Plane));
         }
 
         [Fact]
-        public void MultipleGumballSwitchesToOneGumballPerObject()
+        public void MultipleGumballSwitchesBetweenOneGumballPerObjectAndOneForAll()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayMultipleGumball"));
-
-            GumballController.SwitchGumballMode(true);
+            EditMode();
+            Typed("ClayMultipleGumball");
             Assert.IsType<GumballSynchronizer>(GumballController.GetCurrent());
-            GumballController.SwitchGumballMode(false);
+            using (ClayooHost.BehindTheCheck()) ClayooHost.Run("_-ClayMultipleGumball");
             Assert.IsType<GumballSession>(GumballController.GetCurrent());
         }
 
         [Fact]
         public void SetGumballModeTurnsTheGumballToScale()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayGumballMode _Scale"));
-
-            var gumball = GumballController.GetCurrent();
-            gumball.SetEnabled(true, default(Plane));
-            gumball.ApplyMode(OptionKind.OptionB, true);
+            EditMode();
+            var mode = GumballController.Mode;
+            Typed("ClayGumballMode", "_Scale");
             Assert.Equal(OptionKind.OptionB, GumballController.Mode);
-            gumball.ApplyMode(OptionKind.OptionC, true);
+            Assert.True(GumballController.GetCurrent().Enabled);
+            GumballController.GetCurrent().ApplyMode(mode, true);
         }
 
         [Fact]
@@ -218,313 +253,197 @@ namespace Clayoo.Tests
         public void SetSelectionModeTurnsSelectedVerticesIntoTheFaceTheyBound()
         {
             var doc = ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClaySetSelectionMode _Faces"));
+            EditMode();
+            var clayObject = Picked(AddClayBox(doc), SelectionMode.Vertex, c => c.Faces[TopFace(c)].Vertices);
+            Typed("ClaySetSelectionMode", "_Faces");
 
-            var clayObject = AddClayBox(doc);
-            ClaySetSelectionMode.Instance.ApplySelectionMode(SelectionMode.Point);
-            var top = clayObject.PrimitiveClay.Faces.Select((f, i) => i).First(i => clayObject.PrimitiveClay.Faces[i].Vertices.All(v => clayObject.PrimitiveClay.Vertices[v].Location.Z == 2));
-            clayObject.SetSelectedIndices(clayObject.PrimitiveClay.Faces[top].Vertices.ToList());
-
-            ClaySetSelectionMode.Instance.ApplySelectionMode(SelectionMode.Face);
             Assert.Equal(SelectionMode.Face, SelectionCallback.Instance.SelectionMode);
-            Assert.Equal(new[] { top }, clayObject.GetSelectionData().Item1);
-
-            ClaySetSelectionMode.Instance.ApplySelectionMode(SelectionMode.Object);
-            doc.Objects.Delete(clayObject.Id, true);
+            Assert.Equal(new[] { TopFace(clayObject.PrimitiveClay) }, clayObject.GetSelectionData().Item1);
         }
 
         [Fact]
         public void BoxBuildsAClayOfItsSizeAndSegments()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayBox"));
-
-            var parameters = new BoxParameters { Plane = Plane.WorldXY, X = 4, Y = 6, Z = 8, DivX = 2, DivY = 3, DivZ = 1 };
-            using (var viewModel = new BoxViewModel(ref parameters))
-            {
-                var clay = ClayOf(viewModel);
-                Assert.Equal((24, 22, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
-                Assert.Equal("-2,-3,-4 2,3,4", Bounds(clay));
-            }
+            var clay = Created("ClayBox", "SizeX 4 SizeY 6 SizeZ 8 SegmentsX 2 SegmentsY 3 SegmentsZ 1 Enter");
+            Assert.Equal((24, 22, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
+            Assert.Equal("-2,-3,-4 2,3,4", Bounds(clay));
         }
 
         [Fact]
-        public void ConeClosesItsBaseWithOneFaceAndItsTopAtTheApex()
+        public void ConeClosesItsBaseWithTheTypedCapAndItsTopAtTheApex()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayCone"));
-
-            var parameters = new ConeParameters { Plane = Plane.WorldXY, Radius = 3, Height = 7, DivX = 8, DivY = 2, Cap = 0 };
-            using (var viewModel = new ConeViewModel(ref parameters))
-            {
-                var clay = ClayOf(viewModel);
-                // 8 quads, 8 triangles to the apex and the 8-sided base.
-                Assert.Equal((17, 17, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
-                Assert.Equal(1, clay.Faces.Count(f => f.Vertices.Length == 8));
-                Assert.Equal("-3,-3,0 3,3,7", Bounds(clay));
-            }
+            var clay = Created("ClayCone", "Radius 2 Height 5 Segments 12 SegmentsZ 3 Cap Ngon Enter");
+            // Two rows of 12 quads, 12 triangles to the apex and the 12-sided base.
+            Assert.Equal((37, 37, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
+            Assert.Equal(1, clay.Faces.Count(f => f.Vertices.Length == 12));
+            Assert.Equal("-2,-2,0 2,2,5", Bounds(clay));
         }
 
         [Fact]
-        public void TruncatedConeLeavesItsTopOpenAndFansItsBase()
+        public void TruncatedConeLeavesItsTopOpenAndClosesItsBase()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayTruncatedCone"));
-
-            var parameters = new TruncatedConeParameters { Plane = Plane.WorldXY, RadBot = 3, RadTop = 1, H = 7, DivX = 8, DivY = 2, CapTopId = -1, CapBotId = 1 };
-            using (var viewModel = new ConeTruncatedViewModel(ref parameters))
-            {
-                var clay = ClayOf(viewModel);
-                Assert.Equal((25, 24, 8), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
-                Assert.All(clay.Edges.Where(e => e.FacesAdj < 2), e => Assert.Equal(7, clay.Vertices[e.I].Location.Z, 5));
-                Assert.Equal("-3,-3,0 3,3,7", Bounds(clay));
-            }
+            var clay = Created("ClayTruncatedCone", "TopRadius 1 BottomRadius 3 Height 4 Segments 8 CapTop None CapBottom Ngon Enter");
+            // Four rows of 8 quads and the 8-sided base; the top ring, of radius 1, is open.
+            Assert.Equal((40, 33, 8), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
+            Assert.All(NakedEnds(clay), p => Assert.Equal((4, 1), (p.Z, System.Math.Round(new Vector3d(p.X, p.Y, 0).Length, 5))));
+            Assert.Equal("-3,-3,0 3,3,4", Bounds(clay));
         }
 
         [Fact]
-        public void CylinderIsClosedByTwoCaps()
+        public void CylinderKeepsEachTypedCapAtItsEndFromRunToRun()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayCylinder"));
+            var capped = Created("ClayCylinder", "Radius 3 Height 7 Segments 8 SegmentsZ 2 CapTop Ngon CapBottom None Enter");
+            // The next run starts from the caps of the last.
+            var next = Created("ClayCylinder", "Radius 4 Enter");
 
-            var parameters = new CylinderParameters { Plane = new Plane(new Point3d(1, 1, 1), Vector3d.ZAxis), Radius = 3, Height = 7, SegmentsX = 8, SegmentsY = 2, CapTop = 0, CapBottom = 0 };
-            using (var viewModel = new CylinderViewModel(ref parameters))
-            {
-                var clay = ClayOf(viewModel);
-                Assert.Equal((24, 18, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
-                Assert.Equal("-2,-2,1 4,4,8", Bounds(clay));
-            }
+            // Two rows of 8 quads and the 8-sided top; the bottom ring is open.
+            Assert.Equal((24, 17, 8), (capped.Vertices.Length, capped.Faces.Length, Naked(capped)));
+            Assert.Equal("-3,-3,0 3,3,7", Bounds(capped));
+            Assert.Equal("-4,-4,0 4,4,7", Bounds(next));
+            Assert.All(NakedEnds(capped).Concat(NakedEnds(next)), p => Assert.Equal(0, p.Z));
         }
 
         [Fact]
         public void PlaneIsAnOpenGridOfItsSize()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayPlane"));
-
-            var parameters = new PlaneParameters { Plane = Plane.WorldXY, X = 4, Y = 6, DivX = 2, DivY = 3 };
-            using (var viewModel = new PlaneViewModel(ref parameters))
-            {
-                var clay = ClayOf(viewModel);
-                Assert.Equal((12, 6, 10), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
-                Assert.Equal("-2,-3,0 2,3,0", Bounds(clay));
-            }
+            var clay = Created("ClayPlane", "SizeX 4 SizeY 6 SegmentsX 2 SegmentsY 3 Enter");
+            Assert.Equal((12, 6, 10), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
+            Assert.Equal("-2,-3,0 2,3,0", Bounds(clay));
         }
 
         [Fact]
-        public void QuadSphereIsACubeOfQuadsOnTheSphere()
+        public void PolygonalSphereHasPolesOfTrianglesOnTheSphere()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClaySphere"));
-
-            var parameters = new SphereParameters { Plane = Plane.WorldXY, Radius = 5, DivX = 2, DivY = 2, IsQuad = true };
-            using (var viewModel = new SphereViewModel(ref parameters))
-            {
-                var clay = ClayOf(viewModel);
-                Assert.Equal((26, 24, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
-                Assert.All(clay.Vertices, v => Assert.Equal(5, ((Point3d)v.Location).DistanceTo(Point3d.Origin), 4));
-            }
+            var clay = Created("ClaySphere", "SphereMode Polygonal Radius 5 Segments 6 SegmentsZ 3 Enter");
+            // 6 sides, 3 rows: a row of quads between the triangles at the poles.
+            Assert.Equal((14, 18, 12, 0), (clay.Vertices.Length, clay.Faces.Length, clay.Faces.Count(f => f.Vertices.Length == 3), Naked(clay)));
+            Assert.All(clay.Vertices, v => Assert.Equal(5, ((Point3d)v.Location).DistanceTo(Point3d.Origin), 4));
         }
 
         [Fact]
         public void TorusIsAClosedRingOfQuads()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayTorus"));
-
-            var parameters = new TorusParameters { Plane = Plane.WorldXY, Radius = 10, Thick = 2, DivX = 8, DivY = 4 };
-            using (var viewModel = new TorusViewModel(ref parameters))
-            {
-                var clay = ClayOf(viewModel);
-                Assert.Equal((32, 32, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
-                Assert.Equal("-12,-12,-2 12,12,2", Bounds(clay));
-            }
+            var clay = Created("ClayTorus", "Radius 10 Thickness 2 Segments 8 SegmentsZ 4 Enter");
+            Assert.Equal((32, 32, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
+            Assert.Equal("-12,-12,-2 12,12,2", Bounds(clay));
         }
 
         [Fact]
         public void EllipsoidIsASphereScaledAlongItsAxes()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayEllipsoid"));
-
-            var parameters = new EllipsoidParameters { Plane = Plane.WorldXY, X = 2, Y = 3, Z = 4, DivX = 8, DivY = 4, IsQuad = false };
-            using (var viewModel = new EllipsoidViewModel(ref parameters))
-            {
-                var clay = ClayOf(viewModel);
-                // 8 sides, 4 rows: triangles at the poles.
-                Assert.Equal((26, 32, 16, 0), (clay.Vertices.Length, clay.Faces.Length, clay.Faces.Count(f => f.Vertices.Length == 3), Naked(clay)));
-                Assert.Equal("-2,-3,-4 2,3,4", Bounds(clay));
-            }
+            var clay = Created("ClayEllipsoid", "EllipsoidMode Polygonal RadiusX 2 RadiusY 3 RadiusZ 4 Segments 8 SegmentsZ 4 Enter");
+            // 8 sides, 4 rows: triangles at the poles.
+            Assert.Equal((26, 32, 16, 0), (clay.Vertices.Length, clay.Faces.Length, clay.Faces.Count(f => f.Vertices.Length == 3), Naked(clay)));
+            Assert.Equal("-2,-3,-4 2,3,4", Bounds(clay));
         }
 
         [Fact]
-        public void FromCurveExtrudesAClosedCurveWithBothEndsCapped()
+        public void FromCurveExtrudesAClosedCurveCappedAtItsStart()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayFromCurve"));
-
-            var parameters = new CurveProfile(Square(2, 0), Plane.WorldXY) { StartIndex = 2, SelectedIndex = 0, LastIndex = 0 };
-            using (var viewModel = new CreateByCurveViewModel(ref parameters))
-            {
-                var clay = ClayOf(viewModel);
-                // Four sides two rows high, and the two square ends.
-                Assert.Equal((12, 10, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
-                Assert.Equal("-2,-2,0 2,2,5", Bounds(clay));
-            }
+            var clay = Created("ClayFromCurve", Ids(Square(2, 0)) + " Distance 3 Segments 2 SegmentsAlong 3 CapStart Ngon CapEnd None Enter");
+            // Eight sides three rows high, the 8-sided start and the open end.
+            Assert.Equal((32, 25, 8), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
+            Assert.Equal(0, clay.Faces.Where(f => f.Vertices.Length == 8).SelectMany(f => f.Vertices).Max(v => clay.Vertices[v].Location.Z));
+            Assert.All(NakedEnds(clay), p => Assert.Equal(3, p.Z));
+            Assert.Equal("-2,-2,0 2,2,3", Bounds(clay));
         }
 
         [Fact]
-        public void LoftJoinsItsCurvesInOrder()
+        public void LoftJoinsItsCurvesInOrderAndCapsItsEnds()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayLoft"));
-
-            var parameters = new CurveSequence(new List<Curve> { Square(2, 0), Square(1, 3), Square(2, 6) });
-            using (var viewModel = new LoftViewModel(ref parameters))
-            {
-                viewModel.FalseEvent = false;
-                viewModel.Steps = 2;
-                var clay = ClayOf(viewModel);
-                // Four sides, two rows between each pair of curves, both ends open.
-                Assert.Equal((20, 16, 8), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
-                Assert.Equal("-2,-2,0 2,2,6", Bounds(clay));
-                Assert.Contains(clay.Vertices, v => v.Location == new Point3f(1, 1, 3));
-            }
+            var clay = Created("ClayLoft", Ids(Square(2, 0), Square(1, 3), Square(2, 6)) + " SegmentsAlong 2 CapStart Ngon CapEnd Polygonal Enter");
+            // Four sides, two rows between each pair of curves, a quad at the start and a fan of
+            // four triangles at the end.
+            Assert.Equal((21, 21, 4, 0), (clay.Vertices.Length, clay.Faces.Length, clay.Faces.Count(f => f.Vertices.Length == 3), Naked(clay)));
+            Assert.Equal("-2,-2,0 2,2,6", Bounds(clay));
+            Assert.Contains(clay.Vertices, v => v.Location == new Point3f(1, 1, 3));
         }
 
         [Fact]
-        public void RevolveTurnsAProfileWholeAroundTheAxis()
+        public void RevolveTurnsAProfileWholeAroundTheAxisAndCapsItsEnds()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayRevolve"));
-
-            var parameters = new RevolveParameters(new PolylineCurve(new[] { new Point3d(2, 0, 0), new Point3d(3, 0, 2), new Point3d(2, 0, 4) }), Plane.WorldXY);
-            using (var viewModel = new RevolveViewModel(ref parameters))
-            {
-                viewModel.FalseEvent = false;
-                viewModel.DivX = 8;
-                var clay = ClayOf(viewModel);
-                // 16 segments up the profile, 12 steps round: open only at the top and bottom rings.
-                Assert.Equal((17 * 12, 16 * 12, 2 * 12), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
-                Assert.Equal("-3,-3,0 3,3,4", Bounds(clay));
-            }
+            var clay = Created("ClayRevolve", Ids(new PolylineCurve(new[] { new Point3d(2, 0, 0), new Point3d(3, 0, 2), new Point3d(2, 0, 4) })) + " Segments 10 SegmentsAlong 2 CapStart Ngon CapEnd Polygonal Enter");
+            // 4 segments up the profile, 10 steps round, the 10-sided bottom and a fan at the top.
+            Assert.Equal((51, 51, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
+            Assert.Equal(1, clay.Faces.Count(f => f.Vertices.Length == 10));
+            Assert.Equal("-3,-2.853,0 3,2.853,4", Bounds(clay));
         }
 
         [Fact]
-        public void FromTwoCurvesSpansThemWithAGrid()
+        public void FromTwoCurvesArchesBetweenThemAndMirrorsTheArch()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayFrom2Curves"));
-
-            var parameters = new ClayKernel.Parameters.CreateBy2CurvesParameters(new LineCurve(new Point3d(0, 0, 0), new Point3d(4, 0, 0)), new LineCurve(new Point3d(0, 3, 0), new Point3d(4, 3, 0)));
-            using (var viewModel = new CreateBy2CurvesViewModel(ref parameters))
-            {
-                var clay = ClayOf(viewModel);
-                Assert.Equal((15, 8, 12), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
-                Assert.Equal("0,0,0 4,3,0", Bounds(clay));
-            }
+            var curves = Ids(new LineCurve(new Point3d(0, 0, 0), new Point3d(4, 0, 0)), new LineCurve(new Point3d(0, 3, 0), new Point3d(4, 3, 0)));
+            var clay = Created("ClayFrom2Curves", curves + " Segments 3 SegmentsAlong 2 Distance 1.5 Symmetry=Yes CapStart Ngon Enter");
+            // Across them a half circle of 3 segments and its mirror, 6 sides round; 3 such rings
+            // along them, the first closed by a hexagon and the last open.
+            Assert.Equal((18, 13, 6), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
+            Assert.Equal("0,0,-1.299 4,3,1.299", Bounds(clay));
         }
 
         [Fact]
         public void RingIsAClosedBandAroundTheFinger()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayRing"));
-
-            using (var viewModel = new RingViewModel())
-            {
-                viewModel.FalseEvent = false;
-                viewModel.Diameter = 18;
-                var clay = ClayOf(viewModel);
-                // 16 steps round, 10 sides to the section; 18 inside, 1.7 thick, 4 wide.
-                Assert.Equal((160, 160, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
-                Assert.Equal("-10.7,-2,-10.7 10.7,2,10.7", Bounds(clay));
-            }
+            var clay = Created("ClayRing", "Diameter 20 Edition Subdivisions Segments 12 Enter");
+            // 12 steps round, 10 sides to the section; 20 inside, 1.7 thick, 4 wide.
+            Assert.Equal((120, 120, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
+            Assert.Equal("-11.7,-2,-11.7 11.7,2,11.7", Bounds(clay));
         }
 
         [Fact]
         public void MultiplePipeWrapsACurveInAClosedPipe()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayPipe"));
-
-            using (var viewModel = new MultiplepipeViewModel(new List<Curve> { new LineCurve(new Point3d(0, 0, 0), new Point3d(10, 0, 0)) }))
-            {
-                var clay = ClayOf(viewModel);
-                Assert.Equal((26, 0), (clay.Faces.Length, Naked(clay)));
-                Assert.Equal("0,-2,-2 10,2,2", Bounds(clay));
-            }
+            var clay = Created("ClayPipe", Ids(new LineCurve(new Point3d(0, 0, 0), new Point3d(10, 0, 0))) + " Segments 6 Radius 1.5 Enter");
+            Assert.Equal((36, 34, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
+            Assert.Equal("0,-1.5,-1.5 10,1.5,1.5", Bounds(clay));
         }
 
         [Fact]
         public void BezelStudioBuildsAClosedSeatAroundTheCurve()
         {
-            ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayBezel"));
-
-            var parameters = new PipeFrameBuilder(new Circle(Plane.WorldXY, 3).ToNurbsCurve(), default(Plane)) { Multiplier = 2 };
-            using (var viewModel = new ClayBezelViewModel(parameters))
-            {
-                viewModel.FalseEvent = false;
-                viewModel.ScaleBy(PipeFrameBuilder.Create());
-                var clay = ClayOf(viewModel);
-                Assert.Equal((64, 64, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
-                Assert.Equal("-4.414,-4.414,-3.911 4.414,4.414,0.99", Bounds(clay));
-                Assert.Equal(7, viewModel.Planes.Count);
-            }
+            var clay = Created("ClayBezel", Ids(new Circle(Plane.WorldXY, 3).ToNurbsCurve()) + " DomeHeight 1 Enter");
+            Assert.Equal((64, 64, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
+            Assert.Equal("-4.414,-4.414,-3.911 4.414,4.414,1.283", Bounds(clay));
         }
 
         [Fact]
         public void ConvertSurfaceMeshesASurfaceIntoAGridClay()
         {
             var doc = ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayConvertSurface"));
-
             var surface = doc.Objects.AddBrep(Brep.CreateFromSurface(NurbsSurface.CreateRuledSurface(new LineCurve(new Point3d(0, 0, 0), new Point3d(4, 0, 0)), new LineCurve(new Point3d(0, 3, 0), new Point3d(4, 3, 0)))));
-            var parameters = new ClayKernel.Parameters.CreateBySurfaceParameters(new[] { new ObjRef(surface) });
-            using (var viewModel = new CreateBySurfaceViewModel(ref parameters))
-            {
-                var clay = ClayOf(viewModel);
-                Assert.Equal((25, 16, 16), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
-                Assert.Equal("0,0,0 4,3,0", Bounds(clay));
-            }
-            doc.Objects.Delete(surface, true);
+            added.Add(surface);
+            var clay = Created("ClayConvertSurface", surface + " Segments 2 SegmentsAlong 3 Enter");
+            Assert.Equal((12, 6, 10), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
+            Assert.Equal("0,0,0 4,3,0", Bounds(clay));
         }
 
         [Fact]
         public void ConvertMeshPutsAClayObjectInPlaceOfTheMesh()
         {
             var doc = ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayConvertMesh"));
-
             var mesh = doc.Objects.AddMesh(Mesh.CreateFromBox(new BoundingBox(0, 0, 0, 2, 3, 4), 2, 1, 1));
-            var objRef = new ObjRef(mesh);
-            Assert.True(doc.Objects.Replace(objRef, ClayObjectBuilder.CreateClayObject(new Clay(objRef.Mesh()), SelectionCallback.Instance.DominantVisualization, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel, null)));
+            added.Add(mesh);
+            Typed("ClayConvertMesh", mesh.ToString());
 
             var clay = Assert.IsAssignableFrom<ClayObjectBase>(doc.Objects.Find(mesh)).PrimitiveClay;
             Assert.Equal((12, 10, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
-            doc.Objects.Delete(mesh, true);
         }
 
         [Fact]
-        public void AppendFaceClosesTheHoleOfAnOpenBox()
+        public void AppendFaceClosesTheHoleOfAnOpenBoxAtTheSelectedVertices()
         {
             var doc = ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayAppendFace"));
-
             var box = Mesh.CreateFromBox(new BoundingBox(0, 0, 0, 2, 2, 2), 1, 1, 1);
             var open = new Mesh();
             open.Vertices.AddVertices(box.Vertices);
             open.Faces.AddFaces(box.Faces.Where(f => new[] { f.A, f.B, f.C, f.D }.Any(i => box.Vertices[i].Z < 2)));
-            var openBox = new Clay(open);
-            Assert.Equal(4, Naked(openBox));
+            var clayObject = ClayObjectBuilder.CreateClayObject(new Clay(open), VisualizationMode.Basic, 1, null);
+            doc.Objects.AddRhinoObject(clayObject);
+            // The vertices of the hole, in order round it.
+            Picked(clayObject, SelectionMode.Vertex, c => Enumerable.Range(0, c.Vertices.Length).Where(i => c.Vertices[i].Location.Z == 2)
+                .OrderBy(i => Math.Atan2(c.Vertices[i].Location.Y - 1, c.Vertices[i].Location.X - 1)));
+            Typed("ClayAppendFace");
 
-            // The selected vertices of the hole, in order, become one face.
-            var hole = Enumerable.Range(0, openBox.Vertices.Length).Where(i => openBox.Vertices[i].Location.Z == 2)
-                .OrderBy(i => Math.Atan2(openBox.Vertices[i].Location.Y - 1, openBox.Vertices[i].Location.X - 1)).ToList();
-            var result = ClayCutter.BuildFromLoops(openBox, new List<List<List<int>>> { new List<List<int>> { hole } }, uint.MaxValue);
-            Assert.False(result.HasError);
-            var closed = result.Clays3[0];
+            var closed = ((ClayObjectBase)doc.Objects.Find(clayObject.Id)).PrimitiveClay;
             Assert.Equal((8, 6, 0), (closed.Vertices.Length, closed.Faces.Length, Naked(closed)));
         }
 
@@ -553,45 +472,40 @@ namespace Clayoo.Tests
         public void BluePrintStandsItsImagesOnTheWallsOfABox()
         {
             var doc = ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayBlueprint"));
+            var before = new HashSet<Guid>(doc.Objects.Select(o => o.Id));
+            // Image files with no back image; saved here at 96 dots an inch.
+            Func<int, int, string> image = (w, h) =>
+            {
+                var path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), $"blueprint-{w}x{h}.png");
+                using (var b = new Bitmap(w, h)) b.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+                return path;
+            };
+            Typed("ClayBlueprint", $"none {image(100, 50)} {image(200, 100)} {image(200, 50)}");
 
-            // At 25.4 dots an inch a pixel is a millimetre.
-            Func<int, int, Bitmap> image = (w, h) => { var b = new Bitmap(w, h); b.SetResolution(25.4f, 25.4f); return b; };
-            var parameters = new BluePrintParameters { FrontImage = image(200, 50), TopImage = image(200, 100), SideImage = image(100, 50) };
-            var blueprint = new BluePrintMeshObject { Parameters = parameters };
-            doc.Objects.AddRhinoObject(blueprint, blueprint.GetMesh());
-
-            var mesh = (Mesh)doc.Objects.Find(blueprint.Id).Geometry;
+            var blueprint = doc.Objects.OfType<BluePrintMeshObject>().Single(o => !before.Contains(o.Id));
+            added.Add(blueprint.Id);
+            var mesh = (Mesh)blueprint.Geometry;
+            // 200 x 100 x 50 pixels, 52.917 x 26.458 x 13.229 millimetres, centred on the origin.
             Assert.Equal(6, mesh.Faces.Count);
-            Assert.Equal(new BoundingBox(-100, -50, 0, 100, 50, 50), mesh.GetBoundingBox(true));
-            doc.Objects.Delete(blueprint.Id, true);
+            Assert.Equal("-26.458,-13.229,0 26.458,13.229,13.229", Bounds(mesh.Vertices.ToPoint3dArray()));
         }
 
         [Fact]
         public void ExtractIsocurveGivesTheLoopThroughThePickedPointAcrossTheSelectedEdge()
         {
             var doc = ClayooHost.Start();
-            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayExtractIsocurve"));
-            PlugIn.LoadPlugIn(typeof(TestPlugIn).Assembly.Location, out _);
-
-            // Behind the check: a selected edge of a box, along X on its top, and a point picked on the top.
-            var clayObject = AddClayBox(doc);
-            var clay = clayObject.PrimitiveClay;
-            int edge = Enumerable.Range(0, clay.Edges.Length).First(i => new[] { clay.Edges[i].I, clay.Edges[i].J }.All(v => clay.Vertices[v].Location.Z == 2 && clay.Vertices[v].Location.Y == 0));
-            Curve isocurve = null;
-            BehindTheCheckCommand.Body = mode =>
-            {
-                var picker = new IsocurvePicker(clayObject, clay, VisualizationMode.Basic, mode, new List<int> { edge });
-                if (picker.PickIsocurve()) isocurve = picker.Isocurve;
-                return Result.Success;
-            };
-            Assert.Equal(Result.Success, ClayooHost.Run("_-TestBehindTheCheck 0.5,1,2"));
+            var before = new HashSet<Guid>(doc.Objects.Select(o => o.Id));
+            // A selected edge of a box, along X on its top, and a point picked on the top.
+            Picked(AddClayBox(doc), SelectionMode.Edge, c => Enumerable.Range(0, c.Edges.Length).Where(i => new[] { c.Edges[i].I, c.Edges[i].J }.All(v => c.Vertices[v].Location.Z == 2 && c.Vertices[v].Location.Y == 0)).Take(1));
+            Typed("ClayExtractIsocurve", "0.5,1,2");
 
             // The loop round the box at x = 0.5, across the strip of faces the edge starts.
-            Assert.True(isocurve.IsClosed);
-            Assert.Equal(8, isocurve.GetLength(), 6);
-            Assert.Equal(new BoundingBox(0.5, 0, 0, 0.5, 2, 2), isocurve.GetBoundingBox(true));
-            doc.Objects.Delete(clayObject.Id, true);
+            var isocurve = doc.Objects.OfType<CurveObject>().Single(o => !before.Contains(o.Id));
+            added.Add(isocurve.Id);
+            var curve = (Curve)isocurve.Geometry;
+            Assert.True(curve.IsClosed);
+            Assert.Equal(8, curve.GetLength(), 6);
+            Assert.Equal(new BoundingBox(0.5, 0, 0, 0.5, 2, 2), curve.GetBoundingBox(true));
         }
     }
 }
