@@ -25,17 +25,22 @@ namespace Clayoo.Tests
     {
         private readonly List<Guid> added = new List<Guid>();
 
-        /// <summary>Removes what the test added to the shared document and leaves object selection mode.</summary>
+        private readonly bool editing;
+
+        /// <summary>Removes what the test added to the shared document, leaves object selection mode and turns clay editing back as it was.</summary>
         public void Dispose()
         {
             added.ForEach(id => RhinoDoc.ActiveDoc.Objects.Delete(id, true));
             SelectionCallback.Instance.SelectionMode = SelectionMode.Object;
+            if (SelectionCallback.Instance.IsActive != editing) ClayooHost.Run("_-ClayEdit");
         }
 
         /// <summary>Clay editing on (the edition commands need it), nothing selected.</summary>
         public Clay4RhinoEditionTests()
         {
-            if (!SelectionCallback.Instance.IsActive) ClayooHost.Run("_-ClayEdit");
+            ClayooHost.Start();
+            editing = SelectionCallback.Instance.IsActive;
+            if (!editing) ClayooHost.Run("_-ClayEdit");
             RhinoDoc.ActiveDoc.Objects.UnselectAll();
         }
 
