@@ -529,24 +529,66 @@ namespace Clayoo.Tests
         }
 
         [Fact]
-        public void ToNurbsAddsTheBrepOfAClayObject()
+        public void ToNurbsPatchesEachFaceOfAClayInTheBasicView()
         {
             var doc = ClayooHost.Start();
             Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayToNurbs"));
 
             var clayObject = AddClayBox(doc);
-            int count = doc.Objects.Count;
-            // In the smooth view (the basic one patches each face with an edge surface, which the
-            // stand-in does not build).
-            var brep = new BezierBrepConversion.BezierBrepJoiner(clayObject.PrimitiveClay, Clay4Rhino.App.Settings.ClaySettings.MaxSmoothLevel, new CancellationTokenSource(), VisualizationMode.Smooth).JoinedBrep;
-            var id = doc.Objects.AddBrep(brep);
+            var ids = doc.Objects.Select(o => o.Id).ToList();
+            doc.Objects.UnselectAll();
+            // In clay editing, which the command needs.
+            if (!SelectionCallback.Instance.IsActive) ClayooHost.Run("_-ClayEdit");
+            using (ClayooHost.BehindTheCheck())
+                Assert.Equal(Result.Success, ClayooHost.Run($"_-ClayToNurbs {clayObject.Id} KeepOriginal=False Enter"));
+            ClayooHost.Run("_-ClayEdit");
 
-            Assert.Equal(count + 1, doc.Objects.Count);
-            var added = (Brep)doc.Objects.Find(id).Geometry;
-            Assert.Equal(6, added.Faces.Count);
-            Assert.True(clayObject.MeshGeometry.GetBoundingBox(true).Contains(added.GetBoundingBox(true).Center));
-            doc.Objects.Delete(id, true);
-            doc.Objects.Delete(clayObject.Id, true);
+            // The original is deleted; its six faces are patched, each its own face of one brep.
+            Assert.Null(doc.Objects.Find(clayObject.Id));
+            var added = doc.Objects.Single(o => !ids.Contains(o.Id));
+            var brep = (Brep)added.Geometry;
+            Assert.Equal(6, brep.Faces.Count);
+            Assert.Equal(new BoundingBox(0, 0, 0, 2, 2, 2), brep.GetBoundingBox(true));
+            doc.Objects.Delete(added, true);
+        }
+
+        /// <summary>Runs the sweep command on the curves added to the document, gives the clay it adds and removes them all.</summary>
+        private static Clay Sweep(string command, string options, params Curve[] railsAndProfiles)
+        {
+            var doc = ClayooHost.Start();
+            Assert.Equal(Result.Failure, ClayooHost.Run("_-" + command));
+
+            var ids = doc.Objects.Select(o => o.Id).ToList();
+            var curves = railsAndProfiles.Select(c => doc.Objects.AddCurve(c)).ToList();
+            doc.Objects.UnselectAll();
+            using (ClayooHost.BehindTheCheck())
+                Assert.Equal(Result.Success, ClayooHost.Run($"_-{command} {string.Join(" ", curves)} Enter {options} Enter"));
+            // The command turned clay editing on.
+            ClayooHost.Run("_-ClayEdit");
+            var added = doc.Objects.Where(o => !ids.Contains(o.Id) && !curves.Contains(o.Id)).ToList();
+            doc.Objects.Delete(curves.Concat(added.Select(o => o.Id)), true);
+            return Assert.IsAssignableFrom<ClayObjectBase>(added.Single()).PrimitiveClay;
+        }
+
+        [Fact]
+        public void Sweep1CarriesItsProfilesAlongTheRail()
+        {
+            // A rail up Z; a square 2 wide at its foot widening to 4 at its head.
+            var clay = Sweep("ClaySweep1", "Segments 3 SegmentsAlong 4", new LineCurve(new Point3d(0, 0, 0), new Point3d(0, 0, 10)), Square(1, 0), Square(2, 10));
+            Assert.Equal("-2,-2,0 2,2,10", Bounds(clay));
+            // Three rows along the rail, four faces round; open at both ends.
+            Assert.Equal((12, 8), (clay.Faces.Length, Naked(clay)));
+        }
+
+        [Fact]
+        public void Sweep2SpansItsProfilesBetweenTheRails()
+        {
+            // Rails 4 apart at their start, 8 at their end; an arch 2 high across them at each end.
+            Func<double, double, Curve> arch = (y, w) => new ArcCurve(new Arc(new Point3d(0, y, 0), new Point3d(w / 2, y, 2), new Point3d(w, y, 0)));
+            var clay = Sweep("ClaySweep2", "Segments 3 SegmentsAlong 4", new LineCurve(new Point3d(0, 0, 0), new Point3d(0, 10, 0)), new LineCurve(new Point3d(4, 0, 0), new Point3d(8, 10, 0)), arch(0, 4), arch(10, 8));
+            Assert.Equal("0,0,0 8,10,2", Bounds(clay));
+            // Three rows along the rails, four across; an open sheet.
+            Assert.Equal((12, 14), (clay.Faces.Length, Naked(clay)));
         }
 
         [Fact]

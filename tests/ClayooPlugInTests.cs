@@ -36,7 +36,7 @@ namespace Clayoo.Tests
         private static ClayooPlugIn PlugIn => ClayooPlugIn.ThePlugIn;
 
         /// <summary>The user's part: message boxes the step opens (the sculpt renderer's shader log, no OpenGL here) are answered.</summary>
-        private static void Answering(Action step)
+        internal static void Answering(Action step)
         {
             var timer = new System.Windows.Forms.Timer { Interval = 100 };
             timer.Tick += (s, e) => { foreach (var box in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList()) box.Close(); };
@@ -45,7 +45,7 @@ namespace Clayoo.Tests
         }
 
         /// <summary>Behind ClaySculpt's licence check: the selected objects gathered into the scene, switched on (its WPF view skipped).</summary>
-        private static Scene StartSculpt(RhinoDoc doc, params Guid[] ids)
+        internal static Scene StartSculpt(RhinoDoc doc, params Guid[] ids)
         {
             doc.Objects.UnselectAll();
             foreach (var id in ids) doc.Objects.Select(id);
@@ -56,7 +56,7 @@ namespace Clayoo.Tests
 
         /// <summary>Rhino's part: the mouse in the top view (10 pixels a unit, the origin at 500,500) hovers and presses at the
         /// first point, drags through the others and lets go.</summary>
-        private static void Stroke(Scene scene, RhinoDoc doc, params Point[] path)
+        internal static void Stroke(Scene scene, RhinoDoc doc, params Point[] path)
         {
             var steps = new[] { "OnMouseMove", "OnMouseDown" }.Select(n => Tuple.Create(n, path[0]))
                 .Concat(path.Skip(1).Select(p => Tuple.Create("OnMouseMove", p))).Append(Tuple.Create("OnMouseUp", path.Last()));
@@ -89,10 +89,13 @@ namespace Clayoo.Tests
         }
 
         [Fact]
-        public void ReportFeedbackWritesTheReportToTheLocalMailbox()
+        public void ReportFeedbackOpensItsWindowAndWritesTheReportToTheLocalMailbox()
         {
-            // The command's window is WPF, which Mono lacks; behind it, the view model writes the mail it sends.
-            var report = new ReportViewModel { Subject = "Crash", DescriptionText = "It broke on weld" };
+            Assert.Equal(Result.Success, ClayooHost.Run("_" + Common._ClayReportFeedback));
+            var window = Assert.IsType<ReportWindow>(ClayooReportFeedback.FeedbackWindow.Content);
+            var report = Assert.IsType<ReportViewModel>(window.DataContext);
+            report.Subject = "Crash";
+            report.DescriptionText = "It broke on weld";
             var mail = (MailMessage)typeof(ReportViewModel).GetMethod("CreateMessage", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(report, null);
             Assert.Equal("report@localhost", mail.From.Address);
             Assert.Equal("report@localhost", mail.To.Single().Address);

@@ -48,7 +48,8 @@ namespace Clayoo.Tests
         {
             ClayooHost.Start();
             var component = new ComponentClayBox();
-            var box = new Box(Plane.WorldXY, new Interval(0, 10), new Interval(0, 20), new Interval(0, 30));
+            // On a plane given by its origin and normal, whose x axis is world X.
+            var box = new Box(new Plane(Point3d.Origin, Vector3d.ZAxis), new Interval(0, 10), new Interval(0, 20), new Interval(0, 30));
             Assert.True(ComponentSolver.Solve(component, "Box", box, "Segments X", 2));
             var goo = component.Params.Output[0].VolatileData.AllData(true).Single();
             var clay = ((ClayObjectBase)((IGH_Goo)goo).ScriptVariable()).GetClay();
@@ -140,6 +141,21 @@ namespace Clayoo.Tests
             BoundingBox bb = clay.GetBoundingBox();
             Assert.Equal(10, bb.Diagonal.X, 3);
             Assert.Equal(10, bb.Diagonal.Z, 3);
+        }
+
+        [Fact]
+        public void SweepCarriesItsProfileAlongOneRailOrBetweenTwo()
+        {
+            ClayooHost.Start();
+            var rail = new LineCurve(new Point3d(0, 0, 0), new Point3d(0, 10, 0));
+            var arch = new ArcCurve(new Arc(new Point3d(0, 0, 0), new Point3d(2, 0, 2), new Point3d(4, 0, 0)));
+            var component = new ComponentClaySweep();
+            Assert.True(ComponentSolver.Solve(component, "Profiles", arch, "Rail1", rail, "Segments Around", 4));
+            Assert.Equal(new Vector3d(4, 10, 2), OutClay(component).GetBoundingBox().Diagonal);
+            // A second rail moving off to 8 from the first: the arch widens to span them.
+            Assert.True(ComponentSolver.Solve(component, "Profiles", arch, "Rail1", rail, "Segments Around", 4,
+                "Rail2", new LineCurve(new Point3d(4, 0, 0), new Point3d(8, 10, 0))));
+            Assert.Equal(new Vector3d(8, 10, 2), OutClay(component).GetBoundingBox().Diagonal);
         }
 
         [Fact]

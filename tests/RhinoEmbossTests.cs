@@ -192,6 +192,31 @@ namespace Clayoo.Tests
         }
 
         [Fact]
+        public void BrushSavedToTheLibraryReadsBackWithItsCurve()
+        {
+            ClayooHost.Start();
+            Assert.Equal(Result.Failure, ClayooHost.Run("_-ClayEmboss"));
+
+            // Behind the licence check: a brush named in the brush editor and saved to the library,
+            // then the library read afresh, as at the next start.
+            string folder = Path.Combine(Path.GetTempPath(), "EmbossProfiles" + Guid.NewGuid().ToString("N"));
+            EmbossContext.Instance.ProfilesFolder = folder;
+            EmbossContext.Instance.BrushLibrary = new BrushLibrary();
+            BrushTemplate brush = new BrushTemplate(new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(1, 3, 0), new Point3d(4, 0, 0) }), "Ridge");
+            using (RhinoEmboss.UI.Dialogs.BrushEditorDlg editor = new RhinoEmboss.UI.Dialogs.BrushEditorDlg(brush))
+            {
+                editor.textBoxName.Text = "Peak";
+                editor.GetType().GetMethod("Button_OK_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(editor, new object[] { null, EventArgs.Empty });
+            }
+            // A brush file that does not read opens a message box, answered.
+            Curve read = null;
+            ClayooPlugInTests.Answering(() => read = new BrushLibrary().FindByName("Peak")?.Curve);
+            Assert.Equal(brush.Curve.GetBoundingBox(true), read.GetBoundingBox(true));
+            Assert.Equal(brush.Curve.PointAt(brush.Curve.Domain.Mid), read.PointAt(read.Domain.Mid));
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
         public void OperationsCombineByTypeAndInsideCurvesCutHoles()
         {
             RhinoDoc doc = ClayooHost.Start();

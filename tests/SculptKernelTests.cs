@@ -82,7 +82,22 @@ namespace Clayoo.Tests
         private static bool SameXY(Point3d b, Point3d a) => a.X == b.X && a.Y == b.Y;
 
         [Fact]
-        public void InflateMovesAlongNormals() => Dab((m, s) => new InflateOperation(m, s), (b, a) => SameXY(b, a) && a.Z > b.Z);
+        public void InflateMovesEveryTouchedVertexOfASphereOutward()
+        {
+            // The plug-in's sculpt mesh of a UV sphere (its pole triangles and quads made triangles, then welded), stroked at its top.
+            var doc = ClayooHost.Start();
+            var id = doc.Objects.AddMesh(Mesh.CreateFromSphere(new Sphere(Point3d.Origin, 10), 24, 16));
+            var scene = ClayooPlugInTests.StartSculpt(doc, id);
+            scene.SetOperation(Clayoo.Kernel.Sculpt.OperationTypes.Inflate);
+            var before = scene.BuildRhinoMesh().Vertices.ToPoint3dArray();
+            ClayooPlugInTests.Stroke(scene, doc, new Point(500, 500), new Point(512, 500), new Point(512, 512));
+            var after = scene.BuildRhinoMesh().Vertices.ToPoint3dArray();
+            var moved = Enumerable.Range(0, before.Length).Where(i => before[i].DistanceTo(after[i]) > 1e-4).ToList();
+            Assert.NotEmpty(moved);
+            Assert.All(moved, i => Assert.True(after[i].DistanceTo(Point3d.Origin) > before[i].DistanceTo(Point3d.Origin)));
+            scene.FinishSculpt(false);
+            doc.Objects.Delete(id, true);
+        }
 
         [Fact]
         public void FlattenMovesTowardThePlane() => Dab((m, s) => new FlattenOperation(m, s), (b, a) =>

@@ -23,11 +23,17 @@ namespace Rhino.Geometry
 
   public enum CurveOrientation { Undefined = 0, CounterClockwise = 1, Clockwise = -1 }
 
-  public abstract partial class Curve : GeometryBase
+  /// <summary>Serialized in Rhino3dm's own form of the curve (JSON), read back by the derived class.</summary>
+  [Serializable]
+  public abstract partial class Curve : GeometryBase, System.Runtime.Serialization.ISerializable
   {
     internal R3G.Curve m_native;
 
     protected Curve(R3G.Curve native) { m_native = native; }
+    protected Curve(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)
+      : this((R3G.Curve)R3::Rhino.Runtime.CommonObject.FromJSON(info.GetString("curve"))) { }
+    public void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) =>
+      info.AddValue("curve", m_native.ToJSON(new R3::Rhino.FileIO.SerializationOptions()));
 
     internal static Curve Wrap(R3G.Curve native)
     {

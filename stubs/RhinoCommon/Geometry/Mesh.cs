@@ -390,7 +390,7 @@ namespace Rhino.Geometry
           }
           face[k] = n;
         }
-        if (face.IsTriangle) face.D = face.C;
+        if (c.Length == 3) face.D = face.C;
         m_faces[f] = face;
       }
       m_vertices.Clear(); m_vertices.AddRange(vertices);

@@ -23,9 +23,11 @@ namespace Rhino.Geometry
     public static ControlPoint Unset => new ControlPoint(Point3d.Unset, RhinoMath.UnsetValue);
   }
 
+  [Serializable]
   public class NurbsCurve : Curve
   {
     internal NurbsCurve(R3G.NurbsCurve native) : base(native) { }
+    protected NurbsCurve(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context) : base(info, context) { }
     public NurbsCurve(int degree, int pointCount) : base(new R3G.NurbsCurve(degree, pointCount)) { }
     public NurbsCurve(int dimension, bool rational, int order, int pointCount) : base(new R3G.NurbsCurve(dimension, rational, order, pointCount)) { }
     public NurbsCurve(NurbsCurve other) : base(new R3G.NurbsCurve(other.Nurbs)) { }

@@ -1,6 +1,7 @@
 // Stand-in for RhinoCommon (Rhino's SDK, not served): surfaces and boundary representations. The
 // served Rhino3dm package holds and evaluates them; closest points are found here numerically.
-// Loft, sweep and other Rhino surface algorithms that no package serves give no result.
+// Sweeps are made here (see Brep.Sweep); loft and other Rhino surface algorithms that no package
+// serves give no result.
 extern alias R3;
 using System;
 using System.Collections.Generic;
@@ -173,29 +174,75 @@ namespace Rhino.Geometry
 
     /// <summary>Lofting is a Rhino algorithm that no package serves: no result.</summary>
     public static Brep[] CreateFromLoft(IEnumerable<Curve> curves, Point3d start, Point3d end, LoftType loftType, bool closed) => new Brep[0];
-    /// <summary>Sweeping is a Rhino algorithm that no package serves: no result.</summary>
-    public static Brep[] CreateFromSweep(Curve rail, IEnumerable<Curve> shapes, bool closed, double tolerance) => new Brep[0];
-    public static Brep[] CreateFromSweep(Curve rail1, Curve rail2, IEnumerable<Curve> shapes, bool closed, double tolerance) => new Brep[0];
+    public static Brep[] CreateFromSweep(Curve rail, IEnumerable<Curve> shapes, bool closed, double tolerance) => Sweep(rail, null, shapes);
+    public static Brep[] CreateFromSweep(Curve rail1, Curve rail2, IEnumerable<Curve> shapes, bool closed, double tolerance) => Sweep(rail1, rail2, shapes);
+
+    /// <summary>
+    /// A small sweep with the shape of Rhino's, not its parametrisation: 33 stations along the rail
+    /// carry perpendicular frames (with a second rail, the x axis is the chord to the point at the
+    /// same share of its domain, and x is measured in chord lengths). Each shape is taken into the
+    /// frame of the station nearest its centre; every station places the blend of the shapes on
+    /// either side of it, by its share between them. A degree 1 surface, u along the rail, runs
+    /// through the placed points, 33 on each shape.
+    /// </summary>
+    internal static Brep[] Sweep(Curve rail1, Curve rail2, IEnumerable<Curve> shapes)
+    {
+      const int n = 32;
+      var frames = rail1.GetPerpendicularFrames(Enumerable.Range(0, n + 1).Select(i => rail1.Domain.ParameterAt(i / (double)n)));
+      var scales = new double[n + 1];
+      for (int i = 0; i <= n; i++)
+      {
+        var chord = rail2 == null ? frames[i].XAxis : rail2.PointAt(rail2.Domain.ParameterAt(i / (double)n)) - frames[i].Origin;
+        scales[i] = chord.Length;
+        frames[i] = new Plane(frames[i].Origin, chord, Vector3d.CrossProduct(frames[i].ZAxis, chord));
+      }
+      var placed = shapes.Select(shape =>
+      {
+        rail1.ClosestPoint(shape.GetBoundingBox(true).Center, out double t);
+        int k = (int)Math.Round(rail1.Domain.NormalizedParameterAt(t) * n);
+        var local = Enumerable.Range(0, n + 1).Select(j =>
+        {
+          frames[k].RemapToPlaneSpace(shape.PointAt(shape.Domain.ParameterAt(j / (double)n)), out Point3d p);
+          return new Point3d(p.X / scales[k], p.Y, p.Z);
+        }).ToArray();
+        return new { k, local };
+      }).OrderBy(s => s.k).ToList();
+      if (placed.Count == 0) return new Brep[0];
+      var points = new List<Point3d>();
+      for (int i = 0; i <= n; i++)
+      {
+        int b = placed.FindIndex(s => s.k >= i);
+        var hi = placed[b < 0 ? placed.Count - 1 : b];
+        var lo = b > 0 ? placed[b - 1] : hi;
+        double w = hi.k == lo.k ? 0 : (i - lo.k) / (double)(hi.k - lo.k);
+        for (int j = 0; j <= n; j++)
+        {
+          var p = lo.local[j] + w * (hi.local[j] - lo.local[j]);
+          points.Add(frames[i].PointAt(p.X * scales[i], p.Y, p.Z));
+        }
+      }
+      return new[] { CreateFromSurface(NurbsSurface.CreateFromPoints(points, n + 1, n + 1, 1, 1)) };
+    }
   }
 
-  /// <summary>One rail sweeps, a Rhino algorithm that no package serves: no result.</summary>
+  /// <summary>One rail sweeps, made by Brep.Sweep.</summary>
   public class SweepOneRail
   {
     public double SweepTolerance { get; set; }
     public double AngleToleranceRadians { get; set; }
     public bool ClosedSweep { get; set; }
     public int MiterType { get; set; }
-    public Brep[] PerformSweep(Curve rail, IEnumerable<Curve> crossSections) => new Brep[0];
+    public Brep[] PerformSweep(Curve rail, IEnumerable<Curve> crossSections) => Brep.Sweep(rail, null, crossSections);
     public Brep[] PerformSweep(Curve rail, Curve crossSection) => new Brep[0];
   }
 
-  /// <summary>Two rail sweeps, a Rhino algorithm that no package serves: no result.</summary>
+  /// <summary>Two rail sweeps, made by Brep.Sweep.</summary>
   public class SweepTwoRail
   {
     public double SweepTolerance { get; set; }
     public double AngleToleranceRadians { get; set; }
     public bool ClosedSweep { get; set; }
     public bool MaintainHeight { get; set; }
-    public Brep[] PerformSweep(Curve rail1, Curve rail2, IEnumerable<Curve> crossSections) => new Brep[0];
+    public Brep[] PerformSweep(Curve rail1, Curve rail2, IEnumerable<Curve> crossSections) => Brep.Sweep(rail1, rail2, crossSections);
   }
 }

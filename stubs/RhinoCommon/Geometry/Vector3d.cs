@@ -87,8 +87,8 @@ namespace Rhino.Geometry
     {
       double x = other.X, y = other.Y, z = other.Z;
       Vector3d v;
-      if (Math.Abs(y) > Math.Abs(x)) v = Math.Abs(z) > Math.Abs(y) ? new Vector3d(0, z, -y) : new Vector3d(-y, x, 0);
-      else if (Math.Abs(z) > Math.Abs(x)) v = new Vector3d(0, z, -y);
+      if (Math.Abs(y) > Math.Abs(x)) v = Math.Abs(z) > Math.Abs(y) ? new Vector3d(z, 0, -x) : new Vector3d(-y, x, 0);
+      else if (Math.Abs(z) > Math.Abs(x)) v = new Vector3d(z, 0, -x);
       else if (x != 0) v = new Vector3d(-y, x, 0);
       else { this = Zero; return false; }
       v.Unitize();

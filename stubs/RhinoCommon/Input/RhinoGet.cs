@@ -38,7 +38,7 @@ namespace Rhino.Input
       go.AcceptNothing(acceptNothing);
       var result = go.Get();
       rhObject = result == GetResult.Object ? go.Object(0) : null;
-      return ToResult(result);
+      return result == GetResult.Nothing ? Result.Success : ToResult(result);
     }
 
     public static Result GetMultipleObjects(string prompt, bool acceptNothing, ObjectType filter, out ObjRef[] rhObjects)
@@ -58,7 +58,7 @@ namespace Rhino.Input
       go.AcceptNothing(acceptNothing);
       var result = go.GetMultiple(1, 0);
       rhObjects = result == GetResult.Object ? go.Objects() : null;
-      return ToResult(result);
+      return result == GetResult.Nothing ? Result.Success : ToResult(result);
     }
 
     /// <summary>Reads the start and end points of a line.</summary>

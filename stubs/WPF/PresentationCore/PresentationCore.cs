@@ -110,6 +110,11 @@ namespace System.Windows.Media.Imaging
 
   public abstract class BitmapSource : ImageSource { }
 
+  public class BitmapSizeOptions
+  {
+    public static BitmapSizeOptions FromEmptyOptions() => new BitmapSizeOptions();
+  }
+
   /// <summary>An image set up from a stream or an address; it is never decoded, as nothing is drawn.</summary>
   public class BitmapImage : BitmapSource
   {
@@ -120,6 +125,16 @@ namespace System.Windows.Media.Imaging
     public BitmapCacheOption CacheOption { get; set; }
     public void BeginInit() { }
     public void EndInit() { }
+  }
+}
+
+namespace System.Windows.Interop
+{
+  public static class Imaging
+  {
+    /// <summary>An image of the icon; it is never decoded, as nothing is drawn.</summary>
+    public static Media.Imaging.BitmapSource CreateBitmapSourceFromHIcon(IntPtr icon, Int32Rect sourceRect, Media.Imaging.BitmapSizeOptions sizeOptions) =>
+      new Media.Imaging.BitmapImage();
   }
 }
 

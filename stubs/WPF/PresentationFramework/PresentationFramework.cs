@@ -18,6 +18,8 @@ namespace System.Windows
     public object DataContext { get; set; }
     public double Width { get; set; } = double.NaN;
     public double Height { get; set; } = double.NaN;
+    public double MinWidth { get; set; }
+    public double MinHeight { get; set; }
     public Thickness Margin { get; set; }
     public ResourceDictionary Resources => _resources ?? (_resources = new ResourceDictionary());
 
@@ -52,7 +54,16 @@ namespace System.Windows
     public Collection<ResourceDictionary> MergedDictionaries => _merged ?? (_merged = new Collection<ResourceDictionary>());
   }
 
-  public class Window : Controls.ContentControl { }
+  public enum WindowStartupLocation { Manual, CenterScreen, CenterOwner }
+
+  /// <summary>A window that is never shown: a dialog ends at once without a result.</summary>
+  public class Window : Controls.ContentControl
+  {
+    public Media.ImageSource Icon { get; set; }
+    public WindowStartupLocation WindowStartupLocation { get; set; }
+    public bool Activate() => false;
+    public bool? ShowDialog() => null;
+  }
   public enum MessageBoxButton { OK = 0, OKCancel = 1, YesNoCancel = 3, YesNo = 4 }
   public enum MessageBoxImage { None = 0, Error = 16, Question = 32, Warning = 48, Information = 64 }
   public enum MessageBoxResult { None = 0, OK = 1, Cancel = 2, Yes = 6, No = 7 }
