@@ -340,10 +340,10 @@ namespace Clayoo.Tests
         // Selection
 
         [Fact]
-        public void PaintSelectionKeepsTheSelectionWithoutAStroke()
+        public void PaintSelectionAddsTheFaceTheLeftButtonDragsOver()
         {
-            // The faces are painted while the left button drags over them; no mouse, no stroke.
-            var box = Box(SelectionMode.Faces, Top);
+            // Dragged to the top's quarter at x, y > 0 in the top view and let go there.
+            var box = Box(SelectionMode.Faces);
             Assert.Equal(Result.Success, Run<ClayPaintSelection>("1.5,1.5,3"));
             Assert.Equal(Top(box.PrimitiveClay), Selected(box));
         }

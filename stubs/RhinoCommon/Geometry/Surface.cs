@@ -226,7 +226,6 @@ namespace Rhino.Geometry
     public bool ClosedSweep { get; set; }
     public int MiterType { get; set; }
     public Brep[] PerformSweep(Curve rail, IEnumerable<Curve> crossSections) => Brep.Sweep(rail, null, crossSections);
-    public Brep[] PerformSweep(Curve rail, Curve crossSection) => new Brep[0];
   }
 
   /// <summary>Two rail sweeps, made by Brep.Sweep.</summary>

@@ -52,7 +52,7 @@ namespace Rhino.Input.Custom
     private Mesh m_constraintMesh;
     private readonly List<Point3d> m_snapPoints = new List<Point3d>();
 
-    /// <summary>Never raised: there is no mouse.</summary>
+    /// <summary>Raised only where a typed point answers a get that ends on mouse up.</summary>
     public event EventHandler<GetPointMouseEventArgs> MouseMove;
     /// <summary>Never raised: nothing is drawn.</summary>
     public event EventHandler<GetPointDrawEventArgs> DynamicDraw;
@@ -75,7 +75,14 @@ namespace Rhino.Input.Custom
     public void ClearConstraints() { m_constraintMesh = null; m_constraintPlane = Plane.Unset; }
 
     public GetResult Get() => Read();
-    public GetResult Get(bool onMouseUp) => Read();
+    public GetResult Get(bool onMouseUp)
+    {
+      GetResult result = Read();
+      // Ending on mouse up, a typed point is the left button dragged to it and let go there.
+      if (onMouseUp && result == GetResult.Point)
+        MouseMove?.Invoke(this, new GetPointMouseEventArgs(View().ActiveViewport, m_point, Point2d(), true));
+      return result;
+    }
     /// <summary>The active view of the document.</summary>
     public RhinoView View() => RhinoDoc.ActiveDoc?.Views.ActiveView;
     /// <summary>The window point of the pick: where the typed point shows in the active view.</summary>
@@ -103,11 +110,11 @@ namespace Rhino.Input.Custom
 
   public class GetPointMouseEventArgs : EventArgs
   {
-    internal GetPointMouseEventArgs(RhinoViewport viewport, Point3d point, System.Drawing.Point windowPoint) { Viewport = viewport; Point = point; WindowPoint = windowPoint; }
+    internal GetPointMouseEventArgs(RhinoViewport viewport, Point3d point, System.Drawing.Point windowPoint, bool leftButtonDown) { Viewport = viewport; Point = point; WindowPoint = windowPoint; LeftButtonDown = leftButtonDown; }
     public RhinoViewport Viewport { get; }
     public Point3d Point { get; }
     public System.Drawing.Point WindowPoint { get; }
-    public bool LeftButtonDown => false;
+    public bool LeftButtonDown { get; }
     public bool ControlKeyDown => false;
   }
 
