@@ -4,9 +4,12 @@ using System.Drawing;
 using System.Linq;
 using System.Threading;
 using Clay4Rhino.Commands;
+using Clay4Rhino.Commands.Creation.BluePrint;
 using Clay4Rhino.DocObjects;
+using Clay4Rhino.UI.RhinoPanels;
 using ClayKernel;
 using Gumballs;
+using HarmonyLib;
 using Rhino;
 using Rhino.Commands;
 using Rhino.DocObjects;
@@ -98,6 +101,9 @@ namespace Clayoo.Tests
             Assert.Equal(Result.Failure, ClayooHost.Run("_-" + command));
             using (ClayooHost.BehindTheCheck()) Assert.Equal(Result.Success, ClayooHost.Run($"_-{command} {typed}"));
         }
+
+        /// <summary>The panel's OK as its view model posts it.</summary>
+        private static void PanelOK() => new ClayBaseViewModel().OK.Execute(null);
 
         /// <summary>The clay that the command, typed right behind its check, adds to the document.</summary>
         private Clay Created(string command, string typed)
@@ -400,7 +406,10 @@ namespace Clayoo.Tests
         [Fact]
         public void BezelStudioBuildsAClosedSeatAroundTheCurve()
         {
-            var clay = Created("ClayBezel", Ids(new Circle(Plane.WorldXY, 3).ToNurbsCurve()) + " DomeHeight 1 Enter");
+            // Ended by the panel's OK: the Escape typed after it is never read.
+            Clay clay;
+            using (ClayooHost.Panel("Escape", PanelOK))
+                clay = Created("ClayBezel", Ids(new Circle(Plane.WorldXY, 3).ToNurbsCurve()) + " DomeHeight 1 Escape");
             Assert.Equal((64, 64, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
             Assert.Equal("-4.414,-4.414,-3.911 4.414,4.414,1.283", Bounds(clay));
         }
@@ -480,8 +489,10 @@ namespace Clayoo.Tests
             var ids = doc.Objects.Select(o => o.Id).ToList();
             var curves = railsAndProfiles.Select(c => doc.Objects.AddCurve(c)).ToList();
             doc.Objects.UnselectAll();
+            // Ended by the panel's OK: the Escape typed after it is never read.
+            using (ClayooHost.Panel("Escape", PanelOK))
             using (ClayooHost.BehindTheCheck())
-                Assert.Equal(Result.Success, ClayooHost.Run($"_-{command} {string.Join(" ", curves)} Enter {options} Enter"));
+                Assert.Equal(Result.Success, ClayooHost.Run($"_-{command} {string.Join(" ", curves)} Enter {options} Escape"));
             // The command turned clay editing on.
             ClayooHost.Run("_-ClayEdit");
             var added = doc.Objects.Where(o => !ids.Contains(o.Id) && !curves.Contains(o.Id)).ToList();
@@ -522,7 +533,16 @@ namespace Clayoo.Tests
                 using (var b = new Bitmap(w, h)) b.Save(path, System.Drawing.Imaging.ImageFormat.Png);
                 return path;
             };
-            Typed("ClayBlueprint", $"none {image(100, 50)} {image(200, 100)} {image(200, 50)}");
+            // In the panel: no back image, then OK; the Escape typed after it is never read.
+            Assert.Equal(Result.Failure, ClayooHost.Run("_ClayBlueprint"));
+            using (ClayooHost.Panel("Escape", () =>
+            {
+                var panel = (ClayBluePrintViewModel)Traverse.Create(typeof(ClayControlWpf)).Field<System.Windows.FrameworkElement>("_view").Value.DataContext;
+                (panel.SidePath, panel.TopPath, panel.FrontPath) = (image(100, 50), image(200, 100), image(200, 50));
+                panel.OK.Execute(null);
+            }))
+            using (ClayooHost.BehindTheCheck())
+                Assert.Equal(Result.Success, ClayooHost.Run("_ClayBlueprint Escape"));
 
             var blueprint = doc.Objects.OfType<BluePrintMeshObject>().Single(o => !before.Contains(o.Id));
             added.Add(blueprint.Id);

@@ -8,6 +8,7 @@ using Clayoo;
 using HarmonyLib;
 using Rhino;
 using Rhino.Commands;
+using Rhino.Input.Custom;
 using Rhino.PlugIns;
 
 namespace Clayoo.Tests
@@ -74,6 +75,27 @@ namespace Clayoo.Tests
             code.SelectMany(i => i.operand is MethodInfo m && Checks.Contains(m.Name)
                 ? new[] { new CodeInstruction(OpCodes.Pop).MoveLabelsFrom(i), new CodeInstruction(OpCodes.Ldc_I4_1) }
                 : new[] { i });
+
+        private static Action waiting;
+
+        /// <summary>
+        /// For the scope of a test, the command's panel used as a user uses it: once a get that takes
+        /// the panel's messages waits with the given token typed next, the press runs (such as the view
+        /// model's OK, which posts its message to that get).
+        /// </summary>
+        public static IDisposable Panel(string typedNext, Action press)
+        {
+            var readToken = AccessTools.Method(typeof(GetBaseClass), "ReadToken");
+            var peek = AccessTools.Method(AccessTools.TypeByName("Rhino.Input.Custom.CommandLine"), "Peek");
+            waiting = () => { if ((string)peek.Invoke(null, null) == typedNext) { waiting = null; press(); } };
+            Harmony.Patch(readToken, prefix: new HarmonyMethod(typeof(ClayooHost).GetMethod(nameof(Waits), BindingFlags.Static | BindingFlags.NonPublic)));
+            return new Scope(() => { waiting = null; Harmony.Unpatch(readToken, HarmonyPatchType.Prefix, Harmony.Id); });
+        }
+
+        private static void Waits(GetBaseClass __instance)
+        {
+            if (Traverse.Create(__instance).Field<bool>("m_acceptCustomMessage").Value) waiting?.Invoke();
+        }
 
         private sealed class Scope : IDisposable
         {

@@ -195,7 +195,7 @@ namespace Clay4Rhino.Commands.Creation
 
                 // Custom results come from PostCustomMessage in OnViewModelPropertyChanged.
                 // ProcessCustomMessage may return the result that ends the loop.
-                if (rc == GetResult.Custom)
+                if (rc == GetResult.CustomMessage)
                 {
                     rc = ProcessCustomMessage();
                 }

@@ -210,7 +210,7 @@ namespace Clay4Rhino.Commands.Creation
                     UpdateOptions();
                     PopulateCommandLine();
                 }
-                else if (result == GetResult.Custom)
+                else if (result == GetResult.CustomMessage)
                 {
                     result = ProcessCustomMessage();
                 }

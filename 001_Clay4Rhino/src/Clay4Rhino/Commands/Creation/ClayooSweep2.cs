@@ -151,7 +151,7 @@ namespace Clay4Rhino.Commands.Creation
                     SetSlidersAndToggles();
                     continue;
                 }
-                if (res == GetResult.Custom)
+                if (res == GetResult.CustomMessage)
                 {
                     res = ProcessCustomMessage();
                     RhinoDoc.ActiveDoc.Views.Redraw();
