@@ -354,7 +354,7 @@ namespace Clay4Rhino.Commands.Creation
         /// <summary>
         /// Runs when the panel or a gumball changes a value. It copies every value into the options
         /// so the command line shows them. It then posts the property name so the waiting Get()
-        /// returns Custom.
+        /// returns CustomMessage.
         /// </summary>
         private void OnViewModelPropertyChanged(object sender, PropertyChangedEventArgs e)
         {

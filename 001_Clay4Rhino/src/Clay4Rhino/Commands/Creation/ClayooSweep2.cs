@@ -428,7 +428,7 @@ namespace Clay4Rhino.Commands.Creation
             _dbDivCrvV.CurrentValue = _viewModel.DivY;
             _flipRail1.CurrentValue = _viewModel.FlipRail1;
             _flipRail2.CurrentValue = _viewModel.FlipRail2;
-            // The property name is posted so the main loop's Get returns Custom and
+            // The property name is posted so the main loop's Get returns CustomMessage and
             // ProcessCustomMessage can act on it.
             GetBaseClass.PostCustomMessage(e.PropertyName);
         }
