@@ -54,7 +54,7 @@ namespace Clay4Rhino.App
       }
 
       // The raw string is first compared with each member's description. Failing that, it is
-      // compared with the localized text of each member name.
+      // compared with the localized text of each member's description key.
       if (targetType.GetTypeInfo().IsEnum)
       {
         IEnumerator enumValues = Enum.GetValues(targetType).GetEnumerator();
@@ -71,7 +71,8 @@ namespace Clay4Rhino.App
 
       foreach (object val in Enum.GetValues(targetType))
       {
-        if (strValue == Localize.ResourceManager.GetString(val.ToString()))
+        if (strValue == Localize.ResourceManager.GetString(((DescriptionAttribute[])targetType.GetField(val.ToString())
+              .GetCustomAttributes(typeof(DescriptionAttribute), false))[0].Description))
         {
           return val;
         }
