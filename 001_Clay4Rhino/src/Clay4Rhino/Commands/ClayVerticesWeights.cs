@@ -84,6 +84,12 @@ namespace Clay4Rhino.Commands
 				{
 					return Result.Failure;
 				}
+
+				// Same enumeration order as the edge loop below, so clayObjects[i] pairs with edges[i].
+				foreach (var state in clayObjectMainSelectEdgesDictionary.Values)
+				{
+					clayObjects.Add(state.ClayObjectSelected);
+				}
 			}
 			else
 			{
