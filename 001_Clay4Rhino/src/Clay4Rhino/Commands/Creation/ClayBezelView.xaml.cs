@@ -143,6 +143,7 @@ namespace Clay4Rhino.Commands.Creation
             bool cache = FalseEvent;
             FalseEvent = true;
             double oldGlobalAngle = GlobalAngle;
+            double oldGlobalHeight = GlobalHeight;
             // Old plane Z over new, so 10 over 5 scales every length by 2. A new Z of zero gives
             // an infinite or NaN scale.
             double scale = model.DefaultRadius / newData.DefaultRadius;
@@ -151,7 +152,7 @@ namespace Clay4Rhino.Commands.Creation
             TopThickness *= scale;
             SeatHeight *= scale;
             SeatLength *= scale;
-            GlobalHeight *= scale;
+            GlobalHeight = oldGlobalHeight * scale;
             // Scaling SeatHeight re-solves the tilt, so the angle read before scaling is put back.
             GlobalAngle = oldGlobalAngle;
             FalseEvent = cache;
