@@ -171,7 +171,7 @@ namespace Clay4Rhino.Commands.Creation
 					// Objects with no clay are neither deleted nor replaced.
 					if (clays[i] != null) //если NURBSы вообще были!
 					{
-						if (deleteOriginal)
+						if (deleteOriginal && breps[i] != null)
 						{
 							var obr = objrefs[i];
 							var ok = doc.Objects.Delete(obr, true);
