@@ -673,7 +673,7 @@ namespace Clay4Rhino.Commands.Creation
                 objs[j] = mSelEdges[j].Item1;
                 cls[j] = mSelEdges[j].Item1.GetClay();
 
-                vCounts[j] = (j == 0) ? 0 : cls[j].Vertices.Length;
+                vCounts[j] = meshCount;
                 meshCount += cls[j].Vertices.Length;
 
                 // Selections from every object are gathered into one list, shifted by vCounts[j],
@@ -741,7 +741,15 @@ namespace Clay4Rhino.Commands.Creation
             {
                 _getPoint.MouseMove += Clayoos_GetPoint_OnMouseMove;
             }
-            QueryInput();
+            try
+            {
+                QueryInput();
+            }
+            catch (ArgumentException)
+            {
+                end();
+                return Result.Failure;
+            }
             return end();
         }
         
@@ -850,6 +858,11 @@ namespace Clay4Rhino.Commands.Creation
                             HandleGetPointDefault();
                         }
                         break;
+                }
+
+                if (getter != _getPoint)
+                {
+                    InitializeGetPoint();
                 }
             }
         }
