@@ -62,7 +62,7 @@ namespace Clay4Rhino.Commands.Creation
 
         public static void Hotkey()
         {
-            RunScriptHelper.Run("! _ClayooLoadTab Clayoo _Create ClaySignetRing" + LocalizationGlobal.Localization.Common._ClaySignetRing, true, "");
+            RunScriptHelper.Run("! _ClayooLoadTab Clayoo _Create " + LocalizationGlobal.Localization.Common._ClaySignetRing, true, "");
         }
 
         public static System.Drawing.Bitmap HotkeyIcon(Guid guid)
