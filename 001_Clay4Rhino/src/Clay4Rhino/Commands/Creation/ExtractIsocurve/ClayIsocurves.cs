@@ -83,6 +83,11 @@ namespace Clay4Rhino.Commands.Creation.ExtractIsocurve
                                                        out selectedObjects, 0, 0);
                 if (!isGet)
                 {
+                    if (originalMode != SelectionMode.Edge)
+                    {
+                        ClaySetSelectionMode.Instance.ApplySelectionMode(originalMode);
+                    }
+                    Dispose();
                     return Result.Nothing;
                 }
             }
