@@ -57,11 +57,11 @@ namespace Clay4Rhino.Commands.Creation.TSplineTools
                     Directory.CreateDirectory(newDir);
                     foreach (var file in filePaths)
                     {
-                        RunScriptHelper.Run("-_Open " + file + " _Enter", true);
+                        RunScriptHelper.Run("-_Open \"" + file + "\" _Enter", true);
                         RunScriptHelper.Run("-_Nurbssurface _EnterJoinedSrfs _Current _Enter _EnterConvertToTsplineMesh _Enter _Delete _Enter" + Common._ClayConvertTSpline,
                             false);
                         doc.Modified = false;
-                        RunScriptHelper.Run("-_Save " + Path.Combine(newDir, Path.GetFileName(file)) + " _Enter", false);
+                        RunScriptHelper.Run("-_Save \"" + Path.Combine(newDir, Path.GetFileName(file)) + "\" _Enter", false);
                     }
                 }
             }
