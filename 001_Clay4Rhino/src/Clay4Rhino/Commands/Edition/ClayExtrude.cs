@@ -93,6 +93,7 @@ namespace Clay4Rhino.Commands.Edition
 
             // Once a run falls back to Individual mode, the mode list is left off the command
             // line.
+            _modeIndex = -1;
             if (!_isInit)
             {
                 _modeIndex = _commandLine.AddOptionList(_optExtrudeMode, LocalizedEnumCache.GetLocalizedPairs(typeof(ExtrudeMode)), _optionListIndex);
