@@ -351,6 +351,16 @@ namespace Clay4Rhino.Commands.Edition
                     sCopy, sIterations);
             }
 
+            if (_commandLine.Result() == GetResult.Cancel)
+            {
+                DisplayPipeline.DrawOverlay -= OnDrawOverlay;
+                doc.Objects.Show(wrapObjRef, true);
+                _commandLine.Dispose();
+                _commandLine = null;
+                Dispose();
+                return Result.Cancel;
+            }
+
             // Stored in fields so the next run of this command starts from the last choices.
             _autoCenter = sAutoCenter.CurrentValue;
             _autoSize = sAutoSize.CurrentValue;
@@ -467,6 +477,7 @@ namespace Clay4Rhino.Commands.Edition
             GetOption line = new GetOption();
             line.SetCommandPrompt(ToCommandLineName(
                 Localization.Localize.sPress_enter_wrap_geometry));
+            line.AcceptNothing(true);
             int outputSmooth = line.AddOptionToggle(
                 Localization.Localize.sWrap_Mode, ref sWrapMode);
             if (sWrapMode.CurrentValue)
