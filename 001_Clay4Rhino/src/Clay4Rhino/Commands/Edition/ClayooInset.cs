@@ -99,6 +99,7 @@ namespace Clay4Rhino.Commands.Edition
 		protected override void PopulateCommandLine()
 		{
 			_commandLine.ClearCommandOptions();
+			_modeOptionIndex = -1;
 			// In cage mode the mode is fixed to Individual, so the mode list is left off the
 			// command line.
 			if (!_cageEnabled)
