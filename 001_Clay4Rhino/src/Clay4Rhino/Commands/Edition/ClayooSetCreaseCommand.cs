@@ -132,6 +132,7 @@ namespace Clay4Rhino.Commands.Edition
                 if (sel == false)
                 {
                     RhinoApp.WriteLine(Localization.Localize.sThe_selection_is_invalid);
+                    GumballController.GetCurrent().SetEnabled(true, default(Plane));
                     Dispose();
                     // A failed pick returns Nothing rather than Failure.
                     return Result.Nothing;
