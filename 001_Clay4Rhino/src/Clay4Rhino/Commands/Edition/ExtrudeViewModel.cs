@@ -341,6 +341,8 @@ namespace Clay4Rhino.Commands.Edition
                     if (!hold.IsValid || hold.IsClosed)
                     {
                         RhinoApp.WriteLine(Localize.sThe_selection_is_invalid);
+                        Compute();
+                        return;
                     }
                     Curve = obj.Curve();
                     ButtonText = Localize.sDelete;
