@@ -158,6 +158,7 @@ namespace Clay4Rhino.Commands.Primitives
           RhinoDoc.ActiveDoc.Objects.AddRhinoObject((CustomMeshObject) _viewModel.ClayObjects[0]);
 
       _gumballs?.Dispose();
+      _gumballs = null;
 
       Dispose();
 
