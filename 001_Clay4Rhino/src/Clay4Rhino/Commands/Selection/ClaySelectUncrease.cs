@@ -50,7 +50,7 @@ namespace Clay4Rhino.Commands.Selection
 
         public static void Hotkey()
         {
-            RunScriptHelper.Run("_-ClayCommand " + Localization.Common._ClayUncrease, true);
+            RunScriptHelper.Run("_-ClayCommand " + Localization.Common._ClaySelectUncrease, true);
         }        
 
         public static string HotkeyTitle(Guid guid)
