@@ -1009,8 +1009,8 @@ namespace Clay4Rhino.DocObjects
 
             foreach (ComponentIndex index in indices)
             {
-                if (ViewMappings.VertexIdentityMap.ContainsKey(index.Index))
-                    holder.Add(ViewMappings.VertexIdentityMap[index.Index]);
+                if (SmoothedMappings.VertexIdentityMap.ContainsKey(index.Index))
+                    holder.Add(SmoothedMappings.VertexIdentityMap[index.Index]);
             }
 
             return holder;
