@@ -129,7 +129,7 @@ namespace Clay4Rhino.Gumballs
             }
             set
             {
-                if (value != _distance)
+                if (value != Distance)
                 {
                     double valueTotal = value;
 
@@ -281,7 +281,8 @@ namespace Clay4Rhino.Gumballs
             if (_isDraggingBool)
             {
                 _isDraggingBool = false;
-                Distance = _point.DistanceTo(_originPoint);
+                double distanceRelease = _point.DistanceTo(_originPoint);
+                Distance = (_mode == Gumball1DMode.LengthFromMiddle) ? distanceRelease * 2 : distanceRelease;
                 // Listeners get one OnChange per drag, on release, with the mouse arguments.
                 RaiseOnChangeEvent(this, e);
             }
