@@ -121,6 +121,10 @@ namespace Clay4Rhino.Gumballs
             // The origin moves to where the mouse ray meets the plane, so it always stays in that
             // plane.
             bool result =Intersection.LinePlane(_frustrumLine, _plane, out par);
+            if (!result)
+            {
+                return;
+            }
             Point3d pi = _frustrumLine.PointAt(par);
             _plane.Origin = pi;
             this.RaiseDragging();
