@@ -107,7 +107,8 @@ namespace Clay4Rhino.UI.CustomUserControls.Hotkeys
         {
             // Marked handled first so the TextBox never inserts the typed character itself.
             e.Handled = true;
-            switch (e.Key)
+            var key = e.Key == Key.System ? e.SystemKey : e.Key;
+            switch (key)
             {
                 // These keys clear the hotkey, and listeners get a null hotkey.
                 case Key.Delete:
@@ -140,7 +141,7 @@ namespace Clay4Rhino.UI.CustomUserControls.Hotkeys
                 default:
                     // Modifiers come from the current Windows Forms key state. The WPF key is
                     // turned into a virtual-key code, then cast to Forms Keys.
-                    var hotkeys = new Hotkey(System.Windows.Forms.Control.ModifierKeys, (System.Windows.Forms.Keys)KeyInterop.VirtualKeyFromKey(e.Key));
+                    var hotkeys = new Hotkey(System.Windows.Forms.Control.ModifierKeys, (System.Windows.Forms.Keys)KeyInterop.VirtualKeyFromKey(key));
 
                     SetHotkeyButton(hotkeys);
 
