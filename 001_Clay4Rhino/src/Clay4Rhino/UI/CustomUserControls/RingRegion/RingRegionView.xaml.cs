@@ -122,7 +122,7 @@ namespace Clay4Rhino.UI.CustomUserControls.RingRegion
     private void DiameterTextBoxTextChanged(object sender, TextChangedEventArgs e)
     {
       double parseResult;
-      if (double.TryParse(DiameterTextBox.Text, out parseResult))
+      if (double.TryParse(DiameterTextBox.Text, NumberStyles.Float, CultureInfo.InvariantCulture, out parseResult))
       {
         Diameter = parseResult;
       }
