@@ -474,17 +474,17 @@ namespace Gumballs
 
          if (_dialogOnX)
          {
-            _pointNormal_User = new Point3d(_pointX[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Id]);
+            _pointX_User = new Point3d(_pointX[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Id]);
             _pointX_User.Transform(Transform.Scale(_plane, _gumballDlg.Num, 0, 0));
          }
          else if (_dialogOnY)
          {
-            _pointNormal_User = new Point3d(_pointY[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Id]);
+            _pointY_User = new Point3d(_pointY[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Id]);
             _pointY_User.Transform(Transform.Scale(_plane, 0, _gumballDlg.Num, 0));
          }
          else if (_dialogOnZ)
          {
-            _pointNormal_User = new Point3d(_pointZ[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Id]);
+            _pointZ_User = new Point3d(_pointZ[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Id]);
             _pointZ_User.Transform(Transform.Scale(_plane, 0, 0, _gumballDlg.Num));
          }
          //free
