@@ -337,7 +337,7 @@ namespace Gumballs
             // whole lifetime.
             MemoryStream ms = new MemoryStream(array);
             var retVal = (Bitmap)Bitmap.FromStream(ms);
-            retVal.Save(ms, ImageFormat.Bmp);
+            retVal.Save(new MemoryStream(), ImageFormat.Bmp);
             return retVal;
         }
 
@@ -422,7 +422,7 @@ namespace Gumballs
 						if (mesh.UserDictionary.TryGetValue("BackImage", out backImage) && backImage != null)
 						{
 							Bitmap bitmap = BitmapFromBytes((byte[])backImage);
-							parameters.BackPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), guid.ToString() + ".png");
+							parameters.BackPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString() + ".png");
 							bitmap.Save (parameters.BackPath);
 						}
 					}
@@ -436,7 +436,7 @@ namespace Gumballs
 						if (mesh.UserDictionary.TryGetValue("TopImage", out topImage) && topImage != null)
 						{
 							Bitmap bitmap = BitmapFromBytes((byte[])topImage);
-							parameters.TopPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), guid.ToString() + ".png");
+							parameters.TopPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString() + ".png");
 							bitmap.Save (parameters.TopPath);
 						}
 					}
@@ -450,7 +450,7 @@ namespace Gumballs
 						if (mesh.UserDictionary.TryGetValue("SideImage", out sideImage) && sideImage != null)
 						{
 							Bitmap bitmap = BitmapFromBytes((byte[])sideImage);
-							parameters.SidePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), guid.ToString() + ".png");
+							parameters.SidePath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString() + ".png");
 							bitmap.Save (parameters.SidePath);
 						}
 					}
