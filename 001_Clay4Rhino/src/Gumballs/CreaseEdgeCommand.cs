@@ -72,7 +72,7 @@ namespace Gumballs
 
             ChangeObjectsMode(clayObjects, _viewModel.ClayObjects);
             this.Dispose();
-            return Rhino.Commands.Result.Failure;
+            return Rhino.Commands.Result.Success;
         }
 
         protected override void PopulateCommandLine()
