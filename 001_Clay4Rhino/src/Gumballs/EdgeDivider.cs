@@ -19,6 +19,7 @@ namespace Gumballs {
         protected System.Collections.Generic.Dictionary<int, System.Collections.Generic.List<int>> VertexPaths;
         protected const int SnapPixels = 15;
         protected int CachedEdgeIndex;
+        private int cachedSurfaceIndex = -1;
         protected Rhino.Commands.RunMode CommandMode;
         private int edgeIndex;
         private int surfaceIndex;
@@ -58,6 +59,7 @@ namespace Gumballs {
                     System.Drawing.Point screenPoint = PointPicker.Point2d();
                     Rhino.Geometry.Line ray;
                     bool hasLine = Rhino.RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.GetFrustumLine(screenPoint.X, screenPoint.Y, out ray);
+                    SurfaceIndex=EdgeIndex=-1;
                     UpdateFromRay(ray);
                 }
                 // The list is replaced before the checks, so a false return leaves it empty rather
@@ -281,13 +283,14 @@ namespace Gumballs {
             // Turns the closest-point parameter into a fraction along the edge. A two-point
             // polyline curve runs from 0 to 1, so 0.3 stays 0.3.
             parameter/= SurfaceCurves[SurfaceIndex][curveIndex].Domain.Max;
-            // Ring and side walk are rebuilt only when the hovered edge changes, while the
+            // Ring and side walk are rebuilt only when the hovered edge or surface changes, while the
             // fraction is updated on every call. FaceEdges must be built first because
             // BuildVertexPaths reads it.
-            if(CachedEdgeIndex!=EdgeIndex) {
+            if(CachedEdgeIndex!=EdgeIndex || cachedSurfaceIndex!=SurfaceIndex) {
                 FaceEdges=BuildFaceEdgeMap();
                 VertexPaths=BuildVertexPaths(parameter);
                 CachedEdgeIndex=EdgeIndex;
+                cachedSurfaceIndex=SurfaceIndex;
             }
             PreviewCurves=new System.Collections.Generic.List<Rhino.Geometry.PolylineCurve>();
             BreakPoints=new System.Collections.Generic.Dictionary<int, Rhino.Geometry.Point3d>();
