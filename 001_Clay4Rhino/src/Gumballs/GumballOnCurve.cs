@@ -240,8 +240,8 @@ namespace Gumballs
 		{
 			get
 			{
-				// Dragging moves only _point, so the parameter is recomputed from it here. Reading
-				// this property therefore also overwrites _parameter.
+				// The parameter is recomputed from _point here. Reading this property therefore
+				// also overwrites _parameter.
 				bool num = _curve.ClosestPoint(_point, out _parameter);
 				return _parameter;
 			}
@@ -260,8 +260,8 @@ namespace Gumballs
 			}
 			set
 			{
-				_domain = value;
 				_domain = _curve.Domain;
+				_domain = value;
 				_dragCurve = _curve.Trim(_domain);
 			}
 		}
@@ -307,6 +307,7 @@ namespace Gumballs
 				// Moves the point to the spot on the drag curve closest to the mouse ray.
 				bool flag = _dragCurve.ClosestPoints(new LineCurve(_frustrumLine), out point3d, out point3d2);
 				_point = point3d;
+				bool flag2 = _curve.ClosestPoint(_point, out _parameter);
 				if (Dragged != null)
 				{
 					Dragged(this, null);
