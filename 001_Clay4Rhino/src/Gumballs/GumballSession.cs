@@ -435,8 +435,8 @@ namespace Gumballs
          isDirty = false;
 
          isReady = false;
-         // Reset after every drag, so the next drag recomputes it.
-         _isSingleSelection = true;
+         // Recomputed after every drag from the objects the gumballs move.
+         _isSingleSelection = IsSingleKindSelection();
 
          if (gumball != null)
             gumball.ControlPressed = false;
@@ -447,6 +447,23 @@ namespace Gumballs
       #endregion
 
       #region helpers
+
+      private bool IsSingleKindSelection()
+      {
+         bool hasClay = false;
+         bool hasCurve = false;
+         foreach (Tuple<Gumball3D, List<PreviewObjectBase>> tupleLisObjs in GumsAndObjects)
+         {
+            foreach (PreviewObjectBase obj in tupleLisObjs.Item2)
+            {
+               if (obj is SymmetryClayObject)
+                  hasClay = true;
+               else if (obj is SmoothCurveObject)
+                  hasCurve = true;
+            }
+         }
+         return !(hasClay && hasCurve);
+      }
 
       private void ClearBuildingComponents()
       {
