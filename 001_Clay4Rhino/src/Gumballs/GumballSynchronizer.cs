@@ -20,7 +20,7 @@ namespace Gumballs
 		private readonly List<Clay4Rhino.DocObjects.ClayObjectBase> selectedObjects;
 		private AxisGumball.DragMode dragMode;
 		/// <summary>
-		/// Holds (object id, (gumball, vertex index)) entries taken at the end of a drag. They are
+		/// Holds (object id, (gumball, slot index)) entries taken at the end of a drag. They are
 		/// used to put handles back where they were when a selection is rebuilt.
 		/// </summary>
 		private List<KeyValuePair<Guid, Tuple<Clay4Rhino.Gumballs.Gumball3D, int>>> capturedGumballs;
@@ -195,6 +195,7 @@ namespace Gumballs
 			if (SelectionChanged(objects))
 			{
 				DisposeGumballs();
+				gumballGroups.Clear();
 
 				selectedObjects.Clear();
 
@@ -296,10 +297,10 @@ namespace Gumballs
 						var currentGumball = gumballGroups[i].Item2[j];
 						foreach (var pair in capturedGumballs)
 						{
-							// A captured plane is reused when its stored vertex index falls inside
-							// this group, so a handle keeps its placement when the same part is
+							// A captured plane is reused when its stored slot index matches this
+							// group's slot, so a handle keeps its placement when the same part is
 							// selected again.
-							if (@object.Id == pair.Key && indexPoints.Contains(pair.Value.Item2))
+							if (@object.Id == pair.Key && pair.Value.Item2 == j)
 							{
 								plane = pair.Value.Item1.GetPlane();
 								break;
