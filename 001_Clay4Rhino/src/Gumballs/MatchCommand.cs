@@ -103,7 +103,14 @@ namespace Gumballs
       doc, RunMode mode)
     {
       if (base.RunCommand(doc, mode) != Result.Success)
+      {
+        foreach (Guid vCon in hiddenObjectIds)
+        {
+          RhinoDoc.ActiveDoc.Objects.Show(vCon,
+            true);
+        }
         return Result.Failure;
+      }
       GetResult result = GetResult.NoResult;
       // Runs until Cancel or Enter. A custom message can end the loop through the result it
       // returns.
