@@ -206,6 +206,8 @@ namespace Gumballs
 				var previousDistance = distance;
 				getNumber.AcceptNothing(true);
 				result = getNumber.Get();
+				if (result == GetResult.Nothing)
+					confirmed = true;
 				if (result == GetResult.Cancel)
 					{
 					// Cancel empties the working clays and returns false.
