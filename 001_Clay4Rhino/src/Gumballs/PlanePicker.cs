@@ -179,8 +179,7 @@ namespace Gumballs
                     }
                     if (optionIndex == optionCPlane)
                     {
-                        plane =
-                            RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.ConstructionPlane();
+                        plane = savedPlane;
                         running = false;
                     }
                     if (optionIndex == optionDynamic)
