@@ -33,8 +33,8 @@ namespace Gumballs
         }
         public override bool IsOn
         {
-            get { return this._isOnYz; }
-            // Assignments are ignored; the hover state comes from _isOnYz.
+            get { return this._isOnXy; }
+            // Assignments are ignored; the hover state comes from _isOnXy.
             protected set
             {
             }
@@ -84,12 +84,14 @@ namespace Gumballs
         {
             if (overlay)
             {
+                DisplayPipeline.DrawOverlay -= DisplayPipeline_DrawOverlay;
                 DisplayPipeline.DrawOverlay += DisplayPipeline_DrawOverlay;
                 DisplayPipeline.PostDrawObjects -= DisplayPipeline_PostDrawObjects;
             }
             else
             {
                 DisplayPipeline.DrawOverlay -= DisplayPipeline_DrawOverlay;
+                DisplayPipeline.PostDrawObjects -= DisplayPipeline_PostDrawObjects;
                 DisplayPipeline.PostDrawObjects += DisplayPipeline_PostDrawObjects;
             }
         }
