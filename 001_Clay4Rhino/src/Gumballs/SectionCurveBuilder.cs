@@ -113,12 +113,12 @@ namespace Gumballs
                 }
                 else
                 {
-                    _profile = CreateClosedSplineCurveProfile(_pts);
+                    _profile = _pts.Count == 0 ? _crv : CreateClosedSplineCurveProfile(_pts);
                 }
 
                 // The profile is built in definition space, so it is moved to where the block was
                 // placed.
-                var _success = _profile.Transform(_iObj.InstanceXform);
+                var _success = _profile != null && _profile.Transform(_iObj.InstanceXform);
             }
 
             // The plane is world XY carried by the same instance transform.
