@@ -53,7 +53,6 @@ namespace Gumballs
         internal void Clear()
         {
             items.Clear();
-            items = null;
         }
 
         internal void AddItem(
