@@ -65,8 +65,8 @@ namespace Gumballs
                     if (clayObject != null)
                     {
                         BitArray mask = null;
-                        // Indices are not range-checked here. An index at or beyond the mask
-                        // length makes BitArray throw ArgumentOutOfRangeException, and in Object
+                        // Indices at or beyond the mask length are skipped when building the
+                        // mask, and in Object
                         // mode the length is 1.
                         switch (SelectionCallback.Instance.SelectionMode)
                         {
@@ -92,7 +92,7 @@ namespace Gumballs
 
                         if (mask != null)
                             foreach (var index in selObjPair.Value)
-                                mask[index] = true;
+                                if (index < mask.Length) mask[index] = true;
                         // The full stored list is passed whatever the mode.
                         clayObject.SetSelectedIndices(selObjPair.Value, true);
                     }
