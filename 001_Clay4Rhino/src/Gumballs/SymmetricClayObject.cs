@@ -123,6 +123,7 @@ namespace Gumballs
             // SymmetryInfo is passed by ref, so the factory may replace the instance held by this
             // field.
             _primitive = PrimitiveFactory.CreatePrimitive(this._symmetricClay, ref this.SymmetryInfo);
+            this._dualMappings = null;
 
             if (childMap != null)
             {
@@ -297,6 +298,7 @@ namespace Gumballs
             // The primitive is derived from the stored clay, so it is rebuilt after the morph,
             // before the base handles its own data.
             _primitive = PrimitiveFactory.CreatePrimitive(this._symmetricClay, ref this.SymmetryInfo);
+            this._dualMappings = null;
             base.OnSpaceMorph(morph);
         }
 
