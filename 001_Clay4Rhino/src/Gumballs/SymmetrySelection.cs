@@ -228,6 +228,7 @@ namespace Gumballs
             // set SymmetryBroken to true. This sets it again from the comparison, so a match
             // clears it.
             bool flag = firstSymmetryIndex == secondSymmetryIndex;
+            symmetryIndex = flag ? firstSymmetryIndex : -1;
             SelectionCallback.Instance.SymmetryBroken = !flag;
             return flag;
         }
