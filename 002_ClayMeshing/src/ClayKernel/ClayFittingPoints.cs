@@ -95,8 +95,9 @@ namespace ClayKernel
         }
 
         /// <summary>
-        /// Returns distance² / (distance − offset), where offset is how far the vertex sits from
-        /// its limit position. With distance 4 and offset 2 this gives 16 / 2 = 8.
+        /// Returns distance² / (distance − offset) while that gap is positive, otherwise distance,
+        /// where offset is how far the vertex sits from its limit position. With distance 4 and
+        /// offset 2 this gives 16 / 2 = 8.
         /// </summary>
         private static double ComputeDistanceRatio(Clay c, int index, double distance, int geodesicsTimes)
         {
@@ -104,6 +105,7 @@ namespace ClayKernel
                Subdivider.GetLimitPositions(c, geodesicsTimes, new List<int> { index });
             var limitPosition = limitPositions[0];
             var difference = distance - (c.Vertices[index].Location - limitPosition).Length;
+            if (difference <= 0) return distance;
             return distance * distance / difference;
         }
 
