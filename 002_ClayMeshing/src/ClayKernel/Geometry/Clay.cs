@@ -199,9 +199,9 @@ namespace ClayKernel.Geometry
                 int nextI = (i + 1) % points.Length;
                 _vertices[i] = new Vertex(points[i]);
                 // Vertex i touches edge i (to the next point) and edge i-1; for vertex 0 that
-                // second edge is the last one, added when the loop reaches the last point's nextI.
+                // second edge is the last one.
                 _vertices[i].AddEdge(i);
-                _vertices[i].AddEdge(nextI);
+                _vertices[i].AddEdge((i + points.Length - 1) % points.Length);
                 face[i] = i;
                 // Edge i runs from point i to point i+1, wrapping to 0, so a 5-point outline has
                 // edges 0-1, 1-2, 2-3, 3-4 and 4-0.
@@ -684,9 +684,9 @@ namespace ClayKernel.Geometry
             {
                 Edge edge = Edges[edgeIndex];
                 edge.RefreshVertexEdge(creaseLevel, valance);
-                if (creaseLevel > 0)
+                if (creaseLevel >= 0)
                 {
-                    //vertices of a creased edge need their creases refreshed
+                    //vertices of a changed edge need their creases refreshed
                     touched.Add(edge.I);
                     touched.Add(edge.J);
                 }
