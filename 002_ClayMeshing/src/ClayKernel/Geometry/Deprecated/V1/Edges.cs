@@ -18,8 +18,8 @@ namespace ClayKernel.Geometry.Deprecated.V1
         #region Private fields
 
         /// <summary>
-        /// Not set by the constructor, so it stays null until CreaseEdges is assigned. Dispose and
-        /// GetNonCreaseEdges both dereference it.
+        /// Not set by the constructor, so it stays null until CreaseEdges is assigned.
+        /// GetNonCreaseEdges dereferences it.
         /// </summary>
         private List<int> m_CreaseEdges;
         private List<Edge> m_Edges;
@@ -109,7 +109,7 @@ namespace ClayKernel.Geometry.Deprecated.V1
             vertexEdges.Clear();
             // This also disposes the Vertexs passed to the constructor, which Faces holds as well.
             m_Vertexs.Dispose();
-            m_CreaseEdges.Clear();
+            m_CreaseEdges?.Clear();
         }
 
         /// <summary>
@@ -479,7 +479,7 @@ namespace ClayKernel.Geometry.Deprecated.V1
             foreach (var kvp in vertexEdges)
             {
                 var kvpKey = -1;
-                if (kvp.Key >= vertexIndex)
+                if (kvp.Key > vertexIndex)
                 {
                     kvpKey = kvp.Key - 1;
                 }
@@ -489,7 +489,7 @@ namespace ClayKernel.Geometry.Deprecated.V1
                     kvpKey = kvp.Key;
                 }
 
-                // Keys are never negative, so kvpKey is -1 only for key 0 when vertexIndex is 0,
+                // Keys are never negative, so kvpKey is -1 only for the removed vertex's own key,
                 // and that entry is dropped. The edge lists are reused as they are, with their
                 // edge indices unchanged.
                 if (kvpKey != -1)
