@@ -244,9 +244,20 @@ namespace ClayKernel.Geometry.Deprecated.V1
         /// <param name="index"></param>
         public void DeleteFace(int index)
         {
-            // Only the list entry is removed. edgeFaces and vertexFaces are left as they are,
-            // while the faces above index each move down one.
+            // The faces above index each move down one, so edgeFaces and vertexFaces drop the
+            // removed index and shift the higher ones down to match.
             m_Faces.RemoveAt(index);
+            foreach (var list in edgeFaces.Values)
+                ShiftFaceIndices(list, index);
+            foreach (var list in m_Vertices.vertexFaces.Values)
+                ShiftFaceIndices(list, index);
+        }
+
+        private static void ShiftFaceIndices(List<int> list, int index)
+        {
+            list.RemoveAll(f => f == index);
+            for (var i = 0; i < list.Count; i++)
+                if (list[i] > index) list[i]--;
         }
 
 
