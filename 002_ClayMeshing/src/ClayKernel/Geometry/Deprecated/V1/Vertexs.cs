@@ -296,6 +296,8 @@ namespace ClayKernel.Geometry.Deprecated.V1
         newConnec.Add(item.Key, newl);
       }
 
+      connectedVertexs = newConnec;
+
       foreach (var item in vertexFaces[remove])
       {
         if (!vertexFaces[new1].Contains(item))
