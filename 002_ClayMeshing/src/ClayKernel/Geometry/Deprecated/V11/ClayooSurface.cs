@@ -62,9 +62,10 @@ namespace ClayKernel.Geometry.Deprecated.V11
 
     public ClayooSurface(ClayooSurface other)
     {
-      _mEdges = new Edges(other.Edges);
-      _mFaces = new Faces(other._mFaces);
-      _mVertexs = new Vertexs(other._mVertexs);
+      ClayooSurface copy = other.Duplicate();
+      _mVertexs = copy._mVertexs;
+      _mEdges = copy._mEdges;
+      _mFaces = copy._mFaces;
     }
 
     public Edges Edges
