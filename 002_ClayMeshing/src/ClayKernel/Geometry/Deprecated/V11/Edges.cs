@@ -35,8 +35,8 @@ namespace ClayKernel.Geometry.Deprecated.V11
         public Edges(Edges other)
         {
             _mEdges = new List<Edge>(other._mEdges);
-            EdgeDirectory = new Dictionary<EdgeKey, int>(other.EdgeDirectory);
-            VertexEdges = new Dictionary<int, List<int>>(other.VertexEdges);
+            EdgeDirectory = new Dictionary<EdgeKey, int>(other.EdgeDirectory, new EdgeKey.EqualityComparer());
+            VertexEdges = other.VertexEdges.ToDictionary(kv => kv.Key, kv => new List<int>(kv.Value));
             _mVertexs = new Vertexs(other._mVertexs);
             CreaseEdges = new List<int>(other._mCreaseEdges);
         }
