@@ -30,7 +30,7 @@ namespace ClayKernel.Geometry.Deprecated.V11
         public Faces(Faces other)
         {
             _mFaces = new List<Face>(other._mFaces);
-            EdgeFaces = new Dictionary<int, List<int>>(other.EdgeFaces);
+            EdgeFaces = other.EdgeFaces.ToDictionary(pair => pair.Key, pair => new List<int>(pair.Value));
             _mVertices = new Vertexs(other._mVertices);
             _mEdges = new Edges(other._mEdges);
         }
@@ -170,6 +170,18 @@ namespace ClayKernel.Geometry.Deprecated.V11
         public void DeleteFace(int index)
         {
             _mFaces.RemoveAt(index);
+            RemoveFaceIndex(EdgeFaces.Values, index);
+            RemoveFaceIndex(_mVertices.VertexFaces.Values, index);
+        }
+
+        private static void RemoveFaceIndex(IEnumerable<List<int>> faceLists, int index)
+        {
+            foreach (var list in faceLists)
+            {
+                list.Remove(index);
+                for (var i = 0; i < list.Count; i++)
+                    if (list[i] > index) list[i]--;
+            }
         }
 
         /// <summary>
