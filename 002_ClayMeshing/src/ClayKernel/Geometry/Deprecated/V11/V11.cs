@@ -82,7 +82,7 @@ namespace ClayKernel.Geometry.Deprecated.V11
             // The first match in index order wins, even if a later vertex is nearer.
             for (int i = 0; i < pts.Count; i++)
             {
-                if ((pts[i] - point3D).SquareLength < tolerance)
+                if ((pts[i] - point3D).SquareLength < tolerance * tolerance)
                 {
                     return i;
                 }
