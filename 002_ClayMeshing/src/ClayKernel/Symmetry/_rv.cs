@@ -53,6 +53,7 @@ namespace ClayKernel.Symmetry
 		public SymmetryInfoV2(SymmetryInfoV2 other)
 		{
 			Axis = other.Axis;
+			Mode = other.Mode;
 			SymmetryPlane = other.SymmetryPlane;
 			Threshold = other.Threshold;
 			if (other.SymmetryEdgeEdges != null)
@@ -163,9 +164,9 @@ namespace ClayKernel.Symmetry
 			}
 			foreach (List<int> list in RegionTopology.FindConnectedFaceGroups(clay, edges))
 			{
-				// Any face group rejects the whole selection; ClassifyFaceLoop gets the full edge
-				// list, not the group.
-				if (RegionTopology.ClassifyFaceLoop(clay, edges, false) == 0)
+				// Any face group rejects the whole selection; ClassifyFaceLoop gets each group in
+				// turn.
+				if (RegionTopology.ClassifyFaceLoop(clay, list, false) == 0)
 				{
 					return false;
 				}
