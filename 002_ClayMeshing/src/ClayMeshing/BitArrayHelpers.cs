@@ -1103,10 +1103,10 @@ namespace ClayMeshing {
                 Edge curEdge = clay.Edges[edgeindex];
                 Rhino.Geometry.Point3f pi3F = clay.Vertices[curEdge.I].Location;
                 Rhino.Geometry.Point3f pj3F = clay.Vertices[curEdge.J].Location;
-                // Both points keep only their Z, so the measured length is the height difference
-                // of the edge ends. An edge from z=1 to z=3 measures 2 whatever its X and Y.
-                Rhino.Geometry.Point3d iXYTransform = new Rhino.Geometry.Point3d(0, 0, pi3F.Z);
-                Rhino.Geometry.Point3d jXYTransform = new Rhino.Geometry.Point3d(0, 0, pj3F.Z);
+                // Both points are projected to the XY plane, so the measured length ignores the
+                // height of the edge ends. An edge from (0,0,1) to (2,0,3) measures 2.
+                Rhino.Geometry.Point3d iXYTransform = new Rhino.Geometry.Point3d(pi3F.X, pi3F.Y, 0);
+                Rhino.Geometry.Point3d jXYTransform = new Rhino.Geometry.Point3d(pj3F.X, pj3F.Y, 0);
                 var xydist = iXYTransform.DistanceTo(jXYTransform);
 
                 curLengths.Add(xydist);
@@ -1216,11 +1216,10 @@ namespace ClayMeshing {
                 for (int i = 0; i < clay.Vertices[vIndex].CurrentEdges; ++i)
                 {
                     Edge curEdge = clay.Edges[clay.Vertices[vIndex].Edges[i]];
-                    // Neighbours are tested against the original selection only; vertices added in
-                    // this pass are not consulted.
+                    // A neighbour already selected or added in this pass is not added again.
                     if (curEdge.I != vIndex)
                     {
-                        if (!selectedBits[curEdge.I])
+                        if (!selectedBits[curEdge.I] && !outputBits[curEdge.I])
                         {
                             outputSet.Add(curEdge.I);
                             outputBits[curEdge.I] = true;
@@ -1229,7 +1228,7 @@ namespace ClayMeshing {
 
                     if (curEdge.J != vIndex)
                     {
-                        if (!selectedBits[curEdge.J])
+                        if (!selectedBits[curEdge.J] && !outputBits[curEdge.J])
                         {
                             outputSet.Add(curEdge.J);
                             outputBits[curEdge.J] = true;
