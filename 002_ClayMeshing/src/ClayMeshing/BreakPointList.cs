@@ -25,15 +25,15 @@ namespace ClayMeshing
 
             ForEach(neig =>
             {
-                // A vertex index seen twice throws on Add, while edges are guarded with
+                // A vertex index seen twice keeps a single entry, while edges are guarded with
                 // ContainsKey.
                 if (neig.IsVertex1)
-                    vertexMarks.Add(neig.VertexIndex1, -1);
+                    vertexMarks[neig.VertexIndex1] = -1;
                 else if (!edgePoints.ContainsKey(neig.EdgeIndex1))
                     edgePoints.Add(neig.EdgeIndex1, new Tuple<int, Point3d>(-1, neig.PBreak1));
 
                 if (neig.IsVertex2)
-                    vertexMarks.Add(neig.VertexIndex2, -1);
+                    vertexMarks[neig.VertexIndex2] = -1;
                 else if (!edgePoints.ContainsKey(neig.EdgeIndex2))
                     edgePoints.Add(neig.EdgeIndex2, new Tuple<int, Point3d>(-1, neig.PBreak2));
             });
