@@ -451,9 +451,9 @@ namespace ClayMeshing
             }
             foreach (var item in loops)
             {
-                // A closed loop duplicates every entry per step. An open one duplicates one fewer.
-                // A loop of 5 with 2 steps adds 10 when closed and 8 when open.
-                int loopVertices = closed ? item.Count * steps : (item.Count - 1) * steps;
+                // A closed loop duplicates every entry per step. An open one duplicates each distinct entry.
+                // A loop of 5 distinct entries with 2 steps adds 10 either way.
+                int loopVertices = closed ? item.Count * steps : item.Distinct().Count() * steps;
                 addedVertices += loopVertices;
             }
         }
