@@ -306,7 +306,7 @@ namespace ClayMeshing
 
                 // Exactly one boundary loop per seed edge is required. Any other count aborts the
                 // whole extraction.
-                if (windowLoops.HasError || windowLoops.OuterIndices.Count != 1) return false; // Nonsence
+                if (windowLoops.HasError || windowLoops.OuterIndices.Count != 1) { holeVertices.Clear(); return false; } // Nonsence
                 var leaver = windowLoops.OuterIndices[0];
 
                 //remove padding vertexes
