@@ -347,9 +347,8 @@ namespace ClayMeshing
       List<int> connIndexes = new List<int>(faceIndexes.Count);
       for (int i = 0; i < faceIndexes.Count; i++)
       {
-        // The keys passed on are positions 0..n-1 in the list, not indices taken from the Face
-        // objects themselves.
-        connIndexes.Add(i);
+        // The keys passed on are the indices of the given Face objects within the mesh.
+        connIndexes.Add(Array.IndexOf(sourceClay.Faces, faceIndexes[i]));
       }
       return CountVertexNormals(sourceClay, connIndexes);
     }
