@@ -104,7 +104,7 @@ namespace ClayMeshing
                                 var planeBrep = new PlaneSurface(planes[i], new Interval(-2, 2), new Interval(-2, 2)).ToBrep();
                                 var projected = Curve.ProjectToBrep(new LineCurve(new Line(clay.Vertices[previous].Location, normals[previousSlot])), planeBrep, toPrevious, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
                                 // With zero or several projected pieces, normals[i] stays Unset
-                                // even though the slot is still counted as filled.
+                                // and the slot is still counted as unset.
                                 if (projected.Length == 1)
                                 {
                                     var startOffset = (Point3d)clay.Vertices[current].Location - projected[0].PointAtStart;
@@ -124,7 +124,7 @@ namespace ClayMeshing
                                     normals[i] = direction;
                                 }
                             }
-                            unsetCount--;
+                            if (normals[i] != Vector3d.Unset) unsetCount--;
                         }
                     }
                 }
@@ -283,7 +283,7 @@ namespace ClayMeshing
                 if (Math.Abs(minDistance - toMesh.Length) < RhinoDoc.ActiveDoc.ModelAbsoluteTolerance) { secondFace = closestFace; closestFace = face; isTie = true; }
                 // Only a strictly shorter distance replaces minDistance and the unit in-plane
                 // offset direction.
-                if (toMesh.Length < minDistance) { closestFace = face; minDistance = toMesh.Length; projectedOffset.Unitize(); offsetDirection = new Vector3d(projectedOffset); }
+                if (toMesh.Length < minDistance) { if (Math.Abs(minDistance - toMesh.Length) >= RhinoDoc.ActiveDoc.ModelAbsoluteTolerance) isTie = false; closestFace = face; minDistance = toMesh.Length; projectedOffset.Unitize(); offsetDirection = new Vector3d(projectedOffset); }
             }
             foreach (var edge in vertexEdges.Indices)
             {
