@@ -167,7 +167,7 @@ namespace ClayMeshing
 			Point3f[] points = BuildLoftPoints(centerParams, crvs, parameters, sequence);
 			// Each pair of adjacent curves adds DefaultSampleCount + 1 rows, and the shared
 			// boundary row is counted once. Three curves with 4 samples give 2*4 + 1 = 9 rows.
-			int rowCount = sequence.Curves.Count > 2 ? (crvs.Count - 1) * sequence.DefaultSampleCount + 1 : sequence.DefaultSampleCount + 1;
+			int rowCount = crvs.Count > 2 ? (crvs.Count - 1) * sequence.DefaultSampleCount + 1 : sequence.DefaultSampleCount + 1;
 			int columnCount = centerParams.SegmentCount * sequence.MaxPointCount + 1;
 			try
 			{
