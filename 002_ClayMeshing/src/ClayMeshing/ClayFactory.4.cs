@@ -110,6 +110,9 @@ internal static partial class ClayFactory {
 
       Point3f[] points = BuildRotatedPoints(curveParameters,
         curves, parameters);
+      if (points == null) {
+        return new ClayResult() { ErrorMessage2 = CurveDivider.SampleCurves(curveParameters, curves, parameters.PointCount, null).ErrorMessage2 };
+      }
 
       // Adjacent segments share their end point, so only one extra column is added. With 3
       // segments of 10 points each, this gives 3 * 10 + 1 = 31 columns.
@@ -207,7 +210,7 @@ internal static partial class ClayFactory {
       Rhino.Geometry.Point3d origin, double secondAngle = 0, Rhino.Geometry.Vector3d secondAxis = default(Rhino.Geometry.Vector3d)) {
       var plane = new Rhino.Geometry.Plane(origin, Rhino.Geometry.Vector3d.ZAxis);
       bool rotated = plane.Rotate(angle, axis);
-      if (secondAxis == Vector3d.Unset) {
+      if (secondAxis != Vector3d.Zero) {
         plane.Rotate(secondAngle, secondAxis);
       }
 
