@@ -187,7 +187,7 @@ namespace ClayMeshing
                     extent *= -1.0;
             }
             else if (directionNormVal.Z != 0)
-                extent = Math.Abs(extentBox.Max.Z) - Math.Abs(extentBox.Min.Z);
+                extent = extentBox.Max.Z - extentBox.Min.Z;
 
             return extent;
         }
