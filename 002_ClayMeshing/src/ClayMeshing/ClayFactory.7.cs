@@ -134,6 +134,9 @@ namespace ClayMeshing {
             CurveParameters built = CurveDivider.BuildCurveParameters(new List<Curve> { profile.ProfileCurve });
             CurveParameters parameters = built;
             Point3f[] points = BuildCurveSweepPoints(profile, parameters);
+            if (points == null) {
+                return new ClayResult { ErrorMessage2 = StringTable.GetString(3324) };
+            }
             int rowCount = profile.StartIndex + 1;
             if (profile.IsSelected) {
                 rowCount += profile.StartIndex;
