@@ -85,7 +85,7 @@ namespace ClayMeshing {
 				double miter = double.MaxValue;
 				// Picks the frame with the smallest miter scale, stopping early once a scale is
 				// within model tolerance of 1, the value for an unkinked frame.
-				for(var iteration = 0; iteration <= builder.Frames.Length; iteration++) {
+				for(var iteration = 0; iteration < builder.Frames.Length; iteration++) {
 					float scale = GetAngleScale(builder, iteration);
 					if(scale < miter) {
 						builder.SegmentCount = iteration;
@@ -261,7 +261,7 @@ namespace ClayMeshing {
 			// gives 1/sin(45°) ≈ 1.414.
 			return 
 				angle > HalfPi*2
-					? (float)Math.Abs(1 / Math.Cos(angle / 2))
+					? (float)Math.Abs(1 / Math.Cos(angle / 2 - HalfPi))
 					: (float)Math.Abs(1 / Math.Sin(angle / 2 - HalfPi*2));
 		}
 		static Vector3f RotateVector(double angle, Vector3d vector, Vector3d reference) {
@@ -281,9 +281,9 @@ namespace ClayMeshing {
 						  -settings.Thickness / 2);
 			BoundingBox box = new BoundingBox(min, max);
 			bool valid = box.MakeValid();
-			// The box is centred on the world origin and then moved onto the construction plane.
-			bool transformed = box.Transform(Transform.PlaneToPlane(Plane.WorldXY, settings.ConstructionPlane));
 			Clay clay = CreateBoxClay(box, settings);
+			// The box is centred on the world origin and the finished mesh is moved onto the construction plane.
+			clay.TransformVertices(Transform.PlaneToPlane(Plane.WorldXY, settings.ConstructionPlane));
 
 			return new ClayResult() {
 				Clays3 = new[] { clay }
