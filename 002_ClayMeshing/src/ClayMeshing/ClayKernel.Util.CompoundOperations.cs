@@ -42,8 +42,13 @@ namespace ClayMeshing
                 // A failed cut ends the whole call only when the result is also marked as
                 // intersected; otherwise the loop continues.
                 if (result.HasError)
+                {
                     if (result.WasIntersected)
                         return result;
+
+                    cutClays.Add(clay);
+                    continue;
+                }
 
                 // Each cut Clay is taken from the first slot, so results keep the order of the
                 // input list.
