@@ -21,7 +21,7 @@ namespace ClayMeshing
     {
         internal SymmetrySelectionType GetSelectionType()
         {
-            if (HasSingleSet())
+            if (!HasMultipleSets())
             {
                 return SymmetrySelectionType.SingleSet;
             }
