@@ -279,7 +279,7 @@ namespace ClayMeshing
             }
             else if (ClosedSectionFound ^ OpenSectionFound)
             {
-                if (IsRailClosed)
+                if (IsRailClosed && SecondRailCurve.IsClosed)
                 {
                     if (SectionCurves.Count > 1)
                     {
@@ -300,15 +300,14 @@ namespace ClayMeshing
                         else if (firstParameter > lastParameter)
                         {
                             RailCurve = RailCurve.Trim(firstParameter, lastParameter);
-                            // Each guide is cut at its own nearest parameters; only the first
-                            // guide's values pick the branch, so the second guide may wrap through
-                            // its seam or not on its own.
-                            SecondRailCurve = SecondRailCurve.Trim(secondFirstParameter, secondLastParameter);
+                            // Each guide is cut at its own nearest parameters, and each keeps the
+                            // span that wraps through its own seam, the part around its pick point.
+                            SecondRailCurve = SecondRailCurve.Trim(Math.Max(secondFirstParameter, secondLastParameter), Math.Min(secondFirstParameter, secondLastParameter));
                         }
                         else
                         {
                             RailCurve = RailCurve.Trim(lastParameter, firstParameter);
-                            SecondRailCurve = SecondRailCurve.Trim(secondLastParameter, secondFirstParameter);
+                            SecondRailCurve = SecondRailCurve.Trim(Math.Max(secondFirstParameter, secondLastParameter), Math.Min(secondFirstParameter, secondLastParameter));
                             if (SectionCurves.Count < 3)
                             {
                                 SectionCurves.Reverse();
