@@ -565,14 +565,13 @@ namespace ClayMeshing
                 // the last row as it is.
                 startRow = startRow.Reverse().ToArray();
 
-                // A start row collapsed to one point returns at once, before the end row is looked
-                // at.
+                // A start row collapsed to one point gets no start cap, and the end row is still
+                // looked at.
                 if (AllPointsEqual(startRow))
                 {
-                    return ClayMeshType.AllQuads;
+                    startType = ClayMeshType.AllQuads;
                 }
-
-                if (startCap == Cap)
+                else if (startCap == Cap)
                 {
                     AddNGonFace(startRow);
                     startType = ClayMeshType.NGons;
@@ -593,9 +592,9 @@ namespace ClayMeshing
                 Array.Copy(points, uCount * vCount - uCount, endRow, 0, uCount);
                 if (AllPointsEqual(endRow))
                 {
-                    return ClayMeshType.AllQuads;
+                    endType = ClayMeshType.AllQuads;
                 }
-                if (endCap == Cap)
+                else if (endCap == Cap)
                 {
                     AddNGonFace(endRow);
                     endType = ClayMeshType.NGons;
