@@ -313,7 +313,9 @@ namespace ClayMeshing
                 Result = flipResult;
             cutClay = flipResult.Clays3[0];
             var buildResult = ClayCutter.BuildFromLoops(cutClay, loops, UInt32.MaxValue);
-            // This overwrites any earlier join or flip error with the build result.
+            // An earlier removal, join or flip error is kept; otherwise the build result is stored.
+            if (Result != null && Result.HasError)
+                return;
             Result = buildResult;
             if (buildResult.HasError)
                 return;
