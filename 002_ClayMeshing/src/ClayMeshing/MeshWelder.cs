@@ -59,8 +59,8 @@ namespace ClayMeshing
             return weldedMesh;
         }
         /// <summary>
-        /// Equality treats points up to 0.1 apart as equal (squared length 0.01), while the hash
-        /// rounds each coordinate to one decimal.
+        /// Equality treats points up to 0.1 apart as equal (squared length 0.01), and every point
+        /// shares one hash so that each candidate is compared by Equals.
         /// </summary>
         internal class Point3dComparer : EqualityComparer<Point3d>
         {
@@ -77,10 +77,9 @@ namespace ClayMeshing
             // GetHashCode for the comparer class
             public override int GetHashCode(Point3d obj)
             {
-                // Two points 0.02 apart, at 0.04 and 0.06, round to 0.0 and 0.1, so they hash
-                // differently and stay separate even though Equals would match them.
-                var rounded = new Point3d(Math.Round(obj.X, 1, MidpointRounding.ToEven), Math.Round(obj.Y, 1, MidpointRounding.ToEven), Math.Round(obj.Z, 1, MidpointRounding.ToEven));
-                return rounded.GetHashCode();
+                // Distance-based equality cannot be split into hash buckets without separating
+                // points that Equals would match, so all points share one hash.
+                return 0;
             }
 
         }
