@@ -191,7 +191,10 @@ namespace ClayMeshing
 
             // Drops the largest parameter so the last frame does not duplicate the first on a
             // closed curve.
-            parameters.RemoveAt(parameters.Count - 1);
+            if (profileCurve.IsClosed)
+            {
+                parameters.RemoveAt(parameters.Count - 1);
+            }
             var parametersArray = parameters.ToArray();
 
             Plane[] prer = profileCurve.GetPerpendicularFrames(parametersArray);
@@ -199,10 +202,15 @@ namespace ClayMeshing
             foreach (int kink in this.KinkIndices)
             {
                 Plane after;
-                // Index 0 is averaged with a frame just before the end, joining the curve's end to
-                // its start.
+                // On a closed curve, index 0 is averaged with a frame just before the end, joining
+                // the curve's end to its start.
                 if (kink == 0)
                 {
+                    if (!profileCurve.IsClosed)
+                    {
+                        continue;
+                    }
+
                     // before
                     profileCurve.PerpendicularFrameAt(profileCurve.Domain.T1 - 0.01, out after);
                 }
