@@ -117,6 +117,8 @@ namespace ClayMeshing
 
             // Now do the actual filtering
             List<int> filteredSelection = new List<int>(preFilterSelection.Count);
+            if (geoTable == null || !geoTable.ContainsKey(totalComponentLength))
+                return filteredSelection;
             foreach ( var mapping in geoTable[totalComponentLength])
                 filteredSelection.Add(mapping.Mappings[0]);
 
@@ -447,6 +449,8 @@ namespace ClayMeshing
 
             // Filtering
             List<int> filteredTool = new List<int>();
+            if (symmetrizedList == null || !symmetrizedList.ContainsKey(0))
+                return filteredTool;
             foreach (var entry in symmetrizedList[0])
             {
                 // Having no mappings means the element lies on every enabled plane, so it is kept
