@@ -171,11 +171,11 @@ namespace ClayMeshing
                 // by the same j.
                 for (var j = 0; j < startLocal.Count; j++)
                 {
-                    // The blend fraction is (i + 1) / frames.Length. With _count = 4 there are 5
-                    // frames, so intermediate ring i = 1 gets 0.4 and i = 3 gets 0.8 of the way
+                    // The blend fraction is i / (frames.Length - 1). With _count = 4 there are 5
+                    // frames, so intermediate ring i = 1 gets 0.25 and i = 3 gets 0.75 of the way
                     // from the start shape to the end shape.
-                    var x = startLocal[j].X + (endLocal[j].X - startLocal[j].X) * (i + 1d) / frames.Length;
-                    var y = startLocal[j].Y + (endLocal[j].Y - startLocal[j].Y) * (i + 1d) / frames.Length;
+                    var x = startLocal[j].X + (endLocal[j].X - startLocal[j].X) * i / (frames.Length - 1d);
+                    var y = startLocal[j].Y + (endLocal[j].Y - startLocal[j].Y) * i / (frames.Length - 1d);
                     ring.Add(frames[i].PointAt(x, y));
                 }
                 if (!_closed)
