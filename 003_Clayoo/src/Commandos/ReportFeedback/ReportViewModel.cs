@@ -141,7 +141,22 @@ namespace Clayoo.Commandos.ReportFeedback
 
 		private void CancelWindow()
 		{
+			ReleaseFile();
 			Finish();
+		}
+
+		private void ReleaseFile()
+		{
+			if (_file != null)
+			{
+				string path = _file.Name;
+				_file.Close();
+				_file = null;
+				if (_unZip)
+				{
+					File.Delete(path);
+				}
+			}
 		}
 
 		private void CheckFileSize(FileInfo fi)
@@ -194,6 +209,7 @@ namespace Clayoo.Commandos.ReportFeedback
 			FileName = Path.GetFileName(FileUrl);
 			if (FileName != string.Empty)
 			{
+				ReleaseFile();
 				CheckFileSize(new FileInfo(FileUrl));
 			}
 		}
