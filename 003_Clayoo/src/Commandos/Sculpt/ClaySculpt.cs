@@ -250,8 +250,9 @@ namespace Clayoo.Commandos.Sculpt
                     if (brep != null)
                     {
                         var meshes = Mesh.CreateFromBrep(brep);
-                        foreach (var mshAdd in meshes)
-                            tempMesh.Append(mshAdd);
+                        if (meshes != null)
+                            foreach (var mshAdd in meshes)
+                                tempMesh.Append(mshAdd);
                     }
                 }
                 // Every selected id is recorded, including objects that added no faces, so those
