@@ -79,6 +79,11 @@ namespace Clayoo.Commandos.Update
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             // If DoWork threw, reading e.Result rethrows that exception here.
+            if (e.Error != null)
+            {
+                RhinoApp.WriteLine(Localization.Localize.sThere_are_no_updates_available);
+                return;
+            }
             var result = (ResponseParser<DataUpdaterResponse>) e.Result;
             // The alert is shown only when the response reports success and a new version. Every
             // other response prints the no-updates message.
