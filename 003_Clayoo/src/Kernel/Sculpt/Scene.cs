@@ -89,6 +89,7 @@ namespace Clayoo.Kernel.Sculpt
         /// </summary>
         private bool _click;
         private bool _repeatHandleStrokes;
+        private bool _openGLMessageShown;
 
         /// <summary>
         /// true if the geometry to render has changed
@@ -811,6 +812,7 @@ namespace Clayoo.Kernel.Sculpt
                     RhinoDoc.ActiveDoc.AddCustomUndoEvent(StringLookup.GetString(16359), ManageUndoRedoEventHandler);
                     RhinoDoc.ActiveDoc.EndUndoRecord(sn);
                     _undoRedo++;
+                    _repeatHandleStrokes = false;
                 }
                 _click = false;
                 e.Cancel = false;
@@ -1112,10 +1114,14 @@ namespace Clayoo.Kernel.Sculpt
 
         private void DoDrawingCallback(object sender, DrawEventArgs e)
         {
-            // The renderer needs OpenGL, and this message appears on every draw without it.
+            // The renderer needs OpenGL, and this message appears once when it is missing.
             if (!e.Display.IsOpenGL)
             {
-                DialogResult r = MessageBox.Show(Localize.sOpenGL_not_available, Localize.sError, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                if (!_openGLMessageShown)
+                {
+                    _openGLMessageShown = true;
+                    DialogResult r = MessageBox.Show(Localize.sOpenGL_not_available, Localize.sError, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                }
                 return;
             }
             if (_meshSculpt == null) return;
