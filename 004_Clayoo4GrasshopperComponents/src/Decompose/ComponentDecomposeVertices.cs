@@ -129,7 +129,7 @@ namespace Clayoo4Grasshopper.Components.Decompose
 		/// <summary>
 		/// Valence counts the edges meeting at a vertex: a vertex that is the end of four edges
 		/// gets 4. A vertex is naked if any of its edges has one adjacent face, and non-manifold
-		/// only if one has exactly three.
+		/// if one has three or more.
 		/// </summary>
 		private void getNakedNNIndex(Clay model, out BitArray isNNon, out BitArray isNaked, out int[] valence)
 		{
@@ -147,7 +147,7 @@ namespace Clayoo4Grasshopper.Components.Decompose
 					isNaked[edge.I] = true;
 					isNaked[edge.J] = true;
 				}
-				else if (edge.FacesAdj == 3)
+				else if (edge.FacesAdj >= 3)
 				{
 					isNNon[edge.I] = true;
 					isNNon[edge.J] = true;
