@@ -55,7 +55,7 @@ namespace Clayoo4Grasshopper.Components.Edition
 				return false;
 			}
 
-			if (!_indicesFaces.Any())
+			if (_indicesFaces == null)
 			{
 				AddParameterError(Localize.sFaces_Indices);
 				return false;
@@ -74,8 +74,8 @@ namespace Clayoo4Grasshopper.Components.Edition
 		protected override bool ComputeInstance()
 		{
 
-			// The whole-object branch is reached only if CheckInputParameters allows an empty face
-			// list, which it currently rejects even though the face input is optional.
+			// The whole-object branch is reached when the optional face list is left empty,
+			// which CheckInputParameters allows.
 			var shellHelper = _indicesFaces.Any() ?
 				new ClayUtils.Shelled.ClayUtils_Shelled_Helper(_inClayObject.GetClay(), _indicesFaces) :
 				new ClayUtils.Shelled.ClayUtils_Shelled_Helper(_inClayObject.GetClay());
