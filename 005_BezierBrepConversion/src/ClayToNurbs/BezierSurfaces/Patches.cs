@@ -100,7 +100,7 @@ namespace ClayToNurbs.BezierSurfaces
         }
 
         /// <summary>
-        /// Reorders the grid column by column, starting from index degree+1-col in each column.
+        /// Reorders the grid column by column, starting from index degree-col in each column.
         /// </summary>
         private int[] BpGetQtr(int[] pts)
         {
@@ -108,7 +108,7 @@ namespace ClayToNurbs.BezierSurfaces
             var k = 0; //counter
             for (var col = 0; col < Degree + 1; col++)
             {
-                var start = Degree + 1 - col;
+                var start = Degree - col;
                 for (var row = 0; row < Degree + 1; row++)
                 {
                     var ind = start + (Degree + 1) * row;
@@ -714,7 +714,7 @@ namespace ClayToNurbs.BezierSurfaces
             var across = innerA - innerB;
             var direction = Vector3d.CrossProduct(normal, across);
             var line0 = new Line(point, direction);
-            var line1 = new Line(point, across);
+            var line1 = new Line(innerB, across);
             double t0, t1;
             if (Intersection.LineLine(line0, line1, out t0, out t1, 1e-12, false))
                 return line0.PointAt(t0);
