@@ -38,7 +38,14 @@ namespace EventHelperLibrary
         {
             // Any events still queued are sent here, with a blocking service call on the finalizer
             // thread.
-            FlushEvents();
+            try
+            {
+                FlushEvents();
+            }
+            catch (Exception)
+            {
+                // An exception must not leave the finalizer thread.
+            }
         }
         
         public List<EventType> EventTypes { get; }
