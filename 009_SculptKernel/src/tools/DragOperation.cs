@@ -94,8 +94,8 @@ namespace SculptKernel.tools
                 // Distance is taken from the live positions, so vertices already moved in this
                 // stroke are measured where they now are.
                 float dist = (float)(Math.Sqrt(xDiff * xDiff + yDiff * yDiff + zDiff * zDiff) / radius);
-                float falloff = (dist * dist) * intensity;
-                falloff = (3f * falloff * falloff) - (4f * falloff * dist) + 1f;
+                float falloff = dist * dist;
+                falloff = ((3f * falloff * falloff) - (4f * falloff * dist) + 1f) * intensity;
                 verticesArray[offset] = vertexX + this._dragDir.X * falloff;
                 verticesArray[offset + 1] = vertexY + this._dragDir.Y * falloff;
                 verticesArray[offset + 2] = vertexZ + this._dragDir.Z * falloff;
