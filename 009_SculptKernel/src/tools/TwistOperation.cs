@@ -67,15 +67,15 @@ namespace SculptKernel.tools
             var rawAngle = Math.Atan2(v.Y, v.X) - Math.Atan2(v2.Y, v2.X);
 
             var auxAngle = Math.Abs(rawAngle);
-            // Steps over 0.5 rad are treated as crossing the ±π seam of Atan2 and replaced by
-            // their complement to 2π, keeping the sign. For example, 6.2 becomes about 0.08.
-            if (auxAngle > 0.5)
+            // Steps over π rad are treated as crossing the ±π seam of Atan2 and replaced by
+            // their complement to 2π, with the opposite sign. For example, 6.2 becomes about -0.08.
+            if (auxAngle > Math.PI)
             {
                 var revAngle = 2 * Math.PI - auxAngle;
                 if (rawAngle < 0.0)
-                    rawAngle = -revAngle;
-                else
                     rawAngle = revAngle;
+                else
+                    rawAngle = -revAngle;
 
             }
 
