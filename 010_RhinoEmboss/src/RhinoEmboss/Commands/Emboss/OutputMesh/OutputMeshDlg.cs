@@ -96,7 +96,7 @@ namespace RhinoEmboss.Commands.Emboss.OutputMesh
     {
       // A null result means the build failed; the flag is cleared before Close so ClosingDlg
       // allows it.
-      if (e.Result == null)
+      if (e.Error != null || e.Result == null)
       {
         DialogResult r = MessageBox.Show(Localize.sThere_Is_a_Problem_Creating_The_Geometry, Localize.sEmboss);
         MakingMesh = false;
