@@ -380,7 +380,7 @@ namespace RhinoEmboss.Commands.Emboss
       labelX_Bitmap.Text = string.Format(@"{0} x {1} = ({2}){3}", _size.Width, _size.Height, points,
         LocalizationGlobal.Localization.Localize.sPoints);
 
-      if (buttonXCore.Checked)
+      if (_capType != ProjectCapType.None)
       {
         numericUpDownCapSize.Enabled = true;
         numericUpDownCapSize.Value = _capType == ProjectCapType.Thickness
@@ -583,14 +583,11 @@ namespace RhinoEmboss.Commands.Emboss
     /// </summary>
     private void ProjectSettingsDlg_KeyPress(object sender, KeyPressEventArgs e)
     {
-      // Enter saves the settings and opens a new project the same way as OK; any other key does
-      // nothing here.
+      // Enter does the same as OK; any other key does nothing here.
       if (e.KeyChar != '\r')
         return;
 
-      SaveSettings();
-      NewProjectDialog(X, Y, BitmapSize.Width, BitmapSize.Height, _deleteBase);
-      Close();
+      buttonXOk_Click(sender, e);
     }
 
     /// <summary>
