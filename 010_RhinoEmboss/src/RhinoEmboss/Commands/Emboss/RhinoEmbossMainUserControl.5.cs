@@ -74,6 +74,7 @@ namespace RhinoEmboss.Commands.Emboss
             docObject.Geometry.UserDictionary.TryGetBool(Resources.DictionaryCommonMirrorV, out flipV);
             bool th3 = docObject.Geometry.UserDictionary.TryGetBool(Resources.DictionaryCommonFlip90, out flip90);
             docObject.Geometry.UserDictionary.TryGetBool(Resources.DictionaryCommonODD, out odd);
+            docObject.Geometry.UserDictionary.TryGetBool(TextStrings.UserDictionary_DeleteBase, out bool deleteBase);
             bool th4 = docObject.Geometry.UserDictionary.TryGetInteger(Resources.DictionaryCommonCapType, out capType);
             bool th5 = docObject.Geometry.UserDictionary.TryGetGuid(Resources.DictionaryCommonGuid1, out Guid surfaceOriginID);
             bool th6 = docObject.Geometry.UserDictionary.TryGetGuid(Resources.DictionaryCommonGuid2, out Guid surfaceTargetID);
@@ -469,9 +470,9 @@ namespace RhinoEmboss.Commands.Emboss
                 Shader.SetZlights(rZlevel);
 
             EmbossContext.Instance.Project.Operations = operations;
-            EmbossContext.Instance.Project.FlipU = flipV;
-            EmbossContext.Instance.Project.FlipU = flip90;
-            EmbossContext.Instance.Project.FlipU = odd;
+            EmbossContext.Instance.Project.FlipU = flipU;
+            EmbossContext.Instance.Project.FlipV = flipV;
+            EmbossContext.Instance.Project.FlipW = flip90;
             if (pictureOriginal != null)
             {
                 EmbossContext.Instance.Project.PlaceImageBitmapOriginal = pictureOriginal;
@@ -504,7 +505,7 @@ namespace RhinoEmboss.Commands.Emboss
                 }
             }
             #endregion sort
-            EmbossContext.Instance.Project.SetParameters(lengthX, lengthY, oMax, pMax, (ProjectCapType)capType, flipU);
+            EmbossContext.Instance.Project.SetParameters(lengthX, lengthY, oMax, pMax, (ProjectCapType)capType, deleteBase);
             EmbossContext.Instance.Project.BoundingBox = new BoundingBox(snaPointA, snaPointB);
             if (docObject.Geometry.UserDictionary.TryGetValue(Resources.DictionaryCommonArrayHeights, out test))
             {
