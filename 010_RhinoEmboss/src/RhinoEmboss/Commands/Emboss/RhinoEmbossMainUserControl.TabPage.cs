@@ -247,7 +247,7 @@ namespace RhinoEmboss.Commands.Emboss
               EmbossContext.Instance.Project.UpdateShader = true;
               RhinoDoc.ActiveDoc.Views.Redraw();
 
-              previewItems.RemoveAt( previewItems.Count - 1 );
+              previewItems.RemoveAt( index );
             }
           }
           // With no older snapshot left for the operation, the undo button of the control bound to
