@@ -415,16 +415,14 @@ namespace RhinoEmboss.Commands.Emboss
                 return;
             }
 
-            // The grayscale image is written only when no height data exists yet or the project is
-            // flagged as needing a save.
-            if (EmbossContext.Instance.Project.HeightsDataForShader == null || EmbossContext.Instance.Project.NeedToSave)
+            // The grayscale image is written only when height data exists. Otherwise the user is
+            // asked to refresh.
+            if (EmbossContext.Instance.Project.HeightsDataForShader == null)
             {
-                if (EmbossContext.Instance.Project.HeightsDataForShader == null)
-                {
-                    DialogResult dr = MessageBox.Show(Localization.Localize.sPleaseClickRefreshButton, Localization.Localize.sEmboss);
-                }
-                EmbossContext.Instance.Project.GetBitmapGrayScale(imageSaveDialog.FileName, null, null);
+                DialogResult dr = MessageBox.Show(Localization.Localize.sPleaseClickRefreshButton, Localization.Localize.sEmboss);
+                return;
             }
+            EmbossContext.Instance.Project.GetBitmapGrayScale(imageSaveDialog.FileName, null, null);
         }
         
         /// <summary>
