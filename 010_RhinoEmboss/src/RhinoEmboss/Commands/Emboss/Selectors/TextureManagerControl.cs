@@ -106,7 +106,6 @@ namespace RhinoEmboss.Commands.Emboss.Selectors
 
       if (ofd.ShowDialog() != DialogResult.OK)
       {
-        DialogResult result = MessageBox.Show(Localize.sThere_is_a_problem_with_this_resource_file);
         return;
       }
 
