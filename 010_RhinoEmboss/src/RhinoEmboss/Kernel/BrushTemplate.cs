@@ -55,7 +55,7 @@ namespace RhinoEmboss.Kernel
       newp.Unitize();
 
       // Transform brush outlines onto the XY plane.
-      if (newp.X > double.Epsilon || newp.Y > double.Epsilon)
+      if (Math.Abs(newp.X) > double.Epsilon || Math.Abs(newp.Y) > double.Epsilon)
       {
         Transform transform = Transform.PlaneToPlane(plane, Plane.WorldXY);
         bool isTransformed = this.Curve.Transform(transform);
