@@ -95,7 +95,11 @@ namespace RhinoEmboss.Kernel
         this.pixels = new byte[pixelCount * step];
         this.Iptr = this.bitmapData.Scan0;
         // Copy data from pointer to array
-        Marshal.Copy(this.Iptr, this.pixels, 0, this.pixels.Length);
+        int rowBytes = this.width * step;
+        for (int y = 0; y < this.height; y++)
+        {
+          Marshal.Copy(IntPtr.Add(this.Iptr, y * this.bitmapData.Stride), this.pixels, y * rowBytes, rowBytes);
+        }
       }
       catch (Exception ex)
       {
@@ -109,7 +113,11 @@ namespace RhinoEmboss.Kernel
       try
       {
         // Copy data from byte array to pointer
-        Marshal.Copy(this.pixels, 0, this.Iptr, this.pixels.Length);
+        int rowBytes = this.width * (this.depth / 8);
+        for (int y = 0; y < this.height; y++)
+        {
+          Marshal.Copy(this.pixels, y * rowBytes, IntPtr.Add(this.Iptr, y * this.bitmapData.Stride), rowBytes);
+        }
 
         // Unlock bitmap data
         this.source.UnlockBits(this.bitmapData);
