@@ -32,6 +32,7 @@ namespace Utils
 						this.last = (this.lastNode = circularNode);
 						this.last.First = true;
 						this.last.Last = true;
+						this.last.Next = this.last;
 						this.actual = this.last;
 					}
 					else
