@@ -411,7 +411,8 @@ namespace Clayoo.Tests
             using (ClayooHost.Panel("Escape", PanelOK))
                 clay = Created("ClayBezel", Ids(new Circle(Plane.WorldXY, 3).ToNurbsCurve()) + " DomeHeight 1 Escape");
             Assert.Equal((64, 64, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
-            Assert.Equal("-4.414,-4.414,-3.911 4.414,4.414,1.283", Bounds(clay));
+            // The circle's diagonal over the default 3 scales every length by 2.828: thickness 1.2 to 3.394.
+            Assert.Equal("-4.414,-4.414,-3.394 4.414,4.414,1.283", Bounds(clay));
         }
 
         [Fact]
