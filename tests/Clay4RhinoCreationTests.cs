@@ -458,6 +458,30 @@ namespace Clayoo.Tests
         }
 
         [Fact]
+        public void AppendFaceBridgesTheEdgesPickedOnTwoClayObjects()
+        {
+            var doc = ClayooHost.Start();
+            // A square of 4 vertices at the foot, a strip of 6 above it; the edge from x 0 to 1 on y 0 picked on each.
+            Func<int, double, ClayObjectBase> sheet = (n, z) =>
+            {
+                var mesh = new Mesh();
+                for (int i = 0; i <= n; i++) { mesh.Vertices.Add(i, 0, z); mesh.Vertices.Add(i, 1, z); }
+                for (int i = 0; i < n; i++) mesh.Faces.AddFace(2 * i, 2 * i + 2, 2 * i + 3, 2 * i + 1);
+                var clayObject = ClayObjectBuilder.CreateClayObject(new Clay(mesh), VisualizationMode.Basic, 1, null);
+                doc.Objects.AddRhinoObject(clayObject);
+                return Picked(clayObject, SelectionMode.Edge, c => Enumerable.Range(0, c.Edges.Length)
+                    .Where(e => new[] { c.Edges[e].I, c.Edges[e].J }.All(v => c.Vertices[v].Location.Y == 0 && c.Vertices[v].Location.X <= 1)));
+            };
+            var foot = sheet(1, 0);
+            sheet(2, 3);
+            Typed("ClayAppendFace");
+
+            var bridged = ((ClayObjectBase)doc.Objects.Find(foot.Id)).PrimitiveClay;
+            var face = bridged.Faces.Single(f => f.Vertices.Select(v => bridged.Vertices[v].Location.Z).Distinct().Count() == 2);
+            Assert.Equal("0,0,0 1,0,3", Bounds(face.Vertices.Select(v => (Point3d)bridged.Vertices[v].Location)));
+        }
+
+        [Fact]
         public void ToNurbsPatchesEachFaceOfAClayInTheBasicView()
         {
             var doc = ClayooHost.Start();
