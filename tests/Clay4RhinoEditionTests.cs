@@ -133,6 +133,17 @@ namespace Clayoo.Tests
         }
 
         [Fact]
+        public void ExtrudeRefusesAClosedGuideCurve()
+        {
+            var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3 && p.Y > 0));
+            var circle = RhinoDoc.ActiveDoc.Objects.AddCurve(new Circle(new Plane(new Point3d(0, 1.5, 3), Vector3d.XAxis), 2).ToNurbsCurve());
+            added.Add(circle);
+            // The closed curve is refused, so the faces go straight up as without one.
+            Assert.Equal(Result.Success, Run<ClayExtrude>("ExtrudeMode Individual Height 2 Curve " + circle + " Enter"));
+            Assert.Equal(5, Bounds(InDoc(box).PrimitiveClay).Max.Z, 3);
+        }
+
+        [Fact]
         public void InsetMakesAFaceInsideEachSelectedOne()
         {
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3 && p.Y > 0));
@@ -165,6 +176,18 @@ namespace Clayoo.Tests
             // The cage is pushed out so that its smoothed surface lies on the sphere.
             var smooth = ClayMeshing.Subdivider.SubdivideLevels(New(before).Single().PrimitiveClay, null, 0, 2);
             Assert.All(smooth.Vertices.Take(26), v => Assert.InRange(((Point3d)v.Location).DistanceTo(new Point3d(20, 0, 0)), 9.5, 10.5));
+        }
+
+        [Fact]
+        public void WrapCancelledAtTheOptionsLeavesTheClayAsItWas()
+        {
+            var box = Box(SelectionMode.Object, All);
+            var sphere = RhinoDoc.ActiveDoc.Objects.AddMesh(Mesh.CreateFromSphere(new Sphere(new Point3d(20, 0, 0), 10), 24, 24));
+            added.Add(sphere);
+            var before = Ids();
+            Assert.Equal(Result.Cancel, Run<ClayWrap>(sphere + " Escape"));
+            Assert.Empty(New(before));
+            Assert.Equal(new BoundingBox(-3, -3, -3, 3, 3, 3), Bounds(InDoc(box).PrimitiveClay));
         }
 
         [Fact]
