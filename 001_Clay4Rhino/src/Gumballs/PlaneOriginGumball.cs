@@ -39,7 +39,8 @@ namespace Gumballs {
 			double t;
 			// Uses a plane through the current origin, so the handle slides under the cursor
 			// without jumping in depth.
-			Intersection.LinePlane(_frustrumLine, frustrumPlane, out t);
+			if (!Intersection.LinePlane(_frustrumLine, frustrumPlane, out t))
+				return;
 
 			Point3d newPlanePoint = _frustrumLine.PointAt(t);
 			_plane.Origin = newPlanePoint;
