@@ -143,18 +143,21 @@ namespace Gumballs
                 double t;
                 if (_isDraggingXy)
                 {
-                    var intersectedXy = Intersection.LinePlane(_frustrumLine, _planeXy, out t);
+                    if (!Intersection.LinePlane(_frustrumLine, _planeXy, out t))
+                        return;
                 }
                 else if (_isDraggingYz)
                 {
-                    var intersectedYz = Intersection.LinePlane(_frustrumLine, _planeYz, out t);
+                    if (!Intersection.LinePlane(_frustrumLine, _planeYz, out t))
+                        return;
                 }
                 else
                 {
                     if (!_isDraggingZx)
                         return;
 
-                    Intersection.LinePlane(_frustrumLine, _planeZx, out t);
+                    if (!Intersection.LinePlane(_frustrumLine, _planeZx, out t))
+                        return;
                 }
 
                 target = _frustrumLine.PointAt(t);
