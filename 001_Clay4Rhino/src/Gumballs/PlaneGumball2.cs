@@ -131,13 +131,17 @@ namespace Gumballs
             if (_isDraggingPlane)
             {
                 double t;
+                bool intersected;
                 if (_isDraggingXy)
-                    Intersection.LinePlane(_frustrumLine, _planeXy, out t);
+                    intersected = Intersection.LinePlane(_frustrumLine, _planeXy, out t);
                 else if (_isDraggingYz)
-                    Intersection.LinePlane(_frustrumLine, _planeYz, out t);
+                    intersected = Intersection.LinePlane(_frustrumLine, _planeYz, out t);
                 else if (_isDraggingZx)
-                    Intersection.LinePlane(_frustrumLine, _planeZx, out t);
+                    intersected = Intersection.LinePlane(_frustrumLine, _planeZx, out t);
                 else
+                    return;
+
+                if (!intersected)
                     return;
 
                 curPoint = _frustrumLine.PointAt(t);
