@@ -426,6 +426,7 @@ namespace Gumballs
                 System.Drawing.Point screenPoint = this.PointPicker.Point2d();
                 Rhino.Geometry.Line ray;
                 Rhino.RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.GetFrustumLine((double)screenPoint.X, (double)screenPoint.Y, out ray);
+                this.SurfaceIndex = this.EdgeIndex = -1;
                 this.UpdateFromRay(ray);
                 if (this.EdgeIndex < 0 || this.PreviewCurves == null || this.PreviewCurves.Count == 0) {
                     return false;
