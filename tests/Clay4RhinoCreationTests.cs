@@ -578,6 +578,24 @@ namespace Clayoo.Tests
         }
 
         [Fact]
+        public void BluePrintReloadsEachEmbeddedImageWhenItsFileIsGone()
+        {
+            // A saved blueprint whose top and side image files are gone; the bitmaps it embeds are 20 and 30 wide.
+            Func<int, byte[]> bitmap = w => { using (var b = new Bitmap(w, 10)) using (var s = new System.IO.MemoryStream()) { b.Save(s, System.Drawing.Imaging.ImageFormat.Bmp); return s.ToArray(); } };
+            var mesh = new Mesh();
+            mesh.SetUserString(BluePrintMeshObject.ClayooBluePrints, BluePrintMeshObject.ClayooBluePrint);
+            foreach (var (wall, width) in new[] { ("Top", 20), ("Side", 30) })
+            {
+                mesh.UserDictionary.Set(wall, "/gone/" + wall + ".png");
+                mesh.UserDictionary.Set(wall + "Image", bitmap(width));
+            }
+            Assert.True(BluePrintMeshObject.TryFromMesh(mesh, out var blueprint));
+            using (var top = new Bitmap(blueprint.Parameters.TopPath))
+            using (var side = new Bitmap(blueprint.Parameters.SidePath))
+                Assert.Equal((20, 30), (top.Width, side.Width));
+        }
+
+        [Fact]
         public void ExtractIsocurveGivesTheLoopThroughThePickedPointAcrossTheSelectedEdge()
         {
             var doc = ClayooHost.Start();
