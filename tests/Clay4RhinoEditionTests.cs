@@ -279,6 +279,20 @@ namespace Clayoo.Tests
         }
 
         [Fact]
+        public void ProjectToPlaneTakesTheSavedCPlaneAfterACancelledLine()
+        {
+            var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3));
+            var viewport = RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport;
+            var saved = viewport.ConstructionPlane();
+            viewport.SetConstructionPlane(new Plane(new Point3d(0, 0, 1), Vector3d.ZAxis));
+            // Interactive: the line option shows a camera-facing plane while its line is asked for.
+            using (ClayooHost.BehindTheCheck())
+                Assert.Equal(Result.Success, ClayooHost.Run("_ClayProjectToPlane SetPlaneByLine Escape CPlane"));
+            viewport.SetConstructionPlane(saved);
+            Assert.Equal(1, Bounds(InDoc(box).PrimitiveClay).Max.Z, 3);
+        }
+
+        [Fact]
         public void SetCreaseCreasesTheSelectedEdges()
         {
             var box = Box(SelectionMode.Edge, c => Edges(c, (a, b) => a.Z == 0 && b.Z == 0 && a.Y == -3 && b.Y == -3));
