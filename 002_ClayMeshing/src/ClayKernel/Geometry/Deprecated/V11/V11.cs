@@ -37,11 +37,9 @@ namespace ClayKernel.Geometry.Deprecated.V11
         /// </summary>
         public Vertexs(Vertexs other)
         {
-            // The maps are new dictionaries, but their List values are the same instances as in
-            // other, so changing a list through one object shows in both.
             _mVertexs = new List<Vertex>(other._mVertexs);
-            VertexFaces = new Dictionary<int, List<int>>(other.VertexFaces);
-            ConnectedVertexs = new Dictionary<int, List<int>>(other.ConnectedVertexs);
+            VertexFaces = other.VertexFaces.ToDictionary(pair => pair.Key, pair => new List<int>(pair.Value));
+            ConnectedVertexs = other.ConnectedVertexs.ToDictionary(pair => pair.Key, pair => new List<int>(pair.Value));
         }
 
         /// <summary>
