@@ -39,6 +39,8 @@ namespace Clayoo.Tests
             var pieces = Output(component, 0).Cast<ClayObjectBase>().Select(piece => piece.GetClay()).ToList();
             Assert.Equal(6, pieces.Count);
             Assert.All(pieces, piece => Assert.Equal((1, 4), (piece.Faces.Length, piece.Vertices.Length)));
+            // Each corner lists the two edges that end at it.
+            Assert.All(pieces, piece => Assert.All(Enumerable.Range(0, 4), v => Assert.All(piece.Vertices[v].Edges, e => Assert.Contains(v, new[] { piece.Edges[e].I, piece.Edges[e].J }))));
         }
 
         [Fact]
