@@ -79,6 +79,16 @@ namespace Clayoo.Tests
         }
 
         [Fact]
+        public void ACreaseSetToZeroLeavesTheBoxAsIfNeverCreased()
+        {
+            var box = Box();
+            var bottom = box.Faces.First(f => f.Vertices.All(v => box.Vertices[v].Location.Z == 0)).Edges.ToList();
+            box.SetEdgeCreases(bottom, 2, 1);
+            box.SetEdgeCreases(bottom, 0, 0);
+            Assert.Equal(Subdivider.SubdivideOnce(Box(), 0).Vertices.Select(v => v.Location), Subdivider.SubdivideOnce(box, 0).Vertices.Select(v => v.Location));
+        }
+
+        [Fact]
         public void AWeldCollapsesTheEdgeBetweenTheVertices()
         {
             var box = Box();
