@@ -89,6 +89,21 @@ namespace Clayoo.Tests
         }
 
         [Fact]
+        public void TwoSymmetricCutsMeetingAtAVertexSplitBothFaces()
+        {
+            var box = Box();
+            var half = ClayCutter.DeleteElements(box, Enumerable.Range(0, 6).Where(f => box.Faces[f].Vertices.All(v => box.Vertices[v].Location.X == 2)).ToList(), ClayKernel.Operations.DeleteType.Faces).Clays3[0];
+            var symmetry = ClayKernel.Symmetry.SymmetryInfoV2.Empty;
+            symmetry.DetectAxisFromPlane(new Plane(new Point3d(2, 0, 0), Vector3d.XAxis));
+            Assert.True(symmetry.TryComputeSymmetry(half));
+            int At(float x, float y, float z) => System.Array.FindIndex(half.Vertices, v => v.Location == new Point3f(x, y, z));
+            var cuts = new BreakPointList(new[] {
+                new BreakPoint { Clay = half, IsVertex1 = true, IsVertex2 = true, VertexIndex1 = At(0, 0, 0), VertexIndex2 = At(2, 2, 0) },
+                new BreakPoint { Clay = half, IsVertex1 = true, IsVertex2 = true, VertexIndex1 = At(2, 2, 0), VertexIndex2 = At(0, 2, 2) } });
+            Assert.Equal(7, ClayCutter.SplitClayByCuts(half, cuts.BuildBreakPoints(half, symmetry)).Clays3[0].Faces.Length);
+        }
+
+        [Fact]
         public void AWeldCollapsesTheEdgeBetweenTheVertices()
         {
             var box = Box();
