@@ -55,6 +55,11 @@ namespace Clayoo.Tests
             var clays = Out(component).Select(o => ((ClayObjectBase)o).GetClay()).ToList();
             Assert.All(clays, clay => Assert.Equal(new Point3d(10, 20, 30), clay.GetBoundingBox().Max));
             Assert.Equal(new[] { 2, 3 }, clays.Select(clay => clay.Vertices.Count(v => v.Location.Y == 0 && v.Location.Z == 0) - 1));
+            // On a plane turned about Z the clay's corners are the turned box's corners.
+            box = new Box(new Plane(Point3d.Origin, new Vector3d(1, 1, 0), new Vector3d(-1, 1, 0)), new Interval(0, 10), new Interval(0, 20), new Interval(0, 30));
+            Assert.True(ComponentSolver.Solve(component, "Box", box));
+            var turned = OutClay(component);
+            Assert.All(box.GetCorners(), c => Assert.Contains(turned.Vertices, v => ((Point3d)v.Location).DistanceTo(c) < 1e-3));
         }
 
         [Fact]
