@@ -132,6 +132,9 @@ namespace Clayoo.Tests
             Assert.Equal(10, bb.Diagonal.Z, 3);
             Assert.Equal(8, bb.Diagonal.X, 1);
             Assert.Equal(40, clay.Faces.Length);
+            // Closed, the two curves loft back to the first.
+            Assert.True(ComponentSolver.Solve(component, "Curves", circles, "Segments", 8, "Segments Along", 5, "Closed", true));
+            Assert.Equal(10, OutClay(component).GetBoundingBox().Diagonal.Z, 3);
         }
 
         [Fact]
