@@ -117,9 +117,10 @@ namespace Clayoo.Tests
         public void TwistTurnsAroundTheStrokeWithTheCursor() => Dab((m, s) => new TwistOperation(m, s), (b, a) =>
             Flat(b) == 0 ? a == b : Math.Abs(Flat(a) - Flat(b)) < 1e-5 && a.Z == b.Z && b.X * a.Y - b.Y * a.X < 0, 0, 20);
 
+        // The centre moves by the stroke times the drag's intensity 0.75; the other picked vertices less, none backward.
         [Fact]
         public void DragMovesWithTheStroke() => Dab((m, s) => new DragOperation(m, s), (b, a) =>
-            a.Y == b.Y && a.Z == b.Z && (b != Point3d.Origin ? a.X != b.X : Math.Abs(a.X - 2) < 1e-5));
+            a.Y == b.Y && a.Z == b.Z && (b != Point3d.Origin ? a.X > b.X : Math.Abs(a.X - 2 * 0.75) < 1e-5));
 
         [Fact]
         public void CreasePullsInAndPushesAlongTheNormal() => Dab((m, s) => new CreaseOperation(m, s), (b, a) =>
