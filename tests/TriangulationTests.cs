@@ -28,6 +28,7 @@ namespace Clayoo.Tests
             Assert.Equal(2, second);
             Assert.False(list.FindByIndex(4, out _));
             Assert.Empty(new CircularList<int>().ToList());
+            Assert.False(new CircularList<int>(new[] { 1 }).SetFirst(9));
         }
 
         [Fact]
