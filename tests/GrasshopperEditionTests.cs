@@ -100,6 +100,17 @@ namespace Clayoo.Tests
         }
 
         [Fact]
+        public void ShellThickensTheWholePlaneWithoutFaces()
+        {
+            ClayooHost.Start();
+            var plane = new ComponentClayPlane();
+            ComponentSolver.Solve(plane, "Segments X", 2, "Segments Y", 2);
+            var component = new ComponentClayShell();
+            Assert.True(ComponentSolver.Solve(component, "Clay Object", Output(plane, 0).Single(), "Distance", 1.0));
+            Assert.Equal((16, 18), (Result(component).Faces.Length, Result(component).Vertices.Length));
+        }
+
+        [Fact]
         public void WindowOpensTheInsetFace()
         {
             var component = new ComponentClayWindow();
