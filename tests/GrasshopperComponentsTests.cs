@@ -234,6 +234,22 @@ namespace Clayoo.Tests
         }
 
         [Fact]
+        public void DecomposeVerticesFlagsTheEndsOfAnEdgeOfFourFacesNonManifold()
+        {
+            ClayooHost.Start();
+            var mesh = new Mesh();
+            mesh.Vertices.Add(0, 0, 0);
+            mesh.Vertices.Add(0, 0, 1);
+            foreach (var d in new[] { Vector3d.XAxis, Vector3d.YAxis, -Vector3d.XAxis, -Vector3d.YAxis })
+                mesh.Faces.AddFace(0, mesh.Vertices.Add(new Point3d(d)), mesh.Vertices.Add(new Point3d(d) + Vector3d.ZAxis), 1);
+            var convert = new ComponentClayConvertMesh();
+            Assert.True(ComponentSolver.Solve(convert, "Mesh", mesh));
+            var component = new ComponentDecomposeVertices();
+            Assert.True(ComponentSolver.Solve(component, "Clay Object", Out(convert).Single()));
+            Assert.Equal(new object[] { 0, 1 }, Out(component, 1));
+        }
+
+        [Fact]
         public void DrawEdgesPlacesALabelOnEachEdgeMidpointFacingOut()
         {
             ClayooHost.Start();
