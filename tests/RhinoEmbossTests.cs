@@ -135,6 +135,25 @@ namespace Clayoo.Tests
         }
 
         [Fact]
+        public void ReopenedProjectKeepsItsDeletedBase()
+        {
+            // A project saved with its base deleted, reopened as from the project selector.
+            RhinoDoc doc = ClayooHost.Start();
+            EmbossContext.Instance.Project = new EmbossProject(20, 20, 41, 41, ProjectCapType.None) { DeleteBase = true };
+            Mesh output = Mesh.CreateFromSphere(new Sphere(Point3d.Origin, 1), 8, 8);
+            Assert.True(RhinoEmbossMainUserControl.SaveInfoToRhinoObj(output, Guid.Empty));
+            Guid id = doc.Objects.AddMesh(output);
+            EmbossContext.Instance.Project = null;
+            using (new RhinoEmbossMainUserControl(doc.Objects.Find(id)))
+            {
+                // Refreshed, it is still without base.
+                Compute(EmbossContext.Instance.Project);
+                Assert.True(float.IsNaN(HeightAt(EmbossContext.Instance.Project, 9, 9)));
+            }
+            doc.Objects.Delete(id, true);
+        }
+
+        [Fact]
         public void DecimatorRemovesHalfTheTrianglesOfAMesh()
         {
             RhinoDoc doc = ClayooHost.Start();
