@@ -274,6 +274,10 @@ namespace Clayoo.Tests
             ClayooPlugInTests.Answering(() => read = new BrushLibrary().FindByName("Peak")?.Curve);
             Assert.Equal(brush.Curve.GetBoundingBox(true), read.GetBoundingBox(true));
             Assert.Equal(brush.Curve.PointAt(brush.Curve.Domain.Mid), read.PointAt(read.Domain.Mid));
+            // An outline drawn in a side view is laid on the XY plane and fitted to the unit square.
+            BoundingBox side = new BrushTemplate(new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(0, 1, 3), new Point3d(0, 4, 0) }), "Side").Curve.GetBoundingBox(true);
+            Assert.Equal(1.0, side.Max.X - side.Min.X, 6);
+            Assert.Equal(1.0, side.Max.Y - side.Min.Y, 6);
             Directory.Delete(folder, true);
         }
 
