@@ -62,9 +62,9 @@ namespace ClayMeshing
 			// already rejected StepsU < 1, so this never divides by zero.
 			double dangle = 2 * Math.PI / settings.ExtrusionStepsU;
 			Vector3d x = new Vector3d(settings.ConstructionPlane.XAxis);
-			bool ub1 = x.Unitize();
+			x.Unitize();
 			Vector3d normal = new Vector3d(settings.ConstructionPlane.Normal);
-			bool ub2 = normal.Unitize();
+			normal.Unitize();
 			Point3f start_point = new Point3f(
 				(float)settings.ConstructionPlane.Origin.X,
 				(float)settings.ConstructionPlane.Origin.Y,
@@ -77,16 +77,16 @@ namespace ClayMeshing
 			double dH_layers = settings.ExtrusionHeight / (settings.ExtrusionStepsV);
 			for (int j = 0; j < nLayers; ++j)
 			{
-				Point3f en_point = new Point3f(start_point.X, start_point.Y, start_point.Z);
-				en_point.Transform(Transform.Translation(normal * dH_layers * j));
+				Point3f layerStart = new Point3f(start_point.X, start_point.Y, start_point.Z);
+				layerStart.Transform(Transform.Translation(normal * dH_layers * j));
 				// The loop runs StepsU + 1 times, so the last column rotates through a full 2π and
 				// lands on the first column's position. The mesh builder's wrap mode decides
 				// whether that seam is joined.
 				for (int i = 0; i < nSegmentsPerLayer; ++i)
 				{
-					Point3f point = new Point3f(en_point.X, en_point.Y, en_point.Z);
-					Transform ret = Transform.Rotation(dangle * i, normal, settings.ConstructionPlane.Origin);
-					point.Transform(ret);
+					Point3f point = new Point3f(layerStart.X, layerStart.Y, layerStart.Z);
+					Transform rotation = Transform.Rotation(dangle * i, normal, settings.ConstructionPlane.Origin);
+					point.Transform(rotation);
 					// Points are stored row-major: index = i + j * nSegmentsPerLayer. With StepsU
 					// = 4 and StepsV = 2 this gives 5 columns by 3 layers, 15 points, and point
 					// (i=2, j=1) sits at index 7.
@@ -212,7 +212,7 @@ namespace ClayMeshing
 				// The distance between matching points is split into equal steps. A gap of 6 with
 				// steps = 3 moves 2 per step.
 				cdFac.Add(normal.Length/ steps);
-				bool success1 = normal.Unitize();
+				normal.Unitize();
 				normals.Add(normal);
 			}
 			// Rings are emitted from i = 0 to i = steps, so both end rings are included. The
@@ -258,30 +258,30 @@ namespace ClayMeshing
         internal static ClayResult BuildCurveLoftMesh(IEnumerable<Curve> curves, int divisionsV, int thirdDivisions, int secondDivisions, int firstDivisions, int fourthDivisions)
         {
 			var crvs = new List<Curve>(curves);
-			Brep[] loftBreps = Brep.CreateFromLoft(new List<Curve>() { crvs[0], crvs[1] }, Point3d.Unset, Point3d.Unset, LoftType.Normal, false);
-			PointExtensions.ConvertSurfaceToMesh(loftBreps[0].Faces[0], firstDivisions, divisionsV, out Mesh mesh1);
-			Brep[] loftBreps2 = Brep.CreateFromLoft(new List<Curve>() { crvs[1], crvs[2] }, Point3d.Unset, Point3d.Unset, LoftType.Normal, false);
-			PointExtensions.ConvertSurfaceToMesh(loftBreps2[0].Faces[0], secondDivisions, divisionsV, out Mesh mesh2);
-			Brep[] loftBreps3 = Brep.CreateFromLoft(new List<Curve>() { crvs[2], crvs[3] }, Point3d.Unset, Point3d.Unset, LoftType.Normal, false);
-			PointExtensions.ConvertSurfaceToMesh(loftBreps3[0].Faces[0], thirdDivisions, divisionsV, out Mesh mesh3);
+			Brep[] firstLoft = Brep.CreateFromLoft(new List<Curve>() { crvs[0], crvs[1] }, Point3d.Unset, Point3d.Unset, LoftType.Normal, false);
+			PointExtensions.ConvertSurfaceToMesh(firstLoft[0].Faces[0], firstDivisions, divisionsV, out Mesh firstMesh);
+			Brep[] secondLoft = Brep.CreateFromLoft(new List<Curve>() { crvs[1], crvs[2] }, Point3d.Unset, Point3d.Unset, LoftType.Normal, false);
+			PointExtensions.ConvertSurfaceToMesh(secondLoft[0].Faces[0], secondDivisions, divisionsV, out Mesh secondMesh);
+			Brep[] thirdLoft = Brep.CreateFromLoft(new List<Curve>() { crvs[2], crvs[3] }, Point3d.Unset, Point3d.Unset, LoftType.Normal, false);
+			PointExtensions.ConvertSurfaceToMesh(thirdLoft[0].Faces[0], thirdDivisions, divisionsV, out Mesh thirdMesh);
 			// Both curves are reversed in place before the fourth loft, so the caller's curve
 			// objects end up reversed.
-			bool success = crvs[3].Reverse();
-			bool success2 = crvs[0].Reverse();
-			Brep[] loftBreps4 = Brep.CreateFromLoft(new List<Curve>() { crvs[0], crvs[3] }, Point3d.Unset, Point3d.Unset, LoftType.Normal, false);
-			PointExtensions.ConvertSurfaceToMesh(loftBreps4[0].Faces[0], fourthDivisions, divisionsV, out Mesh mesh4);
-			mesh1.Append(mesh2);
-			mesh1.Append(mesh3);
-			mesh1.Append(mesh4);
+			crvs[3].Reverse();
+			crvs[0].Reverse();
+			Brep[] fourthLoft = Brep.CreateFromLoft(new List<Curve>() { crvs[0], crvs[3] }, Point3d.Unset, Point3d.Unset, LoftType.Normal, false);
+			PointExtensions.ConvertSurfaceToMesh(fourthLoft[0].Faces[0], fourthDivisions, divisionsV, out Mesh fourthMesh);
+			firstMesh.Append(secondMesh);
+			firstMesh.Append(thirdMesh);
+			firstMesh.Append(fourthMesh);
 			// The four loft patches share edge curves. Combining identical vertices joins them,
 			// and the welder runs only if naked edges remain.
-			bool success3 = mesh1.Vertices.CombineIdentical(true, true);
-			if(mesh1.GetNakedEdges() != null)
+			firstMesh.Vertices.CombineIdentical(true, true);
+			if(firstMesh.GetNakedEdges() != null)
 			{
-				mesh1 = MeshWelder.Weld(mesh1);
+				firstMesh = MeshWelder.Weld(firstMesh);
 			}
 			return new ClayResult
-			{	Clays3 = new[] { new Clay(mesh1) }
+			{	Clays3 = new[] { new Clay(firstMesh) }
 			};
 		}
 
@@ -291,77 +291,75 @@ namespace ClayMeshing
 			// 1 points, and the remaining sides skip a corner point each.
 			int dN = settings.DivN + settings.DivE + settings.DivS + settings.DivW + 1;
 			int ringCount = settings.DivAlong + 1;
-			List<Point3d> list = new List<Point3d>(dN * ringCount);
+			List<Point3d> profilePoints = new List<Point3d>(dN * ringCount);
 			Point3d source = new Point3d(0, 0, settings.Diameter / 2);
 			int j = 0;
 			Point3f[] points;
 			ClayKernel.Geometry.Clay clay;
 			while (j < (settings.DivAlong + 1))
 			{
-				List<Point3d> list2 = new List<Point3d>();
-				// num2 runs from 0 to 2 across the rings, so num3 sweeps a full 0 to 2π turn about
+				List<Point3d> ringPoints = new List<Point3d>();
+				// turnFraction runs from 0 to 2 across the rings, so angle sweeps a full 0 to 2π turn about
 				// the Y axis.
-				double num2 = j / ((double)settings.DivAlong) * 2;
-				double num3 = 3.1415926535897931 * num2;
-				Point3d third = new Point3d(source);
-				third.Transform(Transform.Rotation(num3, Vector3d.YAxis, Point3d.Origin));
-				double num4;
-				double num5;
-				Vector3d unitTangent = MapDirectionToProfile(third, settings, out num4, out num5) * num5;
-				double num6 = num4 / 2;
+				double turnFraction = j / ((double)settings.DivAlong) * 2;
+				double angle = Math.PI * turnFraction;
+				Point3d circlePoint = new Point3d(source);
+				circlePoint.Transform(Transform.Rotation(angle, Vector3d.YAxis, Point3d.Origin));
+				double width;
+				double height;
+				Vector3d unitTangent = MapDirectionToProfile(circlePoint, settings, out width, out height) * height;
+				double sideY = width / 2;
 				int i = 0;
 				while (i < (settings.DivW + 1))
 				{
-					Point3d point2 = new Point3d(third);
-					double num7 = i / ((double)settings.DivW);
-					point2.Transform(Transform.Translation(unitTangent * num7));
+					Point3d westPoint = new Point3d(circlePoint);
+					double fraction = i / ((double)settings.DivW);
+					westPoint.Transform(Transform.Translation(unitTangent * fraction));
 					// The west edge lies at Y = +width/2, and the east edge at Y = -width/2.
-					point2.Y = num6;
-					list2.Add(point2);
+					westPoint.Y = sideY;
+					ringPoints.Add(westPoint);
 					i++;
 				}
-				Point3d first = new Point3d(list2.Last<Point3d>());
+				Point3d northStart = new Point3d(ringPoints.Last<Point3d>());
 				for (i = 1; i < (settings.DivN + 1); i++)
 				{
-					Point3d point3 = new Point3d(first);
-					double num8 = i / ((double)settings.DivN);
-					point3.Y -= num4 * num8;
-					list2.Add(point3);
+					Point3d northPoint = new Point3d(northStart);
+					double fraction = i / ((double)settings.DivN);
+					northPoint.Y -= width * fraction;
+					ringPoints.Add(northPoint);
 				}
-				num6 = num4 * -0.5;
+				sideY = width * -0.5;
 				for (i = settings.DivE - 1; i >= 0; i--)
 				{
-					Point3d point4 = new Point3d(third);
-					double num9 = i / ((double)settings.DivE);
-					point4.Transform(Transform.Translation(unitTangent * num9));
-					point4.Y = num6;
-					list2.Add(point4);
+					Point3d eastPoint = new Point3d(circlePoint);
+					double fraction = i / ((double)settings.DivE);
+					eastPoint.Transform(Transform.Translation(unitTangent * fraction));
+					eastPoint.Y = sideY;
+					ringPoints.Add(eastPoint);
 				}
-				Point3d second = new Point3d(list2.Last<Point3d>());
+				Point3d southStart = new Point3d(ringPoints.Last<Point3d>());
 				for (i = 1; i < (settings.DivS + 1); i++)
 				{
-					Point3d point5 = new Point3d(second);
-					double num10 = i / ((double)settings.DivS);
-					point5.Y += num4 * num10;
-					list2.Add(point5);
+					Point3d southPoint = new Point3d(southStart);
+					double fraction = i / ((double)settings.DivS);
+					southPoint.Y += width * fraction;
+					ringPoints.Add(southPoint);
 				}
-				foreach (Point3d point6 in list2)
+				foreach (Point3d point in ringPoints)
 				{
-					Rhino.Geometry.Point3d test66 = new Rhino.Geometry.Point3d(point6);
-					list.Add(test66);
+					profilePoints.Add(new Rhino.Geometry.Point3d(point));
 				}
 				j++;
 			}
 			Point3f[] convertedPoints;
 
-			convertedPoints = new Point3f[list.Count];
+			convertedPoints = new Point3f[profilePoints.Count];
 
 			// Each point is converted to float at the same index, so the order matches the list.
-			int k = list.Count - 1;
+			int k = profilePoints.Count - 1;
 			while (k >= 0)
 			{
-				Rhino.Geometry.Point3f pointf1 = PointExtensions.ToPoint3f(list[k]);
-				convertedPoints[k] = pointf1;
+				convertedPoints[k] = PointExtensions.ToPoint3f(profilePoints[k]);
 				k--;
 			}
 
