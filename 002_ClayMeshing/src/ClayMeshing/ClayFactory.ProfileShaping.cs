@@ -13,13 +13,13 @@ namespace ClayMeshing
         /// group ends up. The extents are measured after the seal offsets but before the top and
         /// band offsets.
         /// </summary>
-        private static Clay BuildPanelGeometry(ClayProfile brickPreferences, Clay c, Dictionary<string, List<int>> groupDict, Dictionary<string,Vector3d> directionDict, out float extrudeAmount, out float scaleAmount )
+        private static Clay BuildPanelGeometry(ClayProfile brickPreferences, Clay clay, Dictionary<string, List<int>> groupDict, Dictionary<string,Vector3d> directionDict, out float extrudeAmount, out float scaleAmount )
         {
             if (!brickPreferences.MoveCorner)
             {
-                ApplyOffset(ref c, groupDict, directionDict, StringTable.GetString(1563), StringTable.GetString(1582), true, brickPreferences.SealWidth);
-                ApplyOffset(ref c, groupDict, directionDict, StringTable.GetString(1615), StringTable.GetString(1634), true, brickPreferences.SealDepth);
-                MeasureExtents(ref c, groupDict[StringTable.GetString(1667)], groupDict[StringTable.GetString(1690)], groupDict[StringTable.GetString(1727)], groupDict[StringTable.GetString(1750)], out extrudeAmount, out scaleAmount);
+                ApplyOffset(ref clay, groupDict, directionDict, StringTable.GetString(1563), StringTable.GetString(1582), true, brickPreferences.SealWidth);
+                ApplyOffset(ref clay, groupDict, directionDict, StringTable.GetString(1615), StringTable.GetString(1634), true, brickPreferences.SealDepth);
+                MeasureExtents(ref clay, groupDict[StringTable.GetString(1667)], groupDict[StringTable.GetString(1690)], groupDict[StringTable.GetString(1727)], groupDict[StringTable.GetString(1750)], out extrudeAmount, out scaleAmount);
             }
             else
             {
@@ -27,45 +27,45 @@ namespace ClayMeshing
                 // as 0.
                 scaleAmount = 0;
                 extrudeAmount = 0;
-                ApplyOffset(ref c, groupDict, directionDict, StringTable.GetString(1667), StringTable.GetString(1690), true, brickPreferences.MoveCornerWidth);
-                ApplyOffset(ref c, groupDict, directionDict, StringTable.GetString(1727), StringTable.GetString(1750), true, brickPreferences.MoveCornerDepth);
-                ApplyOffset(ref c, groupDict, directionDict, StringTable.GetString(1787), StringTable.GetString(1820), true, brickPreferences.MoveCornerWidth);
-                ApplyOffset(ref c, groupDict, directionDict, StringTable.GetString(1867), StringTable.GetString(1900), true, brickPreferences.MoveCornerDepth);
+                ApplyOffset(ref clay, groupDict, directionDict, StringTable.GetString(1667), StringTable.GetString(1690), true, brickPreferences.MoveCornerWidth);
+                ApplyOffset(ref clay, groupDict, directionDict, StringTable.GetString(1727), StringTable.GetString(1750), true, brickPreferences.MoveCornerDepth);
+                ApplyOffset(ref clay, groupDict, directionDict, StringTable.GetString(1787), StringTable.GetString(1820), true, brickPreferences.MoveCornerWidth);
+                ApplyOffset(ref clay, groupDict, directionDict, StringTable.GetString(1867), StringTable.GetString(1900), true, brickPreferences.MoveCornerDepth);
             }
 
-            ApplyOffset(ref c, groupDict, directionDict, StringTable.GetString(1947), StringTable.GetString(1964), true, brickPreferences.TopWidth);
+            ApplyOffset(ref clay, groupDict, directionDict, StringTable.GetString(1947), StringTable.GetString(1964), true, brickPreferences.TopWidth);
 
             // This is the only offset that passes false for the flag argument.
-            ApplyOffset(ref c, groupDict, directionDict, StringTable.GetString(1538), StringTable.GetString(1995), false, brickPreferences.TopThickness);
-            ApplyOffset(ref c, groupDict, directionDict, StringTable.GetString(2034), StringTable.GetString(2061), true, brickPreferences.ShoulderWidth);
-            ApplyOffset(ref c, groupDict, directionDict, StringTable.GetString(2102), StringTable.GetString(2137), true, brickPreferences.ShoulderThickness);
-            ApplyOffset(ref c, groupDict, directionDict, StringTable.GetString(2186), StringTable.GetString(2231), true, brickPreferences.ShoulderThickness);
-            ApplyOffset(ref c, groupDict, directionDict, StringTable.GetString(2290), StringTable.GetString(2313), true, brickPreferences.MiddleWidth);
-            ApplyOffset(ref c, groupDict, directionDict, StringTable.GetString(2350), StringTable.GetString(2381), true, brickPreferences.MiddleThickness);
-            ApplyOffset(ref c, groupDict, directionDict, StringTable.GetString(2426), StringTable.GetString(2463), true, brickPreferences.MiddleThickness);
-            ApplyOffset(ref c, groupDict, directionDict, StringTable.GetString(2514), StringTable.GetString(2537), true, brickPreferences.BottomWidth);
-            ApplyOffset(ref c, groupDict, directionDict, StringTable.GetString(2574), StringTable.GetString(2605), true, brickPreferences.BottomThickness);
+            ApplyOffset(ref clay, groupDict, directionDict, StringTable.GetString(1538), StringTable.GetString(1995), false, brickPreferences.TopThickness);
+            ApplyOffset(ref clay, groupDict, directionDict, StringTable.GetString(2034), StringTable.GetString(2061), true, brickPreferences.ShoulderWidth);
+            ApplyOffset(ref clay, groupDict, directionDict, StringTable.GetString(2102), StringTable.GetString(2137), true, brickPreferences.ShoulderThickness);
+            ApplyOffset(ref clay, groupDict, directionDict, StringTable.GetString(2186), StringTable.GetString(2231), true, brickPreferences.ShoulderThickness);
+            ApplyOffset(ref clay, groupDict, directionDict, StringTable.GetString(2290), StringTable.GetString(2313), true, brickPreferences.MiddleWidth);
+            ApplyOffset(ref clay, groupDict, directionDict, StringTable.GetString(2350), StringTable.GetString(2381), true, brickPreferences.MiddleThickness);
+            ApplyOffset(ref clay, groupDict, directionDict, StringTable.GetString(2426), StringTable.GetString(2463), true, brickPreferences.MiddleThickness);
+            ApplyOffset(ref clay, groupDict, directionDict, StringTable.GetString(2514), StringTable.GetString(2537), true, brickPreferences.BottomWidth);
+            ApplyOffset(ref clay, groupDict, directionDict, StringTable.GetString(2574), StringTable.GetString(2605), true, brickPreferences.BottomThickness);
 
             // Runs after every offset, because the smoothing reads the already displaced positions
             // of the middle and bottom bands.
             SmoothBottomEdges(
-                ref c,
+                ref clay,
                 groupDict[StringTable.GetString(2290)],
                 groupDict[StringTable.GetString(2350)],
                 groupDict[StringTable.GetString(2426)],
                 groupDict[StringTable.GetString(2514)],
                 groupDict[StringTable.GetString(2574)]);
             
-            return c;
+            return clay;
         }
 
-        private static void SmoothBottomEdges(ref Clay c, List<int> mlayer1list, List<int> mlayer2list, List<int> mlayer3list, List<int> mlayer1Inverse, List<int> mlayer2Inverse)
+        private static void SmoothBottomEdges(ref Clay clay, List<int> mlayer1list, List<int> mlayer2list, List<int> mlayer3list, List<int> mlayer1Inverse, List<int> mlayer2Inverse)
         {
-            AdjustTopBandY(ref c, mlayer1list, mlayer1Inverse);
-            RepositionLowerVertices(ref c, mlayer2list, mlayer2Inverse, false);
+            AdjustTopBandY(ref clay, mlayer1list, mlayer1Inverse);
+            RepositionLowerVertices(ref clay, mlayer2list, mlayer2Inverse, false);
             // Uses the same inverse list as the previous call, but with reverse set so the X
             // position is mirrored.
-            RepositionLowerVertices(ref c, mlayer3list, mlayer2Inverse, true);
+            RepositionLowerVertices(ref clay, mlayer3list, mlayer2Inverse, true);
         }
 
         /// <summary>
@@ -73,22 +73,22 @@ namespace ClayMeshing
         /// lower end is the one moved, and the upper end serves as the source. Edges at equal
         /// height are ignored.
         /// </summary>
-        private static void RepositionLowerVertices(ref Clay c, List<int> listc3, List<int> correspondingLayer2Inverse, bool reverse = false)
+        private static void RepositionLowerVertices(ref Clay clay, List<int> listc3, List<int> correspondingLayer2Inverse, bool reverse = false)
         {
-            foreach (var c3 in listc3)
+            foreach (var vertex in listc3)
             {
-                var edges = c.Vertices[c3].Edges;
-                var v3Location = c.Vertices[c3].Location;
+                var edges = clay.Vertices[vertex].Edges;
+                var vertexLocation = clay.Vertices[vertex].Location;
                 foreach (var edge in edges)
                 {
 
-                    if (c.Vertices[c.Edges[edge].J].Location.Z < v3Location.Z)
+                    if (clay.Vertices[clay.Edges[edge].J].Location.Z < vertexLocation.Z)
                     {
-                        RepositionNeighbors(ref c, correspondingLayer2Inverse, c.Edges[edge].I, c.Edges[edge].J, reverse);
+                        RepositionNeighbors(ref clay, correspondingLayer2Inverse, clay.Edges[edge].I, clay.Edges[edge].J, reverse);
                     }
-                    else if (c.Vertices[c.Edges[edge].I].Location.Z < v3Location.Z)
+                    else if (clay.Vertices[clay.Edges[edge].I].Location.Z < vertexLocation.Z)
                     {
-                        RepositionNeighbors(ref c, correspondingLayer2Inverse, c.Edges[edge].J, c.Edges[edge].I, reverse);
+                        RepositionNeighbors(ref clay, correspondingLayer2Inverse, clay.Edges[edge].J, clay.Edges[edge].I, reverse);
                     }  
                 }
             }
@@ -98,22 +98,22 @@ namespace ClayMeshing
         /// Works on downward edges of each upper-band vertex. The lower end gets its Y averaged,
         /// and X and Z stay put.
         /// </summary>
-        private static void AdjustTopBandY(ref Clay c, List<int> c5list, List<int> c4list)
+        private static void AdjustTopBandY(ref Clay clay, List<int> c5list, List<int> c4list)
         {
-            foreach (var c5 in c5list)
+            foreach (var vertex in c5list)
             {
-                var edges = c.Vertices[c5].Edges;
-                var v5Location = c.Vertices[c5].Location;
+                var edges = clay.Vertices[vertex].Edges;
+                var vertexLocation = clay.Vertices[vertex].Location;
                 foreach (var edge in edges)
                 {
 
-                    if (c.Vertices[c.Edges[edge].I].Location.Z < v5Location.Z)
+                    if (clay.Vertices[clay.Edges[edge].I].Location.Z < vertexLocation.Z)
                     {
-                        AverageYAlongEdges(ref c, c4list, c.Edges[edge].I, c.Edges[edge].J);
+                        AverageYAlongEdges(ref clay, c4list, clay.Edges[edge].I, clay.Edges[edge].J);
                     }
-                    else if (c.Vertices[c.Edges[edge].J].Location.Z < v5Location.Z)
+                    else if (clay.Vertices[clay.Edges[edge].J].Location.Z < vertexLocation.Z)
                     {
-                        AverageYAlongEdges(ref c, c4list, c.Edges[edge].J, c.Edges[edge].I);
+                        AverageYAlongEdges(ref clay, c4list, clay.Edges[edge].J, clay.Edges[edge].I);
                     }
                     
                 }
@@ -125,20 +125,20 @@ namespace ClayMeshing
         /// radially from that neighbor and the source. With several such neighbors, the last one
         /// visited decides the final position.
         /// </summary>
-        private static void RepositionNeighbors(ref Clay c, List<int> targetList, int sourceIndex, int vertexIndex, bool reverse)
+        private static void RepositionNeighbors(ref Clay clay, List<int> targetList, int sourceIndex, int vertexIndex, bool reverse)
         {
-            var sourceLocation = c.Vertices[sourceIndex].Location;
+            var sourceLocation = clay.Vertices[sourceIndex].Location;
             foreach (var target in targetList)
             {
-                foreach (var edge in c.Vertices[target].Edges)
+                foreach (var edge in clay.Vertices[target].Edges)
                 {
-                    if (c.Edges[edge].J != vertexIndex && c.Edges[edge].I != vertexIndex)
+                    if (clay.Edges[edge].J != vertexIndex && clay.Edges[edge].I != vertexIndex)
                     {
                         continue;
                     }
 
-                    int neighborIndex = c.Edges[edge].J != vertexIndex ? c.Edges[edge].J : c.Edges[edge].I;
-                    SetRadialPosition(ref c, reverse, neighborIndex, sourceLocation, vertexIndex);
+                    int neighborIndex = clay.Edges[edge].J != vertexIndex ? clay.Edges[edge].J : clay.Edges[edge].I;
+                    SetRadialPosition(ref clay, reverse, neighborIndex, sourceLocation, vertexIndex);
                 }
             }
         }
@@ -149,37 +149,37 @@ namespace ClayMeshing
         /// X=0, Z=-2 give midpoint (1, -1) and radius ≈1.414, so the vertex goes to X=1.414,
         /// Z=-1.414, or X=-1.414 when reverse is set. Y is left unchanged.
         /// </summary>
-        private static void SetRadialPosition(ref Clay c, bool reverse, int neighborIndex, Point3f sourceLocation, int vertexIndex)
+        private static void SetRadialPosition(ref Clay clay, bool reverse, int neighborIndex, Point3f sourceLocation, int vertexIndex)
         {
-            var neighborLocation = c.Vertices[neighborIndex].Location;
+            var neighborLocation = clay.Vertices[neighborIndex].Location;
             double midX = (neighborLocation.X + sourceLocation.X) * 0.5;
             double midZ = (neighborLocation.Z + sourceLocation.Z) * 0.5;
             double radius = Math.Sqrt(midX * midX + midZ * midZ);
             // The sign of X follows reverse, so the mirrored side lands at the same radius. Z is
             // always set to -radius, so the vertex always ends up at or below the XZ origin.
-            c.Vertices[vertexIndex].Location.X = (float)(reverse ? -radius : radius);
-            c.Vertices[vertexIndex].Location.Z = (float)(-radius);
+            clay.Vertices[vertexIndex].Location.X = (float)(reverse ? -radius : radius);
+            clay.Vertices[vertexIndex].Location.Z = (float)(-radius);
         }
 
         /// <summary>
         /// Sets the Y of vertexIndex to the mean of the source Y and each connected target-list
         /// neighbor's Y. Later neighbors overwrite earlier ones instead of accumulating.
         /// </summary>
-        private static void AverageYAlongEdges(ref Clay c, List<int> targetList, int sourceIndex, int vertexIndex)
+        private static void AverageYAlongEdges(ref Clay clay, List<int> targetList, int sourceIndex, int vertexIndex)
         {
-            var sourceLocation = c.Vertices[sourceIndex].Location;
+            var sourceLocation = clay.Vertices[sourceIndex].Location;
             foreach (var target in targetList)
             {
-                foreach (var edge in c.Vertices[target].Edges)
+                foreach (var edge in clay.Vertices[target].Edges)
                 {
-                    if (c.Edges[edge].J != vertexIndex && c.Edges[edge].I != vertexIndex)
+                    if (clay.Edges[edge].J != vertexIndex && clay.Edges[edge].I != vertexIndex)
                     {
                         continue;
                     }
 
-                    int neighborIndex = c.Edges[edge].J == vertexIndex ? c.Edges[edge].I : c.Edges[edge].J;
-                    var neighborLocation = c.Vertices[neighborIndex].Location;
-                    c.Vertices[vertexIndex].Location.Y = (neighborLocation.Y + sourceLocation.Y) * 0.5f;
+                    int neighborIndex = clay.Edges[edge].J == vertexIndex ? clay.Edges[edge].I : clay.Edges[edge].J;
+                    var neighborLocation = clay.Vertices[neighborIndex].Location;
+                    clay.Vertices[vertexIndex].Location.Y = (neighborLocation.Y + sourceLocation.Y) * 0.5f;
                 }
             }
         }
@@ -189,14 +189,14 @@ namespace ClayMeshing
         /// must be non-empty. Each output is the largest absolute X or Y gap from that reference.
         /// Empty comparison lists leave the output at 0.
         /// </summary>
-        private static void MeasureExtents(ref Clay c, List<int> c5list, List<int> c7list, List<int> c9list,
+        private static void MeasureExtents(ref Clay clay, List<int> c5list, List<int> c7list, List<int> c9list,
             List<int> c11list, out float extrudeAmount, out float scaleAmount)
         {
             extrudeAmount = 0;
             scaleAmount = 0;
             for (int i = 0; i < c7list.Count; i++)
             {
-                float diffX = Math.Abs(c.Vertices[c5list[0]].Location.X - c.Vertices[c7list[i]].Location.X);
+                float diffX = Math.Abs(clay.Vertices[c5list[0]].Location.X - clay.Vertices[c7list[i]].Location.X);
                 if (diffX > extrudeAmount)
                 {
                     extrudeAmount = diffX;
@@ -205,7 +205,7 @@ namespace ClayMeshing
             
             for (int i = 0; i < c11list.Count; i++)
             {
-                float diffY = Math.Abs(c.Vertices[c9list[0]].Location.Y - c.Vertices[c11list[i]].Location.Y);
+                float diffY = Math.Abs(clay.Vertices[c9list[0]].Location.Y - clay.Vertices[c11list[i]].Location.Y);
                 if (diffY > scaleAmount)
                 {
                     scaleAmount = diffY;
@@ -218,10 +218,10 @@ namespace ClayMeshing
         /// scaled by topSideLength divided by that value, and Y stays fixed. The group must be
         /// non-empty, because the double.MaxValue seed would otherwise produce a factor near zero.
         /// </summary>
-        private static Clay ScaleToReference(Clay c, Dictionary<string, List<int>> groupDict, double topSideLength)
+        private static Clay ScaleToReference(Clay clay, Dictionary<string, List<int>> groupDict, double topSideLength)
         {
             // This is the same Clay instance, and TransformVertices changes it in place.
-            Clay tempClay = c;
+            Clay tempClay = clay;
             var currentTopLength = groupDict[StringTable.GetString(2605)].Aggregate(double.MaxValue,
                 (agg, x) => Math.Min(tempClay.Vertices[x].Location.X, agg));
             double scaleFactor = topSideLength / currentTopLength;
