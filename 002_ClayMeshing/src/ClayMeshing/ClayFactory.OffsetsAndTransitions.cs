@@ -23,16 +23,14 @@ namespace ClayMeshing
                                 double displacement)
         {
 
-            double displace = displacement;
-
             // A displacement no larger than the document's absolute tolerance leaves the mesh
             // untouched.
-            if (Math.Abs(displace) > RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)
+            if (Math.Abs(displacement) > RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)
             {
                 Vector3d _direction = directionPerAxis[axis];
                 // The direction is unitized so that a displacement counts as a distance in model
                 // units. A zero vector stays zero.
-                bool _unitized = _direction.Unitize();
+                _direction.Unitize();
 
                 if (axis == StringTable.GetString(1538))
                 {
@@ -58,7 +56,7 @@ namespace ClayMeshing
                     // For axis names containing this entry, the scale is done with the planar
                     // scale plane and the extent is not inverted.
                     ScaleSelection(ref mesh,
-                                   displace,
+                                   displacement,
                                    _direction,
                                    selectedVertices[axis],
                                    utilizeFixers ? selectedVertices[Key] : null,
@@ -71,7 +69,7 @@ namespace ClayMeshing
                          axis == StringTable.GetString(1727))
                 {
                     TranslateVertices(ref mesh,
-                                      displace,
+                                      displacement,
                                       _direction,
                                       selectedVertices[axis],
                                       utilizeFixers ? selectedVertices[Key] : null);
@@ -81,7 +79,7 @@ namespace ClayMeshing
                     // This entry gets an inverted extent, which flips the sign of the scale factor
                     // along X or Y.
                     ScaleSelection(ref mesh,
-                                   displace,
+                                   displacement,
                                    _direction,
                                    selectedVertices[axis],
                                    utilizeFixers ? selectedVertices[Key] : null,
@@ -91,7 +89,7 @@ namespace ClayMeshing
                 else
                 {
                     ScaleSelection(ref mesh,
-                                   displace,
+                                   displacement,
                                    _direction,
                                    selectedVertices[axis],
                                    utilizeFixers ? selectedVertices[Key] : null,
@@ -206,10 +204,9 @@ namespace ClayMeshing
 
             foreach (var vertex in verticesToMove)
             {
-                int IDX = vertex;
                 // Each location is transformed in place by index. Duplicate indices are moved once
                 // per occurrence.
-                mesh.Vertices[IDX].Location.Transform(displaceXform);
+                mesh.Vertices[vertex].Location.Transform(displaceXform);
             }
         }
 
@@ -300,10 +297,9 @@ namespace ClayMeshing
 
                 foreach (var move in verticesToMove)
                 {
-                    int movePoint = move;
-                    Point3d closest = checkPlane.ClosestPoint(clayMesh.Vertices[movePoint].Location);
+                    Point3d closest = checkPlane.ClosestPoint(clayMesh.Vertices[move].Location);
 
-                    double calcScaleFactor = closest.DistanceTo(clayMesh.Vertices[movePoint].Location);
+                    double calcScaleFactor = closest.DistanceTo(clayMesh.Vertices[move].Location);
                     if (calcScaleFactor < scaleFactor)
                         scaleFactor = calcScaleFactor;
                 }
@@ -316,9 +312,8 @@ namespace ClayMeshing
                 BoundingBox boundingBoxToFix = new BoundingBox(verticesToFixPoints);
                 foreach (var move in verticesToMove)
                 {
-                    int movePoint = move;
-                    Point3d closetFix = boundingBoxToFix.ClosestPoint(clayMesh.Vertices[movePoint].Location);
-                    double calcScaleFactor = closetFix.DistanceTo(clayMesh.Vertices[movePoint].Location);
+                    Point3d closetFix = boundingBoxToFix.ClosestPoint(clayMesh.Vertices[move].Location);
+                    double calcScaleFactor = closetFix.DistanceTo(clayMesh.Vertices[move].Location);
                     if (calcScaleFactor < scaleFactor)
                         scaleFactor = calcScaleFactor;
                 }
@@ -395,10 +390,10 @@ namespace ClayMeshing
                     double bottomRightDist = bottomRightMin.Length;
                     double bottomLeftDist = bottomLeftMin.Length;
 
-                    bool topLeftResult = topLeftMin.Unitize();
-                    bool topRightResult = topRightMin.Unitize();
-                    bool bottomRightResult = bottomRightMin.Unitize();
-                    bool bottomLeftResult = bottomLeftMin.Unitize();
+                    topLeftMin.Unitize();
+                    topRightMin.Unitize();
+                    bottomRightMin.Unitize();
+                    bottomLeftMin.Unitize();
 
                     // Moving a corner toward the origin by its distance minus TransitionWidth
                     // leaves it exactly TransitionWidth from the origin. This puts every grid
@@ -419,7 +414,7 @@ namespace ClayMeshing
                     int bottomRightIndex = newBoxRhinoMesh.Vertices.Add(newBottomRight);
                     int bottomLeftIndex = newBoxRhinoMesh.Vertices.Add(newBottomLeft);
 
-                    int combineBox = newBoxRhinoMesh.Faces.AddFace(topLeftIndex, topRightIndex, bottomRightIndex, bottomLeftIndex);
+                    newBoxRhinoMesh.Faces.AddFace(topLeftIndex, topRightIndex, bottomRightIndex, bottomLeftIndex);
                 }
             }
 
@@ -446,10 +441,10 @@ namespace ClayMeshing
             Mesh topQuads_ON = newBoxRhinoMesh.DuplicateMesh();
 
             Transform sideOQuadRotTransform = Transform.Rotation(RhinoMath.ToRadians(90), Vector3d.ZAxis, Point3d.Origin);
-            bool sideQuadsONTransyay = sideQuads_ON.Transform(sideOQuadRotTransform);
+            sideQuads_ON.Transform(sideOQuadRotTransform);
 
             Transform sideOtherRotTransform = Transform.Rotation(RhinoMath.ToRadians(180), Vector3d.ZAxis, Point3d.Origin);
-            bool sideOthersONTransyay = sideOthers_ON.Transform(sideOtherRotTransform);
+            sideOthers_ON.Transform(sideOtherRotTransform);
 
             Transform sideBRotTransform = Transform.Rotation(RhinoMath.ToRadians(270), Vector3d.ZAxis, Point3d.Origin);
             sideBothers_ON.Transform(sideBRotTransform);
@@ -458,7 +453,7 @@ namespace ClayMeshing
             bottomQuads_ON.Transform(bottomQuadRotTransform);
 
             Transform topQuadRotTransform = Transform.Rotation(RhinoMath.ToRadians(270), Vector3d.XAxis, Point3d.Origin);
-            bool topQuadsONTransyay = topQuads_ON.Transform(topQuadRotTransform);
+            topQuads_ON.Transform(topQuadRotTransform);
 
 
             newBoxRhinoMesh.Append(sideQuads_ON);
@@ -469,7 +464,7 @@ namespace ClayMeshing
 
             // The copies share edge positions but not vertex indices. Merging the identical
             // vertices joins the faces into a single surface.
-            bool weldForTheEditors = newBoxRhinoMesh.Vertices.CombineIdentical(true, true);
+            newBoxRhinoMesh.Vertices.CombineIdentical(true, true);
 
             // If open edges remain after the merge, a weld pass is run as a second attempt.
             if (newBoxRhinoMesh.GetNakedEdges() != null)
@@ -492,7 +487,7 @@ namespace ClayMeshing
             // The sphere is centered on the construction plane's origin, with the plane's
             // orientation.
             Sphere sphere = new Sphere(Plane.WorldXY, parameters.TransitionWidth);
-            bool successfulShift = sphere.Transform(Transform.PlaneToPlane(Plane.WorldXY, parameters.ConstructionPlane));
+            sphere.Transform(Transform.PlaneToPlane(Plane.WorldXY, parameters.ConstructionPlane));
 
             Mesh newRhinoMesh = Mesh.CreateFromSphere(sphere, parameters.TransitionSegmentsU, parameters.TransitionSegmentsV);
 
