@@ -28,14 +28,14 @@ internal static partial class ClayFactory {
       var middlePlane = Rhino.Geometry.Plane.WorldXY;
       // The middle plane is turned a quarter turn about its normal before it is moved out to the
       // side of the diameter.
-      bool middleRotated = middlePlane.Rotate(-RhinoMath.ToRadians(90), middlePlane.Normal);
+      middlePlane.Rotate(-RhinoMath.ToRadians(90), middlePlane.Normal);
       middlePlane.Origin = new Point3d(settings.Diameter / 2, 0, 0);
       var bottomPlane = Rhino.Geometry.Plane.WorldYZ;
       bottomPlane.Origin = new Rhino.Geometry.Point3d(0, 0, -settings.Diameter / 2);
-      bool bottomRotated = bottomPlane.Rotate(RhinoMath.ToRadians(180), bottomPlane.Normal);
-      bool topTransformed = topRectangle.Transform(Transform.PlaneToPlane(Rhino.Geometry.Plane.WorldXY, topPlane));
+      bottomPlane.Rotate(RhinoMath.ToRadians(180), bottomPlane.Normal);
+      topRectangle.Transform(Transform.PlaneToPlane(Rhino.Geometry.Plane.WorldXY, topPlane));
       middleRectangle.Transform(Transform.PlaneToPlane(Rhino.Geometry.Plane.WorldXY, middlePlane));
-      bool bottomTransformed = bottomRectangle.Transform(Transform.PlaneToPlane(Rhino.Geometry.Plane.WorldXY, bottomPlane));
+      bottomRectangle.Transform(Transform.PlaneToPlane(Rhino.Geometry.Plane.WorldXY, bottomPlane));
       // Planes and curves are added in the same top, middle, bottom order, so index i in one list
       // matches index i in the other.
       planes.Add(topPlane);
@@ -53,7 +53,7 @@ internal static partial class ClayFactory {
       DivisionSettings settings,
       out double width, out double height) {
       Vector3d direction = new Vector3d(point);
-      bool unitized = direction.Unitize();
+      direction.Unitize();
       // The angle is measured in the world ZX plane, from +Z, over the range 0 to 2π. Each quarter
       // turn blends two neighbouring sections: top to middle, middle to bottom, then back. At 45
       // degrees the factor is 0.5, so the width is the mean of TopX and MiddleX.
@@ -196,7 +196,7 @@ internal static partial class ClayFactory {
       // This is the unit diagonal between +X and +Z, which puts the shoulder plane on the sphere
       // at 45 degrees. With Radius 10, the point is about (7.07, 0, 7.07).
       var shoulderDirection = new Vector3d(profile.Radius, 0, 0) + new Vector3d(0, 0, profile.Radius);
-      bool unitized = shoulderDirection.Unitize();
+      shoulderDirection.Unitize();
       var shoulderPoint = new Rhino.Geometry.Point3d(0, 0, 0) + shoulderDirection * profile.Radius;
       planes.Add(MakePlane(RhinoMath.ToRadians(-45), Vector3d.YAxis, shoulderPoint, Math.PI, Vector3d.ZAxis));
       planes.Add(MakePlane(0, Vector3d.XAxis,
@@ -209,7 +209,7 @@ internal static partial class ClayFactory {
     private static Rhino.Geometry.Plane MakePlane(double angle, Rhino.Geometry.Vector3d axis,
       Rhino.Geometry.Point3d origin, double secondAngle = 0, Rhino.Geometry.Vector3d secondAxis = default(Rhino.Geometry.Vector3d)) {
       var plane = new Rhino.Geometry.Plane(origin, Rhino.Geometry.Vector3d.ZAxis);
-      bool rotated = plane.Rotate(angle, axis);
+      plane.Rotate(angle, axis);
       if (secondAxis != Vector3d.Zero) {
         plane.Rotate(secondAngle, secondAxis);
       }
@@ -244,7 +244,7 @@ internal static partial class ClayFactory {
       // target plane's axes. Because y starts at 0, each outline covers only one side of the plane
       // origin, at half the profile depth or width.
       var rectangle = new Rhino.Geometry.Rectangle3d(Rhino.Geometry.Plane.WorldXY, xInterval, yInterval);
-      bool transformed = rectangle.Transform(
+      rectangle.Transform(
         Rhino.Geometry.Transform.PlaneToPlane(Rhino.Geometry.Plane.WorldXY, plane));
       return new PolylineCurve(rectangle.ToPolyline());
       }
