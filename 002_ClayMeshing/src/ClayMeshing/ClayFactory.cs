@@ -280,7 +280,7 @@ namespace ClayMeshing {
 			Point3d max = new Point3d(-settings.X / 2, -settings.Y / 2,
 						  -settings.Thickness / 2);
 			BoundingBox box = new BoundingBox(min, max);
-			bool valid = box.MakeValid();
+			box.MakeValid();
 			Clay clay = CreateBoxClay(box, settings);
 			// The box is centred on the world origin and the finished mesh is moved onto the construction plane.
 			clay.TransformVertices(Transform.PlaneToPlane(Plane.WorldXY, settings.ConstructionPlane));
