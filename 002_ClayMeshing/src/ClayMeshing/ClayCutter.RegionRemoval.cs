@@ -36,18 +36,18 @@ namespace ClayMeshing
             {
                 // This is computed on the mesh before the rebuild, because the edge indices it
                 // tests belong to that mesh.
-                var rs = HasOnlyBoundaryEdges(clay, seedEdges, holeEdges);
+                var onlyBoundaryEdges = HasOnlyBoundaryEdges(clay, seedEdges, holeEdges);
                 // A fresh stamp tags only the hole faces, so BuildFromLoops can tell them apart
                 // from faces stamped in earlier passes.
-                uint Number_faces_new = clay.NextVisitStamp();
+                uint holeStamp = clay.NextVisitStamp();
 
-                foreach (int item3 in holeFaces) clay.Faces[item3].Id = Number_faces_new;
+                foreach (int faceIndex in holeFaces) clay.Faces[faceIndex].Id = holeStamp;
 
-                var rebuilt = BuildFromLoops(clay, loopGroups, Number_faces_new);
+                var rebuilt = BuildFromLoops(clay, loopGroups, holeStamp);
 
                 // A failed rebuild stops here, before any removal is attempted.
                 if (rebuilt.HasError) return new TripleResult { ErrorMessage2 = StringTable.GetString(9726) };
-                if (rs) foreach (int item2 in rebuilt.SecondaryIndices) rebuilt.Clays3[0].Edges[item2].MarkBoundary();
+                if (onlyBoundaryEdges) foreach (int edgeIndex in rebuilt.SecondaryIndices) rebuilt.Clays3[0].Edges[edgeIndex].MarkBoundary();
 
                 // From here on the rebuilt mesh replaces the input. The hole lists still hold the
                 // indices gathered before the rebuild.
@@ -80,10 +80,10 @@ namespace ClayMeshing
             var cutMask = BitArrayHelpers.ToBitArray(cutEdges, clay.Edges.Length);
             var seedMask = BitArrayHelpers.ToBitArray(seedEdges, clay.Edges.Length);
 
-            var paf = cutMask.Xor(seedMask);
-            var af0 = BitArrayHelpers.ToIndexList(cutMask);
+            cutMask.Xor(seedMask);
+            var unmatchedEdges = BitArrayHelpers.ToIndexList(cutMask);
 
-            foreach (var item in af0)
+            foreach (var item in unmatchedEdges)
             {
 
                 // A single cut edge that fails the edge test makes the whole answer false.
@@ -91,7 +91,7 @@ namespace ClayMeshing
             }
 
             // An empty cut set counts as false, not as vacuously true.
-            return af0.Count > 0;
+            return unmatchedEdges.Count > 0;
         }
 
         /// <summary>
@@ -214,9 +214,9 @@ namespace ClayMeshing
             {
                 foreach (var item in boundary.OuterIndices)
                 {
-                    foreach (var item1 in item)
+                    foreach (var vertexIndex in item)
                     {
-                        holeVertices.Add(item1);
+                        holeVertices.Add(vertexIndex);
                     }
                 }
             }
@@ -278,43 +278,43 @@ namespace ClayMeshing
             {
                 // Each seed edge gets its own stamp, so IsLoopReversed sees only the faces of this
                 // edge.
-                var idxtwo = clay.NextVisitStamp();
+                var windowStamp = clay.NextVisitStamp();
 
                 var edge = clay.Edges[seedEdges[i]];
-                var faes = new List<int>();
+                var windowFaces = new List<int>();
 
                 //for ever face adjacent to the window_edge
                 for (var ii = 0; ii < edge.FacesAdj; ii++)
                 {
-                    var face_idx = edge.Faces[ii];
-                    clay.Faces[face_idx].Id = idxtwo;
-                    faes.Add(face_idx);
+                    var faceIndex = edge.Faces[ii];
+                    clay.Faces[faceIndex].Id = windowStamp;
+                    windowFaces.Add(faceIndex);
                 }
 
                 // edges of the faces of the window
                 var edges = new List<int>();
-                foreach (var faceidx in faes)
+                foreach (var faceIndex in windowFaces)
                 {
-                    var eee = clay.Faces[faceidx].Edges;
-                    for (int k = 0; k < clay.Faces[faceidx].CurrentEdges; ++k) edges.Add(eee[k]);
+                    var faceEdges = clay.Faces[faceIndex].Edges;
+                    for (int k = 0; k < clay.Faces[faceIndex].CurrentEdges; ++k) edges.Add(faceEdges[k]);
                 }
 
                 //edges of the window 
-                var faws = edges.RemoveAll(seedEdges.Contains);
+                edges.RemoveAll(seedEdges.Contains);
 
                 var windowLoops = RegionTopology.ComputeBoundaryLoops(clay, edges);
 
                 // Exactly one boundary loop per seed edge is required. Any other count aborts the
                 // whole extraction.
                 if (windowLoops.HasError || windowLoops.OuterIndices.Count != 1) { holeVertices.Clear(); return false; } // Nonsence
-                var leaver = windowLoops.OuterIndices[0];
+                var windowLoop = windowLoops.OuterIndices[0];
 
                 //remove padding vertexes
-                int num1 = leaver.RemoveAll(holeVertices.Contains);
-                if (IsLoopReversed(clay, leaver, idxtwo)) leaver.Reverse();
+                windowLoop.RemoveAll(holeVertices.Contains);
+                if (IsLoopReversed(clay, windowLoop, windowStamp)) windowLoop.Reverse();
 
-                loops.Add(leaver);
-                buffer.Members.AddRange(faes);
+                loops.Add(windowLoop);
+                buffer.Members.AddRange(windowFaces);
             }
 
             // For some corner cases. Exmple: divide cornes of a box
@@ -322,29 +322,29 @@ namespace ClayMeshing
             {
                 // Faces already taken by a window are dropped. A corner is handled only when
                 // exactly one face remains.
-                int numxxy = item.Value.RemoveAll(buffer.Matcher ?? (buffer.Matcher = new Predicate<int>(buffer.ContainsMember)));
+                item.Value.RemoveAll(buffer.Matcher ?? (buffer.Matcher = new Predicate<int>(buffer.ContainsMember)));
                 if (item.Value.Count == 1)
                 {
-                    var faceind = item.Value[0];
-                    var ccff = clay.Faces[faceind];
-                    if (ccff.CornerAnchor == Anchor.Maximum)
+                    var faceIndex = item.Value[0];
+                    var cornerFace = clay.Faces[faceIndex];
+                    if (cornerFace.CornerAnchor == Anchor.Maximum)
                     {
                         // The corner vertex becomes part of the hole. Its face's other vertices,
                         // minus hole vertices, form a new loop, and the vertex is taken out of
                         // every existing loop.
                         holeVertices.Add(item.Key); // add vertex as a windows
-                        buffer.Members.Add(faceind); // face is part of the hole
+                        buffer.Members.Add(faceIndex); // face is part of the hole
 
-                        var pair = new List<int>(ccff.Vertices); // render list of leavers as the rest of the face ignoring the window vertex
-                        int num1 = pair.RemoveAll(holeVertices.Contains);
+                        var cornerLoop = new List<int>(cornerFace.Vertices); // render list of leavers as the rest of the face ignoring the window vertex
+                        cornerLoop.RemoveAll(holeVertices.Contains);
 
-                        foreach (var item2 in loops) if (item2.Contains(item.Key))
+                        foreach (var loop in loops) if (loop.Contains(item.Key))
                             {
-                                bool removed = item2.Remove(item.Key);
+                                loop.Remove(item.Key);
                             }
 
 
-                        loops.Add(pair);
+                        loops.Add(cornerLoop);
                     }
                 }
             }
@@ -420,11 +420,11 @@ namespace ClayMeshing
 
 
             // select edges
-            var faee = new BitArray(clay.Edges.Length);
+            var removedEdges = new BitArray(clay.Edges.Length);
             for (int i = 0; i < clay.Edges.Length; i++)
             {
                 var edge = clay.Edges[i];
-                if (!faee[i])
+                if (!removedEdges[i])
                 {
                     var Adj = edge.FacesAdj;
                     for (int j = 0; j < edge.FacesAdj; j++)
@@ -436,7 +436,7 @@ namespace ClayMeshing
                     // with no faces also gives 0 and is removed.
                     if (Adj == 0)
                     {
-                        holeEdges.Add(i); faee[i] = true;
+                        holeEdges.Add(i); removedEdges[i] = true;
                     }
                 }
             }
@@ -446,12 +446,12 @@ namespace ClayMeshing
             // select vertexes
             for (int i = 0; i < clay.Vertices.Length; i++)
             {
-                var hole = clay.Vertices[i];
+                var vertex = clay.Vertices[i];
 
-                var Adj = hole.CurrentEdges;
-                for (int j = 0; j < hole.CurrentEdges; j++)
+                var Adj = vertex.CurrentEdges;
+                for (int j = 0; j < vertex.CurrentEdges; j++)
                 {
-                    if (faee[hole.Edges[j]]) Adj -= 1;
+                    if (removedEdges[vertex.Edges[j]]) Adj -= 1;
                 }
 
                 // A vertex is removed only when all its edges are removed. This includes a vertex
@@ -519,30 +519,30 @@ namespace ClayMeshing
             // returns false.
             if (vertexIndices == null || vertexIndices.Count != 1) return false;
 
-            var neighboursAbout = new HashSet<int>();
-            var neighboursFace = new HashSet<int>();
+            var neighbourEdges = new HashSet<int>();
+            var neighbourFaces = new HashSet<int>();
 
 
 
             foreach (var idx in vertexIndices)
             {
-                var hole = clay.Vertices[idx];
+                var vertex = clay.Vertices[idx];
 
 
-                for (int k = 0; k < hole.CurrentEdges; k++)
+                for (int k = 0; k < vertex.CurrentEdges; k++)
                 {
-                    neighboursAbout.Add(hole.Edges[k]);
+                    neighbourEdges.Add(vertex.Edges[k]);
                 }
 
                 // This iterates the whole edge set collected so far. With one vertex, that is just
                 // its own edges.
-                foreach (var idf in neighboursAbout)
+                foreach (var edgeIndex in neighbourEdges)
                 {
-                    var eef = clay.Edges[idf];
+                    var edge = clay.Edges[edgeIndex];
 
-                    for (int k = 0; k < eef.FacesAdj; k++)
+                    for (int k = 0; k < edge.FacesAdj; k++)
                     {
-                        bool added = neighboursFace.Add(eef.Faces[k]);
+                        neighbourFaces.Add(edge.Faces[k]);
                     }
                 }
 
@@ -551,8 +551,8 @@ namespace ClayMeshing
 
 
             // HashSet removes duplicates, and the resulting order is not defined.
-            adjacentEdges = neighboursAbout.ToList();
-            adjacentFaces = neighboursFace.ToList();
+            adjacentEdges = neighbourEdges.ToList();
+            adjacentFaces = neighbourFaces.ToList();
 
             return true;
 
