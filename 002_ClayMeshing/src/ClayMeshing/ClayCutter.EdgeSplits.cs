@@ -17,18 +17,18 @@ namespace ClayMeshing
         /// <param name="removedVerts">每条边对应的新顶点索引，未切分的边为-1</param>
         /// <param name="pointDict">新顶点的坐标，键为边索引；为空时取边的中点</param>
         /// <returns>ClayResult对象</returns>
-        internal static ClayResult BuildFaceFromEdges(Clay inputMesh, List<int> inputDelta, out int[] removedVerts, Dictionary<int, Point3f> pointDict = null)
+        internal static ClayResult BuildFaceFromEdges(Clay inputMesh, List<int> inputDelta, out int[] splitVertices, Dictionary<int, Point3f> pointDict = null)
         {
             // 准备输出mesh
             var ptsParametric = new List<Point3f>();
-            removedVerts = Enumerable.Repeat(-1, inputMesh.Edges.Length).ToArray(); //用于存储被切分的边对应的新顶点索引
+            splitVertices = Enumerable.Repeat(-1, inputMesh.Edges.Length).ToArray(); //用于存储被切分的边对应的新顶点索引
             var vDict = new Dictionary<int, int>(); // 用于存储被切分的边对应的新边索引
             for (int i = 0; i < inputDelta.Count; i++)
             {
                 // Split vertices are appended after the existing ones in inputDelta order, so edge
                 // inputDelta[i] gets vertex index Vertices.Length + i. For example, with 10
                 // vertices and inputDelta [4, 7], edge 4 gets vertex 10 and edge 7 gets vertex 11.
-                removedVerts[inputDelta[i]] = (inputMesh.Vertices.Length + ptsParametric.Count);
+                splitVertices[inputDelta[i]] = (inputMesh.Vertices.Length + ptsParametric.Count);
                 // The -1 is a placeholder. DuplicateEdges replaces it with the index of the second
                 // half of the edge, and RelinkFaces reads every entry.
                 vDict.Add(inputDelta[i], -1);
@@ -40,28 +40,27 @@ namespace ClayMeshing
                 else ptsParametric.Add(pointDict[inputDelta[i]]);
             }
             Clay outputMesh = new Clay(inputMesh, 0, inputDelta.Count, ptsParametric.Count);
-            int index2 = inputMesh.Vertices.Length;
+            int newVertexIndex = inputMesh.Vertices.Length;
             // This loop starts at the old vertex count so each new vertex lands at the index
             // already recorded in removedVerts.
             for (int i = 0; i < ptsParametric.Count; i++)
             {
-                outputMesh.Vertices[index2] = new Vertex(ptsParametric[i]);
-                index2++;
+                outputMesh.Vertices[newVertexIndex] = new Vertex(ptsParametric[i]);
+                newVertexIndex++;
             }
             // This must run before RelinkFaces, which reads the new edge indices from vDict and
             // the face lists copied onto the new edges.
-            DuplicateEdges(ref outputMesh, inputMesh.Edges.Length, inputDelta, removedVerts, ref vDict);
-            RelinkFaces(inputMesh, ref outputMesh, inputDelta, vDict, removedVerts);
+            DuplicateEdges(ref outputMesh, inputMesh.Edges.Length, inputDelta, splitVertices, ref vDict);
+            RelinkFaces(inputMesh, ref outputMesh, inputDelta, vDict, splitVertices);
             outputMesh.ClayType = ClayMeshType.NGons;
-            ClayResult output = new ClayResult()
+            return new ClayResult()
             {
                 Clays3 = new Clay[] { outputMesh }
             };
-            return output;
         }
 
         // 将每条被切分的边一分为二，后半段作为新边追加
-        private static void DuplicateEdges(ref Clay outputMesh, int edgeIndex, List<int> inputDelta, int[] removedV, ref Dictionary<int, int> vDict)
+        private static void DuplicateEdges(ref Clay outputMesh, int edgeIndex, List<int> inputDelta, int[] splitVertices, ref Dictionary<int, int> vDict)
         {
             foreach (var item in inputDelta)
             {
@@ -70,7 +69,7 @@ namespace ClayMeshing
                 // edges, cutting edge 4 (I=2, J=9) at vertex 10 leaves edge 4 as 2-10 and adds
                 // edge 20 as 10-9.
                 int VIndexE0 = outputMesh.Edges[item].I;
-                int VIndexE1 = removedV[item];
+                int VIndexE1 = splitVertices[item];
                 int VIndexE2 = outputMesh.Edges[item].J;
                 var edgeItems = Edge.SortIndices(VIndexE0, VIndexE1);
                 outputMesh.Edges[item].I = edgeItems.Item1;
@@ -87,7 +86,7 @@ namespace ClayMeshing
             }
         }
 
-        private static void RelinkFaces(Clay inputMesh, ref Clay newMesh, List<int> inputDelta, Dictionary<int, int> VsDict, int[] removedVs)
+        private static void RelinkFaces(Clay inputMesh, ref Clay newMesh, List<int> inputDelta, Dictionary<int, int> VsDict, int[] splitVertices)
         {
             //更新与被切分的边相邻的面
             foreach (var item in VsDict)
@@ -100,7 +99,7 @@ namespace ClayMeshing
                 {
                     var adjFace = newMesh.Edges[item.Key].Faces[j];
                     bool reverse;
-                    var vertsIndexs = InsertSplitVertex(inputMesh, newMesh.Faces[adjFace].Vertices.ToList(), item.Key, removedVs, out reverse); //修改面的顶点个数和顶点顺序
+                    var vertsIndexs = InsertSplitVertex(inputMesh, newMesh.Faces[adjFace].Vertices.ToList(), item.Key, splitVertices, out reverse); //修改面的顶点个数和顶点顺序
                     newMesh.Faces[adjFace].Vertices = vertsIndexs.ToArray();
                     newMesh.Faces[adjFace].ReplaceEdgeIndex(item.Value, item.Key, reverse);
                 }
@@ -118,7 +117,7 @@ namespace ClayMeshing
             foreach (var item in inputDelta)
             {
                 // Each split vertex touches exactly the two halves of its edge.
-                int newVertex = removedVs[item];
+                int newVertex = splitVertices[item];
                 newMesh.Vertices[newVertex].AddEdge(item);
                 newMesh.Vertices[newVertex].AddEdge(VsDict[item]);
             }
@@ -129,12 +128,12 @@ namespace ClayMeshing
         /// the same list. reverse is set when the loop walks the edge from J to I. If neither
         /// endpoint appears, the list comes back unchanged.
         /// </summary>
-        private static List<int> InsertSplitVertex(Clay cMesh, List<int> inputBounderys, int index, int[] removedVerts, out bool reverse)
+        private static List<int> InsertSplitVertex(Clay cMesh, List<int> inputBounderys, int index, int[] splitVertices, out bool reverse)
         {
             reverse = false;
             int VIndex0 = cMesh.Edges[index].I;
             int VIndex1 = cMesh.Edges[index].J;
-            int VIndexResult = removedVerts[index];
+            int VIndexResult = splitVertices[index];
 
             for (int i = 0; i < inputBounderys.Count; i++)
             {
@@ -192,8 +191,8 @@ namespace ClayMeshing
         {
             // An empty or null cut list returns an error result instead of a mesh.
             if (inputDelta == null || inputDelta.Count == 0) return new ClayResult() { ErrorMessage2 = StringTable.GetString(10250) };
-            int[] removedVerts;
-            var processedMesh = ExtractCutSubmesh(inputMesh, inputDelta, out removedVerts);
+            int[] splitVertices;
+            var processedMesh = ExtractCutSubmesh(inputMesh, inputDelta, out splitVertices);
 
             List<List<int>> appendNewBoundary = new List<List<int>>(); //存储切开后的新边界
             List<int> removeFacesIndex = new List<int>();
@@ -220,7 +219,7 @@ namespace ClayMeshing
                 // 如果为顶点碰撞
                 if (item.IsVertex1 || item.IsVertex2)
                 {
-                    var result = SplitFromVertex(inputMesh, processedMesh, item, removedVerts,
+                    var result = SplitFromVertex(inputMesh, processedMesh, item, splitVertices,
                         ref appendNewBoundary, ref removeFacesIndex);
                     if (!result.HasError)
                     {
@@ -228,11 +227,11 @@ namespace ClayMeshing
                     }
                     return result;
                 }
-                var result1 = SplitAcrossEdges(inputMesh, item, processedMesh, removedVerts,
+                var edgeResult = SplitAcrossEdges(inputMesh, item, processedMesh, splitVertices,
                     ref appendNewBoundary, ref removeFacesIndex);
-                if (result1.HasError)
+                if (edgeResult.HasError)
                 {
-                    return result1;
+                    return edgeResult;
                 }
             }
             //对需要删除的面进行标记
@@ -258,7 +257,7 @@ namespace ClayMeshing
         /// 处理一个端点为顶点的切割。
         /// </summary>
         private static ClayResult SplitFromVertex(Clay inputMesh,
-            Clay processedMesh, BreakPoint att, int[] removedVs,
+            Clay processedMesh, BreakPoint att, int[] splitVertices,
             ref List<List<int>> appendNewBoundary, ref List<int> removeFacesIndex)
         {
             // The end that is not a vertex gives the edge whose split vertex starts the cut.
@@ -277,8 +276,7 @@ namespace ClayMeshing
             List<int> VEFL = new List<int>();//存储被切分边的邻接面
             for (int i = 0; i < inputMesh.Edges[affectedEIndex].FacesAdj; i++)
             {
-                var pp = inputMesh.Edges[affectedEIndex].Faces[i];
-                VEFL.Add(pp);
+                VEFL.Add(inputMesh.Edges[affectedEIndex].Faces[i]);
             }
 
             int collideFace = -1;
@@ -299,38 +297,38 @@ namespace ClayMeshing
                 };
             }
 
-            var v0 = -1;
-            var v1 = -1;
+            var firstCut = -1;
+            var secondCut = -1;
             // The loop is read from processedMesh, because only there does it contain the split
             // vertex.
             var FV2 = processedMesh.Faces[collideFace].Vertices;//碰撞面中的点
-            var splitV = removedVs[affectedEIndex];
+            var splitV = splitVertices[affectedEIndex];
             //在碰撞面中找到两个切点，得到两个数组
             for (var i = 0; i < FV2.Length; i++)
             {
                 if (FV2[i] == splitV || FV2[i] == outV)
                 {
-                    if (v0 == -1)
+                    if (firstCut == -1)
                     {
-                        v0 = i;
+                        firstCut = i;
                     }
                     else
                     {
-                        v1 = i;
+                        secondCut = i;
                         break;
                     }
                 }
             }
-            // The loop is cut at positions v0 and v1 into two loops that both keep the two cut
-            // vertices. For example, [a,b,c,d,e] with v0=1 and v1=3 gives [b,c,d] and [d,e,a,b].
-            var array = new int[v1 - v0 + 1];
-            var len2 = FV2.Length - v1;
-            var array2 = new int[len2 + v0 + 1];
-            Array.ConstrainedCopy(FV2, v0, array, 0, v1 - v0 + 1);
-            Array.ConstrainedCopy(FV2, v1, array2, 0, len2);
-            Array.ConstrainedCopy(FV2, 0, array2, len2, v0 + 1);
-            appendNewBoundary.Add(array.ToList());
-            appendNewBoundary.Add(array2.ToList());
+            // The loop is cut at positions firstCut and secondCut into two loops that both keep the two cut
+            // vertices. For example, [a,b,c,d,e] with firstCut=1 and secondCut=3 gives [b,c,d] and [d,e,a,b].
+            var firstLoop = new int[secondCut - firstCut + 1];
+            var len2 = FV2.Length - secondCut;
+            var secondLoop = new int[len2 + firstCut + 1];
+            Array.ConstrainedCopy(FV2, firstCut, firstLoop, 0, secondCut - firstCut + 1);
+            Array.ConstrainedCopy(FV2, secondCut, secondLoop, 0, len2);
+            Array.ConstrainedCopy(FV2, 0, secondLoop, len2, firstCut + 1);
+            appendNewBoundary.Add(firstLoop.ToList());
+            appendNewBoundary.Add(secondLoop.ToList());
             // 记录碰撞面索引
             removeFacesIndex.Add(collideFace);
             return new ClayResult();
@@ -340,7 +338,7 @@ namespace ClayMeshing
         /// 处理两个端点都在边上的切割。
         /// </summary>
         private static ClayResult SplitAcrossEdges(Clay inputMesh,
-            BreakPoint att, Clay processedMesh, int[] removedVs, ref List<List<int>> appendNewBoundary, ref List<int> removeFacesIndex)
+            BreakPoint att, Clay processedMesh, int[] splitVertices, ref List<List<int>> appendNewBoundary, ref List<int> removeFacesIndex)
         {
             // 获取边1的邻接面
             List<int> VEFL1 = new List<int>();
@@ -376,8 +374,8 @@ namespace ClayMeshing
 
             // The same two-loop split is applied between the two split vertices.
             var FV = processedMesh.Faces[collienarFaces[0]].Vertices;
-            var splitV1 = removedVs[att.EdgeIndex1];
-            var splitV2 = removedVs[att.EdgeIndex2];
+            var splitV1 = splitVertices[att.EdgeIndex1];
+            var splitV2 = splitVertices[att.EdgeIndex2];
 
             // 在FV数组中找到两个新顶点的位置
             var VEIIndexOnFV0 = -1;
@@ -400,15 +398,15 @@ namespace ClayMeshing
             }
 
             // 将数组基于这些位置分割成两个子数组
-            var array = new int[VEIIndexOnFV1 - VEIIndexOnFV0 + 1];
+            var firstLoop = new int[VEIIndexOnFV1 - VEIIndexOnFV0 + 1];
             var len2 = FV.Length - VEIIndexOnFV1;
-            var array2 = new int[len2 + VEIIndexOnFV0 + 1];
-            Array.ConstrainedCopy(FV, VEIIndexOnFV0, array, 0, VEIIndexOnFV1 - VEIIndexOnFV0 + 1);
-            Array.ConstrainedCopy(FV, VEIIndexOnFV1, array2, 0, len2);
-            Array.ConstrainedCopy(FV, 0, array2, len2, VEIIndexOnFV0 + 1);
+            var secondLoop = new int[len2 + VEIIndexOnFV0 + 1];
+            Array.ConstrainedCopy(FV, VEIIndexOnFV0, firstLoop, 0, VEIIndexOnFV1 - VEIIndexOnFV0 + 1);
+            Array.ConstrainedCopy(FV, VEIIndexOnFV1, secondLoop, 0, len2);
+            Array.ConstrainedCopy(FV, 0, secondLoop, len2, VEIIndexOnFV0 + 1);
 
-            appendNewBoundary.Add(array.ToList());
-            appendNewBoundary.Add(array2.ToList());
+            appendNewBoundary.Add(firstLoop.ToList());
+            appendNewBoundary.Add(secondLoop.ToList());
             removeFacesIndex.Add(collienarFaces[0]);
             return new ClayResult();
         }
@@ -443,27 +441,27 @@ namespace ClayMeshing
                 };
             }
 
-            int v0 = -1;
-            int v1 = -1;
+            int firstCut = -1;
+            int secondCut = -1;
             var collisionFaceBondayIndex = processedMesh.Faces[collisionFaceIndex].Vertices;
             for (int i = 0; i < collisionFaceBondayIndex.Length; i++)
             {
                 if (collisionFaceBondayIndex[i] == att.VertexIndex1 ||
                     collisionFaceBondayIndex[i] == att.VertexIndex2)
                 {
-                    if (v0 == -1)
+                    if (firstCut == -1)
                     {
-                        v0 = i;
+                        firstCut = i;
                     }
                     else
                     {
-                        v1 = i;
+                        secondCut = i;
                         break;
                     }
                 }
             }
             // Both vertices must appear in the loop, or the split below would use -1 indices.
-            if (v1 < 0 || v0 < 0)
+            if (secondCut < 0 || firstCut < 0)
             {
                 return new ClayResult()
                 {
@@ -472,20 +470,20 @@ namespace ClayMeshing
             }
             // The same split is applied as in SplitFromVertex, with both cut vertices kept in each
             // loop.
-            var array = new int[v1 - v0 + 1];
-            var len2 = collisionFaceBondayIndex.Length - v1;
-            var array2 = new int[len2 + v0 + 1];
-            Array.ConstrainedCopy(collisionFaceBondayIndex, v0, array, 0, v1 - v0 + 1);
-            Array.ConstrainedCopy(collisionFaceBondayIndex, v1, array2, 0, len2);
-            Array.ConstrainedCopy(collisionFaceBondayIndex, 0, array2, len2, v0 + 1);
-            appendNewBoundary.Add(array.ToList());
-            appendNewBoundary.Add(array2.ToList());
+            var firstLoop = new int[secondCut - firstCut + 1];
+            var len2 = collisionFaceBondayIndex.Length - secondCut;
+            var secondLoop = new int[len2 + firstCut + 1];
+            Array.ConstrainedCopy(collisionFaceBondayIndex, firstCut, firstLoop, 0, secondCut - firstCut + 1);
+            Array.ConstrainedCopy(collisionFaceBondayIndex, secondCut, secondLoop, 0, len2);
+            Array.ConstrainedCopy(collisionFaceBondayIndex, 0, secondLoop, len2, firstCut + 1);
+            appendNewBoundary.Add(firstLoop.ToList());
+            appendNewBoundary.Add(secondLoop.ToList());
             removeFacesIndex.Add(collisionFaceIndex);
             return new ClayResult();
         }
 
         //在切割点所在的边上插入新顶点，生成切分后的网格
-        private static Clay ExtractCutSubmesh(Clay inputMesh, List<BreakPoint> inputDelta, out int[] removedVerts)
+        private static Clay ExtractCutSubmesh(Clay inputMesh, List<BreakPoint> inputDelta, out int[] splitVertices)
         {
             // Consecutive break points share an edge, so each cut edge is registered once. The
             // point from the first break point that names the edge wins.
@@ -514,7 +512,7 @@ namespace ClayMeshing
             // Face indices are unchanged by this step, because faces are edited in place. That
             // lets the callers look a face up in inputMesh and read its updated vertex loop from
             // processedMesh at the same index.
-            var result = BuildFaceFromEdges(inputMesh, cutEdges, out removedVerts, pointDict);
+            var result = BuildFaceFromEdges(inputMesh, cutEdges, out splitVertices, pointDict);
             if (result.HasError)
             {
                 // A null return means BuildFaceFromEdges reported an error.
