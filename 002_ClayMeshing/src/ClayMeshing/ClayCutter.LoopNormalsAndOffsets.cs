@@ -197,7 +197,7 @@ namespace ClayMeshing
                 normal = Vector3f.CrossProduct(v1, v2);
             }
 
-            var success = normal.Unitize();
+            normal.Unitize();
 
 
             // Points skipped while searching for a non-collinear point are still checked for
@@ -298,14 +298,14 @@ namespace ClayMeshing
                     }
                 case 3:
                     {
-                        Plane[] array = new Plane[3];
+                        Plane[] planes = new Plane[3];
                         int planeIndex = 0;
                         foreach (Vector3d item in directions)
                         {
-                            array[planeIndex++] = new Plane(origin + item * distance, item);
+                            planes[planeIndex++] = new Plane(origin + item * distance, item);
                         }
                         Point3d intersectionPoint;
-                        if (Intersection.PlanePlanePlane(array[0], array[1], array[2], out intersectionPoint))
+                        if (Intersection.PlanePlanePlane(planes[0], planes[1], planes[2], out intersectionPoint))
                         {
                             return intersectionPoint;
                         }
@@ -344,9 +344,9 @@ namespace ClayMeshing
                                     }
                                 }
                                 sum = default(Vector3d);
-                                foreach (Vector3d item2 in directions)
+                                foreach (Vector3d direction in directions)
                                 {
-                                    sum += item2;
+                                    sum += direction;
                                 }
                                 return SolveOffsetPoint(directions, origin, distance, sum);
                             }
@@ -396,16 +396,16 @@ namespace ClayMeshing
         }
         private static List<Vector3f> RemoveNearParallelDirections(List<Vector3f> directions)
         {
-            List<Vector3d> list = new List<Vector3d>(directions.Count);
+            List<Vector3d> doubleDirections = new List<Vector3d>(directions.Count);
             foreach (Vector3f item in directions)
-                list.Add((Vector3d)item);
-            list = RemoveNearParallelDirections(list);
-            List<Vector3f> list2 = new List<Vector3f>();
-            for (int i = 0; i < list.Count; i++)
+                doubleDirections.Add((Vector3d)item);
+            doubleDirections = RemoveNearParallelDirections(doubleDirections);
+            List<Vector3f> floatDirections = new List<Vector3f>();
+            for (int i = 0; i < doubleDirections.Count; i++)
             {
-                list2.Add(new Vector3f((float)list[i].X, (float)list[i].Y, (float)list[i].Z));
+                floatDirections.Add(new Vector3f((float)doubleDirections[i].X, (float)doubleDirections[i].Y, (float)doubleDirections[i].Z));
             }
-            return list2;
+            return floatDirections;
 
 
         }
@@ -447,12 +447,12 @@ namespace ClayMeshing
                 edges.Add(vertex.Edges[i]);
             }
 
-            var list = new List<List<int>>();
+            var fans = new List<List<int>>();
             while (edges.Count > 0)
-                list.Add(TraceEdgeLoop(edges, vertexIndex, clay));
+                fans.Add(TraceEdgeLoop(edges, vertexIndex, clay));
 
 
-            return list;
+            return fans;
         }
         private static List<int> TraceEdgeLoop(List<int> edges, int vertexIndex, ClayKernel.Geometry.Clay clay)
         {
@@ -477,7 +477,7 @@ namespace ClayMeshing
             edges.Remove(edgeIndex);
             int otherVertex = ((edge.I != vertexIndex) ? edge.I : edge.J);
             int startFace = edge.Faces[0];
-            List<int> list = new List<int> { startFace };
+            List<int> fanFaces = new List<int> { startFace };
             int currentFace = startFace;
             bool reachedBoundary = false;
             do
@@ -518,7 +518,7 @@ namespace ClayMeshing
                 }
                 if (currentFace != startFace && !reachedBoundary)
                 {
-                    list.Add(currentFace);
+                    fanFaces.Add(currentFace);
                 }
                 if (edges.Count > foundIndex)
                 {
@@ -529,7 +529,7 @@ namespace ClayMeshing
                     break;
                 }
             } while (edges.Count > 0 && !reachedBoundary);
-            return list;
+            return fanFaces;
         }
         /// <summary>
         /// Returns 2.0, a value outside the range of a cosine, when either vector is shorter than
