@@ -362,8 +362,8 @@ namespace ClayMeshing
             if (vect1 == Vector3d.Unset || vect2 == Vector3d.Unset)
                 throw new ArgumentException("Boundary Vertex not Unset");
 
-            bool b1 = vect1.Unitize();
-            bool b2 = vect2.Unitize();
+            vect1.Unitize();
+            vect2.Unitize();
 
             double vectAngle = Vector3d.VectorAngle(vect1, vect2);
             // The divisor scales a unit edge direction so the offset keeps unit distance from the
