@@ -422,18 +422,18 @@ namespace ClayMeshing
             Dictionary<int, int> copies = new Dictionary<int, int>();
             for (int i = 0; i < loop.Count; i++)
             {
-                var temp = loop[i];
+                var vertexIndex = loop[i];
                 // An index that repeats in the loop reuses its first copy. The ring therefore
                 // repeats at the same positions, for example the closing vertex of a closed loop.
-                if (!copies.ContainsKey(temp))
+                if (!copies.ContainsKey(vertexIndex))
                 {
                     // The copy takes only the location of the source vertex.
                     clay.Vertices[nextVertex] =
-                        new Vertex(clay.Vertices[temp].Location);
-                    copies.Add(temp, nextVertex); //dictionary
+                        new Vertex(clay.Vertices[vertexIndex].Location);
+                    copies.Add(vertexIndex, nextVertex); //dictionary
                     nextVertex++; //actual
                 }
-                ring.Add(copies[temp]);
+                ring.Add(copies[vertexIndex]);
             }
             return ring;
         }
