@@ -389,12 +389,12 @@ namespace ClayMeshing
 
                     var increment = boundaryDistance / j;
 
-                    var temp = new Point3f((float)replacementPoints[i].X,
+                    var movedPoint = new Point3f((float)replacementPoints[i].X,
                         (float)replacementPoints[i].Y, (float)replacementPoints[i].Z);
 
-                    temp.Transform(Transform.Translation(dir * increment));
+                    movedPoint.Transform(Transform.Translation(dir * increment));
 
-                    replacementPoints[i] = temp;
+                    replacementPoints[i] = movedPoint;
                 }
             }
 
