@@ -16,12 +16,12 @@ namespace ClayMeshing
         /// is 2.
         /// </summary>
         private static Vector3d ComputeEdgeOffset
-            (ClayKernel.Geometry.Clay c, int vertexIndex, int firstFaceIndex,
+            (ClayKernel.Geometry.Clay clay, int vertexIndex, int firstFaceIndex,
              int secondFaceIndex, uint precInv, Vector3d offset,
              Vector3d reference, Vector3d fallback, bool useHalfPiShift)
         {
-            var firstNormal = new Vector3d(c.GetFaceNormal(firstFaceIndex, precInv, false));
-            var secondNormal = new Vector3d(c.GetFaceNormal(secondFaceIndex, precInv, false));
+            var firstNormal = new Vector3d(clay.GetFaceNormal(firstFaceIndex, precInv, false));
+            var secondNormal = new Vector3d(clay.GetFaceNormal(secondFaceIndex, precInv, false));
 
             double angle, scale;
 
@@ -43,12 +43,12 @@ namespace ClayMeshing
                 return fallback;
             }
 
-            var location = c.Vertices[vertexIndex].Location;
+            var location = clay.Vertices[vertexIndex].Location;
 
             // The sum of the two face normals bisects the dihedral angle. When the normals are
             // opposite the sum is zero and Unitize fails.
-            var bisector = Vector3d.Add((Vector3d) c.GetFaceNormal(firstFaceIndex, precInv, false),
-                (Vector3d) c.GetFaceNormal(secondFaceIndex, precInv, false));
+            var bisector = Vector3d.Add((Vector3d) clay.GetFaceNormal(firstFaceIndex, precInv, false),
+                (Vector3d) clay.GetFaceNormal(secondFaceIndex, precInv, false));
             bisector.Unitize();
 
             var plane = new Plane(location, bisector);
@@ -76,7 +76,7 @@ namespace ClayMeshing
         /// closest in angle to direction, then lengthens it so it clears the nearest selected edge.
         /// </summary>
         private static Vector3d ComputeVertexOffsetInPlane
-            (ClayKernel.Geometry.Clay c, BitArray selectedEdges, SelectionState vertexEdges,
+            (ClayKernel.Geometry.Clay clay, BitArray selectedEdges, SelectionState vertexEdges,
              int vertexIndex, int pivotVertexIndex, Vector3d direction,
              Plane plane, double distance, bool useHalfPiShift, uint stamp)
         {
@@ -89,20 +89,20 @@ namespace ClayMeshing
             // end is vertexIndex itself are skipped.
             foreach (var index in vertexEdges.Indices)
             {
-                var oppVertId = c.Edges[index].J == pivotVertexIndex
-                    ? c.Edges[index].I
-                    : c.Edges[index].J;
+                var oppVertId = clay.Edges[index].J == pivotVertexIndex
+                    ? clay.Edges[index].I
+                    : clay.Edges[index].J;
 
                 if (oppVertId != vertexIndex)
                 {
                     if (!selectedEdges[index])
                     {
-                        Vector3d edgeDirection = c.Vertices[oppVertId].Location -
-                                                 c.Vertices[vertexIndex].Location;
+                        Vector3d edgeDirection = clay.Vertices[oppVertId].Location -
+                                                 clay.Vertices[vertexIndex].Location;
                         edgeDirection.Unitize();
 
                         // Project to TP and compute angle
-                        Line project = new Line(new Point3d(c.Vertices[vertexIndex].Location), edgeDirection);
+                        Line project = new Line(new Point3d(clay.Vertices[vertexIndex].Location), edgeDirection);
                         project.Transform(trans);
                         Vector3d projectedDirection = project.Direction;
 
@@ -126,11 +126,11 @@ namespace ClayMeshing
             {
                 if (selectedEdges[index])
                 {
-                    int vertIndex = c.Edges[index].J == pivotVertexIndex
-                        ? c.Edges[index].I
-                        : c.Edges[index].J;
+                    int vertIndex = clay.Edges[index].J == pivotVertexIndex
+                        ? clay.Edges[index].I
+                        : clay.Edges[index].J;
 
-                    var selectedAngle = Vector3d.VectorAngle((Vector3d)(c.Vertices[vertIndex].Location - c.Vertices[vertexIndex].Location), result);
+                    var selectedAngle = Vector3d.VectorAngle((Vector3d)(clay.Vertices[vertIndex].Location - clay.Vertices[vertexIndex].Location), result);
 
                     // Only the smallest angle to a selected edge is kept, because the closest
                     // selected edge limits how far the result must reach.
@@ -156,11 +156,11 @@ namespace ClayMeshing
         /// Projects curVector onto the face plane and scales the unit result by the 1/sin factor of
         /// angle.
         /// </summary>
-        private static Vector3d ComputeScaledOffset(ClayKernel.Geometry.Clay c, int vertexIndex, int faceIndex,
+        private static Vector3d ComputeScaledOffset(ClayKernel.Geometry.Clay clay, int vertexIndex, int faceIndex,
             double angle, Vector3d curVector, bool useHalfPiShift,
             uint stamp)
         {
-            var projectedDirection = ComputeProjectedDirection(c, vertexIndex, faceIndex, curVector,
+            var projectedDirection = ComputeProjectedDirection(clay, vertexIndex, faceIndex, curVector,
                 stamp);
 
             double scale = useHalfPiShift
@@ -170,36 +170,36 @@ namespace ClayMeshing
         }
 
 
-        private static Vector3d ComputeProjectedDirection(ClayKernel.Geometry.Clay c,
+        private static Vector3d ComputeProjectedDirection(ClayKernel.Geometry.Clay clay,
             int vertexIndex, int faceIndex,
             Vector3d curVector, uint stamp)
         {
-            var normal = c.GetFaceNormal(faceIndex, stamp, false);
-            var origin = new Point3d(c.GetFaceCenter(faceIndex, stamp));
+            var normal = clay.GetFaceNormal(faceIndex, stamp, false);
+            var origin = new Point3d(clay.GetFaceCenter(faceIndex, stamp));
             var plane = new Plane(origin, normal);
             // The step length is the distance from the face center to the vertex, which keeps the
             // moved point well away from the vertex before projection.
             var distance =
-                (plane.Origin - c.Vertices[vertexIndex].Location).Length;
+                (plane.Origin - clay.Vertices[vertexIndex].Location).Length;
 
             var projection = Transform.PlanarProjection(plane);
 
-            var moved = new Point3d(c.Vertices[vertexIndex].Location);
+            var moved = new Point3d(clay.Vertices[vertexIndex].Location);
             moved.Transform(Transform.Translation(curVector*distance));
             moved.Transform(projection);
 
             // This is a unit vector in the face plane. If curVector runs along the face normal,
             // the projection returns to the vertex and Unitize fails.
-            var direction = new Vector3d(moved - c.Vertices[vertexIndex].Location);
+            var direction = new Vector3d(moved - clay.Vertices[vertexIndex].Location);
             direction.Unitize();
             return direction;
         }
 
-        private static Vector3d ComputeAngleCorrectedOffset(ClayKernel.Geometry.Clay c, int vertexIndex,
+        private static Vector3d ComputeAngleCorrectedOffset(ClayKernel.Geometry.Clay clay, int vertexIndex,
             int faceIndex, Vector3d curVector, Vector3d target,
             uint precInv)
         {
-            var projectedDirection = ComputeProjectedDirection(c, vertexIndex, faceIndex, curVector, precInv);
+            var projectedDirection = ComputeProjectedDirection(clay, vertexIndex, faceIndex, curVector, precInv);
             var deviation = Vector3d.VectorAngle(projectedDirection, target);
 
             // Lengthens the in-plane direction so its component along target equals target's
@@ -208,7 +208,7 @@ namespace ClayMeshing
             return projectedDirection*Math.Abs(angle);
         }
 
-        internal static GroupResult ComputeSelectionOffset(ClayKernel.Geometry.Clay c, List<int> faceIndices,
+        internal static GroupResult ComputeSelectionOffset(ClayKernel.Geometry.Clay clay, List<int> faceIndices,
             bool perFace = false, Side side = Side.Inner, List<int> edgeIndices = null)
         {
             List<int> validEdgeIndices = new List<int>();
@@ -216,7 +216,7 @@ namespace ClayMeshing
             // empty.
             if (edgeIndices != null)
                 foreach (var i in edgeIndices)
-                    if (i < c.Edges.Length)
+                    if (i < clay.Edges.Length)
                         validEdgeIndices.Add(i);
 
             GroupResult result;
@@ -224,17 +224,17 @@ namespace ClayMeshing
             // Only outer per-face offsets use one group per face. All other cases split the masked
             // faces into connected regions.
             if (side == Side.Outer & perFace)
-                result = BuildPerVertexOffset(c, faceIndices, validEdgeIndices);
+                result = BuildPerVertexOffset(clay, faceIndices, validEdgeIndices);
             else
             {
-                var faceMask = BitArrayHelpers.ToBitArray(faceIndices, c.Faces.Length);
-                result = BuildMaskedOffset(c, faceMask, validEdgeIndices,
+                var faceMask = BitArrayHelpers.ToBitArray(faceIndices, clay.Faces.Length);
+                result = BuildMaskedOffset(clay, faceMask, validEdgeIndices,
                     side != Side.Outer);
             }
             return result;
         }
 
-        private static GroupResult BuildPerVertexOffset(ClayKernel.Geometry.Clay c, List<int> faceIndices, List<int> edgeIndices = null)
+        private static GroupResult BuildPerVertexOffset(ClayKernel.Geometry.Clay clay, List<int> faceIndices, List<int> edgeIndices = null)
         {
             List<List<int>> faceGroups = new List<List<int>>();
             List<List<int>> edgeGroups = new List<List<int>>();
@@ -242,7 +242,7 @@ namespace ClayMeshing
             foreach (int faceIndex in faceIndices)
             {
                 faceGroups.Add(new List<int>() { faceIndex });
-                var selection = BitArrayHelpers.ConvertSelection(c, ClayKernel.SelectionMode.Face, ClayKernel.SelectionMode.Edge, new List<int>() { faceIndex }, false);
+                var selection = BitArrayHelpers.ConvertSelection(clay, ClayKernel.SelectionMode.Face, ClayKernel.SelectionMode.Edge, new List<int>() { faceIndex }, false);
                 var faceSelection = selection;
                 var edgeSelection = faceSelection;
                 edgeGroups.Add(edgeSelection.Indices);
@@ -250,23 +250,23 @@ namespace ClayMeshing
 
             var groups = new ParameterGroupSet() { PrimaryGroups = faceGroups, SecondaryGroups = edgeGroups };
 
-            return BuildOffsetResult(c, groups, edgeIndices, false);
+            return BuildOffsetResult(clay, groups, edgeIndices, false);
         }
 
-        private static GroupResult BuildMaskedOffset(ClayKernel.Geometry.Clay c, BitArray faceMask,
+        private static GroupResult BuildMaskedOffset(ClayKernel.Geometry.Clay clay, BitArray faceMask,
             List<int> edgeIndices, bool simple)
         {
-            ParameterGroupSet tp = RegionTopology.SplitIntoRegions(c, faceMask, c.NextVisitStamp());
+            ParameterGroupSet regions = RegionTopology.SplitIntoRegions(clay, faceMask, clay.NextVisitStamp());
             // A region split error is passed back as a result with no meshes.
-            if (tp.HasError)
+            if (regions.HasError)
             {
-                return new GroupResult() { ErrorMessage2 = tp.ErrorMessage2 };
+                return new GroupResult() { ErrorMessage2 = regions.ErrorMessage2 };
             }
 
-            return BuildOffsetResult(c, tp, edgeIndices, simple);
+            return BuildOffsetResult(clay, regions, edgeIndices, simple);
         }
 
-        private static GroupResult BuildOffsetResult(ClayKernel.Geometry.Clay c, ParameterGroupSet groups, List<int> edgeIndices,
+        private static GroupResult BuildOffsetResult(ClayKernel.Geometry.Clay clay, ParameterGroupSet groups, List<int> edgeIndices,
             bool simple)
         {
             RingBuildBuffers buffers = new RingBuildBuffers();
@@ -274,17 +274,17 @@ namespace ClayMeshing
             List<List<List<int>>> edgeLoops;
 
             var flags = CollectLoopRegions
-                (c, groups, edgeIndices, out loops, out edgeLoops);
+                (clay, groups, edgeIndices, out loops, out edgeLoops);
 
             ClayKernel.Geometry.Clay mesh;
 
             if (simple)
             {
-                mesh = BuildSimpleOffsetMesh(c, groups, buffers);
+                mesh = BuildSimpleOffsetMesh(clay, groups, buffers);
             }
             else
             {
-                mesh = RebuildMeshFromLoops(c, groups, buffers);
+                mesh = RebuildMeshFromLoops(clay, groups, buffers);
                 SplitTopologyIntoLayers(ref mesh, groups.PrimaryGroups,
                     groups.SecondaryGroups, edgeIndices, out loops, ref edgeLoops, buffers);
             }
@@ -303,11 +303,11 @@ namespace ClayMeshing
             return result;
         }
 
-        private static ClayKernel.Geometry.Clay BuildSimpleOffsetMesh(ClayKernel.Geometry.Clay c, ParameterGroupSet groups,
+        private static ClayKernel.Geometry.Clay BuildSimpleOffsetMesh(ClayKernel.Geometry.Clay clay, ParameterGroupSet groups,
             RingBuildBuffers buffers)
         {
-            ClayKernel.Geometry.Clay mesh = CreateSizedClay(c, groups, true);
-            BuildMeshGeometry(ref mesh, c, 0, 0, 0, groups.PrimaryGroups, buffers);
+            ClayKernel.Geometry.Clay mesh = CreateSizedClay(clay, groups, true);
+            BuildMeshGeometry(ref mesh, clay, 0, 0, 0, groups.PrimaryGroups, buffers);
 
             return mesh;
         }
@@ -331,10 +331,10 @@ namespace ClayMeshing
                 List<int> bottomIndices = buffers.BottomIndexLists[i];
 
                 // A null flags array marks every record false.
-                bool flag = flags != null && flags[i];
+                bool isClosed = flags != null && flags[i];
 
-                var b = new CurveRingData(loop, remappedLoop, edgeLoop, remappedEdgeLoop, vertexIndices, sideIndices, topIndices, bottomIndices, flag);
-                records.Add(b);
+                var record = new CurveRingData(loop, remappedLoop, edgeLoop, remappedEdgeLoop, vertexIndices, sideIndices, topIndices, bottomIndices, isClosed);
+                records.Add(record);
             }
 
             return records;
