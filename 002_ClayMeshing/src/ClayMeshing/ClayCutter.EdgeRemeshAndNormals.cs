@@ -369,17 +369,17 @@ namespace ClayMeshing
 
         // The summed corner normals become the reference direction for the offset solve. A zero
         // sum stays zero.
-        bool norm = tempVect.Unitize();
+        tempVect.Unitize();
 
         edges = RemoveNearParallelDirections(edges);
 
         if (edges.Count > 0)
         {
-          Point3d o = new Point3d(sourceClay.Vertices[kvp.Key].Location);
+          Point3d origin = new Point3d(sourceClay.Vertices[kvp.Key].Location);
 
           Point3d planeExtracted 
             = SolveOffsetPoint
-              (edges, o, modelTol, tempVect);
+              (edges, origin, modelTol, tempVect);
 
           // The stored value is the offset vector from the vertex to the solved point, not the
           // point itself.
