@@ -82,7 +82,7 @@ namespace ClayKernel.Symmetry
 		{
 		}
 
-		internal SymmetryAxis DetectAxisFromPlane(Plane candidatePlane, double tolerance = 0.001)
+		internal SymmetryAxis DetectAxisFromPlane(Plane candidatePlane, double tolerance = DefaultTolerance)
 		{
 			SymmetryAxis axis = SymmetryAxis.none;
 			// Once all three axes are set there is nothing left to detect, so the plane is never
@@ -118,7 +118,7 @@ namespace ClayKernel.Symmetry
 			}
 			if (axis != SymmetryAxis.none)
 			{
-				Point3d unset = Point3d.Unset;
+				Point3d newOrigin = Point3d.Unset;
 				// With all three axes now set, the origin is moved to where the two older axis
 				// planes meet the new plane.
 				if (Axis == (SymmetryAxis.X | SymmetryAxis.Y | SymmetryAxis.Z))
@@ -137,18 +137,18 @@ namespace ClayKernel.Symmetry
 						planes.Add(new Plane(SymmetryPlane.Origin, SymmetryPlane.ZAxis));
 					}
 					// planes holds exactly two entries here because one axis is skipped.
-					Intersection.PlanePlanePlane(planes[0], planes[1], candidatePlane, out unset);
+					Intersection.PlanePlanePlane(planes[0], planes[1], candidatePlane, out newOrigin);
 				}
 				else if (Intersection.PlanePlane(candidatePlane, SymmetryPlane, out Line line))
 				{
-					unset = line.ClosestPoint(candidatePlane.Origin, true);
+					newOrigin = line.ClosestPoint(candidatePlane.Origin, true);
 				}
 				// A failed intersection leaves the point unset, and the origin is then kept as it
 				// was.
-				if (!unset.EpsilonEquals(Point3d.Unset, double.Epsilon))
+				if (!newOrigin.EpsilonEquals(Point3d.Unset, double.Epsilon))
 				{
 					Plane plane = new Plane(SymmetryPlane);
-					plane.Origin = unset;
+					plane.Origin = newOrigin;
 					SymmetryPlane = plane;
 				}
 			}
@@ -162,11 +162,11 @@ namespace ClayKernel.Symmetry
 			{
 				return false;
 			}
-			foreach (List<int> list in RegionTopology.FindConnectedFaceGroups(clay, edges))
+			foreach (List<int> faceGroup in RegionTopology.FindConnectedFaceGroups(clay, edges))
 			{
 				// Any face group rejects the whole selection; ClassifyFaceLoop gets each group in
 				// turn.
-				if (RegionTopology.ClassifyFaceLoop(clay, list, false) == 0)
+				if (RegionTopology.ClassifyFaceLoop(clay, faceGroup, false) == 0)
 				{
 					return false;
 				}
@@ -181,11 +181,11 @@ namespace ClayKernel.Symmetry
 			// centroid, keeping its normal and taking the first edge's direction as X.
 			if (plane.Origin != center_point)
 			{
-				List<int> list2 = new List<int>(new int[]
+				List<int> firstEdge = new List<int>(new int[]
 				{
 					edges[0]
 				});
-				if (plane.ZAxis.IsParallelTo(ClayMeshing.PointExtensions.GetSelectionNormal(clay, list2, SelectionMode.Edge)) != 0)
+				if (plane.ZAxis.IsParallelTo(ClayMeshing.PointExtensions.GetSelectionNormal(clay, firstEdge, SelectionMode.Edge)) != 0)
 				{
 					Vector3d xAxis = new Vector3d(clay.Vertices[clay.Edges[edges[0]].I].Location.X - clay.Vertices[clay.Edges[edges[0]].J].Location.X, clay.Vertices[clay.Edges[edges[0]].I].Location.Y - clay.Vertices[clay.Edges[edges[0]].J].Location.Y, (double)(clay.Vertices[clay.Edges[edges[0]].I].Location.Z - clay.Vertices[clay.Edges[edges[0]].J].Location.Z));
 					plane = new Plane(center_point, plane.ZAxis, xAxis);
@@ -325,14 +325,14 @@ namespace ClayKernel.Symmetry
 		/// </summary>
 		internal static List<int> GetCornerIndices(SymmetryAxis axis)
 		{
-			List<int> list = new List<int>();
+			List<int> indices = new List<int>();
 			switch (axis)
 			{
 			case SymmetryAxis.X | SymmetryAxis.Y | SymmetryAxis.Z:
-				list = Enumerable.Range(0, 8).ToList<int>();
+				indices = Enumerable.Range(0, 8).ToList<int>();
 				break;
 			case SymmetryAxis.Y | SymmetryAxis.Z:
-				list = new List<int>
+				indices = new List<int>
 				{
 					0,
 					2,
@@ -341,7 +341,7 @@ namespace ClayKernel.Symmetry
 				};
 				break;
 			case SymmetryAxis.X | SymmetryAxis.Z:
-				list = new List<int>
+				indices = new List<int>
 				{
 					0,
 					1,
@@ -350,7 +350,7 @@ namespace ClayKernel.Symmetry
 				};
 				break;
 			case SymmetryAxis.X | SymmetryAxis.Y:
-				list = new List<int>
+				indices = new List<int>
 				{
 					0,
 					1,
@@ -359,28 +359,28 @@ namespace ClayKernel.Symmetry
 				};
 				break;
 			case SymmetryAxis.X:
-				list = new List<int>
+				indices = new List<int>
 				{
 					0,
 					1
 				};
 				break;
 			case SymmetryAxis.Y:
-				list = new List<int>
+				indices = new List<int>
 				{
 					0,
 					2
 				};
 				break;
 			case SymmetryAxis.Z:
-				list = new List<int>
+				indices = new List<int>
 				{
 					0,
 					3
 				};
 				break;
 			}
-			return list;
+			return indices;
 		}
 
 		/// <summary>
@@ -388,14 +388,14 @@ namespace ClayKernel.Symmetry
 		/// </summary>
 		internal static List<int> GetOtherCornerIndices(SymmetryAxis axis)
 		{
-			List<int> list = new List<int>();
+			List<int> indices = new List<int>();
 			switch (axis)
 			{
 			case SymmetryAxis.X | SymmetryAxis.Y | SymmetryAxis.Z:
-				list = Enumerable.Range(1, 7).ToList<int>();
+				indices = Enumerable.Range(1, 7).ToList<int>();
 				break;
 			case SymmetryAxis.Y | SymmetryAxis.Z:
-				list = new List<int>
+				indices = new List<int>
 				{
 					2,
 					3,
@@ -403,7 +403,7 @@ namespace ClayKernel.Symmetry
 				};
 				break;
 			case SymmetryAxis.X | SymmetryAxis.Z:
-				list = new List<int>
+				indices = new List<int>
 				{
 					1,
 					3,
@@ -411,7 +411,7 @@ namespace ClayKernel.Symmetry
 				};
 				break;
 			case SymmetryAxis.X | SymmetryAxis.Y:
-				list = new List<int>
+				indices = new List<int>
 				{
 					1,
 					2,
@@ -419,43 +419,43 @@ namespace ClayKernel.Symmetry
 				};
 				break;
 			case SymmetryAxis.X:
-				list = new List<int>
+				indices = new List<int>
 				{
 					1
 				};
 				break;
 			case SymmetryAxis.Y:
-				list = new List<int>
+				indices = new List<int>
 				{
 					2
 				};
 				break;
 			case SymmetryAxis.Z:
-				list = new List<int>
+				indices = new List<int>
 				{
 					3
 				};
 				break;
 			}
-			return list;
+			return indices;
 		}
 
 		internal List<Plane> GetAxisPlanes()
 		{
-			List<Plane> list = new List<Plane>();
+			List<Plane> planes = new List<Plane>();
 			if (Axis.HasFlag(SymmetryAxis.X))
 			{
-				list.Add(GetAxisPlane(SymmetryAxis.X));
+				planes.Add(GetAxisPlane(SymmetryAxis.X));
 			}
 			if (Axis.HasFlag(SymmetryAxis.Y))
 			{
-				list.Add(GetAxisPlane(SymmetryAxis.Y));
+				planes.Add(GetAxisPlane(SymmetryAxis.Y));
 			}
 			if (Axis.HasFlag(SymmetryAxis.Z))
 			{
-				list.Add(GetAxisPlane(SymmetryAxis.Z));
+				planes.Add(GetAxisPlane(SymmetryAxis.Z));
 			}
-			return list;
+			return planes;
 		}
 
 		/// <summary>
@@ -483,23 +483,23 @@ namespace ClayKernel.Symmetry
 
 		internal Plane GetAxisPlane(SymmetryAxis axis)
 		{
-			Vector3d vector3d = Vector3d.Unset;
+			Vector3d normal = Vector3d.Unset;
 			switch (axis)
 			{
 			case SymmetryAxis.X:
-				vector3d = SymmetryPlane.XAxis;
+				normal = SymmetryPlane.XAxis;
 				break;
 			case SymmetryAxis.Y:
-				vector3d = SymmetryPlane.YAxis;
+				normal = SymmetryPlane.YAxis;
 				break;
 			case SymmetryAxis.Z:
-				vector3d = SymmetryPlane.ZAxis;
+				normal = SymmetryPlane.ZAxis;
 				break;
 			default:
 				// Only one single axis is allowed; combined flags or none throw.
 				throw new ArgumentException(string.Format(StringTable.GetString(5234), axis));
 			}
-			return new Plane(SymmetryPlane.Origin, vector3d);
+			return new Plane(SymmetryPlane.Origin, normal);
 		}
 	}
 	[DataContract]
@@ -540,29 +540,29 @@ namespace ClayKernel.Symmetry
 
 		internal static SymmetryInfoV2 DeserializeLegacy(ClayKernel.Geometry.Clay clay, byte[] data)
 		{
-			SymmetryInfoV2 symmetryInfoV = SymmetryInfoV2.Empty;
+			SymmetryInfoV2 converted = SymmetryInfoV2.Empty;
 			SymmetryInfo symmetryInfo = SerializedObjectReader.Deserialize<SymmetryInfo>(data);
 			if (symmetryInfo != null)
 			{
-				symmetryInfoV.Threshold = symmetryInfo.Threshold;
-				symmetryInfoV.SymmetryEdgeEdges = new ClayMeshing.AxisEdgeMap();
-				symmetryInfoV.SymmetryEdgeVertices = new ClayMeshing.AxisEdgeMap();
+				converted.Threshold = symmetryInfo.Threshold;
+				converted.SymmetryEdgeEdges = new ClayMeshing.AxisEdgeMap();
+				converted.SymmetryEdgeVertices = new ClayMeshing.AxisEdgeMap();
 				// Old data stored only axis flags, so planes are rebuilt as world planes through
 				// the origin.
-				Plane[] array = symmetryInfo.GetLegacyPlanes();
-				for (int i = 0; i < array.Length; i++)
+				Plane[] legacyPlanes = symmetryInfo.GetLegacyPlanes();
+				for (int i = 0; i < legacyPlanes.Length; i++)
 				{
 					// The first legacy plane becomes the Z frame, so later world planes are
 					// matched against that frame.
-					SymmetryAxis symmetryAxis = symmetryInfoV.DetectAxisFromPlane(array[i], 0.001);
+					SymmetryAxis symmetryAxis = converted.DetectAxisFromPlane(legacyPlanes[i], 0.001);
 					// A null vertex list lets MirrorVertices pick its own vertices instead of a
 					// boundary list.
-					ClayMeshing.PairResult pairResult = SymmetryMirror.MirrorVertices(clay, symmetryInfoV.GetAxisPlane(symmetryAxis), symmetryInfo.Threshold, null);
-					symmetryInfoV.SymmetryEdgeEdges.Add(symmetryAxis, pairResult.Pairs.Item1);
-					symmetryInfoV.SymmetryEdgeVertices.Add(symmetryAxis, pairResult.Pairs.Item2);
+					ClayMeshing.PairResult pairResult = SymmetryMirror.MirrorVertices(clay, converted.GetAxisPlane(symmetryAxis), symmetryInfo.Threshold, null);
+					converted.SymmetryEdgeEdges.Add(symmetryAxis, pairResult.Pairs.Item1);
+					converted.SymmetryEdgeVertices.Add(symmetryAxis, pairResult.Pairs.Item2);
 				}
 			}
-			return symmetryInfoV;
+			return converted;
 		}
 
 		/// <summary>
@@ -570,20 +570,20 @@ namespace ClayKernel.Symmetry
 		/// </summary>
 		private Plane[] GetLegacyPlanes()
 		{
-			List<Plane> list = new List<Plane>(3);
+			List<Plane> planes = new List<Plane>(3);
 			if (Axis.HasFlag(SymmetryAxis.X))
 			{
-				list.Add(Plane.WorldYZ);
+				planes.Add(Plane.WorldYZ);
 			}
 			if (Axis.HasFlag(SymmetryAxis.Y))
 			{
-				list.Add(Plane.WorldZX);
+				planes.Add(Plane.WorldZX);
 			}
 			if (Axis.HasFlag(SymmetryAxis.Z))
 			{
-				list.Add(Plane.WorldXY);
+				planes.Add(Plane.WorldXY);
 			}
-			return list.ToArray();
+			return planes.ToArray();
 		}
 	}
 }
