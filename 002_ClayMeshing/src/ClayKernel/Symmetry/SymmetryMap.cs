@@ -23,36 +23,36 @@ namespace ClayKernel.Symmetry
 		/// <summary>
 		/// Class copy constructor
 		/// </summary>
-		internal SymmetryMap(SymmetryMap c)
+		internal SymmetryMap(SymmetryMap other)
 		{
 			// Null is the default and means no map was recorded; the blocks below replace it only
 			// when the source has an array.
 			FacesMap = null;
 			EdgesMap = null;
 			VerticesMap = null;
-			FacesCount = c.FacesCount;
-			EdgesCount = c.EdgesCount;
-			VerticesCount = c.VerticesCount;
+			FacesCount = other.FacesCount;
+			EdgesCount = other.EdgesCount;
+			VerticesCount = other.VerticesCount;
 
-			if (c.FacesMap != null)
+			if (other.FacesMap != null)
 			{
 				// Copies into a fresh array so later edits to this map never change the source
 				// map's array; a null source array stays null here.
-				var count = c.FacesMap.Length;
+				var count = other.FacesMap.Length;
 				FacesMap = new int[count];
-				Array.Copy(c.FacesMap, FacesMap, count);
+				Array.Copy(other.FacesMap, FacesMap, count);
 			}
-			if (c.EdgesMap != null)
+			if (other.EdgesMap != null)
 			{
-				var count = c.EdgesMap.Length;
+				var count = other.EdgesMap.Length;
 				EdgesMap = new int[count];
-				Array.Copy(c.EdgesMap, EdgesMap, count);
+				Array.Copy(other.EdgesMap, EdgesMap, count);
 			}
-			if (c.VerticesMap != null)
+			if (other.VerticesMap != null)
 			{
-				var count = c.VerticesMap.Length;
+				var count = other.VerticesMap.Length;
 				VerticesMap = new int[count];
-				Array.Copy(c.VerticesMap, VerticesMap, count);
+				Array.Copy(other.VerticesMap, VerticesMap, count);
 			}
 		}
 
