@@ -612,10 +612,10 @@ namespace ClayMeshing
             SymmetryAxis axis = SymmetryInfoV2.AxisFromCode(component);
             if (axis != SymmetryAxis.none)
             {
-                foreach (SymmetryAxis flag in Enum.GetValues(typeof(SymmetryAxis)))
+                foreach (SymmetryAxis singleAxis in Enum.GetValues(typeof(SymmetryAxis)))
                 {
-                    if (flag != SymmetryAxis.none && axis.HasFlag(flag))
-                        edgeMap[flag].ForEach(edge => boundaries.Add(edge));
+                    if (singleAxis != SymmetryAxis.none && axis.HasFlag(singleAxis))
+                        edgeMap[singleAxis].ForEach(edge => boundaries.Add(edge));
                 }
             }
 
