@@ -10,24 +10,24 @@ namespace ClayMeshing
     {
         public static string LookupText = StringTable.GetString(11960);
 
-        public static byte[] SerializeTemplate(SignetRingTemplate multipleboorstrapTemplate)
+        public static byte[] SerializeTemplate(SignetRingTemplate template)
         {
             byte[] data;
 
-            using (var multipleboorstrapMemoryStream = new MemoryStream())
+            using (var stream = new MemoryStream())
             {
-                var binaryFormatter =
+                var serializer =
                     new DataContractSerializer(
                         typeof(SignetRingTemplate));
                 // The binary XML writer gives a smaller byte array than text XML for the same
                 // contract.
-                XmlDictionaryWriter binaryWriter = XmlDictionaryWriter.CreateBinaryWriter(multipleboorstrapMemoryStream);
+                XmlDictionaryWriter binaryWriter = XmlDictionaryWriter.CreateBinaryWriter(stream);
                 
-                binaryFormatter.WriteObject(binaryWriter, multipleboorstrapTemplate);
+                serializer.WriteObject(binaryWriter, template);
                 // Flush before ToArray, or buffered bytes would be missing from the result.
                 binaryWriter.Flush();
 
-                data = multipleboorstrapMemoryStream.ToArray();
+                data = stream.ToArray();
             }
 
             return data;
@@ -35,17 +35,17 @@ namespace ClayMeshing
 
         public static SignetRingTemplate DeserializeTemplate(byte[] data)
         {
-            using (var utopiaMemoryStream = new MemoryStream(data))
+            using (var stream = new MemoryStream(data))
             {
                 // A stream built over an array already starts at zero; setting it keeps the read
                 // from the first byte explicit.
-                utopiaMemoryStream.Position = 0;
-                var binaryFormatter = new DataContractSerializer(typeof(SignetRingTemplate));
+                stream.Position = 0;
+                var serializer = new DataContractSerializer(typeof(SignetRingTemplate));
                 // Default quotas bound sizes and depth while reading; larger templates fail to
                 // load rather than being cut short.
-                using (XmlDictionaryReader binaryReader = XmlDictionaryReader.CreateBinaryReader(utopiaMemoryStream,new XmlDictionaryReaderQuotas()))
+                using (XmlDictionaryReader binaryReader = XmlDictionaryReader.CreateBinaryReader(stream,new XmlDictionaryReaderQuotas()))
                 {
-                    return (SignetRingTemplate)binaryFormatter.ReadObject(binaryReader);
+                    return (SignetRingTemplate)serializer.ReadObject(binaryReader);
                 }
             }
         }
