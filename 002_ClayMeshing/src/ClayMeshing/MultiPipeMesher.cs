@@ -122,10 +122,10 @@ namespace ClayMeshing
         static void PlaneManupulating(ref Plane  tempPlane)
         {
             Vector3d tXAxis = new Vector3d(tempPlane.XAxis);
-            bool flagX = tXAxis.Unitize();
+            tXAxis.Unitize();
             tempPlane.XAxis = tXAxis;
             Vector3d tYaxis = new Vector3d(tempPlane.YAxis);
-            bool flagY = tYaxis.Unitize();
+            tYaxis.Unitize();
             tempPlane.YAxis =tYaxis;
         }
 
@@ -354,8 +354,8 @@ namespace ClayMeshing
                     // away from the pipe.
                     if (j == 0)
                     {
-                        List<int> temp = new List<int>(new int[] { countOfV + 3, countOfV + 2, countOfV + 1, countOfV });
-                        Cfaces.Add(temp);
+                        List<int> face = new List<int>(new int[] { countOfV + 3, countOfV + 2, countOfV + 1, countOfV });
+                        Cfaces.Add(face);
                     }
                     else if (j <= 1 && startFlag == 1) { }
                     else
@@ -371,8 +371,8 @@ namespace ClayMeshing
                         // the start cap.
                         if (j == curPlanes.Count - 1)
                         {
-                            List<int> temp = new List<int>(new int[] { countOfV, countOfV + 1, countOfV + 2, countOfV + 3 });
-                            Cfaces.Add(temp);
+                            List<int> face = new List<int>(new int[] { countOfV, countOfV + 1, countOfV + 2, countOfV + 3 });
+                            Cfaces.Add(face);
                         }
                     }
 
@@ -511,17 +511,17 @@ namespace ClayMeshing
             if (c1Box.Length != c2Box.Length)
                 if (c1Box.Length == 4) return;
 
-            List<int> temp = new List<int>() { c1Box[0], c1Box[1], c2Box[2], c2Box[3] };
-            FacesOfNewVertices.Add(new List<int>(temp));
+            List<int> face = new List<int>() { c1Box[0], c1Box[1], c2Box[2], c2Box[3] };
+            FacesOfNewVertices.Add(new List<int>(face));
 
-            temp = new List<int>() { c1Box[1], c1Box[2], c2Box[1], c2Box[2] };
-            FacesOfNewVertices.Add(new List<int>(temp));
+            face = new List<int>() { c1Box[1], c1Box[2], c2Box[1], c2Box[2] };
+            FacesOfNewVertices.Add(new List<int>(face));
 
-            temp = new List<int>() { c1Box[2], c1Box[3], c2Box[0], c2Box[1] };
-            FacesOfNewVertices.Add(new List<int>(temp));
+            face = new List<int>() { c1Box[2], c1Box[3], c2Box[0], c2Box[1] };
+            FacesOfNewVertices.Add(new List<int>(face));
 
-            temp = new List<int>() { c1Box[3], c1Box[0], c2Box[3], c2Box[0] };
-            FacesOfNewVertices.Add(temp);
+            face = new List<int>() { c1Box[3], c1Box[0], c2Box[3], c2Box[0] };
+            FacesOfNewVertices.Add(face);
         }
 
         /// <summary>
@@ -634,15 +634,15 @@ namespace ClayMeshing
                 {
                     // If the edges do not meet, a bridging quad joins the two pipes. Both pipes'
                     // corners then become vertices of the top and bottom polygons.
-                    List<int> temp = new List<int>();
+                    List<int> face = new List<int>();
                     if (inDatas[hIndex].Item2 == inDatas[nCounter].Item2)
                     {
                         if (inDatas[hIndex].Item2 == CurveEnd.Start)
                         {
-                            temp.Add(verticesOfCurveG[3]);
-                            temp.Add(verticesOfCurveG[2]);
-                            temp.Add(verticesOfCurveH[1]);
-                            temp.Add(verticesOfCurveH[0]);
+                            face.Add(verticesOfCurveG[3]);
+                            face.Add(verticesOfCurveG[2]);
+                            face.Add(verticesOfCurveH[1]);
+                            face.Add(verticesOfCurveH[0]);
 
                             FacesOfNewVertices[fIndex].Add(verticesOfCurveH[1]);
                             FacesOfNewVertices[gIndex].Add(verticesOfCurveH[0]);
@@ -653,10 +653,10 @@ namespace ClayMeshing
                         }
                         else
                         {
-                            temp.Add(verticesOfCurveG[0]);
-                            temp.Add(verticesOfCurveG[1]);
-                            temp.Add(verticesOfCurveH[2]);
-                            temp.Add(verticesOfCurveH[3]);
+                            face.Add(verticesOfCurveG[0]);
+                            face.Add(verticesOfCurveG[1]);
+                            face.Add(verticesOfCurveH[2]);
+                            face.Add(verticesOfCurveH[3]);
 
                             FacesOfNewVertices[fIndex].Add(verticesOfCurveH[2]);
                             FacesOfNewVertices[gIndex].Add(verticesOfCurveH[3]);
@@ -667,10 +667,10 @@ namespace ClayMeshing
                     }
                     else if (inDatas[hIndex].Item2 == CurveEnd.End)
                     {
-                        temp.Add(verticesOfCurveG[3]);
-                        temp.Add(verticesOfCurveG[2]);
-                        temp.Add(verticesOfCurveH[2]);
-                        temp.Add(verticesOfCurveH[3]);
+                        face.Add(verticesOfCurveG[3]);
+                        face.Add(verticesOfCurveG[2]);
+                        face.Add(verticesOfCurveH[2]);
+                        face.Add(verticesOfCurveH[3]);
 
                         FacesOfNewVertices[fIndex].Add(verticesOfCurveH[2]);
                         FacesOfNewVertices[gIndex].Add(verticesOfCurveH[3]);
@@ -680,10 +680,10 @@ namespace ClayMeshing
                     }
                     else
                     {
-                        temp.Add(verticesOfCurveG[0]);
-                        temp.Add(verticesOfCurveG[1]);
-                        temp.Add(verticesOfCurveH[1]);
-                        temp.Add(verticesOfCurveH[0]);
+                        face.Add(verticesOfCurveG[0]);
+                        face.Add(verticesOfCurveG[1]);
+                        face.Add(verticesOfCurveH[1]);
+                        face.Add(verticesOfCurveH[0]);
 
                         FacesOfNewVertices[fIndex].Add(verticesOfCurveH[1]);
                         FacesOfNewVertices[gIndex].Add(verticesOfCurveH[0]);
@@ -691,7 +691,7 @@ namespace ClayMeshing
                         FacesOfNewVertices[gIndex].Add(verticesOfCurveG[0]);
                        
                     }
-                    Cfaces.Add(temp);
+                    Cfaces.Add(face);
                 }
             }
 
@@ -709,12 +709,12 @@ namespace ClayMeshing
             SortedDictionary<Point3d, int> list = new SortedDictionary<Point3d, int>(new PlanarPointComparer());
             foreach (int sortBox in sortBoxs)
             {
-                Point3d tempr3d;
-                worldToPlane.RemapToPlaneSpace(Cvertices[sortBox], out tempr3d);
+                Point3d localPoint;
+                worldToPlane.RemapToPlaneSpace(Cvertices[sortBox], out localPoint);
 
                 // The comparer never returns 0, so Add never throws on equal keys. Two coincident
                 // points can both be kept.
-                list.Add(tempr3d, sortBox);
+                list.Add(localPoint, sortBox);
             }
 
             return new List<int>(list.Values);
@@ -881,44 +881,44 @@ namespace ClayMeshing
                 }
                 else
                 {
-                    List<int> temp = new List<int>();
+                    List<int> face = new List<int>();
                     if (currentGroup[j].Item2 == currentGroup[nCounter].Item2)
                     {
                         if (currentGroup[j].Item2 == CurveEnd.Start)
                         {
-                            temp.Add(verticesOfCurveNC[3]);
-                            temp.Add(verticesOfCurveNC[2]);
-                            temp.Add(verticesOfCurveJ[1]);
-                            temp.Add(verticesOfCurveJ[0]);
+                            face.Add(verticesOfCurveNC[3]);
+                            face.Add(verticesOfCurveNC[2]);
+                            face.Add(verticesOfCurveJ[1]);
+                            face.Add(verticesOfCurveJ[0]);
                         }
                         else
                         {
-                            temp.Add(verticesOfCurveNC[0]);
-                            temp.Add(verticesOfCurveNC[1]);
-                            temp.Add(verticesOfCurveJ[2]);
-                            temp.Add(verticesOfCurveJ[3]);
+                            face.Add(verticesOfCurveNC[0]);
+                            face.Add(verticesOfCurveNC[1]);
+                            face.Add(verticesOfCurveJ[2]);
+                            face.Add(verticesOfCurveJ[3]);
                         }
                     }
                     else if (currentGroup[j].Item2 == CurveEnd.End)
                     {
-                        temp.Add(verticesOfCurveNC[3]);
-                        temp.Add(verticesOfCurveNC[2]);
-                        temp.Add(verticesOfCurveJ[2]);
-                        temp.Add(verticesOfCurveJ[3]);
+                        face.Add(verticesOfCurveNC[3]);
+                        face.Add(verticesOfCurveNC[2]);
+                        face.Add(verticesOfCurveJ[2]);
+                        face.Add(verticesOfCurveJ[3]);
                     }
                     else
                     {
-                        temp.Add(verticesOfCurveNC[0]);
-                        temp.Add(verticesOfCurveNC[1]);
-                        temp.Add(verticesOfCurveJ[1]);
-                        temp.Add(verticesOfCurveJ[0]);
+                        face.Add(verticesOfCurveNC[0]);
+                        face.Add(verticesOfCurveNC[1]);
+                        face.Add(verticesOfCurveJ[1]);
+                        face.Add(verticesOfCurveJ[0]);
                     }
 
-                    firstCurve.Add(temp[2]);
-                    firstCurve.Add(temp[1]);
-                    secondCurve.Add(temp[3]);
-                    secondCurve.Add(temp[0]);
-                    Cfaces.Add(temp);
+                    firstCurve.Add(face[2]);
+                    firstCurve.Add(face[1]);
+                    secondCurve.Add(face[3]);
+                    secondCurve.Add(face[0]);
+                    Cfaces.Add(face);
                 }
             }
 
@@ -955,12 +955,12 @@ namespace ClayMeshing
         /// polygon. Any polygon vertices left between the snapped ones are filled as extra faces.
         /// The polygon list is cleared at the end, so it is not added again in CloseJunctions.
         /// </summary>
-        void followingCreat(int mArray, int[] craetData)
+        void followingCreat(int mArray, int[] pointIndices)
         {
             List<int> planeIndex = new List<int>(FacesOfNewVertices[mArray]);
             // A size mismatch leaves the polygon unchanged. It can still be added as an open face
             // later.
-            if (planeIndex.Count != craetData.Length)
+            if (planeIndex.Count != pointIndices.Length)
                 return;
             List<int> matchedList = new List<int>();
             List<int> originIndexBox = new List<int>();
@@ -970,12 +970,12 @@ namespace ClayMeshing
 
             // Each pass picks the closest pair found over all polygon vertices. The vertex is
             // moved to that point, and that polygon vertex is removed so it is not matched twice.
-            for (int currentpointIndex = 0; currentpointIndex < craetData.Length; currentpointIndex++)
+            for (int currentpointIndex = 0; currentpointIndex < pointIndices.Length; currentpointIndex++)
             {
                 double minDis = Double.MaxValue;
                 for (int currentIndex = 0; currentIndex < planeIndex.Count; currentIndex++)
                 {
-                    Vector3d distanceVector = Cvertices[craetData[currentpointIndex]] - Cvertices[planeIndex[currentIndex]];
+                    Vector3d distanceVector = Cvertices[pointIndices[currentpointIndex]] - Cvertices[planeIndex[currentIndex]];
 
                     if (distanceVector.Length < minDis)
                     {
@@ -985,11 +985,11 @@ namespace ClayMeshing
                     }
                 }
 
-                Cvertices[craetData[minPointList]] = Cvertices[planeIndex[minIndexs]];
+                Cvertices[pointIndices[minPointList]] = Cvertices[planeIndex[minIndexs]];
 
                 originIndexBox.Add(planeIndex[minIndexs]);
                 planeIndex.RemoveAt(minIndexs);
-                matchedList.Add(craetData[minPointList]);
+                matchedList.Add(pointIndices[minPointList]);
 
             }
 
@@ -1068,13 +1068,13 @@ namespace ClayMeshing
 
                 Curve currentCurve = PipeCurves[temTargetList[i].Item1].InCurve;
 
-                double testVari = temTargetList[i].Item2 == CurveEnd.End ?
+                double nearEndParameter = temTargetList[i].Item2 == CurveEnd.End ?
                                                        PipeCurves[temTargetList[i].Item1].InCurve.Domain.Max - 0.1 :
                                                        PipeCurves[temTargetList[i].Item1].InCurve.Domain.Min + 0.1;
 
-                Point3d pont123 = currentCurve.PointAt(testVari);
+                Point3d nearEndPoint = currentCurve.PointAt(nearEndParameter);
                 double parOfS, parOfT;
-                bool ff = tempSphereForAngle.ClosestParameter(pont123, out parOfS, out parOfT);
+                tempSphereForAngle.ClosestParameter(nearEndPoint, out parOfS, out parOfT);
 
                 double t = Rhino.RhinoMath.ToDegrees(parOfT);
                 double s = Rhino.RhinoMath.ToDegrees(parOfS);
