@@ -238,9 +238,9 @@ namespace ClayMeshing {
             // face average and given to the old point instead. 0.06524759 + 0.9347524 ≈ 1, so the
             // total weight is still 3 + extraValence before dividing.
             if (vertexClayEdgeCount == 3) {
-                var temp1 = ValenceThreeWeight + extraValence;
+                var locationWeight = ValenceThreeWeight + extraValence;
                 averageFacePoint = Point3fTools.Scale(averageFacePoint, 0.9347524f);
-                location = Point3fTools.Scale(location, temp1);
+                location = Point3fTools.Scale(location, locationWeight);
                 var point = Point3fTools.Add(new[] {averageFacePoint, averageEdgeMidPoint, location});
                 return Point3fTools.Scale(point, 1f / (vertexClayEdgeCount + extraValence));
             }
@@ -248,15 +248,15 @@ namespace ClayMeshing {
             // Round vertices always use the quad-valence weights (Q + 2R + P) / 4, whatever their
             // real edge count. For n = 4 this matches the general rule: (Q + 2R + 1·P) / 4.
             if (source.Vertices[vertexIndex].TypeInPrimitive == ClayKernel.ClayMeshVertexType.Round) {
-                var point1 = Point3fTools.Add(new[] {averageFacePoint, averageEdgeMidPoint, location});
-                return Point3fTools.Scale(point1, 0.25f);
+                var point = Point3fTools.Add(new[] {averageFacePoint, averageEdgeMidPoint, location});
+                return Point3fTools.Scale(point, 0.25f);
             }
 
             // This is the general rule (Q + 2R + (n − 3 + k)P) / (n + k), where k is the extra
             // valence. For n = 5 and k = 0 that is (Q + 2R + 2P) / 5.
             location = Point3fTools.Scale(location, vertexClayEdgeCount - 3 + extraValence);
-            var point2 = Point3fTools.Add(new[] {averageFacePoint, averageEdgeMidPoint, location});
-            return Point3fTools.Scale(point2, 1f / (vertexClayEdgeCount + extraValence));
+            var combined = Point3fTools.Add(new[] {averageFacePoint, averageEdgeMidPoint, location});
+            return Point3fTools.Scale(combined, 1f / (vertexClayEdgeCount + extraValence));
         }
 
         /// <summary>Calculates point of a vertex in 3D space, if the vertex is marked to be connected to a crease edge.</summary>
