@@ -254,8 +254,8 @@ namespace ClayMeshing
                     if (newPath.IsClosed)
                     {
                         double t;
-                        var success1 = newPath.ClosestPoint(sourceClay.ComputeFaceCenter(selection[0]), out t);
-                        var success2 = newPath.ChangeClosedCurveSeam(t);
+                        newPath.ClosestPoint(sourceClay.ComputeFaceCenter(selection[0]), out t);
+                        newPath.ChangeClosedCurveSeam(t);
                     }
                 }
                 path = newPath;
