@@ -111,7 +111,7 @@ namespace ClayMeshing
 
             // The pair is marked seen before the edge check below, so a rejected edge pair still
             // blocks later duplicates.
-            var r = crossedNeighbor[thisType].Add(tU);
+            crossedNeighbor[thisType].Add(tU);
 
             newNeighbor = new BreakPoint(this) { Clay = isUsed };
 
