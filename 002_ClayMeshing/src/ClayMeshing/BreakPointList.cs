@@ -80,7 +80,7 @@ namespace ClayMeshing
             foreach (var item in oneArrayPointArray.Keys.ToList())
             {
                 // Copies the point so that Transform does not change the stored tuple value.
-                Point3d trlPt2 = new Point3d(oneArrayPointArray[item].Item2);
+                Point3d mappedPoint = new Point3d(oneArrayPointArray[item].Item2);
                 int newIndex = item;
 
                 // Region 0 keeps its own edge index and point; any other region takes the mapped
@@ -89,10 +89,10 @@ namespace ClayMeshing
                 {
                     newIndex = groupThreeDots[item].Item2;
 
-                    trlPt2.Transform(degreeOfSimilarity[groupThreeDots[item].Item1]);
+                    mappedPoint.Transform(degreeOfSimilarity[groupThreeDots[item].Item1]);
                 }
 
-                oneArrayPointArray[item] = new Tuple<int, Point3d>(newIndex, trlPt2);
+                oneArrayPointArray[item] = new Tuple<int, Point3d>(newIndex, mappedPoint);
             }
         }
     }
