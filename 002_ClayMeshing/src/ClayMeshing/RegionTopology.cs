@@ -228,7 +228,7 @@ namespace ClayMeshing
             #region rhinoname
             var faceMask = BitArrayHelpers.ToBitArray(faces, clay.Faces.Length);
             var initial = new HashSet<int>();
-            var startAdded = initial.Add(startFace);
+            initial.Add(startFace);
             var connected = initial;
             var pending = new Stack<int>(faces.Count);
             pending.Push(startFace);
@@ -654,7 +654,7 @@ namespace ClayMeshing
             {
                 return BoundaryState.Open;
             }
-            var hashSet = BitArrayHelpers.ToBitArray(
+            var loopEdgeMask = BitArrayHelpers.ToBitArray(
                 edges, 
                 clay.Edges.Length);
 
@@ -682,7 +682,7 @@ namespace ClayMeshing
                 }
                 for (var neighbour = 0; neighbour < connectedEdges.Count; neighbour++)
                 {
-                    if (hashSet[connectedEdges[neighbour]])
+                    if (loopEdgeMask[connectedEdges[neighbour]])
                     {
                         connected = true;
                         // Each edge is counted once for every loop edge that touches it. More than
