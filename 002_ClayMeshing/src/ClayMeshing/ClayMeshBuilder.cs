@@ -474,7 +474,7 @@ namespace ClayMeshing
                     var point = new Point3f(ring[i].X, ring[i].Y, ring[i].Z);
                     var direction = new Vector3d(centroid - point);
                     // Unitize makes the step length come from distance * step alone.
-                    var bl = direction.Unitize();
+                    direction.Unitize();
                     point.Transform(Transform.Translation(direction * distance * step));
                     result[step * count + i] = point;
                 }
