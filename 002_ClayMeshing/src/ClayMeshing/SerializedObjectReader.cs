@@ -27,9 +27,7 @@ namespace ClayMeshing
                     // lift the size and depth limits for large objects.
                     using (XmlDictionaryReader readerXml = XmlDictionaryReader.CreateBinaryReader(reader, XmlDictionaryReaderQuotas.Max))
                     {
-                        object obj = deserializer.ReadObject(readerXml);
-
-                        return (T)obj;
+                        return (T)deserializer.ReadObject(readerXml);
                     }
                 }
             }
