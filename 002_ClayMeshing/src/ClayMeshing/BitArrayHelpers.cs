@@ -273,7 +273,7 @@ namespace ClayMeshing {
                     {
                         double u, v;
                         Rhino.Geometry.Point3f ptf = clay.Vertices[vindex].Location;
-                        bool found = informationalPlane.ClosestParameter((Rhino.Geometry.Point3d) ptf, out u, out v);
+                        informationalPlane.ClosestParameter((Rhino.Geometry.Point3d) ptf, out u, out v);
                         Rhino.Geometry.Point3d planePoint = informationalPlane.PointAt(u, v);
 
                         if (!(((Rhino.Geometry.Point3d) ptf - planePoint).Length <= Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance))
@@ -361,8 +361,8 @@ namespace ClayMeshing {
             switch (mode)
             {
                 // Object mode always yields the single index 0.
-                case ClayKernel.SelectionMode.Object: var dhullset = new List<int>(1) { 0 };
-                    return new SelectionState(){Bits = ToBitArray(dhullset, 1), Indices = dhullset};
+                case ClayKernel.SelectionMode.Object: var objectIndices = new List<int>(1) { 0 };
+                    return new SelectionState(){Bits = ToBitArray(objectIndices, 1), Indices = objectIndices};
 
                 case ClayKernel.SelectionMode.Face: return VerticesToFaces(clay, vertexIndices, includePartial);
 
@@ -737,20 +737,20 @@ namespace ClayMeshing {
 
         private static SelectionState FacesToEdges(ClayKernel.Geometry.Clay clay, System.Collections.Generic.List<int> faceIndices)
         {
-            HashSet<int> muset = new HashSet<int>();
+            HashSet<int> edgeSet = new HashSet<int>();
             foreach (var index in faceIndices)
             {
                 Face thisface = clay.Faces[index];
 
                 for (int i = 0; i < thisface.CurrentEdges; ++i)
                 {
-                    muset.Add(thisface.Edges[i]);
+                    edgeSet.Add(thisface.Edges[i]);
                 }
             }
 
             // HashSet order carries into Indices, so no particular order is promised.
-            var muset2 = muset.ToList();
-            return new SelectionState(){Indices = muset2, Bits = ToBitArray(muset2, clay.Edges.Length)};
+            var edges = edgeSet.ToList();
+            return new SelectionState(){Indices = edges, Bits = ToBitArray(edges, clay.Edges.Length)};
         }
 
         private static bool TryGetLoopStart(ClayKernel.Geometry.Clay clay, System.Collections.Generic.List<int> edgeLoop, out int first, out int second)
@@ -841,31 +841,31 @@ namespace ClayMeshing {
 
         internal static SelectionState FloodFillRegion(ClayKernel.Geometry.Clay clay, System.Collections.Generic.List<int> selection)
         {
-            System.Collections.Generic.Stack<int> S = new System.Collections.Generic.Stack<int>(selection);
+            System.Collections.Generic.Stack<int> pendingEdges = new System.Collections.Generic.Stack<int>(selection);
             System.Collections.BitArray visitedEdges = new System.Collections.BitArray(clay.Edges.Length);
 
-            while (S.Count > 0)
+            while (pendingEdges.Count > 0)
             {
                 // A fresh stamp per seed keeps the face stamps of an earlier seed's walk from
                 // blocking this one.
                 System.UInt32 stamp = clay.NextVisitStamp();
-                int edgeIndex = S.Pop();
+                int edgeIndex = pendingEdges.Pop();
 
                 // AddToRegion appends to the list passed in as selection, which is also the list
                 // returned, so the caller's list grows.
                 if (AddToRegion(clay, ref visitedEdges, ref selection, edgeIndex, stamp))
                 {
-                    System.Collections.Generic.Stack<int> E = GetNextRegionEdges(clay, visitedEdges, edgeIndex, stamp);
+                    System.Collections.Generic.Stack<int> regionEdges = GetNextRegionEdges(clay, visitedEdges, edgeIndex, stamp);
 
-                    while (E.Count > 0)
+                    while (regionEdges.Count > 0)
                     {
-                        int ei = E.Pop();
+                        int ei = regionEdges.Pop();
                         if (AddToRegion(clay, ref visitedEdges, ref selection, ei, stamp))
                         {
                             System.Collections.Generic.Stack<int> thisEtoPush = GetNextRegionEdges(clay, visitedEdges, ei, stamp);
                             foreach (var ethis in thisEtoPush)
                             {
-                                E.Push(ethis);
+                                regionEdges.Push(ethis);
                             }
                         }
                     }
@@ -952,13 +952,13 @@ namespace ClayMeshing {
 
         internal static SelectionState ExtractEdgeRegion(ClayKernel.Geometry.Clay clay, System.Collections.Generic.List<int> edgeIndices)
         {
-            System.Collections.Generic.Stack<int> S = new System.Collections.Generic.Stack<int>(edgeIndices);
+            System.Collections.Generic.Stack<int> pendingEdges = new System.Collections.Generic.Stack<int>(edgeIndices);
             System.Collections.Generic.List<int> outputList = new List<int>();
             System.Collections.BitArray retedges = new System.Collections.BitArray(clay.Edges.Length);
 
-            while (S.Count > 0)
+            while (pendingEdges.Count > 0)
             {
-                int currentLine = S.Pop();
+                int currentLine = pendingEdges.Pop();
                 Edge thislineEdge = clay.Edges[currentLine];
                 if (!retedges[currentLine])
                 {
@@ -1262,7 +1262,7 @@ namespace ClayMeshing {
             {
                 foreach (var pfc in clay.CollectConnectedEdges(index, clay.NextVisitStamp()))
                 {
-                    bool add = expfacs.Add(pfc);
+                    expfacs.Add(pfc);
                 }
             }
 
@@ -1303,12 +1303,12 @@ namespace ClayMeshing {
 
         internal static System.Collections.Generic.List<int> RemoveEdgeFromSelection(ClayKernel.Geometry.Clay clay, System.Tuple<List<int>, System.Collections.BitArray> selection, int edgeIndex, bool checkBackProp)
         {
-            var whatsleft = selection.Item1;
+            var remainingEdges = selection.Item1;
             System.Collections.BitArray leftbits = selection.Item2;
 
             // Both parts of the passed selection are changed in place: the edge is dropped from
             // the list and its bit is cleared.
-            whatsleft.Remove(edgeIndex);
+            remainingEdges.Remove(edgeIndex);
             leftbits[edgeIndex] = false;
             System.UInt32 stamp = clay.NextVisitStamp();
             List<int> faceselected = clay.CollectConnectedEdges(edgeIndex, stamp);
@@ -1316,7 +1316,7 @@ namespace ClayMeshing {
             // the remaining edges that are not connected to the removed edge
             var newedges = new List<int>();
 
-            foreach (var edgein in whatsleft)
+            foreach (var edgein in remainingEdges)
             {
                 if (!faceselected.Contains(edgein))
                 {
@@ -1332,12 +1332,12 @@ namespace ClayMeshing {
                     // Xor needs both arrays to be the same length, so selection.Item2 must be
                     // sized to the edge count. moreThanOneBackProp ends true only when the flood
                     // fill from the remaining edges reproduces leftbits bit for bit.
-                    System.Collections.BitArray bit2hand = FloodFillRegion(clay, new List<int>(newedges)).Bits.Xor(leftbits);
+                    System.Collections.BitArray differingBits = FloodFillRegion(clay, new List<int>(newedges)).Bits.Xor(leftbits);
 
                     moreThanOneBackProp = true;
-                    for (int i = 0; i < bit2hand.Length; ++i)
+                    for (int i = 0; i < differingBits.Length; ++i)
                     {
-                        if (bit2hand[i])
+                        if (differingBits[i])
                         {
                             moreThanOneBackProp = false;
                         }
@@ -1359,7 +1359,7 @@ namespace ClayMeshing {
             var other = FloodFillRegion(clay, new List<int>(pickbackprop)).Indices;
             // After RemoveAll, appending pickbackprop puts the picked edges at the end of the
             // list, with the removed edge last.
-            var countoutput = other.RemoveAll(pickfromrightpfc => pickbackprop.Contains(pickfromrightpfc));
+            other.RemoveAll(pickfromrightpfc => pickbackprop.Contains(pickfromrightpfc));
             // and then added back at the end
             other.AddRange(pickbackprop);
             var stack = other;
