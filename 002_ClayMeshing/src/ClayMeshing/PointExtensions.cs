@@ -119,7 +119,7 @@ namespace ClayMeshing
                         // signed slot counter well defined.
                         while (faceSlot < (long)((ulong)clay.Edges[edgeIndex].FacesAdj))
                         {
-                            bool added = faceSet.Add(clay.Edges[edgeIndex].Faces[faceSlot]);
+                            faceSet.Add(clay.Edges[edgeIndex].Faces[faceSlot]);
                             faceSlot++;
                         }
                     }
@@ -154,7 +154,7 @@ namespace ClayMeshing
             sum.Z = sum.Z / faceIndices.Count;
             // The average of unit normals is shorter than one when faces disagree, so it is
             // rescaled to length one; opposite normals cancel to zero and cannot be unitized.
-            bool unitized = sum.Unitize();
+            sum.Unitize();
             return (Vector3d)sum;
         }
 
@@ -250,7 +250,7 @@ namespace ClayMeshing
                                 int b = faceMesh.Vertices.Add(nurbs.PointAt(uDomain.ParameterAt((double)u * uStep), vDomain.ParameterAt((double)(v + 1) * vStep)));
                                 int c = faceMesh.Vertices.Add(nurbs.PointAt(uDomain.ParameterAt((double)(u + 1) * uStep), vDomain.ParameterAt((double)(v + 1) * vStep)));
                                 int d = faceMesh.Vertices.Add(nurbs.PointAt(uDomain.ParameterAt((double)(u + 1) * uStep), vDomain.ParameterAt((double)v * vStep)));
-                                int quad = faceMesh.Faces.AddFace(a, b, c, d);
+                                faceMesh.Faces.AddFace(a, b, c, d);
                             }
                         }
 
@@ -276,11 +276,11 @@ namespace ClayMeshing
 
             // Merging identical vertices welds the per-quad and per-face copies so the mesh
             // becomes connected before normals are unified.
-            bool combined = mesh.Vertices.CombineIdentical(true, true);
-            bool normalsComputed = mesh.FaceNormals.ComputeFaceNormals();
+            mesh.Vertices.CombineIdentical(true, true);
+            mesh.FaceNormals.ComputeFaceNormals();
             // Unifying after face normals are computed makes neighbouring faces point the same
             // way.
-            int unified = mesh.UnifyNormals();
+            mesh.UnifyNormals();
             return mesh.IsValid;
         }
     }
