@@ -101,11 +101,11 @@ namespace ClayMeshing
 				double endFraction = (curveParameters.Parameters[i + 1] + offset) % 1.0;
 				double startLength = startFraction * length;
 				double endLength = endFraction * length;
-				double t;
-				bool startFailed = !curve.LengthParameter(startLength, out t);
-				double t2;
-				bool endFailed = !curve.LengthParameter(endLength, out t2);
-				List<Point3d> segmentPoints = DivideCurve(curve.Trim(t, t2), divisionCount);
+				double startParameter;
+				curve.LengthParameter(startLength, out startParameter);
+				double endParameter;
+				curve.LengthParameter(endLength, out endParameter);
+				List<Point3d> segmentPoints = DivideCurve(curve.Trim(startParameter, endParameter), divisionCount);
 				// Each later piece starts where the previous one ended, so its first point is
 				// dropped to avoid a duplicate.
 				bool notFirst = i > 0;
