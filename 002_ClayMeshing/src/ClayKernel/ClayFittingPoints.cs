@@ -11,24 +11,24 @@ namespace ClayKernel
         private static double PlaneFitting = 0.1;
 
         /// <summary>
-        /// limitPositions must line up one-to-one with c.Vertices, because GetTransVector and the
+        /// limitPositions must line up one-to-one with clay.Vertices, because GetTransVector and the
         /// loop below both index it by vertex number. An empty result leaves the mesh untouched.
         /// </summary>
-        internal static void RelaxPoints(ref Clay c, int geodesicsTimes)
+        internal static void RelaxPoints(ref Clay clay, int geodesicsTimes)
         {
-            var limitPositions = Subdivider.GetLimitPositions(c, geodesicsTimes);
+            var limitPositions = Subdivider.GetLimitPositions(clay, geodesicsTimes);
             if (limitPositions.Length != 0)
             {
                 // Vector de movimiento por vertice
-                var transVector = GetTransVector(c, limitPositions, geodesicsTimes, null);
-                for (var i = 0; i < c.Vertices.Length; ++i)
+                var transVector = GetTransVector(clay, limitPositions, geodesicsTimes, null);
+                for (var i = 0; i < clay.Vertices.Length; ++i)
                 {
-                    c.Vertices[i].Location.Transform(Transform.Translation(transVector[i]));
+                    clay.Vertices[i].Location.Transform(Transform.Translation(transVector[i]));
                 }
             }
         }
 
-        internal static bool ProjectPointsToCurve(Clay c, List<int> indices,
+        internal static bool ProjectPointsToCurve(Clay clay, List<int> indices,
             Curve curve, int geodesicsTimes)
         {
             if (indices == null || indices.Count == 0) return false;
@@ -37,20 +37,20 @@ namespace ClayKernel
 
             // The limit positions come back in the same order as `indices`, and entry i belongs to
             // vertex indices[i].
-            var limitPositions = Subdivider.GetLimitPositions(c, geodesicsTimes, indices);
+            var limitPositions = Subdivider.GetLimitPositions(clay, geodesicsTimes, indices);
             for (var i = 0; i < limitPositions.Length; ++i)
             {
                 // The ray starts at the limit position and points toward the control vertex.
                 // Scaling by the curve's bounding-box diagonal lets it span the whole curve.
-                var direction = c.Vertices[indices[i]].Location - limitPositions[i];
+                var direction = clay.Vertices[indices[i]].Location - limitPositions[i];
                 const double tolerance = 1e-12;
                 // When the vertex sits on its own limit position there is no direction to follow,
                 // so the vertex normal is used instead. A missing normal ends the call with false,
                 // and any vertices moved before this one stay moved.
                 if (direction.Length < tolerance)
                 {
-                    c.ComputeVertexNormal(indices[i], c.NextVisitStamp());
-                    direction = c.Vertices[indices[i]].Normal;
+                    clay.ComputeVertexNormal(indices[i], clay.NextVisitStamp());
+                    direction = clay.Vertices[indices[i]].Normal;
                     if (direction == Vector3f.Unset || direction.Length < 1e-12) return false;
 
                     var normalLine = new Line(limitPositions[i], diagonal * new Vector3d(direction));
@@ -62,7 +62,7 @@ namespace ClayKernel
                     // Only the first intersection is used. A vertex whose ray misses the curve
                     // keeps its old location.
                     var normalHit = normalIntersections[0].PointA;
-                    c.Vertices[indices[i]].Location = new Point3f
+                    clay.Vertices[indices[i]].Location = new Point3f
                     {
                         X = (float)normalHit.X,
                         Y = (float)normalHit.Y,
@@ -77,7 +77,7 @@ namespace ClayKernel
                     continue;
                 }
                 var hit = intersections[0].PointA;
-                c.Vertices[indices[i]].Location = new Point3f
+                clay.Vertices[indices[i]].Location = new Point3f
                 {
                     X = (float)hit.X,
                     Y = (float)hit.Y,
@@ -85,11 +85,11 @@ namespace ClayKernel
                 };
             }
             // Calculate the translation vector for the given vertices and move them by it
-            var newLimitPositions = Subdivider.GetLimitPositions(c, geodesicsTimes, indices);
-            var transVector = GetTransVector(c, newLimitPositions, geodesicsTimes, indices);
+            var newLimitPositions = Subdivider.GetLimitPositions(clay, geodesicsTimes, indices);
+            var transVector = GetTransVector(clay, newLimitPositions, geodesicsTimes, indices);
             for (var i = 0; i < newLimitPositions.Length; ++i)
             {
-                c.Vertices[indices[i]].Location.Transform(Transform.Translation(transVector[i]));
+                clay.Vertices[indices[i]].Location.Transform(Transform.Translation(transVector[i]));
             }
             return true;
         }
@@ -99,12 +99,12 @@ namespace ClayKernel
         /// where offset is how far the vertex sits from its limit position. With distance 4 and
         /// offset 2 this gives 16 / 2 = 8.
         /// </summary>
-        private static double ComputeDistanceRatio(Clay c, int index, double distance, int geodesicsTimes)
+        private static double ComputeDistanceRatio(Clay clay, int index, double distance, int geodesicsTimes)
         {
             var limitPositions =
-               Subdivider.GetLimitPositions(c, geodesicsTimes, new List<int> { index });
+               Subdivider.GetLimitPositions(clay, geodesicsTimes, new List<int> { index });
             var limitPosition = limitPositions[0];
-            var difference = distance - (c.Vertices[index].Location - limitPosition).Length;
+            var difference = distance - (clay.Vertices[index].Location - limitPosition).Length;
             if (difference <= 0) return distance;
             return distance * distance / difference;
         }
@@ -113,11 +113,11 @@ namespace ClayKernel
         /// Returns distance² divided by the gap between the two limit positions. A distance of 3
         /// and a gap of 1.5 give 6.
         /// </summary>
-        private static double ComputePairDistanceRatio(Clay c, int firstIndex, int secondIndex, double distance, int geodesicsTimes)
+        private static double ComputePairDistanceRatio(Clay clay, int firstIndex, int secondIndex, double distance, int geodesicsTimes)
         {
-            var l = Subdivider.GetLimitPositions(c, geodesicsTimes, new List<int> { firstIndex, secondIndex });
-            var first = l[0];
-            var second = l[1];
+            var limitPositions = Subdivider.GetLimitPositions(clay, geodesicsTimes, new List<int> { firstIndex, secondIndex });
+            var first = limitPositions[0];
+            var second = limitPositions[1];
             var separation = new Vector3f(first.X - second.X,
                            first.Y - second.Y,
                            first.Z - second.Z);
@@ -130,7 +130,7 @@ namespace ClayKernel
         /// Every vertex moves toward its own limit position, but all vertices share one magnitude.
         /// That magnitude comes from the vertex closest to the centroid of the limit positions.
         /// </summary>
-        private static Vector3d[] GetTransVector(Clay c, Point3f[] limitPositions, int geodesicsTimes, List<int> indices = null)
+        private static Vector3d[] GetTransVector(Clay clay, Point3f[] limitPositions, int geodesicsTimes, List<int> indices = null)
         {
 
             // Obtener centro de todos los puntos
@@ -142,51 +142,51 @@ namespace ClayKernel
             var dmin = double.MaxValue;
             var dmax = double.MaxValue;
             var normTotal = double.MaxValue;
-            var t = new Vector3d[limitPositions.Length];
+            var translations = new Vector3d[limitPositions.Length];
             if (indices == null)
             {
                 for (var i = 0; i < limitPositions.Length; ++i)
                 {
-                    var n1 = ((Point3d)(c.Vertices[i].Location) - center).Length;
-                    var v1 = new Vector3d(c.Vertices[i].Location - limitPositions[i]);
+                    var distanceToCenter = ((Point3d)(clay.Vertices[i].Location) - center).Length;
+                    var direction = new Vector3d(clay.Vertices[i].Location - limitPositions[i]);
                     // The strict < keeps the vertex nearest the centroid. dmax then holds the
                     // smallest distance rather than the largest.
-                    if (n1 < dmax)
+                    if (distanceToCenter < dmax)
                     {
-                        dmax = n1;
-                        normTotal = v1.Length;
-                        dmin = ComputeDistanceRatio(c, i, n1, geodesicsTimes);
+                        dmax = distanceToCenter;
+                        normTotal = direction.Length;
+                        dmin = ComputeDistanceRatio(clay, i, distanceToCenter, geodesicsTimes);
                     }
-                    v1.Unitize();
-                    t[i] = v1;
+                    direction.Unitize();
+                    translations[i] = direction;
                 }
                 // The shared length is (ratio / nearest distance) × that vertex's offset. A ratio
                 // of 8, a distance of 4 and an offset of 2 give 4.
                 var scale = dmin / dmax * normTotal;
                 for (var i = 0; i < limitPositions.Length; ++i)
-                    t[i] = t[i] * scale;
+                    translations[i] = translations[i] * scale;
             }
             else
             {
                 for (var i = 0; i < limitPositions.Length; ++i)
                 {
-                    var n1 = ((Point3d)(c.Vertices[indices[i]].Location) - center).Length;
-                    var v1 = new Vector3d(c.Vertices[indices[i]].Location - limitPositions[i]);
-                    if (n1 < dmax)
+                    var distanceToCenter = ((Point3d)(clay.Vertices[indices[i]].Location) - center).Length;
+                    var direction = new Vector3d(clay.Vertices[indices[i]].Location - limitPositions[i]);
+                    if (distanceToCenter < dmax)
                     {
-                        dmax = n1;
-                        normTotal = v1.Length;
-                        dmin = ComputeDistanceRatio(c, indices[i], n1, geodesicsTimes);
+                        dmax = distanceToCenter;
+                        normTotal = direction.Length;
+                        dmin = ComputeDistanceRatio(clay, indices[i], distanceToCenter, geodesicsTimes);
                     }
-                    v1.Unitize();
-                    t[i] = v1;
+                    direction.Unitize();
+                    translations[i] = direction;
                 }
                 var scale = dmin / dmax * normTotal;
                 for (var i = 0; i < limitPositions.Length; ++i)
-                    t[i] = t[i] * scale;
+                    translations[i] = translations[i] * scale;
             }
 
-            return t;
+            return translations;
 
         }
 
@@ -196,7 +196,7 @@ namespace ClayKernel
         /// Fewer than 4 points always count as planar, but the normal stays Unset. An empty list
         /// returns false.
         /// </summary>
-        private static bool PlaneFittingVertex_Basic(Clay c, List<int> list, out Vector3f planeNormalVector)
+        private static bool PlaneFittingVertex_Basic(Clay clay, List<int> list, out Vector3f planeNormalVector)
         {
             planeNormalVector = Vector3f.Unset;
             if (list.Count == 0) return false;
@@ -205,9 +205,9 @@ namespace ClayKernel
                 return true;
             }
 
-            var p0 = c.Vertices[list[0]].Location;
-            var v1 = c.Vertices[list[1]].Location - p0;
-            var v2 = c.Vertices[list[2]].Location - p0;
+            var p0 = clay.Vertices[list[0]].Location;
+            var v1 = clay.Vertices[list[1]].Location - p0;
+            var v2 = clay.Vertices[list[2]].Location - p0;
 
             planeNormalVector = Vector3f.CrossProduct(v1, v2);
 
@@ -218,7 +218,7 @@ namespace ClayKernel
             {
                 index++;
                 if (index == list.Count) return false;
-                v2 = c.Vertices[list[index]].Location - p0;
+                v2 = clay.Vertices[list[index]].Location - p0;
                 planeNormalVector = Vector3f.CrossProduct(v1, v2);
             }
             planeNormalVector.Unitize();
@@ -226,14 +226,14 @@ namespace ClayKernel
             // limit.
             for (int i = 2; i < index; i++)
             {
-                var newVector = (c.Vertices[list[i]].Location - p0);
+                var newVector = (clay.Vertices[list[i]].Location - p0);
                 if (System.Math.Abs(Vec3Tools.DeterminantFromVectors(v1, v2, newVector)) > PlaneFitting) return false;
             }
             for (int i = index + 1; i < list.Count; i++)
             {
                 // planeNormalVector is unit length, so this dot product is the signed distance
                 // from the plane. Any later point more than 2 away fails the test.
-                if (System.Math.Abs(Point3fTools.Dot(c.Vertices[list[i]].Location - p0, planeNormalVector)) > 2) return false;
+                if (System.Math.Abs(Point3fTools.Dot(clay.Vertices[list[i]].Location - p0, planeNormalVector)) > 2) return false;
             }
 
             return true;
