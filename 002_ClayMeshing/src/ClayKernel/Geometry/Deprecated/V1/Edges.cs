@@ -224,14 +224,13 @@ namespace ClayKernel.Geometry.Deprecated.V1
             bool b;
             // The argument order does not matter, since edgeKey sorts its two indices.
             var key = new edgeKey(edg.J, edg.I, out b);
-            var test = edgeDirectory.ContainsKey(key);
-            var edgeDirRem = edgeDirectory.Remove(key);
+            edgeDirectory.Remove(key);
             // Throws KeyNotFoundException if either endpoint has no vertexEdges or
             // connectedVertexs entry; every edge added through Add has both.
-            var vertEdgeRem1 = vertexEdges[edg.I].Remove(indx);
-            var vertEdgeRem2 = vertexEdges[edg.J].Remove(indx);
-            var connVertRem1 = m_Vertexs.connectedVertexs[edg.I].Remove(edg.J);
-            var connVertRem2 = m_Vertexs.connectedVertexs[edg.J].Remove(edg.I);
+            vertexEdges[edg.I].Remove(indx);
+            vertexEdges[edg.J].Remove(indx);
+            m_Vertexs.connectedVertexs[edg.I].Remove(edg.J);
+            m_Vertexs.connectedVertexs[edg.J].Remove(edg.I);
             // Removing from the list shifts all later edges down one, so every stored index above
             // indx is decremented below to match. Example: with indx 2, edge 5 becomes edge 4.
             m_Edges.RemoveAt(indx);

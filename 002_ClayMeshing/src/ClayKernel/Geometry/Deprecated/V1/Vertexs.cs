@@ -186,8 +186,8 @@ namespace ClayKernel.Geometry.Deprecated.V1
 		/// <param name="vertexIndex">Index of the vertex.</param>
 		internal void RemoveVertex(int vertexIndex)
     {
-      bool b = vertexFaces.Remove(vertexIndex);
-      bool c = connectedVertexs.Remove(vertexIndex);
+      vertexFaces.Remove(vertexIndex);
+      connectedVertexs.Remove(vertexIndex);
       m_Vertexs.RemoveAt(vertexIndex);
 
       Dictionary<int, List<int>> newConnect = new Dictionary<int, List<int>>();
