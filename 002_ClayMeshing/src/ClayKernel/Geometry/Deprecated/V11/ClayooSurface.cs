@@ -36,7 +36,7 @@ namespace ClayKernel.Geometry.Deprecated.V11
 
     public ClayooSurface(Mesh inputMesh)
     {
-      bool b = inputMesh.Vertices.CombineIdentical(true, true);
+      inputMesh.Vertices.CombineIdentical(true, true);
       inputMesh.Faces.ConvertTrianglesToQuads(Rhino.RhinoMath.ToRadians(15), 1);
       _mVertexs = new Vertexs();
       _mEdges = new Edges(ref _mVertexs);
@@ -49,7 +49,7 @@ namespace ClayKernel.Geometry.Deprecated.V11
         if (mFI.IsQuad)
         {
           List<int> faceVert = new List<int>() { mFI.A, mFI.B, mFI.C, mFI.D };
-          int faced = this._mFaces.AddFace(faceVert);
+          this._mFaces.AddFace(faceVert);
         }
 
         else

@@ -83,11 +83,11 @@ namespace ClayKernel.Geometry.Deprecated.V11
             var ee = _mEdges[edgeIndex];
             var eek = new EdgeKey(ee.EndVertex, ee.StartVertex, out _);
 
-            var removeEdgeDir = EdgeDirectory.Remove(eek);
-            var removeVertexEdge1 = VertexEdges[ee.StartVertex].Remove(edgeIndex);
-            var removeVertexEdge2 = VertexEdges[ee.EndVertex].Remove(edgeIndex);
-            var removeVertexVertex1 = _mVertexs.ConnectedVertexs[ee.StartVertex].Remove(ee.EndVertex);
-            var removeVertexVertex2 = _mVertexs.ConnectedVertexs[ee.EndVertex].Remove(ee.StartVertex);
+            EdgeDirectory.Remove(eek);
+            VertexEdges[ee.StartVertex].Remove(edgeIndex);
+            VertexEdges[ee.EndVertex].Remove(edgeIndex);
+            _mVertexs.ConnectedVertexs[ee.StartVertex].Remove(ee.EndVertex);
+            _mVertexs.ConnectedVertexs[ee.EndVertex].Remove(ee.StartVertex);
 
             // RemoveAt shifts every later edge down by one, so both index tables are rebuilt below
             // to match. For example, after removing edge 3, the old edge 7 is edge 6.
