@@ -55,7 +55,7 @@ namespace ClayKernel.Ctor.MultiplePipe
                 RadiusStart = 2,
                 RotationEnd = 0,
                 RotationStart = 0,
-                Divisions = Math.Max(4, (int) (length / 3))
+                Divisions = Math.Max(MinimumDivisions, (int) (length / SegmentLength))
             };
 
             double Half = length / 2;
