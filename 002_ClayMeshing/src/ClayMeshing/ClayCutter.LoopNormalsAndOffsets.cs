@@ -382,7 +382,7 @@ namespace ClayMeshing
         private static Point3d ComputeTwoDirectionOffsetPoint(Vector3d bisector, Vector3d offset, Point3d origin, double distance)
         {
             double angle = Vector3d.VectorAngle(bisector, offset);
-            double deviation = angle - Math.PI / 2.0;
+            double deviation = angle - HalfPi;
             bisector.Unitize();
             // When the angle is within 0.05 radians of a right angle, the cosine is near zero and
             // the division would blow up, so a plain step of distance is taken instead.

@@ -188,7 +188,7 @@ namespace ClayMeshing
                 // This is the distance of the corner angle from π. A corner that is straight or
                 // collapsed within tolerance gets HalfPi and Unset entries, so every list keeps
                 // one entry per loop position.
-                straightDeviation = Math.Abs(angle - 3.141592653589793238);
+                straightDeviation = Math.Abs(angle - Math.PI);
                 if (angle > RhinoDoc.ActiveDoc.ModelAbsoluteTolerance && straightDeviation > RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)
                 {
                     double halfAngle = angle * 0.5;
