@@ -353,7 +353,7 @@ namespace ClayMeshing
 
 		private static Point3f[] CreateRadialPoints(LoftSettings settings)
 		{
-			double angleStep = 6.283185307179586 / (double)settings.LoftSegmentsU;
+			double angleStep = 2 * Math.PI / (double)settings.LoftSegmentsU;
 			Point3d origin = Plane.WorldXY.Origin;
 			Vector3d normal = Plane.WorldXY.Normal;
 			int pointsPerRing = settings.LoftSegmentsU + 1;

@@ -72,7 +72,7 @@ internal static partial class ClayFactory {
         endHeight = settings.BottomY;
         startHeight = settings.MiddleY;
         factor = (angle - HalfPi) / HalfPi;
-      } else if (angle < Math.PI / 2 * 3) {
+      } else if (angle < HalfPi * 3) {
         endWidth = settings.MiddleX;
         startWidth = settings.BottomX;
         endHeight = settings.MiddleY;
@@ -83,7 +83,7 @@ internal static partial class ClayFactory {
         startWidth = settings.MiddleX;
         endHeight = settings.TopY;
         startHeight = settings.MiddleY;
-        factor = (angle - Math.PI / 2 * 3) / HalfPi;
+        factor = (angle - HalfPi * 3) / HalfPi;
       }
       // The factor runs from 0 at the start section to 1 at the end section, so the result is a
       // linear blend between the two.
@@ -190,7 +190,7 @@ internal static partial class ClayFactory {
         new Point3d(profile.SealWidth * 0.5, profile.SealDepth * 0.5, planes[0].Origin.Z)));
       // This plane sits below the top plane by the top and seal thicknesses, then turns half a
       // turn about Z.
-      planes.Add(MakePlane(-Math.PI / 2, Vector3d.YAxis,
+      planes.Add(MakePlane(-HalfPi, Vector3d.YAxis,
         new Point3d(planes[0].Origin.X, planes[0].Origin.Y,
         planes[0].Origin.Z - profile.TopThickness - profile.SealThickness), Math.PI, Vector3d.ZAxis));
       // This is the unit diagonal between +X and +Z, which puts the shoulder plane on the sphere
@@ -201,7 +201,7 @@ internal static partial class ClayFactory {
       planes.Add(MakePlane(RhinoMath.ToRadians(-45), Vector3d.YAxis, shoulderPoint, Math.PI, Vector3d.ZAxis));
       planes.Add(MakePlane(0, Vector3d.XAxis,
         new Rhino.Geometry.Point3d(profile.Radius, 0, 0)));
-      planes.Add(MakePlane(Math.PI / 2, Vector3d.YAxis,
+      planes.Add(MakePlane(HalfPi, Vector3d.YAxis,
         new Point3d(0, 0, -profile.Radius)));
       return planes;
       }
