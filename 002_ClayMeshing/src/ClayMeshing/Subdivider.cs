@@ -41,7 +41,7 @@ namespace ClayMeshing {
             ref ClayKernel.Geometry.Clay subdivided) {
             // A fresh stamp is taken so that marks left by an earlier traversal do not hide
             // vertices of this face.
-            var visitStamp = (uint) source.NextVisitStamp();
+            var visitStamp = source.NextVisitStamp();
             var startIndex = (uint) source.Vertices.Length;
             for (var face = 0; face < source.Faces.Length; face++) {
                 // A face's point goes to V + faceIndex, which is the slot edge and vertex rules
