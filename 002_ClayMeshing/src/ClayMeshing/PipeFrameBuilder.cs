@@ -168,7 +168,7 @@ namespace ClayMeshing
         /// <returns>Frames with average by curves</returns>
         private Plane[] GetKinkedFrames(Curve profileCurve, List<Curve> set)
         {
-            var ts = new HashSet<double>();
+            var parameterSet = new HashSet<double>();
             this.KinkIndices.Add(0);
             foreach (Curve curve in set)
             {
@@ -177,16 +177,16 @@ namespace ClayMeshing
                 foreach (double t in curve.DivideByCount(curve.IsLinear() ? LinearSegmentDivisions : CurvedSegmentDivisions, true))
                 {
                     // Parameter shared with the previous segment marks a kink
-                    if (!ts.Add(t))
+                    if (!parameterSet.Add(t))
                     {
                         // A repeated parameter is the shared end of two segments; its index is the
                         // count before it was added.
-                        this.KinkIndices.Add(ts.Count - 1);
+                        this.KinkIndices.Add(parameterSet.Count - 1);
                     }
                 }
             }
 
-            var parameters = ts.ToList();
+            var parameters = parameterSet.ToList();
             parameters.Sort();
 
             // Drops the largest parameter so the last frame does not duplicate the first on a
@@ -197,7 +197,7 @@ namespace ClayMeshing
             }
             var parametersArray = parameters.ToArray();
 
-            Plane[] prer = profileCurve.GetPerpendicularFrames(parametersArray);
+            Plane[] frames = profileCurve.GetPerpendicularFrames(parametersArray);
 
             foreach (int kink in this.KinkIndices)
             {
@@ -221,14 +221,14 @@ namespace ClayMeshing
                 }
 
                 // Averaging
-                Point3d p = (prer[kink].Origin + after.Origin) / 2;
+                Point3d origin = (frames[kink].Origin + after.Origin) / 2;
                 // Normal is the mean of the frames on either side, so the profile sits halfway
                 // through the turn.
-                Vector3d n = (prer[kink].Normal + after.Normal) / 2;
-                prer[kink] = new Plane(p, n);
+                Vector3d normal = (frames[kink].Normal + after.Normal) / 2;
+                frames[kink] = new Plane(origin, normal);
             }
 
-            return prer;
+            return frames;
         }
 
         /// <summary>
