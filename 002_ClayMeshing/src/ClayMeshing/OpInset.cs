@@ -493,21 +493,21 @@ namespace ClayMeshing
         Dictionary<int, Vector3d> ComputeFaceNormals(Clay clay, List<CurveRingData> ringGroups)
         {
             // The computed normals will be stored here
-            var zPlateMeshPlaneEuclideanFirstMovementMap = new Dictionary<int, Vector3d>();
+            var faceNormals = new Dictionary<int, Vector3d>();
 
             foreach (var group in ringGroups)
             {
                 foreach (var vertId in group.VertexIndices)
                 {
                     // Indices shared by several groups are computed only once.
-                    if (!zPlateMeshPlaneEuclideanFirstMovementMap.ContainsKey(vertId))
+                    if (!faceNormals.ContainsKey(vertId))
                     {
-                        zPlateMeshPlaneEuclideanFirstMovementMap.Add(vertId, clay.ComputeFaceNormal(vertId));
+                        faceNormals.Add(vertId, clay.ComputeFaceNormal(vertId));
                     }
                 } //end foreach vertexIndex
             } // end foreach group
 
-            return zPlateMeshPlaneEuclideanFirstMovementMap;
+            return faceNormals;
         }
 
 
@@ -537,22 +537,22 @@ namespace ClayMeshing
         /// <param name="rings"></param>
         Dictionary<int, Vector3d> PropagateOffsets(Dictionary<int, Vector3d> insetOffsets, List<List<List<int>>> rings)
         {
-            var zPlateMeshPlaneEuclideanFirstMovementCenterMap = new Dictionary<int, Vector3d>();
-            foreach (var zOperationVertexIndexSets in rings)
+            var propagated = new Dictionary<int, Vector3d>();
+            foreach (var ring in rings)
             {
                 // For levels besides the first level, propagate the offsets
-                for (int divisionIndex = 1; divisionIndex < zOperationVertexIndexSets.Count; divisionIndex++)
+                for (int divisionIndex = 1; divisionIndex < ring.Count; divisionIndex++)
                 {
-                    for (int vertIndex = 0; vertIndex < zOperationVertexIndexSets[divisionIndex].Count; vertIndex++)
+                    for (int vertIndex = 0; vertIndex < ring[divisionIndex].Count; vertIndex++)
                     {
                         // Can just use the one from the last level
-                        zPlateMeshPlaneEuclideanFirstMovementCenterMap.Add(
-                            zOperationVertexIndexSets[divisionIndex][vertIndex], insetOffsets[zOperationVertexIndexSets.Last()[vertIndex]]);
+                        propagated.Add(
+                            ring[divisionIndex][vertIndex], insetOffsets[ring.Last()[vertIndex]]);
                     }
                 } // end for divisions
             }
 
-            return zPlateMeshPlaneEuclideanFirstMovementCenterMap;
+            return propagated;
         }
 
         /// <summary>
