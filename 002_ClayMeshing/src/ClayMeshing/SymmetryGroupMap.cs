@@ -29,11 +29,11 @@ namespace ClayMeshing
             // Count is at least 2 here, so the first key in enumeration order is taken as the
             // reference set the others are compared against.
             int key = Keys.ElementAt(0);
-            HashSet<int> startSetDupv = new HashSet<int>();
+            HashSet<int> startSetIds = new HashSet<int>();
             int setCount = this[key].Count;
             foreach (SymmetryMapping pairInformation in this[key])
             {
-                startSetDupv.Add(pairInformation.Id);
+                startSetIds.Add(pairInformation.Id);
             }
             foreach (var keyValue in Keys)
             {
@@ -57,7 +57,7 @@ namespace ClayMeshing
                     }
 
                     // if any other sets pairing key is not present in the start set, it is by definition not symmetric
-                    if (!startSetDupv.Contains(pairInformation.Mappings[key]))
+                    if (!startSetIds.Contains(pairInformation.Mappings[key]))
                     {
                         return SymmetrySelectionType.MultipleSet;
                     }
@@ -151,18 +151,18 @@ namespace ClayMeshing
         {
             HashSet<int> outList = new HashSet<int>();
 
-            foreach(var kp in this)
+            foreach(var entry in this)
             {
-                if(kp.Key == 0)
+                if(entry.Key == 0)
                 {
-                    foreach(var pairInfo in kp.Value)
+                    foreach(var pairInfo in entry.Value)
                     {
                         outList.Add(pairInfo.Id);
                     }
                     continue;
                 }
 
-                foreach (var pairInfo in kp.Value)
+                foreach (var pairInfo in entry.Value)
                 {
                     outList.Add(pairInfo.Mappings[0]);
                 }
