@@ -10,11 +10,11 @@ namespace ClayMeshing {
         internal static ClayResult BuildFromComponents (List<Point3d> points, List<List<int>> faces, List<HashSet<int>> adjacency) { if (points == null || points.Count == 0 || faces == null || faces.Count == 0 || adjacency == null || adjacency.Count == 0) { return new ClayResult { ErrorMessage2 = StringTable.GetString( 8784 )}; }
             // Every part is oriented separately. The first failure stops the whole build, and no
             // parts are returned.
-            List<List<List<int>>> groups = GroupByComponent( faces, adjacency, points.Count ); List<Clay> clays = new List<Clay>(); foreach (List<List<int>> group in groups) { ClayMeshBuilder2 builder = new ClayMeshBuilder2( points, group ); ClayResult oriented = OrientClay( builder.Clay, 0 ); if (oriented.HasError) { return oriented; }
+            List<List<List<int>>> groups = GroupByComponent( faces, adjacency, points.Count ); List<Clay> clays = new List<Clay>(); foreach (List<List<int>> group in groups) { FaceListMeshBuilder builder = new FaceListMeshBuilder( points, group ); ClayResult oriented = OrientClay( builder.Clay, 0 ); if (oriented.HasError) { return oriented; }
                 clays.Add( oriented.Clays3[0] ); }
             return new ClayResult { Clays3 = clays.ToArray() }; }
         internal static ClayResult BuildFromPoints (List<Point3f> points, List<int> face) { if (points == null || points.Count == 0 || face == null || face.Count == 0) { return new ClayResult { ErrorMessage2 = StringTable.GetString( 8839 )}; }
-            ClayMeshBuilder2 builder = new ClayMeshBuilder2( points, new List<List<int>> { face });
+            FaceListMeshBuilder builder = new FaceListMeshBuilder( points, new List<List<int>> { face });
             return new ClayResult { Clays3 = new[] { builder.Clay } }; }
         private static List<List<List<int>>> GroupByComponent (List<List<int>> faces, List<HashSet<int>> adjacency, int vertexCount) {
             // Labels begin at 1, and 0 means not yet visited, so the array must start zeroed. The

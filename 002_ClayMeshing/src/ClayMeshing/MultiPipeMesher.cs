@@ -1262,7 +1262,7 @@ namespace ClayMeshing
         {
             // Vertices and faces are passed to the mesh builder as they are. The result is marked
             // as n-gons because junction faces can have more than four vertices.
-            ClayMeshBuilder2 rw_Clay = new ClayMeshBuilder2(Cvertices, Cfaces);
+            FaceListMeshBuilder rw_Clay = new FaceListMeshBuilder(Cvertices, Cfaces);
             multiClay = rw_Clay.Clay;
 
             multiClay.ClayType = ClayMeshType.NGons;

@@ -11,15 +11,15 @@ namespace ClayMeshing
     /// Builds a linked mesh of vertices, edges and faces from point lists and per-face index lists,
     /// and records whether the result is all quads, has triangles, or has n-gons.
     /// </summary>
-    class ClayMeshBuilder2 : ClayMeshBuilder
+    class FaceListMeshBuilder : ClayMeshBuilder
     {
-        internal ClayMeshBuilder2(List<Point3f> points, List<List<int>> faceIndices)
+        internal FaceListMeshBuilder(List<Point3f> points, List<List<int>> faceIndices)
             : this(points.Count, faceIndices.Count)
         {
             Build(points, faceIndices);
         }
 
-        internal ClayMeshBuilder2(List<Point3d> points, List<List<int>> faceIndices)
+        internal FaceListMeshBuilder(List<Point3d> points, List<List<int>> faceIndices)
             : this(points.Count, faceIndices.Count)
         {
             var floatPoints = new List<Point3f>(points.Count);
@@ -33,7 +33,7 @@ namespace ClayMeshing
         /// <summary>
         /// The edge array starts at four slots per vertex, whatever the face count.
         /// </summary>
-        ClayMeshBuilder2(int vertexCapacity, int faceCapacity)
+        FaceListMeshBuilder(int vertexCapacity, int faceCapacity)
         {
             vertices = new Vertex[vertexCapacity];
             faces = new Face[faceCapacity];
