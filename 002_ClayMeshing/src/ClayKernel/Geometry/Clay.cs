@@ -488,15 +488,15 @@ namespace ClayKernel.Geometry
 
             Mesh outMesh = new Mesh();
 
-            Point3f[] v = new Point3f[_vertices.Length];
+            Point3f[] locations = new Point3f[_vertices.Length];
             mapOut = new Dictionary<int, List<int>>(_faces.Length);
             int indexJ, counter = 0;
 
             for (indexJ = 0; indexJ < _vertices.Length; indexJ++)
             {
-                v[indexJ] = _vertices[indexJ].Location;
+                locations[indexJ] = _vertices[indexJ].Location;
             }
-            outMesh.Vertices.AddVertices(v);
+            outMesh.Vertices.AddVertices(locations);
 
             // For n-gon meshes the output face count is worked out first: one per triangle or
             // quad, and n-2 triangles for an n-gon. A 6-gon adds 4.
