@@ -165,12 +165,12 @@ namespace ClayMeshing {
         /// </summary>
         /// <param name="mesh">base mesh to process</param>
         /// <param name="mode">selects whether the vertices are pulled to the geometry or projected along the normals</param>
-        internal static ClayResult ProjectMeshToGeometry ( Mesh mesh, int thickness, Toggle mode, IEnumerable<GeometryBase> targets, bool optionOne, bool optionTwo) { if (mesh == null) { return new ClayResult { ErrorMessage2 = StringTable.GetString( 9318 ) }; }
+        internal static ClayResult ProjectMeshToGeometry ( Mesh mesh, int thickness, Toggle mode, IEnumerable<GeometryBase> targets, bool scale, bool maintainAspectRatio) { if (mesh == null) { return new ClayResult { ErrorMessage2 = StringTable.GetString( 9318 ) }; }
             MeshVertexList vertexList = mesh.Vertices; Point3d[] points = vertexList.Select( vertex => new Point3d( vertex ) ).ToArray();
-            if (mode == Toggle.Vertices) { if (!PullPointsToGeometry( points, thickness, targets, optionOne, optionTwo)) { return new ClayResult { ErrorMessage2 = StringTable.GetString( 9365 ) }; } }
+            if (mode == Toggle.Vertices) { if (!PullPointsToGeometry( points, thickness, targets, scale, maintainAspectRatio)) { return new ClayResult { ErrorMessage2 = StringTable.GetString( 9365 ) }; } }
             else { if (!mesh.Normals.Any()) { mesh.Normals.ComputeNormals(); }
                 Vector3f[] normals = mesh.Normals.ToArray();
-                if (!ProjectPointsAlongNormals( points, normals, targets, optionOne, optionTwo)) { return new ClayResult { ErrorMessage2 = StringTable.GetString( 9456 ) }; }
+                if (!ProjectPointsAlongNormals( points, normals, targets, scale, maintainAspectRatio)) { return new ClayResult { ErrorMessage2 = StringTable.GetString( 9456 ) }; }
 
             }
             // The moved points are written into a duplicate, so the input mesh's vertices stay
