@@ -17,12 +17,12 @@ namespace ClayMeshing
         {
             // The input clays are copied and only the copies are moved, so the caller's clays keep
             // their vertex positions.
-            var resVectCl = new Clay[inClays.Length];
+            var weldedClays = new Clay[inClays.Length];
             Point3d meanPt = new Point3d();
 
             for (int i = 0; i < inClays.Length; i++)
             {
-                resVectCl[i] = new Clay(inClays[i]);
+                weldedClays[i] = new Clay(inClays[i]);
                 meanPt += (Point3d)ComputeGroupCentroid(inClays[i], vertexClusters[i]);
             }
 
@@ -34,17 +34,17 @@ namespace ClayMeshing
 
             // Конечный результат
 
-            for (int i = 0; i < resVectCl.Length; i++)       // cikl po indecam korov
+            for (int i = 0; i < weldedClays.Length; i++)       // cikl po indecam korov
             {
                 foreach (var j in vertexClusters[i])       // cikl po indecam vershin claya
                 {
-                    resVectCl[i].Vertices[j].Location = outVertex;
+                    weldedClays[i].Vertices[j].Location = outVertex;
                 }
             }
 
             return new ClayResult
             {
-                Clays3 = resVectCl
+                Clays3 = weldedClays
             };
         }
 
@@ -132,10 +132,10 @@ namespace ClayMeshing
 
         /// <summary>
         /// Vertices within threshold of one another are grouped and all moved to their group's
-        /// centroid. When deformedPlatte is given, only flagged vertices take part, and the rest
+        /// centroid. When vertexMask is given, only flagged vertices take part, and the rest
         /// map to themselves.
         /// </summary>
-        static bool GroupCoincidentVertices(ref Clay mainClay, float threshold, BitArray deformedPlatte, out int[] oldToNewVertices, out List<int> outVertices)
+        static bool GroupCoincidentVertices(ref Clay mainClay, float threshold, BitArray vertexMask, out int[] oldToNewVertices, out List<int> outVertices)
         {
             outVertices = new List<int>();
 
@@ -143,7 +143,7 @@ namespace ClayMeshing
             oldToNewVertices = new int[clay.Vertices.Length];
             var vecDictionary = new Dictionary<Point3f, List<int>>();
 
-            if (deformedPlatte == null)
+            if (vertexMask == null)
             {
                 for (int i = 0; i < clay.Vertices.Length; i++)
                 {
@@ -156,7 +156,7 @@ namespace ClayMeshing
                 for (int i = 0; i < clay.Vertices.Length; i++)
                 {
                     var location = clay.Vertices[i].Location;
-                    if (deformedPlatte[i])
+                    if (vertexMask[i])
                     {
                         AddVertexToGroup(i, location, threshold, ref vecDictionary, ref oldToNewVertices, ref outVertices);
                         continue;
@@ -186,14 +186,14 @@ namespace ClayMeshing
             var keys = vecDictionary.Keys.ToList();
             // Only the first key within threshold is taken. Grouping depends on vertex order and
             // is not transitive.
-            int exIndex = keys.FindIndex(c => location.EpsilonEquals(c, threshold));
-            var exKey = exIndex >= 0 ? keys[exIndex] : location;
-            if (exIndex >= 0 || vecDictionary.ContainsKey(location))   // если точка уже была
+            int existingIndex = keys.FindIndex(c => location.EpsilonEquals(c, threshold));
+            var existingKey = existingIndex >= 0 ? keys[existingIndex] : location;
+            if (existingIndex >= 0 || vecDictionary.ContainsKey(location))   // если точка уже была
             {
-                vecDictionary[exKey].Add(indexClay);
+                vecDictionary[existingKey].Add(indexClay);
                 // Every member maps to the group's first vertex, and later members are listed as
                 // removed.
-                oldToNewVertices[indexClay] = vecDictionary[exKey][0];
+                oldToNewVertices[indexClay] = vecDictionary[existingKey][0];
                 outVertex.Add(indexClay);
             }
             else
