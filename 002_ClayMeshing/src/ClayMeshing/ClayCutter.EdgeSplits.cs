@@ -14,7 +14,7 @@ namespace ClayMeshing
         /// </summary>
         /// <param name="inputMesh">Clay类型对象</param>
         /// <param name="inputDelta">需要切分的边的索引集合</param>
-        /// <param name="removedVerts">每条边对应的新顶点索引，未切分的边为-1</param>
+        /// <param name="splitVertices">每条边对应的新顶点索引，未切分的边为-1</param>
         /// <param name="pointDict">新顶点的坐标，键为边索引；为空时取边的中点</param>
         /// <returns>ClayResult对象</returns>
         internal static ClayResult BuildFaceFromEdges(Clay inputMesh, List<int> inputDelta, out int[] splitVertices, Dictionary<int, Point3f> pointDict = null)
@@ -42,7 +42,7 @@ namespace ClayMeshing
             Clay outputMesh = new Clay(inputMesh, 0, inputDelta.Count, ptsParametric.Count);
             int newVertexIndex = inputMesh.Vertices.Length;
             // This loop starts at the old vertex count so each new vertex lands at the index
-            // already recorded in removedVerts.
+            // already recorded in splitVertices.
             for (int i = 0; i < ptsParametric.Count; i++)
             {
                 outputMesh.Vertices[newVertexIndex] = new Vertex(ptsParametric[i]);
