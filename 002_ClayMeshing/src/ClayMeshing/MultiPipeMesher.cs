@@ -1191,11 +1191,11 @@ namespace ClayMeshing
                 double angleOfPlaneToWorldXY = Vector3d.VectorAngle(resultPlane.YAxis, Plane.WorldXY.ZAxis, resultPlane);
                 for (int j = 0; j < PipeCurves[cI].Planes.Count; j++)
                 {
-                    Plane tp = new Plane(PipeCurves[cI].Planes[j]);
-                    tp.Rotate(angleOfPlaneToWorldXY, tp.ZAxis);
-                    PlaneManupulating(ref tp);
-                    if (!tp.IsValid) break;
-                    PipeCurves[cI].Planes[j] = tp;
+                    Plane rotated = new Plane(PipeCurves[cI].Planes[j]);
+                    rotated.Rotate(angleOfPlaneToWorldXY, rotated.ZAxis);
+                    PlaneManupulating(ref rotated);
+                    if (!rotated.IsValid) break;
+                    PipeCurves[cI].Planes[j] = rotated;
                 }
                 i++;
             }
@@ -1211,11 +1211,11 @@ namespace ClayMeshing
                 double angleOfPlaneToWorldXY = Vector3d.VectorAngle(resultPlane.YAxis, Plane.WorldXY.ZAxis, resultPlane);
                 for (int ji = 0; ji < PipeCurves[ci].Planes.Count; ji++)
                 {
-                    Plane tp = new Plane(PipeCurves[ci].Planes[ji]);
-                    tp.Rotate(angleOfPlaneToWorldXY, tp.ZAxis);
-                    PlaneManupulating(ref tp);
-                    if (!tp.IsValid) break;
-                    PipeCurves[ci].Planes[ji] = tp;
+                    Plane rotated = new Plane(PipeCurves[ci].Planes[ji]);
+                    rotated.Rotate(angleOfPlaneToWorldXY, rotated.ZAxis);
+                    PlaneManupulating(ref rotated);
+                    if (!rotated.IsValid) break;
+                    PipeCurves[ci].Planes[ji] = rotated;
                 }
                 j2++;
             }
@@ -1262,8 +1262,8 @@ namespace ClayMeshing
         {
             // Vertices and faces are passed to the mesh builder as they are. The result is marked
             // as n-gons because junction faces can have more than four vertices.
-            FaceListMeshBuilder rw_Clay = new FaceListMeshBuilder(Cvertices, Cfaces);
-            multiClay = rw_Clay.Clay;
+            FaceListMeshBuilder builder = new FaceListMeshBuilder(Cvertices, Cfaces);
+            multiClay = builder.Clay;
 
             multiClay.ClayType = ClayMeshType.NGons;
         }
