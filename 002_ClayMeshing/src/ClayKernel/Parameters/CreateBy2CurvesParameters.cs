@@ -90,9 +90,9 @@ namespace ClayKernel.Parameters
             // The plane is fitted through the start of curve1 and the two ends of curve0. If those
             // points are collinear or coincide, no plane is found and the active construction
             // plane is used, which needs an open document with an active view.
-            var ls = new Polyline(new List<Point3d>(3) { curve1.PointAtStart, curve0.PointAtStart, curve0.PointAtEnd }).ToNurbsCurve();
+            var polyline = new Polyline(new List<Point3d>(3) { curve1.PointAtStart, curve0.PointAtStart, curve0.PointAtEnd }).ToNurbsCurve();
 
-            this.Plane = ls.TryGetPlane(out var pp) ? pp : RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.ConstructionPlane();
+            this.Plane = polyline.TryGetPlane(out var fittedPlane) ? fittedPlane : RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.ConstructionPlane();
 
             this.FirstCurve = curve0;
 
