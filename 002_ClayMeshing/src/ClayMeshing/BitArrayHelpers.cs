@@ -1244,32 +1244,32 @@ namespace ClayMeshing {
         {
             // With includePartial set, every face touching a selected vertex is taken and then
             // turned back into its vertices. The vertex set thus grows by the faces around it.
-            SelectionState get_pre_fillholes = ExpandToMode(clay, ClayKernel.SelectionMode.Face, selection, true);
-            if (!get_pre_fillholes.HasError)
+            SelectionState grownFaces = ExpandToMode(clay, ClayKernel.SelectionMode.Face, selection, true);
+            if (!grownFaces.HasError)
             {
-                return ResolveSelection(clay, ClayKernel.SelectionMode.Face, get_pre_fillholes.Indices);
+                return ResolveSelection(clay, ClayKernel.SelectionMode.Face, grownFaces.Indices);
             }
 
-            return get_pre_fillholes;
+            return grownFaces;
         }
 
         internal static SelectionState GetFacesAdjacentToEdges(ClayKernel.Geometry.Clay clay, System.Collections.Generic.List<int> selection)
         {
-            HashSet<int> expfacs = new HashSet<int>();
+            HashSet<int> connectedEdges = new HashSet<int>();
             System.Collections.BitArray selectedBits = ToBitArray(selection, clay.Edges.Length);
 
             foreach (var index in selection)
             {
-                foreach (var pfc in clay.CollectConnectedEdges(index, clay.NextVisitStamp()))
+                foreach (var edgeIndex in clay.CollectConnectedEdges(index, clay.NextVisitStamp()))
                 {
-                    expfacs.Add(pfc);
+                    connectedEdges.Add(edgeIndex);
                 }
             }
 
-            if (expfacs.Count > 0)
+            if (connectedEdges.Count > 0)
             {
-                var aList = expfacs.ToList();
-                return new SelectionState(){Bits = ToBitArray(aList, clay.Edges.Length), Indices = aList};
+                var edges = connectedEdges.ToList();
+                return new SelectionState(){Bits = ToBitArray(edges, clay.Edges.Length), Indices = edges};
             }
 
             // When nothing is collected, the input list itself is returned.
@@ -1283,8 +1283,8 @@ namespace ClayMeshing {
                 case ClayKernel.SelectionMode.Object:
                     // Object mode ignores both the rule and the selection.
                     var current = new List<int>(1) { 0 };
-                    var ea = new BitArray(1, true);
-                    return new SelectionState(){Bits = ea, Indices = current};
+                    var objectBits = new BitArray(1, true);
+                    return new SelectionState(){Bits = objectBits, Indices = current};
 
                 case ClayKernel.SelectionMode.Vertex:
                     return rule(clay, selection);
@@ -1359,11 +1359,10 @@ namespace ClayMeshing {
             var other = FloodFillRegion(clay, new List<int>(pickbackprop)).Indices;
             // After RemoveAll, appending pickbackprop puts the picked edges at the end of the
             // list, with the removed edge last.
-            other.RemoveAll(pickfromrightpfc => pickbackprop.Contains(pickfromrightpfc));
+            other.RemoveAll(edge => pickbackprop.Contains(edge));
             // and then added back at the end
             other.AddRange(pickbackprop);
-            var stack = other;
-            return stack;
+            return other;
         }
 
         internal static System.Collections.Generic.List<int> RemoveFaceFromSelection(ClayKernel.Geometry.Clay clay, System.Tuple<List<int>, System.Collections.BitArray> selection, int faceIndex, bool merge)
