@@ -587,9 +587,7 @@ namespace ClayMeshing
 
             retopClayMesh.ClayType = determineMeshType;
 
-            var result = new ClayResult { Clays3 = new[] { retopClayMesh } };
-
-            return result;
+            return new ClayResult { Clays3 = new[] { retopClayMesh } };
         }
 
         internal static TripleResult DeleteElements(Clay clay, List<int> deletionList, DeleteType deleteType)
