@@ -1296,8 +1296,7 @@ namespace ClayMeshing {
                     // whose corners all lie within one ring.
                     SelectionState firstpass = ResolveSelection(clay, mode, selection);
                     SelectionState fillholes = rule(clay, firstpass.Indices);
-                    SelectionState asVertices = ConvertSelection(clay, ClayKernel.SelectionMode.Vertex, mode, fillholes.Indices);
-                    return asVertices;
+                    return ConvertSelection(clay, ClayKernel.SelectionMode.Vertex, mode, fillholes.Indices);
             }
         }
 
