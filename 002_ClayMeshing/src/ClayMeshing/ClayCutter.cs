@@ -74,8 +74,7 @@ namespace ClayMeshing {
             // The built object replaces the argument, so the NGons type is set on the new object.
             clay = result.Clays3[0];
             if (hasNGons) { clay.ClayType = ClayMeshType.NGons; }
-            ClayResult merged = new ClayResult { Clays3 = new[] { clay } };
-            return merged; }
+            return new ClayResult { Clays3 = new[] { clay } }; }
         /// <summary>
         /// Used by the Subdivide method that adds new lines to faces to check if an edge of the loop runs in the same direction as in an existing face; if so the loop has to be flipped, to keep the orientation of the faces consistent
         /// </summary>
