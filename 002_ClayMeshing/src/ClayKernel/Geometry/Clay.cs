@@ -360,7 +360,7 @@ namespace ClayKernel.Geometry
 
             // The average is unitized anyway, so dividing by count only matters when the summed
             // normals cancel to zero.
-            bool res = toAverage.Unitize();
+            toAverage.Unitize();
             //always write normals right away, whenever finding one in this process
             _vertices[vI].Normal = toAverage;
         }
@@ -537,7 +537,7 @@ namespace ClayKernel.Geometry
                 }
                 if (_faces[indexJ].Vertices.Length == 3)
                 {
-                    int res = outMesh.Faces.AddFace(_faces[indexJ].Vertices[0], _faces[indexJ].Vertices[1],
+                    outMesh.Faces.AddFace(_faces[indexJ].Vertices[0], _faces[indexJ].Vertices[1],
                         _faces[indexJ].Vertices[2]);
                     mapOut[current].Add(counter);
                     innerMesh[counter++] = indexJ;
@@ -579,7 +579,7 @@ namespace ClayKernel.Geometry
                     }
                     if (set.Count == 4)
                     {
-                        int res = outMesh.Faces.AddFace(_faces[indexJ].Vertices[set[0]], _faces[indexJ].Vertices[set[1]],
+                        outMesh.Faces.AddFace(_faces[indexJ].Vertices[set[0]], _faces[indexJ].Vertices[set[1]],
                             _faces[indexJ].Vertices[set[2]], _faces[indexJ].Vertices[set[3]]);
                         mapOut[current].Add(counter);
                         innerMesh[counter++] = indexJ;
