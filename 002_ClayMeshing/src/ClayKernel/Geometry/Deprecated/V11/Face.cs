@@ -88,7 +88,7 @@ namespace ClayKernel.Geometry.Deprecated.V11
             var normalVec = Vector3d.CrossProduct(firstVector, secondVector);
             // Unitize works in place on normalVec, so the returned vector has unit length when the
             // three points are not collinear.
-            var unitized = normalVec.Unitize();
+            normalVec.Unitize();
             return normalVec;
         }
 
@@ -101,7 +101,7 @@ namespace ClayKernel.Geometry.Deprecated.V11
             var secondVector = new Vector3d(thirdPt - firstPt);
             // The result is stored in Normal and is not updated again until this method runs.
             _mNormal = Vector3d.CrossProduct(firstVector, secondVector);
-            var unitized = _mNormal.Unitize();
+            _mNormal.Unitize();
         }
 
         /// <summary>
