@@ -36,7 +36,7 @@ namespace ClayMeshing
                     : 1/Math.Sin(angle);
                 // Vector3d is a struct and Unitize works in place, so fallback itself becomes unit
                 // length here before it is scaled.
-                var unitized = fallback.Unitize();
+                fallback.Unitize();
                 // Abs keeps the scaled vector pointing the same way even when the angle is past
                 // HalfPi and the factor turns negative.
                 fallback *= Math.Abs(scale);
