@@ -130,7 +130,7 @@ namespace ClayMeshing
 			{
 				// With the ends excluded, DivideByCount returns only the interior points, and the
 				// ends are added explicitly below.
-				double[] divisionParameters = curve.DivideByCount(divisionCount, false, out divisionPoints);
+				curve.DivideByCount(divisionCount, false, out divisionPoints);
 			}
 			else
 			{
