@@ -51,8 +51,7 @@ namespace ClayMeshing
             // faces are kept.
             foreach (MeshFace face in mesh.Faces)
             {
-                var faceIndex =
-                    weldedMesh.Faces.AddFace(remap[face.A],
+                weldedMesh.Faces.AddFace(remap[face.A],
                         remap[face.B], remap[face.C], remap[face.D]);
             }
 
