@@ -336,7 +336,7 @@ namespace ClayMeshing
                 var layout = new CurveRingLayout(clay, group);
 
                 Dictionary<int, Vector3d> groupOffsets;
-                var insetResult = ClayCutter.InsetRegion(
+                ClayCutter.InsetRegion(
                             clay, 
                             group.VertexIndices, 
                             layout.OutlineIndices, 
