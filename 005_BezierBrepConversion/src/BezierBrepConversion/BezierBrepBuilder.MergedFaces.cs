@@ -19,7 +19,7 @@ namespace BezierBrepConversion
         /// <param name="clay"></param>
         /// <param name="numOfProgressiveMergeRecursions"></param>
         private void CalculateMergedFaces(Clay clay, int numOfProgressiveMergeRecursions,
-            int numOfNullFaceSubDivisionCycles, System.Threading.CancellationTokenSource token)
+            int degree, System.Threading.CancellationTokenSource token)
         {
             int numOfSubdivisions = numOfProgressiveMergeRecursions;
             var claySource = ExtractOriginalUnSubDedClay(clay);
@@ -40,7 +40,7 @@ namespace BezierBrepConversion
             }
 
             patches = new Patches(claySource.Faces.Length, claySource.Edges.Length,
-                numOfNullFaceSubDivisionCycles);
+                degree);
 
             FillGeneration(claySource, numOfProgressiveMergeRecursions, numOfSubdivisions, token);
             ComputeControlPoints();
@@ -50,86 +50,86 @@ namespace BezierBrepConversion
         /// <summary>
         /// this function accounts for the null faces, by creating valence 3 to 4 faces
         /// </summary>
-        /// <param name="c0"></param>
+        /// <param name="clay"></param>
         /// <returns></returns>
-        private static Clay ExtractOriginalUnSubDedClay(Clay c0)
+        private static Clay ExtractOriginalUnSubDedClay(Clay clay)
         {
             // Pairs neighbouring triangles into quads; a quad mesh has nothing to pair.
-            if (c0.ClayType == ClayMeshType.AllQuads)
-                return c0;
+            if (clay.ClayType == ClayMeshType.AllQuads)
+                return clay;
             var listsOfFacesToMerge = new List<List<List<int>>>();
-            var vertexIndices = new List<int>();
-            var posses = new HashSet<int>();
-            var crexes = new HashSet<int>();
+            var pairedFaceIndices = new List<int>();
+            var visitedTriangles = new HashSet<int>();
+            var triangleEdges = new HashSet<int>();
 
-            for (var iFace0 = 0; iFace0 < c0.Faces.Length; iFace0++)
+            for (var iFace0 = 0; iFace0 < clay.Faces.Length; iFace0++)
             {
-                // Each triangle is paired at most once; posses records the triangles already used.
-                if (posses.Contains(iFace0) != false || c0.Faces[iFace0].Vertices.Length != 3)
+                // Each triangle is paired at most once; visitedTriangles records the triangles already used.
+                if (visitedTriangles.Contains(iFace0) != false || clay.Faces[iFace0].Vertices.Length != 3)
                     continue;
-                var lV2Valence3Faces = GetFace0sValence3Neighbors(c0, iFace0);
-                foreach (var iFace1 in lV2Valence3Faces)
+                var triangleNeighbors = GetTriangleNeighbors(clay, iFace0);
+                foreach (var iFace1 in triangleNeighbors)
                 {
-                    if (posses.Contains(iFace1) != false)
+                    if (visitedTriangles.Contains(iFace1) != false)
                         continue;
-                    var l =
-                        GetL(c0, iFace0, iFace1);
-                    if (l == null || l.Count != 4)
+                    var quad =
+                        GetMergedQuad(clay, iFace0, iFace1);
+                    if (quad == null || quad.Count != 4)
                         continue;
 
-                    listsOfFacesToMerge.Add(new List<List<int>> { l });
-                    vertexIndices.Add(iFace0);
-                    vertexIndices.Add(iFace1);
-                    posses.Add(iFace1);
-                    var face1 = c0.Faces[iFace1];
+                    listsOfFacesToMerge.Add(new List<List<int>> { quad });
+                    pairedFaceIndices.Add(iFace0);
+                    pairedFaceIndices.Add(iFace1);
+                    visitedTriangles.Add(iFace1);
+                    var face1 = clay.Faces[iFace1];
                     for (int i = 0; i < face1.CurrentEdges; i++)
-                        if (!crexes.Contains(face1.Edges[i])) crexes.Add(face1.Edges[i]);
+                        if (!triangleEdges.Contains(face1.Edges[i])) triangleEdges.Add(face1.Edges[i]);
                     // Stops after the first valid partner, so each triangle joins at most one
                     // quad.
                     break;
                 }
 
-                posses.Add(iFace0);
-                var face0 = c0.Faces[iFace0];
+                visitedTriangles.Add(iFace0);
+                var face0 = clay.Faces[iFace0];
                 for (int i = 0; i < face0.CurrentEdges; i++)
-                    if (!crexes.Contains(face0.Edges[i])) crexes.Add(face0.Edges[i]);
+                    if (!triangleEdges.Contains(face0.Edges[i])) triangleEdges.Add(face0.Edges[i]);
             }
 
             // Edges of the paired triangles are copied before merging because merging builds a new
             // mesh; their crease data is put back by vertex pair afterwards.
-            var listOfCrexTopodified = new List<Edge>();
-            foreach (int iCrex in crexes) 
-                listOfCrexTopodified.Add(c0.Edges[iCrex]);
-            uint nextReticulationLevel = c0.NextVisitStamp();
-            foreach (var iPos in vertexIndices) 
-                c0.Faces[iPos].Id
-                    = nextReticulationLevel;
-            var result = ClayMeshing.ClayCutter.BuildFromLoops(c0, listsOfFacesToMerge, uint.MaxValue);
-            if (!result.HasError) c0 = result.Clays3[0];
+            var edgesToRestore = new List<Edge>();
+            foreach (int iEdge in triangleEdges) 
+                edgesToRestore.Add(clay.Edges[iEdge]);
+            uint visitStamp = clay.NextVisitStamp();
+            foreach (var iFace in pairedFaceIndices) 
+                clay.Faces[iFace].Id
+                    = visitStamp;
+            var result = ClayMeshing.ClayCutter.BuildFromLoops(clay, listsOfFacesToMerge, uint.MaxValue);
+            if (!result.HasError) clay = result.Clays3[0];
 
             
-            if (vertexIndices.Count > 0)
+            if (pairedFaceIndices.Count > 0)
             {
-                c0 = ClayMeshing.ClayCutter.RemoveFaces(c0,
-                    ClayMeshing.BitArrayHelpers.ToBitArray(vertexIndices, c0.Faces.Length)).Clays3[0];
+                clay = ClayMeshing.ClayCutter.RemoveFaces(clay,
+                    ClayMeshing.BitArrayHelpers.ToBitArray(pairedFaceIndices, clay.Faces.Length)).Clays3[0];
             }
-            SetEdgeToModify(listOfCrexTopodified, ref c0);
+            SetEdgeToModify(edgesToRestore, ref clay);
 
-            return c0;
+            return clay;
         }
-        private static void SetEdgeToModify(List<Edge> listOfCrexTopodified, ref Clay clay)
+        private static void SetEdgeToModify(List<Edge> edgesToRestore, ref Clay clay)
         {
-            foreach (var crex in listOfCrexTopodified)
+            foreach (var crex in edgesToRestore)
             {
                 var vert = clay.Vertices[crex.I];
                 for (int i = 0; i < vert.CurrentEdges; i++)
                 {
-                    var e = clay.Edges[vert.Edges[i]];
+                    var edge = clay.Edges[vert.Edges[i]];
 
-                    if (e.J == crex.J)
+                    if (edge.J == crex.J)
                     {
-                        e.CreaseLevel = crex.CreaseLevel;
-                        e.Valance = crex.Valance;
+                        edge.CreaseLevel = crex.CreaseLevel;
+                        edge.Valance = crex.Valance;
                     }
                 }
             }
@@ -140,34 +140,34 @@ namespace BezierBrepConversion
         /// when there is no shared edge, or the edge is a crease or has positive valance, so
         /// creases are never merged away.
         /// </summary>
-        private static List<int> GetL(Clay c0, int iFace0, int iFace1)
+        private static List<int> GetMergedQuad(Clay clay, int iFace0, int iFace1)
         {
-            var face0 = c0.Faces[iFace0];
-            var face1 = c0.Faces[iFace1];
-            Edge crx = null;
+            var face0 = clay.Faces[iFace0];
+            var face1 = clay.Faces[iFace1];
+            Edge sharedEdge = null;
             for (var i = 0; i < face0.CurrentEdges; i++)
             {
-                var crexI = c0.Edges[face0.Edges[i]];
+                var edge = clay.Edges[face0.Edges[i]];
                 // Boundary edges have one adjacent face and so cannot be shared with iFace1.
-                if (crexI.FacesAdj == 1)
+                if (edge.FacesAdj == 1)
                     continue;
-                if (crexI.Faces[0] != iFace1 && crexI.Faces[1] != iFace1) continue;
-                crx = crexI;
+                if (edge.Faces[0] != iFace1 && edge.Faces[1] != iFace1) continue;
+                sharedEdge = edge;
                 break;
             }
 
-            if (crx == null || crx.IsFeatureEdge || crx.Valance>0) return null;
+            if (sharedEdge == null || sharedEdge.IsFeatureEdge || sharedEdge.Valance>0) return null;
             var result = new List<int>();
-            result.Add(crx.I);
+            result.Add(sharedEdge.I);
             for (int i = 0; i < 3; i++)
-                if (face0.Vertices[i] != crx.I && face0.Vertices[i] != crx.J)
+                if (face0.Vertices[i] != sharedEdge.I && face0.Vertices[i] != sharedEdge.J)
                 {
                     result.Add(face0.Vertices[i]);
                     break;
                 }
-            result.Add(crx.J);
+            result.Add(sharedEdge.J);
             for (int i = 0; i < 3; i++)
-                if (face1.Vertices[i] != crx.I && face1.Vertices[i] != crx.J)
+                if (face1.Vertices[i] != sharedEdge.I && face1.Vertices[i] != sharedEdge.J)
                 {
                     result.Add(face1.Vertices[i]);
                     break;
@@ -176,18 +176,18 @@ namespace BezierBrepConversion
             return result;
         }
 
-        private static List<int> GetFace0sValence3Neighbors(Clay c0, int iFace0)
+        private static List<int> GetTriangleNeighbors(Clay clay, int iFace0)
         {
             var result = new List<int>();
-            var face0 = c0.Faces[iFace0];
+            var face0 = clay.Faces[iFace0];
             for (var k = 0; k < face0.CurrentEdges; k++)
             {
-                var crexK = c0.Edges[face0.Edges[k]];
-                if (crexK.FacesAdj == 1)
+                var edge = clay.Edges[face0.Edges[k]];
+                if (edge.FacesAdj == 1)
                     continue;
                 // Picks the face on the other side of the edge from iFace0.
-                var iRF = crexK.Faces[0] != iFace0 ? crexK.Faces[0] : crexK.Faces[1];
-                if (c0.Faces[iRF].Vertices.Length == 3) result.Add(iRF);
+                var iNeighbor = edge.Faces[0] != iFace0 ? edge.Faces[0] : edge.Faces[1];
+                if (clay.Faces[iNeighbor].Vertices.Length == 3) result.Add(iNeighbor);
             }
 
             return result;

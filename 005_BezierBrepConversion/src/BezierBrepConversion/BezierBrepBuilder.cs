@@ -43,7 +43,7 @@ namespace BezierBrepConversion
 
         #region Generation
 
-        internal BezierBrepBuilder(Clay clay, int numOfProgressiveMergeRecursions, int numOfNullFaceSubDivisionCycles,
+        internal BezierBrepBuilder(Clay clay, int numOfProgressiveMergeRecursions, int degree,
             VisualizationMode visualizationMode, System.Threading.CancellationTokenSource token)
         {
             // Only Basic builds one patch per face; every other mode goes through
@@ -55,7 +55,7 @@ namespace BezierBrepConversion
                         BezierBreps = null;
                     break;
                 default:
-                    CalculateMergedFaces(clay, numOfProgressiveMergeRecursions, numOfNullFaceSubDivisionCycles, token);
+                    CalculateMergedFaces(clay, numOfProgressiveMergeRecursions, degree, token);
                     break;
             }
         }
@@ -188,8 +188,8 @@ namespace BezierBrepConversion
                     var line = new Line(pt1, pt2);
                     sideCrvs[j] = line.ToNurbsCurve();
                 }
-                var c=Brep.CreateEdgeSurface(sideCrvs);
-                surfaces.Add(c);
+                var surface=Brep.CreateEdgeSurface(sideCrvs);
+                surfaces.Add(surface);
             }
 
 
@@ -216,14 +216,14 @@ namespace BezierBrepConversion
         /// <returns>a list of point lists</returns>
         private static List<List<Point3f>> GetMeshFaceGroups(Clay clay, Face face, int faceIndex)
         {
-            var numOfveticess = clay.NextVisitStamp();
+            var visitStamp = clay.NextVisitStamp();
 
-            var vPoints = new List<List<Point3f>>();
+            var trianglePoints = new List<List<Point3f>>();
             // Faces with four or fewer corners give an empty list.
             if (face.Vertices.Length > 4)
             {
-                var centerPt = clay.GetFaceCenter(faceIndex, numOfveticess);
-                var normalVec = clay.GetFaceNormal(faceIndex, numOfveticess, true);
+                var centerPt = clay.GetFaceCenter(faceIndex, visitStamp);
+                var normalVec = clay.GetFaceNormal(faceIndex, visitStamp, true);
                 var pointsList = new Point3f[face.Vertices.Length];
                 // The plane through the face centre, with the face normal, is the basis the
                 // triangulation uses.
@@ -241,11 +241,11 @@ namespace BezierBrepConversion
                     foreach (var i in triangle)
                         groupPoints.Add(pointsList[i]);
 
-                    vPoints.Add(groupPoints);
+                    trianglePoints.Add(groupPoints);
                 }
             }
 
-            return vPoints;
+            return trianglePoints;
         }
 
         /// <summary>
@@ -262,7 +262,7 @@ namespace BezierBrepConversion
                 return clay;
 
             var listsOfFacesToMerge = new List<List<List<int>>>();
-            var vertexIndices = new List<int>();
+            var splitFaceIndices = new List<int>();
 
             for (int i = 0; i < clay.Faces.Length; i++)
             {
@@ -298,22 +298,22 @@ namespace BezierBrepConversion
                     }
 
                     listsOfFacesToMerge.Add(facesInThisSub);
-                    vertexIndices.Add(i);
+                    splitFaceIndices.Add(i);
                 }
             }
 
-            uint bezierDegree = clay.NextVisitStamp();
-            foreach (var vetIndex in vertexIndices)
+            uint visitStamp = clay.NextVisitStamp();
+            foreach (var splitFaceIndex in splitFaceIndices)
             {
-                // Marks split faces with the maximal Bezier degree before merging and subdividing.
-                clay.Faces[vetIndex].Id = bezierDegree;
+                // Marks split faces with a fresh visit stamp before merging and subdividing.
+                clay.Faces[splitFaceIndex].Id = visitStamp;
             }
 
             var mergeResult = ClayMeshing.ClayCutter.BuildFromLoops(clay, listsOfFacesToMerge, uint.MaxValue);
             if (!mergeResult.HasError)
                 clay = mergeResult.Clays3[0];
 
-            var facesToSubdivide = new List<int>(vertexIndices);
+            var facesToSubdivide = new List<int>(splitFaceIndices);
             if (facesToSubdivide.Count > 0)
                 clay = ClayMeshing.ClayCutter.RemoveFaces(clay,
                     ClayMeshing.BitArrayHelpers.ToBitArray(facesToSubdivide, clay.Faces.Length)).Clays3[0];
