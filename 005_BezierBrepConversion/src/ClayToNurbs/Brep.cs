@@ -51,16 +51,16 @@ namespace BezierBrepConversion
                     // JoinBreps returns several breps when the patches do not all connect within
                     // the document's absolute tolerance, so the result is checked for null and
                     // empty before use.
-                    Rhino.Geometry.Brep[] TmpBreps = Rhino.Geometry.Brep.JoinBreps(this.Converter.BezierBreps, Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
-                    if (TmpBreps != null && TmpBreps.Length > 0)
+                    Rhino.Geometry.Brep[] joinedBreps = Rhino.Geometry.Brep.JoinBreps(this.Converter.BezierBreps, Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+                    if (joinedBreps != null && joinedBreps.Length > 0)
                     {
-                        JoinedBrep = TmpBreps[0];
+                        JoinedBrep = joinedBreps[0];
                         // Pieces that did not join are appended to the first one, so JoinedBrep
                         // holds every patch as one brep, possibly with more than one shell. It
                         // stays null when there are no patches or the join yields nothing.
-                        for (int i = 1; i < TmpBreps.Length; i++)
+                        for (int i = 1; i < joinedBreps.Length; i++)
                         {
-                            JoinedBrep.Append(TmpBreps[i]);
+                            JoinedBrep.Append(joinedBreps[i]);
                         }
                     }
                 }                
