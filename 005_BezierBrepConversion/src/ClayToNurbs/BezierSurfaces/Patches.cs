@@ -20,10 +20,10 @@ namespace ClayToNurbs.BezierSurfaces
             internal readonly int[] Orientations;
             internal readonly int[] Sides;
 
-            internal PatchConnection(int first, int orientation, int side)
+            internal PatchConnection(int patchIndex, int orientation, int side)
             {
                 PatchIndices = new int[2];
-                PatchIndices[0] = first;
+                PatchIndices[0] = patchIndex;
                 Orientations = new int[2];
                 Orientations[0] = orientation;
                 Sides = new int[2];
@@ -31,9 +31,9 @@ namespace ClayToNurbs.BezierSurfaces
                 UseCount++;
             }
 
-            internal void AddLink(int first, int orientation, int side)
+            internal void AddLink(int patchIndex, int orientation, int side)
             {
-                PatchIndices[1] = first;
+                PatchIndices[1] = patchIndex;
                 Orientations[1] = orientation;
                 Sides[1] = side;
                 UseCount++;
@@ -44,15 +44,15 @@ namespace ClayToNurbs.BezierSurfaces
         /// <summary>
         /// Indexed by coarse edge id. An entry is null when no patch side lies on that edge.
         /// </summary>
-        private readonly PatchConnection[] _tempVIdToPatchIJs;
+        private readonly PatchConnection[] _edgeConnections;
         private int _degree;
         private Matrix _mGtd;
         private Matrix _mGtdT;
 
-        internal Patches(int vn, int hn, int degree)
+        internal Patches(int patchCount, int edgeCount, int degree)
         {
-            _tempVIdToPatchIJs = new PatchConnection[hn];
-            ControlPoints = new List<Point3d>[vn];
+            _edgeConnections = new PatchConnection[edgeCount];
+            ControlPoints = new List<Point3d>[patchCount];
             Degree = degree;
         }
 
@@ -66,12 +66,12 @@ namespace ClayToNurbs.BezierSurfaces
             }
         }
 
-        internal void BuildPatch(Clay clay, Clay orgClay, int faceId, int level, int pId,
+        internal void BuildPatch(Clay clay, Clay refinedClay, int faceId, int level, int pId,
             bool registerSides = true)
         {
-            var v0 = orgClay.Faces[faceId].Vertices[0];
-            var v1 = orgClay.Faces[faceId].Vertices[1];
-            var iStride = GetIsocurveStride(orgClay, v0, v1, faceId, level);
+            var v0 = refinedClay.Faces[faceId].Vertices[0];
+            var v1 = refinedClay.Faces[faceId].Vertices[1];
+            var iStride = GetIsocurveStride(refinedClay, v0, v1, faceId, level);
 
             if (iStride == null || iStride.Count == 0) return;
 
@@ -79,7 +79,7 @@ namespace ClayToNurbs.BezierSurfaces
             ctrlPtIndices = DeRational(ctrlPtIndices, clay.Vertices.Length);
             if (ctrlPtIndices.Length == 0) return;
 
-            BuildSurface(orgClay, ctrlPtIndices, pId);
+            BuildSurface(refinedClay, ctrlPtIndices, pId);
             if (registerSides)
                 RegisterSides(clay, ctrlPtIndices, pId);
         }
@@ -123,33 +123,33 @@ namespace ClayToNurbs.BezierSurfaces
         /// the stride helper yields two rows and advances v0, v1 and faceId to the next pair of
         /// rows. The border rows are gathered last.
         /// </summary>
-        private List<int> GetIsocurveStride(Clay orgClay, int v0, int v1, int faceId, int level)
+        private List<int> GetIsocurveStride(Clay refinedClay, int v0, int v1, int faceId, int level)
         {
             var n = 2;
             for (var j = 1; j < level; j++)
                 n *= 2;
             var controlPoints = new List<int>();
             for (var i = 0; i < n; i += 2)
-                controlPoints.AddRange(GetIsocurveStride(orgClay, ref v0, ref v1, ref faceId, n));
+                controlPoints.AddRange(GetIsocurveStride(refinedClay, ref v0, ref v1, ref faceId, n));
             // Looks back n entries to reuse a vertex from the last completed row as the start of
             // the border walk.
             var v2 = controlPoints[controlPoints.Count - n]; //look behind
             controlPoints.Add(v0);
-            faceId = FindNextSa(orgClay, v0, v1, faceId);
-            controlPoints.AddRange(GetIsocurveBorder(orgClay, v1, v2, faceId, n));
+            faceId = FindFaceAcross(refinedClay, v0, v1, faceId);
+            controlPoints.AddRange(GetIsocurveBorder(refinedClay, v1, v2, faceId, n));
             return controlPoints;
         }
 
-        private IEnumerable<int> GetIsocurveBorder(Clay orgClay, int v1, int v2, int faceId, int iter)
+        private IEnumerable<int> GetIsocurveBorder(Clay refinedClay, int v1, int v2, int faceId, int iter)
         {
             var controlPoints = new List<int> { v1 };
-            faceId = FindNextSa(orgClay, v2, v1, faceId);
-            var pts = FacePoints(orgClay, v2, v1, faceId);
+            faceId = FindFaceAcross(refinedClay, v2, v1, faceId);
+            var pts = FacePoints(refinedClay, v2, v1, faceId);
             controlPoints.Add(pts[1]);
             for (var i = 2; i < iter; i++)
             {
-                faceId = FindNextSa(orgClay, pts[0], pts[1], faceId);
-                pts = FacePoints(orgClay, pts[0], pts[1], faceId);
+                faceId = FindFaceAcross(refinedClay, pts[0], pts[1], faceId);
+                pts = FacePoints(refinedClay, pts[0], pts[1], faceId);
                 controlPoints.Add(pts[1]);
             }
             return controlPoints;
@@ -159,11 +159,11 @@ namespace ClayToNurbs.BezierSurfaces
         /// Walks two parallel rows by stepping across faces edge by edge. It updates v0, v1 and
         /// faceId through ref so that the next call starts two rows further on.
         /// </summary>
-        private IEnumerable<int> GetIsocurveStride(Clay orgClay, ref int v0, ref int v1, ref int faceId,
+        private IEnumerable<int> GetIsocurveStride(Clay refinedClay, ref int v0, ref int v1, ref int faceId,
             int iter)
         {
             var controlPoints = new List<int> { v0, v1 };
-            var pts = FacePoints(orgClay, v0, v1, faceId);
+            var pts = FacePoints(refinedClay, v0, v1, faceId);
             var controlPoints0 = new List<int> { pts[0], pts[1] };
             var pts0 = pts[0];
             var pts1 = pts[1];
@@ -173,34 +173,34 @@ namespace ClayToNurbs.BezierSurfaces
             pts[0] = v1; //shift the points
             for (var i = 0; i < iter - 1; i++)
             {
-                faceId = FindNextSa(orgClay, pts[0], pts[1], faceId);
-                pts = FacePoints(orgClay, pts[0], pts[1], faceId);
+                faceId = FindFaceAcross(refinedClay, pts[0], pts[1], faceId);
+                pts = FacePoints(refinedClay, pts[0], pts[1], faceId);
                 controlPoints.Add(pts[0]);
                 controlPoints0.Add(pts[1]);
             }
 
             // Returns to the face where the second row started and steps once more, so the next
             // call begins on the following row pair.
-            faceId = FindNextSa(orgClay, pts0, pts1, faceId0);
-            pts = FacePoints(orgClay, pts0, pts1, faceId);
+            faceId = FindFaceAcross(refinedClay, pts0, pts1, faceId0);
+            pts = FacePoints(refinedClay, pts0, pts1, faceId);
             v0 = pts[0];
             v1 = pts[1];
-            faceId = FindNextSa(orgClay, v0, v1, faceId);
+            faceId = FindFaceAcross(refinedClay, v0, v1, faceId);
             controlPoints.AddRange(controlPoints0);
             return controlPoints;
         }
 
         //the face on the other side of the edge v0-v1
-        private int FindNextSa(Clay orgClay, int v0, int v1, int faceId)
+        private int FindFaceAcross(Clay refinedClay, int v0, int v1, int faceId)
         {
-            var v = orgClay.Vertices[v0];
-            var vEdges = v.Edges;
-            for (var w = 0; w < v.CurrentEdges; w++)
+            var vertex = refinedClay.Vertices[v0];
+            var vEdges = vertex.Edges;
+            for (var w = 0; w < vertex.CurrentEdges; w++)
             {
-                var s = orgClay.Edges[vEdges[w]];
-                if (s.I == v1 || s.J == v1)
+                var edge = refinedClay.Edges[vEdges[w]];
+                if (edge.I == v1 || edge.J == v1)
                 {
-                    faceId = s.Faces[0] == faceId ? s.Faces[1] : s.Faces[0];
+                    faceId = edge.Faces[0] == faceId ? edge.Faces[1] : edge.Faces[0];
                     break;
                 }
             }
@@ -211,29 +211,29 @@ namespace ClayToNurbs.BezierSurfaces
         /// Returns the two face vertices other than v0 and v1. They are ordered so that indices[0]
         /// shares an edge with v0, which keeps each walk on the same side.
         /// </summary>
-        private int[] FacePoints(Clay orgClay, int v0, int v1, int faceId)
+        private int[] FacePoints(Clay refinedClay, int v0, int v1, int faceId)
         {
-            var f0 = orgClay.Faces[faceId];
+            var face = refinedClay.Faces[faceId];
 
             var indices = new int[2];
             var c = 0;
-            foreach (var vId in f0.Vertices)
+            foreach (var vId in face.Vertices)
             {
                 if (vId == v0 || vId == v1) continue;
                 indices[c++] = vId;
             }
 
-            var v = orgClay.Vertices[v0];
-            var vEdges = v.Edges;
+            var vertex = refinedClay.Vertices[v0];
+            var vEdges = vertex.Edges;
             int w = 0, fn = indices[0];
-            for (; w < v.CurrentEdges; w++)
+            for (; w < vertex.CurrentEdges; w++)
             {
-                var s = orgClay.Edges[vEdges[w]];
-                if (s.I == fn || s.J == fn) break;
+                var edge = refinedClay.Edges[vEdges[w]];
+                if (edge.I == fn || edge.J == fn) break;
             }
 
             // fn is not adjacent to v0, so the pair is swapped.
-            if (w == v.CurrentEdges)
+            if (w == vertex.CurrentEdges)
             {
                 indices[0] = indices[1];
                 indices[1] = fn;
@@ -266,12 +266,12 @@ namespace ClayToNurbs.BezierSurfaces
             // Edges not found in the coarse mesh are not registered.
             if (edgeId == -1)
                 return;
-            if (_tempVIdToPatchIJs[edgeId] == null)
+            if (_edgeConnections[edgeId] == null)
             {
-                _tempVIdToPatchIJs[edgeId] = new PatchConnection(pId, orientation, side);
+                _edgeConnections[edgeId] = new PatchConnection(pId, orientation, side);
                 return;
             }
-            _tempVIdToPatchIJs[edgeId].AddLink(pId, orientation, side);
+            _edgeConnections[edgeId].AddLink(pId, orientation, side);
         }
 
         private int FindEdge(Clay clay, int va, int vb)
@@ -352,11 +352,11 @@ namespace ClayToNurbs.BezierSurfaces
             return qtrBezierControlPointInd;
         }
 
-        internal bool BuildSurface(Clay orgClay, int[] ctrlPtIndices, int pId)
+        internal bool BuildSurface(Clay refinedClay, int[] ctrlPtIndices, int pId)
         {
             var ctrlpts = new Point3d[ctrlPtIndices.Length];
             for (var i = 0; i < ctrlPtIndices.Length; i++)
-                ctrlpts[i] = orgClay.Vertices[ctrlPtIndices[i]].Location;
+                ctrlpts[i] = refinedClay.Vertices[ctrlPtIndices[i]].Location;
 
             // ControlPoints[pId] is replaced here, so a rebuilt patch discards any earlier side or
             // corner smoothing for that pId.
@@ -373,24 +373,24 @@ namespace ClayToNurbs.BezierSurfaces
         /// </summary>
         private void QtrBezierPatch(Point3d[] qtrBezierPts, int pId)
         {
-            var qointControlPoints = new List<Point3d>();
-            var dm1 = _degree + 1;
-            var matrixX = new Matrix(dm1, dm1);
-            var matrixY = new Matrix(dm1, dm1);
-            var matrixZ = new Matrix(dm1, dm1);
+            var bezierControlPoints = new List<Point3d>();
+            var dp = _degree + 1;
+            var matrixX = new Matrix(dp, dp);
+            var matrixY = new Matrix(dp, dp);
+            var matrixZ = new Matrix(dp, dp);
 
-            for (var i = 0; i < dm1; i++)
+            for (var i = 0; i < dp; i++)
             {
-                for (var j = 0; j < dm1; j++)
+                for (var j = 0; j < dp; j++)
                 {
                     matrixX[i, j] = 0;
                     matrixY[i, j] = 0;
                     matrixZ[i, j] = 0;
-                    for (var k = 0; k < dm1; k++)
+                    for (var k = 0; k < dp; k++)
                     {
                         // The input is row-major, with k as the row, so each column j is combined
                         // across the rows.
-                        var controlPt = qtrBezierPts[dm1 * k + j];
+                        var controlPt = qtrBezierPts[dp * k + j];
 
                         matrixX[i, j] = matrixX[i, j] + _mGtd[i, k] * controlPt.X;
 
@@ -401,21 +401,21 @@ namespace ClayToNurbs.BezierSurfaces
                 }
             }
             //multiplication of results times transpose(gtd)
-            for (var i = 0; i < dm1; i++)
+            for (var i = 0; i < dp; i++)
             {
-                for (var j = 0; j < dm1; j++)
+                for (var j = 0; j < dp; j++)
                 {
                     var pt = new Point3d();
-                    for (var k = 0; k < dm1; k++)
+                    for (var k = 0; k < dp; k++)
                     {
                         pt.X = pt.X + matrixX[i, k] * _mGtdT[k, j];
                         pt.Y = pt.Y + matrixY[i, k] * _mGtdT[k, j];
                         pt.Z += matrixZ[i, k] * _mGtdT[k, j];
                     }
-                    qointControlPoints.Add(pt);
+                    bezierControlPoints.Add(pt);
                 }
             }
-            ControlPoints[pId] = qointControlPoints;
+            ControlPoints[pId] = bezierControlPoints;
         }
 
         /// <summary>
@@ -442,22 +442,22 @@ namespace ClayToNurbs.BezierSurfaces
         /// </summary>
         internal void ProcessMesh(Clay orgClay)
         {
-            var ids = new HashSet<int>();
-            foreach (var sa in orgClay.Edges)
+            var creaseVertices = new HashSet<int>();
+            foreach (var edge in orgClay.Edges)
             {
-                if (sa.CreaseLevel <= 0) continue;
-                ids.Add(sa.I);
-                ids.Add(sa.J);
+                if (edge.CreaseLevel <= 0) continue;
+                creaseVertices.Add(edge.I);
+                creaseVertices.Add(edge.J);
             }
-            for (var s = 0; s < _tempVIdToPatchIJs.Length; s++)
+            for (var edgeId = 0; edgeId < _edgeConnections.Length; edgeId++)
             {
-                var sa = orgClay.Edges[s];
-                if (sa.CreaseLevel > 0 || sa.FacesAdj == 1) continue;
-                AlignSharedSide(s);
+                var edge = orgClay.Edges[edgeId];
+                if (edge.CreaseLevel > 0 || edge.FacesAdj == 1) continue;
+                AlignSharedSide(edgeId);
             }
             for (var v = 0; v < orgClay.Vertices.Length; v++)
             {
-                if (ids.Contains(v)) continue;
+                if (creaseVertices.Contains(v)) continue;
                 ExtendVertexCreaseLine(orgClay, v);
             }
         }
@@ -473,72 +473,72 @@ namespace ClayToNurbs.BezierSurfaces
             var vertex = orgClay.Vertices[v];
             if (vertex.CurrentEdges > 4) return;
             var points = new List<Point3d>();
-            var iS = vertex.Edges[0];
-            var sa = orgClay.Edges[iS];
-            var iP = _tempVIdToPatchIJs[iS];
-            var firstOrderId = v == sa.I;
-            var ptN1 = FirstOrderAdjPoint(iP, firstOrderId);
+            var edgeId = vertex.Edges[0];
+            var edge = orgClay.Edges[edgeId];
+            var connection = _edgeConnections[edgeId];
+            var firstOrderId = v == edge.I;
+            var ptN1 = FirstOrderAdjPoint(connection, firstOrderId);
             points.Add(ptN1);
 
             for (var i = 1; i < vertex.CurrentEdges; i++)
             {
-                iS = vertex.Edges[i];
-                sa = orgClay.Edges[iS];
-                firstOrderId = sa.I == v;
-                iP = _tempVIdToPatchIJs[iS];
-                ptN1 = FirstOrderAdjPoint(iP, firstOrderId);
+                edgeId = vertex.Edges[i];
+                edge = orgClay.Edges[edgeId];
+                firstOrderId = edge.I == v;
+                connection = _edgeConnections[edgeId];
+                ptN1 = FirstOrderAdjPoint(connection, firstOrderId);
                 points.Add(ptN1);
             }
 
             // Fewer than three neighbours cannot define a plane.
             if (points.Count < 3)
                 return;
-            // iP and firstOrderId still refer to the last edge of the loop here, and the corner is
+            // connection and firstOrderId still refer to the last edge of the loop here, and the corner is
             // taken from that edge's first patch.
-            var c0 = FirstOrderPoint(iP, firstOrderId);
-            Plane pl;
+            var corner = FirstOrderPoint(connection, firstOrderId);
+            Plane plane;
             if (points.Count > 3)
             {
                 var centroid = new Point3d();
                 foreach (var p in points)
                     centroid += p;
                 centroid /= points.Count;
-                var normal = c0 - centroid;
+                var normal = corner - centroid;
                 // If the corner coincides with the centroid, no normal can be formed, so the
                 // vertex is left as it is.
                 if (normal.Length < 1e-12)
                     return;
-                pl = new Plane(centroid, normal);
+                plane = new Plane(centroid, normal);
             }
             else
-                pl = new Plane(points[0], points[1], points[2]);
-            var vLine = new Line(c0, pl.Normal);
+                plane = new Plane(points[0], points[1], points[2]);
+            var vLine = new Line(corner, plane.Normal);
             double t;
-            if (!Intersection.LinePlane(vLine, pl, out t))
+            if (!Intersection.LinePlane(vLine, plane, out t))
                 return;
-            c0 = vLine.PointAt(t);
+            corner = vLine.PointAt(t);
             var visitedPatches = new HashSet<int>();
-            for (var lvl = 0; lvl < vertex.CurrentEdges; lvl++)
+            for (var i = 0; i < vertex.CurrentEdges; i++)
             {
-                iS = vertex.Edges[lvl];
-                sa = orgClay.Edges[iS];
-                firstOrderId = sa.I == v;
-                iP = _tempVIdToPatchIJs[iS];
-                var indices = iP.PatchIndices;
+                edgeId = vertex.Edges[i];
+                edge = orgClay.Edges[edgeId];
+                firstOrderId = edge.I == v;
+                connection = _edgeConnections[edgeId];
+                var indices = connection.PatchIndices;
                 var index = indices[0];
                 if (!visitedPatches.Contains(index))
                 {
                     var isTriangle = orgClay.Faces[index].Vertices.Length == 3;
-                    CornerRelocate(iP, 0, firstOrderId, c0, isTriangle);
+                    CornerRelocate(connection, 0, firstOrderId, corner, isTriangle);
                     visitedPatches.Add(index);
                 }
-                if (iP.UseCount > 1)
+                if (connection.UseCount > 1)
                 {
                     index = indices[1];
                     if (!visitedPatches.Contains(index))
                     {
                         var isTriangle = orgClay.Faces[index].Vertices.Length == 3;
-                        CornerRelocate(iP, 1, firstOrderId, c0, isTriangle);
+                        CornerRelocate(connection, 1, firstOrderId, corner, isTriangle);
                         visitedPatches.Add(index);
                     }
                 }
@@ -553,77 +553,77 @@ namespace ClayToNurbs.BezierSurfaces
         /// The corner indices are 0, degree, count-1 and degree·(degree+1). Which corner is used
         /// depends on the side, the orientation sign, and which end of the edge the vertex is.
         /// </summary>
-        private void CornerRelocate(PatchConnection iP, int iOrder, bool firstOrderId, Point3d corner,
+        private void CornerRelocate(PatchConnection connection, int iOrder, bool firstOrderId, Point3d corner,
             bool isTriangle)
         {
-            var ptsA = ControlPoints[iP.PatchIndices[iOrder]];
-            var pose = iP.Sides[iOrder];
-            var spin = iP.Orientations[iOrder];
+            var ptsA = ControlPoints[connection.PatchIndices[iOrder]];
+            var side = connection.Sides[iOrder];
+            var orientation = connection.Orientations[iOrder];
             //the patch's index on the control boxes
-            var eventInd = -1;
-            switch (pose)
+            var cornerIndex = -1;
+            switch (side)
             {
             case 0:
-                if (spin > 0)
-                    eventInd = firstOrderId ? 0 : _degree;
+                if (orientation > 0)
+                    cornerIndex = firstOrderId ? 0 : _degree;
                 else
-                    eventInd = firstOrderId ? _degree : 0;
+                    cornerIndex = firstOrderId ? _degree : 0;
                 break;
             case 1:
-                if (spin > 0)
-                    eventInd = firstOrderId ? _degree : ptsA.Count - 1;
+                if (orientation > 0)
+                    cornerIndex = firstOrderId ? _degree : ptsA.Count - 1;
                 else
-                    eventInd = firstOrderId ? ptsA.Count - 1 : _degree;
+                    cornerIndex = firstOrderId ? ptsA.Count - 1 : _degree;
                 break;
             case 2:
-                if (spin > 0)
-                    eventInd = firstOrderId ? ptsA.Count - 1 : _degree * (_degree + 1);
+                if (orientation > 0)
+                    cornerIndex = firstOrderId ? ptsA.Count - 1 : _degree * (_degree + 1);
                 else
-                    eventInd = firstOrderId
+                    cornerIndex = firstOrderId
                         ? _degree * (_degree + 1)
                         : ptsA.Count - 1;
                 break;
             case 3:
-                if (spin > 0)
-                    eventInd = firstOrderId ? _degree * (_degree + 1) : 0;
+                if (orientation > 0)
+                    cornerIndex = firstOrderId ? _degree * (_degree + 1) : 0;
                 else
-                    eventInd = firstOrderId ? 0 : _degree * (_degree + 1);
+                    cornerIndex = firstOrderId ? 0 : _degree * (_degree + 1);
                 break;
             }
-            if (eventInd > -1)
+            if (cornerIndex > -1)
             {
                 //a triangle patch collapses its last row into the corner
-                if (isTriangle && (eventInd == ptsA.Count - 1 || eventInd == _degree * (_degree + 1)))
+                if (isTriangle && (cornerIndex == ptsA.Count - 1 || cornerIndex == _degree * (_degree + 1)))
                 {
                     for (var i = ptsA.Count - 1 - _degree; i <= ptsA.Count - 1; i++)
                         ptsA[i] = corner;
                     return;
                 }
-                ptsA[eventInd] = corner;
+                ptsA[cornerIndex] = corner;
             }
         }
 
-        private Point3d FirstOrderPoint(PatchConnection iP, bool firstOrderId)
+        private Point3d FirstOrderPoint(PatchConnection connection, bool firstOrderId)
         {
-            var ptsA = ControlPoints[iP.PatchIndices[0]];
-            var pose = iP.Sides[0];
-            var spin = iP.Orientations[0];
-            switch (pose)
+            var ptsA = ControlPoints[connection.PatchIndices[0]];
+            var side = connection.Sides[0];
+            var orientation = connection.Orientations[0];
+            switch (side)
             {
             case 0:
-                if (spin > 0)
+                if (orientation > 0)
                     return firstOrderId ? ptsA[0] : ptsA[_degree];
                 return firstOrderId ? ptsA[_degree] : ptsA[0];
             case 1:
-                if (spin > 0)
+                if (orientation > 0)
                     return firstOrderId ? ptsA[_degree] : ptsA[(_degree + 1) * (_degree + 1) - 1];
                 return firstOrderId ? ptsA[(_degree + 1) * (_degree + 1) - 1] : ptsA[_degree];
             case 2:
-                if (spin > 0)
+                if (orientation > 0)
                     return firstOrderId ? ptsA[(_degree + 1) * (_degree + 1) - 1] : ptsA[_degree * (_degree + 1)];
                 return firstOrderId ? ptsA[_degree * (_degree + 1)] : ptsA[(_degree + 1) * (_degree + 1) - 1];
             case 3:
-                if (spin > 0)
+                if (orientation > 0)
                     return firstOrderId ? ptsA[_degree * (_degree + 1)] : ptsA[0];
                 return firstOrderId ? ptsA[0] : ptsA[_degree * (_degree + 1)];
             }
@@ -635,19 +635,19 @@ namespace ClayToNurbs.BezierSurfaces
         /// Returns the control point next to the corner along the side, which is one step in from
         /// the end named by firstOrderId.
         /// </summary>
-        private Point3d FirstOrderAdjPoint(PatchConnection iP, bool firstOrderId)
+        private Point3d FirstOrderAdjPoint(PatchConnection connection, bool firstOrderId)
         {
-            var ptsA = ControlPoints[iP.PatchIndices[0]];
-            var pose = iP.Sides[0];
-            var spin = iP.Orientations[0];
-            switch (pose)
+            var ptsA = ControlPoints[connection.PatchIndices[0]];
+            var side = connection.Sides[0];
+            var orientation = connection.Orientations[0];
+            switch (side)
             {
             case 0:
-                if (spin > 0)
+                if (orientation > 0)
                     return firstOrderId ? ptsA[1] : ptsA[_degree - 1];
                 return firstOrderId ? ptsA[_degree - 1] : ptsA[1];
             case 1:
-                if (spin > 0)
+                if (orientation > 0)
                     return firstOrderId
                         ? ptsA[_degree + _degree + 1]
                         : ptsA[(_degree + 1) * _degree - 1];
@@ -655,7 +655,7 @@ namespace ClayToNurbs.BezierSurfaces
                     ? ptsA[(_degree + 1) * _degree - 1]
                     : ptsA[_degree + _degree + 1];
             case 2:
-                if (spin > 0)
+                if (orientation > 0)
                     return firstOrderId
                         ? ptsA[(_degree + 1) * (_degree + 1) - 2]
                         : ptsA[(_degree + 1) * _degree + 1];
@@ -663,7 +663,7 @@ namespace ClayToNurbs.BezierSurfaces
                     ? ptsA[(_degree + 1) * _degree + 1]
                     : ptsA[(_degree + 1) * (_degree + 1) - 2];
             case 3:
-                if (spin > 0)
+                if (orientation > 0)
                     return firstOrderId
                         ? ptsA[(_degree + 1) * (_degree - 1)]
                         : ptsA[_degree + 1];
@@ -681,19 +681,19 @@ namespace ClayToNurbs.BezierSurfaces
         /// </summary>
         private void AlignSharedSide(int edgeId)
         {
-            var sa = _tempVIdToPatchIJs[edgeId];
-            if (sa == null || sa.UseCount == 1)
+            var connection = _edgeConnections[edgeId];
+            if (connection == null || connection.UseCount == 1)
                 return;
-            var sideA = SideIndices(sa, 0, 0);
-            var innerA = SideIndices(sa, 0, 1);
-            var innerB = SideIndices(sa, 1, 1);
-            var ptsA = ControlPoints[sa.PatchIndices[0]];
-            var ptsB = ControlPoints[sa.PatchIndices[1]];
+            var sideA = SideIndices(connection, 0, 0);
+            var innerA = SideIndices(connection, 0, 1);
+            var innerB = SideIndices(connection, 1, 1);
+            var ptsA = ControlPoints[connection.PatchIndices[0]];
+            var ptsB = ControlPoints[connection.PatchIndices[1]];
             var newPoints = new List<Point3d>();
             for (var j = 1; j < _degree; j++)
                 newPoints.Add(AlignPoint(ptsA[sideA[j]], ptsA[innerA[j]], ptsB[innerB[j]]));
-            SetSidePoints(sa, 0, newPoints);
-            SetSidePoints(sa, 1, newPoints);
+            SetSidePoints(connection, 0, newPoints);
+            SetSidePoints(connection, 1, newPoints);
         }
 
         /// <summary>
@@ -722,17 +722,17 @@ namespace ClayToNurbs.BezierSurfaces
         }
 
         //indices of the row along the patch side, offset rows inwards
-        private List<int> SideIndices(PatchConnection iP, int iOrder, int offset)
+        private List<int> SideIndices(PatchConnection connection, int iOrder, int offset)
         {
-            var pose = iP.Sides[iOrder];
-            var spin = iP.Orientations[iOrder];
+            var side = connection.Sides[iOrder];
+            var orientation = connection.Orientations[iOrder];
             var indices = new List<int>();
             var dp = _degree + 1;
             var count = dp * dp;
-            switch (pose)
+            switch (side)
             {
             case 0:
-                if (spin > 0)
+                if (orientation > 0)
                     for (var i = 0; i < dp; i++)
                         indices.Add(i + offset * dp);
                 else
@@ -740,7 +740,7 @@ namespace ClayToNurbs.BezierSurfaces
                         indices.Add(dp - 1 - i + offset * dp);
                 break;
             case 1:
-                if (spin > 0)
+                if (orientation > 0)
                     for (var i = dp - 1; i < count; i += dp)
                         indices.Add(i - offset);
                 else
@@ -748,7 +748,7 @@ namespace ClayToNurbs.BezierSurfaces
                         indices.Add(count - 1 - i - offset);
                 break;
             case 2:
-                if (spin > 0)
+                if (orientation > 0)
                     for (var i = 0; i < dp; i++)
                         indices.Add(count - 1 - i - offset * dp);
                 else
@@ -756,7 +756,7 @@ namespace ClayToNurbs.BezierSurfaces
                         indices.Add(count - dp + i - offset * dp);
                 break;
             case 3:
-                if (spin > 0)
+                if (orientation > 0)
                     for (var i = 0; i < count; i += dp)
                         indices.Add(count - dp - i + offset);
                 else
@@ -768,17 +768,17 @@ namespace ClayToNurbs.BezierSurfaces
         }
 
         //replaces the inner points of the patch side
-        private void SetSidePoints(PatchConnection iP, int iOrder, List<Point3d> points)
+        private void SetSidePoints(PatchConnection connection, int iOrder, List<Point3d> points)
         {
-            var pts = ControlPoints[iP.PatchIndices[iOrder]];
-            var pose = iP.Sides[iOrder];
-            var spin = iP.Orientations[iOrder];
+            var pts = ControlPoints[connection.PatchIndices[iOrder]];
+            var side = connection.Sides[iOrder];
+            var orientation = connection.Orientations[iOrder];
             var dp = _degree + 1;
             var count = pts.Count;
-            switch (pose)
+            switch (side)
             {
             case 0:
-                if (spin > 0)
+                if (orientation > 0)
                     for (var i = 1; i < dp - 1; i++)
                         pts[i] = points[i - 1];
                 else
@@ -786,7 +786,7 @@ namespace ClayToNurbs.BezierSurfaces
                         pts[dp - 1 - i] = points[i - 1];
                 break;
             case 1:
-                if (spin > 0)
+                if (orientation > 0)
                     for (int k = 2 * dp - 1, j = 0; k < count - dp; k += dp, j++)
                         pts[k] = points[j];
                 else
@@ -794,7 +794,7 @@ namespace ClayToNurbs.BezierSurfaces
                         pts[count - 1 - k] = points[j];
                 break;
             case 2:
-                if (spin > 0)
+                if (orientation > 0)
                     for (var i = 1; i < dp - 1; i++)
                         pts[count - 1 - i] = points[i - 1];
                 else
@@ -802,7 +802,7 @@ namespace ClayToNurbs.BezierSurfaces
                         pts[count - dp + i] = points[i - 1];
                 break;
             case 3:
-                if (spin > 0)
+                if (orientation > 0)
                     for (int k = dp, j = 0; k < count - dp; k += dp, j++)
                         pts[count - dp - k] = points[j];
                 else
