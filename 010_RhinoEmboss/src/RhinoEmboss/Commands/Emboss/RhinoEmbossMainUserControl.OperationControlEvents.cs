@@ -238,8 +238,8 @@ namespace RhinoEmboss.Commands.Emboss
                 {
                     return;
                 }
-                EmbossOperationMouse emOperationMouse = opControl.Operation as EmbossOperationMouse;
-                if (emOperationMouse == null)
+                EmbossOperationMouse mouseOperation = opControl.Operation as EmbossOperationMouse;
+                if (mouseOperation == null)
                 {
                     return;
                 }
@@ -256,15 +256,15 @@ namespace RhinoEmboss.Commands.Emboss
                 // button is shown as off, with a matching Tag.
                 foreach (Control control in operationPanel.Controls)
                 {
-                    OperationControl opControlControl = control as OperationControl;
-                    if (opControlControl != null)
+                    OperationControl operationControl = control as OperationControl;
+                    if (operationControl != null)
                     {
-                        if (opControlControl.Operation is EmbossOperationMouse)
+                        if (operationControl.Operation is EmbossOperationMouse)
                         {
-                            if (opControlControl.Operation != emOperationMouse)
+                            if (operationControl.Operation != mouseOperation)
                             {
-                                opControlControl.buttonOnOff.BackgroundImage = IconResources.off;
-                                opControlControl.buttonOnOff.Tag = false;
+                                operationControl.buttonOnOff.BackgroundImage = IconResources.off;
+                                operationControl.buttonOnOff.Tag = false;
                             }
                         }
                     }
@@ -272,7 +272,7 @@ namespace RhinoEmboss.Commands.Emboss
                 if (isOn)
                 {
                     viewState.Enabled = true;
-                    viewState.Operation = emOperationMouse;
+                    viewState.Operation = mouseOperation;
 
                     // While the mouse edit is on, the panel buttons and every other operation
                     // control are disabled, so only this step takes input.
@@ -280,14 +280,14 @@ namespace RhinoEmboss.Commands.Emboss
 
                     foreach (Control control in operationPanel.Controls)
                     {
-                        OperationControl oControl = control as OperationControl;
-                        if (oControl != null)
+                        OperationControl operationControl = control as OperationControl;
+                        if (operationControl != null)
                         {
-                            if (oControl == sender)
+                            if (operationControl == sender)
                             {
                                 continue;
                             }
-                            oControl.Enabled = false;
+                            operationControl.Enabled = false;
                         }
                     }
                 }
@@ -297,18 +297,18 @@ namespace RhinoEmboss.Commands.Emboss
 
                     foreach (Control control in operationPanel.Controls)
                     {
-                        OperationControl oControl = control as OperationControl;
-                        if (oControl != null)
+                        OperationControl operationControl = control as OperationControl;
+                        if (operationControl != null)
                         {
-                            if (oControl == sender)
+                            if (operationControl == sender)
                             {
                                 // On switch-off the control stays enabled, but its undo button is
                                 // disabled. Every other control is enabled again.
-                                oControl.buttonXUndo.Enabled = false;
+                                operationControl.buttonXUndo.Enabled = false;
                             }
                             else
                             {
-                                oControl.Enabled = true;
+                                operationControl.Enabled = true;
                             }
                         }
                     }
@@ -349,9 +349,9 @@ namespace RhinoEmboss.Commands.Emboss
             if (op != null)
             {
                 int opPosition = op.Position;
-                foreach (Control cont in operationPanel.Controls)
+                foreach (Control control in operationPanel.Controls)
                 {
-                    OperationControl opControl = cont as OperationControl;
+                    OperationControl opControl = control as OperationControl;
                     if (opControl != null)
                     {
                         // Only the first control whose operation has this position is enabled.
@@ -478,7 +478,7 @@ namespace RhinoEmboss.Commands.Emboss
             // The copy is added to the end of the project and gets its own control. OnResize then
             // lays out the panel for the extra control.
             EmbossOperation op = originalControl.Operation.Duplicate();
-            bool result = EmbossContext.Instance.Project.AddOperation(op);
+            EmbossContext.Instance.Project.AddOperation(op);
             AddOperationControl(op);
 
             OnResize();
@@ -515,16 +515,16 @@ namespace RhinoEmboss.Commands.Emboss
                 return;
             }
 
-            foreach (Control control_in in operationPanel.Controls)
+            foreach (Control child in operationPanel.Controls)
             {
-                OperationControl opControl_in = control_in as OperationControl;
-                if (opControl_in != null)
+                OperationControl otherControl = child as OperationControl;
+                if (otherControl != null)
                 {
                     // Only controls whose state differs are updated. The sender already matches
                     // itself, so it is left alone.
-                    if (opControl_in.Operation.ShowGumballs != control.Operation.ShowGumballs)
+                    if (otherControl.Operation.ShowGumballs != control.Operation.ShowGumballs)
                     {
-                        opControl_in.SetGumballsVisible(control.Operation.ShowGumballs);
+                        otherControl.SetGumballsVisible(control.Operation.ShowGumballs);
                     }
                 }
             }
@@ -535,8 +535,8 @@ namespace RhinoEmboss.Commands.Emboss
             OperationControl control = sender as OperationControl;
             if (control != null)
             {
-                EmbossOperationMouse controlOp = control.Operation as EmbossOperationMouse;
-                UndoOperation(controlOp);
+                EmbossOperationMouse mouseOperation = control.Operation as EmbossOperationMouse;
+                UndoOperation(mouseOperation);
             }
         }
 
