@@ -59,10 +59,10 @@ namespace RhinoEmboss.Commands.Emboss
                 // non-null byte array; otherwise the key is left out.
                 if (EmbossContext.Instance.Project.PlaceImageBitmapOriginal != null)
                 {
-                    byte[] datBitmapSource = Graphical.BitmapToByteArray(EmbossContext.Instance.Project.PlaceImageBitmapOriginal);
-                    if (datBitmapSource != null)
+                    byte[] bitmapBytes = Graphical.BitmapToByteArray(EmbossContext.Instance.Project.PlaceImageBitmapOriginal);
+                    if (bitmapBytes != null)
                     {
-                        rhinoObj.UserDictionary.Set(TextStrings.UserDictionary_BitmapInput, datBitmapSource);
+                        rhinoObj.UserDictionary.Set(TextStrings.UserDictionary_BitmapInput, bitmapBytes);
                     }
                 }
                 // We save this info of heights in the shader
@@ -79,16 +79,16 @@ namespace RhinoEmboss.Commands.Emboss
                     // prefix is set to true as a marker that operation i exists. A reader can
                     // probe indices 0, 1, 2 and so on until a marker is missing, so operations
                     // have to be written with consecutive indices in list order.
-                    string item = string.Format(RhinoEmbossMainUserControl.TextStrings.UserDictionary_PrefixOperationOperation, i);
-                    rhinoObj.UserDictionary.Set(item, true);
-                    rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationColor, operation.Color);
-                    rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationDeleteInsideNestedCurves, operation.DeleteInsideNestedCurves);
-                    rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationEnable, operation.Enable);
-                    rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationNeedToBeCalculate, operation.NeedToBeCalculate);
-                    rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationOperationType, (int)operation.OperationType);
-                    rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationPosition, operation.Position);
-                    rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationZStart, operation.ZStart);
-                    rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationShowGumballs, operation.ShowGumballs);
+                    string keyPrefix = string.Format(RhinoEmbossMainUserControl.TextStrings.UserDictionary_PrefixOperationOperation, i);
+                    rhinoObj.UserDictionary.Set(keyPrefix, true);
+                    rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationColor, operation.Color);
+                    rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationDeleteInsideNestedCurves, operation.DeleteInsideNestedCurves);
+                    rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationEnable, operation.Enable);
+                    rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationNeedToBeCalculate, operation.NeedToBeCalculate);
+                    rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationOperationType, (int)operation.OperationType);
+                    rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationPosition, operation.Position);
+                    rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationZStart, operation.ZStart);
+                    rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationShowGumballs, operation.ShowGumballs);
 
                     // Curve ids are keyed by position j. A null or empty list writes no curve
                     // keys, so the reader sees zero curves.
@@ -99,7 +99,7 @@ namespace RhinoEmboss.Commands.Emboss
                             for (int j = 0; j < operation.CurvesID.Count; j++)
                             {
                                 Guid curveID = operation.CurvesID[j];
-                                rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationPrefixCurve + j, curveID);
+                                rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationPrefixCurve + j, curveID);
                             }
                         }
                     }
@@ -114,7 +114,7 @@ namespace RhinoEmboss.Commands.Emboss
                                 PolylineCurve topCurve = nestedCurves[j].TopCurve;
                                 List<PolylineCurve> insideCurves = nestedCurves[j].InsideCurves;
 
-                                rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_PrefixTopCurve + j, topCurve);
+                                rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_PrefixTopCurve + j, topCurve);
                                 for (int k = 0; k < insideCurves.Count; k++)
                                 {
                                     PolylineCurve insideCurve = insideCurves[k];
@@ -122,8 +122,8 @@ namespace RhinoEmboss.Commands.Emboss
                                     // curve index k, so inside curves of different sheets never
                                     // collide. j is formatted with the invariant culture so the
                                     // key text does not change with the machine's locale.
-                                    string number = string.Format(TextStrings.Double_2_5_Zero, j.ToString(CultureInfo.InvariantCulture), k);
-                                    rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationPrefixInsideCurve + number, insideCurve);
+                                    string number = string.Format(TextStrings.UserDictionary_InsideCurveNumberFormat, j.ToString(CultureInfo.InvariantCulture), k);
+                                    rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationPrefixInsideCurve + number, insideCurve);
                                 }
                             }
                         }
@@ -135,37 +135,37 @@ namespace RhinoEmboss.Commands.Emboss
                     if (operation is EmbossOperationMouse)
                     {
                         EmbossOperationMouse operationMouse = operation as EmbossOperationMouse;
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationHeightsDataForShaderAlone, operationMouse.HeightsDataForShaderAlone);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationHeightsDataForShaderAlone, operationMouse.HeightsDataForShaderAlone);
                         #region Smooth
                         if (operation is EmbossOperationSmooth)
                         {
                             EmbossOperationSmooth operationSmooth = operation as EmbossOperationSmooth;
-                            rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationMouseSmooth, true);
-                            rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationMouseSmoothStepFactor, operationSmooth.StepFactor);
+                            rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationMouseSmooth, true);
+                            rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationMouseSmoothStepFactor, operationSmooth.StepFactor);
                             // The origin and mid size of each smooth step are written under the
                             // same index j, so the pairs stay matched on load.
                             for (int j = 0; j < operationSmooth.Steps.Count; j++)
                             {
                                 SmoothAction action = operationSmooth.Steps[j];
-                                rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationMouseSmoothStepsOrigin + j, action.Origin);
-                                rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationMouseSmoothStepsSizeMid + j, action.SizeMid);
+                                rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationMouseSmoothStepsOrigin + j, action.Origin);
+                                rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationMouseSmoothStepsSizeMid + j, action.SizeMid);
                             }
                         }
                         #endregion
                         #region Sculpt
                         else if (operation is EmbossOperationSculpt)
                         {
-                            rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationMouseSculpt, true);
+                            rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationMouseSculpt, true);
                         }
                         #endregion
                         #region CarbonBrush
                         else if (operation is EmbossOperationCarbonBrush)
                         {
                             EmbossOperationCarbonBrush operationCarbonBrush = operation as EmbossOperationCarbonBrush;
-                            rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationMouseCarbonBrush, true);
-                            rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationMouseCarbonBrushAccumulate, operationCarbonBrush.Acumulate);
-                            rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationHeight, operationCarbonBrush.Height);
-                            rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationMouseCarbonBrushSize, operationCarbonBrush.Size);
+                            rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationMouseCarbonBrush, true);
+                            rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationMouseCarbonBrushAccumulate, operationCarbonBrush.Acumulate);
+                            rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationHeight, operationCarbonBrush.Height);
+                            rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationMouseCarbonBrushSize, operationCarbonBrush.Size);
                         }
                         #endregion
                     }
@@ -179,38 +179,38 @@ namespace RhinoEmboss.Commands.Emboss
                     if (operation is CurveOperation)
                     {
                         CurveOperation operationCurve = operation as CurveOperation;
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStamp, true);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStamp, true);
                         for (int j = 0; j < operationCurve.ImprintIds.Count; j++)
                         {
                             Guid itemImprintId = operationCurve.ImprintIds[j];
-                            rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImprintId + j, itemImprintId);
+                            rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImprintId + j, itemImprintId);
                         }
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampSide, (int)operationCurve.Side);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampSide, (int)operationCurve.Side);
                     }
 
                     if (operation is EmbossOperationStamp)
                     {
                         EmbossOperationStamp operationStamp = operation as EmbossOperationStamp;
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageBmp, true);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationHeight, operationStamp.Height);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageBmpName, operationStamp.StampData.Name);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageBmpPath, operationStamp.StampData.Path);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageBmp, true);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationHeight, operationStamp.Height);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageBmpName, operationStamp.StampData.Name);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageBmpPath, operationStamp.StampData.Path);
                         // This stores the operation's own OperationType under the stamp-image type
                         // key, in addition to the generic operation type written above.
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageBmpType, (int)operationStamp.OperationType);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageBmpType, (int)operationStamp.OperationType);
 
                         for (int j = 0; j < operationStamp.ParentIds.Count; j++)
                         {
                             Guid itemParentId = operationStamp.ParentIds[j];
-                            rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageBmpParentId + j, itemParentId);
+                            rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageBmpParentId + j, itemParentId);
                         }
 
                         // The two dimensions of the stamp height grid are saved first so that the
                         // reader knows the loop bounds for the per-pixel keys.
                         int lengthFirstDataArray = operationStamp.StampData.Data.GetLength(0);
                         int lengthSecondDataArray = operationStamp.StampData.Data.GetLength(1);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageBmpStride0, lengthFirstDataArray);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageBmpStride1, lengthSecondDataArray);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageBmpStride0, lengthFirstDataArray);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageBmpStride1, lengthSecondDataArray);
                         for (int j = 0; j < lengthFirstDataArray; j++)
                         {
                             for (int k = 0; k < lengthSecondDataArray; k++)
@@ -219,7 +219,7 @@ namespace RhinoEmboss.Commands.Emboss
                                 // One entry per pixel, keyed by both indices, stored as int. A 100
                                 // x 80 stamp writes 8000 entries for this operation alone. Reading
                                 // must use Stride0 and Stride1 to know how many keys to look up.
-                                rhinoObj.UserDictionary.Set(item + string.Format(RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageBmpData, j, k), Convert.ToInt32(heightHd));
+                                rhinoObj.UserDictionary.Set(keyPrefix + string.Format(RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageBmpData, j, k), Convert.ToInt32(heightHd));
                             }
                         }
                     }
@@ -227,51 +227,51 @@ namespace RhinoEmboss.Commands.Emboss
                     if (operation is EmbossOperationByCurves)
                     {
                         EmbossOperationByCurves operationByCurves = operation as EmbossOperationByCurves;
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageSvg, true);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampSide, (int)operationByCurves.Side);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageSvg, true);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampSide, (int)operationByCurves.Side);
                     }
                     #endregion
 
                     #region By Curve
                     if (operation is EmbossOperationByProfile)
                     {
-                        EmbossOperationByProfile operationStamp = operation as EmbossOperationByProfile;
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByCurve, true);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByBrushName, operationStamp.Brush.Name);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByBrushCurve, operationStamp.Brush.Curve);
+                        EmbossOperationByProfile operationByProfile = operation as EmbossOperationByProfile;
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByCurve, true);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByBrushName, operationByProfile.Brush.Name);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByBrushCurve, operationByProfile.Brush.Curve);
                         // Height is written under the same key by the carbon brush, stamp,
                         // profile, extrude, height-field and height-only branches. If an operation
                         // matched two of these branches, the later one would overwrite the earlier
                         // value.
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationHeight, operationStamp.Height);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByBrushOffset, operationStamp.Offset);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByBrushAutoSmooth, operationStamp.AutoSmooth);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByBrushInflate, operationStamp.Inflate);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByBrushInflateUniform, operationStamp.InflateUniform);
-                        if (operationStamp.InflateCurves != null)
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationHeight, operationByProfile.Height);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByBrushOffset, operationByProfile.Offset);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByBrushAutoSmooth, operationByProfile.AutoSmooth);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByBrushInflate, operationByProfile.Inflate);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByBrushInflateUniform, operationByProfile.InflateUniform);
+                        if (operationByProfile.InflateCurves != null)
                         {
-                            for (int j = 0; j < operationStamp.InflateCurves.Count; j++)
+                            for (int j = 0; j < operationByProfile.InflateCurves.Count; j++)
                             {
-                                Curve curve = operationStamp.InflateCurves[j];
+                                Curve curve = operationByProfile.InflateCurves[j];
                                 // This reuses the InflateUniform key with j appended, so inflate
                                 // curve 0 is stored under that key plus "0". The bare
                                 // InflateUniform key holds the boolean written above, so the two
                                 // only differ by the suffix.
-                                rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByBrushInflateUniform + j, curve);
+                                rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByBrushInflateUniform + j, curve);
                             }
                         }
                         int index = 0;
-                        if (operationStamp.InflateDistances != null)
+                        if (operationByProfile.InflateDistances != null)
                         {
                             // index only counts entries as the dictionary enumerates them. Parent
                             // curve and distance with the same index belong together; the order
                             // between pairs is whatever the dictionary enumeration yields.
-                            foreach (KeyValuePair<NestedCurvesOneLevel, double> item_inflateDistance in operationStamp.InflateDistances)
+                            foreach (KeyValuePair<NestedCurvesOneLevel, double> inflateDistance in operationByProfile.InflateDistances)
                             {
-                                PolylineCurve topCurveParent = item_inflateDistance.Key.TopCurve;
-                                double distance = item_inflateDistance.Value;
-                                rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByBrushInflateDistancesCurvesParent + index, topCurveParent);
-                                rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByBrushInflateDistancesDistance + index, distance);
+                                PolylineCurve topCurveParent = inflateDistance.Key.TopCurve;
+                                double distance = inflateDistance.Value;
+                                rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByBrushInflateDistancesCurvesParent + index, topCurveParent);
+                                rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByBrushInflateDistancesDistance + index, distance);
                                 index++;
                             }
                         }
@@ -283,8 +283,8 @@ namespace RhinoEmboss.Commands.Emboss
                     {
                         EmbossOperationExtrude operationExtrude = operation as EmbossOperationExtrude;
 
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationExtrude, true);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationHeight, operationExtrude.Height);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationExtrude, true);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationHeight, operationExtrude.Height);
                     }
                     #endregion
 
@@ -292,19 +292,19 @@ namespace RhinoEmboss.Commands.Emboss
                     if (operation is EmbossOperationHeightField)
                     {
                         EmbossOperationHeightField operationBmp = operation as EmbossOperationHeightField;
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationHeightField, true);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationHeight, operationBmp.Height);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationHeightField, true);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationHeight, operationBmp.Height);
 
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationBmpAngle, operationBmp.Angle);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationBmpIntervalX, operationBmp.IntervalX);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationBmpIntervalY, operationBmp.IntervalY);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationBmpPlane, operationBmp.Plane);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationBmpBoundingBoxMin, operationBmp.BoundingBox.Min);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationBmpBoundingBoxMax, operationBmp.BoundingBox.Max);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationBmpAngle, operationBmp.Angle);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationBmpIntervalX, operationBmp.IntervalX);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationBmpIntervalY, operationBmp.IntervalY);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationBmpPlane, operationBmp.Plane);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationBmpBoundingBoxMin, operationBmp.BoundingBox.Min);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationBmpBoundingBoxMax, operationBmp.BoundingBox.Max);
                         // ImageConverter encodes the bitmap to a byte array in its saved format,
                         // so the stored bytes can be turned back into a bitmap on load.
-                        byte[] datBitmapSource = (byte[])new System.Drawing.ImageConverter().ConvertTo(operationBmp.BitmapInput, typeof(byte[]));
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationBmpBitmapInput, datBitmapSource);
+                        byte[] bitmapBytes = (byte[])new System.Drawing.ImageConverter().ConvertTo(operationBmp.BitmapInput, typeof(byte[]));
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationBmpBitmapInput, bitmapBytes);
                     }
                     #endregion
 
@@ -313,8 +313,8 @@ namespace RhinoEmboss.Commands.Emboss
                     {
                         EmbossOperationHeightOnly operationHeightOnly = operation as EmbossOperationHeightOnly;
 
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationProfileBrushes, true);
-                        rhinoObj.UserDictionary.Set(item + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationHeight, operationHeightOnly.Height);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationProfileBrushes, true);
+                        rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationHeight, operationHeightOnly.Height);
                     }
                     #endregion
                 }

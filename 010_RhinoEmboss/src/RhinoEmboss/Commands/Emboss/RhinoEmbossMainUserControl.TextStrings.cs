@@ -43,7 +43,7 @@ namespace RhinoEmboss.Commands.Emboss
       internal static string UserDictionary_OperationPrefixCurve => Resources.DictionaryCurvesID;
       internal static string UserDictionary_PrefixTopCurve => "TopCurve";
       internal static string UserDictionary_OperationPrefixInsideCurve => "InsideCurve";
-      internal static string Double_2_5_Zero => "{0}_{1}";
+      internal static string UserDictionary_InsideCurveNumberFormat => "{0}_{1}";
       internal static string UserDictionary_OperationHeightsDataForShaderAlone => Resources.DictionaryHeightsArray;
       internal static string UserDictionary_OperationMouseSmooth => Resources.DictionarySmooth;
       internal static string UserDictionary_OperationMouseSmoothStepFactor => Resources.DictionarySteps;
