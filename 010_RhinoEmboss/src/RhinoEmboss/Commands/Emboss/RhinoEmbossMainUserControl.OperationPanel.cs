@@ -145,8 +145,8 @@ namespace RhinoEmboss.Commands.Emboss
     {
       if (InvokeRequired)
       {
-        BoolValueHandler d = new BoolValueHandler(SetCancelButtonVisible);
-        Invoke(d, new object[] { value });
+        BoolValueHandler handler = new BoolValueHandler(SetCancelButtonVisible);
+        Invoke(handler, new object[] { value });
       }
       else
       {
@@ -164,12 +164,12 @@ namespace RhinoEmboss.Commands.Emboss
       // 48-pixel controls this gives 0, 50, 100 and so on.
       for (int i = 0; i <= operationPanel.Controls.Count; i++)
       {
-        System.Drawing.Size s = operationPanel.Controls[0].Size;
-        int scrollValue = (i * s.Height);
+        System.Drawing.Size size = operationPanel.Controls[0].Size;
+        int offset = (i * size.Height);
 
         // padding
-        scrollValue += (2 * i);
-        operationOffsets.Add(scrollValue);
+        offset += (2 * i);
+        operationOffsets.Add(offset);
       }
 
     }
@@ -269,7 +269,7 @@ namespace RhinoEmboss.Commands.Emboss
 
     private List<int> SetAllGumballsVisible(bool state)
     {
-      List<int> temp = new List<int>();
+      List<int> visibleIndices = new List<int>();
 
       // The indices are recorded before any visibility changes. They are panel indices, so they
       // stay meaningful only while the panel order is unchanged.
@@ -283,7 +283,7 @@ namespace RhinoEmboss.Commands.Emboss
             switch (((OperationControl)control).Operation.ShowGumballs)
             {
               case true:
-                temp.Add(operationPanel.Controls.IndexOf((Control)((OperationControl)control)));
+                visibleIndices.Add(operationPanel.Controls.IndexOf((OperationControl)control));
                 break;
               case false:
                 break;
@@ -296,7 +296,7 @@ namespace RhinoEmboss.Commands.Emboss
         }
       }
 
-      return temp;
+      return visibleIndices;
     }
 
     private void SetControlsEnabled(bool value, bool setCancelButton = true, bool setAllOpControls = true)
@@ -347,16 +347,16 @@ namespace RhinoEmboss.Commands.Emboss
     int FindNearestOffset(int value)
     {
       int result = -1;
-      int scrollHeight = int.MaxValue;
+      int nearestDistance = int.MaxValue;
 
       // The comparison is strict, so on a tie the first offset wins. With no offsets this returns
       // -1 and leaves hoveredOperationIndex unchanged.
       for (int i = 0; i < operationOffsets.Count; i++)
       {
-        int scrollValue = Math.Abs(value - operationOffsets[i]);
-        if (scrollValue < scrollHeight)
+        int distance = Math.Abs(value - operationOffsets[i]);
+        if (distance < nearestDistance)
         {
-          scrollHeight = scrollValue;
+          nearestDistance = distance;
           result = operationOffsets[i];
           // Besides returning the nearest offset, this also updates hoveredOperationIndex.
           hoveredOperationIndex = i;
