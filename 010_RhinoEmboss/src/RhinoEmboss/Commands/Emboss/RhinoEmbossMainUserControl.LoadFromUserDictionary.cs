@@ -56,11 +56,11 @@ namespace RhinoEmboss.Commands.Emboss
             bool odd = false;
             double lengthX = 100d;
             double lengthY = 100d;
-            int oMax = 100;
-            int pMax = 100;
+            int bitmapX = 100;
+            int bitmapY = 100;
             int factorResolution = 1;
             int capType = 0;
-            float rZlevel = 0;
+            float maxZ = 0;
             Bitmap pictureOriginal = null;
             float[] heightsAll = null;
             Point3d snaPointA = Point3d.Unset;
@@ -68,28 +68,28 @@ namespace RhinoEmboss.Commands.Emboss
             docObject.Geometry.UserDictionary.TryGetBool(Resources.DictionaryCommonMirrorU, out flipU);
             docObject.Geometry.UserDictionary.TryGetDouble(Resources.DictionaryCommonSizeX, out lengthX);
             docObject.Geometry.UserDictionary.TryGetDouble(Resources.DictionaryCommonSizeY, out lengthY);
-            bool th1 = docObject.Geometry.UserDictionary.TryGetInteger(Resources.DictionaryCommonDivisionU, out oMax);
-            docObject.Geometry.UserDictionary.TryGetInteger(Resources.DictionaryCommonDivisionV, out pMax);
-            bool th2 = docObject.Geometry.UserDictionary.TryGetInteger(Resources.DictionaryCommonFactorResolution, out factorResolution);
+            docObject.Geometry.UserDictionary.TryGetInteger(Resources.DictionaryCommonDivisionU, out bitmapX);
+            docObject.Geometry.UserDictionary.TryGetInteger(Resources.DictionaryCommonDivisionV, out bitmapY);
+            docObject.Geometry.UserDictionary.TryGetInteger(Resources.DictionaryCommonFactorResolution, out factorResolution);
             docObject.Geometry.UserDictionary.TryGetBool(Resources.DictionaryCommonMirrorV, out flipV);
-            bool th3 = docObject.Geometry.UserDictionary.TryGetBool(Resources.DictionaryCommonFlip90, out flip90);
+            docObject.Geometry.UserDictionary.TryGetBool(Resources.DictionaryCommonFlip90, out flip90);
             docObject.Geometry.UserDictionary.TryGetBool(Resources.DictionaryCommonODD, out odd);
             docObject.Geometry.UserDictionary.TryGetBool(TextStrings.UserDictionary_DeleteBase, out bool deleteBase);
-            bool th4 = docObject.Geometry.UserDictionary.TryGetInteger(Resources.DictionaryCommonCapType, out capType);
-            bool th5 = docObject.Geometry.UserDictionary.TryGetGuid(Resources.DictionaryCommonGuid1, out Guid surfaceOriginID);
-            bool th6 = docObject.Geometry.UserDictionary.TryGetGuid(Resources.DictionaryCommonGuid2, out Guid surfaceTargetID);
-            bool th7 = docObject.Geometry.UserDictionary.TryGetFloat(Resources.DictionaryCommonZLevel, out rZlevel);
-            bool th9 = docObject.Geometry.UserDictionary.TryGetGuid(Resources.DictionaryCommonOriginalGeometryId, out cavityMeshId);
-            bool th10 = docObject.Geometry.UserDictionary.TryGetPoint3d(Resources.DictionaryCommonSnaPointA, out snaPointA);
-            bool th11 = docObject.Geometry.UserDictionary.TryGetPoint3d(Resources.DictionaryCommonSnaPointB, out snaPointB);
-            if (docObject.Geometry.UserDictionary.TryGetValue(Resources.DictionaryCommonBitmap, out object test) && test is byte[])
+            docObject.Geometry.UserDictionary.TryGetInteger(Resources.DictionaryCommonCapType, out capType);
+            docObject.Geometry.UserDictionary.TryGetGuid(Resources.DictionaryCommonGuid1, out Guid surfaceOriginID);
+            docObject.Geometry.UserDictionary.TryGetGuid(Resources.DictionaryCommonGuid2, out Guid surfaceTargetID);
+            docObject.Geometry.UserDictionary.TryGetFloat(Resources.DictionaryCommonZLevel, out maxZ);
+            docObject.Geometry.UserDictionary.TryGetGuid(Resources.DictionaryCommonOriginalGeometryId, out cavityMeshId);
+            docObject.Geometry.UserDictionary.TryGetPoint3d(Resources.DictionaryCommonSnaPointA, out snaPointA);
+            docObject.Geometry.UserDictionary.TryGetPoint3d(Resources.DictionaryCommonSnaPointB, out snaPointB);
+            if (docObject.Geometry.UserDictionary.TryGetValue(Resources.DictionaryCommonBitmap, out object storedValue) && storedValue is byte[])
             {
-                pictureOriginal = Graphical.ByteArrayToBitmap(test as byte[]);
+                pictureOriginal = Graphical.ByteArrayToBitmap(storedValue as byte[]);
             }
             #endregion
 
             if (EmbossContext.Instance.Project == null)
-                EmbossContext.Instance.Project = new EmbossProject(lengthX, lengthY, oMax + 1, pMax + 1, (ProjectCapType)capType);
+                EmbossContext.Instance.Project = new EmbossProject(lengthX, lengthY, bitmapX + 1, bitmapY + 1, (ProjectCapType)capType);
 
             EmbossContext.Instance.Project.FactorResolution = factorResolution;
 
@@ -97,7 +97,7 @@ namespace RhinoEmboss.Commands.Emboss
 
             int indexOperation = 0;
             string nameDictionary = string.Format(Resources.DictionaryOperation, indexOperation);
-            object hTemp;
+            object heightsValue;
             while (docObject.Geometry.UserDictionary.ContainsKey(nameDictionary))
             {
                 EmbossOperation operation = null;
@@ -105,94 +105,94 @@ namespace RhinoEmboss.Commands.Emboss
                 {
 
                     EmbossOperationSculpt sculpt = new EmbossOperationSculpt();
-                    if (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryHeightsArray, out object hAll) && hAll is float[])
+                    if (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryHeightsArray, out object heights) && heights is float[])
                     {
-                        sculpt.HeightsDataForShaderAlone = hAll as float[];
+                        sculpt.HeightsDataForShaderAlone = heights as float[];
                     }
                     operation = sculpt;
                 }
                 if (docObject.Geometry.UserDictionary.ContainsKey(nameDictionary + Resources.DictionarySmooth))
                 {
-                    EmbossOperationSmooth sm = new EmbossOperationSmooth();
-                    if (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryHeightsArray, out object hAll) && hAll is float[])
+                    EmbossOperationSmooth smooth = new EmbossOperationSmooth();
+                    if (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryHeightsArray, out object heights) && heights is float[])
                     {
-                        sm.HeightsDataForShaderAlone = hAll as float[];
+                        smooth.HeightsDataForShaderAlone = heights as float[];
                     }
                     if (docObject.Geometry.UserDictionary.TryGetInteger(nameDictionary + Resources.DictionarySteps, out int steps))
                     {
-                        sm.StepFactor = steps;
+                        smooth.StepFactor = steps;
                     }
                     int nSteps = 0;
                     List<SmoothAction> loadSteps = new List<SmoothAction>();
                     while (docObject.Geometry.UserDictionary.ContainsKey(nameDictionary + Resources.DictionarySmoothPointBase + nSteps) && docObject.Geometry.UserDictionary.ContainsKey(nameDictionary + Resources.DictionarySmoothDimensionBase + nSteps))
                     {
-                        Point3d tpt = docObject.Geometry.UserDictionary.GetPoint3d(nameDictionary + Resources.DictionarySmoothPointBase + nSteps);
-                        float tdim = docObject.Geometry.UserDictionary.GetFloat(nameDictionary + Resources.DictionarySmoothDimensionBase + nSteps);
-                        loadSteps.Add(new SmoothAction() { Origin = tpt, SizeMid = tdim });
+                        Point3d origin = docObject.Geometry.UserDictionary.GetPoint3d(nameDictionary + Resources.DictionarySmoothPointBase + nSteps);
+                        float sizeMid = docObject.Geometry.UserDictionary.GetFloat(nameDictionary + Resources.DictionarySmoothDimensionBase + nSteps);
+                        loadSteps.Add(new SmoothAction() { Origin = origin, SizeMid = sizeMid });
                         nSteps++;
                     }
-                    sm.Steps = loadSteps;
-                    operation = sm;
+                    smooth.Steps = loadSteps;
+                    operation = smooth;
                 }
                 if (docObject.Geometry.UserDictionary.ContainsKey(nameDictionary + Resources.DictionaryByLandscape))
                 {
-                    CurveOperation tLoadByLandscape = new CurveOperation();
-                    List<Guid> loadLDS = new List<Guid>();
+                    CurveOperation curveOperation = new CurveOperation();
+                    List<Guid> imprintIds = new List<Guid>();
                     int nCurves = 0;
                     while (docObject.Geometry.UserDictionary.ContainsKey(nameDictionary + Resources.DictionaryByLandscape + Resources.LDS + nCurves))
                     {
-                        bool getV = docObject.Geometry.UserDictionary.TryGetGuid(nameDictionary + Resources.DictionaryByLandscape + Resources.LDS + nCurves, out Guid test123);
-                        if (test123 != Guid.Empty)
+                        docObject.Geometry.UserDictionary.TryGetGuid(nameDictionary + Resources.DictionaryByLandscape + Resources.LDS + nCurves, out Guid imprintId);
+                        if (imprintId != Guid.Empty)
                         {
-                            loadLDS.Add(test123);
+                            imprintIds.Add(imprintId);
                         }
                         nCurves++;
                     }
-                    if (loadLDS.Any())
+                    if (imprintIds.Any())
                     {
-                        tLoadByLandscape.Ids = loadLDS;
+                        curveOperation.Ids = imprintIds;
                     }
                     if (docObject.Geometry.UserDictionary.TryGetInteger(nameDictionary + Resources.DictionaryByLandscapeSide, out int side))
                     {
-                        tLoadByLandscape.Side = (Side)side;
+                        curveOperation.Side = (Side)side;
                     }
-                    operation = tLoadByLandscape;
+                    operation = curveOperation;
                 }
                 else if (docObject.Geometry.UserDictionary.ContainsKey(nameDictionary + Resources.DictionaryByLandscapeCurves + Resources.DictionarySubCurve + 0))
                 {
-                    EmbossOperationByCurves tLoadCurves = new EmbossOperationByCurves();
+                    EmbossOperationByCurves byCurves = new EmbossOperationByCurves();
                     int nCurves = 0;
                     List<Curve> loadCurves = new List<Curve>();
                     while (docObject.Geometry.UserDictionary.ContainsKey(nameDictionary + Resources.DictionaryByLandscapeCurves + Resources.DictionarySubCurve + nCurves))
                     {
-                        docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryByLandscapeCurves + Resources.DictionarySubCurve + nCurves, out object tCurve);
-                        if (tCurve is Curve)
+                        docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryByLandscapeCurves + Resources.DictionarySubCurve + nCurves, out object curve);
+                        if (curve is Curve)
                         {
-                            loadCurves.Add(tCurve as Curve);
+                            loadCurves.Add(curve as Curve);
                         }
                         nCurves++;
                     }
                     if (docObject.Geometry.UserDictionary.TryGetInteger(nameDictionary + Resources.DictionaryByLandscapeSide, out int side))
                     {
-                        tLoadCurves.Side = (Side)side;
+                        byCurves.Side = (Side)side;
                     }
-                    operation = tLoadCurves;
+                    operation = byCurves;
                 }
                 else if (docObject.Geometry.UserDictionary.ContainsKey(nameDictionary + Resources.DictionaryByProfile))
                 {
                     EmbossOperationByProfile newOperationByProfile = new EmbossOperationByProfile();
-                    if (docObject.Geometry.UserDictionary.TryGetString(nameDictionary + Resources.DictionaryByProfileBrush, out string cloneNameBrushLibrary))
+                    if (docObject.Geometry.UserDictionary.TryGetString(nameDictionary + Resources.DictionaryByProfileBrush, out string brushName))
                     {
-                        if (!EmbossContext.Instance.BrushLibrary.ExistByName(cloneNameBrushLibrary))
+                        if (!EmbossContext.Instance.BrushLibrary.ExistByName(brushName))
                         {
-                            bool getV = docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryByProfileCurve, out object tempCurve);
-                            if (tempCurve is Curve)
+                            docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryByProfileCurve, out object brushCurve);
+                            if (brushCurve is Curve)
                             {
-                                BrushTemplate create = new BrushTemplate(tempCurve as Curve, cloneNameBrushLibrary);
-                                bool isSave = create.Save();
+                                BrushTemplate brush = new BrushTemplate(brushCurve as Curve, brushName);
+                                brush.Save();
                             }
                         }
-                        newOperationByProfile.Brush = EmbossContext.Instance.BrushLibrary.FindByName(cloneNameBrushLibrary);
+                        newOperationByProfile.Brush = EmbossContext.Instance.BrushLibrary.FindByName(brushName);
                         if (newOperationByProfile.Brush == null)
                         {
                             if (EmbossContext.Instance.BrushLibrary.Brushes != null)
@@ -204,39 +204,39 @@ namespace RhinoEmboss.Commands.Emboss
                             }
                         }
                     }
-                    if (docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryBase, out double getBase))
+                    if (docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryBase, out double height))
                     {
-                        newOperationByProfile.Height = getBase;
+                        newOperationByProfile.Height = height;
                     }
-                    if (docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryByProfileOffset, out double getOffset))
+                    if (docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryByProfileOffset, out double offset))
                     {
-                        newOperationByProfile.Offset = getOffset;
+                        newOperationByProfile.Offset = offset;
                     }
-                    if (docObject.Geometry.UserDictionary.TryGetBool(nameDictionary + Resources.DictionaryByProfileAutoSmooth, out bool getAutoSmooth))
+                    if (docObject.Geometry.UserDictionary.TryGetBool(nameDictionary + Resources.DictionaryByProfileAutoSmooth, out bool autoSmooth))
                     {
-                        newOperationByProfile.AutoSmooth = getAutoSmooth;
+                        newOperationByProfile.AutoSmooth = autoSmooth;
                     }
-                    bool getInflate = docObject.Geometry.UserDictionary.TryGetBool(nameDictionary + Resources.DictionaryByProfileInflate, out bool getInflateValue);
-                    bool getInflateUniform = docObject.Geometry.UserDictionary.TryGetBool(nameDictionary + Resources.DictionaryByProfileUInflate, out bool getInflateUniformValue);
-                    newOperationByProfile.Inflate = getInflateValue;
-                    newOperationByProfile.InflateUniform = getInflateUniformValue;
+                    docObject.Geometry.UserDictionary.TryGetBool(nameDictionary + Resources.DictionaryByProfileInflate, out bool inflate);
+                    docObject.Geometry.UserDictionary.TryGetBool(nameDictionary + Resources.DictionaryByProfileUInflate, out bool inflateUniform);
+                    newOperationByProfile.Inflate = inflate;
+                    newOperationByProfile.InflateUniform = inflateUniform;
                     newOperationByProfile.InflateCurves = new List<Curve>();
                     int nInflateCurves = 0;
-                    while (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryByProfileUInflate + nInflateCurves, out object getInflateCurve))
+                    while (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryByProfileUInflate + nInflateCurves, out object inflateCurve))
                     {
-                        if (getInflateCurve is PolylineCurve asPC)
+                        if (inflateCurve is PolylineCurve polylineCurve)
                         {
-                            newOperationByProfile.InflateCurves.Add(asPC);
+                            newOperationByProfile.InflateCurves.Add(polylineCurve);
                         }
                         nInflateCurves++;
                     }
                     newOperationByProfile.InflateDistances = new Dictionary<NestedCurvesOneLevel, double>();
                     nInflateCurves = 0;
-                    while (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryInflateDistances + Resources.DictionarySubCurve + nInflateCurves, out object getInflateCurve) && docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryInflateDistances + Resources.DictionarySubInflateDistance + nInflateCurves, out double getInflateDistance))
+                    while (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryInflateDistances + Resources.DictionarySubCurve + nInflateCurves, out object inflateCurve) && docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryInflateDistances + Resources.DictionarySubInflateDistance + nInflateCurves, out double inflateDistance))
                     {
-                        if (getInflateCurve is PolylineCurve asPC)
+                        if (inflateCurve is PolylineCurve polylineCurve)
                         {
-                            newOperationByProfile.InflateDistances.Add(new NestedCurvesOneLevel(asPC), getInflateDistance);
+                            newOperationByProfile.InflateDistances.Add(new NestedCurvesOneLevel(polylineCurve), inflateDistance);
                         }
                         nInflateCurves++;
                     }
@@ -245,23 +245,23 @@ namespace RhinoEmboss.Commands.Emboss
                 else if (docObject.Geometry.UserDictionary.ContainsKey(nameDictionary + Resources.DictionaryByStamp))
                 {
                     EmbossOperationStamp newOperationByStamp = new EmbossOperationStamp();
-                    docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryBase, out double getBase);
+                    docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryBase, out double height);
                     docObject.Geometry.UserDictionary.TryGetString(nameDictionary + Resources.DictionaryByStampName, out string nameStamp);
-                    bool nSX = docObject.Geometry.UserDictionary.TryGetString(nameDictionary + Resources.DictionaryByStampType, out string nameStampType);
-                    newOperationByStamp.Height = getBase;
-                    bool getType = docObject.Geometry.UserDictionary.TryGetInteger(nameDictionary + Resources.DictionaryByStampType, out int typeInt);
+                    docObject.Geometry.UserDictionary.TryGetString(nameDictionary + Resources.DictionaryByStampType, out string nameStampType);
+                    newOperationByStamp.Height = height;
+                    docObject.Geometry.UserDictionary.TryGetInteger(nameDictionary + Resources.DictionaryByStampType, out int typeInt);
                     EmbossOperation.OperationTypeEnum typeValue = (EmbossOperation.OperationTypeEnum)typeInt;
                     newOperationByStamp.OperationType = typeValue;
                     List<Guid> ids = new List<Guid>();
                     int nIDs = 0;
-                    while (docObject.Geometry.UserDictionary.TryGetGuid(nameDictionary + Resources.DictionaryByStamp + Resources.DictionaryIDSubID + nIDs, out Guid loadID))
+                    while (docObject.Geometry.UserDictionary.TryGetGuid(nameDictionary + Resources.DictionaryByStamp + Resources.DictionaryIDSubID + nIDs, out Guid parentId))
                     {
-                        ids.Add(loadID);
+                        ids.Add(parentId);
                         nIDs++;
                     }
                     newOperationByStamp.ParentIds = ids;
-                    bool getSX = docObject.Geometry.UserDictionary.TryGetInteger(nameDictionary + Resources.DictionaryByStamp + Resources.DictionaryStampSubSX, out int sx);
-                    bool getSY = docObject.Geometry.UserDictionary.TryGetInteger(nameDictionary + Resources.DictionaryByStamp + Resources.DictionaryStampSubSY, out int sy);
+                    docObject.Geometry.UserDictionary.TryGetInteger(nameDictionary + Resources.DictionaryByStamp + Resources.DictionaryStampSubSX, out int sx);
+                    docObject.Geometry.UserDictionary.TryGetInteger(nameDictionary + Resources.DictionaryByStamp + Resources.DictionaryStampSubSY, out int sy);
                     if (EmbossContext.Instance.StampsLibrary.ExistByName(nameStamp))
                     {
                         StampData libStampData = EmbossContext.Instance.StampsLibrary.FindByName(nameStamp);
@@ -269,75 +269,74 @@ namespace RhinoEmboss.Commands.Emboss
                     }
                     else
                     {
-                        ushort[,] tArrayRec = new ushort[sx, sy];
+                        ushort[,] data = new ushort[sx, sy];
                         for (int nx = 0; nx < sx; nx++)
                         {
                             for (int ny = 0; ny < sy; ny++)
                             {
-                                string newName = nameDictionary + string.Format(Resources.DictionaryStampSubtractData, nx, ny);
-                                if (docObject.Geometry.UserDictionary.TryGetValue(newName, out object getObj))
+                                string key = nameDictionary + string.Format(Resources.DictionaryStampSubtractData, nx, ny);
+                                if (docObject.Geometry.UserDictionary.TryGetValue(key, out object pixel))
                                 {
-                                    ushort converter = (ushort)getObj;
-                                    tArrayRec[nx, ny] = converter;
+                                    data[nx, ny] = (ushort)pixel;
                                 }
                             }
                         }
-                        newOperationByStamp.StampData = EmbossContext.Instance.StampsLibrary.CreateStampDataByData(tArrayRec, nameStamp);
+                        newOperationByStamp.StampData = EmbossContext.Instance.StampsLibrary.CreateStampDataByData(data, nameStamp);
                     }
                     foreach (Guid currentID in ids)
                     {
-                        RhinoObject tRhinoObjectConvert = RhinoDoc.ActiveDoc.Objects.Find(currentID);
-                        if (tRhinoObjectConvert == null)
+                        RhinoObject rhinoObject = RhinoDoc.ActiveDoc.Objects.Find(currentID);
+                        if (rhinoObject == null)
                             continue;
-                        EmbossedBrepObject tEmbossBrep = tRhinoObjectConvert as EmbossedBrepObject;
-                        if (tEmbossBrep == null)
+                        EmbossedBrepObject embossedBrep = rhinoObject as EmbossedBrepObject;
+                        if (embossedBrep == null)
                         {
-                            tEmbossBrep = new EmbossedBrepObject(newOperationByStamp, tRhinoObjectConvert.DuplicateGeometry() as Brep);
-                            bool nR = RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(tRhinoObjectConvert), tEmbossBrep);
+                            embossedBrep = new EmbossedBrepObject(newOperationByStamp, rhinoObject.DuplicateGeometry() as Brep);
+                            RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(rhinoObject), embossedBrep);
                         }
                         else
                         {
-                            tEmbossBrep.Component = newOperationByStamp;
+                            embossedBrep.Component = newOperationByStamp;
                         }
-                        tEmbossBrep.ApplyTextureMaterial();
+                        embossedBrep.ApplyTextureMaterial();
                     }
                     operation = newOperationByStamp;
                 }
                 else if (docObject.Geometry.UserDictionary.ContainsKey(nameDictionary + Resources.DictionaryCreateByExtrude))
                 {
                     EmbossOperationExtrude extrude = new EmbossOperationExtrude();
-                    if (docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryBase, out double tHeight))
+                    if (docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryBase, out double height))
                     {
-                        extrude.Height = tHeight;
+                        extrude.Height = height;
                     }
                     operation = extrude;
                 }
                 else if (docObject.Geometry.UserDictionary.ContainsKey(nameDictionary + Resources.DictionaryCreateByField))
                 {
                     EmbossOperationHeightField field = new EmbossOperationHeightField();
-                    if (docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryBase, out double tHeight))
+                    if (docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryBase, out double height))
                     {
-                        field.Height = tHeight;
+                        field.Height = height;
                     }
-                    if (docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryRotateAngle, out double tAngle))
+                    if (docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryRotateAngle, out double angle))
                     {
-                        field.Angle = tAngle;
+                        field.Angle = angle;
                     }
-                    if (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryByFieldIntervalX, out object hIX) && hIX is Interval)
+                    if (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryByFieldIntervalX, out object intervalX) && intervalX is Interval)
                     {
-                        field.IntervalX = (Interval)hIX;
+                        field.IntervalX = (Interval)intervalX;
                     }
-                    if (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryByFieldIntervalY, out object hIY) && hIY is Interval)
+                    if (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryByFieldIntervalY, out object intervalY) && intervalY is Interval)
                     {
-                        field.IntervalY = (Interval)hIY;
+                        field.IntervalY = (Interval)intervalY;
                     }
-                    if (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryByFieldPlane, out object hP) && hP is Plane)
+                    if (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryByFieldPlane, out object plane) && plane is Plane)
                     {
-                        field.Plane = (Plane)hP;
+                        field.Plane = (Plane)plane;
                     }
-                    if (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryByFieldImage, out object hI) && hI is byte[])
+                    if (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryByFieldImage, out object imageBytes) && imageBytes is byte[])
                     {
-                        Bitmap bitmap = new Bitmap(new MemoryStream(hI as byte[]));
+                        Bitmap bitmap = new Bitmap(new MemoryStream(imageBytes as byte[]));
                         field.BitmapInput = bitmap;
                     }
                     if (docObject.Geometry.UserDictionary.TryGetPoint3d(nameDictionary + Resources.DictionaryByFieldBoxMin, out Point3d pointMin))
@@ -351,50 +350,50 @@ namespace RhinoEmboss.Commands.Emboss
                 }
                 else if (docObject.Geometry.UserDictionary.ContainsKey(nameDictionary + Resources.DictionaryCreateByPlane))
                 {
-                    EmbossOperationHeightOnly plane = new EmbossOperationHeightOnly();
-                    if (docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryBase, out double tHeight))
+                    EmbossOperationHeightOnly heightOnly = new EmbossOperationHeightOnly();
+                    if (docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryBase, out double height))
                     {
-                        plane.Height = tHeight;
+                        heightOnly.Height = height;
                     }
-                    operation = plane;
+                    operation = heightOnly;
                 }
                 else if (docObject.Geometry.UserDictionary.ContainsKey(nameDictionary + Resources.DictionaryCreateByCarbon))
                 {
                     EmbossOperationCarbonBrush carbon = new EmbossOperationCarbonBrush();
-                    if (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryHeightsArray, out object getBase) && getBase is float[])
+                    if (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryHeightsArray, out object heights) && heights is float[])
                     {
-                        carbon.HeightsDataForShaderAlone = getBase as float[];
+                        carbon.HeightsDataForShaderAlone = heights as float[];
                     }
-                    if (docObject.Geometry.UserDictionary.TryGetBool(nameDictionary + Resources.DictionaryByCarbonBg, out bool getBg))
+                    if (docObject.Geometry.UserDictionary.TryGetBool(nameDictionary + Resources.DictionaryByCarbonBg, out bool accumulate))
                     {
-                        carbon.Acumulate = getBg;
+                        carbon.Acumulate = accumulate;
                     }
-                    if (docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryBase, out double getHBase))
+                    if (docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryBase, out double height))
                     {
-                        carbon.Height = getHBase;
+                        carbon.Height = height;
                     }
-                    if (docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryByCarbonSize, out double getSize))
+                    if (docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryByCarbonSize, out double size))
                     {
-                        carbon.Size = getSize;
+                        carbon.Size = size;
                     }
                     operation = carbon;
                 }
                 if (operation != null)
                 {
-                    if (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryColor, out object getColor) && getColor is Color)
+                    if (docObject.Geometry.UserDictionary.TryGetValue(nameDictionary + Resources.DictionaryColor, out object color) && color is Color)
                     {
-                        operation.Color = (Color)getColor;
+                        operation.Color = (Color)color;
                     }
                     List<Guid> ids = new List<Guid>();
                     int nIds = 0;
                     while (docObject.Geometry.UserDictionary.ContainsKey(nameDictionary + Resources.DictionaryCurvesID + nIds))
                     {
-                        bool r = docObject.Geometry.UserDictionary.TryGetGuid(nameDictionary + Resources.DictionaryCurvesID + nIds, out Guid idargument);
-                        if (r)
+                        bool found = docObject.Geometry.UserDictionary.TryGetGuid(nameDictionary + Resources.DictionaryCurvesID + nIds, out Guid curveId);
+                        if (found)
                         {
-                            if (RhinoDoc.ActiveDoc.Objects.Find(idargument) != null)
+                            if (RhinoDoc.ActiveDoc.Objects.Find(curveId) != null)
                             {
-                                ids.Add(idargument);
+                                ids.Add(curveId);
                             }
                         }
                         nIds++;
@@ -403,20 +402,20 @@ namespace RhinoEmboss.Commands.Emboss
                     {
                         operation.CurvesID = ids;
                     }
-                    if (docObject.Geometry.UserDictionary.TryGetBool(nameDictionary + Resources.DictionaryDeleteNested, out bool getDeleteInside))
+                    if (docObject.Geometry.UserDictionary.TryGetBool(nameDictionary + Resources.DictionaryDeleteNested, out bool deleteInside))
                     {
-                        operation.DeleteInsideNestedCurves = getDeleteInside;
+                        operation.DeleteInsideNestedCurves = deleteInside;
                     }
 
                     operation.Enable = true;
 
-                    if (docObject.Geometry.UserDictionary.TryGetBool(nameDictionary + Resources.DictionaryNeedCalculate, out bool hNC))
+                    if (docObject.Geometry.UserDictionary.TryGetBool(nameDictionary + Resources.DictionaryNeedCalculate, out bool needCalculate))
                     {
                         operation.NeedToBeCalculate = true;
                     }
-                    if (docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryZbaseInit, out double hZbaseInit))
+                    if (docObject.Geometry.UserDictionary.TryGetDouble(nameDictionary + Resources.DictionaryZbaseInit, out double zStart))
                     {
-                        operation.ZStart = hZbaseInit;
+                        operation.ZStart = zStart;
                     }
                     if (docObject.Geometry.UserDictionary.TryGetInteger(nameDictionary + Resources.DictionaryCreateType, out int type))
                     {
@@ -442,32 +441,32 @@ namespace RhinoEmboss.Commands.Emboss
                 #endregion
             }
 
-            if (docObject.Geometry.UserDictionary.TryGetValue(Resources.DictionaryCommonArrayHeights, out hTemp))
+            if (docObject.Geometry.UserDictionary.TryGetValue(Resources.DictionaryCommonArrayHeights, out heightsValue))
             {
-                heightsAll = (float[])hTemp;
+                heightsAll = (float[])heightsValue;
             }
             snaPointA = new Point3d(0, 0, 0);
-            snaPointB = new Point3d(lengthX, lengthY, rZlevel);
+            snaPointB = new Point3d(lengthX, lengthY, maxZ);
             snaPointA.Transform(Transform.Translation(EmbossContext.Instance.Project.Translation));
             snaPointB.Transform(Transform.Translation(EmbossContext.Instance.Project.Translation));
-            if (rZlevel < double.Epsilon && heightsAll != null)
+            if (maxZ < double.Epsilon && heightsAll != null)
             {
                 float min = float.MaxValue;
                 float max = float.MinValue;
-                foreach (var item in heightsAll)
+                foreach (var height in heightsAll)
                 {
-                    if (item > max)
-                        max = item;
-                    if (item < min)
-                        min = item;
+                    if (height > max)
+                        max = height;
+                    if (height < min)
+                        min = height;
                 }
                 snaPointA = new Point3d(snaPointA.X, snaPointA.Y, (double)min);
                 snaPointB = new Point3d(snaPointB.X, snaPointB.Y, (double)max);
-                rZlevel = max;
+                maxZ = max;
             }
 
             if (Shader != null)
-                Shader.SetZlights(rZlevel);
+                Shader.SetZlights(maxZ);
 
             EmbossContext.Instance.Project.Operations = operations;
             EmbossContext.Instance.Project.FlipU = flipU;
@@ -485,31 +484,30 @@ namespace RhinoEmboss.Commands.Emboss
             EmbossContext.Instance.Project.SurfaceOriginID = surfaceOriginID;
             EmbossContext.Instance.Project.SurfaceTargetID = surfaceTargetID;
             #region sort
-            EmbossContext.Instance.Project.Operations = EmbossContext.Instance.Project.Operations.OrderBy(T => T.Position).ToList();
+            EmbossContext.Instance.Project.Operations = EmbossContext.Instance.Project.Operations.OrderBy(op => op.Position).ToList();
             foreach (EmbossOperation operation in EmbossContext.Instance.Project.Operations)
             {
                 AddOperationControl(operation);
             }
-            foreach (object item32 in operationPanel.Controls)
+            foreach (object control in operationPanel.Controls)
             {
-                object ctrl = item32;
-                if (ctrl is OperationControl)
+                if (control is OperationControl)
                 {
-                    OperationControl ftpm = ctrl as OperationControl;
-                    ftpm.SetGumballsVisible(ftpm.Operation.ShowGumballs);
-                    if (ftpm.Operation is EmbossOperationStamp)
+                    OperationControl operationControl = control as OperationControl;
+                    operationControl.SetGumballsVisible(operationControl.Operation.ShowGumballs);
+                    if (operationControl.Operation is EmbossOperationStamp)
                     {
-                        ftpm.EnablePipeline();
+                        operationControl.EnablePipeline();
                     }
 
                 }
             }
             #endregion sort
-            EmbossContext.Instance.Project.SetParameters(lengthX, lengthY, oMax, pMax, (ProjectCapType)capType, deleteBase);
+            EmbossContext.Instance.Project.SetParameters(lengthX, lengthY, bitmapX, bitmapY, (ProjectCapType)capType, deleteBase);
             EmbossContext.Instance.Project.BoundingBox = new BoundingBox(snaPointA, snaPointB);
-            if (docObject.Geometry.UserDictionary.TryGetValue(Resources.DictionaryCommonArrayHeights, out test))
+            if (docObject.Geometry.UserDictionary.TryGetValue(Resources.DictionaryCommonArrayHeights, out storedValue))
             {
-                heightsAll = (float[])test;
+                heightsAll = (float[])storedValue;
             }
             EmbossContext.Instance.Project.HeightsDataForShader = heightsAll;
             return true;
