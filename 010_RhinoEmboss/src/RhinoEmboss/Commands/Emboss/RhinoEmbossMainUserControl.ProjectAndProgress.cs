@@ -241,8 +241,8 @@ namespace RhinoEmboss.Commands.Emboss
 			// thread.
 			if (this.moveDownButton.InvokeRequired)
 			{
-				var delegato = new EnableMeshVisualizationHandler(EnableMeshVisualization);
-				var result = this.Invoke(delegato, new object[] { });
+				var handler = new EnableMeshVisualizationHandler(EnableMeshVisualization);
+				this.Invoke(handler, new object[] { });
 			}
 			else
 			{
@@ -303,7 +303,7 @@ namespace RhinoEmboss.Commands.Emboss
 					{
 						var bbox = newMesh.GetBoundingBox(false);
 						TextureMapping textureMapping = Rhino.Render.TextureMapping.CreateSphereMapping(new Sphere(bbox.Center, bbox.Diagonal.Length / 2));
-						var inserted = newMesh.TextureCoordinates.SetTextureCoordinates(textureMapping);
+						newMesh.TextureCoordinates.SetTextureCoordinates(textureMapping);
 						this.embossObjectId = Rhino.RhinoDoc.ActiveDoc.Objects.AddMesh(newMesh);
 					}
 				}
@@ -312,8 +312,7 @@ namespace RhinoEmboss.Commands.Emboss
 				// SaveInfoToRhinoObj never receives a null geometry.
 				if (EmbossContext.Instance.Project.Geometry == null)
 				{
-					Rhino.Geometry.Mesh pGeometry = mesh.DuplicateMesh();
-					EmbossContext.Instance.Project.Geometry = pGeometry;
+					EmbossContext.Instance.Project.Geometry = mesh.DuplicateMesh();
 				}
 
 				if (SaveInfoToRhinoObj(EmbossContext.Instance.Project.Geometry, this.EditingCoreCavityMesh))
@@ -327,7 +326,7 @@ namespace RhinoEmboss.Commands.Emboss
 						Rhino.Geometry.Mesh geometry = EmbossContext.Instance.Project.Geometry as Rhino.Geometry.Mesh;
 						if (geometry != null)
 						{
-							var result = Rhino.RhinoDoc.ActiveDoc.Objects.Replace(this.embossObjectId, geometry);
+							Rhino.RhinoDoc.ActiveDoc.Objects.Replace(this.embossObjectId, geometry);
 						}
 					}
 					else if (EmbossContext.Instance.Project.Geometry.ObjectType == Rhino.DocObjects.ObjectType.Brep)
@@ -335,11 +334,11 @@ namespace RhinoEmboss.Commands.Emboss
 						Rhino.Geometry.Brep geometry = EmbossContext.Instance.Project.Geometry as Rhino.Geometry.Brep;
 						if (geometry != null)
 						{
-							var result = Rhino.RhinoDoc.ActiveDoc.Objects.Replace(this.embossObjectId, geometry);
+							Rhino.RhinoDoc.ActiveDoc.Objects.Replace(this.embossObjectId, geometry);
 						}
 					}
 
-					bool hidden = Rhino.RhinoDoc.ActiveDoc.Objects.Hide(this.embossObjectId, true);
+					Rhino.RhinoDoc.ActiveDoc.Objects.Hide(this.embossObjectId, true);
 
 					EmbossContext.Instance.Project.NeedToSave = false;
 					return Localize.sSaved_Succesfully;
@@ -367,8 +366,8 @@ namespace RhinoEmboss.Commands.Emboss
 					return;
 				}
 
-				var delegato = new BoolValueHandler(SetCloseDialog);
-				var result = this.Invoke(delegato, new object[] { value });
+				var handler = new BoolValueHandler(SetCloseDialog);
+				this.Invoke(handler, new object[] { value });
 				return;
 			}
 			// The counter is reset once the call runs on the UI thread, so the next cross-thread
@@ -397,8 +396,8 @@ namespace RhinoEmboss.Commands.Emboss
 					return;
 				}
 
-				var delegato = new IntValueHandler(SetProgressCurrentValue);
-				this.Invoke(delegato, new object[] { value });
+				var handler = new IntValueHandler(SetProgressCurrentValue);
+				this.Invoke(handler, new object[] { value });
 				return;
 			}
 			this.invokeRetryCount = 0;
@@ -416,8 +415,8 @@ namespace RhinoEmboss.Commands.Emboss
 					return;
 				}
 
-				var delegato = new IntValueHandler(SetProgressMaxValue);
-				this.Invoke(delegato, new object[] { value });
+				var handler = new IntValueHandler(SetProgressMaxValue);
+				this.Invoke(handler, new object[] { value });
 				return;
 			}
 			this.progressBar.Maximum = value;
@@ -434,8 +433,8 @@ namespace RhinoEmboss.Commands.Emboss
 					return;
 				}
 
-				var delegato = new StringValueHandler(SetProgressTextValue);
-				var result = this.Invoke(delegato, new object[] { value });
+				var handler = new StringValueHandler(SetProgressTextValue);
+				this.Invoke(handler, new object[] { value });
 				return;
 			}
 			this.invokeRetryCount = 0;
@@ -453,8 +452,8 @@ namespace RhinoEmboss.Commands.Emboss
 					return;
 				}
 
-				var delegato = new BoolValueHandler(SetProgressVisibleValue);
-				this.Invoke(delegato, new object[] { value });
+				var handler = new BoolValueHandler(SetProgressVisibleValue);
+				this.Invoke(handler, new object[] { value });
 				return;
 			}
 			this.invokeRetryCount = 0;
