@@ -51,7 +51,7 @@ namespace RhinoEmboss.Commands.Emboss
 
         // Each line shares its end with the next line's start, so the four lines form a closed
         // rectangle.
-        Line[] corners =
+        Line[] outline =
         {
           new Line(corner1, corner2),
           new Line(corner2, corner3),
@@ -59,7 +59,7 @@ namespace RhinoEmboss.Commands.Emboss
           new Line(corner4, corner1)
         };
 
-        e.Display.DrawLines(corners, System.Drawing.Color.Purple);
+        e.Display.DrawLines(outline, System.Drawing.Color.Purple);
       }
 
       if (meshVisualizationEnabled)
@@ -70,7 +70,7 @@ namespace RhinoEmboss.Commands.Emboss
         {
           try
           {
-            EmbossProject project = EmbossContext.Instance.Project as EmbossProject;
+            EmbossProject project = EmbossContext.Instance.Project;
 
             // Draw shaded heights map using shader
             if (e.Display.SupportsShading)
@@ -125,7 +125,7 @@ namespace RhinoEmboss.Commands.Emboss
           {
             // Shader errors are shown to the user instead of escaping the viewport's draw
             // callback.
-            DialogResult dr = MessageBox.Show(
+            MessageBox.Show(
               String.Format(Localize.sThere_is_a_problem_in_RhinoEmboss_0, ex.ToString()),
               Localize.sEmboss,
               MessageBoxButtons.OK,
