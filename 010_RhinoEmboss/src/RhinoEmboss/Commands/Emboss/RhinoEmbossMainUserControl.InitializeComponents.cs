@@ -55,9 +55,9 @@ namespace RhinoEmboss.Commands.Emboss
           // by the null check.
           foreach (System.Windows.Forms.Control control in operationPanel.Controls)
           {
-            OperationControl operation = control as OperationControl;
-            if (operation != null)
-              UpdateCurveFlash(operation);
+            OperationControl operationControl = control as OperationControl;
+            if (operationControl != null)
+              UpdateCurveFlash(operationControl);
           }
         }
         else
@@ -68,9 +68,9 @@ namespace RhinoEmboss.Commands.Emboss
           StopButtonToggle(ref cancelWorker);
           foreach (System.Windows.Forms.Control control in operationPanel.Controls)
           {
-            OperationControl operation = control as OperationControl;
-            if (operation != null)
-              StopCurveFlash(operation);
+            OperationControl operationControl = control as OperationControl;
+            if (operationControl != null)
+              StopCurveFlash(operationControl);
           }
         }
         // Called after the flash state changes in either branch, so the operation rows reflect it.
