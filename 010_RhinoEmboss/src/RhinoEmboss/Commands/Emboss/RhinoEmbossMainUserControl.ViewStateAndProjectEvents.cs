@@ -90,14 +90,14 @@ namespace RhinoEmboss.Commands.Emboss
             previewItems.Add(undoInformation);
 
             // undo available for this operation is available
-            foreach ( var v in operationPanel.Controls )
+            foreach ( var control in operationPanel.Controls )
             {
-              OperationControl oc = v as OperationControl;
-              if ( null != oc )
+              OperationControl operationControl = control as OperationControl;
+              if ( null != operationControl )
               {
-                if ( oc.Operation == viewState.Operation )
+                if ( operationControl.Operation == viewState.Operation )
                 {
-                  oc.buttonXUndo.Enabled = true;
+                  operationControl.buttonXUndo.Enabled = true;
                 }
               }
             }
@@ -110,16 +110,16 @@ namespace RhinoEmboss.Commands.Emboss
             {
               if ( nestedCurves.Any() )
               {
-                Polyline tempPolyline;
-                foreach ( NestedCurvesOneLevel nc in nestedCurves )
+                Polyline polyline;
+                foreach ( NestedCurvesOneLevel nested in nestedCurves )
                 {
-                  if ( null != nc.TopCurve )
+                  if ( null != nested.TopCurve )
                   {
-                    if ( nc.TopCurve.IsClosed )
+                    if ( nested.TopCurve.IsClosed )
                     {
-                      if ( nc.TopCurve.TryGetPolyline( out tempPolyline ) )
+                      if ( nested.TopCurve.TryGetPolyline( out polyline ) )
                       {
-                        outlineCurves.Add( new PolylineCurve( tempPolyline ) );
+                        outlineCurves.Add( new PolylineCurve( polyline ) );
                       }
                     }
                   }
@@ -151,18 +151,18 @@ namespace RhinoEmboss.Commands.Emboss
 
       OperationControl opControl = null;
       state.Enabled = false;
-      foreach ( var v in operationPanel.Controls )
+      foreach ( var control in operationPanel.Controls )
       {
-        OperationControl oc = v as OperationControl;
-        if ( null != oc )
+        OperationControl operationControl = control as OperationControl;
+        if ( null != operationControl )
         {
-          if ( oc.Operation is EmbossOperationMouse )
+          if ( operationControl.Operation is EmbossOperationMouse )
           {
-            oc.buttonOnOff.BackgroundImage = IconResources.off;
-            oc.buttonOnOff.Tag = false;
-            oc.buttonXUndo.Visible = false;
-            if ( oc.Operation == state.Operation )
-              opControl = oc;
+            operationControl.buttonOnOff.BackgroundImage = IconResources.off;
+            operationControl.buttonOnOff.Tag = false;
+            operationControl.buttonXUndo.Visible = false;
+            if ( operationControl.Operation == state.Operation )
+              opControl = operationControl;
           }
         }
       }
@@ -254,14 +254,14 @@ namespace RhinoEmboss.Commands.Emboss
           // the current view operation is disabled.
           if ( !onlyOneMoreOperation )
           {
-            foreach ( var v in operationPanel.Controls )
+            foreach ( var control in operationPanel.Controls )
             {
-              OperationControl oc = v as OperationControl;
-              if ( null != oc )
+              OperationControl operationControl = control as OperationControl;
+              if ( null != operationControl )
               {
-                if ( oc.Operation == viewState.Operation )
+                if ( operationControl.Operation == viewState.Operation )
                 {
-                  oc.buttonXUndo.Enabled = false;
+                  operationControl.buttonXUndo.Enabled = false;
                 }
               }
             }
@@ -324,7 +324,7 @@ namespace RhinoEmboss.Commands.Emboss
       // A save failure arrives as an Exception in e.Object. Any other value counts as success.
       if ( e.Object is Exception )
       {
-        DialogResult result = MessageBox.Show( string.Format( Resources.F7D4D5DE610D88068D79624CF5F52E8B, LocalizationGlobal.Localization.Localize.sBitmap_not_saved, ( e.Object as Exception ).Message ), LocalizationGlobal.Localization.Localize.sEmboss );
+        MessageBox.Show( string.Format( Resources.F7D4D5DE610D88068D79624CF5F52E8B, LocalizationGlobal.Localization.Localize.sBitmap_not_saved, ( e.Object as Exception ).Message ), LocalizationGlobal.Localization.Localize.sEmboss );
       }
       else
       {
@@ -416,10 +416,10 @@ namespace RhinoEmboss.Commands.Emboss
             {
               if ( i < operationPanel.Controls.Count )
               {
-                OperationControl opC = operationPanel.Controls[i] as OperationControl;
-                if ( null != opC )
+                OperationControl operationControl = operationPanel.Controls[i] as OperationControl;
+                if ( null != operationControl )
                 {
-                  opC.SetGumballsVisible( true );
+                  operationControl.SetGumballsVisible( true );
                 }
               }
             }
@@ -492,11 +492,11 @@ namespace RhinoEmboss.Commands.Emboss
           }
 
           // It forces to recalculate Gumbalss or Operation's parameters
-          foreach ( object o in operationPanel.Controls )
+          foreach ( object control in operationPanel.Controls )
           {
-            if ( o is OperationControl )
+            if ( control is OperationControl )
             {
-              OperationControl operationControl = o as OperationControl;
+              OperationControl operationControl = control as OperationControl;
               if ( operations.Contains( operationControl.Operation ) )
               {
                 // Height field operations rebuild their base mesh and heights here on the UI
@@ -513,13 +513,13 @@ namespace RhinoEmboss.Commands.Emboss
                 operationControl.RefreshProfileCurve();
                 if ( operationControl.Operation is IGeometricBased )
                 {
-                  GeometryWorker work = new GeometryWorker();
-                  work.Geometry = operationControl.Operation as IGeometricBased;
-                  BackgroundWorker backWork = new BackgroundWorker();
-                  backWork.DoWork += work.HandleDoWork;
+                  GeometryWorker geometryWorker = new GeometryWorker();
+                  geometryWorker.Geometry = operationControl.Operation as IGeometricBased;
+                  BackgroundWorker backgroundWorker = new BackgroundWorker();
+                  backgroundWorker.DoWork += geometryWorker.HandleDoWork;
                   // HandleDoWork runs on a thread-pool thread, and nothing here waits for it to
                   // finish.
-                  backWork.RunWorkerAsync();
+                  backgroundWorker.RunWorkerAsync();
                 }
 
               }
@@ -551,11 +551,11 @@ namespace RhinoEmboss.Commands.Emboss
         }
 
         // It forces to recalculate Gumbalss or Operation's parameters
-        foreach ( object o in operationPanel.Controls )
+        foreach ( object control in operationPanel.Controls )
         {
-          if ( o is OperationControl )
+          if ( control is OperationControl )
           {
-            OperationControl operationControl = o as OperationControl;
+            OperationControl operationControl = control as OperationControl;
             if ( operations.Contains( operationControl.Operation ) )
             {
               operationControl.RefreshControl();
@@ -584,16 +584,16 @@ namespace RhinoEmboss.Commands.Emboss
       List<RhinoObject> rhinoEmbossSelectedObjects = e.Document.Objects.GetObjectList( typeof( EmbossedBrepObject ) ).ToList();
       if ( !e.ExportSelected )
       {
-        string mySave = SaveProject();
+        SaveProject();
       }
       else
       {
         foreach ( RhinoObject rhObject in rhinoEmbossSelectedObjects )
         {
-          EmbossedBrepObject emObject = rhObject as EmbossedBrepObject;
-          if ( null != emObject )
+          EmbossedBrepObject embossedObject = rhObject as EmbossedBrepObject;
+          if ( null != embossedObject )
           {
-            emObject.WriteUserDictionary();
+            embossedObject.WriteUserDictionary();
           }
         }
       }
