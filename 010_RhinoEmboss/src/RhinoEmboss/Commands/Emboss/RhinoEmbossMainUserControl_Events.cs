@@ -66,7 +66,7 @@ namespace RhinoEmboss.Commands.Emboss
 
                     // Quiet delete, so the plain Brep is replaced by the rebuilt
                     // EmbossedBrepObject.
-                    var r = RhinoDoc.ActiveDoc.Objects.Delete(brepObject, true);
+                    RhinoDoc.ActiveDoc.Objects.Delete(brepObject, true);
                 }
             }
             else
@@ -138,14 +138,14 @@ namespace RhinoEmboss.Commands.Emboss
             if (curveFlashWorkers == null)
                 curveFlashWorkers = new Dictionary<OperationControl, BackgroundWorker>();
 
-            BackgroundWorker bw;
+            BackgroundWorker newWorker;
             // There is one worker per operation control, so each curve button flashes
             // independently.
             if (!curveFlashWorkers.ContainsKey(operationControl))
             {
-                bw = new BackgroundWorker() { WorkerSupportsCancellation = true };
-                bw.DoWork += FlashButtonWorkerDoWork;
-                curveFlashWorkers.Add(operationControl, bw);
+                newWorker = new BackgroundWorker() { WorkerSupportsCancellation = true };
+                newWorker.DoWork += FlashButtonWorkerDoWork;
+                curveFlashWorkers.Add(operationControl, newWorker);
             }
             var worker = curveFlashWorkers[operationControl];
             if (!worker.IsBusy)
@@ -179,8 +179,8 @@ namespace RhinoEmboss.Commands.Emboss
             // blocking Invoke.
             if (InvokeRequired)
             {
-                var d = new ButtonFlagHandler(SetButtonChecked);
-                Invoke(d, new object[] { button, value });
+                var handler = new ButtonFlagHandler(SetButtonChecked);
+                Invoke(handler, new object[] { button, value });
             }
             else
                 button.Checked = value;
@@ -190,8 +190,8 @@ namespace RhinoEmboss.Commands.Emboss
         {
             if (InvokeRequired)
             {
-                var d = new ButtonColorHandler(SetButtonColor);
-                Invoke(d, new object[] { button, value });
+                var handler = new ButtonColorHandler(SetButtonColor);
+                Invoke(handler, new object[] { button, value });
             }
             else
                 button.BackColor = value;
@@ -235,10 +235,8 @@ namespace RhinoEmboss.Commands.Emboss
             // as uninitialised when CurvesID is empty. Null counts as empty in both cases.
             if (operationControl.Operation as CurveOperation != null)
             {
-                bool xCount;
                 var curveOperation = operationControl.Operation as CurveOperation;
-                xCount = (curveOperation.ACGT == null || !curveOperation.ACGT.Any());
-                isInitialize = xCount;
+                isInitialize = (curveOperation.ACGT == null || !curveOperation.ACGT.Any());
             }
             else
                 isInitialize = (operationControl.Operation.CurvesID == null || !operationControl.Operation.CurvesID.Any());
