@@ -206,7 +206,7 @@ namespace RhinoEmboss.Commands.Emboss
                 // only after a successful load.
                 if (!LoadProjectFromObject(rhinoObject))
                 {
-                    DialogResult dialogResult = MessageBox.Show(
+                    MessageBox.Show(
                         Localization.Localize.sA_problem_occurred_while_loading_the_rhinoemboss_object__some_operations_could_fail,
                         Localization.Localize.sEmboss);
                 }
@@ -215,11 +215,11 @@ namespace RhinoEmboss.Commands.Emboss
                     embossObjectId = rhinoObject.Id;
 
                     // Hide object			
-                    bool visibleObject = RhinoDoc.ActiveDoc.Objects.Hide(embossObjectId, true);
+                    RhinoDoc.ActiveDoc.Objects.Hide(embossObjectId, true);
                     // The cavity mesh is hidden only if it still exists in the document.
                     if (RhinoDoc.ActiveDoc.Objects.Find(cavityMeshId) != null)
                     {
-                        bool visibleObject2 = RhinoDoc.ActiveDoc.Objects.Hide(cavityMeshId, true);
+                        RhinoDoc.ActiveDoc.Objects.Hide(cavityMeshId, true);
                     }
                 }
             }
@@ -419,7 +419,7 @@ namespace RhinoEmboss.Commands.Emboss
             // asked to refresh.
             if (EmbossContext.Instance.Project.HeightsDataForShader == null)
             {
-                DialogResult dr = MessageBox.Show(Localization.Localize.sPleaseClickRefreshButton, Localization.Localize.sEmboss);
+                MessageBox.Show(Localization.Localize.sPleaseClickRefreshButton, Localization.Localize.sEmboss);
                 return;
             }
             EmbossContext.Instance.Project.GetBitmapGrayScale(imageSaveDialog.FileName, null, null);
@@ -438,13 +438,13 @@ namespace RhinoEmboss.Commands.Emboss
             {
                 if (!EmbossContext.Instance.Project.Operations.Any())
                 {
-                    DialogResult dr = MessageBox.Show(Localization.Localize.sPleaseAddAtLeastOneOperationToTheProject, Localization.Localize.sEmboss);
+                    MessageBox.Show(Localization.Localize.sPleaseAddAtLeastOneOperationToTheProject, Localization.Localize.sEmboss);
                     return;
                 }
             }
             if (EmbossContext.Instance.Project == null || (EmbossContext.Instance.Project.HeightsDataForShader == null))
             {
-                DialogResult dr = MessageBox.Show(Localization.Localize.sPleaseClickRefreshButton, Localization.Localize.sEmboss);
+                MessageBox.Show(Localization.Localize.sPleaseClickRefreshButton, Localization.Localize.sEmboss);
                 return;
             }
             // Output needs every operation calculated. A single operation still flagged for
@@ -453,15 +453,15 @@ namespace RhinoEmboss.Commands.Emboss
             {
                 if (op.NeedToBeCalculate)
                 {
-                    DialogResult dr1 = MessageBox.Show(Localization.Localize.sPleaseClickRefreshButton, Localization.Localize.sEmboss);
+                    MessageBox.Show(Localization.Localize.sPleaseClickRefreshButton, Localization.Localize.sEmboss);
                     return;
                 }
             }
 
             // The dialog receives both ids before the panel is killed. KillControl(false) shows
             // the emboss object again.
-            OutputMeshDlg frm = new OutputMeshDlg(embossObjectId, cavityMeshId);
-            frm.Show(RhinoApp.MainWindow());
+            OutputMeshDlg outputMeshDialog = new OutputMeshDlg(embossObjectId, cavityMeshId);
+            outputMeshDialog.Show(RhinoApp.MainWindow());
             KillControl(false);
         }
 
@@ -525,7 +525,7 @@ namespace RhinoEmboss.Commands.Emboss
                 EmbossContext.Instance.Project.CanceledByUser = true;
             }
             // Show the gumballs again
-            List<int> indexList = SetAllGumballsVisible(true);
+            SetAllGumballsVisible(true);
             SetControlsEnabled(true, true, true);
 
             SetProgressCurrentValue(0);
@@ -583,7 +583,7 @@ namespace RhinoEmboss.Commands.Emboss
                 }
                 catch (Exception ex)
                 {
-                    DialogResult ret = MessageBox.Show(String.Format(Localization.Localize.sThere_is_a_problem_in_RhinoEmboss_0, ex.ToString()),
+                    MessageBox.Show(String.Format(Localization.Localize.sThere_is_a_problem_in_RhinoEmboss_0, ex.ToString()),
                     Localization.Localize.sEmboss, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 }
             }
@@ -600,7 +600,7 @@ namespace RhinoEmboss.Commands.Emboss
             }
             catch (Exception ex)
             {
-                DialogResult ret = MessageBox.Show(String.Format(Localization.Localize.sThere_is_a_problem_in_RhinoEmboss_0, ex.ToString()),
+                MessageBox.Show(String.Format(Localization.Localize.sThere_is_a_problem_in_RhinoEmboss_0, ex.ToString()),
                 Localization.Localize.sEmboss, MessageBoxButtons.OK, MessageBoxIcon.Warning);
             }
             // Project events are detached before the project is disposed.
@@ -626,7 +626,7 @@ namespace RhinoEmboss.Commands.Emboss
         private void OnCancelCalculationClick(object sender, EventArgs e)
         {
             EmbossContext.Instance.Project.CancelThread();
-            List<int> indexList = SetAllGumballsVisible(true);
+            SetAllGumballsVisible(true);
             SetControlsEnabled(true, true, true);
             SetProgressCurrentValue(0);
             SetProgressTextValue(string.Empty);
@@ -679,8 +679,8 @@ namespace RhinoEmboss.Commands.Emboss
             // These are the operations after the removed one, assuming positions run 0..Count-1
             // without gaps. With 5 operations and position 1 removed, 5 - 1 - 1 = 3 controls must
             // shift up.
-            int operationsToBeTheMove = EmbossContext.Instance.Project.Operations.Count - operation.Position - 1;
-            OperationControl controlBeTheDelete = null;
+            int operationsToMove = EmbossContext.Instance.Project.Operations.Count - operation.Position - 1;
+            OperationControl controlToDelete = null;
             List<OperationControl> currentControls = new List<OperationControl>();
 
             int position = operation.Position + 1;
@@ -697,7 +697,7 @@ namespace RhinoEmboss.Commands.Emboss
 
                 foreach (Guid guid in guids)
                 {
-                    bool delete = RhinoDoc.ActiveDoc.Objects.Delete(guid, true);
+                    RhinoDoc.ActiveDoc.Objects.Delete(guid, true);
                 }
             }
 
@@ -710,7 +710,7 @@ namespace RhinoEmboss.Commands.Emboss
                 {
                     if (operationControl.Operation.Position == operation.Position)
                     {
-                        controlBeTheDelete = operationControl;
+                        controlToDelete = operationControl;
                     }
                 }
             }
@@ -718,18 +718,18 @@ namespace RhinoEmboss.Commands.Emboss
             // The panel's control order need not follow operation positions, so the panel is
             // scanned repeatedly. Each pass picks up the next consecutive position it finds. The i
             // bound ends the loop after Count + 1 passes even if a position never turns up.
-            while (currentControls.Count < operationsToBeTheMove &&
+            while (currentControls.Count < operationsToMove &&
                    i <= EmbossContext.Instance.Project.Operations.Count)
             {
                 foreach (Control control in operationPanel.Controls)
                 {
-                    OperationControl operationControlByNum = control as OperationControl;
+                    OperationControl followingControl = control as OperationControl;
 
-                    if (operationControlByNum != null)
+                    if (followingControl != null)
                     {
-                        if (operationControlByNum.Operation.Position == position)
+                        if (followingControl.Operation.Position == position)
                         {
-                            currentControls.Add(operationControlByNum);
+                            currentControls.Add(followingControl);
                             position++;
                         }
                     }
@@ -739,14 +739,14 @@ namespace RhinoEmboss.Commands.Emboss
 
             // The first panel control's height is the row step. The panel still holds the control
             // being removed at this point, since it is taken out only further down.
-            int num = operationPanel.Controls[0].Size.Height;
+            int rowHeight = operationPanel.Controls[0].Size.Height;
 
             foreach (OperationControl operationControl in currentControls)
             {
                 operationControl.Operation.Position -= 1;
                 // Each following control moves up one row, that is its height plus the 2 pixel gap
                 // between rows.
-                operationControl.Location = new System.Drawing.Point(operationControl.Location.X, operationControl.Location.Y - num - 2);
+                operationControl.Location = new System.Drawing.Point(operationControl.Location.X, operationControl.Location.Y - rowHeight - 2);
                 operationControl.Operation.NeedToBeCalculate = true;
                 // A red number marks an operation whose position changed and which must be
                 // recalculated.
@@ -754,13 +754,13 @@ namespace RhinoEmboss.Commands.Emboss
                 operationControl.labelNumOperation.Text = operationControl.Operation.Position.ToString(CultureInfo.InvariantCulture);
             }
             // The control is removed only after the later rows have been shifted and renumbered.
-            if (controlBeTheDelete != null)
+            if (controlToDelete != null)
             {
-                operationPanel.Controls.Remove(controlBeTheDelete);
+                operationPanel.Controls.Remove(controlToDelete);
             }
             // The operation leaves the project only after its control and the following rows have
             // been updated.
-            Boolean ret = EmbossContext.Instance.Project.Operations.Remove(operation);
+            EmbossContext.Instance.Project.Operations.Remove(operation);
             OnResize();
 
             // Removing an operation always leaves the project needing a save.
@@ -778,11 +778,11 @@ namespace RhinoEmboss.Commands.Emboss
             }
             // The removed control's flash worker entry is dropped, so the dictionary keeps no
             // reference to a control that is gone.
-            if (controlBeTheDelete != null &&
+            if (controlToDelete != null &&
                 curveFlashWorkers != null &&
-                curveFlashWorkers.ContainsKey(controlBeTheDelete))
+                curveFlashWorkers.ContainsKey(controlToDelete))
             {
-                curveFlashWorkers.Remove(controlBeTheDelete);
+                curveFlashWorkers.Remove(controlToDelete);
             }
             MoveOperation(0, 0);
             operationPanel.Refresh();
