@@ -444,9 +444,9 @@ namespace RhinoEmboss.Commands.Emboss
     {
       if ( add )
       {
-        RhinoDoc.DeleteRhinoObject += new EventHandler<RhinoObjectEventArgs>( OnRhinoObjectAdded );
+        RhinoDoc.DeleteRhinoObject += new EventHandler<RhinoObjectEventArgs>( OnRhinoObjectDeleted );
         RhinoDoc.ReplaceRhinoObject += new EventHandler<RhinoReplaceObjectEventArgs>( OnObjectReplaced );
-        RhinoDoc.AddRhinoObject += new EventHandler<RhinoObjectEventArgs>( OnRhinoObjectAdded2 );
+        RhinoDoc.AddRhinoObject += new EventHandler<RhinoObjectEventArgs>( OnRhinoObjectAdded );
         RhinoDoc.NewDocument += new EventHandler<DocumentEventArgs>( OnDocumentChanged );
         RhinoDoc.BeginSaveDocument += new EventHandler<DocumentSaveEventArgs>( OnBeginSaveDocument );
         RhinoDoc.EndOpenDocument += new EventHandler<DocumentOpenEventArgs>( OnDocumentOpened );
@@ -455,9 +455,9 @@ namespace RhinoEmboss.Commands.Emboss
       }
       else
       {
-        RhinoDoc.DeleteRhinoObject -= new EventHandler<RhinoObjectEventArgs>( OnRhinoObjectAdded );
+        RhinoDoc.DeleteRhinoObject -= new EventHandler<RhinoObjectEventArgs>( OnRhinoObjectDeleted );
         RhinoDoc.ReplaceRhinoObject -= new EventHandler<RhinoReplaceObjectEventArgs>( OnObjectReplaced );
-        RhinoDoc.AddRhinoObject -= new EventHandler<RhinoObjectEventArgs>( OnRhinoObjectAdded2 );
+        RhinoDoc.AddRhinoObject -= new EventHandler<RhinoObjectEventArgs>( OnRhinoObjectAdded );
         RhinoDoc.NewDocument -= new EventHandler<DocumentEventArgs>( OnDocumentChanged );
         RhinoDoc.EndOpenDocument -= new EventHandler<DocumentOpenEventArgs>( OnDocumentOpened );
         RhinoDoc.BeginSaveDocument -= new EventHandler<DocumentSaveEventArgs>( OnBeginSaveDocument );
@@ -473,17 +473,17 @@ namespace RhinoEmboss.Commands.Emboss
     void OnApplicationIdle( object sender, EventArgs e )
     {
       // Thread on Control AutoReload
-      if ( null != hiddenObjectIds && hiddenObjectIds.Any() )
+      if ( null != replacedObjectIds && replacedObjectIds.Any() )
       {
         // Without a project the pending ids cannot be resolved and are discarded.
         if ( null == EmbossContext.Instance.Project )
         {
-          hiddenObjectIds.Clear();
+          replacedObjectIds.Clear();
           return;
         }
         else
         {
-          List<EmbossOperation> operations = EmbossContext.Instance.Project.OperationsUsingThisObjects( hiddenObjectIds );
+          List<EmbossOperation> operations = EmbossContext.Instance.Project.OperationsUsingThisObjects( replacedObjectIds );
           // emboss operations reload curves if it is necessary
           foreach ( EmbossOperation operation in operations )
           {
@@ -526,20 +526,20 @@ namespace RhinoEmboss.Commands.Emboss
             }
           }
 
-          hiddenObjectIds.Clear();
+          replacedObjectIds.Clear();
           UpdateRecalculateButton( false );
         }
       }
 
       // Thread on FormControl Change Parameters. Recompute UI
-      if ( null != addedObjectIds && addedObjectIds.Any() )
+      if ( null != deletedObjectIds && deletedObjectIds.Any() )
       {
         // Operations are looked up before their ids are removed. An operation that loses all its
-        // added ids is still refreshed below.
-        List<EmbossOperation> operations = EmbossContext.Instance.Project.OperationsUsingThisObjects( addedObjectIds );
+        // deleted ids is still refreshed below.
+        List<EmbossOperation> operations = EmbossContext.Instance.Project.OperationsUsingThisObjects( deletedObjectIds );
         foreach ( EmbossOperation operation in operations )
         {
-          foreach ( Guid id in addedObjectIds )
+          foreach ( Guid id in deletedObjectIds )
           {
             if ( operation.CurvesID.Contains( id ) )
             {
@@ -566,12 +566,12 @@ namespace RhinoEmboss.Commands.Emboss
             }
           }
         }
-        addedObjectIds.Clear();
+        deletedObjectIds.Clear();
         UpdateRecalculateButton( false );
       }
     }
 
-    void OnRhinoObjectAdded2( object sender, RhinoObjectEventArgs e )
+    void OnRhinoObjectAdded( object sender, RhinoObjectEventArgs e )
     {
     }
 

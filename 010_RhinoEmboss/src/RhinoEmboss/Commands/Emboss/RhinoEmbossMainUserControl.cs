@@ -46,14 +46,14 @@ namespace RhinoEmboss.Commands.Emboss
         private readonly Size controlSize;
 
         /// <summary>
-        /// Ids of the added objects
+        /// Ids of the deleted objects
         /// </summary>
-        private readonly List<Guid> addedObjectIds;
+        private readonly List<Guid> deletedObjectIds;
 
         /// <summary>
-        /// Ids of the hidden objects
+        /// Ids of the replaced objects
         /// </summary>
-        private readonly List<Guid> hiddenObjectIds;
+        private readonly List<Guid> replacedObjectIds;
 
         /// <summary>
         /// Preview items
@@ -186,8 +186,8 @@ namespace RhinoEmboss.Commands.Emboss
             operationControls = new List<OperationControl>();
 
             // Init Guid's lists
-            hiddenObjectIds = new List<Guid>();
-            addedObjectIds = new List<Guid>();
+            replacedObjectIds = new List<Guid>();
+            deletedObjectIds = new List<Guid>();
 
             // Shader not initialized yet
             shaderInitialized = false;
@@ -247,8 +247,8 @@ namespace RhinoEmboss.Commands.Emboss
             operationControls = new List<OperationControl>();
 
             // Init Guid's lists
-            hiddenObjectIds = new List<Guid>();
-            addedObjectIds = new List<Guid>();
+            replacedObjectIds = new List<Guid>();
+            deletedObjectIds = new List<Guid>();
 
             // Mesh visualization on
             meshVisualizationEnabled = true;

@@ -16,16 +16,16 @@ namespace RhinoEmboss.Commands.Emboss
     public partial class RhinoEmbossMainUserControl : RhinoEmbossUserControl
     {
         #region Form Events
-        private void OnRhinoObjectAdded(object sender, RhinoObjectEventArgs e)
+        private void OnRhinoObjectDeleted(object sender, RhinoObjectEventArgs e)
         {
-            // OnObjectReplaced sets this flag, so the first add after a replace is not recorded.
-            // The flag is cleared here, so it covers exactly one add.
+            // OnObjectReplaced sets this flag, so the first delete after a replace is not recorded.
+            // The flag is cleared here, so it covers exactly one delete.
             if (isUpdating)
             {
                 isUpdating = false;
                 return;
             }
-            addedObjectIds.Add(e.ObjectId);
+            deletedObjectIds.Add(e.ObjectId);
         }
 
         private void OnDocumentOpened(object sender, DocumentOpenEventArgs e)
@@ -84,7 +84,7 @@ namespace RhinoEmboss.Commands.Emboss
 
         private void OnObjectReplaced(object sender, RhinoReplaceObjectEventArgs e)
         {
-            hiddenObjectIds.Add(e.ObjectId);
+            replacedObjectIds.Add(e.ObjectId);
             isUpdating = true;
         }
 
