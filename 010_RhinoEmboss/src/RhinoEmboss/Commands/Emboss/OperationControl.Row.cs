@@ -47,7 +47,7 @@ namespace RhinoEmboss.Commands.Emboss
     private Form settingsForm;
 
     public Label labelNumOperation;
-    public ButtonX radialMenu1;
+    public ButtonX buttonKind;
     public ButtonX buttonCurve;
     public ButtonX buttonSettings;
     public ButtonX buttonVisible;
@@ -105,7 +105,7 @@ namespace RhinoEmboss.Commands.Emboss
     {
       labelNumOperation.Text = Operation.Position.ToString(CultureInfo.InvariantCulture);
       labelNumOperation.ForeColor = Operation.NeedToBeCalculate ? Color.Red : Color.Black;
-      radialMenu1.Text = Kinds.FirstOrDefault(k => k.Value == Operation.GetType()).Key;
+      buttonKind.Text = Kinds.FirstOrDefault(k => k.Value == Operation.GetType()).Key;
       buttonVisible.Checked = Operation.Enable;
       buttonShowGumballs.Checked = Operation.ShowGumballs;
       BackColor = Operation.Enable ? SystemColors.Control : SystemColors.ControlDark;
@@ -205,7 +205,7 @@ namespace RhinoEmboss.Commands.Emboss
         Type type = kind.Value;
         menu.Items.Add(kind.Key, null, (s, a) => ChangeKind((EmbossOperation)Activator.CreateInstance(type)));
       }
-      menu.Show(radialMenu1, new System.Drawing.Point(0, radialMenu1.Height));
+      menu.Show(buttonKind, new System.Drawing.Point(0, buttonKind.Height));
     }
 
     private void CurveClick(object sender, EventArgs e)
@@ -327,8 +327,8 @@ namespace RhinoEmboss.Commands.Emboss
     {
       components = new Container();
       labelNumOperation = new Label { Dock = DockStyle.Left, Width = 24, TextAlign = ContentAlignment.MiddleCenter, Cursor = Cursors.Hand };
-      radialMenu1 = NewButton(null, Localize.sType, KindMenuClick);
-      radialMenu1.Width = 70;
+      buttonKind = NewButton(null, Localize.sType, KindMenuClick);
+      buttonKind.Width = 70;
       buttonCurve = NewButton(IconResources.ReliefAdd, Localize.sSelect_Curves, CurveClick);
       buttonSettings = NewButton(IconResources.ReliefSettingsKey, Localize.sSettings, SettingsClick);
       buttonVisible = NewButton(IconResources.ReliefVisibleOn, Localize.sShow_or_Hide_Relief, VisibleClick);
@@ -343,7 +343,7 @@ namespace RhinoEmboss.Commands.Emboss
       labelNumOperation.MouseMove += DragMouseMove;
       labelNumOperation.MouseUp += DragMouseUp;
       SuspendLayout();
-      Controls.AddRange(new Control[] { buttonXUndo, buttonOnOff, buttonDelete, buttonDuplicate, buttonShowGumballs, buttonVisible, buttonSettings, buttonCurve, radialMenu1, labelNumOperation });
+      Controls.AddRange(new Control[] { buttonXUndo, buttonOnOff, buttonDelete, buttonDuplicate, buttonShowGumballs, buttonVisible, buttonSettings, buttonCurve, buttonKind, labelNumOperation });
       Name = "OperationControl";
       Size = new Size(220, 50);
       BorderStyle = BorderStyle.FixedSingle;

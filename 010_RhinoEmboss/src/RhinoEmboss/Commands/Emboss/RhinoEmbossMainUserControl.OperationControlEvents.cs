@@ -243,7 +243,7 @@ namespace RhinoEmboss.Commands.Emboss
                 {
                     return;
                 }
-                opControl.radialMenu1.Enabled = !isOn;
+                opControl.buttonKind.Enabled = !isOn;
                 opControl.buttonDuplicate.Visible = !isOn;
                 opControl.buttonDelete.Visible = !isOn;
                 opControl.labelNumOperation.Enabled = !isOn;
