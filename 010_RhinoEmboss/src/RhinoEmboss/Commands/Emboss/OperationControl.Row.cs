@@ -61,8 +61,7 @@ namespace RhinoEmboss.Commands.Emboss
     {
       Operation = operation;
       InitializeComponent();
-      bool mouse = operation is EmbossOperationMouse;
-      buttonOnOff.Visible = mouse;
+      buttonOnOff.Visible = operation is EmbossOperationMouse;
       buttonOnOff.Tag = false;
       buttonXUndo.Visible = false;
     }
