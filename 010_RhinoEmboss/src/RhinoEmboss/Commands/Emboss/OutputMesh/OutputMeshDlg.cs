@@ -73,15 +73,15 @@ namespace RhinoEmboss.Commands.Emboss.OutputMesh
       if (EditingMesh != Guid.Empty)
       {
         // The edited object is shown first so the replaced object is visible.
-        bool Show = RhinoDoc.ActiveDoc.Objects.Show(EditingMesh, true);
-        bool Added = RhinoDoc.ActiveDoc.Objects.Replace(EditingMesh, mesh);
+        RhinoDoc.ActiveDoc.Objects.Show(EditingMesh, true);
+        RhinoDoc.ActiveDoc.Objects.Replace(EditingMesh, mesh);
         id = EditingMesh;
       }
       else id = RhinoDoc.ActiveDoc.Objects.AddMesh(mesh);
 
       RhinoObject obj = RhinoDoc.ActiveDoc.Objects.Find(id);
-      int numMeshes = obj.CreateMeshes(MeshType.Render, new MeshingParameters(), false);
-      bool Committed = obj.CommitChanges();
+      obj.CreateMeshes(MeshType.Render, new MeshingParameters(), false);
+      obj.CommitChanges();
 
       RhinoDoc.ActiveDoc.Views.Redraw();
       RhinoDoc.ActiveDoc.EndUndoRecord(undo);
@@ -98,7 +98,7 @@ namespace RhinoEmboss.Commands.Emboss.OutputMesh
       // allows it.
       if (e.Error != null || e.Result == null)
       {
-        DialogResult r = MessageBox.Show(Localize.sThere_Is_a_Problem_Creating_The_Geometry, Localize.sEmboss);
+        MessageBox.Show(Localize.sThere_Is_a_Problem_Creating_The_Geometry, Localize.sEmboss);
         MakingMesh = false;
         Close();
         return;
@@ -117,8 +117,8 @@ namespace RhinoEmboss.Commands.Emboss.OutputMesh
       // Progress may be reported off the UI thread, so the update is marshalled through Invoke.
       if (InvokeRequired)
       {
-        ProgressDelegate spd = setProgress;
-        object result = Invoke(spd, new object[] { val });
+        ProgressDelegate handler = setProgress;
+        Invoke(handler, new object[] { val });
         return;
       }
 
