@@ -13,13 +13,13 @@ namespace EmbossOptions
     public static void OpenHelp(string webclip = null)
     {
       string culture = CultureInfo.GetCultureInfo(Rhino.ApplicationSettings.AppearanceSettings.LanguageIdentifier).TwoLetterISOLanguageName;
-      string l_url = System.Definitions.URL_MANUAL;
+      string url = System.Definitions.URL_MANUAL;
       if (!string.IsNullOrEmpty(webclip))
       {
-        l_url += webclip + System.Definitions.URL_ENDING;
+        url += webclip + System.Definitions.URL_ENDING;
       }
 
-      Process l_process = Process.Start(l_url);
+      Process.Start(url);
     }
   }
 }
