@@ -86,7 +86,7 @@ namespace RhinoEmboss.Commands.Decimator
       //pickup convert mesh
       ObjRef pickRef;
       // The result code is not checked. A cancelled pick is caught below by the null pickRef.
-      Rhino.Commands.Result rs = RhinoGet.GetOneObject(LocalizationGlobal.Localization.Localize.sSelect_a_mesh, false, ObjectType.Mesh, out pickRef);  
+      RhinoGet.GetOneObject(LocalizationGlobal.Localization.Localize.sSelect_a_mesh, false, ObjectType.Mesh, out pickRef);  
       //not valid geometry
       if (pickRef == null)
         return Result.Failure;
@@ -94,7 +94,7 @@ namespace RhinoEmboss.Commands.Decimator
       if (mesh == null)
         return Result.Failure;
       //convert all quad to triangles
-      bool flg = mesh.Faces.ConvertQuadsToTriangles();
+      mesh.Faces.ConvertQuadsToTriangles();
       //convert mesh to exact points
       ConvertRhinoMeshDlg dlg = new ConvertRhinoMeshDlg(mesh);
       // Cancelling the conversion ends the command before any decimation window is created.
