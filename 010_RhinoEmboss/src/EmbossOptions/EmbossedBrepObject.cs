@@ -53,7 +53,7 @@ namespace EmbossOptions
             {
                 if (displayMode.DisplayAttributes.EnglishName == "Rendered")
                 {// Render
-                    bool set = this.Attributes.SetDisplayModeOverride(displayMode);
+                    this.Attributes.SetDisplayModeOverride(displayMode);
                     break;
                 }
             }
@@ -99,7 +99,7 @@ namespace EmbossOptions
             int index = Rhino.RhinoDoc.ActiveDoc.Materials.Add();
             Attributes.MaterialIndex = index;
             Material material = Rhino.RhinoDoc.ActiveDoc.Materials[index];
-            bool set = material.SetBitmapTexture(fileName);
+            material.SetBitmapTexture(fileName);
             material.CommitChanges();
             CommitChanges();
         }
