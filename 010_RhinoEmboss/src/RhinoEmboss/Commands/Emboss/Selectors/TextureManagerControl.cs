@@ -80,14 +80,14 @@ namespace RhinoEmboss.Commands.Emboss.Selectors
       // lists each rejected path on its own line.
       if (totalFilesNumber == totalFilesNumberAdded)
       {
-        DialogResult result = MessageBox.Show(string.Format("{0} {1} {2}", Localize.sCongratulations, totalFilesNumber, Localize.sFiles_added_to_the_library), Localize.sRhinoEmboss);
+        MessageBox.Show(string.Format("{0} {1} {2}", Localize.sCongratulations, totalFilesNumber, Localize.sFiles_added_to_the_library), Localize.sRhinoEmboss);
       }
       else
       {
         string s = string.Empty;
         foreach (string s2 in listFilesNotAdded) s = s + s2 + "\r\n";
 
-        DialogResult result = MessageBox.Show(string.Format("{0}\r\n{1}", Localize.sAll_the_files_are_added_except, s), Localize.sRhinoEmboss);
+        MessageBox.Show(string.Format("{0}\r\n{1}", Localize.sAll_the_files_are_added_except, s), Localize.sRhinoEmboss);
       }
 
       // Rebuilt after the message so the view shows whatever was actually added.
@@ -115,7 +115,7 @@ namespace RhinoEmboss.Commands.Emboss.Selectors
 
       if (!EmbossContext.Instance.TextureLibrary.ExistByName(Path.GetFileNameWithoutExtension(sNameFile)))
       {
-        bool t = EmbossContext.Instance.TextureLibrary.AddNewTexture(sNameFile);
+        EmbossContext.Instance.TextureLibrary.AddNewTexture(sNameFile);
         RefreshTextures();
       }
     }
@@ -130,7 +130,7 @@ namespace RhinoEmboss.Commands.Emboss.Selectors
       // Deletion goes by the item text, which is the texture name set in RefreshTextures.
       foreach (ListViewItem item in selectedElements)
       {
-        bool t = EmbossContext.Instance.TextureLibrary.DeleteByName(item.Text);
+        EmbossContext.Instance.TextureLibrary.DeleteByName(item.Text);
       }
 
       // Redraw so views no longer show any deleted texture before the list is rebuilt.
