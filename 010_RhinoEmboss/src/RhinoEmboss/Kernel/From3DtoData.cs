@@ -85,7 +85,7 @@ namespace RhinoEmboss.Kernel
             Point3d point = new Point3d(x, y, 0.0);
 
             // Intersect.
-            bool isInter = this.MeshIntersection(this._mesh, point, out float z);
+            this.MeshIntersection(this._mesh, point, out float z);
 
             // Save Z data. 2D coordinates to 1D index.
             int id = EmbossContext.Instance.Project.Get1DPositionFrom2D(j, i);
