@@ -109,7 +109,7 @@ namespace RhinoEmboss.UI.Dialogs
             // An empty name leaves the dialog open and saves nothing.
             if (string.IsNullOrEmpty(name))
             {
-                DialogResult result = MessageBox.Show(Localize.sPlease_type_a_name, Localize.sRhinoEmboss);
+                MessageBox.Show(Localize.sPlease_type_a_name, Localize.sRhinoEmboss);
                 return;
             }
 
