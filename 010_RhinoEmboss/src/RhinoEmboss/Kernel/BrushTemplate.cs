@@ -58,25 +58,25 @@ namespace RhinoEmboss.Kernel
       if (Math.Abs(newp.X) > double.Epsilon || Math.Abs(newp.Y) > double.Epsilon)
       {
         Transform transform = Transform.PlaneToPlane(plane, Plane.WorldXY);
-        bool isTransformed = this.Curve.Transform(transform);
-        bool isPlanar = this.Curve.TryGetPlane(out plane);
+        this.Curve.Transform(transform);
+        this.Curve.TryGetPlane(out plane);
       }
 
       // Reverse curve
       if (newp.Z > 0)
       {
-        bool reversed = this.Curve.Reverse();
+        this.Curve.Reverse();
       }
 
       // Move brush outlines to origin.
       BoundingBox bBox = this.Curve.GetBoundingBox(true);
-      bool isMoved = this.Curve.Transform(Transform.Translation(new Vector3d(-bBox.Min.X, -bBox.Min.Y, 0.0)));
+      this.Curve.Transform(Transform.Translation(new Vector3d(-bBox.Min.X, -bBox.Min.Y, 0.0)));
       bBox = this.Curve.GetBoundingBox(true);
 
       // Scale brush outlines to UV fit.
       double scaleX = Math.Abs(1.0 / (bBox.Max.X - bBox.Min.X));
       double scaleY = Math.Abs(1.0 / (bBox.Max.Y - bBox.Min.Y));
-      bool isScale = this.Curve.Transform(Transform.Scale(Plane.WorldXY, scaleX, scaleY, 0.0));
+      this.Curve.Transform(Transform.Scale(Plane.WorldXY, scaleX, scaleY, 0.0));
 
       // Give brush a name.
       this.Name = string.IsNullOrEmpty(name) ? EmbossContext.Instance.BrushLibrary.GetNewBrushName() : name;
@@ -114,7 +114,7 @@ namespace RhinoEmboss.Kernel
       }
       catch (Exception exception)
       {
-        var result = MessageBox.Show(string.Format(Localize.sThere_is_a_problem_in_RhinoEmboss_0, exception.ToString()));
+        MessageBox.Show(string.Format(Localize.sThere_is_a_problem_in_RhinoEmboss_0, exception.ToString()));
       }
     }
 
