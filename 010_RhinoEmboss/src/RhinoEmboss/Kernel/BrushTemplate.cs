@@ -26,23 +26,23 @@ namespace RhinoEmboss.Kernel
     private string _name;
 
     /// <summary>Initializes a new instance of the BrushTemplate class</summary>
-    /// <param name="c">Borders of brush</param>
-    public BrushTemplate(Curve c) : this(c, System.Definitions.BrushTemplateName)
+    /// <param name="curve">Borders of brush</param>
+    public BrushTemplate(Curve curve) : this(curve, System.Definitions.BrushTemplateName)
     {
     }
 
     /// <summary>Initializes a new instance of the BrushTemplate class</summary>
-    /// <param name="c">Borders of brush</param>
+    /// <param name="curve">Borders of brush</param>
     /// <param name="name">Brush name</param>
-    public BrushTemplate(Curve c, string name)
+    public BrushTemplate(Curve curve, string name)
     {
-      if (c == null)
+      if (curve == null)
       {
         throw new NullReferenceException(System.Definitions.CurveNotNull);
       }
 
       // Copy brush outlines.
-      this.Curve = c.DuplicateCurve().ToNurbsCurve();
+      this.Curve = curve.DuplicateCurve().ToNurbsCurve();
 
       // We need the outline to be projected to XY plane before transformation.
       if (!this.Curve.TryGetPlane(out Plane plane))
@@ -51,11 +51,11 @@ namespace RhinoEmboss.Kernel
       }
 
       // Get normal vector of plane.
-      Vector3d newp = plane.Normal;
-      newp.Unitize();
+      Vector3d normal = plane.Normal;
+      normal.Unitize();
 
       // Transform brush outlines onto the XY plane.
-      if (Math.Abs(newp.X) > double.Epsilon || Math.Abs(newp.Y) > double.Epsilon)
+      if (Math.Abs(normal.X) > double.Epsilon || Math.Abs(normal.Y) > double.Epsilon)
       {
         Transform transform = Transform.PlaneToPlane(plane, Plane.WorldXY);
         this.Curve.Transform(transform);
@@ -63,7 +63,7 @@ namespace RhinoEmboss.Kernel
       }
 
       // Reverse curve
-      if (newp.Z > 0)
+      if (normal.Z > 0)
       {
         this.Curve.Reverse();
       }
@@ -80,8 +80,8 @@ namespace RhinoEmboss.Kernel
 
       // Give brush a name.
       this.Name = string.IsNullOrEmpty(name) ? EmbossContext.Instance.BrushLibrary.GetNewBrushName() : name;
-      string sfilepath = this.Name + System.Definitions.GH_Extension;
-      string filepath = Path.Combine(EmbossContext.Instance.sharedProfilesFolder, sfilepath);
+      string fileName = this.Name + System.Definitions.GH_Extension;
+      string filepath = Path.Combine(EmbossContext.Instance.sharedProfilesFolder, fileName);
       this.FilePath = filepath;
     }
 
