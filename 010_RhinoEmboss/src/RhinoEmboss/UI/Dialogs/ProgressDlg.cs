@@ -21,7 +21,7 @@ namespace RhinoEmboss.UI.Dialogs
     /// </summary>
     private bool _progressCloseLock;
     private bool _needToProgressClose;
-    private EventHandler _eventHandler;
+    private EventHandler _onCancelHandler;
     private EventHandler _OnLoadedHandler;
 
     #endregion members
@@ -51,28 +51,28 @@ namespace RhinoEmboss.UI.Dialogs
     {
       add
       {
-        EventHandler handler = _eventHandler;
-        EventHandler handler2;
+        EventHandler current = _onCancelHandler;
+        EventHandler expected;
         do
         {
-          handler2 = handler;
-          EventHandler value2 = (EventHandler)Delegate.Combine( handler2, value );
-          handler = System.Threading.Interlocked.CompareExchange<EventHandler>( ref _eventHandler, value2, handler2 );
+          expected = current;
+          EventHandler updated = (EventHandler)Delegate.Combine( expected, value );
+          current = System.Threading.Interlocked.CompareExchange<EventHandler>( ref _onCancelHandler, updated, expected );
         }
-        while ( ( object )handler != ( object )handler2 );
+        while ( ( object )current != ( object )expected );
       }
       // Same retry pattern as add. Removing an absent handler leaves the list unchanged.
       remove
       {
-        EventHandler handler = _eventHandler;
-        EventHandler handler2;
+        EventHandler current = _onCancelHandler;
+        EventHandler expected;
         do
         {
-          handler2 = handler;
-          EventHandler value2 = ( EventHandler )Delegate.Remove( handler2, value );
-          handler = System.Threading.Interlocked.CompareExchange<EventHandler>( ref _eventHandler, value2, handler2 );
+          expected = current;
+          EventHandler updated = ( EventHandler )Delegate.Remove( expected, value );
+          current = System.Threading.Interlocked.CompareExchange<EventHandler>( ref _onCancelHandler, updated, expected );
         }
-        while ( ( object )handler != ( object )handler2 );
+        while ( ( object )current != ( object )expected );
       }
     }
 
@@ -83,27 +83,27 @@ namespace RhinoEmboss.UI.Dialogs
     {
       add
       {
-        EventHandler handler = _OnLoadedHandler;
-        EventHandler handler2;
+        EventHandler current = _OnLoadedHandler;
+        EventHandler expected;
         do
         {
-          handler2 = handler;
-          EventHandler value2 = ( EventHandler )Delegate.Combine( handler2, value );
-          handler = System.Threading.Interlocked.CompareExchange<EventHandler>( ref _OnLoadedHandler, value2, handler2 );
+          expected = current;
+          EventHandler updated = ( EventHandler )Delegate.Combine( expected, value );
+          current = System.Threading.Interlocked.CompareExchange<EventHandler>( ref _OnLoadedHandler, updated, expected );
         }
-        while ( ( object )handler != ( object )handler2 );
+        while ( ( object )current != ( object )expected );
       }
       remove
       {
-        EventHandler handler = _OnLoadedHandler;
-        EventHandler handler2;
+        EventHandler current = _OnLoadedHandler;
+        EventHandler expected;
         do
         {
-          handler2 = handler;
-          EventHandler value2 = ( EventHandler )Delegate.Remove( handler2, value );
-          handler = System.Threading.Interlocked.CompareExchange<EventHandler>( ref _OnLoadedHandler, value2, handler2 );
+          expected = current;
+          EventHandler updated = ( EventHandler )Delegate.Remove( expected, value );
+          current = System.Threading.Interlocked.CompareExchange<EventHandler>( ref _OnLoadedHandler, updated, expected );
         }
-        while ( ( object )handler != ( object )handler2 );
+        while ( ( object )current != ( object )expected );
       }
     }
 
@@ -140,8 +140,8 @@ namespace RhinoEmboss.UI.Dialogs
       if ( InvokeRequired ) //need from different thread
       {
         _progressCloseLock = true;
-        ProgressIntDelegate d = SetProgresMaxValue;
-        Invoke( d, new object[] { val } );
+        ProgressIntDelegate handler = SetProgresMaxValue;
+        Invoke( handler, new object[] { val } );
       }
       else //same thread
       {
@@ -159,8 +159,8 @@ namespace RhinoEmboss.UI.Dialogs
       if ( InvokeRequired ) //need from different thread
       {
         _progressCloseLock = true;
-        ProgressIntDelegate d = SetProgresValue;
-        Invoke( d, new object[] { val } );
+        ProgressIntDelegate handler = SetProgresValue;
+        Invoke( handler, new object[] { val } );
       }
       else //same thread
       {
@@ -188,8 +188,8 @@ namespace RhinoEmboss.UI.Dialogs
       if ( InvokeRequired ) //need from different thread
       {
         _progressCloseLock = true;
-        ProgressVoidDelegate d = SetProgresIncrement;
-        Invoke( d );
+        ProgressVoidDelegate handler = SetProgresIncrement;
+        Invoke( handler );
       }
       else //same thread
       {
@@ -223,7 +223,7 @@ namespace RhinoEmboss.UI.Dialogs
 
     #endregion methods
 
-    private delegate void ProgressIntDelegate( int d );
+    private delegate void ProgressIntDelegate( int value );
     private delegate void ProgressVoidDelegate();
 
     #region EventFuncs
@@ -248,9 +248,9 @@ namespace RhinoEmboss.UI.Dialogs
     private void Cancel_button_Click( object sender, EventArgs e )
     {
       // The handler is invoked with null event args; subscribers must not read e.
-      if ( _eventHandler == null )
+      if ( _onCancelHandler == null )
         return;
-      _eventHandler( this, null );
+      _onCancelHandler( this, null );
     }
 
     private void On_Shown_Set_Localization( object sender, EventArgs e )
