@@ -45,7 +45,7 @@ namespace RhinoEmboss.Commands.Emboss.Selectors
         // The image key and the item's image key are both the texture name, so thumbnails match
         // items by name, not by index.
         Images.Images.Add(texture.Name, texture.Bitmap);
-        ListViewItem item = listViewEx1.Items.Add(texture.Name, texture.Name);
+        listViewEx1.Items.Add(texture.Name, texture.Name);
       }
     }
 
