@@ -62,18 +62,18 @@ namespace RhinoEmboss.Commands.Emboss.Selectors
 
       // Each dropped path is counted; a name already in the library or a failed add puts the path
       // on the not-added list instead.
-      foreach (string s in (string[])e.Data.GetData(DataFormats.FileDrop, false))
+      foreach (string path in (string[])e.Data.GetData(DataFormats.FileDrop, false))
       {
         totalFilesNumber++;
         // Duplicates are detected by file name without extension, so "a.png" and "a.jpg" collide.
-        string sNameFile = Path.GetFileNameWithoutExtension(s);
+        string sNameFile = Path.GetFileNameWithoutExtension(path);
         if (!EmbossContext.Instance.TextureLibrary.ExistByName(sNameFile))
         {
-          if (EmbossContext.Instance.TextureLibrary.AddNewTexture(s))
+          if (EmbossContext.Instance.TextureLibrary.AddNewTexture(path))
             totalFilesNumberAdded++;
-          else listFilesNotAdded.Add(s);
+          else listFilesNotAdded.Add(path);
         }
-        else listFilesNotAdded.Add(s);
+        else listFilesNotAdded.Add(path);
       }
 
       // The success message appears only when every dropped file was added; otherwise the message
@@ -84,10 +84,10 @@ namespace RhinoEmboss.Commands.Emboss.Selectors
       }
       else
       {
-        string s = string.Empty;
-        foreach (string s2 in listFilesNotAdded) s = s + s2 + "\r\n";
+        string notAddedText = string.Empty;
+        foreach (string path in listFilesNotAdded) notAddedText = notAddedText + path + "\r\n";
 
-        MessageBox.Show(string.Format("{0}\r\n{1}", Localize.sAll_the_files_are_added_except, s), Localize.sRhinoEmboss);
+        MessageBox.Show(string.Format("{0}\r\n{1}", Localize.sAll_the_files_are_added_except, notAddedText), Localize.sRhinoEmboss);
       }
 
       // Rebuilt after the message so the view shows whatever was actually added.
@@ -96,7 +96,7 @@ namespace RhinoEmboss.Commands.Emboss.Selectors
 
     private void btnAdd_Click(object sender, EventArgs e)
     {
-      OpenFileDialog ofd = new OpenFileDialog
+      OpenFileDialog openFileDialog = new OpenFileDialog
       {
         Filter = Localize.sImage_FilesjpggifbmppngjpegAll_Files,
         InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures),
@@ -104,12 +104,12 @@ namespace RhinoEmboss.Commands.Emboss.Selectors
         Title = Localize.sSelect_a_texture
       };
 
-      if (ofd.ShowDialog() != DialogResult.OK)
+      if (openFileDialog.ShowDialog() != DialogResult.OK)
       {
         return;
       }
 
-      string sNameFile = ofd.FileName;
+      string sNameFile = openFileDialog.FileName;
       // A name that already exists is skipped without any message.
       if (string.IsNullOrEmpty(sNameFile)) return;
 
