@@ -174,11 +174,11 @@ namespace RhinoEmboss.Commands.Emboss
     /// </summary>
     /// <param name="x">Relief X size</param>
     /// <param name="y">Relief Y size</param>
-    /// <param name="bitmpaWidth">Image width</param>
-    /// <param name="bitmpaHeight">Image height</param>
+    /// <param name="bitmapWidth">Image width</param>
+    /// <param name="bitmapHeight">Image height</param>
     /// <param name="deleteBase">TRUE delete base</param>
-    private void NewProjectDialog(double x, double y, int bitmpaWidth,
-      int bitmpaHeight, bool deleteBase)
+    private void NewProjectDialog(double x, double y, int bitmapWidth,
+      int bitmapHeight, bool deleteBase)
     {
       EmbossContext.ShowPanel();
 
@@ -187,18 +187,18 @@ namespace RhinoEmboss.Commands.Emboss
       if (control == null)
         return;
 
-      RhinoEmbossUserControl uc = null;
+      RhinoEmbossUserControl hostedControl = null;
       if (control.Controls.Count > 0)
-        uc = (RhinoEmbossUserControl)control.Controls[0];
+        hostedControl = (RhinoEmbossUserControl)control.Controls[0];
       // If the main user control is already hosted, it is kept and nothing new is created.
-      if (uc != null && uc.GetType() == typeof(RhinoEmbossMainUserControl))
+      if (hostedControl != null && hostedControl.GetType() == typeof(RhinoEmbossMainUserControl))
         return;
 
       // Any other user control in the panel is killed before the new one is added.
-      uc?.KillControl(true);
+      hostedControl?.KillControl(true);
 
       RhinoEmbossMainUserControl embossUC = new RhinoEmbossMainUserControl(x, y, 
-        bitmpaWidth, bitmpaHeight, _capType, deleteBase, checkBoxShowBoundingBox.Checked)
+        bitmapWidth, bitmapHeight, _capType, deleteBase, checkBoxShowBoundingBox.Checked)
       {
         Dock = DockStyle.Fill,
         Height = control.Height,
