@@ -54,30 +54,30 @@ namespace Gumballs
         /// </summary>
         internal static SymmetrySelection FromSelection()
         {
-            List<ClayObjectBase> list = DocumentTools.GetSelectedObjects<ClayObjectBase>();
-            Dictionary<Guid, ObjectSelectionState> dictionary;
-            if (list.Count > 2 || list.Count < 1)
+            List<ClayObjectBase> selectedObjects = DocumentTools.GetSelectedObjects<ClayObjectBase>();
+            Dictionary<Guid, ObjectSelectionState> selectionStates;
+            if (selectedObjects.Count > 2 || selectedObjects.Count < 1)
             {
-                if (!DocumentTools.PickObjects(Localize.sSelect_edges_and_press_Enter, SelectionMode.kPoint, out dictionary, 0, 0))
+                if (!DocumentTools.PickObjects(Localize.sSelect_edges_and_press_Enter, SelectionMode.kPoint, out selectionStates, 0, 0))
                 {
                     return null;
                 }
             }
             else
             {
-                dictionary = ObjectSelectionState.CreateSelectionStates(list);
+                selectionStates = ObjectSelectionState.CreateSelectionStates(selectedObjects);
             }
-            if (dictionary.Count == 2)
+            if (selectionStates.Count == 2)
             {
-                ObjectSelectionState value = dictionary.ElementAt(0).Value;
-                ObjectSelectionState value2 = dictionary.ElementAt(1).Value;
+                ObjectSelectionState firstState = selectionStates.ElementAt(0).Value;
+                ObjectSelectionState secondState = selectionStates.ElementAt(1).Value;
                 // Both loops come from the initial selection here, so closed is true.
-                return SymmetrySelection.FromTwoObjects(value.ClayObjectSelected, value2.ClayObjectSelected, value.DocumentSelection, value2.DocumentSelection, true);
+                return SymmetrySelection.FromTwoObjects(firstState.ClayObjectSelected, secondState.ClayObjectSelected, firstState.DocumentSelection, secondState.DocumentSelection, true);
             }
-            if (dictionary.Count == 1)
+            if (selectionStates.Count == 1)
             {
-                ObjectSelectionState value3 = dictionary.ElementAt(0).Value;
-                return SymmetrySelection.FromSingleObject(value3.ClayObjectSelected, value3.DocumentSelection);
+                ObjectSelectionState state = selectionStates.ElementAt(0).Value;
+                return SymmetrySelection.FromSingleObject(state.ClayObjectSelected, state.DocumentSelection);
             }
             return null;
         }
@@ -93,29 +93,29 @@ namespace Gumballs
         /// </summary>
         private static SymmetrySelection FromSingleObject(ClayObjectBase clayObject, List<int> selection)
         {
-            List<List<int>> list = ClayMeshing.RegionTopology.FindConnectedFaceGroups(clayObject.PrimitiveClay, selection);
-            if (list.Count < 1 || list.Count > 2)
+            List<List<int>> loops = ClayMeshing.RegionTopology.FindConnectedFaceGroups(clayObject.PrimitiveClay, selection);
+            if (loops.Count < 1 || loops.Count > 2)
             {
                 return null;
             }
-            if (list.Count == 1)
+            if (loops.Count == 1)
             {
-                Dictionary<Guid, ObjectSelectionState> dictionary;
+                Dictionary<Guid, ObjectSelectionState> selectionStates;
                 Curve curve = null;
-                SymmetrySelection.PickSecondLoopOrCurve(list[0].Count, out dictionary, out curve);
+                SymmetrySelection.PickSecondLoopOrCurve(loops[0].Count, out selectionStates, out curve);
                 // A guide curve takes precedence over any picked edges.
                 if (curve != null)
                 {
-                    return SymmetrySelection.FromGuideCurve(clayObject, list[0], curve);
+                    return SymmetrySelection.FromGuideCurve(clayObject, loops[0], curve);
                 }
-                if (((dictionary != null) ? dictionary.Count : 0) != 1)
+                if (((selectionStates != null) ? selectionStates.Count : 0) != 1)
                 {
                     return null;
                 }
-                KeyValuePair<Guid, ObjectSelectionState> keyValuePair = dictionary.ElementAt(0);
-                List<List<int>> list2 = ClayMeshing.RegionTopology.FindConnectedFaceGroups(keyValuePair.Value.ClayObjectSelected.PrimitiveClay, keyValuePair.Value.DocumentSelection);
+                KeyValuePair<Guid, ObjectSelectionState> keyValuePair = selectionStates.ElementAt(0);
+                List<List<int>> pickedLoops = ClayMeshing.RegionTopology.FindConnectedFaceGroups(keyValuePair.Value.ClayObjectSelected.PrimitiveClay, keyValuePair.Value.DocumentSelection);
                 // The picked edges must form exactly one loop.
-                if (list2.Count != 1)
+                if (pickedLoops.Count != 1)
                 {
                     return null;
                 }
@@ -123,13 +123,13 @@ namespace Gumballs
                 {
                     // A loop picked interactively gives closed as false, while two loops selected
                     // together give true.
-                    return SymmetrySelection.FromTwoObjects(clayObject, keyValuePair.Value.ClayObjectSelected, list[0], list2[0], false);
+                    return SymmetrySelection.FromTwoObjects(clayObject, keyValuePair.Value.ClayObjectSelected, loops[0], pickedLoops[0], false);
                 }
-                return SymmetrySelection.FromSingleObject(clayObject, list[0], list2[0], false);
+                return SymmetrySelection.FromSingleObject(clayObject, loops[0], pickedLoops[0], false);
             }
             else
             {
-                return SymmetrySelection.FromSingleObject(clayObject, list[0], list[1], true);
+                return SymmetrySelection.FromSingleObject(clayObject, loops[0], loops[1], true);
             }
         }
 
@@ -143,16 +143,16 @@ namespace Gumballs
             {
                 return null;
             }
-            List<int> list;
-            int num;
-            bool flag = SymmetrySelection.TryGetSymmetricIndices(clayObject, faceSet, out list, out num);
-            List<int> indices = (flag ? list : faceSet.StartIndices);
+            List<int> symmetricIndices;
+            int symmetryIndex;
+            bool isSymmetric = SymmetrySelection.TryGetSymmetricIndices(clayObject, faceSet, out symmetricIndices, out symmetryIndex);
+            List<int> indices = (isSymmetric ? symmetricIndices : faceSet.StartIndices);
             return new SymmetrySelection
             {
                 SourceObject = clayObject,
                 PrimaryIndices = indices,
-                IsSymmetric = flag,
-                SymmetryIndex = num,
+                IsSymmetric = isSymmetric,
+                SymmetryIndex = symmetryIndex,
                 GuideCurve = guideCurve
             };
         }
@@ -197,14 +197,14 @@ namespace Gumballs
             List<int> primaryIndices;
             List<int> secondaryIndices;
             int symmetryIndex;
-            bool flag = SymmetrySelection.TryGetSymmetricIndices(clayObject, firstFaceSet, secondFaceSet, out primaryIndices, out secondaryIndices, out symmetryIndex);
+            bool isSymmetric = SymmetrySelection.TryGetSymmetricIndices(clayObject, firstFaceSet, secondFaceSet, out primaryIndices, out secondaryIndices, out symmetryIndex);
             return new SymmetrySelection
             {
                 SourceObject = clayObject,
-                PrimaryIndices = (flag ? primaryIndices : firstFaceSet.StartIndices),
-                SecondaryIndices = (flag ? secondaryIndices : secondFaceSet.StartIndices),
+                PrimaryIndices = (isSymmetric ? primaryIndices : firstFaceSet.StartIndices),
+                SecondaryIndices = (isSymmetric ? secondaryIndices : secondFaceSet.StartIndices),
                 IsClosed = closed,
-                IsSymmetric = flag,
+                IsSymmetric = isSymmetric,
                 SymmetryIndex = symmetryIndex
             };
         }
@@ -227,10 +227,10 @@ namespace Gumballs
             // Both loops must lie in the same symmetry group. A failed lookup above has already
             // set SymmetryBroken to true. This sets it again from the comparison, so a match
             // clears it.
-            bool flag = firstSymmetryIndex == secondSymmetryIndex;
-            symmetryIndex = flag ? firstSymmetryIndex : -1;
-            SelectionCallback.Instance.SymmetryBroken = !flag;
-            return flag;
+            bool sameGroup = firstSymmetryIndex == secondSymmetryIndex;
+            symmetryIndex = sameGroup ? firstSymmetryIndex : -1;
+            SelectionCallback.Instance.SymmetryBroken = !sameGroup;
+            return sameGroup;
         }
 
         /// <summary>
@@ -254,7 +254,7 @@ namespace Gumballs
             if (symmetryIndex > 0)
             {
                 SymmetrySelection2 groups = ClayMeshing.SymmetrySelector.BuildEdgeSymmetryMap(faceSet.EndIndices, clay.Edges.Length, symmetryInfo);
-                List<int> list = new List<int>();
+                List<int> vertexIndices = new List<int>();
                 using (List<SymmetryVertexRef>.Enumerator enumerator = groups[symmetryIndex].GetEnumerator())
                 {
                     while (enumerator.MoveNext())
@@ -262,10 +262,10 @@ namespace Gumballs
                         SymmetryVertexRef vertexRef = enumerator.Current;
                         // Only the first vertex index of each reference in the group is kept
                         // before converting points to faces.
-                        list.Add(vertexRef.Mappings[0]);
+                        vertexIndices.Add(vertexRef.Mappings[0]);
                     }
                 }
-                indices = ClayMeshing.BitArrayHelpers.ConvertSelection(clayObject.GetClay(), SelectionMode.kPoint, SelectionMode.kPolySurface, list, false).Indices;
+                indices = ClayMeshing.BitArrayHelpers.ConvertSelection(clayObject.GetClay(), SelectionMode.kPoint, SelectionMode.kPolySurface, vertexIndices, false).Indices;
             }
             else
             {
@@ -276,33 +276,33 @@ namespace Gumballs
 
         private static SymmetrySelection FromTwoObjects(ClayObjectBase firstObject, ClayObjectBase secondObject, List<int> firstSelection, List<int> secondSelection, bool closed)
         {
-            List<List<int>> list = ClayMeshing.RegionTopology.FindConnectedFaceGroups(firstObject.PrimitiveClay, firstSelection);
-            if (list.Count != 1)
+            List<List<int>> firstLoops = ClayMeshing.RegionTopology.FindConnectedFaceGroups(firstObject.PrimitiveClay, firstSelection);
+            if (firstLoops.Count != 1)
             {
                 return null;
             }
             // The single loops are copied before classifying and aligning.
-            List<int> list2 = new List<int>(list[0]);
-            List<List<int>> list3 = ClayMeshing.RegionTopology.FindConnectedFaceGroups(secondObject.PrimitiveClay, secondSelection);
-            if (list3.Count != 1)
+            List<int> firstLoop = new List<int>(firstLoops[0]);
+            List<List<int>> secondLoops = ClayMeshing.RegionTopology.FindConnectedFaceGroups(secondObject.PrimitiveClay, secondSelection);
+            if (secondLoops.Count != 1)
             {
                 return null;
             }
-            List<int> list4 = new List<int>(list3[0]);
+            List<int> secondLoop = new List<int>(secondLoops[0]);
             // Loops on two objects must have the same number of entries, or no pairing is
             // possible.
-            if (list2.Count != list4.Count)
+            if (firstLoop.Count != secondLoop.Count)
             {
                 return null;
             }
-            ClayMeshing.RegionTopology.BoundaryState firstMatch = ClayMeshing.RegionTopology.ClassifyFaceLoop(firstObject.PrimitiveClay, list2, true);
-            ClayMeshing.RegionTopology.BoundaryState secondMatch = ClayMeshing.RegionTopology.ClassifyFaceLoop(secondObject.PrimitiveClay, list4, true);
+            ClayMeshing.RegionTopology.BoundaryState firstMatch = ClayMeshing.RegionTopology.ClassifyFaceLoop(firstObject.PrimitiveClay, firstLoop, true);
+            ClayMeshing.RegionTopology.BoundaryState secondMatch = ClayMeshing.RegionTopology.ClassifyFaceLoop(secondObject.PrimitiveClay, secondLoop, true);
             if (firstMatch == ClayMeshing.RegionTopology.BoundaryState.Invalid || secondMatch != firstMatch)
             {
                 return null;
             }
-            ClayFaceSetResult firstFaceSet = ClayMeshing.RegionTopology.OrderLoopEdges(firstObject.PrimitiveClay, list2);
-            ClayFaceSetResult secondFaceSet = ClayMeshing.RegionTopology.OrderLoopEdges(secondObject.PrimitiveClay, list4);
+            ClayFaceSetResult firstFaceSet = ClayMeshing.RegionTopology.OrderLoopEdges(firstObject.PrimitiveClay, firstLoop);
+            ClayFaceSetResult secondFaceSet = ClayMeshing.RegionTopology.OrderLoopEdges(secondObject.PrimitiveClay, secondLoop);
             if (firstFaceSet.HasError || secondFaceSet.HasError)
             {
                 RhinoApp.WriteLine(firstFaceSet.ErrorMessage + secondFaceSet.ErrorMessage);
@@ -362,22 +362,22 @@ namespace Gumballs
         private static void AlignClosedLoop(Clay firstClay, Clay secondClay, List<int> firstLoop, ref List<int> secondLoop)
         {
             Point3d firstCenter = ClayMeshing.PointExtensions.GetSelectionCentroid(firstClay, firstLoop, SelectionMode.kPoint);
-            Vector3d vector3d = ClayMeshing.PointExtensions.GetSelectionCentroid(secondClay, secondLoop, SelectionMode.kPoint) - firstCenter;
+            Vector3d offset = ClayMeshing.PointExtensions.GetSelectionCentroid(secondClay, secondLoop, SelectionMode.kPoint) - firstCenter;
             // The offset between the two loop centres is applied to a line through a first-loop
             // vertex, and the nearest second-loop vertex is taken as its match. For example, if
             // the first loop starts at the origin and the centres differ by (10,0,0), the line
             // runs along the X axis through the origin.
-            Line line = new Line(firstClay.GetEdgeMidpoint(firstLoop[0]), vector3d);
-            int value = SymmetrySelection.FindClosestVertex(secondClay, secondLoop, line);
-            line = new Line(firstClay.GetEdgeMidpoint(firstLoop[1]), vector3d);
-            int num = SymmetrySelection.FindClosestVertex(secondClay, secondLoop, line);
+            Line line = new Line(firstClay.GetEdgeMidpoint(firstLoop[0]), offset);
+            int startMatch = SymmetrySelection.FindClosestVertex(secondClay, secondLoop, line);
+            line = new Line(firstClay.GetEdgeMidpoint(firstLoop[1]), offset);
+            int nextMatch = SymmetrySelection.FindClosestVertex(secondClay, secondLoop, line);
             CircularList<int> circularList = new CircularList<int>(secondLoop);
-            circularList.SetFirst(value);
-            int num2;
-            circularList.FindByIndex(1, out num2);
+            circularList.SetFirst(startMatch);
+            int entryAfterStart;
+            circularList.FindByIndex(1, out entryAfterStart);
             // If the entry after the new start is not the match found for the first loop's second
             // vertex, the second loop runs the other way, so its direction is reversed.
-            if (num2 != num)
+            if (entryAfterStart != nextMatch)
             {
                 circularList.ReverseDirection();
             }
@@ -395,10 +395,10 @@ namespace Gumballs
             {
                 return;
             }
-            // The flag is false in edge mode and true in curve mode. The option label always names
+            // curveMode is false in edge mode and true in curve mode. The option label always names
             // the mode being switched to.
-            bool flag = false;
-            string text = flag ? Localize.sSelect_a_Curve : Localize.sSelect_edges_and_press_Enter;
+            bool curveMode = false;
+            string prompt = curveMode ? Localize.sSelect_a_Curve : Localize.sSelect_edges_and_press_Enter;
             // The current selection is cleared first so that it can't count as the picked loop.
             RhinoDoc.ActiveDoc.Objects.UnselectAll();
             RhinoDoc.ActiveDoc.Views.Redraw();
@@ -414,20 +414,20 @@ namespace Gumballs
                 DeselectAllBeforePostSelect = false,
                 OneByOnePostSelect = false
             };
-            int option2 = getObject.AddOption(flag ? Localize.sEdges : Localize.sCurve);
+            int modeOption = getObject.AddOption(curveMode ? Localize.sEdges : Localize.sCurve);
             getObject.AcceptNothing(true);
             getObject.EnableHighlight(false);
-            getObject.SetCommandPrompt(text);
-            bool flag2 = true;
-            while (flag2)
+            getObject.SetCommandPrompt(prompt);
+            bool picking = true;
+            while (picking)
             {
                 // In edge mode, at most loopCount items can be picked, so the second loop can't be
                 // larger than the first.
-                GetResult getResult = flag ? getObject.Get() : getObject.GetMultiple(1, loopCount);
+                GetResult getResult = curveMode ? getObject.Get() : getObject.GetMultiple(1, loopCount);
                 switch (getResult)
                 {
                     case GetResult.Cancel:
-                        flag2 = false;
+                        picking = false;
                         continue;
                     case GetResult.Object:
                     {
@@ -436,7 +436,7 @@ namespace Gumballs
                         if (curve != null)
                         {
                             guideCurve = curve;
-                            flag2 = false;
+                            picking = false;
                             continue;
                         }
                         selectionStates = ObjectSelectionState.CreateSelectionStates(getObject.Objects());
@@ -449,7 +449,7 @@ namespace Gumballs
                                 // again.
                                 if (keyValuePair.Value.DocumentSelection.Count == loopCount && ClayMeshing.RegionTopology.FindConnectedFaceGroups(keyValuePair.Value.ClayObjectSelected.GetClay(), keyValuePair.Value.DocumentSelection).Count == 1)
                                 {
-                                    flag2 = false;
+                                    picking = false;
                                 }
                             }
                             continue;
@@ -459,12 +459,12 @@ namespace Gumballs
                     // Switching mode swaps the geometry filter, the highlighting and the prompt,
                     // then clears the selection made so far.
                     case GetResult.Option:
-                        flag = !flag;
+                        curveMode = !curveMode;
                         getObject.ClearCommandOptions();
-                        option2 = getObject.AddOption(flag ? Localize.sEdges : Localize.sCurve);
-                        text = (flag ? Localize.sSelect_a_Curve : Localize.sSelect_edges_and_press_Enter);
-                        getObject.SetCommandPrompt(text);
-                        if (flag)
+                        modeOption = getObject.AddOption(curveMode ? Localize.sEdges : Localize.sCurve);
+                        prompt = (curveMode ? Localize.sSelect_a_Curve : Localize.sSelect_edges_and_press_Enter);
+                        getObject.SetCommandPrompt(prompt);
+                        if (curveMode)
                         {
                             getObject.GeometryFilter = ObjectType.Curve;
                             getObject.EnableHighlight(true);
@@ -494,10 +494,10 @@ namespace Gumballs
         /// </summary>
         private static void AlignOpenLoop(Clay firstClay, Clay secondClay, List<int> firstLoop, ref List<int> secondLoop)
         {
-            Point3d point3d = firstClay.GetEdgeMidpoint(firstLoop[0]);
-            Point3d point3d2 = secondClay.GetEdgeMidpoint(secondLoop[0]);
-            Point3d point3d3 = secondClay.GetEdgeMidpoint(secondLoop[secondLoop.Count - 1]);
-            if (point3d.DistanceTo(point3d2) > point3d.DistanceTo(point3d3))
+            Point3d firstStart = firstClay.GetEdgeMidpoint(firstLoop[0]);
+            Point3d secondStart = secondClay.GetEdgeMidpoint(secondLoop[0]);
+            Point3d secondEnd = secondClay.GetEdgeMidpoint(secondLoop[secondLoop.Count - 1]);
+            if (firstStart.DistanceTo(secondStart) > firstStart.DistanceTo(secondEnd))
             {
                 secondLoop.Reverse();
             }
@@ -528,18 +528,18 @@ namespace Gumballs
             {
                 return -1;
             }
-            double num = double.MaxValue;
+            double closestDistance = double.MaxValue;
             int result = -1;
-            foreach (int num2 in vertexIndices)
+            foreach (int vertexIndex in vertexIndices)
             {
-                Point3d point = clay.GetEdgeMidpoint(num2);
+                Point3d point = clay.GetEdgeMidpoint(vertexIndex);
                 // Passing false measures to the infinite line, so vertices beyond either end of
                 // the line are still compared fairly.
-                double num3 = line.DistanceTo(point, false);
-                if (num3 < num)
+                double distance = line.DistanceTo(point, false);
+                if (distance < closestDistance)
                 {
-                    num = num3;
-                    result = num2;
+                    closestDistance = distance;
+                    result = vertexIndex;
                 }
             }
             return result;
