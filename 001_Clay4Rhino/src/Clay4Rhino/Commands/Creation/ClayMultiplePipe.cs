@@ -90,11 +90,11 @@ namespace Clay4Rhino.Commands.Creation
 			this._editModeIndex = base._commandLine.AddOptionEnumList<ClayMultiplePipe.PipeEdition>(ToCommandLineName(Localize.cEditMode), this._pipeEdition);
 			base._commandLine.AddOptionInteger(Localize.sSegments, ref this._optionDivisions);
 			base._commandLine.AddOptionDouble(Localize.sRadius, ref this._optionRadius);
-			int num = base._commandLine.AddOptionDouble(Localize.sDistance, ref this._optionDistance);
+			base._commandLine.AddOptionDouble(Localize.sDistance, ref this._optionDistance);
 			if (this._pipeEdition != ClayMultiplePipe.PipeEdition.GlobalParameters)
 			{
 				base._commandLine.AddOptionDouble(Localize.sAngle, ref this._optionAngle);
-				int num2 = base._commandLine.AddOption(Localize.sAlignment);
+				base._commandLine.AddOption(Localize.sAlignment);
 			}
 			base.PopulateCommandLine();
 		}
@@ -109,16 +109,14 @@ namespace Clay4Rhino.Commands.Creation
 			{
 				return false;
 			}
-			bool flag = !this.TryGetSourceGuidPipeParameters(replay, out clayObjectBase, out cpipeMultipleParameters);
-			if (flag)
+			if (!this.TryGetSourceGuidPipeParameters(replay, out clayObjectBase, out cpipeMultipleParameters))
 			{
 				return false;
 			}
 			// Rebuilds the pipe geometry from the curves that were read back from the history
 			// record.
 			cpipeMultipleParameters.Build();
-			bool flag2 = ((ComputeResult)cpipeMultipleParameters.Result).HasError;
-			if (flag2)
+			if (((ComputeResult)cpipeMultipleParameters.Result).HasError)
 			{
 				RhinoApp.WriteLine(Localize._ClayPipe + " - " + Localize.sRecord_History_Error + ": " + ((ComputeResult)cpipeMultipleParameters.Result).ErrorMessage);
 				return false;
@@ -128,20 +126,19 @@ namespace Clay4Rhino.Commands.Creation
 			// The id flag is cleared before Replace and set again afterwards, with the old
 			// ClayGuid copied over, so the new object stays linked to its hidden history point.
 			clayObjectBase.IsIdAssigned = false;
-			bool flag3 = RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(clayObjectBase.Id), (RhinoObject)previewMesh);
+			RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(clayObjectBase.Id), (RhinoObject)previewMesh);
 			previewMesh.ClayGuid = clayObjectBase.ClayGuid;
 			previewMesh.IsIdAssigned = true;
 			// The history record is attached to a hidden point, so that point is the replay
 			// result; it is moved to the start of the first curve.
-			bool flag4 = replay.Results[0].UpdateToPoint(cpipeMultipleParameters.PipeCurves[0].InCurve.PointAtStart, null);
+			replay.Results[0].UpdateToPoint(cpipeMultipleParameters.PipeCurves[0].InCurve.PointAtStart, null);
 			return true;
 		}
 
 		protected override Result RunCommand(RhinoDoc doc, RunMode mode)
 		{
-			bool flag = base.RunCommand(doc, mode) != Result.Success;
 			Result result;
-			if (flag)
+			if (base.RunCommand(doc, mode) != Result.Success)
 			{
 				result = Result.Failure;
 			}
@@ -149,8 +146,7 @@ namespace Clay4Rhino.Commands.Creation
 			{
 				ObjRef[] array;
 				bool multipleObjects = this.GetMultipleObjects(out array);
-				bool flag2 = !multipleObjects;
-				if (flag2)
+				if (!multipleObjects)
 				{
 					result = Result.Nothing;
 				}
@@ -160,8 +156,7 @@ namespace Clay4Rhino.Commands.Creation
 					// document curves.
 					List<Curve> list = (from c in array
 					select c.Curve().DuplicateCurve()).ToList<Curve>();
-					bool flag3 = list.Count == 0;
-					if (flag3)
+					if (list.Count == 0)
 					{
 						result = Result.Nothing;
 					}
@@ -176,8 +171,7 @@ namespace Clay4Rhino.Commands.Creation
 						this._viewModel = new MultiplepipeViewModel(list);
 						this.InitCommandLine(HotkeyTitle(Guid.Empty));
 						this.PopulateCommandLine();
-						bool flag4 = mode == RunMode.Interactive;
-						if (flag4)
+						if (mode == RunMode.Interactive)
 						{
 							// The panel is opened only in interactive mode; scripted runs use the
 							// command line alone.
@@ -194,11 +188,9 @@ namespace Clay4Rhino.Commands.Creation
 						while (getResult != GetResult.Cancel && getResult != GetResult.Nothing)
 						{
 							getResult = this._commandLine.Get();
-							GetResult getResult2 = getResult;
-							GetResult getResult3 = getResult2;
-							if (getResult3 != GetResult.Option)
+							if (getResult != GetResult.Option)
 							{
-								if (getResult3 == GetResult.CustomMessage)
+								if (getResult == GetResult.CustomMessage)
 								{
 									getResult = this.ProcessCustomMessage();
 									this._undoDocSettings.UpdateCurves();
@@ -215,24 +207,20 @@ namespace Clay4Rhino.Commands.Creation
 							}
 							RhinoDoc.ActiveDoc.Views.Redraw();
 						}
-						bool flag5 = getResult == GetResult.Nothing;
-						if (flag5)
+						if (getResult == GetResult.Nothing)
 						{
-							bool flag6 = this._viewModel != null && this._viewModel.ClayObjects != null;
-							if (flag6)
+							if (this._viewModel != null && this._viewModel.ClayObjects != null)
 							{
 								ComputeResult computeResult = ClayMeshing.ClayCutter.OrientClay(this._viewModel.ClayObjects[0].PrimitiveClay);
 								ClayObjectBase clayObject = this._viewModel.ClayObjects[0];
-								bool flag7 = !computeResult.HasError;
 								// If the source mesh cannot be computed, the preview object itself
 								// is added.
-								if (flag7)
+								if (!computeResult.HasError)
 								{
 									clayObject = ClayMeshBuilder.CreateClayObject(computeResult.Clays3[0], SelectionCallback.Instance.DominantVisualization, clayObject.SmoothLevel, null);
 								}
 								RhinoDoc.ActiveDoc.Objects.AddRhinoObject(clayObject);
-								bool flag8 = Rhino.ApplicationSettings.HistorySettings.RecordingEnabled;
-								if (flag8)
+								if (Rhino.ApplicationSettings.HistorySettings.RecordingEnabled)
 								{
 									this.RecordHistory(array, clayObject);
 								}
@@ -240,7 +228,7 @@ namespace Clay4Rhino.Commands.Creation
 						}
 						foreach (ObjRef objRef2 in array)
 						{
-							bool flag9 = doc.Objects.Show(objRef2, true);
+							doc.Objects.Show(objRef2, true);
 						}
 						this._undoDocSettings.Dispose();
 						this._undoDocSettings = null;
@@ -259,8 +247,7 @@ namespace Clay4Rhino.Commands.Creation
 
 		private void UpdateOptionValues()
 		{
-			bool flag = this._optionDivisions == null;
-			if (flag)
+			if (this._optionDivisions == null)
 			{
 				// Options are created once per instance. Lower limits: divisions at least 1,
 				// radius and distance at least the model absolute tolerance, and angle kept within
@@ -302,13 +289,12 @@ namespace Clay4Rhino.Commands.Creation
 			int num;
 			// Keys must match SetCurveReferences: 13 holds the curve count, 9 the mesh id, and 100
 			// onward the curves. If the count is missing, no curves are read.
-			bool flag = replay.TryGetInt(13, out num);
+			replay.TryGetInt(13, out num);
 			Guid guid;
-			bool flag2 = replay.TryGetGuid(9, out guid);
+			replay.TryGetGuid(9, out guid);
 			mesh = (RhinoDoc.ActiveDoc.Objects.Find(guid) as ClayObjectBase);
-			bool flag3 = mesh == null;
 			bool result;
-			if (flag3)
+			if (mesh == null)
 			{
 				result = false;
 			}
@@ -318,8 +304,7 @@ namespace Clay4Rhino.Commands.Creation
 				for (int i = 100; i < 100 + num; i++)
 				{
 					Curve item = replay.GetRhinoObjRef(i).Curve();
-					bool flag4 = item != null;
-					if (flag4)
+					if (item != null)
 					{
 						list.Add(item);
 					}
@@ -334,14 +319,14 @@ namespace Clay4Rhino.Commands.Creation
 		{
 			HistoryRecord historyRecord = new HistoryRecord(this, 7);
 			this.SetCurveReferences(historyRecord, crvRefs);
-			bool flag = historyRecord.SetGuid(9, newMesh.Id);
+			historyRecord.SetGuid(9, newMesh.Id);
 			// The history is stored on a hidden point at the start of the first curve, and the
 			// point's id is kept as the mesh's ClayGuid.
 			Guid guid = RhinoDoc.ActiveDoc.Objects.AddPoint(crvRefs[0].Curve().PointAtStart, null, historyRecord, false);
 			ClayObjectBase clayObjectBase = (ClayObjectBase)RhinoDoc.ActiveDoc.Objects.Find(newMesh.Id);
 			clayObjectBase.ClayGuid = guid;
 			clayObjectBase.IsIdAssigned = true;
-			bool flag2 = RhinoDoc.ActiveDoc.Objects.Hide(guid, true);
+			RhinoDoc.ActiveDoc.Objects.Hide(guid, true);
 		}
 
 		private void ChangeViewModelValues()
@@ -374,8 +359,7 @@ namespace Clay4Rhino.Commands.Creation
 			this._viewModel.FalseEvent = falseEvent;
 			// Divisions is set after the flag is restored, so this change can post a message like
 			// a panel edit.
-			bool flag = this._pipeEdition == ClayMultiplePipe.PipeEdition.GlobalParameters;
-			if (flag)
+			if (this._pipeEdition == ClayMultiplePipe.PipeEdition.GlobalParameters)
 			{
 				this._viewModel.DivisionsGlobal = this._optionDivisions.CurrentValue;
 			}
@@ -404,11 +388,11 @@ namespace Clay4Rhino.Commands.Creation
 			int num2 = 0;
 			while (num < 100 + crvRef.Length)
 			{
-				bool flag = record.SetObjRef(num, crvRef[num2]);
+				record.SetObjRef(num, crvRef[num2]);
 				num++;
 				num2++;
 			}
-			bool flag2 = record.SetInt(13, crvRef.Length);
+			record.SetInt(13, crvRef.Length);
 		}
 
 		/// <summary>
