@@ -116,9 +116,9 @@ namespace Clay4Rhino.Commands.Creation
 			// Rebuilds the pipe geometry from the curves that were read back from the history
 			// record.
 			cpipeMultipleParameters.Build();
-			if (((ComputeResult)cpipeMultipleParameters.Result).HasError)
+			if (cpipeMultipleParameters.Result.HasError)
 			{
-				RhinoApp.WriteLine(Localize._ClayPipe + " - " + Localize.sRecord_History_Error + ": " + ((ComputeResult)cpipeMultipleParameters.Result).ErrorMessage);
+				RhinoApp.WriteLine(Localize._ClayPipe + " - " + Localize.sRecord_History_Error + ": " + cpipeMultipleParameters.Result.ErrorMessage);
 				return false;
 			}
 			// Only the first result mesh is kept, matching what RunCommand adds to the document.
