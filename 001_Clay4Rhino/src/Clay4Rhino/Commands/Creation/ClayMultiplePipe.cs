@@ -55,7 +55,7 @@ namespace Clay4Rhino.Commands.Creation
 		private OptionDouble _optionDistance;
 		private OptionInteger _optionDivisions;
 		private ClayMultiplePipe.PipeEdition _pipeEdition;
-		private MultiplePipeEditor _undoDocSettings;
+		private MultiplePipeEditor _pipeEditor;
 		private int _editModeIndex;
 		private OptionDouble _optionRadius;
 		private OptionDouble _optionAngle;
@@ -102,27 +102,27 @@ namespace Clay4Rhino.Commands.Creation
 		protected override bool ReplayHistory(ReplayHistoryData replay)
 		{
 			ClayObjectBase clayObjectBase;
-			PipeCurveSet cpipeMultipleParameters;
+			PipeCurveSet pipeCurveSet;
 			// Must match the version passed to HistoryRecord in RecordHistory; records written
 			// with any other version are rejected and the pipe is not rebuilt.
 			if (7 != replay.HistoryVersion)
 			{
 				return false;
 			}
-			if (!this.TryGetSourceGuidPipeParameters(replay, out clayObjectBase, out cpipeMultipleParameters))
+			if (!this.TryGetSourceGuidPipeParameters(replay, out clayObjectBase, out pipeCurveSet))
 			{
 				return false;
 			}
 			// Rebuilds the pipe geometry from the curves that were read back from the history
 			// record.
-			cpipeMultipleParameters.Build();
-			if (cpipeMultipleParameters.Result.HasError)
+			pipeCurveSet.Build();
+			if (pipeCurveSet.Result.HasError)
 			{
-				RhinoApp.WriteLine(Localize._ClayPipe + " - " + Localize.sRecord_History_Error + ": " + cpipeMultipleParameters.Result.ErrorMessage);
+				RhinoApp.WriteLine(Localize._ClayPipe + " - " + Localize.sRecord_History_Error + ": " + pipeCurveSet.Result.ErrorMessage);
 				return false;
 			}
 			// Only the first result mesh is kept, matching what RunCommand adds to the document.
-			ClayObjectBase previewMesh = ClayMeshBuilder.CreateClayObject(cpipeMultipleParameters.Result.Clays3[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
+			ClayObjectBase previewMesh = ClayMeshBuilder.CreateClayObject(pipeCurveSet.Result.Clays3[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
 			// The id flag is cleared before Replace and set again afterwards, with the old
 			// ClayGuid copied over, so the new object stays linked to its hidden history point.
 			clayObjectBase.IsIdAssigned = false;
@@ -131,7 +131,7 @@ namespace Clay4Rhino.Commands.Creation
 			previewMesh.IsIdAssigned = true;
 			// The history record is attached to a hidden point, so that point is the replay
 			// result; it is moved to the start of the first curve.
-			replay.Results[0].UpdateToPoint(cpipeMultipleParameters.PipeCurves[0].InCurve.PointAtStart, null);
+			replay.Results[0].UpdateToPoint(pipeCurveSet.PipeCurves[0].InCurve.PointAtStart, null);
 			return true;
 		}
 
@@ -144,8 +144,8 @@ namespace Clay4Rhino.Commands.Creation
 			}
 			else
 			{
-				ObjRef[] array;
-				bool multipleObjects = this.GetMultipleObjects(out array);
+				ObjRef[] curveRefs;
+				bool multipleObjects = this.GetMultipleObjects(out curveRefs);
 				if (!multipleObjects)
 				{
 					result = Result.Nothing;
@@ -154,9 +154,9 @@ namespace Clay4Rhino.Commands.Creation
 				{
 					// Duplicates are handed to the view model so that editing never changes the
 					// document curves.
-					List<Curve> list = (from c in array
+					List<Curve> curves = (from c in curveRefs
 					select c.Curve().DuplicateCurve()).ToList<Curve>();
-					if (list.Count == 0)
+					if (curves.Count == 0)
 					{
 						result = Result.Nothing;
 					}
@@ -164,11 +164,11 @@ namespace Clay4Rhino.Commands.Creation
 					{
 						// Source curves stay hidden only while the command runs; they are shown
 						// again after the loop, on both commit and cancel.
-						foreach (ObjRef objRef in array)
+						foreach (ObjRef objRef in curveRefs)
 						{
 							doc.Objects.Hide(objRef, true);
 						}
-						this._viewModel = new MultiplepipeViewModel(list);
+						this._viewModel = new MultiplepipeViewModel(curves);
 						this.InitCommandLine(HotkeyTitle(Guid.Empty));
 						this.PopulateCommandLine();
 						if (mode == RunMode.Interactive)
@@ -177,7 +177,7 @@ namespace Clay4Rhino.Commands.Creation
 							// command line alone.
 							ClayControlWpf.ShowHmi(new MultiplePipeView(this._viewModel), HotkeyTitle(Guid.Empty), ImageResources.ICO_CLAYOO_CREATE_PIPE);
 						}
-						this._undoDocSettings = new MultiplePipeEditor(ref this._viewModel);
+						this._pipeEditor = new MultiplePipeEditor(ref this._viewModel);
 						// Panel edits reach the loop below as custom messages posted by
 						// viewModelPropertyChanged.
 						this._viewModel.PropertyChanged += this.viewModelPropertyChanged;
@@ -193,7 +193,7 @@ namespace Clay4Rhino.Commands.Creation
 								if (getResult == GetResult.CustomMessage)
 								{
 									getResult = this.ProcessCustomMessage();
-									this._undoDocSettings.UpdateCurves();
+									this._pipeEditor.UpdateCurves();
 								}
 							}
 							else if (this._commandLine.OptionIndex() == this._editModeIndex)
@@ -222,16 +222,16 @@ namespace Clay4Rhino.Commands.Creation
 								RhinoDoc.ActiveDoc.Objects.AddRhinoObject(clayObject);
 								if (Rhino.ApplicationSettings.HistorySettings.RecordingEnabled)
 								{
-									this.RecordHistory(array, clayObject);
+									this.RecordHistory(curveRefs, clayObject);
 								}
 							}
 						}
-						foreach (ObjRef objRef2 in array)
+						foreach (ObjRef objRef in curveRefs)
 						{
-							doc.Objects.Show(objRef2, true);
+							doc.Objects.Show(objRef, true);
 						}
-						this._undoDocSettings.Dispose();
-						this._undoDocSettings = null;
+						this._pipeEditor.Dispose();
+						this._pipeEditor = null;
 						this.Dispose();
 						result = GetCommandResult(getResult);
 					}
@@ -286,10 +286,10 @@ namespace Clay4Rhino.Commands.Creation
 		private bool TryGetSourceGuidPipeParameters(ReplayHistoryData replay, out ClayObjectBase mesh, out PipeCurveSet parameters)
 		{
 			parameters = null;
-			int num;
+			int curveCount;
 			// Keys must match SetCurveReferences: 13 holds the curve count, 9 the mesh id, and 100
 			// onward the curves. If the count is missing, no curves are read.
-			replay.TryGetInt(13, out num);
+			replay.TryGetInt(13, out curveCount);
 			Guid guid;
 			replay.TryGetGuid(9, out guid);
 			mesh = (RhinoDoc.ActiveDoc.Objects.Find(guid) as ClayObjectBase);
@@ -300,16 +300,16 @@ namespace Clay4Rhino.Commands.Creation
 			}
 			else
 			{
-				List<Curve> list = new List<Curve>();
-				for (int i = 100; i < 100 + num; i++)
+				List<Curve> curves = new List<Curve>();
+				for (int i = 100; i < 100 + curveCount; i++)
 				{
 					Curve item = replay.GetRhinoObjRef(i).Curve();
 					if (item != null)
 					{
-						list.Add(item);
+						curves.Add(item);
 					}
 				}
-				parameters = new PipeCurveSet(list);
+				parameters = new PipeCurveSet(curves);
 				result = true;
 			}
 			return result;
@@ -384,13 +384,13 @@ namespace Clay4Rhino.Commands.Creation
 		{
 			// Curve refs go under keys 100, 101, and so on; for 3 curves these are keys 100 to
 			// 102, and key 13 holds 3.
-			int num = 100;
-			int num2 = 0;
-			while (num < 100 + crvRef.Length)
+			int key = 100;
+			int curveIndex = 0;
+			while (key < 100 + crvRef.Length)
 			{
-				record.SetObjRef(num, crvRef[num2]);
-				num++;
-				num2++;
+				record.SetObjRef(key, crvRef[curveIndex]);
+				key++;
+				curveIndex++;
 			}
 			record.SetInt(13, crvRef.Length);
 		}
