@@ -93,11 +93,11 @@ namespace Gumballs
           out List<Tuple<List<int>, BitArray>> groups)
         {
             groups = new List<Tuple<List<int>, BitArray>>();
-            List<int> list = selection.Item1;
-            var _result = ClayMeshing.RegionTopology.ComputeBoundaryLoops(mesh, list);
-            if (_result.HasError)
+            List<int> edgeIndices = selection.Item1;
+            var boundaryLoops = ClayMeshing.RegionTopology.ComputeBoundaryLoops(mesh, edgeIndices);
+            if (boundaryLoops.HasError)
                 return false;
-            foreach (List<int> loop in _result.InnerIndices)
+            foreach (List<int> loop in boundaryLoops.InnerIndices)
             {
                 // Each group mask is sized to the full edge count so loop edge indices can be set
                 // directly.
@@ -122,29 +122,29 @@ namespace Gumballs
                 message = Localize.sThe_selection_is_invalid;
                 return false;
             }
-            List<Tuple<List<int>, BitArray>> _bitArrayList;
-            if (!CentralEdgeDeleter.TrySplitIntoGroups(clay, this.selection, false, out _bitArrayList))
+            List<Tuple<List<int>, BitArray>> groups;
+            if (!CentralEdgeDeleter.TrySplitIntoGroups(clay, this.selection, false, out groups))
             {
                 message = Localize.sThe_selection_is_invalid;
                 return false;
             }
-            ClayMeshing.SelectionState _result1 = ClayMeshing.BitArrayHelpers.ResolveSelection(clay, SelectionMode.Edge, this.selection.Item1);
-            this.vertexMask = _result1.Bits;
-            var _result2 = ClayMeshing.RegionTopology.BuildRegionTopology(clay, this.selection);
-            if (_result2.HasError)
+            ClayMeshing.SelectionState vertexSelection = ClayMeshing.BitArrayHelpers.ResolveSelection(clay, SelectionMode.Edge, this.selection.Item1);
+            this.vertexMask = vertexSelection.Bits;
+            var topology = ClayMeshing.RegionTopology.BuildRegionTopology(clay, this.selection);
+            if (topology.HasError)
             {
-                message = _result2.ErrorMessage;
+                message = topology.ErrorMessage;
                 return false;
             }
-            this.edgePairs = _result2.LookupTable;
+            this.edgePairs = topology.LookupTable;
             this.edgePairCurves = this.BuildEdgePairCurves();
-            int num1 = this.BuildSelectedEdgeSegments();
-            int num2 = num1 / 2;
+            int pairCount = this.BuildSelectedEdgeSegments();
+            int halfPairCount = pairCount / 2;
             // BuildSelectedEdgeSegments returns the number of edge pairs, not segments. With 6
             // pairs, a selection of 1 to 3 edges or exactly 6 passes, and 4 or 5 fails.
-            if (this.selection.Item1.Count > num2)
+            if (this.selection.Item1.Count > halfPairCount)
             {
-                int num3 = num1;
+                int num3 = pairCount;
                 if (this.selection.Item1.Count != num3)
                 {
                     message = Localize.sThe_selection_is_invalid;
@@ -163,13 +163,13 @@ namespace Gumballs
                 // shortest paired edge found by BuildEdgePairCurves. ValidateSelection must run
                 // first or the upper bound is unset.
                 OptionDouble current = new OptionDouble(0.0, 0.0, this.minimumEdgeLength);
-                int num2 = getOption.AddOptionDouble(new LocalizeStringPair(StringTable.GetString(13366), Localize.sDistance), ref current);
+                int distanceIndex = getOption.AddOptionDouble(new LocalizeStringPair(StringTable.GetString(13366), Localize.sDistance), ref current);
                 getOption.AcceptNothing(true);
                 // Choosing the delete toggle only flips it and asks again. The loop ends once the
                 // distance option is set or any other result arrives.
                 while (true)
                 {
-                    if (getOption.Get() == GetResult.Option && getOption.Option().Index != num2)
+                    if (getOption.Get() == GetResult.Option && getOption.Option().Index != distanceIndex)
                         continue;
                     break;
                 }
@@ -187,11 +187,11 @@ namespace Gumballs
             this.previewCurves = new List<PolylineCurve>();
             // Takes the cursor's distance to the nearest selected edge. The appended
             // double.MaxValue stops Min from throwing when there are no segments.
-            double a = this.selectedSegments.Select<Polyline, Point3d>(polyline => polyline.ClosestPoint(targetPoint)).Select<Point3d, double>(point => point.DistanceTo(targetPoint)).Concat<double>(new double[1]
+            double cursorDistance = this.selectedSegments.Select<Polyline, Point3d>(polyline => polyline.ClosestPoint(targetPoint)).Select<Point3d, double>(point => point.DistanceTo(targetPoint)).Concat<double>(new double[1]
             {
         double.MaxValue
             }).Min();
-            this.ComputeOffsetPoints(a);
+            this.ComputeOffsetPoints(cursorDistance);
             foreach (KeyValuePair<int, List<int>> keyValuePair in this.edgePairs)
             {
                 KeyValuePair<int, List<int>> edgePair = keyValuePair;
@@ -251,12 +251,12 @@ namespace Gumballs
 
         private Result Execute()
         {
-            string _message;
+            string message;
             // Validation must come before either pick step, because it fills edgePairs,
             // vertexMask, selectedSegments and minimumEdgeLength, which the pick steps use.
-            if (!this.ValidateSelection(out _message))
+            if (!this.ValidateSelection(out message))
             {
-                RhinoApp.WriteLine(_message);
+                RhinoApp.WriteLine(message);
                 return Result.Failure;
             }
             // Created before pickStep runs because both pick steps register this toggle by ref and
@@ -264,50 +264,50 @@ namespace Gumballs
             this.deleteCentralEdgeToggle = new OptionToggle(false, Localize.sNo, Localize.sYes);
             if (!this.pickStep())
                 return Result.Failure;
-            bool currentValue = this.deleteCentralEdgeToggle.CurrentValue;
-            Tuple<List<int>, BitArray> _tuple = this.selection;
+            bool deleteCentralEdge = this.deleteCentralEdgeToggle.CurrentValue;
+            Tuple<List<int>, BitArray> edgeSelection = this.selection;
             if (this.symmetryInfo.HasSymmetry)
             {
-                Dictionary<int, Point3d> _dictionary;
+                Dictionary<int, Point3d> symmetricPoints;
                 // With symmetry on, the offset points and selection are replaced by versions that
                 // cover every mirrored side before the edges are inserted.
-                _tuple = this.BuildSymmetricSelection(out _dictionary);
-                this.offsetPoints = _dictionary;
+                edgeSelection = this.BuildSymmetricSelection(out symmetricPoints);
+                this.offsetPoints = symmetricPoints;
             }
-            ComputeResult _result1 = ClayMeshing.ClayCutter.BuildBreakSegments(this.clayObject.GetClay(), _tuple, this.offsetPoints);
-            if (_result1.HasError)
+            ComputeResult splitResult = ClayMeshing.ClayCutter.BuildBreakSegments(this.clayObject.GetClay(), edgeSelection, this.offsetPoints);
+            if (splitResult.HasError)
             {
-                RhinoApp.WriteLine(_result1.ErrorMessage);
+                RhinoApp.WriteLine(splitResult.ErrorMessage);
                 return Result.Failure;
             }
-            Clay _clay = _result1.Clays3[0];
+            Clay clay = splitResult.Clays3[0];
 
-            if (currentValue)
+            if (deleteCentralEdge)
             {
                 // Deletes the originally selected middle edges, using the same edge indices, from
                 // the mesh that already has the offset edges inserted.
-                var _result2 = ClayMeshing.ClayCutter.DeleteEdges(_result1.Clays3[0], _tuple.Item1);
-                if (_result2.HasError)
+                var deleteResult = ClayMeshing.ClayCutter.DeleteEdges(splitResult.Clays3[0], edgeSelection.Item1);
+                if (deleteResult.HasError)
                 {
-                    RhinoApp.WriteLine(_result2.ErrorMessage);
+                    RhinoApp.WriteLine(deleteResult.ErrorMessage);
                     return Result.Failure;
                 }
-                _clay = _result2.Clays3[0];
+                clay = deleteResult.Clays3[0];
             }
-            ClayObjectBase _object = ClayMeshBuilder.CreateClayObject(_clay, SelectionCallback.Instance.DominantVisualization, this.clayObject.SmoothLevel, this.clayObject.GetSymmetryInfo());
-            this.doc.Objects.Replace(new ObjRef(this.clayObject.Id), (RhinoObject)_object);
+            ClayObjectBase newObject = ClayMeshBuilder.CreateClayObject(clay, SelectionCallback.Instance.DominantVisualization, this.clayObject.SmoothLevel, this.clayObject.GetSymmetryInfo());
+            this.doc.Objects.Replace(new ObjRef(this.clayObject.Id), (RhinoObject)newObject);
             // The selection is only restored when the original edges were kept. With symmetry on,
             // it is mapped through the new object's symmetry first.
-            if (!currentValue)
+            if (!deleteCentralEdge)
             {
                 if (this.symmetryInfo.HasSymmetry)
                 {
-                    SymmetryInfoV2 symmetryInfoV2 = _object.GetSymmetryInfo();
-                    List<int> _list2 = ClayMeshing.SymmetrySelector.BuildEdgeSymmetryMap(_tuple.Item1, _object.GetClay().Edges.Length, symmetryInfoV2).CollectUniqueIds();
-                    _object.SetSelectedIndices(_list2, true);
+                    SymmetryInfoV2 symmetryInfoV2 = newObject.GetSymmetryInfo();
+                    List<int> selectedEdges = ClayMeshing.SymmetrySelector.BuildEdgeSymmetryMap(edgeSelection.Item1, newObject.GetClay().Edges.Length, symmetryInfoV2).CollectUniqueIds();
+                    newObject.SetSelectedIndices(selectedEdges, true);
                 }
                 else
-                    _object.SetSelectedIndices(_tuple.Item1, true);
+                    newObject.SetSelectedIndices(edgeSelection.Item1, true);
             }
             return Result.Success;
         }
@@ -315,36 +315,36 @@ namespace Gumballs
         private Tuple<List<int>, BitArray> BuildSymmetricSelection(
           out Dictionary<int, Point3d> symmetricPoints)
         {
-            List<int> _list1 = this.selection.Item1;
-            Clay _clay = this.clayObject.GetClay();
+            List<int> selectedEdges = this.selection.Item1;
+            Clay clay = this.clayObject.GetClay();
             symmetricPoints = new Dictionary<int, Point3d>();
-            Transform[] _transformArray = this.symmetryInfo.GetMirrorTransforms(false);
-            SymmetrySelection2 source1 = ClayMeshing.SymmetrySelector.BuildEdgeSymmetryMap(this.offsetPoints.Keys.ToList<int>(), _clay.Edges.Length, this.symmetryInfo);
-            foreach (KeyValuePair<int, List<SymmetryVertexRef>> keyValuePair in source1)
+            Transform[] mirrorTransforms = this.symmetryInfo.GetMirrorTransforms(false);
+            SymmetrySelection2 pointGroups = ClayMeshing.SymmetrySelector.BuildEdgeSymmetryMap(this.offsetPoints.Keys.ToList<int>(), clay.Edges.Length, this.symmetryInfo);
+            foreach (KeyValuePair<int, List<SymmetryVertexRef>> keyValuePair in pointGroups)
             {
                 int key = keyValuePair.Key;
                 foreach (SymmetryVertexRef edgeSymmetryEntry in keyValuePair.Value)
                 {
                     if (!symmetricPoints.ContainsKey(edgeSymmetryEntry.Id))
                     {
-                        Point3d point3d = new Point3d(this.offsetPoints[edgeSymmetryEntry.Id]);
+                        Point3d point = new Point3d(this.offsetPoints[edgeSymmetryEntry.Id]);
                         // Key 0 is the source side and keeps its own index. Other keys store the
                         // point under the first mirror index, moved by that key's transform. The
                         // first point written for an index wins.
-                        int _num = key == 0 ? edgeSymmetryEntry.Id : edgeSymmetryEntry.Mappings[0];
-                        if (!symmetricPoints.ContainsKey(_num))
+                        int index = key == 0 ? edgeSymmetryEntry.Id : edgeSymmetryEntry.Mappings[0];
+                        if (!symmetricPoints.ContainsKey(index))
                         {
                             if (key != 0)
-                                point3d.Transform(_transformArray[key]);
-                            symmetricPoints.Add(_num, point3d);
+                                point.Transform(mirrorTransforms[key]);
+                            symmetricPoints.Add(index, point);
                         }
                     }
                 }
             }
-            SymmetrySelection2 source2 = ClayMeshing.SymmetrySelector.BuildEdgeSymmetryMap(_list1, _clay.Edges.Length, this.symmetryInfo);
-            List<int> _list2 = new List<int>();
-            BitArray _bitArray = new BitArray(_clay.Edges.Length);
-            foreach (KeyValuePair<int, List<SymmetryVertexRef>> keyValuePair in source2)
+            SymmetrySelection2 edgeGroups = ClayMeshing.SymmetrySelector.BuildEdgeSymmetryMap(selectedEdges, clay.Edges.Length, this.symmetryInfo);
+            List<int> edges = new List<int>();
+            BitArray edgeMask = new BitArray(clay.Edges.Length);
+            foreach (KeyValuePair<int, List<SymmetryVertexRef>> keyValuePair in edgeGroups)
             {
                 int key = keyValuePair.Key;
                 foreach (SymmetryVertexRef edgeSymmetryEntry in keyValuePair.Value)
@@ -352,14 +352,14 @@ namespace Gumballs
                     // Collects the selected edges on every symmetry side. The bit array stops an
                     // edge reached from two sides being added twice.
                     int index = key == 0 ? edgeSymmetryEntry.Id : edgeSymmetryEntry.Mappings[0];
-                    if (!_bitArray[index])
+                    if (!edgeMask[index])
                     {
-                        _bitArray[index] = true;
-                        _list2.Add(index);
+                        edgeMask[index] = true;
+                        edges.Add(index);
                     }
                 }
             }
-            return new Tuple<List<int>, BitArray>(_list2, _bitArray);
+            return new Tuple<List<int>, BitArray>(edges, edgeMask);
         }
 
         private Point3d GetOffsetPoint(
@@ -372,13 +372,13 @@ namespace Gumballs
             // distance is divided by the edge length: a 2-unit edge at distance 0.5 gives t =
             // 0.25, a point 0.5 units along.
             Line line = this.vertexMask[edge.I] ? new Line((Point3d)this.clayObject.PrimitiveClay.Vertices[edge.I].Location, (Point3d)this.clayObject.PrimitiveClay.Vertices[edge.J].Location) : new Line((Point3d)this.clayObject.PrimitiveClay.Vertices[edge.J].Location, (Point3d)this.clayObject.PrimitiveClay.Vertices[edge.I].Location);
-            double num = this.clayObject.PrimitiveClay.Vertices[edge.I].Location.DistanceTo(this.clayObject.PrimitiveClay.Vertices[edge.J].Location);
+            double edgeLength = this.clayObject.PrimitiveClay.Vertices[edge.I].Location.DistanceTo(this.clayObject.PrimitiveClay.Vertices[edge.J].Location);
             // If the distance is longer than the edge, the divisor becomes distance +
             // OffsetPadding, so the point lands just short of the far vertex instead of past it.
             // Distance 3 on a 2-unit edge gives t = 3 / 3.01 ≈ 0.997.
-            if (num < distance)
-                num = distance + OffsetPadding;
-            return line.PointAt(distance / num);
+            if (edgeLength < distance)
+                edgeLength = distance + OffsetPadding;
+            return line.PointAt(distance / edgeLength);
         }
 
         private Dictionary<int, List<PolylineCurve>> BuildEdgePairCurves()
@@ -389,30 +389,30 @@ namespace Gumballs
             foreach (KeyValuePair<int, List<int>> keyValuePair in this.edgePairs)
             {
                 KeyValuePair<int, List<int>> edgePair = keyValuePair;
-                Point3d point3d1 = (Point3d)this.clayObject.PrimitiveClay.Vertices[this.clayObject.PrimitiveClay.Edges[edgePair.Value[0]].I].Location;
-                Point3d point3d2 = (Point3d)this.clayObject.PrimitiveClay.Vertices[this.clayObject.PrimitiveClay.Edges[edgePair.Value[0]].J].Location;
-                Point3d point3d3 = (Point3d)this.clayObject.PrimitiveClay.Vertices[this.clayObject.PrimitiveClay.Edges[edgePair.Value[1]].I].Location;
-                Point3d point3d4 = (Point3d)this.clayObject.PrimitiveClay.Vertices[this.clayObject.PrimitiveClay.Edges[edgePair.Value[1]].J].Location;
-                double num = point3d1.DistanceTo(point3d2);
-                if (num < this.minimumEdgeLength)
-                    this.minimumEdgeLength = num;
-                double val2 = point3d3.DistanceTo(point3d4);
-                if (val2 < this.minimumEdgeLength)
-                    this.minimumEdgeLength = val2;
-                List<Point3d> point3dList1 = new List<Point3d>();
-                List<Point3d> point3dList2 = new List<Point3d>();
-                point3dList1.Add(point3d1);
-                point3dList1.Add(point3d2);
-                point3dList2.Add(point3d3);
-                point3dList2.Add(point3d4);
-                PolylineCurve _polylineCurve = new PolylineCurve(point3dList1);
-                PolylineCurve polylineCurve = new PolylineCurve(point3dList2);
-                List<PolylineCurve> polylineCurveList = new List<PolylineCurve>()
+                Point3d firstStart = (Point3d)this.clayObject.PrimitiveClay.Vertices[this.clayObject.PrimitiveClay.Edges[edgePair.Value[0]].I].Location;
+                Point3d firstEnd = (Point3d)this.clayObject.PrimitiveClay.Vertices[this.clayObject.PrimitiveClay.Edges[edgePair.Value[0]].J].Location;
+                Point3d secondStart = (Point3d)this.clayObject.PrimitiveClay.Vertices[this.clayObject.PrimitiveClay.Edges[edgePair.Value[1]].I].Location;
+                Point3d secondEnd = (Point3d)this.clayObject.PrimitiveClay.Vertices[this.clayObject.PrimitiveClay.Edges[edgePair.Value[1]].J].Location;
+                double firstLength = firstStart.DistanceTo(firstEnd);
+                if (firstLength < this.minimumEdgeLength)
+                    this.minimumEdgeLength = firstLength;
+                double secondLength = secondStart.DistanceTo(secondEnd);
+                if (secondLength < this.minimumEdgeLength)
+                    this.minimumEdgeLength = secondLength;
+                List<Point3d> firstPoints = new List<Point3d>();
+                List<Point3d> secondPoints = new List<Point3d>();
+                firstPoints.Add(firstStart);
+                firstPoints.Add(firstEnd);
+                secondPoints.Add(secondStart);
+                secondPoints.Add(secondEnd);
+                PolylineCurve firstCurve = new PolylineCurve(firstPoints);
+                PolylineCurve secondCurve = new PolylineCurve(secondPoints);
+                List<PolylineCurve> curves = new List<PolylineCurve>()
         {
-          _polylineCurve,
-          polylineCurve
+          firstCurve,
+          secondCurve
         };
-                this.edgePairCurves.Add(edgePair.Key, polylineCurveList);
+                this.edgePairCurves.Add(edgePair.Key, curves);
             }
             return this.edgePairCurves;
         }
@@ -425,10 +425,10 @@ namespace Gumballs
             this.selectedSegments = new HashSet<Polyline>();
             foreach (int index in this.selection.Item1)
             {
-                Polyline _polyline = new Polyline();
-                _polyline.Add((Point3d)this.clayObject.PrimitiveClay.Vertices[this.clayObject.PrimitiveClay.Edges[index].I].Location);
-                _polyline.Add((Point3d)this.clayObject.PrimitiveClay.Vertices[this.clayObject.PrimitiveClay.Edges[index].J].Location);
-                Polyline key = _polyline;
+                Polyline segment = new Polyline();
+                segment.Add((Point3d)this.clayObject.PrimitiveClay.Vertices[this.clayObject.PrimitiveClay.Edges[index].I].Location);
+                segment.Add((Point3d)this.clayObject.PrimitiveClay.Vertices[this.clayObject.PrimitiveClay.Edges[index].J].Location);
+                Polyline key = segment;
                 this.selectedSegments.Add(key);
             }
             return count;
