@@ -144,8 +144,7 @@ namespace Gumballs
             // pairs, a selection of 1 to 3 edges or exactly 6 passes, and 4 or 5 fails.
             if (this.selection.Item1.Count > halfPairCount)
             {
-                int num3 = pairCount;
-                if (this.selection.Item1.Count != num3)
+                if (this.selection.Item1.Count != pairCount)
                 {
                     message = Localize.sThe_selection_is_invalid;
                     return false;
@@ -192,9 +191,8 @@ namespace Gumballs
         double.MaxValue
             }).Min();
             this.ComputeOffsetPoints(cursorDistance);
-            foreach (KeyValuePair<int, List<int>> keyValuePair in this.edgePairs)
+            foreach (KeyValuePair<int, List<int>> edgePair in this.edgePairs)
             {
-                KeyValuePair<int, List<int>> edgePair = keyValuePair;
                 foreach (int index in edgePair.Value)
                     this.previewCurves.Add(new PolylineCurve(new Point3d[2]
                     {
@@ -386,9 +384,8 @@ namespace Gumballs
             this.edgePairCurves = new Dictionary<int, List<PolylineCurve>>();
             // The shortest edge among all pairs becomes the upper limit for a typed distance.
             this.minimumEdgeLength = double.MaxValue;
-            foreach (KeyValuePair<int, List<int>> keyValuePair in this.edgePairs)
+            foreach (KeyValuePair<int, List<int>> edgePair in this.edgePairs)
             {
-                KeyValuePair<int, List<int>> edgePair = keyValuePair;
                 Point3d firstStart = (Point3d)this.clayObject.PrimitiveClay.Vertices[this.clayObject.PrimitiveClay.Edges[edgePair.Value[0]].I].Location;
                 Point3d firstEnd = (Point3d)this.clayObject.PrimitiveClay.Vertices[this.clayObject.PrimitiveClay.Edges[edgePair.Value[0]].J].Location;
                 Point3d secondStart = (Point3d)this.clayObject.PrimitiveClay.Vertices[this.clayObject.PrimitiveClay.Edges[edgePair.Value[1]].I].Location;
@@ -428,8 +425,7 @@ namespace Gumballs
                 Polyline segment = new Polyline();
                 segment.Add((Point3d)this.clayObject.PrimitiveClay.Vertices[this.clayObject.PrimitiveClay.Edges[index].I].Location);
                 segment.Add((Point3d)this.clayObject.PrimitiveClay.Vertices[this.clayObject.PrimitiveClay.Edges[index].J].Location);
-                Polyline key = segment;
-                this.selectedSegments.Add(key);
+                this.selectedSegments.Add(segment);
             }
             return count;
         }
