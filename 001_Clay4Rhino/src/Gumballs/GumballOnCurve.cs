@@ -74,10 +74,10 @@ namespace Gumballs
 		internal override void OnDirectionPressed()
 		{
 			Point3d point3d = _curve.PointAt(_parameter);
-			bool flag = _curve.Reverse();
-			NurbsCurve nurbsCurve = _curve.Rebuild(_curve.SpanCount, _curve.Degree, false);
+			_curve.Reverse();
+			_curve.Rebuild(_curve.SpanCount, _curve.Degree, false);
 			_domain = _curve.Domain;			
-			bool flag2 = _curve.ClosestPoint(point3d, out _parameter);
+			_curve.ClosestPoint(point3d, out _parameter);
 			if (CurveRebuilt != null)
 			{
 				CurveRebuilt(this, null);
@@ -242,7 +242,7 @@ namespace Gumballs
 			{
 				// The parameter is recomputed from _point here. Reading this property therefore
 				// also overwrites _parameter.
-				bool num = _curve.ClosestPoint(_point, out _parameter);
+				_curve.ClosestPoint(_point, out _parameter);
 				return _parameter;
 			}
 			set
@@ -284,7 +284,7 @@ namespace Gumballs
 				// flipped direction.
 				if (_isOnDirection)
 				{
-					bool flag = vector3d.Reverse();
+					vector3d.Reverse();
 					e.Display.DrawDirectionArrow(_point, vector3d, Color.Black);
 				}
 			}
@@ -305,9 +305,9 @@ namespace Gumballs
 				Point3d point3d;
 				Point3d point3d2;
 				// Moves the point to the spot on the drag curve closest to the mouse ray.
-				bool flag = _dragCurve.ClosestPoints(new LineCurve(_frustrumLine), out point3d, out point3d2);
+				_dragCurve.ClosestPoints(new LineCurve(_frustrumLine), out point3d, out point3d2);
 				_point = point3d;
-				bool flag2 = _curve.ClosestPoint(_point, out _parameter);
+				_curve.ClosestPoint(_point, out _parameter);
 				if (Dragged != null)
 				{
 					Dragged(this, null);
@@ -320,7 +320,7 @@ namespace Gumballs
 		protected override void NotDragging(RhinoViewport activeViewport)
 		{
 			// The point is hovered when the mouse ray passes within the pick tolerance of it.
-			bool num = TestIsOn(_frustrumLine.MinimumDistanceTo(_point) < _sensibilityDistance[activeViewport.Id], out _redraw, ref _isOn);
+			TestIsOn(_frustrumLine.MinimumDistanceTo(_point) < _sensibilityDistance[activeViewport.Id], out _redraw, ref _isOn);
 			double num2 = double.MaxValue;
 			double num3 = _frustrumLine.ClosestPoint(_point, false).DistanceTo(_point);
 			// While the arrow line is unset, its distance stays at MaxValue and can never fall
