@@ -73,11 +73,11 @@ namespace Gumballs
 		/// </summary>
 		internal override void OnDirectionPressed()
 		{
-			Point3d point3d = _curve.PointAt(_parameter);
+			Point3d point = _curve.PointAt(_parameter);
 			_curve.Reverse();
 			_curve.Rebuild(_curve.SpanCount, _curve.Degree, false);
 			_domain = _curve.Domain;			
-			_curve.ClosestPoint(point3d, out _parameter);
+			_curve.ClosestPoint(point, out _parameter);
 			if (CurveRebuilt != null)
 			{
 				CurveRebuilt(this, null);
@@ -275,17 +275,17 @@ namespace Gumballs
 			}
 			if (_showDirection)
 			{
-				Vector3d vector3d = _curve.TangentAt(_parameter);
-				e.Display.DrawDirectionArrow(_point, vector3d, Color.White);
+				Vector3d tangent = _curve.TangentAt(_parameter);
+				e.Display.DrawDirectionArrow(_point, tangent, Color.White);
 				// Kept as a line twice the pick tolerance long so that NotDragging can hit-test
 				// the arrow.
-				_directionLine = new Line(_point, vector3d * _sensibilityDistance[e.Viewport.Id] * 2.0);
+				_directionLine = new Line(_point, tangent * _sensibilityDistance[e.Viewport.Id] * 2.0);
 				// While hovered, a second arrow in black points the other way to preview the
 				// flipped direction.
 				if (_isOnDirection)
 				{
-					vector3d.Reverse();
-					e.Display.DrawDirectionArrow(_point, vector3d, Color.Black);
+					tangent.Reverse();
+					e.Display.DrawDirectionArrow(_point, tangent, Color.Black);
 				}
 			}
 		}
@@ -302,11 +302,11 @@ namespace Gumballs
 		{
 			if (Draggable)
 			{
-				Point3d point3d;
-				Point3d point3d2;
+				Point3d pointOnDragCurve;
+				Point3d pointOnRay;
 				// Moves the point to the spot on the drag curve closest to the mouse ray.
-				_dragCurve.ClosestPoints(new LineCurve(_frustrumLine), out point3d, out point3d2);
-				_point = point3d;
+				_dragCurve.ClosestPoints(new LineCurve(_frustrumLine), out pointOnDragCurve, out pointOnRay);
+				_point = pointOnDragCurve;
 				_curve.ClosestPoint(_point, out _parameter);
 				if (Dragged != null)
 				{
@@ -321,19 +321,19 @@ namespace Gumballs
 		{
 			// The point is hovered when the mouse ray passes within the pick tolerance of it.
 			TestIsOn(_frustrumLine.MinimumDistanceTo(_point) < _sensibilityDistance[activeViewport.Id], out _redraw, ref _isOn);
-			double num2 = double.MaxValue;
-			double num3 = _frustrumLine.ClosestPoint(_point, false).DistanceTo(_point);
+			double arrowDistance = double.MaxValue;
+			double pointDistance = _frustrumLine.ClosestPoint(_point, false).DistanceTo(_point);
 			// While the arrow line is unset, its distance stays at MaxValue and can never fall
 			// within tolerance.
 			if (_directionLine != Line.Unset)
 			{
-				num2 = _directionLine.MinimumDistanceTo(_frustrumLine);
+				arrowDistance = _directionLine.MinimumDistanceTo(_frustrumLine);
 			}
 			// The arrow is tested only when the point is out of range, so the point wins when both
 			// are close.
-			if (!(num3 < _sensibilityDistance[activeViewport.Id]) && true == _showDirection)
+			if (!(pointDistance < _sensibilityDistance[activeViewport.Id]) && true == _showDirection)
 			{
-				TestIsOn(num2 < _sensibilityDistance[activeViewport.Id], out _redraw, ref _isOnDirection);
+				TestIsOn(arrowDistance < _sensibilityDistance[activeViewport.Id], out _redraw, ref _isOnDirection);
 			}
 			// A hidden point can never be hovered, whatever the distance test set.
 			if (!_showPoint)
