@@ -79,8 +79,7 @@ namespace Clay4Rhino.Commands.Edition
 
             Dictionary<Guid, ObjectSelectionState> objectDictionary;
 
-            bool flag = AquireObjectToEdit(out objectDictionary);
-            if (!flag)
+            if (!AquireObjectToEdit(out objectDictionary))
             {
                 Dispose();
                 return Result.Nothing;
@@ -214,7 +213,7 @@ namespace Clay4Rhino.Commands.Edition
             for (int i = 1; i < objectDictionary.Count; i++)
             {
                 var e = objectDictionary.ElementAt(i);
-                bool flag = doc.Objects.Delete(e.Key,true);
+                doc.Objects.Delete(e.Key,true);
             }
 
             Dispose();
@@ -226,14 +225,14 @@ namespace Clay4Rhino.Commands.Edition
         {
 
 
-            bool flag = doc.Objects.Replace(new ObjRef(objectToChange.Id), clayObject);
+            doc.Objects.Replace(new ObjRef(objectToChange.Id), clayObject);
             doc.Objects.UnselectAll();
 
             GumballController.GetCurrent().Activate(false, default(Plane));
             
             // The replacement object is selected by its own Id after all other objects are
             // unselected.
-            flag = doc.Objects.Select(new ObjRef(clayObject.Id));
+            doc.Objects.Select(new ObjRef(clayObject.Id));
         }
 
 
