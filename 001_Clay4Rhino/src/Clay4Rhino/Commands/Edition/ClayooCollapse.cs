@@ -271,7 +271,7 @@ namespace Clay4Rhino.Commands.Edition
 
 
 
-        private List<Clay> getClaysToCollapse(Dictionary<Guid, ObjectSelectionState> objectDictionary, List<List<int>> selectionsList, Point3d p3d, bool flag)
+        private List<Clay> getClaysToCollapse(Dictionary<Guid, ObjectSelectionState> objectDictionary, List<List<int>> selectionsList, Point3d p3d, bool symmetry)
         {
 
             List<Clay> meshList = new List<Clay>(objectDictionary.Count);
@@ -284,7 +284,7 @@ namespace Clay4Rhino.Commands.Edition
 
                 
 
-                Clay orig_clayCopy = new Clay(flag ? sco.Value.ClayObjectSelected.GetClay() : sco.Value.ClayObjectSelected.PrimitiveClay);
+                Clay orig_clayCopy = new Clay(symmetry ? sco.Value.ClayObjectSelected.GetClay() : sco.Value.ClayObjectSelected.PrimitiveClay);
 
                 // selectionsList[i] belongs to the i-th dictionary entry, because both methods
                 // walk the same unchanged dictionary in the same order.
@@ -299,7 +299,7 @@ namespace Clay4Rhino.Commands.Edition
 
         }
 
-        private List<List<int>> getAllObjectsSelectionCollapseList(Dictionary<Guid, ObjectSelectionState> objectDictionary, bool flag, out Point3d centerPoint)
+        private List<List<int>> getAllObjectsSelectionCollapseList(Dictionary<Guid, ObjectSelectionState> objectDictionary, bool symmetry, out Point3d centerPoint)
         {
 
             List<List<int>> ret = new List<List<int>>(objectDictionary.Count);
@@ -308,11 +308,11 @@ namespace Clay4Rhino.Commands.Edition
             int verticesCount = 0;
             foreach (var key in objectDictionary)
             {
-                // The clay source and the selection must be picked by the same flag as in
+                // The clay source and the selection must be picked by the same symmetry as in
                 // getClaysToCollapse. Otherwise the returned indices would refer to a different
                 // vertex list.
-                var clay = flag ? key.Value.ClayObjectSelected.GetClay() : key.Value.ClayObjectSelected.PrimitiveClay;
-                List<int> selectionCollapse = flag ? key.Value.OperationSelection : key.Value.DocumentSelection;
+                var clay = symmetry ? key.Value.ClayObjectSelected.GetClay() : key.Value.ClayObjectSelected.PrimitiveClay;
+                List<int> selectionCollapse = symmetry ? key.Value.OperationSelection : key.Value.DocumentSelection;
                 ClayMeshing.SelectionState aoe = ClayMeshing.BitArrayHelpers.ResolveSelection(clay, SelectionCallback.Instance.SelectionMode, selectionCollapse);
 
                 if (aoe.HasError)
