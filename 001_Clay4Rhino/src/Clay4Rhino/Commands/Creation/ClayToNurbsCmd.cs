@@ -142,7 +142,7 @@ namespace Clay4Rhino.Commands.Creation
 
 			// Each converted surface moves the meter one step. totCount is the sum of surface
 			// counts, so two clays with 6 and 4 surfaces give a range of 0 to 10.
-			EventHandler h = (s, e) => { var num = StatusBar.UpdateProgressMeter(1, false); };
+			EventHandler h = (s, e) => { StatusBar.UpdateProgressMeter(1, false); };
 
             BezierBrepConversion.BezierBrepBuilder.Progress += h;
 
