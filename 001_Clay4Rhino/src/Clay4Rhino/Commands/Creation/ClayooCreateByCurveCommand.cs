@@ -163,7 +163,7 @@ namespace Clay4Rhino.Commands.Creation {
 				return false;
 			}
 
-			if (!Get(replay, out var obj1, out var model)) {
+			if (!Get(replay, out var oldObject, out var model)) {
 				return false;
 			}
 
@@ -177,10 +177,10 @@ namespace Clay4Rhino.Commands.Creation {
 
 			// The old object gives up its link before it is replaced, and the new object takes
 			// over its ClayGuid so it stays tied to the hidden history point.
-			obj1.IsIdAssigned = false;
-			_ = RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(obj1.Id), m);
+			oldObject.IsIdAssigned = false;
+			_ = RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(oldObject.Id), m);
 
-			m.ClayGuid = obj1.ClayGuid;
+			m.ClayGuid = oldObject.ClayGuid;
 			m.IsIdAssigned = true;
 
 			//add point for gumball
