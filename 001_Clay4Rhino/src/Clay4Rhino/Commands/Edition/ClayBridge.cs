@@ -275,13 +275,13 @@ namespace Clay4Rhino.Commands.Edition
             // FlagOne ends true only when both groups are entirely naked edges. FlagThree is set
             // when both groups check as something other than NonNaked.
             closeData = new FlagSet() { FlagTwo = true, FlagOne = false };
-            var obj = objects[0];
+            var firstObject = objects[0];
             
             //get the two boundaries
-            var obj2 = objects.Length == 2 ? objects[1] : obj;
-            groups = ClayMeshing.RegionTopology.FindConnectedFaceGroups(obj.PrimitiveClay, obj.GetSelectionData().Item1);
+            var secondObject = objects.Length == 2 ? objects[1] : firstObject;
+            groups = ClayMeshing.RegionTopology.FindConnectedFaceGroups(firstObject.PrimitiveClay, firstObject.GetSelectionData().Item1);
 
-            var r = ClayMeshing.RegionTopology.ComputeBoundaryLoops(obj.PrimitiveClay, groups[0]);
+            var r = ClayMeshing.RegionTopology.ComputeBoundaryLoops(firstObject.PrimitiveClay, groups[0]);
 
 
 
@@ -292,7 +292,7 @@ namespace Clay4Rhino.Commands.Edition
             }
             if (objects.Length == 2)
             {
-                groups.AddRange(ClayMeshing.RegionTopology.FindConnectedFaceGroups(obj2.PrimitiveClay, obj2.GetSelectionData().Item1));
+                groups.AddRange(ClayMeshing.RegionTopology.FindConnectedFaceGroups(secondObject.PrimitiveClay, secondObject.GetSelectionData().Item1));
                 // An empty group is added so indexing groups[1] below does not throw when the
                 // second object yields no border.
                 if (groups.Count < 2)
@@ -309,15 +309,15 @@ namespace Clay4Rhino.Commands.Edition
                     return false;
                 }
             }
-            r = ClayMeshing.RegionTopology.ComputeBoundaryLoops(obj2.PrimitiveClay, groups[1]);
+            r = ClayMeshing.RegionTopology.ComputeBoundaryLoops(secondObject.PrimitiveClay, groups[1]);
             if (r.HasError || r.InnerIndices.Count == 0)
             {
                 RhinoApp.WriteLine(LocalizationGlobal.Localization.Localize.sSelection_must_be_loop);
                 return false;
             }
 
-            ClayMeshing.RegionTopology.BoundaryState check1 = ClayMeshing.RegionTopology.ClassifyFaceLoop(obj.PrimitiveClay, groups[0], true);
-            ClayMeshing.RegionTopology.BoundaryState check2 = ClayMeshing.RegionTopology.ClassifyFaceLoop(obj2.PrimitiveClay, groups[1], true);
+            ClayMeshing.RegionTopology.BoundaryState check1 = ClayMeshing.RegionTopology.ClassifyFaceLoop(firstObject.PrimitiveClay, groups[0], true);
+            ClayMeshing.RegionTopology.BoundaryState check2 = ClayMeshing.RegionTopology.ClassifyFaceLoop(secondObject.PrimitiveClay, groups[1], true);
 
             // Both groups must give the same EdgeCheckType, or they cannot be bridged together.
             if (check1 == check2)
@@ -327,7 +327,7 @@ namespace Clay4Rhino.Commands.Edition
                     closeData.FlagOne = true;
                     // For NonNaked groups, every selected edge on both objects must be an open
                     // edge.
-                    var allEdges = ClayMeshing.BitArrayHelpers.SelectWhere(obj.PrimitiveClay, ClayMeshing.BitArrayHelpers.IsBoundaryEdge).Indices;
+                    var allEdges = ClayMeshing.BitArrayHelpers.SelectWhere(firstObject.PrimitiveClay, ClayMeshing.BitArrayHelpers.IsBoundaryEdge).Indices;
 
                     foreach (var e in groups[0])
                     {
@@ -343,7 +343,7 @@ namespace Clay4Rhino.Commands.Edition
                         RhinoApp.WriteLine(LocalizationGlobal.Localization.Localize.sEdges_must_be_all_naked);
                         return false;
                     }
-                    allEdges = ClayMeshing.BitArrayHelpers.SelectWhere(obj2.PrimitiveClay, ClayMeshing.BitArrayHelpers.IsBoundaryEdge).Indices;
+                    allEdges = ClayMeshing.BitArrayHelpers.SelectWhere(secondObject.PrimitiveClay, ClayMeshing.BitArrayHelpers.IsBoundaryEdge).Indices;
                     foreach (var e in groups[1])
                     {
                         if (!allEdges.Contains(e))
