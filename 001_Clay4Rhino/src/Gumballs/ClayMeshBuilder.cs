@@ -96,30 +96,30 @@ namespace Gumballs
 
         internal static Clay ConvertToClay(ClayooSurface surface, int smoothLevel)
         {
-            Clay v = new Clay(surface.Faces.Count, surface.Vertices.Count, surface.Edges.Count);
-            List<Point3f> list = new List<Point3f>();
+            Clay clay = new Clay(surface.Faces.Count, surface.Vertices.Count, surface.Edges.Count);
+            List<Point3f> points = new List<Point3f>();
 
             for (int i = 0; i < surface.Vertices.Count; i++)
             {
                 ClayKernel.Geometry.Deprecated.V11.Vertex vertex = surface.Vertices[i];
-                list.Add(ClayMeshing.PointExtensions.ToPoint3f(vertex.MPoint));
+                points.Add(ClayMeshing.PointExtensions.ToPoint3f(vertex.MPoint));
             }
-            List<List<int>> list2 = new List<List<int>>();
+            List<List<int>> faces = new List<List<int>>();
             for (int j = 0; j < surface.Faces.Count; j++)
             {
                 ClayKernel.Geometry.Deprecated.V11.Face face = surface.Faces[j];
-                list2.Add(face.Vertices);
+                faces.Add(face.Vertices);
             }
 
-            BuildTopology(ref v, list, list2);
+            BuildTopology(ref clay, points, faces);
             
 
-            foreach (int i1 in surface.Edges.CreaseEdges)
+            foreach (int edgeIndex in surface.Edges.CreaseEdges)
             {
-                v.Edges[i1].Lock();
+                clay.Edges[edgeIndex].Lock();
             }
 
-            return v;
+            return clay;
         }
 
         /// <summary>
