@@ -90,9 +90,9 @@ namespace Gumballs
           return Result.Success;
         }
       }
-      foreach (Guid vCon in hiddenObjectIds)
+      foreach (Guid hiddenId in hiddenObjectIds)
       {
-        RhinoDoc.ActiveDoc.Objects.Show(vCon,
+        RhinoDoc.ActiveDoc.Objects.Show(hiddenId,
           true);
       }
       // A confirm without a view model also lands here and is reported as Failure.
@@ -104,9 +104,9 @@ namespace Gumballs
     {
       if (base.RunCommand(doc, mode) != Result.Success)
       {
-        foreach (Guid vCon in hiddenObjectIds)
+        foreach (Guid hiddenId in hiddenObjectIds)
         {
-          RhinoDoc.ActiveDoc.Objects.Show(vCon,
+          RhinoDoc.ActiveDoc.Objects.Show(hiddenId,
             true);
         }
         return Result.Failure;
