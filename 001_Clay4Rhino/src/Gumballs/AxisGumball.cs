@@ -151,9 +151,9 @@ namespace Gumballs
          return vAxis > 0 ? zoneDrag.Length : -zoneDrag.Length;
       }
 
-      public void MoveHandle(Vector3d zoneDrag, double num)
+      public void MoveHandle(Vector3d zoneDrag, double distance)
       {
-         // Unitize normalises this local copy in place, so in the planar and uniform cases num is
+         // Unitize normalises this local copy in place, so in the planar and uniform cases distance is
          // a distance along the drag direction.
          var u = zoneDrag.Unitize();
 
@@ -161,31 +161,31 @@ namespace Gumballs
          {
             case DragMode.X:
                _pointX_User = new Point3d(_pointX[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewportID]);
-               _pointX_User.Transform(Rhino.Geometry.Transform.Translation(_plane.XAxis * num));
+               _pointX_User.Transform(Rhino.Geometry.Transform.Translation(_plane.XAxis * distance));
                break;
             case DragMode.Y:
                _pointY_User = new Point3d(_pointY[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewportID]);
-               _pointY_User.Transform(Rhino.Geometry.Transform.Translation(_plane.YAxis * num));
+               _pointY_User.Transform(Rhino.Geometry.Transform.Translation(_plane.YAxis * distance));
                break;
             case DragMode.Z:
                _pointZ_User = new Point3d(_pointZ[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewportID]);
-               _pointZ_User.Transform(Rhino.Geometry.Transform.Translation(_plane.ZAxis * num));
+               _pointZ_User.Transform(Rhino.Geometry.Transform.Translation(_plane.ZAxis * distance));
                break;
             case DragMode.Normal:
                _pointNormal_User = new Point3d(_pointNormalDictionnary[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewportID]);
-               _pointNormal_User.Transform(Rhino.Geometry.Transform.Translation(zoneDrag * num));
+               _pointNormal_User.Transform(Rhino.Geometry.Transform.Translation(zoneDrag * distance));
                break;
             case DragMode.XY:
                _pointXy_User = new Point3d(XyPlaneOrigins[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Id]);
-               _pointXy_User.Transform(Rhino.Geometry.Transform.Translation(zoneDrag * num));
+               _pointXy_User.Transform(Rhino.Geometry.Transform.Translation(zoneDrag * distance));
                break;
             case DragMode.YZ:
                _pointYz_User = new Point3d(YzPlaneOrigins[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Id]);
-               _pointYz_User.Transform(Rhino.Geometry.Transform.Translation(zoneDrag * num));
+               _pointYz_User.Transform(Rhino.Geometry.Transform.Translation(zoneDrag * distance));
                break;
             case DragMode.ZX:
                _pointZx_User = new Point3d(ZxPlaneOrigins[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Id]);
-               _pointZx_User.Transform(Rhino.Geometry.Transform.Translation(zoneDrag * num));
+               _pointZx_User.Transform(Rhino.Geometry.Transform.Translation(zoneDrag * distance));
                break;
             default:
                // DragMode.None has no handle to move.
