@@ -155,7 +155,7 @@ namespace Gumballs
       {
          // Unitize normalises this local copy in place, so in the planar and uniform cases distance is
          // a distance along the drag direction.
-         var u = zoneDrag.Unitize();
+         zoneDrag.Unitize();
 
          switch (_gumballMode)
          {
