@@ -364,10 +364,10 @@ namespace Gumballs
          }
 
          Point3d a, b;
-         var curve1 = new LineCurve(frustrumRays, userFrustrumArrow);
+         var guideLine = new LineCurve(frustrumRays, userFrustrumArrow);
          // a lies on the gumball guide line and b on the mouse ray. a becomes the dragged handle's
          // user point.
-         curve1.ClosestPoints(new LineCurve(_frustrumLine), out a, out b);
+         guideLine.ClosestPoints(new LineCurve(_frustrumLine), out a, out b);
 
          _vector = a - b;
 
