@@ -11,10 +11,10 @@ namespace Clay4Rhino.Gumballs
     {
         private readonly NumericUpDown _number;
 
-        /// <param name="num">The value shown when the box opens.</param>
+        /// <param name="initialValue">The value shown when the box opens.</param>
         /// <param name="maximum">The largest value that can be typed.</param>
         /// <param name="acceptNegative">Whether values down to minus the maximum can be typed.</param>
-        public TypeNumberDlg(double num, double maximum, bool acceptNegative)
+        public TypeNumberDlg(double initialValue, double maximum, bool acceptNegative)
         {
             FormBorderStyle = FormBorderStyle.None;
             StartPosition = FormStartPosition.Manual;
@@ -23,7 +23,7 @@ namespace Clay4Rhino.Gumballs
             AutoSize = true;
             AutoSizeMode = AutoSizeMode.GrowAndShrink;
 
-            var max = (decimal)Math.Max(maximum, Math.Abs(num));
+            var max = (decimal)Math.Max(maximum, Math.Abs(initialValue));
             _number = new NumericUpDown
             {
                 DecimalPlaces = 3,
@@ -31,7 +31,7 @@ namespace Clay4Rhino.Gumballs
                 Minimum = acceptNegative ? -max : 0,
                 Width = 90
             };
-            _number.Value = Math.Max(_number.Minimum, Math.Min(_number.Maximum, (decimal)num));
+            _number.Value = Math.Max(_number.Minimum, Math.Min(_number.Maximum, (decimal)initialValue));
             Controls.Add(_number);
         }
 
