@@ -86,18 +86,18 @@ namespace Clay4Rhino.Commands.Creation
             _commandLine.AddOptionDouble(LocalizationGlobal.Localization.Localize.sDiameter, ref _diameterOption);
 
 
-            int index1 = _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sSeal_Width), ref _sealWidthOption);            
-            int index2 = _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sSeal_Depth), ref _sealDepthOption);
-            int index3 = _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sCorner_Width), ref _moveCornerWidthOption);
-            int index4 = _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sCorner_Depth), ref _moveCornerDepthOption);
-            int index5 = _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sTop_Width), ref _topWidthOption);
-            int index6 = _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sTop_Thickness), ref _topThicknessOption);
+            _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sSeal_Width), ref _sealWidthOption);            
+            _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sSeal_Depth), ref _sealDepthOption);
+            _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sCorner_Width), ref _moveCornerWidthOption);
+            _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sCorner_Depth), ref _moveCornerDepthOption);
+            _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sTop_Width), ref _topWidthOption);
+            _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sTop_Thickness), ref _topThicknessOption);
 
-            int index7 = _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sShoulder_Width), ref _shoulderWidthOption);
-            int index8 = _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sShoulder_Thickness), ref _shoulderThicknessOption);
+            _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sShoulder_Width), ref _shoulderWidthOption);
+            _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sShoulder_Thickness), ref _shoulderThicknessOption);
             _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sMiddle_Width), ref _middleWidthOption);
-            int index9 = _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sMiddle_Thickness), ref _middleThicknessOption);
-            int index10 = _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sBottom_Width), ref _bottomWidthOption);
+            _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sMiddle_Thickness), ref _middleThicknessOption);
+            _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sBottom_Width), ref _bottomWidthOption);
             _commandLine.AddOptionDouble(ToCommandLineName(LocalizationGlobal.Localization.Localize.sBottom_Thickness), ref _bottomThicknessOption);
             
         }
