@@ -473,8 +473,8 @@ namespace Clay4Rhino.Commands.Creation
         private bool ReadHistory(ReplayHistoryData replayData, out ClayObjectBase geo, out DoubleRailSweep sweep)
         {
             sweep = null;
-            bool b1 = replayData.TryGetInt(13, out int count);
-            bool b2 = replayData.TryGetGuid(9, out Guid idRecord);
+            replayData.TryGetInt(13, out int count);
+            replayData.TryGetGuid(9, out Guid idRecord);
             geo = RhinoDoc.ActiveDoc.Objects.Find(idRecord) as ClayObjectBase;
             if (geo == null)
                 return false;
@@ -488,8 +488,8 @@ namespace Clay4Rhino.Commands.Creation
 
             }
 
-            bool b3 = replayData.TryGetInt(2, out sweep.InitialPointCount);
-            bool b4 = replayData.TryGetInt(3, out sweep.MaxPointCount);
+            replayData.TryGetInt(2, out sweep.InitialPointCount);
+            replayData.TryGetInt(3, out sweep.MaxPointCount);
             return true;
         }
 
@@ -502,12 +502,12 @@ namespace Clay4Rhino.Commands.Creation
             HistoryRecord history = new HistoryRecord(this, 6);
             WriteHistory(history, orRail1, orRail2, objRefsProfiles, _viewModel.SweepModel);
 
-            bool b1 = history.SetGuid(9, clayGeo.Id);
+            history.SetGuid(9, clayGeo.Id);
 
             Guid idPoint = RhinoDoc.ActiveDoc.Objects.AddPoint(objRefsProfiles[0].Curve().PointAtStart, null, history, false);
             ((ClayObjectBase)RhinoDoc.ActiveDoc.Objects.Find(clayGeo.Id)).ClayGuid = idPoint;
             ((ClayObjectBase)RhinoDoc.ActiveDoc.Objects.Find(clayGeo.Id)).IsIdAssigned = true;
-            bool b2 = RhinoDoc.ActiveDoc.Objects.Hide(idPoint, true);
+            RhinoDoc.ActiveDoc.Objects.Hide(idPoint, true);
 
         }
 
@@ -517,18 +517,18 @@ namespace Clay4Rhino.Commands.Creation
         /// </summary>
         private void WriteHistory(HistoryRecord history, ObjRef orRail1, ObjRef orRail2, ObjRef[] objRefsProfiles, DoubleRailSweep sweep)
         {
-            bool b1 = history.SetInt(13, sweep.SectionCurves.Count);
+            history.SetInt(13, sweep.SectionCurves.Count);
 
-            bool b2 = history.SetInt(2, sweep.InitialPointCount);
-            bool b3 = history.SetInt(3, sweep.MaxPointCount);
+            history.SetInt(2, sweep.InitialPointCount);
+            history.SetInt(3, sweep.MaxPointCount);
 
-            bool b4 = history.SetObjRef(0, orRail1);
+            history.SetObjRef(0, orRail1);
             history.SetObjRef(1, orRail2);
 
             int j = 100;
             for (int i = 0; i < objRefsProfiles.Length; i++)
             {
-                bool b5 = history.SetObjRef(j, objRefsProfiles[i]);
+                history.SetObjRef(j, objRefsProfiles[i]);
                 j++;
             }
         }
