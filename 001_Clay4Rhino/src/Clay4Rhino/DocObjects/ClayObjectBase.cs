@@ -638,8 +638,8 @@ namespace Clay4Rhino.DocObjects
             // or an edge return false.
             if (check && flags == PickContext.MeshHitFlag.Face)
             {
-                var index1 = new ComponentIndex(ComponentIndexType.MeshFace, pointIndex);
-                retVal = new PickedComponent(index1, picker, this.IsSubObjectSelected(MapToSmoothVertices(new[] { index1 })[0]));
+                var componentIndex = new ComponentIndex(ComponentIndexType.MeshFace, pointIndex);
+                retVal = new PickedComponent(componentIndex, picker, this.IsSubObjectSelected(MapToSmoothVertices(new[] { componentIndex })[0]));
 
                 return true;
             }
@@ -670,8 +670,8 @@ namespace Clay4Rhino.DocObjects
 
             if (picker.PickFrustumTest(positions, out index, out nearRes, out farRes))
             {
-                var index1 = new ComponentIndex(ComponentIndexType.MeshVertex, indicies[index]);
-                retVal = new PickedComponent(index1, picker, this.IsSubObjectSelected(index1));
+                var componentIndex = new ComponentIndex(ComponentIndexType.MeshVertex, indicies[index]);
+                retVal = new PickedComponent(componentIndex, picker, this.IsSubObjectSelected(componentIndex));
                 return true;
             }
 
@@ -1331,15 +1331,15 @@ namespace Clay4Rhino.DocObjects
 
                         // The pick was made on ActiveMesh. In Panelling it is mapped to the first
                         // matching smooth-mesh component before it is stored as the selection.
-                        var index99 = candidateResult.ComponentIndex;
+                        var componentIndex = candidateResult.ComponentIndex;
                         if (SelectionCallback.Instance.SelectionMode == SelectionMode.Face)
-                            index99 = MapToSmoothVertices(new ComponentIndex[] { candidateResult.ComponentIndex })[0];
+                            componentIndex = MapToSmoothVertices(new ComponentIndex[] { candidateResult.ComponentIndex })[0];
                         if (SelectionCallback.Instance.SelectionMode == SelectionMode.Edge)
-                            index99 = MapToSmoothFaces(new ComponentIndex[] { candidateResult.ComponentIndex })[0];
+                            componentIndex = MapToSmoothFaces(new ComponentIndex[] { candidateResult.ComponentIndex })[0];
 
                         list = new List<ObjRef>();
                         ObjRef item = new ObjRef(this, candidateResult.Picker);
-                        item.SetSelectionComponent(index99);
+                        item.SetSelectionComponent(componentIndex);
                         list.Add(item);
 
                         return list;
@@ -1385,19 +1385,19 @@ namespace Clay4Rhino.DocObjects
                 var topologicalPoint = ActiveMesh.TopologyVertices[row.Value];
                 if (context.PickFrustumTest((Point3d)topologicalPoint, out tN, out tF))
                 {
-                    var index1 = new ComponentIndex(ComponentIndexType.MeshTopologyVertex, PrimitiveMappings.VertexTopologyIndex[row.Key]);
+                    var componentIndex = new ComponentIndex(ComponentIndexType.MeshTopologyVertex, PrimitiveMappings.VertexTopologyIndex[row.Key]);
                     // The key is looked up in PrimitiveMappings, so in Panelling the returned
                     // topology vertex belongs to the smooth mesh even though the frustum test used
                     // BasicMesh.
-                    if (this.IsSubObjectSelected(index1) && Control.ModifierKeys == Keys.Control)
+                    if (this.IsSubObjectSelected(componentIndex) && Control.ModifierKeys == Keys.Control)
                     {
-                        SelectComponent(index1, false, true, true);
+                        SelectComponent(componentIndex, false, true, true);
                         changedSelection = true;
                     }
                     else if (Control.ModifierKeys != Keys.Control)
                     {
                         var picker = new ObjRef(Id);
-                        picker.SetSelectionComponent(index1);
+                        picker.SetSelectionComponent(componentIndex);
                         targets.Add(picker);
                     }
                 }
@@ -2020,9 +2020,9 @@ namespace Clay4Rhino.DocObjects
         {
             var edgeMappings = _mappingsSmooth.TopologyEdgeToEdges;
 
-            var from1 = source.ComponentIndex;
+            var sourceIndex = source.ComponentIndex;
             
-            var indices = edgeMappings[from1.Index];
+            var indices = edgeMappings[sourceIndex.Index];
             var expandedIndices = new List<int>();
 
             foreach (var target in indices)
