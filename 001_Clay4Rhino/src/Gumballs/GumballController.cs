@@ -251,9 +251,9 @@ namespace Gumballs
         {
             foreach (var item in _singlePickGumball.Gumballs)
             {
-                foreach (var item2 in item.Item2)
+                foreach (var previewObject in item.Item2)
                 {
-                    item2.Draw(e);
+                    previewObject.Draw(e);
                 }
             }
 
@@ -324,12 +324,12 @@ namespace Gumballs
             {
                 foreach (var item in _multipleChoiceGumball.GumballGroups)
                 {
-                    foreach (var item2 in item.Item2)
+                    foreach (var gumball in item.Item2)
                     {
-                        item2.OnBeginMove -= OnGumballBeginMove;
-                        item2.OnChange -= OnGumballChange;
-                        item2.OnEndMove -= OnGumballEndMove;
-                        item2.OnChangeExtrude -= OnGumballChangeExtrude;
+                        gumball.OnBeginMove -= OnGumballBeginMove;
+                        gumball.OnChange -= OnGumballChange;
+                        gumball.OnEndMove -= OnGumballEndMove;
+                        gumball.OnChangeExtrude -= OnGumballChangeExtrude;
                     }
                 }
             }
