@@ -201,12 +201,12 @@ namespace Clay4Rhino.Commands.Edition.Symmetry {
 			// Every object except the preview is locked, so picking can only hit the preview. The
 			// ids are recorded so the locks can be undone.
 			var objEnum = doc.Objects.GetObjectList(new ObjectEnumeratorSettings());
-			var objEnum1 = objEnum.GetEnumerator();
+			var enumerator = objEnum.GetEnumerator();
 			List<Guid> lockedObject = new List<Guid>();
-			while (objEnum1.MoveNext()) {
-				if (objEnum1.Current.Id != clayObject.Id) {
-					bool unlock = doc.Objects.Lock(objEnum1.Current.Id, false);
-					lockedObject.Add(objEnum1.Current.Id);
+			while (enumerator.MoveNext()) {
+				if (enumerator.Current.Id != clayObject.Id) {
+					bool unlock = doc.Objects.Lock(enumerator.Current.Id, false);
+					lockedObject.Add(enumerator.Current.Id);
 				}
 			}
 
