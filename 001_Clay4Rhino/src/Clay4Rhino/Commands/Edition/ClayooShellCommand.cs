@@ -231,8 +231,8 @@ namespace Clay4Rhino.Commands.Edition
                 // Rebuilt on every pass from _d, so its InitialValue always equals the current
                 // distance.
                 var currentDist = new OptionDouble(_d);
-                int optId2 = _commandLine.AddOptionDouble(new LocalizeStringPair(Common.sDistance, ToCommandLineName(Localize.sDistance)), ref currentDist);
-                var optId1 = _commandLine.AddOptionToggle(new LocalizeStringPair(Common.sShellMode, ToCommandLineName(Localize.sShellMode)), ref shellModeOption);
+                _commandLine.AddOptionDouble(new LocalizeStringPair(Common.sDistance, ToCommandLineName(Localize.sDistance)), ref currentDist);
+                _commandLine.AddOptionToggle(new LocalizeStringPair(Common.sShellMode, ToCommandLineName(Localize.sShellMode)), ref shellModeOption);
 
                 Rhino.Input.GetResult res = _commandLine.Get();
 
@@ -248,7 +248,7 @@ namespace Clay4Rhino.Commands.Edition
                     }
                     else
                     {
-                        bool resPreview = shellSolver.ExecuteWith(new object[] { _d, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, shellModeOption.CurrentValue });
+                        shellSolver.ExecuteWith(new object[] { _d, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, shellModeOption.CurrentValue });
                         bool sharedPreview = shellSolver.Execute();
                     }
                     // there is an option to continue
@@ -299,8 +299,8 @@ namespace Clay4Rhino.Commands.Edition
                 }
 
                 // update the display
-                bool resPreview2 = shellSolver.ExecuteWith(new object[] { _d, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, shellModeOption.CurrentValue });
-                bool bakeSuccess = shellSolver.Execute();
+                shellSolver.ExecuteWith(new object[] { _d, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, shellModeOption.CurrentValue });
+                shellSolver.Execute();
                 _shellResult = shellSolver.Output;
 
                 // On failure the previous preview stays on screen and the loop asks again.
