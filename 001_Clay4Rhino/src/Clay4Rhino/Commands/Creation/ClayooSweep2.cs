@@ -90,11 +90,11 @@ namespace Clay4Rhino.Commands.Creation
         protected override void PopulateCommandLine()
         {
             _commandLine.ClearCommandOptions();
-            int sectionsOptionIndex = _commandLine.AddOptionInteger(Localization.Localize.sSegments, ref _dbDivCrvU);
-            int sectionsOptionIndex1 = _commandLine.AddOptionInteger(ToCommandLineName(Localization.Localize.sSegments_Along), ref _dbDivCrvV);
+            _commandLine.AddOptionInteger(Localization.Localize.sSegments, ref _dbDivCrvU);
+            _commandLine.AddOptionInteger(ToCommandLineName(Localization.Localize.sSegments_Along), ref _dbDivCrvV);
             // Only Flip Rail 1 is offered on the command line. FlipRail2 changes only through the
             // side panel, though its option value is still pushed into the view model.
-            int rail1OptionIndex = _commandLine.AddOptionToggle(ToCommandLineName(Localization.Localize.sFlip_Rail), ref _flipRail1);
+            _commandLine.AddOptionToggle(ToCommandLineName(Localization.Localize.sFlip_Rail), ref _flipRail1);
         }
 
         protected override Result RunCommand(RhinoDoc doc, RunMode mode)
