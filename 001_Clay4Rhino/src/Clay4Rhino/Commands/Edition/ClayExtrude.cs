@@ -528,13 +528,13 @@ namespace Clay4Rhino.Commands.Edition
             _gumballSimple2Way.OnDragging += GumballSimple_OnChange;
             _gumballSimple2Way.OnChange += GumballSimple_OnChange;
 
-            var cach1 = _viewModel.FalseEvent;
+            var falseEvent = _viewModel.FalseEvent;
             _viewModel.FalseEvent = true;
             // Unset clears any direction left by an earlier plane gumball, so this mode does not
             // use it.
             _viewModel.ForcedDirection = Vector3d.Unset;
             GumballSimple_OnChange(this, null);
-            _viewModel.FalseEvent = cach1;
+            _viewModel.FalseEvent = falseEvent;
 
         }
 
