@@ -788,7 +788,7 @@ namespace Gumballs
 				}
 				// object handle update
 				SetDisplayHooks(false);
-				var ok1 = doc.EndUndoRecord(uiid);
+				doc.EndUndoRecord(uiid);
 				for (int i = 0; i < gumballGroups.Count; i++)
 				{
 					var newChild = gumballGroups[i].Item1.clayObject;
