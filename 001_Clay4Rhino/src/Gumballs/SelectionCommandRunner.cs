@@ -38,12 +38,12 @@ namespace Gumballs
                 {
                     // The crease is applied to a Recon selection, so other modes are converted
                     // first.
-                    var test1 = ClayMeshing.BitArrayHelpers.ConvertSelection(pair.Value.ClayObjectSelected.GetClay(), selectionMode, SelectionMode.Recon, newselection, false);
-                    if (test1.HasError)
+                    var conversion = ClayMeshing.BitArrayHelpers.ConvertSelection(pair.Value.ClayObjectSelected.GetClay(), selectionMode, SelectionMode.Recon, newselection, false);
+                    if (conversion.HasError)
                     {
                         throw new Exception("@M_BIM_S32");
                     }
-                    newselection = test1.Indices;
+                    newselection = conversion.Indices;
                     
                 }
 
