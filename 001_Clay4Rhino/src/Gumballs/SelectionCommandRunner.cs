@@ -61,7 +61,7 @@ namespace Gumballs
 
             var newclay = new Clay(obj.GetClay());
             var temp = ClayooSetCreaseCommand.ApplyCrease(newSelection, newclay, obj);
-            var test = RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(obj.Id), temp);
+            RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(obj.Id), temp);
         }
 
     }
