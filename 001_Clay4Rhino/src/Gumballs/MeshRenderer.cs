@@ -214,14 +214,13 @@ namespace Gumballs
             {
                 _register = true;
                 // Three floats per vertex: 100 vertices give 300 floats, which is 1200 bytes.
-                // Doubles are narrowed to float.
                 var vert = new float[mesh.Vertices.Length * 3];
                 for (var i = 0; i < mesh.Vertices.Length; i++)
                 {
                     var n = i * 3;
-                    vert[n] = (float)mesh.Vertices[i].Location.X;
-                    vert[n + 1] = (float)mesh.Vertices[i].Location.Y;
-                    vert[n + 2] = (float)mesh.Vertices[i].Location.Z;
+                    vert[n] = mesh.Vertices[i].Location.X;
+                    vert[n + 1] = mesh.Vertices[i].Location.Y;
+                    vert[n + 2] = mesh.Vertices[i].Location.Z;
                 }
 
                 Gl.glBindBuffer(Gl.GL_ARRAY_BUFFER, indexBuffer[0]);
