@@ -191,9 +191,8 @@ namespace Clay4Rhino.Commands.Creation
            var res = global::Gumballs.ReplayStateFactory.Compute(Parameters);
            SetGeometry(res, null);
 
-            // The cast exposes HasError. After an error nothing below runs and the deltas are left
-            // as they were.
-            if (!((ComputeResult)res).HasError)
+            // After an error nothing below runs and the deltas are left as they were.
+            if (!res.HasError)
             {
                 if (!Parameters.MoveCorner)
                 {
