@@ -317,7 +317,7 @@ namespace Gumballs
             Clay clay = this.clayObject.GetClay();
             symmetricPoints = new Dictionary<int, Point3d>();
             Transform[] mirrorTransforms = this.symmetryInfo.GetMirrorTransforms(false);
-            SymmetrySelection2 pointGroups = ClayMeshing.SymmetrySelector.BuildEdgeSymmetryMap(this.offsetPoints.Keys.ToList<int>(), clay.Edges.Length, this.symmetryInfo);
+            SymmetryGroupMap pointGroups = ClayMeshing.SymmetrySelector.BuildEdgeSymmetryMap(this.offsetPoints.Keys.ToList<int>(), clay.Edges.Length, this.symmetryInfo);
             foreach (KeyValuePair<int, List<SymmetryVertexRef>> keyValuePair in pointGroups)
             {
                 int key = keyValuePair.Key;
@@ -339,7 +339,7 @@ namespace Gumballs
                     }
                 }
             }
-            SymmetrySelection2 edgeGroups = ClayMeshing.SymmetrySelector.BuildEdgeSymmetryMap(selectedEdges, clay.Edges.Length, this.symmetryInfo);
+            SymmetryGroupMap edgeGroups = ClayMeshing.SymmetrySelector.BuildEdgeSymmetryMap(selectedEdges, clay.Edges.Length, this.symmetryInfo);
             List<int> edges = new List<int>();
             BitArray edgeMask = new BitArray(clay.Edges.Length);
             foreach (KeyValuePair<int, List<SymmetryVertexRef>> keyValuePair in edgeGroups)

@@ -115,7 +115,7 @@ namespace Gumballs
             ComponentIndex[] selectedComponents = base.GetSelectedSubObjects();
             if (selectedComponents != null && selectedComponents.Length != 0)
             {
-                SymmetrySelection2 selection = ClayMeshing.SymmetrySelector.BuildSymmetryMap(this.GetSelectionData().Item1, SelectionCallback.Instance.SelectionMode, this.SymmetryInfo, this._symmetricClay);
+                SymmetryGroupMap selection = ClayMeshing.SymmetrySelector.BuildSymmetryMap(this.GetSelectionData().Item1, SelectionCallback.Instance.SelectionMode, this.SymmetryInfo, this._symmetricClay);
                 childMap = selection.GroupIdsByKey();
             }
 
@@ -162,7 +162,7 @@ namespace Gumballs
                 this.GenerateDualMappings();
             }
 
-            SymmetrySelection2 gripsBySymmetricParentAndMirrorAxis = ClayMeshing.SymmetrySelector.BuildVertexSymmetryMap(usedGrips, this._symmetricClay.Vertices.Length, this.SymmetryInfo);
+            SymmetryGroupMap gripsBySymmetricParentAndMirrorAxis = ClayMeshing.SymmetrySelector.BuildVertexSymmetryMap(usedGrips, this._symmetricClay.Vertices.Length, this.SymmetryInfo);
 
             // A null grouping moves nothing.
             if (gripsBySymmetricParentAndMirrorAxis == null)

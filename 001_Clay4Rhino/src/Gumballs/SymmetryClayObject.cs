@@ -239,7 +239,7 @@ namespace Gumballs
             if (symmetry.HasSymmetry)
             {
                 faces = ClayMeshing.SymmetrySelector.ComputeSymmetricSelection(clay, symmetry, _selection, SelectionMode.Face).Item1;
-                SymmetrySelection2 map = ClayMeshing.SymmetrySelector.BuildSymmetryMap(_selection, SelectionMode.Face, symmetry, clay);
+                SymmetryGroupMap map = ClayMeshing.SymmetrySelector.BuildSymmetryMap(_selection, SelectionMode.Face, symmetry, clay);
                 SymmetrySelectionType selectionType = map == null ? SymmetrySelectionType.MultipleSet : map.GetSelectionType();
                 if (selectionType != SymmetrySelectionType.MultipleSet)
                 {

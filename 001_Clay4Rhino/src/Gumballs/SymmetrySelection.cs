@@ -242,7 +242,7 @@ namespace Gumballs
             symmetryIndex = -1;
             SymmetryInfoV2 symmetryInfo = clayObject.GetSymmetryInfo();
             Clay clay = clayObject.GetClay();
-            SymmetrySelection2 symmetry = ClayMeshing.SymmetrySelector.BuildSymmetryMap(faceSet.EndIndices, SelectionMode.kPoint, symmetryInfo, clay);
+            SymmetryGroupMap symmetry = ClayMeshing.SymmetrySelector.BuildSymmetryMap(faceSet.EndIndices, SelectionMode.kPoint, symmetryInfo, clay);
             if (symmetry == null || symmetry.Count == 0)
             {
                 SelectionCallback.Instance.SymmetryBroken = true;
@@ -253,7 +253,7 @@ namespace Gumballs
             symmetryIndex = symmetry.GetKeyList()[0];
             if (symmetryIndex > 0)
             {
-                SymmetrySelection2 groups = ClayMeshing.SymmetrySelector.BuildEdgeSymmetryMap(faceSet.EndIndices, clay.Edges.Length, symmetryInfo);
+                SymmetryGroupMap groups = ClayMeshing.SymmetrySelector.BuildEdgeSymmetryMap(faceSet.EndIndices, clay.Edges.Length, symmetryInfo);
                 List<int> vertexIndices = new List<int>();
                 using (List<SymmetryVertexRef>.Enumerator enumerator = groups[symmetryIndex].GetEnumerator())
                 {

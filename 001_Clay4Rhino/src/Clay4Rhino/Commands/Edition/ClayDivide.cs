@@ -467,7 +467,7 @@ namespace Clay4Rhino.Commands.Edition
                     {
                         // Finds which symmetry slot the picked edge is in, using the clay before
                         // the split. The vertex is then mapped into that slot in the new clay.
-                        SymmetrySelection2 edgeSymmetry = ClayMeshing.SymmetrySelector.BuildSymmetryMap(new List<int> { divisionParameters.EdgeIndex2 },
+                        SymmetryGroupMap edgeSymmetry = ClayMeshing.SymmetrySelector.BuildSymmetryMap(new List<int> { divisionParameters.EdgeIndex2 },
                             SelectionCallback.Instance.SelectionMode, symmetry, clay);
                         int symmetryIndex = edgeSymmetry.GetKeyList()[0];
                         List<int> mapped = ClayMeshing.SymmetrySelector.GetPrimarySymmetricIndices(new List<int> { lastVertex }, symmetryIndex,
@@ -477,7 +477,7 @@ namespace Clay4Rhino.Commands.Edition
                 }
                 else
                 {
-                    SymmetrySelection2 vertexSymmetry = ClayMeshing.SymmetrySelector.BuildVertexSymmetryMap(new List<int> { divisionParameters.VertexIndex2 },
+                    SymmetryGroupMap vertexSymmetry = ClayMeshing.SymmetrySelector.BuildVertexSymmetryMap(new List<int> { divisionParameters.VertexIndex2 },
                         clay.Vertices.Length, symmetry);
                     int symmetryIndex = vertexSymmetry.GetKeyList()[0];
                     // Slot 0 keeps the picked vertex index as it is. Any other slot maps its first

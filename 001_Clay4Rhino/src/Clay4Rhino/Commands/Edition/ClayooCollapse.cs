@@ -163,7 +163,7 @@ namespace Clay4Rhino.Commands.Edition
 
             // Vertices without a symmetric partner are removed. If that breaks symmetry, the
             // broken state is flagged and the collapse goes ahead as a plain, non-symmetric edit.
-            SymmetrySelection2 op = ClayMeshing.SymmetrySelector.BuildSymmetryMap(mesh.GetSelectionData().Item1, SelectionCallback.Instance.SelectionMode, syminfo, meshClay);
+            SymmetryGroupMap op = ClayMeshing.SymmetrySelector.BuildSymmetryMap(mesh.GetSelectionData().Item1, SelectionCallback.Instance.SelectionMode, syminfo, meshClay);
 
             // The first index of the ordered selection is kept for reselecting the mirrored point
             // later.

@@ -155,7 +155,7 @@ namespace Clay4Rhino.Commands.Edition
 				List<int> oppositeFaceSelection = null;
 				if (symInfo.HasSymmetry)
 				{
-					SymmetrySelection2 symRes =
+					SymmetryGroupMap symRes =
 						ClayMeshing.SymmetrySelector.BuildSymmetryMap(docSelection,
 							SelectionMode.Face,
 							symInfo,

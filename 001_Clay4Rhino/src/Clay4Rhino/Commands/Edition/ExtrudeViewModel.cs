@@ -285,7 +285,7 @@ namespace Clay4Rhino.Commands.Edition
                 if (symmetryInfo.HasSymmetry)
                 {
                     List<int> initialSelection = objInfo.Value.DocumentSelection;
-                    SymmetrySelection2 symSel = ClayMeshing.SymmetrySelector.BuildSymmetryMap(initialSelection,
+                    SymmetryGroupMap symSel = ClayMeshing.SymmetrySelector.BuildSymmetryMap(initialSelection,
                         SelectionCallback.Instance.SelectionMode, symmetryInfo, decoModelToOperateOn);
                     SymmetrySelectionType selectionType = symSel.GetSelectionType();
                     if (selectionType != SymmetrySelectionType.MultipleSet)
