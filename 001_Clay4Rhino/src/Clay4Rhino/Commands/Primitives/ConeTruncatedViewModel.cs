@@ -120,8 +120,8 @@ namespace Clay4Rhino.Commands.Primitives
     /// </summary>
     protected override void Compute()
     {
-      var b = ReplayStateFactory.Compute(parameters);
-      SetGeometry(b, null);
+      var result = ReplayStateFactory.Compute(parameters);
+      SetGeometry(result, null);
     }
   }
 }
