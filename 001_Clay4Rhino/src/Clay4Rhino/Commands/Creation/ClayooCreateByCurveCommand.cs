@@ -249,13 +249,13 @@ namespace Clay4Rhino.Commands.Creation {
 		}
 
 		private void GetInputs(HistoryRecord historyRecord, ObjRef cp, CreateByCurveParameters model) {
-			var a = historyRecord.SetObjRef(0, cp);
-			var b = historyRecord.SetInt(2, model.PointCount);
-			var c = historyRecord.SetInt(3, model.StartIndex);
+			_ = historyRecord.SetObjRef(0, cp);
+			_ = historyRecord.SetInt(2, model.PointCount);
+			_ = historyRecord.SetInt(3, model.StartIndex);
 			_ = historyRecord.SetDouble(4, model.Margin);
 			_ = historyRecord.SetInt(6, model.LastIndex);
-			var e = historyRecord.SetInt(7, model.SelectedIndex);
-			var f = historyRecord.SetBool(8, model.IsSelected);
+			_ = historyRecord.SetInt(7, model.SelectedIndex);
+			_ = historyRecord.SetBool(8, model.IsSelected);
 		}
 
 		private void DisposeGimball() {
