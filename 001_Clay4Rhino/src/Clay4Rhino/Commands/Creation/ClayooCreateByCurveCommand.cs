@@ -167,21 +167,21 @@ namespace Clay4Rhino.Commands.Creation {
 				return false;
 			}
 
-			var r = ReplayStateFactory.Compute(model);
-			if (r.HasError) {
-				RhinoApp.WriteLine(LocalizationGlobal.Localization.Localize._ClayFromCurve + ": " + LocalizationGlobal.Localization.Localize.sRecord_History_Error + " " + r.ErrorMessage);
+			var result = ReplayStateFactory.Compute(model);
+			if (result.HasError) {
+				RhinoApp.WriteLine(LocalizationGlobal.Localization.Localize._ClayFromCurve + ": " + LocalizationGlobal.Localization.Localize.sRecord_History_Error + " " + result.ErrorMessage);
 				return false;
 			}
 
-			var m = ClayMeshBuilder.CreateClayObject(r.Clays3[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
+			var newObject = ClayMeshBuilder.CreateClayObject(result.Clays3[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
 
 			// The old object gives up its link before it is replaced, and the new object takes
 			// over its ClayGuid so it stays tied to the hidden history point.
 			oldObject.IsIdAssigned = false;
-			_ = RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(oldObject.Id), m);
+			_ = RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(oldObject.Id), newObject);
 
-			m.ClayGuid = oldObject.ClayGuid;
-			m.IsIdAssigned = true;
+			newObject.ClayGuid = oldObject.ClayGuid;
+			newObject.IsIdAssigned = true;
 
 			//add point for gumball
 			replay.Results[0].UpdateToPoint(model.ProfileCurve.PointAtStart, null);
