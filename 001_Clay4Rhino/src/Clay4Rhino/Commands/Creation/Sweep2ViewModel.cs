@@ -86,7 +86,7 @@ namespace Clay4Rhino.Commands.Creation
                 // Same rule for the second rail: it is reversed once for each change of the flag.
                 if (_flipRail2 != value)
                 {
-                    var b = SweepModel.CurveRails2.Reverse();
+                    SweepModel.CurveRails2.Reverse();
                 }
                 _flipRail2 = value;
                 this.RaisePropertyChangedEvent("FlipRail2");
