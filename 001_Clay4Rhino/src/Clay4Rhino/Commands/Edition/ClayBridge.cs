@@ -479,7 +479,7 @@ namespace Clay4Rhino.Commands.Edition
             var pointPairs = _viewModel.GetBridgePoints();
             var direction = pointPairs.Item1[1] - pointPairs.Item1[0];
 
-            var r = direction.Unitize();
+            direction.Unitize();
 
             // The user's object snap state is saved here and restored after picking.
             bool enabled = Rhino.ApplicationSettings.ModelAidSettings.Osnap;
@@ -532,7 +532,7 @@ namespace Clay4Rhino.Commands.Edition
                         // points are rebuilt from the view model.
                         pointPairs = _viewModel.GetBridgePoints();
                         direction = pointPairs.Item1[1] - pointPairs.Item1[0];
-                        r = direction.Unitize();
+                        direction.Unitize();
                         gp.ClearSnapPoints();
                         p1 = gp.AddSnapPoints(pointPairs.Item1.ToArray());
                         p2 = gp.AddSnapPoints(pointPairs.Item2.ToArray());
