@@ -117,13 +117,13 @@ namespace Clay4Rhino.Commands.Creation
             // face hit by input[i].
             for (int i = 0; i < input.Length; i++)
             {
-                var t = input[i];
+                var candidate = input[i];
 
-                var proj_mouse_vector = t - RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.CameraLocation;
+                var proj_mouse_vector = candidate - RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.CameraLocation;
                 if (proj_mouse_vector.Length < distance)
                 {
                     distance = proj_mouse_vector.Length;
-                    point = t;
+                    point = candidate;
                     index = indices[i];
                 }
             }
@@ -235,8 +235,8 @@ namespace Clay4Rhino.Commands.Creation
             Point3d[] pts;
 
             // GEOMETRY INTERSECTION
-            var t = Intersection.CurveBrep(new LineCurve(frustumLine), _part, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, out cvs, out pts);
-            if (t)
+            var intersects = Intersection.CurveBrep(new LineCurve(frustumLine), _part, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, out cvs, out pts);
+            if (intersects)
             {
                 for (var i = 0; i < pts.Length; i++)
                 {
