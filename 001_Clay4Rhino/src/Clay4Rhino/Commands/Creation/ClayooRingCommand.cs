@@ -318,14 +318,14 @@ namespace Clay4Rhino.Commands.Creation
             // skipped otherwise.
             if (_gumTop != null)
             {
-                var p = new List<Plane>();
-                var c = new List<Curve>();
+                var planes = new List<Plane>();
+                var curves = new List<Curve>();
 
                 // Profiles come back in top, middle, bottom order at indices 0, 1 and 2.
-                ReplayStateFactory.GetProfiles(_viewModel.Parameters, out c, out p);
-                _gumTop?.SetValues(c[0], p[0]);
-                _gumMid?.SetValues(c[1], p[1]);
-                _gumBot?.SetValues(c[2], p[2]);
+                ReplayStateFactory.GetProfiles(_viewModel.Parameters, out curves, out planes);
+                _gumTop?.SetValues(curves[0], planes[0]);
+                _gumMid?.SetValues(curves[1], planes[1]);
+                _gumBot?.SetValues(curves[2], planes[2]);
             }
         }
 
