@@ -227,8 +227,8 @@ namespace Clay4Rhino.Commands.Edition
                     // A set with fewer than two edges cannot close a loop and is skipped.
                     if (fNum.Value.Count > 1)
                     {
-                        var h = ClayMeshing.RegionTopology.OrderLoopEdges(clay, fNum.Value);
-                        prefaces[0].Add(h.StartIndices);
+                        var orderedLoop = ClayMeshing.RegionTopology.OrderLoopEdges(clay, fNum.Value);
+                        prefaces[0].Add(orderedLoop.StartIndices);
                     }
                 }
                 // Returns rather than continues, so the remaining vertices are skipped; the only
