@@ -271,19 +271,19 @@ namespace Clay4Rhino.Commands.Creation
 
 		private void ClosedCurveTweaked(object sender, EventArgs e)
 		{
-			var t = sender as GumballOnCurve;
+			var gumball = sender as GumballOnCurve;
 
-			int curve_index = m_dic_curves_ends_tweak_objs.IndexOf(item:t);
+			int curve_index = m_dic_curves_ends_tweak_objs.IndexOf(item:gumball);
 			Rhino.Geometry.Curve curve = _viewModel.Curves[index:curve_index];
 
 			if (curve.IsClosed)
 			{
-				if (t != null)
+				if (gumball != null)
 				{
 					Rhino.Geometry.Interval domain = curve.Domain;
 					// The seam is stored as a normalized parameter, so a domain of [0,10] with t =
 					// 2.5 gives 0.25.
-					double param = domain.NormalizedParameterAt(t.CurveParameter);
+					double param = domain.NormalizedParameterAt(gumball.CurveParameter);
 					_viewModel.model.Parameters[curve_index] = param;
 				}
 			}
@@ -293,8 +293,8 @@ namespace Clay4Rhino.Commands.Creation
 
 		private void OpenOnEndTweaked(object sender, EventArgs e)
 		{
-			var t = sender as GumballOnCurve;
-			int curve_index = m_dic_curves_ends_tweak_objs.IndexOf(item:t);
+			var gumball = sender as GumballOnCurve;
+			int curve_index = m_dic_curves_ends_tweak_objs.IndexOf(item:gumball);
 			// Reverses the view model's curve in place.
 			bool reverseCurve = _viewModel.Curves[index:curve_index].Reverse();
 
