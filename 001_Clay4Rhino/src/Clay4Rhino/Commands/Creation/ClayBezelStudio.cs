@@ -332,7 +332,7 @@ namespace Clay4Rhino.Commands.Creation
         /// </summary>
         private void ApplyOptionsToViewModel()
         {
-            var e = _viewModel.FalseEvent;
+            var falseEvent = _viewModel.FalseEvent;
             
             _viewModel.FalseEvent = true;
             _viewModel.DomeHeight =
@@ -347,7 +347,7 @@ namespace Clay4Rhino.Commands.Creation
             _viewModel.SeatAngle = seatAngleOption.CurrentValue;
             _viewModel.GlobalHeight = globalHeightOption.CurrentValue;
             _viewModel.GlobalAngle = globalAngleOption.CurrentValue;
-            _viewModel.FalseEvent = e;
+            _viewModel.FalseEvent = falseEvent;
             _viewModel.BottomThickness = bottomThicknessOption.CurrentValue;
         }
 
