@@ -111,7 +111,7 @@ namespace Clay4Rhino.Commands.Creation
 					_commandLine.AddOptionToggle(new LocalizeStringPair(ToCommandLineName(LocalizationGlobal.Localization.Common.sKeep_Original),
 					                                                    ToCommandLineName(LocalizationGlobal.Localization.Localize.sKeep_Original)), ref keep);
 
-					var r = _commandLine.Get();
+					_commandLine.Get();
 
 					// The toggle says whether to keep, so deleting is its inverse. It starts from
 					// _keepOriginal, which is true, so scripted runs keep the originals unless the
