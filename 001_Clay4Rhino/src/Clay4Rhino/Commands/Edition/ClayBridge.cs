@@ -119,7 +119,7 @@ namespace Clay4Rhino.Commands.Edition
             if (SelectionCallback.Instance.SelectionMode != SelectionMode.Object &&
                 SelectionCallback.Instance.SelectionMode != SelectionMode.Edge)
             {
-                int o = doc.Objects.UnselectAll();
+                doc.Objects.UnselectAll();
 
                 SelectionCallback.Instance.SelectionMode = SelectionMode.Object;
             }
@@ -560,7 +560,7 @@ namespace Clay4Rhino.Commands.Edition
                 // The picked side is passed through CircularList.SetFirst with the picked point.
                 // The other side is passed on unchanged.
                 var list = new CircularList<Rhino.Geometry.Point3d>(coordinates.Item1);
-                var o = list.SetFirst(coordinates.Item1[p1]);
+                list.SetFirst(coordinates.Item1[p1]);
                 _viewModel.SetBridgePoints(list.ToList(), coordinates.Item2);
                 return;
             }
