@@ -525,9 +525,9 @@ namespace Clay4Rhino.Commands.Edition
                     grRes = gp.Get();
                     if (grRes == GetResult.Point)
                     {
-                        var p = gp.Point();
+                        var pickedPoint = gp.Point();
 
-                        AlignPoint(pointPairs, p);
+                        AlignPoint(pointPairs, pickedPoint);
                         // After each pick the bridge points change, so the direction and snap
                         // points are rebuilt from the view model.
                         pointPairs = _viewModel.GetBridgePoints();
@@ -544,14 +544,14 @@ namespace Clay4Rhino.Commands.Edition
             
         }
 
-        void AlignPoint(Tuple<List<Rhino.Geometry.Point3d>,List< Rhino.Geometry.Point3d>> coordinates, Rhino.Geometry.Point3d p)
+        void AlignPoint(Tuple<List<Rhino.Geometry.Point3d>,List< Rhino.Geometry.Point3d>> coordinates, Rhino.Geometry.Point3d pickedPoint)
         {
             // A point found in the first list takes precedence over the same point in the second
             // list.
-            var p1 = coordinates.Item1.IndexOf(p);
-            if (p1>-1){
+            var pickedIndex = coordinates.Item1.IndexOf(pickedPoint);
+            if (pickedIndex>-1){
                 // Picking a side's current start point clears the bridge instead of realigning it.
-                if (p1 == 0)
+                if (pickedIndex == 0)
                 {
                     _viewModel.ClearBridge();
                     return;
@@ -560,20 +560,20 @@ namespace Clay4Rhino.Commands.Edition
                 // The picked side is passed through CircularList.SetFirst with the picked point.
                 // The other side is passed on unchanged.
                 var list = new CircularList<Rhino.Geometry.Point3d>(coordinates.Item1);
-                list.SetFirst(coordinates.Item1[p1]);
+                list.SetFirst(coordinates.Item1[pickedIndex]);
                 _viewModel.SetBridgePoints(list.ToList(), coordinates.Item2);
                 return;
             }
-            p1 = coordinates.Item2.IndexOf(p);
-            if (p1 > -1)
+            pickedIndex = coordinates.Item2.IndexOf(pickedPoint);
+            if (pickedIndex > -1)
             {
-                if (p1 == 0)
+                if (pickedIndex == 0)
                 {
                     _viewModel.ClearBridge();
                     return;
                 }
                 var list = new CircularList<Rhino.Geometry.Point3d>(coordinates.Item2);
-                list.SetFirst(coordinates.Item2[p1]);
+                list.SetFirst(coordinates.Item2[pickedIndex]);
                 _viewModel.SetBridgePoints(coordinates.Item1,list.ToList());
             }
         }
