@@ -55,8 +55,8 @@ namespace Gumballs
 
       internal override bool HasPlaneChanged()
       {
-         var t = GetTransform();
-         return (!t.Equals(
+         var transform = GetTransform();
+         return (!transform.Equals(
             Transform.Identity));
       }
 
