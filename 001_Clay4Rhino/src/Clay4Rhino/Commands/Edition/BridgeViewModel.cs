@@ -527,35 +527,35 @@ namespace Clay4Rhino.Commands.Edition
         /// <returns></returns>
         private bool execute_aling_curve_TangentsMode()
         {
-            Curve c;
-            var v = new Vector3d(this.Bridge.endTangent);
+            Curve curve;
+            var endTangent = new Vector3d(this.Bridge.endTangent);
 
             // Only the end tangent is checked. A zero or invalid one falls back to a straight line
             // between the end points.
-            if (!v.IsValid || v.SquareLength == 0 )
+            if (!endTangent.IsValid || endTangent.SquareLength == 0 )
             {
-                c = new LineCurve(this.Bridge.startPoint, this.Bridge.endPoint);
+                curve = new LineCurve(this.Bridge.startPoint, this.Bridge.endPoint);
             }
             else
             {
                // Reversed so the interpolated curve arrives at the end point against the stored
                // end tangent, instead of leaving along it.
-               v.Reverse();
+               endTangent.Reverse();
                 // Two points with degree 3 give a single cubic shaped only by the two end
                 // tangents.
-                c = Curve.CreateInterpolatedCurve(new[] {this.Bridge.startPoint, this.Bridge.endPoint}, 3,
-                    CurveKnotStyle.Uniform, this.Bridge.startTangent, v);
+                curve = Curve.CreateInterpolatedCurve(new[] {this.Bridge.startPoint, this.Bridge.endPoint}, 3,
+                    CurveKnotStyle.Uniform, this.Bridge.startTangent, endTangent);
             }
             
             bridgeCurve = null;
 
             // Creation can fail and return null, or return an invalid curve. Either way the result
             // is false and bridgeCurve stays null.
-            if (c != null)
+            if (curve != null)
             {
-                if (c.IsValid)
+                if (curve.IsValid)
                 {
-                    bridgeCurve = c;
+                    bridgeCurve = curve;
                     return true;
                 }
             }
