@@ -212,8 +212,8 @@ namespace Clay4Rhino.Commands.Edition
 
             for (int i = 1; i < objectDictionary.Count; i++)
             {
-                var e = objectDictionary.ElementAt(i);
-                doc.Objects.Delete(e.Key,true);
+                var entry = objectDictionary.ElementAt(i);
+                doc.Objects.Delete(entry.Key,true);
             }
 
             Dispose();
@@ -245,13 +245,13 @@ namespace Clay4Rhino.Commands.Edition
                 SelectionCallback.Instance.SelectionMode = SelectionMode.Vertex;
             
 
-            var c = obj.GetClay();
-            for (int i = 0; i < c.Vertices.Length; i++)
+            var clay = obj.GetClay();
+            for (int i = 0; i < clay.Vertices.Length; i++)
             {
                 // This finds the collapsed point by exact equality with the center. It relies on
                 // getClaysToCollapse having written this same Point3f to every collapsed vertex.
                 // Only the first matching vertex is selected, and then the method returns.
-                if (c.Vertices[i].Location == location)
+                if (clay.Vertices[i].Location == location)
                 {
                     List<int> selList = new List<int>() { i };
                     var activeSym = obj.GetSymmetryInfo();
@@ -260,7 +260,7 @@ namespace Clay4Rhino.Commands.Edition
                     // and is -1 when that check fails.
                     if (activeSym.HasSymmetry && deleteSymSelectionIndex>0)
                     {
-                        selList = ClayMeshing.SymmetrySelector.GetPrimarySymmetricIndices(selList, deleteSymSelectionIndex, c, activeSym, SelectionMode.Vertex);
+                        selList = ClayMeshing.SymmetrySelector.GetPrimarySymmetricIndices(selList, deleteSymSelectionIndex, clay, activeSym, SelectionMode.Vertex);
                     }
                         obj.SetSelectedIndices(selList, true);
                     return;
