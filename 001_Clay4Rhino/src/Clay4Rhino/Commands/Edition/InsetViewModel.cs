@@ -174,28 +174,28 @@ namespace Clay4Rhino.Commands.Edition
       // Vertices are moved only by the difference from the distance already applied to the preview
       // clay. For example, a preview at 0.5 and a new distance of 2 moves each vertex 1.5 times
       // its direction.
-      double ticketDistance = _distance - _previewDistance;
+      double deltaDistance = _distance - _previewDistance;
 
       // At or below the model tolerance nothing moves and _previewDistance stays put, so small
       // changes add up until they exceed the tolerance.
-      bool doAction = Math.Abs(ticketDistance) > RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
+      bool doAction = Math.Abs(deltaDistance) > RhinoDoc.ActiveDoc.ModelAbsoluteTolerance;
 
       // The displayed objects are rebuilt from scratch on every call.
       ClayObjects.Clear();
 
       for (int i = 0; i < _previewObjects.Count; ++i)
       {
-        Clay c = _previewObjects[i].GetClay();
+        Clay clay = _previewObjects[i].GetClay();
 
         if (doAction)
         {
           foreach (var kv in _initialDirections[i])
           {
-            c.Vertices[kv.Key].Location.Transform(Transform.Translation(kv.Value * ticketDistance));
+            clay.Vertices[kv.Key].Location.Transform(Transform.Translation(kv.Value * deltaDistance));
           }
         }
 
-        ClayObjectBase resultObj = ClayMeshBuilder.CreateClayObject(c, SelectionCallback.Instance.DominantVisualization, _previewObjects[i].SmoothLevel, _previewObjects[i].GetSymmetryInfo());
+        ClayObjectBase resultObj = ClayMeshBuilder.CreateClayObject(clay, SelectionCallback.Instance.DominantVisualization, _previewObjects[i].SmoothLevel, _previewObjects[i].GetSymmetryInfo());
         resultObj.Attributes = _previewObjects[i].Attributes.Duplicate();
 
         ClayObjects.Add(resultObj);
