@@ -221,8 +221,6 @@ namespace Clay4Rhino.Commands.Primitives
 
     void GumballPlane_onDragging(object sender, EventArgs e)
     {
-      var _viewModel = this._viewModel;
-
       _viewModel.Plane = _gumballs.GumballPlane.CurrentPlane;
 
       // The axis handles are moved to the new origin so they stay with the dragged plane.
