@@ -223,8 +223,6 @@ namespace Clay4Rhino.Commands.Primitives
 
     void GumballPlane_onDragging(object sender, EventArgs e)
     {
-      var _viewModel = this._viewModel;
-
       _viewModel.Plane = _gumballs.GumballPlane.CurrentPlane;
 
       _gumballs.GumballX.SetOrigin(_viewModel.Plane.Origin);
