@@ -183,22 +183,22 @@ namespace Clay4Rhino.Commands.Primitives
 
     void _viewModel_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
     {
-      var _sender = sender as BoxViewModel;
-      if (_sender == null)
+      var boxViewModel = sender as BoxViewModel;
+      if (boxViewModel == null)
         return;
 
-      if (_sender.FalseEvent) // Event launched by a command line modification. No need of updating
+      if (boxViewModel.FalseEvent) // Event launched by a command line modification. No need of updating
         return;
 
-      var _params = _sender.Parameters;
+      var parameters = boxViewModel.Parameters;
 
-      _divX.CurrentValue = _params.DivX;
-      _divY.CurrentValue = _params.DivY;
-      _divZ.CurrentValue = _params.DivZ;
+      _divX.CurrentValue = parameters.DivX;
+      _divY.CurrentValue = parameters.DivY;
+      _divZ.CurrentValue = parameters.DivZ;
 
-      _optionSizeX.CurrentValue = _params.X;
-      _optionSizeY.CurrentValue = _params.Y;
-      _optionSizeZ.CurrentValue = _params.Z;
+      _optionSizeX.CurrentValue = parameters.X;
+      _optionSizeY.CurrentValue = parameters.Y;
+      _optionSizeZ.CurrentValue = parameters.Z;
       // The posted property name is picked up by the CustomMessage branch of the command loop.
       GetBaseClass.PostCustomMessage(e.PropertyName);
     }
