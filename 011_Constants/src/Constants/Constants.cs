@@ -52,13 +52,12 @@ namespace IXVANOR.NetUtils.Api
         /// </summary>
         public static string Parse(int version, T objToParse)
         {
-            var serialized = Parser.
+            return Parser.
                 Parse(new RequestParser<T>()
                 {
                     Version = version,
                     Data = objToParse
                 }, true);
-            return serialized;
         }
 
         [DataMember(Name = "version")]
