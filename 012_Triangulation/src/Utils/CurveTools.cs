@@ -11,11 +11,11 @@ namespace Utils
 		/// Splits the curve at G1 kinks; returns false when no split happens (open curve with no
 		/// kinks, or closed curve with no kinks and a smooth seam).
 		/// </summary>
-		public static bool HasKinks(NurbsCurve curve, out List<Curve> segments, out List<double> points)
+		public static bool HasKinks(NurbsCurve curve, out List<Curve> segments, out List<double> kinks)
 		{
 			segments = new List<Curve>();
-			points = new List<double>();
-			List<double> source = new List<double>();
+			kinks = new List<double>();
+			List<double> splits = new List<double>();
 			
 			if (curve.IsClosed)
 			{
@@ -23,52 +23,50 @@ namespace Utils
 				// seam as a kink.
 				if (RhinoMath.ToDegrees(Vector3d.VectorAngle(curve.TangentAtStart, curve.TangentAtEnd)) > 0.5)
 				{
-					points.Add(curve.Domain.T0);
-					source.Add(curve.Domain.T0);
+					kinks.Add(curve.Domain.T0);
+					splits.Add(curve.Domain.T0);
 				}
 			}
 			else
 			{
-				source.Add(curve.Domain.T0);
+				splits.Add(curve.Domain.T0);
 			}
-			double c2 = curve.Domain.T0;
-			while (curve.GetNextDiscontinuity(Continuity.G1_continuous, c2, curve.Domain.T1, out c2))
+			double kink = curve.Domain.T0;
+			while (curve.GetNextDiscontinuity(Continuity.G1_continuous, kink, curve.Domain.T1, out kink))
 			{
-				Point3d aa = curve.PointAt(c2);
-				points.Add(c2);
-				source.Add(c2);
+				kinks.Add(kink);
+				splits.Add(kink);
 			}
 			if (!curve.IsClosed)
 			{
-				source.Add(curve.Domain.T1);
+				splits.Add(curve.Domain.T1);
 			}
-			bool isClosed = curve.IsClosed;
-			if (isClosed)
+			if (curve.IsClosed)
 			{
-				int xc = source.Count;
+				int splitCount = splits.Count;
 				int i;
-				if (xc != 0)
+				if (splitCount != 0)
 				{
-					if (xc != 1)
+					if (splitCount != 1)
 					{
-						for (i = 0; i < xc; i++)
+						for (i = 0; i < splitCount; i++)
 						{
-							double c = source[i];
+							double start = splits[i];
 							// The modulo wraps the last segment from the final kink back to the
 							// first, covering the whole loop.
-							double c2c = source[(i + 1) % source.Count];
-							Curve c8 = curve.Trim(c, c2c);
-							if (c8 != null)
+							double end = splits[(i + 1) % splits.Count];
+							Curve segment = curve.Trim(start, end);
+							if (segment != null)
 							{
-								segments.Add(c8);
+								segments.Add(segment);
 							}
 						}
 					}
 					else
 					{
-						Curve curve2 = curve.DuplicateCurve();
-						bool flag = curve2.ChangeClosedCurveSeam(points[0]);
-						segments.Add(curve2);
+						Curve reseamed = curve.DuplicateCurve();
+						reseamed.ChangeClosedCurveSeam(kinks[0]);
+						segments.Add(reseamed);
 					}
 				}
 				else
@@ -78,17 +76,17 @@ namespace Utils
 			}
 			else
 			{
-				int xc = source.Count;
-				if (xc != 2)
+				int splitCount = splits.Count;
+				if (splitCount != 2)
 				{
-					for (int i = 0; i < xc - 1; i++)
+					for (int i = 0; i < splitCount - 1; i++)
 					{
-						double a = source[i];
-						double b = source[(i + 1) % source.Count];
-						Curve curve2 = curve.Trim(a, b);
-						if (curve2 != null)
+						double start = splits[i];
+						double end = splits[(i + 1) % splits.Count];
+						Curve segment = curve.Trim(start, end);
+						if (segment != null)
 						{
-							segments.Add(curve2);
+							segments.Add(segment);
 						}
 					}
 				}
@@ -102,19 +100,18 @@ namespace Utils
 		public static NurbsCurve SimplifyCurve(NurbsCurve inputCurve)
 		{
 			NurbsCurve result = inputCurve;
-			double num;
-			NurbsCurve dd = inputCurve.DuplicateCurve().ToNurbsCurve();
+			double kink;
+			NurbsCurve reseamed = inputCurve.DuplicateCurve().ToNurbsCurve();
 			// Moving the seam to the first kink lets Simplify see the curve joined at a corner
 			// rather than mid-span.
-			bool flag = dd.GetNextDiscontinuity(Continuity.G1_continuous, dd.Domain.T0, dd.Domain.T1, out num);
-			if (flag)
+			if (reseamed.GetNextDiscontinuity(Continuity.G1_continuous, reseamed.Domain.T0, reseamed.Domain.T1, out kink))
 			{
-				bool flag2 = dd.ChangeClosedCurveSeam(num);
+				reseamed.ChangeClosedCurveSeam(kink);
 			}
-			Curve c2 = dd.Simplify(CurveSimplifyOptions.All, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
-			if (c2 != null)
+			Curve simplified = reseamed.Simplify(CurveSimplifyOptions.All, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+			if (simplified != null)
 			{
-				result = c2.ToNurbsCurve();
+				result = simplified.ToNurbsCurve();
 			}
 			return result;
 		}
@@ -131,36 +128,36 @@ namespace Utils
 				NurbsCurve nurbsCurve = curve.ToNurbsCurve();
 				if (nurbsCurve != null)
 				{
-					bool flag2 = nurbsCurve.IncreaseDegree(3);
+					nurbsCurve.IncreaseDegree(3);
 				}
 				return nurbsCurve;
 			}
-			Curve curve2 = curve.Simplify(CurveSimplifyOptions.All, 0.001, 0.001);
-			if (curve2 == null)
+			Curve simplified = curve.Simplify(CurveSimplifyOptions.All, 0.001, 0.001);
+			if (simplified == null)
 			{
 				return curve.ToNurbsCurve();
 			}
-			if (curve2.IsClosed)
+			if (simplified.IsClosed)
 			{
-				Curve[] array = curve2.DuplicateSegments();
-				for (int i = 0; i < array.Length; i++)
+				Curve[] segments = simplified.DuplicateSegments();
+				for (int i = 0; i < segments.Length; i++)
 				{
-					array[i] = array[i].ToNurbsCurve();
+					segments[i] = segments[i].ToNurbsCurve();
 				}
-				if (array.Length > 1)
+				if (segments.Length > 1)
 				{
 					// With several segments the seam is moved to the end of the first one and
 					// simplified again, keeping the original when that fails.
-					Curve curve3 = curve2.DuplicateCurve();
-					bool flag3 = curve3.ChangeClosedCurveSeam(array[0].Domain.T1);
-					curve3 = curve3.Simplify(CurveSimplifyOptions.All, 0.001, 0.001);
-					if (curve3 != null)
+					Curve reseamed = simplified.DuplicateCurve();
+					reseamed.ChangeClosedCurveSeam(segments[0].Domain.T1);
+					reseamed = reseamed.Simplify(CurveSimplifyOptions.All, 0.001, 0.001);
+					if (reseamed != null)
 					{
-						curve2 = curve3;
+						simplified = reseamed;
 					}
 				}
 			}
-			return curve2.ToNurbsCurve();
+			return simplified.ToNurbsCurve();
 		}
 	}
 }
