@@ -4,16 +4,16 @@ using System.Collections.Generic;
 namespace Utils
 {
 	/// <summary>
-	/// Doubly linked ring where "last" is the head node (flagged First) and "lastNode" the tail
-	/// (flagged Last); traversal stops on those flags, not on null.
+	/// Doubly linked ring whose head node is flagged First and its tail node Last; traversal
+	/// stops on those flags, not on null.
 	/// </summary>
 	public class CircularList<T>
 	{
 
 		public CircularList()
 		{
-			this.last = null;
-			this.lastNode = null;
+			this.head = null;
+			this.tail = null;
 			this.count = 0;
 			
 		}
@@ -24,27 +24,26 @@ namespace Utils
 			{
 				while (enumerator.MoveNext())
 				{
-					CircularList<T>.Node<T> circularNode = new CircularList<T>.Node<T>(enumerator.Current);
-					bool flag = this.last == null;
-					if (flag)
+					CircularList<T>.Node<T> node = new CircularList<T>.Node<T>(enumerator.Current);
+					if (this.head == null)
 					{
 						// The first node is both head and tail until a second item arrives.
-						this.last = (this.lastNode = circularNode);
-						this.last.First = true;
-						this.last.Last = true;
-						this.last.Next = this.last;
-						this.actual = this.last;
+						this.head = (this.tail = node);
+						this.head.First = true;
+						this.head.Last = true;
+						this.head.Next = this.head;
+						this.current = this.head;
 					}
 					else
 					{
-						this.lastNode.Next = circularNode;
-						circularNode.Previous = this.lastNode;
+						this.tail.Next = node;
+						node.Previous = this.tail;
 						// Each new tail points forward to the head so the ring stays closed while
 						// building.
-						circularNode.Next = this.last;
-						this.lastNode.Last = false;
-						this.lastNode = circularNode;
-						circularNode.Last = true;
+						node.Next = this.head;
+						this.tail.Last = false;
+						this.tail = node;
+						node.Last = true;
 					}
 					this.count = this.count + 1;
 				}
@@ -56,11 +55,11 @@ namespace Utils
 					enumerator.Dispose();
 				}
 			}
-			if (this.last != null)
+			if (this.head != null)
 			{
 				// Closes the backward link from head to tail once all items are added; an empty
 				// source leaves both null.
-				this.last.Previous = this.lastNode;
+				this.head.Previous = this.tail;
 			}
 		}
 		public int Count
@@ -80,11 +79,11 @@ namespace Utils
 		/// </summary>
 		public T Actual()
 		{
-			if (actual == null)
+			if (current == null)
 			{
-				actual = last;
+				current = head;
 			}
-			return actual.item;
+			return current.item;
 		}
 		
 		/// <summary>
@@ -93,25 +92,25 @@ namespace Utils
 		/// </summary>
 		public void ReverseDirection()
 		{
-			lastNode.Last = false;
-			actual = last;
-			last.Next = last.Previous;
-			last.Previous = null;
-			actual = last.Next;
-			while (actual.Previous.First == false)
+			tail.Last = false;
+			current = head;
+			head.Next = head.Previous;
+			head.Previous = null;
+			current = head.Next;
+			while (current.Previous.First == false)
 			{
-				CircularList<T>.Node<T> next = actual.Previous;
-				actual.Previous = actual.Next;
-				actual.Next = next;
-				actual = actual.Next;
+				CircularList<T>.Node<T> next = current.Previous;
+				current.Previous = current.Next;
+				current.Next = next;
+				current = current.Next;
 			}
-			last.Previous = actual;
-			actual.Previous = actual.Next;
-			actual.Next = last;
-			lastNode = actual;
-			actual.Last = true;
+			head.Previous = current;
+			current.Previous = current.Next;
+			current.Next = head;
+			tail = current;
+			current.Last = true;
 			// Clears the cursor so the next Actual starts from the head.
-			actual = null;
+			current = null;
 		}
 		public  List<T> ToList()
 		{
@@ -120,15 +119,15 @@ namespace Utils
 				return new List<T>();
 			}
 			List<T> list = new List<T>();
-			actual = last;
+			current = head;
 			// Walks from head to the node flagged Last, so the result has exactly one entry per
 			// node.
-			while (!actual.Last)
+			while (!current.Last)
 			{
-				list.Add(actual.item);
-				actual = actual.Next;
+				list.Add(current.item);
+				current = current.Next;
 			}
-			list.Add(actual.item);
+			list.Add(current.item);
 			return list;
 		}
 		/// <summary>
@@ -138,60 +137,59 @@ namespace Utils
 		public bool SetFirst(T val)
 		{
 			bool result = false;
-			actual = last;
+			current = head;
 			do
 			{
-				bool flag = actual.item.Equals(val);
-				if (flag)
+				if (current.item.Equals(val))
 				{
-					last.First = false;
-					lastNode.Last = false;
-					last = actual;
-					actual.First = true;
-					lastNode = actual.Previous;
-					lastNode.Last = true;
+					head.First = false;
+					tail.Last = false;
+					head = current;
+					current.First = true;
+					tail = current.Previous;
+					tail.Last = true;
 					result = true;
 					break;
 				}
-				actual = actual.Next;
+				current = current.Next;
 			}
-			while (!actual.First);
-			actual = null;
+			while (!current.First);
+			current = null;
 			return result;
 		}
-		public bool FindByIndex(int p, out T val)
+		public bool FindByIndex(int index, out T val)
 		{
 			val = default(T);
 			bool result;
-			// Negative p is not rejected and would loop past the count.
-			if (p >= this.count)
+			// A negative index is not rejected and would loop past the count.
+			if (index >= this.count)
 			{
 				result = false;
 			}
 			else
 			{
-				int num = 0;
-				actual = last;
-				while (num != p)
+				int position = 0;
+				current = head;
+				while (position != index)
 				{
-					num++;
-					actual = actual.Next;
+					position++;
+					current = current.Next;
 				}
-				val = actual.item;
-				actual = null;
+				val = current.item;
+				current = null;
 				result = true;
 			}
 			return result;
 		}
 		public T GetFirstValue()
 		{
-			return last.item;
+			return head.item;
 		}
 		class Node<T1>
 		{
-			public Node(T1 d)
+			public Node(T1 item)
 			{
-				item = d;
+				this.item = item;
 				First = false;
 				Last = false;
 				Next = null;
@@ -226,9 +224,9 @@ namespace Utils
 		int count;
 
 		
-		Node<T> last;	
-		Node<T> lastNode;
-		Node<T> actual;
+		Node<T> head;	
+		Node<T> tail;
+		Node<T> current;
 		
 	}
 }
