@@ -41,15 +41,15 @@ namespace Triangulation
 				ExtensionStyles.Scheme = ExtensionStyles.LoadOnCu("RhinoCE_scheme");
 			}
 
-			bool flag = false;
+			bool darkSkin = false;
 			if (Skin.ActiveSkin != null) 
 			{
-				flag = Skin.ActiveSkin.ToString().ToLower().Contains("dark");
+				darkSkin = Skin.ActiveSkin.ToString().ToLower().Contains("dark");
 			}
 			
 			// White is used only for the named scheme with a dark skin; all other cases get
 			// near-black.
-			if (Scheme == "RhinoStyle" & flag)
+			if (Scheme == "RhinoStyle" & darkSkin)
 			{
 				SetStyleColor(ctrl, Color.White);
 			}
