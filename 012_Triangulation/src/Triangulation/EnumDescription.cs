@@ -10,12 +10,11 @@ namespace Triangulation
 		/// </summary>
 		public static string GetEnumDescription(Enum value)
 		{
-			DescriptionAttribute[] array = (DescriptionAttribute[])value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
-			bool flag = array.Length != 0;
+			DescriptionAttribute[] descriptions = (DescriptionAttribute[])value.GetType().GetField(value.ToString()).GetCustomAttributes(typeof(DescriptionAttribute), false);
 			string result;
-			if (flag)
+			if (descriptions.Length != 0)
 			{
-				result = array[0].Description;
+				result = descriptions[0].Description;
 			}
 			else
 			{
