@@ -28,15 +28,15 @@ namespace HotKeysDefinition
                 return false;
             }
 
-            var newHotkey = obj as Hotkey;
+            var other = obj as Hotkey;
 
-            if (newHotkey == null)
+            if (other == null)
             {
                 return false;
             }
 
             // Equality is by value on both keys, so two instances with the same keys match.
-            return newHotkey.SpecialKey == SpecialKey && Key == newHotkey.Key;
+            return other.SpecialKey == SpecialKey && Key == other.Key;
         }
 
         /// <summary>
