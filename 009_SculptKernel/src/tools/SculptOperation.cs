@@ -48,11 +48,11 @@ namespace SculptKernel.tools
             float[] proxyVertices = this._mesh.MeshData.VertexData.GetVerticesProxy();
 
             uint[] stateArray = this._mesh.MeshData.VertexData.GetVerticesStateFlags();
-            var flag = this._mesh._utils.STATE_FLAG;
+            var stateFlag = this._mesh._utils.STATE_FLAG;
             for (int i = 0, count = iVerts.Count; i < count; i++)
             {
                 uint iVert = iVerts[i];
-                if (stateArray[(int)iVert] != flag)
+                if (stateArray[(int)iVert] != stateFlag)
                 {
                     var index = iVert * 3;
                     proxyVertices[index] = verticesarray[index];
@@ -149,12 +149,12 @@ namespace SculptKernel.tools
         {
             float[] vertices = this._mesh.MeshData.VertexData.VerticesXYZ;
 
-            int num = iVerts.Count;
+            int count = iVerts.Count;
             double x = 0.0;
             double y = 0.0;
             double z = 0.0;
 
-            for (int i = 0; i < num; i++)
+            for (int i = 0; i < count; i++)
             {
                 var offset = iVerts[i] * 3;
                 x += vertices[offset];
@@ -163,8 +163,7 @@ namespace SculptKernel.tools
             }
             
             // An empty list gives 0/0, so every coordinate is NaN.
-            var p = new Point3d(x / num, y / num, z / num);
-            return p;
+            return new Point3d(x / count, y / count, z / count);
         }
     }
 }
