@@ -26,7 +26,7 @@ namespace SculptKernel.tools
         {
             // radius arrives squared. sqrt(radius / 100) is a tenth of the brush radius: 400 gives
             // radius 20 and an offset of 2.
-            var newradius = Math.Sqrt(radius / 100d);
+            var tenthRadius = Math.Sqrt(radius / 100d);
             var areaNormal = AreaNormal(_iVerts);
             // Returns before any vertex moves when no area normal is available.
             if (areaNormal == Vector3d.Unset)
@@ -36,11 +36,11 @@ namespace SculptKernel.tools
 
             var areaCenter = AreaCenter(_iVerts);
             // Negative mode puts the plane below the surface instead.
-            double dis = newradius * (_negative ? -1 : 1);
-            this.ScaleAndAdd(ref areaCenter, areaCenter, areaNormal, dis);
+            double planeOffset = tenthRadius * (_negative ? -1 : 1);
+            this.ScaleAndAdd(ref areaCenter, areaCenter, areaNormal, planeOffset);
 
-            var vAr = this._mesh.MeshData.VertexData.VerticesXYZ;
-            this.ComputeOperation(vAr, intensity, Math.Sqrt(radius), intersectionPoint, areaCenter, areaNormal);
+            var vertices = this._mesh.MeshData.VertexData.VerticesXYZ;
+            this.ComputeOperation(vertices, intensity, Math.Sqrt(radius), intersectionPoint, areaCenter, areaNormal);
         }
 
         private void ScaleAndAdd(ref Point3d aCenter, Point3d point3D, Vector3d aNormal, double scale)
