@@ -22,7 +22,7 @@ namespace SculptKernel.tools
 
         protected override void ApplyOperation(float intensity, double radius, Point3d intersectionPoint, Point pointClicked, Point previusPoint)
         {
-            var vAr = _mesh.MeshData.VertexData.VerticesXYZ;
+            var vertices = _mesh.MeshData.VertexData.VerticesXYZ;
 
             radius = Math.Sqrt(radius);
 
@@ -32,16 +32,16 @@ namespace SculptKernel.tools
 
             // With the default intensity 0.75 and full pressure this is 0.0375. At d = 0.5 a
             // vertex moves about 2.6% of its gap to the centre.
-            var intensity1 = intensity * 0.05;
+            var scaledIntensity = intensity * 0.05;
 
             //Process affected points
             for (int i = 0, count = _iVerts.Count; i < count; i++)
             {
                 uint ptr = _iVerts[i] * 3;
 
-                float CurrentPositionX = vAr[ptr];
-                float CurrentPositionY = vAr[ptr + 1];
-                float CurrentPositionZ = vAr[ptr + 2];
+                float CurrentPositionX = vertices[ptr];
+                float CurrentPositionY = vertices[ptr + 1];
+                float CurrentPositionZ = vertices[ptr + 2];
 
                 var xDiff = x - CurrentPositionX;
                 var yDiff = y - CurrentPositionY;
@@ -50,14 +50,14 @@ namespace SculptKernel.tools
                 // Distance uses the live positions.
                 double dv = Math.Sqrt(xDiff * xDiff + yDiff * yDiff + zDiff * zDiff) / radius;
 
-                var var = dv * dv;
-                var = (3.0 * var * var) - (4.0 * var * dv) + 1.0;
+                var falloff = dv * dv;
+                falloff = (3.0 * falloff * falloff) - (4.0 * falloff * dv) + 1.0;
 
-                var *= intensity1;
+                falloff *= scaledIntensity;
 
-                vAr[ptr] = (float)(CurrentPositionX + xDiff * var);
-                vAr[ptr + 1] = (float)(CurrentPositionY + yDiff * var);
-                vAr[ptr + 2] = (float)(CurrentPositionZ + zDiff * var);
+                vertices[ptr] = (float)(CurrentPositionX + xDiff * falloff);
+                vertices[ptr + 1] = (float)(CurrentPositionY + yDiff * falloff);
+                vertices[ptr + 2] = (float)(CurrentPositionZ + zDiff * falloff);
             }
         }
     }
