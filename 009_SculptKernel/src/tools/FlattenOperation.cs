@@ -35,7 +35,7 @@ namespace SculptKernel.tools
         /// radius here is the actual brush radius, not its square. Vertices at or beyond it are
         /// skipped.
         /// </summary>
-        protected void ComputeOperation(float[] vAr, float intensity, double radius, Point3d intersectionPoint, Point3d aCenter, Vector3d normal)
+        protected void ComputeOperation(float[] vertices, float intensity, double radius, Point3d intersectionPoint, Point3d aCenter, Vector3d normal)
         {
            
             var x = intersectionPoint[0];
@@ -55,9 +55,9 @@ namespace SculptKernel.tools
             {
                 uint ptr = _iVerts[i] * 3;
 
-                float CurrentPositionX = vAr[ptr];
-                float CurrentPositionY = vAr[ptr + 1];
-                float CurrentPositionZ = vAr[ptr + 2];
+                float CurrentPositionX = vertices[ptr];
+                float CurrentPositionY = vertices[ptr + 1];
+                float CurrentPositionZ = vertices[ptr + 2];
 
                 // This is the signed distance from the vertex to the plane when normal has unit
                 // length: positive above, negative below.
@@ -70,16 +70,16 @@ namespace SculptKernel.tools
                 double dv = Math.Sqrt(xDiff * xDiff + yDiff * yDiff + zDiff * zDiff) / radius;
                 if (dv >= 1.0) { continue; }
 
-                var var = dv * dv;
-                var = (3.0 * var * var) - (4.0 * var * dv) + 1.0;
+                var falloff = dv * dv;
+                falloff = (3.0 * falloff * falloff) - (4.0 * falloff * dv) + 1.0;
                 
                 // With falloff 1 and intensity 1 the vertex lands on the plane. At d = 0.5 and
                 // intensity 0.6 it moves 0.6875 × 0.6, about 41% of the way.
-                var *= dirOrientation * intensity;
+                falloff *= dirOrientation * intensity;
 
-                vAr[ptr] = (float)(CurrentPositionX - normalX * var);
-                vAr[ptr + 1] = (float)(CurrentPositionY - normalY * var);
-                vAr[ptr + 2] = (float)(CurrentPositionZ - normalZ * var);
+                vertices[ptr] = (float)(CurrentPositionX - normalX * falloff);
+                vertices[ptr + 1] = (float)(CurrentPositionY - normalY * falloff);
+                vertices[ptr + 2] = (float)(CurrentPositionZ - normalZ * falloff);
             }
         }
     }
