@@ -66,16 +66,16 @@ namespace SculptKernel.tools
 
                 // The falloff 3d^4 - 4d^3 + 1 is 1 at the centre and reaches 0 with zero slope at
                 // the rim. d = 0.5 gives 0.6875.
-                var var = dv * dv;
-                var = (3.0 * var * var) - (4.0 * var * dv) + 1.0;
+                var falloff = dv * dv;
+                falloff = (3.0 * falloff * falloff) - (4.0 * falloff * dv) + 1.0;
 
                 // The fifth power narrows the normal push to the centre: 0.6875^5 is about 0.15.
-                var normalOffset = Math.Pow(var, 5) * normalStrength;
-                var *= modifiedIntensity;
+                var normalOffset = Math.Pow(falloff, 5) * normalStrength;
+                falloff *= modifiedIntensity;
 
-                verticesArray[index] += (float)(xDiff * var + normalX * normalOffset);
-                verticesArray[index + 1] += (float)(yDiff * var + normalY * normalOffset);
-                verticesArray[index + 2] += (float)(zDiff * var + normalZ * normalOffset);
+                verticesArray[index] += (float)(xDiff * falloff + normalX * normalOffset);
+                verticesArray[index + 1] += (float)(yDiff * falloff + normalY * normalOffset);
+                verticesArray[index + 2] += (float)(zDiff * falloff + normalZ * normalOffset);
             }
         }
     }
