@@ -52,19 +52,19 @@ namespace SculptKernel.tools
         {
             float[] vertices = this._mesh.MeshData.VertexData.VerticesXYZ;
             System.Drawing.Point originalMousePosition = this._originalMousePosition;
-            Vector3d v = new Vector3d(mouseX - originalMousePosition.X, mouseY - originalMousePosition.Y, 0.0);
+            Vector3d toMouse = new Vector3d(mouseX - originalMousePosition.X, mouseY - originalMousePosition.Y, 0.0);
 
             // Within 10 px of the press point, the Atan2 angle swings sharply with tiny moves, so
             // no twist is applied there.
-            if (v.Length < 10.0) { 	return;}
+            if (toMouse.Length < 10.0) { 	return;}
 
-            v.Unitize();
+            toMouse.Unitize();
             Vector3d rotationAxis;
             rotationAxis = this._rotationAxis;
-            Vector3d v2 = new Vector3d(lastMouseX - originalMousePosition.X, lastMouseY - originalMousePosition.Y, 0.0);
-            v2.Unitize();
+            Vector3d toLastMouse = new Vector3d(lastMouseX - originalMousePosition.X, lastMouseY - originalMousePosition.Y, 0.0);
+            toLastMouse.Unitize();
             // Angle swept around the press point since the previous event.
-            var rawAngle = Math.Atan2(v.Y, v.X) - Math.Atan2(v2.Y, v2.X);
+            var rawAngle = Math.Atan2(toMouse.Y, toMouse.X) - Math.Atan2(toLastMouse.Y, toLastMouse.X);
 
             var auxAngle = Math.Abs(rawAngle);
             // Steps over π rad are treated as crossing the ±π seam of Atan2 and replaced by
@@ -101,19 +101,19 @@ namespace SculptKernel.tools
                 var zDiff = verticeZ - originZ;
 
                 double dv = Math.Sqrt(xDiff * xDiff + yDiff * yDiff + zDiff * zDiff) / nradius;
-                var dv2 = dv * dv;
-                dv2 = 3.0 * dv2 * dv2 - 4.0 * dv2 * dv + 1.0;
+                var falloff = dv * dv;
+                falloff = 3.0 * falloff * falloff - 4.0 * falloff * dv + 1.0;
 
                 // Each vertex turns by the angle times its falloff. Rotating the offset about the
                 // world origin and adding origin back is equivalent to rotating about origin.
-                Transform t = Transform.Rotation(rawAngle * dv2, rotationAxis, new Point3d(0.0, 0.0, 0.0));
-                Vector3d v3 = new Point3d(verticeX, verticeY, verticeZ) - origin;
-                v3.Transform(t);
+                Transform rotation = Transform.Rotation(rawAngle * falloff, rotationAxis, new Point3d(0.0, 0.0, 0.0));
+                Vector3d fromOrigin = new Point3d(verticeX, verticeY, verticeZ) - origin;
+                fromOrigin.Transform(rotation);
 
-                Point3d p = new Point3d(v3.X, v3.Y, v3.Z) + origin;
-                vertices[offset] = Convert.ToSingle(p.X);
-                vertices[offset + 1] = Convert.ToSingle(p.Y);
-                vertices[offset + 2] = Convert.ToSingle(p.Z);
+                Point3d rotated = new Point3d(fromOrigin.X, fromOrigin.Y, fromOrigin.Z) + origin;
+                vertices[offset] = Convert.ToSingle(rotated.X);
+                vertices[offset + 1] = Convert.ToSingle(rotated.Y);
+                vertices[offset + 2] = Convert.ToSingle(rotated.Z);
             }
         }
     }
