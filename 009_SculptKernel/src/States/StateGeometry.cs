@@ -117,21 +117,21 @@ namespace SculptKernel.States
         /// </summary>
         private void ApplyChangesOnMesh()
         {
-            float previusState, vertexState;
-            float diff = 0.0f;
-            foreach (var vertDic in _vertStates[_currentState])
+            float oldX, oldY;
+            float oldZ = 0.0f;
+            foreach (var saved in _vertStates[_currentState])
             {
-                previusState = _mesh.MeshData.VertexData.VerticesXYZ[vertDic.Key * 3];
-                vertexState = _mesh.MeshData.VertexData.VerticesXYZ[vertDic.Key * 3 + 1];
-                diff = _mesh.MeshData.VertexData.VerticesXYZ[vertDic.Key * 3 + 2];
+                oldX = _mesh.MeshData.VertexData.VerticesXYZ[saved.Key * 3];
+                oldY = _mesh.MeshData.VertexData.VerticesXYZ[saved.Key * 3 + 1];
+                oldZ = _mesh.MeshData.VertexData.VerticesXYZ[saved.Key * 3 + 2];
 
-                _mesh.MeshData.VertexData.VerticesXYZ[vertDic.Key * 3] = vertDic.Value[0];
-                _mesh.MeshData.VertexData.VerticesXYZ[vertDic.Key * 3 + 1] = vertDic.Value[1];
-                _mesh.MeshData.VertexData.VerticesXYZ[vertDic.Key * 3 + 2] = vertDic.Value[2];
+                _mesh.MeshData.VertexData.VerticesXYZ[saved.Key * 3] = saved.Value[0];
+                _mesh.MeshData.VertexData.VerticesXYZ[saved.Key * 3 + 1] = saved.Value[1];
+                _mesh.MeshData.VertexData.VerticesXYZ[saved.Key * 3 + 2] = saved.Value[2];
 
-                vertDic.Value[0] = previusState;
-                vertDic.Value[1] = vertexState;
-                vertDic.Value[2] = diff;
+                saved.Value[0] = oldX;
+                saved.Value[1] = oldY;
+                saved.Value[2] = oldZ;
             }
 
             // Face bounds and normals are refreshed after the positions change.
