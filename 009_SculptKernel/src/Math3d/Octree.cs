@@ -558,9 +558,9 @@ namespace SculptKernel.Math3d
 				Vector3f normal = new Vector3f(nx, ny, nz);
 				normal.Unitize();
 				double angle = Vector3d.VectorAngle(new Vector3d(normal), line);
-				// Faces whose normal lies farther than DEGREES_DISCARD from the ray direction, as
+				// Faces whose normal lies farther than ANGLE_DISCARD from the ray direction, as
 				// measured by VectorAngle, are skipped before any triangle test.
-				if (angle <= this._utils.DEGREES_DISCARD)
+				if (angle <= this._utils.ANGLE_DISCARD)
 				{
 					int facePos2 = (int)iFacesP[f] * this._mesh.GetDim();
 

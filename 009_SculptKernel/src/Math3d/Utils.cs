@@ -28,7 +28,7 @@ namespace SculptKernel.Math3d
         /// Largest angle, in radians, between a face normal and a pick ray running from the far
         /// plane toward the viewer: faces turned away from the viewer are not hit.
         /// </summary>
-        internal readonly double DEGREES_DISCARD = Math.PI / 2.0;
+        internal readonly double ANGLE_DISCARD = Math.PI / 2.0;
 
         internal readonly float EPSILON = 1e-6f;
 
