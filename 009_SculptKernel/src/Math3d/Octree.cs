@@ -257,22 +257,22 @@ namespace SculptKernel.Math3d
 			// the box diagonal on each side. A flat 10 x 10 mesh has a diagonal of about 14.14, so
 			// its flat axis spans -2.83..2.83. If all vertices coincide, the diagonal is zero and
 			// the axis stays flat.
-			double dd = Math.Sqrt(boxX * boxX + boxY * boxY + boxZ * boxZ) * 0.20;
+			double flatPadding = Math.Sqrt(boxX * boxX + boxY * boxY + boxZ * boxZ) * 0.20;
 
 			if (minX == maxX)
 			{
-				minX = minX - dd;
-				maxX = maxX + dd;
+				minX = minX - flatPadding;
+				maxX = maxX + flatPadding;
 			}
 			if (minY == maxY)
 			{
-				minY = minY - dd;
-				maxY = maxY + dd;
+				minY = minY - flatPadding;
+				maxY = maxY + flatPadding;
 			}
 			if (minZ == maxZ)
 			{
-				minZ = minZ - dd;
-				maxZ = maxZ + dd;
+				minZ = minZ - flatPadding;
+				maxZ = maxZ + flatPadding;
 			}
 
 			int n = meshS.MeshData.IndexData.GetNumberFaces();
@@ -325,19 +325,19 @@ namespace SculptKernel.Math3d
 				if (cx <= aabb[0] || cy <= aabb[1] || cz <= aabb[2] || cx > aabb[3] || cy > aabb[4] || cz > aabb[5])
 				{
 					facesToMove.Add(iFaces[f]);
-					var iFaces2 = cell.getIFaces();
-					if (iFaces2.Count > 0)
+					var leafFaces = cell.getIFaces();
+					if (leafFaces.Count > 0)
 					{//Reorganisation
 						// The leaf's last face fills the vacated slot and its recorded position is
 						// updated, so removal does not shift the list but does change its order.
 						// When the face is itself the last entry, it overwrites itself and is then
 						// dropped.
-						uint last = iFaces2[iFaces2.Count - 1];
+						uint last = leafFaces[leafFaces.Count - 1];
 
 						uint posInLeaf = facePosInLeaf[iFace];
-						iFaces2[(int)posInLeaf] = last;
+						leafFaces[(int)posInLeaf] = last;
 						facePosInLeaf[(int)last] = posInLeaf;
-						iFaces2.RemoveAt(iFaces2.Count - 1);
+						leafFaces.RemoveAt(leafFaces.Count - 1);
 					}
 				}
 				else
@@ -373,7 +373,7 @@ namespace SculptKernel.Math3d
 
 			OctreeCell root = this._root;
 			double[] aabb = root.getAabbLoose();
-			#region MyRegion
+			#region Root loose box
 			double rootMinX = aabb[0];
 			double rootMinY = aabb[1];
 			double rootMinZ = aabb[2];
@@ -403,12 +403,12 @@ namespace SculptKernel.Math3d
 				// The old leaf is read before addFace so it is still at hand for the fallback
 				// below.
 				OctreeCell cell = faceLeaf[iFace];
-				var myLeaf = root.addFace(iFace, boundingBox, point);
-				if (myLeaf!=null)
+				var newLeaf = root.addFace(iFace, boundingBox, point);
+				if (newLeaf!=null)
 				{
 				// The face's position is recorded as the last slot of the returned leaf's list.
-				facePosInLeaf[iFace] = (uint)(myLeaf.getIFaces().Count - 1);
-				faceLeaf[iFace] = myLeaf;
+				facePosInLeaf[iFace] = (uint)(newLeaf.getIFaces().Count - 1);
+				faceLeaf[iFace] = newLeaf;
 				}
 				else
 				{
@@ -475,14 +475,14 @@ namespace SculptKernel.Math3d
 			double[] aabb = currentCell.getAabbLoose();
 			if(this.IntersectLineBox(invDirection,sign,frustumLine,aabb)){
 				for (int ch = 0; ch < 8; ch++) {
-					Point3d intersectionPoint2;
+					Point3d childPoint;
 					OctreeCell child = currentCell.getChildren()[ch];
-					int face2;
+					int childFace;
 					if (child != null && this.IntersectLine
-						(invDirection, sign, normals, faces, vertices, frustumLine, out face2, out intersectionPoint2, child))
+						(invDirection, sign, normals, faces, vertices, frustumLine, out childFace, out childPoint, child))
 						{
-						intersectionPoint = intersectionPoint2;
-						face = face2;
+						intersectionPoint = childPoint;
+						face = childFace;
 					}
 				}
 				if (face != -1)
@@ -541,9 +541,9 @@ namespace SculptKernel.Math3d
 			face = -1;
 			intersectionPoint = Point3d.Unset;
 
-			var iFacesP = currentCell.getIFaces();
+			var leafFaces = currentCell.getIFaces();
 			int numberofFaces;
-			numberofFaces = iFacesP.Count;
+			numberofFaces = leafFaces.Count;
 			if (numberofFaces == 0) {
 				return false;
 			}
@@ -553,7 +553,7 @@ namespace SculptKernel.Math3d
 			line.Unitize();
 			for (int f = 0; f < numberofFaces; f++) {
 
-				int facePos = (int)iFacesP[f];
+				int facePos = (int)leafFaces[f];
 				float nx = normals[facePos * 3]; float ny = normals[facePos * 3 + 1]; float nz = normals[facePos * 3 + 2];
 				Vector3f normal = new Vector3f(nx, ny, nz);
 				normal.Unitize();
@@ -562,28 +562,28 @@ namespace SculptKernel.Math3d
 				// measured by VectorAngle, are skipped before any triangle test.
 				if (angle <= this._utils.ANGLE_DISCARD)
 				{
-					int facePos2 = (int)iFacesP[f] * this._mesh.GetDim();
+					int firstCorner = (int)leafFaces[f] * this._mesh.GetDim();
 
 					Point3f vert0 = new Point3f
-						(vertices[faces[facePos2 + 0]*3],
-						vertices[faces[facePos2 + 0]*3+1],
-						vertices[faces[facePos2 + 0]*3+2]);
+						(vertices[faces[firstCorner + 0]*3],
+						vertices[faces[firstCorner + 0]*3+1],
+						vertices[faces[firstCorner + 0]*3+2]);
 					Point3f vert1 = new Point3f
-						(vertices[faces[facePos2 + 1]*3],
-						vertices[faces[facePos2 + 1]*3+1],
-						vertices[faces[facePos2 + 1]*3+2]);
+						(vertices[faces[firstCorner + 1]*3],
+						vertices[faces[firstCorner + 1]*3+1],
+						vertices[faces[firstCorner + 1]*3+2]);
 					Point3f vert2 = new Point3f
-						(vertices[faces[facePos2 + 2]*3],
-						vertices[faces[facePos2 + 2]*3+1],
-						vertices[faces[facePos2 + 2]*3+2]);
+						(vertices[faces[firstCorner + 2]*3],
+						vertices[faces[firstCorner + 2]*3+1],
+						vertices[faces[firstCorner + 2]*3+2]);
 					// Only quads read a fourth vertex. For triangles it stays at the origin and is
 					// not used.
 					Point3f vert3 = new Point3f() { X = 0, Y = 0, Z = 0 };
 					if (this._mesh.GetQuadsType())
 					{
-						vert3.X = vertices[faces[facePos2 + 3] * 3];
-						vert3.Y = vertices[faces[facePos2 + 3] * 3 + 1];
-						vert3.Z = vertices[faces[facePos2 + 3] * 3 + 2];
+						vert3.X = vertices[faces[firstCorner + 3] * 3];
+						vert3.Y = vertices[faces[firstCorner + 3] * 3 + 1];
+						vert3.Z = vertices[faces[firstCorner + 3] * 3 + 2];
 					}
 
 					Point3d inPoint;
