@@ -87,7 +87,7 @@ namespace Clayoo4Grasshopper.Components.Primitives
                 return false;
             }
 
-            if (m_conRadialSegments < 3)
+            if (m_conRadialSegments < MINIMUM_SEGMENTS_AROUND)
             {
                 AddParameterError(Localize.sSegments_Around);
                 return false;
@@ -99,7 +99,7 @@ namespace Clayoo4Grasshopper.Components.Primitives
                 return false;
             }
 
-            if (m_conCap < 0 || m_conCap > 2)
+            if (m_conCap < MINIMUM_CAP || m_conCap > MAXIMUM_CAP)
             {
                 AddParameterError(Localize.sCap);
                 return false;
