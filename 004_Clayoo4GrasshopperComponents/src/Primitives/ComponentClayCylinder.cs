@@ -73,7 +73,7 @@ namespace Clayoo4Grasshopper.Components.Primitives {
                 return false;
             }
             // Fewer than three segments around cannot form a closed cross-section.
-            if (_segments < 3)
+            if (_segments < MINIMUM_SEGMENTS_AROUND)
             {
                 AddParameterError(Localize.sSegments_Around);
                 return false;
@@ -85,12 +85,12 @@ namespace Clayoo4Grasshopper.Components.Primitives {
             }
             // Only 0, 1 and 2 are valid cap choices; anything else would fall into the 0 branch of
             // the mapping.
-            if (_capTop < 0 || _capTop > 2)
+            if (_capTop < MINIMUM_CAP || _capTop > MAXIMUM_CAP)
             {
                 AddParameterError(Localize.sCap_Top);
                 return false;
             }
-            if (_capBottom < 0 || _capBottom > 2)
+            if (_capBottom < MINIMUM_CAP || _capBottom > MAXIMUM_CAP)
             {
                 AddParameterError(Localize.sCap_Bottom);
                 return false;
