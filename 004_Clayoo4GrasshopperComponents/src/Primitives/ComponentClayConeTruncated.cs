@@ -81,7 +81,7 @@ namespace Clayoo4Grasshopper.Components.Primitives {
                 return false;
             }
             // At least three segments around are needed to enclose an area.
-            if (_segments < 3)
+            if (_segments < MINIMUM_SEGMENTS_AROUND)
             {
                 AddParameterError(Localize.sSegments_Around);
                 return false;
@@ -92,12 +92,12 @@ namespace Clayoo4Grasshopper.Components.Primitives {
                 return false;
             }
             // Cap inputs accept only 0, 1 or 2, matching the mapping in ComputeInstance.
-            if (_capTop < 0 || _capTop > 2)
+            if (_capTop < MINIMUM_CAP || _capTop > MAXIMUM_CAP)
             {
                 AddParameterError(Localize.sCap_Top);
                 return false;
             }
-            if (_capBottom < 0 || _capBottom > 2)
+            if (_capBottom < MINIMUM_CAP || _capBottom > MAXIMUM_CAP)
             {
                 AddParameterError(Localize.sCap_Bottom);
                 return false;
