@@ -81,7 +81,7 @@ namespace Clayoo4Grasshopper.Components.Primitives
                 AddParameterError(Localize.sThickness);
                 return false;
             }
-            if (_segments < 3)
+            if (_segments < MINIMUM_SEGMENTS_AROUND)
             {
                 AddParameterError(Localize.sSegments_Around);
                 return false;
