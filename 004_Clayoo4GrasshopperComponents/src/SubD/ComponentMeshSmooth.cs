@@ -67,7 +67,7 @@ namespace Clayoo4Grasshopper.Components.SubD
                 return false;
             }
 
-            if (m_in_smoothLevel < 1 || m_in_smoothLevel > 4)
+            if (m_in_smoothLevel < MINIMUM_SMOOTH_LEVEL || m_in_smoothLevel > MAXIMUM_SMOOTH_LEVEL)
             {
                 AddParameterError(Localize.sSmooth_Level);
                 return false;
