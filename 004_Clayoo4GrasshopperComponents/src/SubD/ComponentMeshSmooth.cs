@@ -78,11 +78,11 @@ namespace Clayoo4Grasshopper.Components.SubD
 
         protected override bool ComputeInstance()
         {
-            Clay temp = Subdivider.SubdivideLevels(new Clay(m_in_mesh), null, 0, m_in_smoothLevel);
+            Clay smoothed = Subdivider.SubdivideLevels(new Clay(m_in_mesh), null, 0, m_in_smoothLevel);
 
-            int[] tempFaceMap;
-            Dictionary<int, List<int>> tempIndicesMap;
-            m_out_mesh = temp.ToRhinoMesh(out tempFaceMap, out tempIndicesMap);
+            int[] faceMap;
+            Dictionary<int, List<int>> indicesMap;
+            m_out_mesh = smoothed.ToRhinoMesh(out faceMap, out indicesMap);
 
             return true;
         }
