@@ -33,8 +33,8 @@ namespace Clayoo4Grasshopper.Components.SubD
 
         #region members
 
-        private ClayObjectBase m_clayObjectId;
-        private ClayObjectBase m_resultClay_Id;
+        private ClayObjectBase m_clayObject;
+        private ClayObjectBase m_resultClay;
 
 
         /// <summary>
@@ -59,7 +59,7 @@ namespace Clayoo4Grasshopper.Components.SubD
         protected override bool CheckInputParameters()
         {
             // GetData can succeed with a null item, so null is checked again here.
-            if (m_clayObjectId == null)
+            if (m_clayObject == null)
             {
                 AddParameterError(LocalizationGlobal.Localization.Localize.sClay_Object);
                 return false;
@@ -71,16 +71,16 @@ namespace Clayoo4Grasshopper.Components.SubD
         protected override bool ComputeInstance()
         {
             // Work on a duplicate so the upstream component's object is not changed.
-            Clay clay = new Clay(m_clayObjectId.GetClay());
+            Clay clay = new Clay(m_clayObject.GetClay());
             // The input's MeshResultTopology is passed in the slot where the smooth component
             // passes its level.
-            m_resultClay_Id = Gumballs.ClayMeshBuilder.CreateClayObject(clay, VisualizationMode.Basic, m_clayObjectId.SmoothLevel, null);
+            m_resultClay = Gumballs.ClayMeshBuilder.CreateClayObject(clay, VisualizationMode.Basic, m_clayObject.SmoothLevel, null);
 
             return true;
         }
         protected override bool GetInputParameters(IGH_DataAccess DA)
         {
-            if (!DA.GetData(m_iRI_ClayObject, ref m_clayObjectId))
+            if (!DA.GetData(m_iRI_ClayObject, ref m_clayObject))
             {
                 return false;
             }
@@ -90,7 +90,7 @@ namespace Clayoo4Grasshopper.Components.SubD
         protected override void InitializeInputParameters()
         {
             // Cleared every solve so a stale object is never reused.
-            m_clayObjectId = null;
+            m_clayObject = null;
         }
         protected override void RegisterInputParams(GH_InputParamManager pManager)
         {
@@ -103,7 +103,7 @@ namespace Clayoo4Grasshopper.Components.SubD
         protected override void SetOutputParameters(IGH_DataAccess DA)
         {
             // Output 0 is the only registered output.
-            DA.SetData(0, m_resultClay_Id);
+            DA.SetData(0, m_resultClay);
         }
     }
 }
