@@ -42,8 +42,8 @@ namespace Clayoo4Grasshopper.Components.SubD
 
 
 
-        private ClayObjectBase m_clayObjectId;
-        private ClayObjectBase m_resultClay_Id;
+        private ClayObjectBase m_clayObject;
+        private ClayObjectBase m_resultClay;
 
 
         private int m_iRI_ClayObject = 0;
@@ -71,7 +71,7 @@ namespace Clayoo4Grasshopper.Components.SubD
 
         protected override bool CheckInputParameters()
         {
-            if (m_clayObjectId == null)
+            if (m_clayObject == null)
             {
                 AddParameterError(LocalizationGlobal.Localization.Localize.sClay_Object);
                 return false;
@@ -89,15 +89,15 @@ namespace Clayoo4Grasshopper.Components.SubD
         }
         protected override bool ComputeInstance()
         {
-            Clay clay = new Clay(m_clayObjectId.GetClay());
+            Clay clay = new Clay(m_clayObject.GetClay());
             // The level is passed unchanged; the range check above is its only guard.
-            m_resultClay_Id = Gumballs.ClayMeshBuilder.CreateClayObject(clay, VisualizationMode.Smooth, m_iLevel, null);
+            m_resultClay = Gumballs.ClayMeshBuilder.CreateClayObject(clay, VisualizationMode.Smooth, m_iLevel, null);
 
             return true;
         }
         protected override bool GetInputParameters(IGH_DataAccess DA)
         {
-            if (!DA.GetData(m_iRI_ClayObject, ref m_clayObjectId))
+            if (!DA.GetData(m_iRI_ClayObject, ref m_clayObject))
             {
                 return false;
             }
@@ -112,7 +112,7 @@ namespace Clayoo4Grasshopper.Components.SubD
         }
         protected override void InitializeInputParameters()
         {
-            m_clayObjectId = null;
+            m_clayObject = null;
             m_iLevel = -1;
         }
 
@@ -125,14 +125,14 @@ namespace Clayoo4Grasshopper.Components.SubD
         protected override void RegisterOutputParams(GH_OutputParamManager pManager)
         {
             pManager.RegisterParam(new ParameterClayObject());
-            int indexMesh = pManager.AddMeshParameter(LocalizationGlobal.Localization.Localize.sMesh, LocalizationGlobal.Localization.Localize.nMesh, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Mesh, GH_ParamAccess.item);
+            pManager.AddMeshParameter(LocalizationGlobal.Localization.Localize.sMesh, LocalizationGlobal.Localization.Localize.nMesh, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Mesh, GH_ParamAccess.item);
         }
         protected override void SetOutputParameters(IGH_DataAccess DA)
         {
-            bool op1 = DA.SetData(0, m_resultClay_Id);
+            DA.SetData(0, m_resultClay);
             // Assumes the conversion result is a ClayObject; any other type throws an
             // InvalidCastException here.
-            DA.SetData(1, ((ClayObject)m_resultClay_Id).MeshGeometry);
+            DA.SetData(1, ((ClayObject)m_resultClay).MeshGeometry);
         }
     }
 }
