@@ -126,7 +126,7 @@ namespace Clayoo4Grasshopper.Components.Primitives
         {
             // Unlike the ellipsoid and sphere, the plane has no mode input, so no type flag is
             // passed.
-            var tmpPlane = Compute.ClayPrimitives.CreateClayPlane(new Compute.ClayPrimitives.ClayPlaneParameters()
+            var planeResult = Compute.ClayPrimitives.CreateClayPlane(new Compute.ClayPrimitives.ClayPlaneParameters()
             {
                 referential = inputPlane,
                 sizeX = inSizeX,
@@ -137,14 +137,14 @@ namespace Clayoo4Grasshopper.Components.Primitives
 
             // A failed creation is reported with the component name and leaves _clayObject
             // unchanged.
-            if (tmpPlane.IsError)
+            if (planeResult.IsError)
             {
                 AddComputeError(Name);
                 return false;
             }
 
             // Index 0 assumes the result holds at least one created object when IsError is false.
-            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(tmpPlane.createdClayObject[0], 0, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel);
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(planeResult.createdClayObject[0], 0, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel);
             return true;
         }
 
