@@ -153,7 +153,7 @@ namespace Clayoo4Grasshopper.Components.Primitives
         {
             // Reaching this point relies on CheckInputParameters having passed, so every radius
             // and count here is known to be positive.
-            var tmpEllipsoid = Compute.ClayPrimitives.CreateClayEllipsoid(new Compute.ClayPrimitives.ClayEllipsoidParameters()
+            var ellipsoidResult = Compute.ClayPrimitives.CreateClayEllipsoid(new Compute.ClayPrimitives.ClayEllipsoidParameters()
             {
                 referential = inputPlane,
                 ellipsoidType = inEllMode == 0,
@@ -166,7 +166,7 @@ namespace Clayoo4Grasshopper.Components.Primitives
             
             // On failure nothing is written to _clayObject, so it keeps whatever value it already
             // held.
-            if (tmpEllipsoid.IsError)
+            if (ellipsoidResult.IsError)
             {
                 AddComputeError(Name);
                 return false;
@@ -174,7 +174,7 @@ namespace Clayoo4Grasshopper.Components.Primitives
 
             // Only the first created object is used, at level 0 and with the current global smooth
             // level from ClaySettings.
-            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(tmpEllipsoid.createdClayObject[0], 0, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel);
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(ellipsoidResult.createdClayObject[0], 0, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel);
             return true;
         }
 
@@ -235,9 +235,9 @@ namespace Clayoo4Grasshopper.Components.Primitives
             ellModeInput = pManager.AddIntegerParameter(LocalizationGlobal.Localization.Localize.sEllipsoid_Mode, LocalizationGlobal.Localization.Localize.nEllipsoid_Mode, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Ellipsoid_Mode, GH_ParamAccess.item, 0);
             // The cast relies on AddIntegerParameter having created a Param_Integer; the named
             // values label 0 as quad and 1 as polygonal.
-            Param_Integer tmpParam = pManager[ellModeInput] as Param_Integer;
-            tmpParam.AddNamedValue(LocalizationGlobal.Localization.Localize.sQuad, 0);
-            tmpParam.AddNamedValue(LocalizationGlobal.Localization.Localize.sPolygonal, 1);
+            Param_Integer modeParam = pManager[ellModeInput] as Param_Integer;
+            modeParam.AddNamedValue(LocalizationGlobal.Localization.Localize.sQuad, 0);
+            modeParam.AddNamedValue(LocalizationGlobal.Localization.Localize.sPolygonal, 1);
 
             // Number parameters
             radXInput = pManager.AddNumberParameter(LocalizationGlobal.Localization.Localize.sRadius_X, LocalizationGlobal.Localization.Localize.nRadius_X, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Radius_X, GH_ParamAccess.item, DEFAULT_RAD_X);
