@@ -30,7 +30,7 @@ namespace Clayoo4Grasshopper.Components.Primitives
         /// </summary>
         private int sphereModeInput;
         private int radiusInput;
-        private int segAroundZInput;
+        private int segAroundInput;
         private int segZInput;
 
         // Temp variables
@@ -121,7 +121,7 @@ namespace Clayoo4Grasshopper.Components.Primitives
         protected override bool ComputeInstance()
         {
             // A single radius is passed, unlike the three radii of the ellipsoid.
-            var tmpSphere = Compute.ClayPrimitives.CreateClaySphere(new Compute.ClayPrimitives.ClaySphereParameters()
+            var sphereResult = Compute.ClayPrimitives.CreateClaySphere(new Compute.ClayPrimitives.ClaySphereParameters()
             {
                 referential = inputPlane,
                 sphereType = inSphereMode == 0,
@@ -131,14 +131,14 @@ namespace Clayoo4Grasshopper.Components.Primitives
             });
 
             // When creation fails, false is returned and _clayObject is left as it was.
-            if (tmpSphere.IsError)
+            if (sphereResult.IsError)
             {
                 AddComputeError(Name);
                 return false;
             }
 
             // Only element 0 is used, at level 0 with the global smooth level.
-            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(tmpSphere.createdClayObject[0], 0, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel);
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(sphereResult.createdClayObject[0], 0, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel);
             return true;
         }
 
@@ -158,9 +158,7 @@ namespace Clayoo4Grasshopper.Components.Primitives
             if (!DA.GetData(radiusInput, ref inRadius))
                 return false;
 
-            // The field name segAroundZInput differs from the ellipsoid's, but it refers to the
-            // Segments Around input.
-            if (!DA.GetData(segAroundZInput, ref inSegAround))
+            if (!DA.GetData(segAroundInput, ref inSegAround))
                 return false;
 
             if (!DA.GetData(segZInput, ref inSegZ))
@@ -191,13 +189,13 @@ namespace Clayoo4Grasshopper.Components.Primitives
             // Mode
             sphereModeInput = pManager.AddIntegerParameter(LocalizationGlobal.Localization.Localize.sSphere_Mode, LocalizationGlobal.Localization.Localize.nSphere_Mode, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Sphere_Mode, GH_ParamAccess.item, 0);
             // The cast assumes AddIntegerParameter returned a Param_Integer.
-            Param_Integer tmpParam = pManager[sphereModeInput] as Param_Integer;
-            tmpParam.AddNamedValue(LocalizationGlobal.Localization.Localize.sQuad, 0);
-            tmpParam.AddNamedValue(LocalizationGlobal.Localization.Localize.sPolygonal, 1);
+            Param_Integer modeParam = pManager[sphereModeInput] as Param_Integer;
+            modeParam.AddNamedValue(LocalizationGlobal.Localization.Localize.sQuad, 0);
+            modeParam.AddNamedValue(LocalizationGlobal.Localization.Localize.sPolygonal, 1);
 
             // Number parameters
             radiusInput = pManager.AddNumberParameter(LocalizationGlobal.Localization.Localize.sRadius, LocalizationGlobal.Localization.Localize.nRadius, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Radius, GH_ParamAccess.item, DEFAULT_RADIUS);
-            segAroundZInput = pManager.AddIntegerParameter(LocalizationGlobal.Localization.Localize.sSegments_Around, LocalizationGlobal.Localization.Localize.nSegments, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Segments_Around, GH_ParamAccess.item, DEFAULT_SEG);
+            segAroundInput = pManager.AddIntegerParameter(LocalizationGlobal.Localization.Localize.sSegments_Around, LocalizationGlobal.Localization.Localize.nSegments, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Segments_Around, GH_ParamAccess.item, DEFAULT_SEG);
             segZInput = pManager.AddIntegerParameter(LocalizationGlobal.Localization.Localize.sSegments_Z, LocalizationGlobal.Localization.Localize.nSegmentsZ, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Segments_Z, GH_ParamAccess.item, DEFAULT_SEGz);
         }
     }
