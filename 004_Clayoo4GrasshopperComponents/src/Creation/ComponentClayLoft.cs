@@ -28,8 +28,8 @@ namespace Clayoo4Grasshopper.Components.Creation
 
 
         // Input
-        private Int32 caps;
-        private Int32 capt;
+        private Int32 capTop;
+        private Int32 capBottom;
         private Int32 numFacets;
         private Int32 segmentsAlong;
         private Boolean closed;
@@ -87,13 +87,13 @@ namespace Clayoo4Grasshopper.Components.Creation
 
             // Cap inputs accept only 0, 1 or 2, matching the three cases mapped in
             // ComputeInstance.
-            if (caps < 0 || caps > 2)
+            if (capTop < 0 || capTop > 2)
             {
                 AddParameterError(Localize.sCap_Top);
                 return false;
             }
 
-            if (capt < 0 || capt > 2)
+            if (capBottom < 0 || capBottom > 2)
             {
                 AddParameterError(Localize.sCap_Bottom);
                 return false;
@@ -106,13 +106,13 @@ namespace Clayoo4Grasshopper.Components.Creation
         /// <inheritdoc/>
         protected override Boolean ComputeInstance()
         {
-            // Cap inputs are translated as 0 → -1, 1 → 1, 2 → 0. For example, caps = 2 sets
-            // CapAtEnd = 0. The top cap input (caps) drives CapAtEnd, and the bottom cap input
-            // (capt) drives CapAtStart.
+            // Cap inputs are translated as 0 → -1, 1 → 1, 2 → 0. For example, capTop = 2 sets
+            // CapAtEnd = 0. The top cap input (capTop) drives CapAtEnd, and the bottom cap input
+            // (capBottom) drives CapAtStart.
             var creator = new CurveSequence(curves)
             {
-                LastIndex = caps == 0 ? -1 : (caps == 1 ? 1 : 0),
-                FirstIndex = capt == 0 ? -1 : (capt == 1 ? 1 : 0),
+                LastIndex = capTop == 0 ? -1 : (capTop == 1 ? 1 : 0),
+                FirstIndex = capBottom == 0 ? -1 : (capBottom == 1 ? 1 : 0),
                 MaxPointCount = numFacets,
                 DefaultSampleCount = segmentsAlong,
                 IsClosed = closed
@@ -120,15 +120,15 @@ namespace Clayoo4Grasshopper.Components.Creation
 
             // On error, Mesh is not read. The component reports a compute error under its own name
             // and outputs nothing new.
-            var mClay = ClayFactory.BuildLoftedSolid(creator);
-            if (mClay.HasError)
+            var result = ClayFactory.BuildLoftedSolid(creator);
+            if (result.HasError)
             {
                 AddComputeError(Name);
                 return false;
             }
 
             // Only the first mesh of the result is kept.
-            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(mClay.Clays3[0], VisualizationMode.Basic, ClaySettings.SmoothLevel);
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(result.Clays3[0], VisualizationMode.Basic, ClaySettings.SmoothLevel);
             return true;
         }
 
@@ -143,8 +143,8 @@ namespace Clayoo4Grasshopper.Components.Creation
             if (!DA.GetData(_input_indSegmentsAlong, ref segmentsAlong)) { return false; }
             // The optional cap and closed inputs still go through GetData. If one has no value,
             // the read returns false and the whole solve is skipped.
-            if (!DA.GetData(_input_indCapTop, ref caps)) { return false; }
-            if (!DA.GetData(_input_indCapBottom, ref capt)) { return false; }
+            if (!DA.GetData(_input_indCapTop, ref capTop)) { return false; }
+            if (!DA.GetData(_input_indCapBottom, ref capBottom)) { return false; }
             if (!DA.GetData(_input_indClosed, ref closed)) { return false; }
 
             return true;
@@ -158,7 +158,7 @@ namespace Clayoo4Grasshopper.Components.Creation
             // given.
             curves = new List<Curve>();
             // Zeros fail the count checks, so a value that is never read cannot pass validation.
-            caps = capt = numFacets = segmentsAlong = 0;
+            capTop = capBottom = numFacets = segmentsAlong = 0;
             closed = false;
         }
 
