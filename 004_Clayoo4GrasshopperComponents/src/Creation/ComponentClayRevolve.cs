@@ -31,8 +31,8 @@ namespace Clayoo4Grasshopper.Components.Creation
 
         // Input
         private Double angle;
-        private Int32 caps;
-        private Int32 capt;
+        private Int32 capTop;
+        private Int32 capBottom;
         private Int32 segments;
         private Int32 wraps;
         private Curve curve;
@@ -113,13 +113,13 @@ namespace Clayoo4Grasshopper.Components.Creation
             }
 
             // Like the loft component, only cap codes 0, 1 and 2 are mapped.
-            if (caps < 0 || caps > 2)
+            if (capTop < 0 || capTop > 2)
             {
                 AddParameterError(Localize.sCap_Top);
                 return false;
             }
 
-            if (capt < 0 || capt > 2)
+            if (capBottom < 0 || capBottom > 2)
             {
                 AddParameterError(Localize.sCap_Bottom);
                 return false;
@@ -139,16 +139,16 @@ namespace Clayoo4Grasshopper.Components.Creation
             {
                 SweepAngle = angle,
                 Axis = RevolveAxisMode.Custom,
-                EndIndex = caps == 0 ? -1 : (caps == 1 ? 1 : 0),
-                StartIndex = capt == 0 ? -1 : (capt == 1 ? 1 : 0),
+                EndIndex = capTop == 0 ? -1 : (capTop == 1 ? 1 : 0),
+                StartIndex = capBottom == 0 ? -1 : (capBottom == 1 ? 1 : 0),
                 PointCount = wraps,
                 StepCount = segments
             };
 
             // On error, Mesh is not read and the previous _clayObject is not replaced by this
             // solve.
-            var clayObject = ClayFactory.RevolveProfile(creator);
-            if (clayObject.HasError)
+            var result = ClayFactory.RevolveProfile(creator);
+            if (result.HasError)
             {
                 AddComputeError(Name);
                 return false;
@@ -156,7 +156,7 @@ namespace Clayoo4Grasshopper.Components.Creation
 
             // Only the first mesh of the result is used, in polygon mode with the global smooth
             // level.
-            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(clayObject.Clays3[0], VisualizationMode.Basic, ClaySettings.SmoothLevel);
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(result.Clays3[0], VisualizationMode.Basic, ClaySettings.SmoothLevel);
             return true;
         }
 
@@ -171,8 +171,8 @@ namespace Clayoo4Grasshopper.Components.Creation
             if (!DA.GetData(_input_indAngle, ref angle)) { return false; }
             if (!DA.GetData(_input_indSegments, ref segments)) { return false; }
             if (!DA.GetData(_input_indSegmentsZ, ref wraps)) { return false; }
-            if (!DA.GetData(_input_indCapTop, ref caps)) { return false; }
-            if (!DA.GetData(_input_indCapBottom, ref capt)) { return false; }
+            if (!DA.GetData(_input_indCapTop, ref capTop)) { return false; }
+            if (!DA.GetData(_input_indCapBottom, ref capBottom)) { return false; }
             
             // Convert, if we need to
             if (!useDegrees)
@@ -194,7 +194,7 @@ namespace Clayoo4Grasshopper.Components.Creation
             // Plane.Unset and angle 0 both fail validation, so missing values never reach the
             // creator.
             plane = Plane.Unset;
-            caps = capt = wraps = segments = 0;
+            capTop = capBottom = wraps = segments = 0;
             angle = 0.0;
         }
 
