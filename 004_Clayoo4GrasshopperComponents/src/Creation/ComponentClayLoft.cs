@@ -87,13 +87,13 @@ namespace Clayoo4Grasshopper.Components.Creation
 
             // Cap inputs accept only 0, 1 or 2, matching the three cases mapped in
             // ComputeInstance.
-            if (capTop < 0 || capTop > 2)
+            if (capTop < MINIMUM_CAP || capTop > MAXIMUM_CAP)
             {
                 AddParameterError(Localize.sCap_Top);
                 return false;
             }
 
-            if (capBottom < 0 || capBottom > 2)
+            if (capBottom < MINIMUM_CAP || capBottom > MAXIMUM_CAP)
             {
                 AddParameterError(Localize.sCap_Bottom);
                 return false;
