@@ -113,13 +113,13 @@ namespace Clayoo4Grasshopper.Components.Creation
             }
 
             // Like the loft component, only cap codes 0, 1 and 2 are mapped.
-            if (capTop < 0 || capTop > 2)
+            if (capTop < MINIMUM_CAP || capTop > MAXIMUM_CAP)
             {
                 AddParameterError(Localize.sCap_Top);
                 return false;
             }
 
-            if (capBottom < 0 || capBottom > 2)
+            if (capBottom < MINIMUM_CAP || capBottom > MAXIMUM_CAP)
             {
                 AddParameterError(Localize.sCap_Bottom);
                 return false;
