@@ -50,11 +50,11 @@ namespace Clayoo4Grasshopper.Components.Creation
             if (SegmentsAround <= 0) return error(Localize.sSegments_Around);
             if (SegmentsAlong <= 0) return error(Localize.sSegments_Along);
             if (Profiles.Count <= 0) return error(Localize.sProfiles);
-            foreach(var p in Profiles)
+            foreach(var profile in Profiles)
             {
                 // A null entry in the list is rejected here because the operation receives the
                 // profiles as they are.
-                if(p == null) return error(Localize.sProfiles);
+                if(profile == null) return error(Localize.sProfiles);
             }
             // Rail2 is checked only when present; null means one-rail mode and is not an error.
             if (Rail2 != null && !Rail2.IsValid) return error(Localize.sRail2);
@@ -109,7 +109,7 @@ namespace Clayoo4Grasshopper.Components.Creation
 
             // Rail2 is optional, so a missing value must not stop the solve; it then stays null
             // from InitializeInputParameters and selects the single-rail sweep.
-            var state = DA.GetData(indexInputParamRail2, ref Rail2);
+            DA.GetData(indexInputParamRail2, ref Rail2);
             return true;
         }
 
