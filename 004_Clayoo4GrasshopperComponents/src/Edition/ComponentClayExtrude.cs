@@ -186,13 +186,13 @@ namespace Clayoo4Grasshopper.Components.Edition
             modeParam.AddNamedValue(LocalizationGlobal.Localization.Localize.sIndividual, 2);
             #endregion
             #region Add __Distance
-            _distanceParam = pManager.AddNumberParameter(LocalizationGlobal.Localization.Localize.sDistance, LocalizationGlobal.Localization.Localize.nDistance, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Distance, GH_ParamAccess.item, 1.0);
+            _distanceParam = pManager.AddNumberParameter(LocalizationGlobal.Localization.Localize.sDistance, LocalizationGlobal.Localization.Localize.nDistance, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Distance, GH_ParamAccess.item, DefaultDistance);
             #endregion
             #region Add __Segments
-            _segmentsParam = pManager.AddIntegerParameter(LocalizationGlobal.Localization.Localize.sSegments, LocalizationGlobal.Localization.Localize.nSegments, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Segments, GH_ParamAccess.item, 1);
+            _segmentsParam = pManager.AddIntegerParameter(LocalizationGlobal.Localization.Localize.sSegments, LocalizationGlobal.Localization.Localize.nSegments, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Segments, GH_ParamAccess.item, DefaultSegments);
             #endregion
             #region Add __Tapered
-            _taperedParam = pManager.AddNumberParameter(LocalizationGlobal.Localization.Localize.sTapered, LocalizationGlobal.Localization.Localize.nTapered, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Tapered, GH_ParamAccess.item, 0.0);
+            _taperedParam = pManager.AddNumberParameter(LocalizationGlobal.Localization.Localize.sTapered, LocalizationGlobal.Localization.Localize.nTapered, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Tapered, GH_ParamAccess.item, DefaultTapered);
             #endregion
         }
         #endregion
