@@ -122,22 +122,22 @@ namespace Clayoo4Grasshopper.Components.Edition
         protected override bool ComputeInstance()
         {
             #region Extrude
-            ClayHistoryTools_OLD.ClayExtrude_OLD clayData = new ClayHistoryTools_OLD.ClayExtrude_OLD(_clayObject.GetClay(), _facesIndices, true);
+            ClayHistoryTools_OLD.ClayExtrude_OLD extrusion = new ClayHistoryTools_OLD.ClayExtrude_OLD(_clayObject.GetClay(), _facesIndices, true);
             // The integer mode is turned into two flags: mode 2 sets the first flag, mode 1 the
             // local-normal flag, and mode 0 leaves both false.
-            clayData.ExtrudeInstance(_mode == 2, _segments, _distance, null, _tapered, _mode == 1, Vector3d.Unset);
+            extrusion.ExtrudeInstance(_mode == 2, _segments, _distance, null, _tapered, _mode == 1, Vector3d.Unset);
             // Succeeds if any face extruded; a partial result is still output.
-            if (!clayData.AnySuccess())
+            if (!extrusion.AnySuccess())
             {
                 this.AddComputeError(Name);
                 return false;
             }
 
 
-            ClayOperation_OLD coExtrude = clayData.COperationExtrudeFinal;
-            Clay resultClay = coExtrude.NewClayArray[0];
+            ClayOperation_OLD extrusionResult = extrusion.COperationExtrudeFinal;
+            Clay resultClay = extrusionResult.NewClayArray[0];
             // The indices of the extruded elements are exposed to the base class output.
-            _newIndices = clayData.IndicesExtrude;
+            _newIndices = extrusion.IndicesExtrude;
             _newClayObject = Methods.CreateClayObject(resultClay, _clayObject.LayerIndex, _clayObject.Material);
             #endregion
             return true;
