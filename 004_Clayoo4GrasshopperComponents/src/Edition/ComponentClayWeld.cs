@@ -115,18 +115,18 @@ namespace Clayoo4Grasshopper.Components.Edition
             #region Init
             // Only the first item of each branch is used; any further objects in a branch are
             // ignored. Layer and material of the result come from this first object.
-            Clay4Rhino.DocObjects.ClayObject clayO = _clayObjects.get_DataList(0)[0].Value;
+            Clay4Rhino.DocObjects.ClayObject firstObject = _clayObjects.get_DataList(0)[0].Value;
 
             // Works on a new Clay built from the input object so the merges below start from a
             // separate instance.
-            Clay resultClay = new Clay(clayO.GetClay());
+            Clay resultClay = new Clay(firstObject.GetClay());
 
             List<int> resultVerticesId = new List<int>();
 
 
-            foreach (GH_Integer vId in _verticesIndices.get_DataList(0))
+            foreach (GH_Integer vertexIndex in _verticesIndices.get_DataList(0))
             {
-                resultVerticesId.Add(vId.Value);
+                resultVerticesId.Add(vertexIndex.Value);
             }
 
             #endregion
@@ -135,38 +135,38 @@ namespace Clayoo4Grasshopper.Components.Edition
             // each iteration.
             for (int i = 1; i < _clayObjects.PathCount; i++)
             {
-                foreach (GH_Integer IntVal in _verticesIndices.get_DataList(i))
+                foreach (GH_Integer vertexIndex in _verticesIndices.get_DataList(i))
                 {
                     // Local indices are shifted by the current vertex count, which assumes the
                     // merge appends the next object's vertices after the existing ones. Example:
                     // if the result has 8 vertices, local index 2 of the next object becomes 10.
-                    resultVerticesId.Add(IntVal.Value + resultClay.Vertices.Length);
+                    resultVerticesId.Add(vertexIndex.Value + resultClay.Vertices.Length);
                 }
 
                 // The offsets above must be computed before this merge replaces resultClay, or
                 // they would include the new object's own vertices.
-                ClayOperation_OLD coWeld = ClayHistoryTools_OLD.ClayMerge_OLD(
+                ClayOperation_OLD merge = ClayHistoryTools_OLD.ClayMerge_OLD(
                     new[] { resultClay, _clayObjects.get_DataList(i)[0].Value.GetClay() });
-                if (coWeld.ExceptionOccurred)
+                if (merge.ExceptionOccurred)
                 {
                     this.AddComputeError(Name);
                     return false;
                 }
 
-                resultClay = coWeld.NewClayArray[0];
+                resultClay = merge.NewClayArray[0];
             }
             #endregion
             #region Result
             // Welding runs once on the fully merged clay, using the combined index list.
-            ClayOperation_OLD coWeld2 =
+            ClayOperation_OLD weld =
                 ClayHistoryTools_OLD.ClayWeld_OLD(resultClay, _tolerance, resultVerticesId);
-            if (coWeld2.ExceptionOccurred)
+            if (weld.ExceptionOccurred)
             {
                 this.AddComputeError(Name);
                 return false;
             }
 
-            _newClayObject = Methods.CreateClayObject(coWeld2.NewClayArray[0], clayO.LayerIndex, clayO.Material);
+            _newClayObject = Methods.CreateClayObject(weld.NewClayArray[0], firstObject.LayerIndex, firstObject.Material);
             #endregion
             return true;
         }
