@@ -99,14 +99,14 @@ namespace Clayoo4Grasshopper.Components.Edition
             #region Delete
             // The input clay is handed to the operation and the result is read from NewClayArray;
             // the output object keeps the input's layer and material.
-            ClayOperation_OLD co = ClayHistoryTools_OLD.ClayDelete_OLD(_clayObject.GetClay(), _indices, _deleteType);
-            if (co.ExceptionOccurred)
+            ClayOperation_OLD deletion = ClayHistoryTools_OLD.ClayDelete_OLD(_clayObject.GetClay(), _indices, _deleteType);
+            if (deletion.ExceptionOccurred)
             {
                 this.AddComputeError(Name);
                 return false;
             }
 
-            Clay resultClay = co.NewClayArray[0];
+            Clay resultClay = deletion.NewClayArray[0];
             _newClayObject = Methods.CreateClayObject(resultClay, _clayObject.LayerIndex, _clayObject.Material);
             #endregion
             return true;
