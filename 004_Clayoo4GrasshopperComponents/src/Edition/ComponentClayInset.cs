@@ -18,15 +18,12 @@ namespace Clayoo4Grasshopper.Components.Edition
 	public class ComponentClayInset : ComponentClayEditionBaseIO
     {
 		const double c_defaultDistance = 0.1;
-		/// <summary>
-		/// The name says shell, but the value is the inset mode default, Individual.
-		/// </summary>
-		const int c_defaultShellMode= (int)InsetMode.Individual;
+		const int c_defaultInsetMode= (int)InsetMode.Individual;
 
 		ClayObject _inClayObject;
 		double _distance;
 		int _inFacesIndicesIndex;
-		int _inInsertModeIndex;
+		int _inInsetModeIndex;
 		int _inDistanceIndex;
 		List<int> _indicesFaces;
 		int _insetMode;
@@ -107,7 +104,7 @@ namespace Clayoo4Grasshopper.Components.Edition
 			if (!DA.GetDataList(_inFacesIndicesIndex, _indicesFaces))
 				return false;
 
-			if (!DA.GetData(_inInsertModeIndex, ref _insetMode))
+			if (!DA.GetData(_inInsetModeIndex, ref _insetMode))
 				return false;
 
 			if (!DA.GetData(_inDistanceIndex, ref _distance))
@@ -136,16 +133,16 @@ namespace Clayoo4Grasshopper.Components.Edition
 				Localize.sDescription_Parameter_Faces_Indices,
 				GH_ParamAccess.list);
 
-			_inInsertModeIndex = pManager.AddIntegerParameter(
+			_inInsetModeIndex = pManager.AddIntegerParameter(
 				Localize.sInset_Mode,
 				Localize.nInset_mode,
 				Localize.sDescription_Parameter_Inset_Mode,
 				GH_ParamAccess.item,
-				c_defaultShellMode);
+				c_defaultInsetMode);
 
-			(pManager[_inInsertModeIndex] as Param_Integer).AddNamedValue(Localize.sBy_Edge, (int)InsetMode.ByEdge);
-			(pManager[_inInsertModeIndex] as Param_Integer).AddNamedValue(Localize.sBy_Bisector, (int)InsetMode.ByBisector);
-			(pManager[_inInsertModeIndex] as Param_Integer).AddNamedValue(Localize.sIndividual, (int)InsetMode.Individual);
+			(pManager[_inInsetModeIndex] as Param_Integer).AddNamedValue(Localize.sBy_Edge, (int)InsetMode.ByEdge);
+			(pManager[_inInsetModeIndex] as Param_Integer).AddNamedValue(Localize.sBy_Bisector, (int)InsetMode.ByBisector);
+			(pManager[_inInsetModeIndex] as Param_Integer).AddNamedValue(Localize.sIndividual, (int)InsetMode.Individual);
 
 			_inDistanceIndex = pManager.AddNumberParameter(
 				Localize.sDistance,
