@@ -82,7 +82,7 @@ namespace Clayoo4Grasshopper.Components.Edition
 
 			// Uses the active document's absolute tolerance, so results depend on the open Rhino
 			// document's units and settings.
-			bool withBorder = shellHelper.Shell(
+			shellHelper.Shell(
 				_distance,
 				Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance,
 				_shellMode==c_shellModeBordersFilled);
@@ -104,9 +104,8 @@ namespace Clayoo4Grasshopper.Components.Edition
 			if (!DA.GetData(_inClayObjectIndex, ref _inClayObject))
 				return false;
 
-			// The face list is optional, so failing to read it does not stop the component;
-			// facesOK is not used afterwards.
-			var facesOK = DA.GetDataList(_inFacesIndicesIndex, _indicesFaces);
+			// The face list is optional, so failing to read it does not stop the component.
+			DA.GetDataList(_inFacesIndicesIndex, _indicesFaces);
 
 			if (!DA.GetData(_inShellModeIndex, ref _shellMode))
 			{
