@@ -109,24 +109,24 @@ namespace Clayoo4Grasshopper.Components.Edition
             Clay clay2 = single ? _object1.GetClay() : _object2.GetClay();
             var indices = new List<List<int>> { _facesIndicesFrom, _facesIndicesTo };
             //Check components
-            List<int> components1, cfaces1;
+            List<int> components1, centralFaces1;
             // Each face list must resolve to exactly one component; the central faces found here
             // guide the bridge and the tangent curve.
-            if (!CheckComponents(clay1, _facesIndicesFrom, out components1, out cfaces1))
+            if (!CheckComponents(clay1, _facesIndicesFrom, out components1, out centralFaces1))
             { AddComputeError(Name); return false; }
-            List<int> components2, cfaces2;
-            if (!CheckComponents(clay2, _facesIndicesTo, out components2, out cfaces2))
+            List<int> components2, centralFaces2;
+            if (!CheckComponents(clay2, _facesIndicesTo, out components2, out centralFaces2))
             { AddComputeError(Name); return false; }
             //Create bridge
             Clay[] clayList;
             if (single) clayList = new Clay[] { clay1 };
             else clayList = new Clay[] { clay1, clay2 };
 
-            var operation = new BridgeOperation(clayList, new List<List<int>> { cfaces1, cfaces2 }, indices, _segments);
+            var operation = new BridgeOperation(clayList, new List<List<int>> { centralFaces1, centralFaces2 }, indices, _segments);
             // Linear mode calls no BridgeMesh here and relies on the operation's own handling of
             // the construction arguments.
             if (_mode == (int)BridgeMode.Tangential)
-                operation.BridgeMesh(true, GetCurve(clay1, clay2, cfaces1, cfaces2, components1, components2));
+                operation.BridgeMesh(true, GetCurve(clay1, clay2, centralFaces1, centralFaces2, components1, components2));
             else if (_mode == (int)BridgeMode.ByCurve)
                 operation.BridgeMesh(true, _bridgeCurve);
 
@@ -147,7 +147,7 @@ namespace Clayoo4Grasshopper.Components.Edition
             if (!DA.GetDataList(_facesIndicesFromI, _facesIndicesFrom))
                 return false;
             // The second object is optional, so a missing value does not stop the read.
-            var s2 = DA.GetData(_clayObject2I, ref _object2);
+            DA.GetData(_clayObject2I, ref _object2);
             if (!DA.GetDataList(_facesIndicesToI, _facesIndicesTo))
                 return false;
             if (!DA.GetData(_segmentsI, ref _segments))
@@ -155,7 +155,7 @@ namespace Clayoo4Grasshopper.Components.Edition
             if (!DA.GetData(_modeI, ref _mode))
                 return false;
             // The curve is optional and only checked in by-curve mode.
-            var s3 = DA.GetData(_curveI, ref _bridgeCurve);
+            DA.GetData(_curveI, ref _bridgeCurve);
             return true;
         }
 
@@ -179,10 +179,10 @@ namespace Clayoo4Grasshopper.Components.Edition
             _facesIndicesToI = pManager.AddIntegerParameter(Localize.sFaces_Indices, Localize.nFaces_Indices, Localize.sDescription_Parameter_Faces_Indices_To, GH_ParamAccess.list);
             _segmentsI = pManager.AddIntegerParameter(Localize.sSegments, Localize.nSegments, Localize.sDescription_Parameter_Segments, GH_ParamAccess.item, _defaultSegments);
             _modeI = pManager.AddIntegerParameter(Localize.sBridge_Mode, Localize.nBridge_Mode, Localize.sDescription_Parameter_Bridge_Mode, GH_ParamAccess.item, _defaultMode);
-            var modeP = pManager[_modeI] as Grasshopper.Kernel.Parameters.Param_Integer;
-            modeP.AddNamedValue(Localize.sLinear, (int)BridgeMode.Linear);
-            modeP.AddNamedValue(Localize.sBy_Curve, (int)BridgeMode.ByCurve);
-            modeP.AddNamedValue(Localize.sTangential, (int)BridgeMode.Tangential);
+            var modeParam = pManager[_modeI] as Grasshopper.Kernel.Parameters.Param_Integer;
+            modeParam.AddNamedValue(Localize.sLinear, (int)BridgeMode.Linear);
+            modeParam.AddNamedValue(Localize.sBy_Curve, (int)BridgeMode.ByCurve);
+            modeParam.AddNamedValue(Localize.sTangential, (int)BridgeMode.Tangential);
             _curveI = pManager.AddCurveParameter(Localize.sCurve, Localize.nCurve, Localize.sDescription_Parameter_Bridge_Curve, GH_ParamAccess.item);
             pManager[_curveI].Optional = true;
         }
@@ -194,15 +194,15 @@ namespace Clayoo4Grasshopper.Components.Edition
         private bool CheckComponents(Clay clay, List<int> indices, out List<int> oComponetIndices, out List<int> oCentralFaces)
         {
             oComponetIndices = oCentralFaces = null;
-            var computeComponents = VertexSelector.GetComponents(clay, indices);
-            if (computeComponents.Error || computeComponents.Value.Count != 1)
+            var components = VertexSelector.GetComponents(clay, indices);
+            if (components.Error || components.Value.Count != 1)
                 return false;
 
-            var cceCentralFaces = VertexSelector.GetCentralFaces(clay, computeComponents.Value[0]);
-            if (cceCentralFaces.Error)
+            var centralFaces = VertexSelector.GetCentralFaces(clay, components.Value[0]);
+            if (centralFaces.Error)
                 return false;
-            oComponetIndices = computeComponents.ComponentIndices[0];
-            oCentralFaces = cceCentralFaces.Value[0];
+            oComponetIndices = components.ComponentIndices[0];
+            oCentralFaces = centralFaces.Value[0];
             return true;
         }
 
