@@ -74,10 +74,10 @@ namespace Clayoo4Grasshopper.Components.Decompose
                 // Face vertex indices are resolved to positions so each new clay stands alone and
                 // does not refer to the source vertex array.
                 for (int j = 0; j < clay.Faces[i].Vertices.Length; j++) { vertices[j] = clay.Vertices[clay.Faces[i].Vertices[j]].Location; }
-                var newClayInst = new Clay(vertices);
+                var faceClay = new Clay(vertices);
                 // Each piece inherits the input's layer and material. The cast assumes
                 // CreateClayObject returns a ClayObject.
-                _explodedClayObjects.Add((ClayObject)Methods.CreateClayObject(newClayInst, _inputClayObject.LayerIndex, _inputClayObject.Material));
+                _explodedClayObjects.Add((ClayObject)Methods.CreateClayObject(faceClay, _inputClayObject.LayerIndex, _inputClayObject.Material));
             }
             return true;
         }
@@ -94,7 +94,7 @@ namespace Clayoo4Grasshopper.Components.Decompose
         protected override void SetOutputParameters(IGH_DataAccess DA)
         {
             #region Set DataClayList
-            bool anySuccess = DA.SetDataList(_clayObjectsOutParam, _explodedClayObjects);
+            DA.SetDataList(_clayObjectsOutParam, _explodedClayObjects);
             #endregion
         }
         #endregion
