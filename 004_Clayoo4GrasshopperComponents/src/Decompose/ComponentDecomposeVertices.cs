@@ -67,11 +67,11 @@ namespace Clayoo4Grasshopper.Components.Decompose
 		{
 			Clay localClayObj = _inputClayObject.GetClay();
 
-			BitArray isNNickInd, isNakedInd;
+			BitArray isNonManifold, isNaked;
 			int[] valence;
 			// Builds all three per-vertex arrays before the loop, which reads them by vertex
 			// index.
-			getNakedNNIndex(localClayObj, out isNNickInd, out isNakedInd, out valence);
+			getNakedNNIndex(localClayObj, out isNonManifold, out isNaked, out valence);
 
 			_allVertInds = new List<int>(localClayObj.Vertices.Length);
 			_nakedVertInds = new List<int>(localClayObj.Vertices.Length);
@@ -84,13 +84,13 @@ namespace Clayoo4Grasshopper.Components.Decompose
 				_allVertInds.Add(i);
 				// Naked and non-manifold are not exclusive: a vertex touching both kinds of edge
 				// lands in both lists.
-				if (isNakedInd[i])
+				if (isNaked[i])
 					_nakedVertInds.Add(i);
-				if(isNNickInd[i])
+				if(isNonManifold[i])
 					_nonmanVertInds.Add(i);
 				// Inner means neither flag was set, so it never overlaps the naked or non-manifold
 				// lists.
-				if(!isNakedInd[i] && !isNNickInd[i])
+				if(!isNaked[i] && !isNonManifold[i])
 					_innerVertInds.Add(i);
 				// Only valence exactly four is regular; every other valence, including zero for a
 				// vertex on no edge, goes to the star list.
@@ -131,9 +131,9 @@ namespace Clayoo4Grasshopper.Components.Decompose
 		/// gets 4. A vertex is naked if any of its edges has one adjacent face, and non-manifold
 		/// if one has three or more.
 		/// </summary>
-		private void getNakedNNIndex(Clay model, out BitArray isNNon, out BitArray isNaked, out int[] valence)
+		private void getNakedNNIndex(Clay model, out BitArray isNonManifold, out BitArray isNaked, out int[] valence)
 		{
-			isNNon = new BitArray(model.Vertices.Length);
+			isNonManifold = new BitArray(model.Vertices.Length);
 			isNaked = new BitArray(model.Vertices.Length);
 			valence = new int[model.Vertices.Length];
 
@@ -149,8 +149,8 @@ namespace Clayoo4Grasshopper.Components.Decompose
 				}
 				else if (edge.FacesAdj >= 3)
 				{
-					isNNon[edge.I] = true;
-					isNNon[edge.J] = true;
+					isNonManifold[edge.I] = true;
+					isNonManifold[edge.J] = true;
 				}
 			}
 		}
