@@ -60,11 +60,11 @@ namespace Clayoo4Grasshopper.Components.Decompose
 			_normals = new List<Vector3d>(localClayObj.Edges.Length);
 			_positions = new List<Point3d>(localClayObj.Edges.Length);
 			// Read once and passed to each face normal call instead of queried per edge.
-			uint debugFaceIndex = localClayObj.NextVisitStamp();
+			uint visitStamp = localClayObj.NextVisitStamp();
 			for (int i = 0; i < localClayObj.Edges.Length; i++)
 			{
 				Edge clayEdge = localClayObj.Edges[i];
-				_normals.Add(avgNormal(localClayObj, clayEdge, debugFaceIndex));
+				_normals.Add(avgNormal(localClayObj, clayEdge, visitStamp));
 				_positions.Add(avgPosition(localClayObj, clayEdge));
 			}
 			return true;
@@ -81,14 +81,14 @@ namespace Clayoo4Grasshopper.Components.Decompose
 			return (p1+p2)/2;
 		}
 
-		private Vector3d avgNormal(Clay localClayObj, Edge clayEdge, uint debugFaceIndex)
+		private Vector3d avgNormal(Clay localClayObj, Edge clayEdge, uint visitStamp)
 		{
 			Vector3d avg = new Vector3d(0, 0, 0);
 			// Sums the normals of every adjacent face, so a non-manifold edge averages three or
 			// more.
 			for (int i = 0; i < clayEdge.FacesAdj; i++)
 			{
-				avg += (Vector3d)localClayObj.GetFaceNormal(clayEdge.Faces[i], debugFaceIndex, false);
+				avg += (Vector3d)localClayObj.GetFaceNormal(clayEdge.Faces[i], visitStamp, false);
 			}
 			// Unitize of a zero sum, for an edge with no adjacent faces or opposing normals,
 			// leaves no usable direction for the view test.
