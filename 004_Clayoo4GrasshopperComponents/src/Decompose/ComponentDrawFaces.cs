@@ -41,11 +41,11 @@ namespace Clayoo4Grasshopper.Components.Decompose
 			_normals = new List<Vector3d>(localClayObj.Faces.Length);
 			_positions = new List<Point3d>(localClayObj.Faces.Length);
 			// Fetched once and reused by every centroid and normal call in the loop.
-			uint debugFaceIndex = localClayObj.NextVisitStamp();
+			uint visitStamp = localClayObj.NextVisitStamp();
 			for (int i = 0; i < localClayObj.Faces.Length; i++)
 			{
-				_positions.Add((Point3d)localClayObj.GetFaceCenter(i, debugFaceIndex));
-				_normals.Add((Vector3d)localClayObj.GetFaceNormal(i, debugFaceIndex, false));
+				_positions.Add((Point3d)localClayObj.GetFaceCenter(i, visitStamp));
+				_normals.Add((Vector3d)localClayObj.GetFaceNormal(i, visitStamp, false));
 			}
 
 			return true;
