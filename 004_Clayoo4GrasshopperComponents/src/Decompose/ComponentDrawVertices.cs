@@ -42,15 +42,15 @@ namespace Clayoo4Grasshopper.Components.Decompose
             _normals = new List<Vector3d>(clay.Vertices.Length);
             _positions = new List<Point3d>(clay.Vertices.Length);
 
-            // Read once and passed to every per-face call, so all normals use the same neighbour
-            // setting.
-            UInt32 neighbours = clay.NextVisitStamp();
+            // Read once and passed to every per-face call, so all normals use the same visit
+            // stamp.
+            UInt32 visitStamp = clay.NextVisitStamp();
 
             for (Int32 index = 0; index < clay.Vertices.Length; index++)
             {
                 // The normal is added before the position. A vertex whose face lookup fails still
                 // gets an entry (Vector3d.Unset), so the lists stay the same length.
-                _normals.Add(GetNormalFromVertexAndCondition(clay, index, neighbours));
+                _normals.Add(GetNormalFromVertexAndCondition(clay, index, visitStamp));
                 _positions.Add((Point3d)clay.Vertices[index].Location);
             }
 
@@ -61,7 +61,7 @@ namespace Clayoo4Grasshopper.Components.Decompose
         /// The vertex normal is the unit-length sum of one vector per adjacent face. It returns
         /// Vector3d.Unset when the face lookup reports an error.
         /// </summary>
-        private Vector3d GetNormalFromVertexAndCondition(ClayKernel.Geometry.Clay clay, Int32 index, UInt32 neighbours)
+        private Vector3d GetNormalFromVertexAndCondition(ClayKernel.Geometry.Clay clay, Int32 index, UInt32 visitStamp)
         {
             // Starts at zero, so a vertex with no adjacent faces gives the zero vector.
             Vector3d normal = new Vector3d(0, 0, 0);
@@ -78,12 +78,12 @@ namespace Clayoo4Grasshopper.Components.Decompose
             {
                 // Each face adds the same weight. For example, two adjacent faces giving (0,0,1)
                 // and (1,0,0) sum to (1,0,1), which unitizes to about (0.707,0,0.707).
-                normal += clay.GetFaceNormal(faces.Indices[i], neighbours, false);
+                normal += clay.GetFaceNormal(faces.Indices[i], visitStamp, false);
             }
 
             // The success flag is not checked. A sum that cannot be unitized, such as the zero
             // vector, is returned as it is.
-            Boolean done = normal.Unitize();
+            normal.Unitize();
 
             return normal;
         }
