@@ -291,7 +291,7 @@ namespace Clayoo4Grasshopper.Data
             // Throws on a null Value or mesh, like Boundingbox.
             BoundingBox box = Value.MeshGeometry.GetBoundingBox(true);
             // The result of Transform is ignored; on failure the box is returned as it stands.
-            bool bok = box.Transform(xform);
+            box.Transform(xform);
 
             return box;
         }
@@ -309,12 +309,12 @@ namespace Clayoo4Grasshopper.Data
 
             // Work on a duplicate so the input object stays unchanged and the mesh is rebuilt
             // below.
-            Clay clayT = new Clay(Value.GetClay());
-            clayT.ApplySpaceMorph(xmorph);
+            Clay transformed = new Clay(Value.GetClay());
+            transformed.ApplySpaceMorph(xmorph);
 
             // The original supplies topology and smoothness level, so the morphed result keeps the
             // same display settings.
-            return CreateData(Value, clayT);
+            return CreateData(Value, transformed);
         }
         public override string ToString()
         {
@@ -337,10 +337,10 @@ namespace Clayoo4Grasshopper.Data
             }
 
             // Same as Morph: duplicate, transform the copy, then rebuild the mesh from it.
-            Clay clayT = new Clay(Value.GetClay());
-            clayT.TransformVertices(xform);
+            Clay transformed = new Clay(Value.GetClay());
+            transformed.TransformVertices(xform);
 
-            return CreateData(Value, clayT);
+            return CreateData(Value, transformed);
         }
         #endregion
 
