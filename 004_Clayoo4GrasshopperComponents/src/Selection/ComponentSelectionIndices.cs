@@ -9,7 +9,7 @@ using Rhino;
 using Rhino.Geometry;
 using LocalizationGlobal.Localization;
 using static Clay4Rhino.App.Settings;
-using ClayoSettings = Gumballs.SelectionCallback;
+using SelectionCallback = Gumballs.SelectionCallback;
 
 namespace Clayoo4Grasshopper.Components.Selection
 {
@@ -85,25 +85,25 @@ namespace Clayoo4Grasshopper.Components.Selection
         {
             if (m_NeedCheck)
             {
-                if (!ClayoSettings.Instance.IsActive)
+                if (!SelectionCallback.Instance.IsActive)
                 {
                     AddParameterError(Localize.sClayoo_must_be_turned_on);
                     return false;
                 }
 
-                if (ClayoSettings.Instance.SelectionMode == SelectionMode.Object)
+                if (SelectionCallback.Instance.SelectionMode == SelectionMode.Object)
                 {
                     AddParameterError(Localize.sUse_Vertices__Edges_or_Faces_selection_mode);
                     return false;
                 }
 
                 m_out_indices = m_in_clayObject.GetSelectionData().Item1;
-                m_LastSelectionMode = ClayoSettings.Instance.SelectionMode;
+                m_LastSelectionMode = SelectionCallback.Instance.SelectionMode;
                 m_LastSelectionValue = GetItemCounts();
                 m_NeedCheck = false;
             }
 
-            if (m_LastSelectionMode != ClayoSettings.Instance.SelectionMode || 
+            if (m_LastSelectionMode != SelectionCallback.Instance.SelectionMode || 
                 GetItemCounts() != m_LastSelectionValue)
             {
                 AddRuntimeMessage(GH_RuntimeMessageLevel.Warning, Localize.sInput_value_has_changed_use_GetSelection_again);
@@ -157,7 +157,7 @@ namespace Clayoo4Grasshopper.Components.Selection
                 return 0;
             }
 
-            switch (ClayoSettings.Instance.SelectionMode)
+            switch (SelectionCallback.Instance.SelectionMode)
             {
                 case SelectionMode.Vertex:
                     return m_in_clayObject.GetClay().Vertices.Length;
