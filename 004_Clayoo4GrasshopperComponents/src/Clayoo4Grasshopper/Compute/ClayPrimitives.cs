@@ -50,46 +50,46 @@ namespace Clayoo4Grasshopper.Compute
             public Clay[] createdClayObject;
         }
 
-        public static ClayPrimitiveResult CreateClaySphere(ClaySphereParameters p)
+        public static ClayPrimitiveResult CreateClaySphere(ClaySphereParameters parameters)
         {
             return ToResult(ReplayStateFactory.Compute(new SphereParameters
             {
-                Plane = p.referential, IsQuad = p.sphereType, Radius = p.radius, DivX = p.segmentsX, DivY = p.segmentsY
+                Plane = parameters.referential, IsQuad = parameters.sphereType, Radius = parameters.radius, DivX = parameters.segmentsX, DivY = parameters.segmentsY
             }));
         }
 
-        public static ClayPrimitiveResult CreateClayEllipsoid(ClayEllipsoidParameters p)
+        public static ClayPrimitiveResult CreateClayEllipsoid(ClayEllipsoidParameters parameters)
         {
             return ToResult(ReplayStateFactory.Compute(new EllipsoidParameters
             {
-                Plane = p.referential, IsQuad = p.ellipsoidType, X = p.radiusX, Y = p.radiusY, Z = p.radiusZ,
-                DivX = p.segmentsX, DivY = p.segmentsY
+                Plane = parameters.referential, IsQuad = parameters.ellipsoidType, X = parameters.radiusX, Y = parameters.radiusY, Z = parameters.radiusZ,
+                DivX = parameters.segmentsX, DivY = parameters.segmentsY
             }));
         }
 
-        public static ClayPrimitiveResult CreateClayPlane(ClayPlaneParameters p)
+        public static ClayPrimitiveResult CreateClayPlane(ClayPlaneParameters parameters)
         {
             return ToResult(ReplayStateFactory.Compute(new PlaneParameters
             {
-                Plane = p.referential, X = p.sizeX, Y = p.sizeY, DivX = p.segmentsX, DivY = p.segmentsY
+                Plane = parameters.referential, X = parameters.sizeX, Y = parameters.sizeY, DivX = parameters.segmentsX, DivY = parameters.segmentsY
             }));
         }
 
-        public static ClayPrimitiveResult BuildCylinder(ClayCylinderProperties p)
+        public static ClayPrimitiveResult BuildCylinder(ClayCylinderProperties properties)
         {
             return ToResult(ReplayStateFactory.Compute(new CylinderParameters
             {
-                Plane = p.BasePlane, Radius = p.Radius, Height = p.Height, SegmentsX = p.Segments, SegmentsY = p.SegmentsZ,
-                CapTop = p.CapTop, CapBottom = p.CapBottom
+                Plane = properties.BasePlane, Radius = properties.Radius, Height = properties.Height, SegmentsX = properties.Segments, SegmentsY = properties.SegmentsZ,
+                CapTop = properties.CapTop, CapBottom = properties.CapBottom
             }));
         }
 
-        public static ClayPrimitiveResult BuildTruncatedCone(ClayConeTruncatedProperties p)
+        public static ClayPrimitiveResult BuildTruncatedCone(ClayConeTruncatedProperties properties)
         {
             return ToResult(ReplayStateFactory.Compute(new TruncatedConeParameters
             {
-                Plane = p.BasePlane, RadTop = p.RadiusA, RadBot = p.RadiusB, H = p.Height, DivX = p.Segments, DivY = p.SegmentsZ,
-                CapTopId = p.CapTop, CapBotId = p.CapBottom
+                Plane = properties.BasePlane, RadTop = properties.RadiusA, RadBot = properties.RadiusB, H = properties.Height, DivX = properties.Segments, DivY = properties.SegmentsZ,
+                CapTopId = properties.CapTop, CapBotId = properties.CapBottom
             }));
         }
 
