@@ -77,7 +77,7 @@ namespace Clayoo4Grasshopper.Components.Decompose
                 var faceClay = new Clay(vertices);
                 // Each piece inherits the input's layer and material. The cast assumes
                 // CreateClayObject returns a ClayObject.
-                _explodedClayObjects.Add((ClayObject)Methods.CreateClayObject(faceClay, _inputClayObject.LayerIndex, _inputClayObject.Material));
+                _explodedClayObjects.Add((ClayObject)ClayObjectFactory.CreateClayObject(faceClay, _inputClayObject.LayerIndex, _inputClayObject.Material));
             }
             return true;
         }

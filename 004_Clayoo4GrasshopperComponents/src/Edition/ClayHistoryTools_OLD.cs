@@ -11,7 +11,7 @@ namespace Clayoo4Grasshopper.Components
     /// <summary>
     /// Builds the clay objects the components output.
     /// </summary>
-    internal static class Methods
+    internal static class ClayObjectFactory
     {
         /// <summary>
         /// A clay object of the clay, shown as the primitives are, on the given layer and with the

@@ -107,7 +107,7 @@ namespace Clayoo4Grasshopper.Components.Edition
             }
 
             Clay resultClay = deletion.NewClayArray[0];
-            _newClayObject = Methods.CreateClayObject(resultClay, _clayObject.LayerIndex, _clayObject.Material);
+            _newClayObject = ClayObjectFactory.CreateClayObject(resultClay, _clayObject.LayerIndex, _clayObject.Material);
             #endregion
             return true;
         }

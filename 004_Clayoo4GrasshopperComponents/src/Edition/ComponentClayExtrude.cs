@@ -138,7 +138,7 @@ namespace Clayoo4Grasshopper.Components.Edition
             Clay resultClay = extrusionResult.NewClayArray[0];
             // The indices of the extruded elements are exposed to the base class output.
             _newIndices = extrusion.IndicesExtrude;
-            _newClayObject = Methods.CreateClayObject(resultClay, _clayObject.LayerIndex, _clayObject.Material);
+            _newClayObject = ClayObjectFactory.CreateClayObject(resultClay, _clayObject.LayerIndex, _clayObject.Material);
             #endregion
             return true;
         }

@@ -166,7 +166,7 @@ namespace Clayoo4Grasshopper.Components.Edition
                 return false;
             }
 
-            _newClayObject = Methods.CreateClayObject(weld.NewClayArray[0], firstObject.LayerIndex, firstObject.Material);
+            _newClayObject = ClayObjectFactory.CreateClayObject(weld.NewClayArray[0], firstObject.LayerIndex, firstObject.Material);
             #endregion
             return true;
         }
