@@ -148,9 +148,9 @@ namespace Clayoo.Commandos.Options
 
                 // Indices are passed from client memory on every draw. For GL_LINES each pair of
                 // entries is one edge, so 200 entries draw 100 edges.
-                int[] numArray = mesh.MeshData.EdgeData.GetEdgesByVertices();
+                int[] edgeVertices = mesh.MeshData.EdgeData.GetEdgesByVertices();
 
-                Gl.glDrawElements(Gl.GL_LINES, numArray.Length, Gl.GL_UNSIGNED_INT, numArray);
+                Gl.glDrawElements(Gl.GL_LINES, edgeVertices.Length, Gl.GL_UNSIGNED_INT, edgeVertices);
             }
 
             Gl.glFlush();
@@ -173,10 +173,10 @@ namespace Clayoo.Commandos.Options
                     parameters);
 
                 // Bind indices and draw
-                int[] numArray1 = mesh.MeshData.IndexData.GetTriangles();
+                int[] triangles = mesh.MeshData.IndexData.GetTriangles();
 
                 // Three entries make one triangle, so 300 entries draw 100 triangles.
-                Gl.glDrawElements(Gl.GL_TRIANGLES, numArray1.Length, Gl.GL_UNSIGNED_INT, numArray1);
+                Gl.glDrawElements(Gl.GL_TRIANGLES, triangles.Length, Gl.GL_UNSIGNED_INT, triangles);
             }
 
             Gl.glFlush();
@@ -306,44 +306,44 @@ namespace Clayoo.Commandos.Options
         /// </summary>
         internal static int CheckProgramLink(int program)
         {
-            int[] numArray = new int[1];
-            Gl.glGetProgramiv(program, Gl.GL_LINK_STATUS, numArray);
+            int[] linkStatus = new int[1];
+            Gl.glGetProgramiv(program, Gl.GL_LINK_STATUS, linkStatus);
 
-            if (numArray[0] != 0)
-                return numArray[0];
+            if (linkStatus[0] != 0)
+                return linkStatus[0];
 
-            int[] numArray1 = new int[1];
-            Gl.glGetProgramiv(program, Gl.GL_INFO_LOG_LENGTH, numArray1);
+            int[] logLength = new int[1];
+            Gl.glGetProgramiv(program, Gl.GL_INFO_LOG_LENGTH, logLength);
 
-            int capacity = numArray1[0];
-            int num;
+            int capacity = logLength[0];
+            int writtenLength;
 
             StringBuilder stringBuilder = new StringBuilder(capacity);
-            Gl.glGetProgramInfoLog(program, numArray1[0], out num, stringBuilder);
+            Gl.glGetProgramInfoLog(program, logLength[0], out writtenLength, stringBuilder);
 
             MessageBox.Show(stringBuilder.ToString());
-            return numArray[0];
+            return linkStatus[0];
         }
 
         internal static int CheckShaderCompile(int shader)
         {
-            int[] params1 = new int[1];
-            Gl.glGetShaderiv(shader, Gl.GL_COMPILE_STATUS, params1);
+            int[] compileStatus = new int[1];
+            Gl.glGetShaderiv(shader, Gl.GL_COMPILE_STATUS, compileStatus);
 
             // Any status other than 1 (GL_TRUE) counts as a failure and its log is shown. The
             // status is returned either way.
-            if (params1[0] != 1)
+            if (compileStatus[0] != 1)
             {
-                int[] params1_1 = new int[1];
-                Gl.glGetShaderiv(shader, Gl.GL_INFO_LOG_LENGTH, params1_1);
-                StringBuilder infoLog = new StringBuilder(params1_1[0]);
+                int[] logLength = new int[1];
+                Gl.glGetShaderiv(shader, Gl.GL_INFO_LOG_LENGTH, logLength);
+                StringBuilder infoLog = new StringBuilder(logLength[0]);
 
-                Gl.glGetShaderInfoLog(shader, params1_1[0], null, infoLog);
+                Gl.glGetShaderInfoLog(shader, logLength[0], null, infoLog);
 
-                DialogResult dialogResult = MessageBox.Show(infoLog.ToString());
+                MessageBox.Show(infoLog.ToString());
             }
 
-            return params1[0];
+            return compileStatus[0];
         }
 
         internal static string[] ReadShaderLines(string resourceName)
@@ -352,11 +352,11 @@ namespace Clayoo.Commandos.Options
             Assembly executingAssembly = Assembly.GetExecutingAssembly();
 
             ResourceManager resourceManager = new ResourceManager(StringLookup.GetString(15191), executingAssembly);
-            byte[] numArray = (byte[])resourceManager.GetObject(resourceName);
+            byte[] shaderBytes = (byte[])resourceManager.GetObject(resourceName);
 
-            if (numArray != null)
+            if (shaderBytes != null)
             {
-                using (MemoryStream memoryStream = new MemoryStream(numArray))
+                using (MemoryStream memoryStream = new MemoryStream(shaderBytes))
                 {
                     using (StreamReader streamReader = new StreamReader(memoryStream))
                     {
@@ -382,24 +382,24 @@ namespace Clayoo.Commandos.Options
             IntPtr scan0 = bitmapData.Scan0;
             // The copy takes Stride × Height bytes, so row padding is included: 3 pixels at 24
             // bits are 9 bytes inside a 12-byte stride.
-            int num = Math.Abs(bitmapData.Stride) * bitmap.Height;
+            int byteCount = Math.Abs(bitmapData.Stride) * bitmap.Height;
 
-            byte[] numArray = new byte[num];
-            Marshal.Copy(scan0, numArray, 0, num);
+            byte[] pixels = new byte[byteCount];
+            Marshal.Copy(scan0, pixels, 0, byteCount);
             bitmap.UnlockBits(bitmapData);
 
-            int[] numArray1 = new int[1];
-            Gl.glGenTextures(1, numArray1);
-            Gl.glBindTexture(Gl.GL_TEXTURE_2D, numArray1[0]);
+            int[] textureIds = new int[1];
+            Gl.glGenTextures(1, textureIds);
+            Gl.glBindTexture(Gl.GL_TEXTURE_2D, textureIds[0]);
 
             // With base and max level both 0, level 0 alone makes the texture complete without
             // mipmaps.
             Gl.glTexParameteri(Gl.GL_TEXTURE_2D, Gl.GL_TEXTURE_BASE_LEVEL, 0);
             Gl.glTexParameteri(Gl.GL_TEXTURE_2D, Gl.GL_TEXTURE_MAX_LEVEL, 0);
-            Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGB, bitmap.Width, bitmap.Height, 0, Gl.GL_RGB, Gl.GL_UNSIGNED_BYTE, numArray);
-            string i = GlDiagnostics.CheckErrors();
+            Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGB, bitmap.Width, bitmap.Height, 0, Gl.GL_RGB, Gl.GL_UNSIGNED_BYTE, pixels);
+            GlDiagnostics.CheckErrors();
 
-            return numArray1[0];
+            return textureIds[0];
         }
 
         internal static int CreateShaderProgram(string shaderName,
@@ -413,25 +413,25 @@ namespace Clayoo.Commandos.Options
             if (vertexShader == -1 || fragmentShader == -1)
                 return -1;
 
-            int num = Gl.glCreateProgram();
+            int program = Gl.glCreateProgram();
 
-            if (num <= 0)
+            if (program <= 0)
                 return -1;
 
-            Gl.glAttachShader(num, vertexShader);
-            Gl.glAttachShader(num, fragmentShader);
-            Gl.glLinkProgram(num);
+            Gl.glAttachShader(program, vertexShader);
+            Gl.glAttachShader(program, fragmentShader);
+            Gl.glLinkProgram(program);
             // The shaders are detached and deleted right after linking. The linked program keeps
             // what it needs, so on success the out handles refer to deleted shaders.
-            Gl.glDetachShader(num, vertexShader);
+            Gl.glDetachShader(program, vertexShader);
             Gl.glDeleteShader(vertexShader);
-            Gl.glDetachShader(num, fragmentShader);
+            Gl.glDetachShader(program, fragmentShader);
             Gl.glDeleteShader(fragmentShader);
 
-            if (CheckProgramLink(num) != 1)
+            if (CheckProgramLink(program) != 1)
                 return -1;
 
-            return num;
+            return program;
         }
 
         internal static void GenerateBuffers(int count, out int[] buffers)
@@ -451,16 +451,16 @@ namespace Clayoo.Commandos.Options
             // Any type other than GL_VERTEX_SHADER takes the fragment suffix. The resource name is
             // the base name plus that suffix.
             shaderName += shaderType == Gl.GL_VERTEX_SHADER ? vertexSuffix : fragmentSuffix;
-            int num = Gl.glCreateShader(shaderType);
+            int shader = Gl.glCreateShader(shaderType);
 
             string[] shaderContentFromResourcesFile = ReadShaderLines(shaderName);
 
-            Gl.glShaderSource(num, shaderContentFromResourcesFile.Length, shaderContentFromResourcesFile, null);
+            Gl.glShaderSource(shader, shaderContentFromResourcesFile.Length, shaderContentFromResourcesFile, null);
 
-            Gl.glCompileShader(num);
+            Gl.glCompileShader(shader);
 
-            if (CheckShaderCompile(num) == 1)
-                return num;
+            if (CheckShaderCompile(shader) == 1)
+                return shader;
 
             return -1;
         }
