@@ -18,7 +18,7 @@ namespace Clayoo.Commandos.Options
     /// vertex buffers. Attribute 0 holds positions and attribute 1 holds normals, three floats per
     /// vertex each.
     /// </summary>
-    class SculptRenderer2 : IDisposable
+    class SculptRenderer : IDisposable
     {
         protected int ExtraSlotOne;
         protected int ExtraSlotTwo;
@@ -74,7 +74,7 @@ namespace Clayoo.Commandos.Options
         private float[] matrix = new float[16];
 
         SculptKernel.Geometry.MeshSculpt mesh;
-        internal SculptRenderer2(SculptKernel.Geometry.MeshSculpt meshSculpt)
+        internal SculptRenderer(SculptKernel.Geometry.MeshSculpt meshSculpt)
         {
             mesh = meshSculpt;
 

@@ -145,7 +145,7 @@ namespace Clayoo.Kernel.Sculpt
         private bool _control;
         private bool _changeResolution;
 
-        private SculptRenderer2 _vbrManager;
+        private SculptRenderer _vbrManager;
         private System.Threading.Timer _timer;
 
         public event EventHandler OnChangeOperation;
@@ -740,7 +740,7 @@ namespace Clayoo.Kernel.Sculpt
             IDisposable vbrDispose = _vbrManager;
             if (vbrDispose != null)
                 vbrDispose.Dispose();
-            _vbrManager = new SculptRenderer2(_meshSculpt);
+            _vbrManager = new SculptRenderer(_meshSculpt);
         }
 
         private void EnableFunctionality(bool isEnabled)
@@ -1037,7 +1037,7 @@ namespace Clayoo.Kernel.Sculpt
             _meshSculpt = _ListStateGeometry[_numStateUndoRedo].getMesh();
             IDisposable vbrDispose = _vbrManager;
             vbrDispose?.Dispose();
-            _vbrManager = new SculptRenderer2(_meshSculpt);
+            _vbrManager = new SculptRenderer(_meshSculpt);
             LoadChanges();
         }
 
