@@ -355,8 +355,7 @@ namespace Clayoo.Kernel.Sculpt
             _fIntensity = intensity;
             // Intensity runs on a 0–100 scale. For example, 50 gives a strength factor of 0.5 and
             // a cursor blend of about 0.167.
-            float intensity2 = _fIntensity / 100.0f;
-            _strengthFactor = intensity2;
+            _strengthFactor = _fIntensity / 100.0f;
             _strengT = _strengthFactor / 3.0f;
         }
 
@@ -530,7 +529,7 @@ namespace Clayoo.Kernel.Sculpt
             if (!ms.BoundingBox.IsValid)
             {
                 _meshSculpt = msOld;
-                DialogResult r = MessageBox.Show(Localize.sError_remeshing);
+                MessageBox.Show(Localize.sError_remeshing);
                 return;
             }
 
@@ -594,7 +593,7 @@ namespace Clayoo.Kernel.Sculpt
 
                     if (meshRhino == null)
                     {
-                        DialogResult rd = MessageBox.Show(StringLookup.GetString(16411));
+                        MessageBox.Show(StringLookup.GetString(16411));
                         // Abort matches neither case below, so the document stays unchanged.
                         r = DialogResult.Abort;
                     }
@@ -609,7 +608,7 @@ namespace Clayoo.Kernel.Sculpt
                         // Yes adds the result as a new object and leaves the originals.
                         case DialogResult.Yes:
                             {
-                                Guid objId = RhinoDoc.ActiveDoc.Objects.AddMesh(meshRhino);
+                                RhinoDoc.ActiveDoc.Objects.AddMesh(meshRhino);
                             }
                             break;
                         // No replaces the first original and deletes the others. If the replace
@@ -623,12 +622,12 @@ namespace Clayoo.Kernel.Sculpt
                                         bool isReplaced = RhinoDoc.ActiveDoc.Objects.Replace(idGeoRhino[i], meshRhino);
                                         if (!isReplaced)
                                         {
-                                            Guid objId = RhinoDoc.ActiveDoc.Objects.AddMesh(meshRhino);
+                                            RhinoDoc.ActiveDoc.Objects.AddMesh(meshRhino);
                                         }
                                     }
                                     else
                                     {
-                                        bool isDeleted = RhinoDoc.ActiveDoc.Objects.Delete(idGeoRhino[i], true);
+                                        RhinoDoc.ActiveDoc.Objects.Delete(idGeoRhino[i], true);
                                     }
                                 }
                             }
@@ -703,7 +702,7 @@ namespace Clayoo.Kernel.Sculpt
 
             for (int i = 0; i < vertexCountMS / 3; ++i)
             {
-                int newIndex = newMesh.Vertices.Add(vertMS[i * 3], vertMS[i * 3 + 1], vertMS[i * 3 + 2]);
+                newMesh.Vertices.Add(vertMS[i * 3], vertMS[i * 3 + 1], vertMS[i * 3 + 2]);
             }
             // GetDim gives 3 or 4 and picks how many entries of each 4-wide face record become a
             // face. Any other value produces a mesh with no faces.
@@ -712,7 +711,7 @@ namespace Clayoo.Kernel.Sculpt
             {
                 if (quad == 3)
                 {
-                    int testTri = newMesh.Faces.AddFace(facesMS[i * 4], facesMS[i * 4 + 1], facesMS[i * 4 + 2]);
+                    newMesh.Faces.AddFace(facesMS[i * 4], facesMS[i * 4 + 1], facesMS[i * 4 + 2]);
                 }
                 if (quad == 4)
                 {
@@ -737,9 +736,8 @@ namespace Clayoo.Kernel.Sculpt
             // The flag makes the next draw upload the geometry to the new renderer. The old
             // renderer is disposed first so its buffers are released.
             _changeGeoRender = true;
-            IDisposable vbrDispose = _vbrManager;
-            if (vbrDispose != null)
-                vbrDispose.Dispose();
+            if (_vbrManager != null)
+                _vbrManager.Dispose();
             _vbrManager = new SculptRenderer(_meshSculpt);
         }
 
@@ -1035,8 +1033,7 @@ namespace Clayoo.Kernel.Sculpt
             _undoRedo--;
             _changeGeoRender = true;
             _meshSculpt = _ListStateGeometry[_numStateUndoRedo].getMesh();
-            IDisposable vbrDispose = _vbrManager;
-            vbrDispose?.Dispose();
+            _vbrManager?.Dispose();
             _vbrManager = new SculptRenderer(_meshSculpt);
             LoadChanges();
         }
@@ -1120,7 +1117,7 @@ namespace Clayoo.Kernel.Sculpt
                 if (!_openGLMessageShown)
                 {
                     _openGLMessageShown = true;
-                    DialogResult r = MessageBox.Show(Localize.sOpenGL_not_available, Localize.sError, MessageBoxButtons.OK, MessageBoxIcon.Hand);
+                    MessageBox.Show(Localize.sOpenGL_not_available, Localize.sError, MessageBoxButtons.OK, MessageBoxIcon.Hand);
                 }
                 return;
             }
