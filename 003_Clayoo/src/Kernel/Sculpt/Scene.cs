@@ -160,7 +160,7 @@ namespace Clayoo.Kernel.Sculpt
         /// <summary>
         /// true while the radius and intensity are changed with Alt
         /// </summary>
-        private bool _testZoom;
+        private bool _adjustingBrush;
         private bool _verticalDrag;
         private int _dragSteps;
 
@@ -175,8 +175,8 @@ namespace Clayoo.Kernel.Sculpt
         private int _geoSize = 50;
         private float _fIntensity = 50f;
         private float _strengthFactor = 0.5f;
-        private float _strengT = 0.1f;
-        private SculptKernel.Math3d.Utils _dataMesh = new SculptKernel.Math3d.Utils();
+        private float _cursorBlend = 0.1f;
+        private SculptKernel.Math3d.Utils _flags = new SculptKernel.Math3d.Utils();
         private List<StateGeometry> _ListStateGeometry = new List<StateGeometry>(0);
         private int _numStateUndoRedo = -1;
         private float[] _viewportpoint = new float[4];
@@ -356,7 +356,7 @@ namespace Clayoo.Kernel.Sculpt
             // Intensity runs on a 0–100 scale. For example, 50 gives a strength factor of 0.5 and
             // a cursor blend of about 0.167.
             _strengthFactor = _fIntensity / 100.0f;
-            _strengT = _strengthFactor / 3.0f;
+            _cursorBlend = _strengthFactor / 3.0f;
         }
 
         public int GetRadius()
@@ -393,7 +393,7 @@ namespace Clayoo.Kernel.Sculpt
 
             _idGeoRhino = id;
 
-            _meshSculpt = new MeshSculpt(_dataMesh);
+            _meshSculpt = new MeshSculpt(_flags);
             // Mixed meshes become all triangles because the sculpt mesh holds a single face type,
             // taken from the first face below.
             if (_meshRhino.Faces.TriangleCount != 0 && _meshRhino.Faces.QuadCount != 0)
@@ -426,22 +426,22 @@ namespace Clayoo.Kernel.Sculpt
             {
                 for (int i = 0; i < facesData.Count; ++i)
                 {
-                    int k2 = i * 4;
-                    faces[k2] = facesData[i].A;
-                    faces[k2 + 1] = facesData[i].B;
-                    faces[k2 + 2] = facesData[i].C;
-                    faces[k2 + 3] = facesData[i].D;
+                    int faceStart = i * 4;
+                    faces[faceStart] = facesData[i].A;
+                    faces[faceStart + 1] = facesData[i].B;
+                    faces[faceStart + 2] = facesData[i].C;
+                    faces[faceStart + 3] = facesData[i].D;
                 }
             }
             else
             {
                 for (int i = 0; i < facesData.Count; ++i)
                 {
-                    int k2 = i * 4;
-                    faces[k2] = facesData[i].A;
-                    faces[k2 + 1] = facesData[i].B;
-                    faces[k2 + 2] = facesData[i].C;
-                    faces[k2 + 3] = -1;
+                    int faceStart = i * 4;
+                    faces[faceStart] = facesData[i].A;
+                    faces[faceStart + 1] = facesData[i].B;
+                    faces[faceStart + 2] = facesData[i].C;
+                    faces[faceStart + 3] = -1;
                 }
             }
             _meshSculpt.MeshData.IndexData.SetFaces(faces);
@@ -461,30 +461,30 @@ namespace Clayoo.Kernel.Sculpt
 
         public void Subdivide()
         {
-            MeshSculpt ms = new MeshSculpt(_dataMesh);
+            MeshSculpt subdivided = new MeshSculpt(_flags);
             if (_meshRhino == null || _meshRhino.Faces.Count == 0) return;
             if (_meshRhino.Faces[0].IsQuad)
             {
-                ms.SetQuadsType();
+                subdivided.SetQuadsType();
             }
             if (_meshRhino.Faces[0].IsTriangle)
             {
-                ms.SetTrianglesType();
+                subdivided.SetTrianglesType();
             }
-            ms = new SubdivisionSc().fullSubdivision(_meshSculpt, ms);
+            subdivided = new SubdivisionSc().fullSubdivision(_meshSculpt, subdivided);
             // The subdivision result is copied into a fresh MeshSculpt built only from its faces
             // and vertices, then initialized.
-            MeshSculpt msCopy = new MeshSculpt(_dataMesh);
-            msCopy.MeshData.IndexData.SetFaces(ms.MeshData.IndexData.GetFaces());
-            msCopy.MeshData.VertexData.VerticesXYZ = ms.MeshData.VertexData.VerticesXYZ;
-            msCopy.Init();
+            MeshSculpt copy = new MeshSculpt(_flags);
+            copy.MeshData.IndexData.SetFaces(subdivided.MeshData.IndexData.GetFaces());
+            copy.MeshData.VertexData.VerticesXYZ = subdivided.MeshData.VertexData.VerticesXYZ;
+            copy.Init();
             // When some states were undone, the redo branch past the current state is dropped
             // before the new one is appended.
             if (_numStateUndoRedo != _ListStateGeometry.Count - 1 && _ListStateGeometry.Count > 1)
             { _ListStateGeometry.RemoveRange(_numStateUndoRedo + 1, _ListStateGeometry.Count - (_numStateUndoRedo + 1)); }
-            _ListStateGeometry.Add(new StateGeometry(msCopy));
+            _ListStateGeometry.Add(new StateGeometry(copy));
             _numStateUndoRedo++;
-            _meshSculpt = msCopy;
+            _meshSculpt = copy;
             _meshSculpt.MeshData.IndexData.UpdateFacesAabbAndNormal(null);
             _meshSculpt.MeshData.VertexData.UpdateVerticesNormal(null);
             // After a Remesh the mesh is quads whatever the original faces were, so the original
@@ -518,26 +518,26 @@ namespace Clayoo.Kernel.Sculpt
 
         public void Remesh()
         {
-            MeshSculpt msOld = _meshSculpt;
-            List<MeshSculpt> ML = new List<MeshSculpt>() { _meshSculpt };
-            MeshSculpt ms = new Remesh(_resolution).RemeshBaseMesh(_meshSculpt, ML);
-            _meshSculpt = ms;
+            MeshSculpt previous = _meshSculpt;
+            List<MeshSculpt> meshes = new List<MeshSculpt>() { _meshSculpt };
+            MeshSculpt remeshed = new Remesh(_resolution).RemeshBaseMesh(_meshSculpt, meshes);
+            _meshSculpt = remeshed;
             _meshSculpt.UpdateBoundingBox();
 
             // An invalid bounding box means the remesh failed. The previous mesh is kept and no
             // state or undo record is added.
-            if (!ms.BoundingBox.IsValid)
+            if (!remeshed.BoundingBox.IsValid)
             {
-                _meshSculpt = msOld;
+                _meshSculpt = previous;
                 MessageBox.Show(Localize.sError_remeshing);
                 return;
             }
 
             if (_numStateUndoRedo != _ListStateGeometry.Count - 1 && _ListStateGeometry.Count > 1)
             { _ListStateGeometry.RemoveRange(_numStateUndoRedo + 1, _ListStateGeometry.Count - (_numStateUndoRedo + 1)); }
-            _ListStateGeometry.Add(new StateGeometry(ms));
+            _ListStateGeometry.Add(new StateGeometry(remeshed));
             _numStateUndoRedo++;
-            _meshSculpt = ms;
+            _meshSculpt = remeshed;
             _meshSculpt.SetQuadsType();
             uint sn = RhinoDoc.ActiveDoc.BeginUndoRecord(Localize.sSculpting_command);
             RhinoDoc.ActiveDoc.AddCustomUndoEvent(StringLookup.GetString(16359), ManageUndoRedoEventHandler);
@@ -589,21 +589,21 @@ namespace Clayoo.Kernel.Sculpt
 
                 if (idGeoRhino != null)
                 {
-                    DialogResult r;
+                    DialogResult answer;
 
                     if (meshRhino == null)
                     {
                         MessageBox.Show(StringLookup.GetString(16411));
                         // Abort matches neither case below, so the document stays unchanged.
-                        r = DialogResult.Abort;
+                        answer = DialogResult.Abort;
                     }
                     else
                     {
-                        r = MessageBox.Show(StringLookup.GetString(16442)
+                        answer = MessageBox.Show(StringLookup.GetString(16442)
                        , StringLookup.GetString(16523), MessageBoxButtons.YesNo);
                     }
 
-                    switch (r)
+                    switch (answer)
                     {
                         // Yes adds the result as a new object and leaves the originals.
                         case DialogResult.Yes:
@@ -676,16 +676,16 @@ namespace Clayoo.Kernel.Sculpt
         /// </summary>
         internal int IndexOfSculpt(MeshSculpt newMS)
         {
-            int n = 0;
+            int index = 0;
             for (int i = 0; i < _ListMeshSculpt.Count; i++)
             {
                 if (_ListMeshSculpt[i] == newMS)
                 {
-                    n = i;
+                    index = i;
                 }
 
             }
-            return n;
+            return index;
         }
 
         internal Mesh BuildRhinoMesh()
@@ -706,16 +706,16 @@ namespace Clayoo.Kernel.Sculpt
             }
             // GetDim gives 3 or 4 and picks how many entries of each 4-wide face record become a
             // face. Any other value produces a mesh with no faces.
-            int quad = _meshSculpt.GetDim();
+            int cornerCount = _meshSculpt.GetDim();
             for (int i = 0; i < facesCountMS / 4; ++i)
             {
-                if (quad == 3)
+                if (cornerCount == 3)
                 {
                     newMesh.Faces.AddFace(facesMS[i * 4], facesMS[i * 4 + 1], facesMS[i * 4 + 2]);
                 }
-                if (quad == 4)
+                if (cornerCount == 4)
                 {
-                    newMesh.Faces.AddFace(facesMS[i * quad], facesMS[i * quad + 1], facesMS[i * quad + 2], facesMS[i * quad + 3]);
+                    newMesh.Faces.AddFace(facesMS[i * cornerCount], facesMS[i * cornerCount + 1], facesMS[i * cornerCount + 2], facesMS[i * cornerCount + 3]);
                 }
             }
 
@@ -751,7 +751,7 @@ namespace Clayoo.Kernel.Sculpt
 
         protected override void OnMouseMove(MouseCallbackEventArgs e)
         {
-            mouseMove_(e);
+            DispatchMouseMove(e);
             // This flag is read and cleared by TimerCallback, which turns any mouse move into at
             // most one redraw per tick.
             _isCameraMove = true;
@@ -767,12 +767,12 @@ namespace Clayoo.Kernel.Sculpt
                     // kept as the baseline the drag offsets from.
                     if (Control.ModifierKeys == Keys.Alt)
                     {
-                        _testZoom = true;
+                        _adjustingBrush = true;
                         _initialPos2D = new Point2d(e.ViewportPoint.X, e.ViewportPoint.Y);
                         _oldIntensity = _fIntensity;
                         _oldGeoSize = _geoSize;
                         _pointOrigin = e.ViewportPoint;
-                        _viewport.IntensityBlend = _strengT;
+                        _viewport.IntensityBlend = _cursorBlend;
                         OnMouseMove(e);
                         // Cancelling stops the host from also handling the press, for example as
                         // selection or view rotation.
@@ -796,9 +796,9 @@ namespace Clayoo.Kernel.Sculpt
         {
             if (e.Button == MouseButtons.Left)
             {
-                if (_testZoom)
+                if (_adjustingBrush)
                 {
-                    _testZoom = false;
+                    _adjustingBrush = false;
                     _viewport.IntensityBlend = 0.1f;
                 }
                 // One sculpt step is committed per stroke on release, with one host undo record to
@@ -818,10 +818,10 @@ namespace Clayoo.Kernel.Sculpt
             base.OnMouseUp(e);
         }
 
-        private void mouseMove_(MouseCallbackEventArgs e)
+        private void DispatchMouseMove(MouseCallbackEventArgs e)
         {
             _lastPoint = e.ViewportPoint;
-            if (_testZoom)
+            if (_adjustingBrush)
             {
                 IntensityAndRadius(e);
             }
@@ -840,7 +840,7 @@ namespace Clayoo.Kernel.Sculpt
             // zooming.
             if (_rotatePick.Intersection(line, out intersection))
             {
-                Point3d frustrum3d;
+                Point3d mirroredIntersection;
                 if (e.View.ActiveViewport.GetWorldToScreenScale(intersection, out _oldScale))
                 {
                     Point3d max = _meshSculpt.BoundingBox.Max;
@@ -866,8 +866,8 @@ namespace Clayoo.Kernel.Sculpt
                 _rotatePick.SetIntersectionPoint(intersection);
 
                 _rotatePickSimetric.SetLocalRadius2(_oldSphereRadius * _oldSphereRadius);
-                frustrum3d = new Point3d(-intersection.X, intersection.Y, intersection.Z);
-                _rotatePickSimetric.SetIntersectionPoint(new Point3d(frustrum3d));
+                mirroredIntersection = new Point3d(-intersection.X, intersection.Y, intersection.Z);
+                _rotatePickSimetric.SetIntersectionPoint(new Point3d(mirroredIntersection));
 
                 if (_click)
                 {
@@ -899,14 +899,14 @@ namespace Clayoo.Kernel.Sculpt
 
         private void Smooth(MouseCallbackEventArgs e)
         {
-            SculptOperation tempST = _sculptTool;
-            SculptOperation tempSTS = _sculptToolSimetric;
+            SculptOperation selectedTool = _sculptTool;
+            SculptOperation selectedSymmetricTool = _sculptToolSimetric;
             _sculptTool = new SmoothOperation(_meshSculpt, _ListStateGeometry[_numStateUndoRedo]);
             _sculptToolSimetric = new SmoothOperation(_meshSculpt, _ListStateGeometry[_numStateUndoRedo]);
             PickVertices(e);
             // The selected tools are restored, so the Shift smoothing does not replace them.
-            _sculptTool = tempST;
-            _sculptToolSimetric = tempSTS;
+            _sculptTool = selectedTool;
+            _sculptToolSimetric = selectedSymmetricTool;
         }
 
         // Alt + vertical drag changes the intensity, Alt + horizontal drag changes the radius
@@ -961,7 +961,7 @@ namespace Clayoo.Kernel.Sculpt
             {
                 _dragSteps = 0;
             }
-            _viewport.IntensityBlend = _strengT;
+            _viewport.IntensityBlend = _cursorBlend;
             // The axis of this move is kept, so the next call continues only along the same axis.
             _verticalDrag = deltaY > deltaX;
         }
@@ -983,7 +983,7 @@ namespace Clayoo.Kernel.Sculpt
         void PickVertices(MouseCallbackEventArgs mouseCallBack)
         {
             // We start the picking for a valid point with a valid normal
-            List<uint> actualPick = _rotatePick.PickVerticesInSphere(_oldSphereRadius, _dataMesh);
+            List<uint> actualPick = _rotatePick.PickVerticesInSphere(_oldSphereRadius, _flags);
             _rotatePick.SetEyeDirection(mouseCallBack.View.ActiveViewport.CameraDirection);
 
             if (_rotatePick.GetPickedVertices().Count > 0)
@@ -996,7 +996,7 @@ namespace Clayoo.Kernel.Sculpt
             List<uint> simetricPick = new List<uint>();
             if (_simetry)
             {
-                simetricPick = _rotatePickSimetric.PickVerticesInSphere(_oldSphereRadius, _dataMesh);
+                simetricPick = _rotatePickSimetric.PickVerticesInSphere(_oldSphereRadius, _flags);
                 Vector3d vsimInverse = new Vector3d(mouseCallBack.View.ActiveViewport.CameraDirection);
                 // The mirrored stroke sees the camera direction reflected across YZ, matching its
                 // mirrored pick point.
@@ -1007,11 +1007,11 @@ namespace Clayoo.Kernel.Sculpt
 
             // Normals and face bounds are refreshed only for faces touching the picked vertices,
             // and only after both strokes have moved them.
-            _meshSculpt.UpdateGeometry(_meshSculpt.MeshData.IndexData.GetFacesFromVertices(actualPick, _dataMesh), actualPick);
+            _meshSculpt.UpdateGeometry(_meshSculpt.MeshData.IndexData.GetFacesFromVertices(actualPick, _flags), actualPick);
 
             if (_simetry)
             {
-                _meshSculpt.UpdateGeometry(_meshSculpt.MeshData.IndexData.GetFacesFromVertices(simetricPick, _dataMesh), simetricPick);
+                _meshSculpt.UpdateGeometry(_meshSculpt.MeshData.IndexData.GetFacesFromVertices(simetricPick, _flags), simetricPick);
             }
             _meshSculpt.UpdateBoundingBox();
             // A new stroke after undo discards the redo branch.
