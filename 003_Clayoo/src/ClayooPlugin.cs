@@ -88,9 +88,9 @@ namespace Clayoo
             _applicationToolbarFilePath = toolbarFilePath;
             _commands = new Dictionary<Guid, Command>();
             
-            var ass = Assembly.GetExecutingAssembly().GetName().Version;
-            CheckVersionUser(ass);
-            _mainPackageProduct = new IxvanorProduct("Clayoo 2 for Rhino", ass.ToString());
+            var version = Assembly.GetExecutingAssembly().GetName().Version;
+            CheckVersionUser(version);
+            _mainPackageProduct = new IxvanorProduct("Clayoo 2 for Rhino", version.ToString());
         }
 
         public static String RegFolder
@@ -199,10 +199,10 @@ namespace Clayoo
                 if (!type.IsSubclassOf(typeof(Command))) continue;
                 try
                 {
-                    var n = asm.CreateInstance(type.FullName) as Command;
+                    var command = asm.CreateInstance(type.FullName) as Command;
                     if (!type.IsSealed) continue;
-                    RegisterCommand(n);
-                    _commands.Add(n.Id, n);
+                    RegisterCommand(command);
+                    _commands.Add(command.Id, command);
                 }
                 catch (Exception)
                 {
@@ -432,8 +432,8 @@ namespace Clayoo
 
         private void CheckOrImportDisplayModes()
         {
-            var dm = DisplayModeDescription.GetDisplayMode(System.Guid.Parse(DisplayModeSculptId));
-            if (dm != null)
+            var displayMode = DisplayModeDescription.GetDisplayMode(System.Guid.Parse(DisplayModeSculptId));
+            if (displayMode != null)
                 return;
 
             var displaymodeFile = Path.Combine(ThePlugIn.ApplicationPath, "ResourcesFiles", "DisplayModes", "SculptDisplay.3dm_displaymodes");
@@ -480,8 +480,8 @@ namespace Clayoo
                 {
                     if (_commands[e.CommandId] is IMandatoryEdit)
                     {
-                        var c = (IMandatoryEdit)_commands[e.CommandId];
-                        if (!c.GetMandatoryEdit())
+                        var mandatoryEdit = (IMandatoryEdit)_commands[e.CommandId];
+                        if (!mandatoryEdit.GetMandatoryEdit())
                         {
                             SculptScene.FinishSculpt(true);
                         }
@@ -548,8 +548,8 @@ namespace Clayoo
             {
                 var ids = ThePlugIn.SculptScene.GetSelectedObjectIds();
 
-                foreach (var t in ids)
-                    RhinoDoc.ActiveDoc.Objects.Hide(t, true);
+                foreach (var id in ids)
+                    RhinoDoc.ActiveDoc.Objects.Hide(id, true);
             }
         }
 
