@@ -51,7 +51,7 @@ namespace Clayoo.Commandos.Sculpt
         /// sculpt mode is toggled off. This list is shared by all callers and is cleared on each
         /// new selection.
         /// </summary>
-        private static readonly List<Guid> GuidsTemp = new List<Guid>();
+        private static readonly List<Guid> SculptedObjectIds = new List<Guid>();
 
         private SculptViewModel _viewModel;
 
@@ -143,12 +143,12 @@ namespace Clayoo.Commandos.Sculpt
 
         internal static void SetSculptObjectsVisible(bool showIt)
         {
-            foreach (var g in GuidsTemp)
+            foreach (var id in SculptedObjectIds)
             {
                 if (showIt)
-                    RhinoDoc.ActiveDoc.Objects.Show(g, true);
+                    RhinoDoc.ActiveDoc.Objects.Show(id, true);
                 else
-                    RhinoDoc.ActiveDoc.Objects.Hide(g, true);
+                    RhinoDoc.ActiveDoc.Objects.Hide(id, true);
             }
         }
 
@@ -235,14 +235,14 @@ namespace Clayoo.Commandos.Sculpt
                 return false;
 
             ClayooPlugIn.ThePlugIn.SculptScene = new Scene();
-            var tempMesh = new Mesh();
-            GuidsTemp.Clear();
+            var mergedMesh = new Mesh();
+            SculptedObjectIds.Clear();
             foreach (var objRef in objRefs)
             {
                 var mesh = objRef.Geometry() as Mesh;
                 if (mesh != null && mesh.IsValid)
                 {
-                    tempMesh.Append(objRef.Mesh());
+                    mergedMesh.Append(objRef.Mesh());
                 }
                 else
                 {
@@ -251,21 +251,21 @@ namespace Clayoo.Commandos.Sculpt
                     {
                         var meshes = Mesh.CreateFromBrep(brep);
                         if (meshes != null)
-                            foreach (var mshAdd in meshes)
-                                tempMesh.Append(mshAdd);
+                            foreach (var brepMesh in meshes)
+                                mergedMesh.Append(brepMesh);
                     }
                 }
                 // Every selected id is recorded, including objects that added no faces, so those
                 // are hidden too.
-                GuidsTemp.Add(objRef.ObjectId);
+                SculptedObjectIds.Add(objRef.ObjectId);
             }
             // The originals are hidden only after faces were found, so a selection without faces
             // leaves the document unchanged.
-            if (tempMesh.Faces.Count == 0)
+            if (mergedMesh.Faces.Count == 0)
                 return false;
 
             SetSculptObjectsVisible(false);
-            bool res = ClayooPlugIn.ThePlugIn.SculptScene.SetRhinoMesh(tempMesh, GuidsTemp);
+            bool res = ClayooPlugIn.ThePlugIn.SculptScene.SetRhinoMesh(mergedMesh, SculptedObjectIds);
 
             return true;
         }
