@@ -265,7 +265,7 @@ namespace Clayoo.Commandos.Sculpt
                 return false;
 
             SetSculptObjectsVisible(false);
-            bool res = ClayooPlugIn.ThePlugIn.SculptScene.SetRhinoMesh(mergedMesh, SculptedObjectIds);
+            ClayooPlugIn.ThePlugIn.SculptScene.SetRhinoMesh(mergedMesh, SculptedObjectIds);
 
             return true;
         }
