@@ -50,12 +50,12 @@ namespace Clayoo.Commandos.Toolbar
                 {
                     if (File.Exists(ClayooPlugIn.ThePlugIn.ToolbarFile))
                     {
-                        var b = RhinoApp.ToolbarFiles.Open(ClayooPlugIn.ThePlugIn.ToolbarFile);
+                        RhinoApp.ToolbarFiles.Open(ClayooPlugIn.ThePlugIn.ToolbarFile);
                         return;
                     }
                 }
                 File.Copy(origPath, ClayooPlugIn.ThePlugIn.ToolbarFile, true);
-                var a = RhinoApp.ToolbarFiles.Open(ClayooPlugIn.ThePlugIn.ToolbarFile);
+                RhinoApp.ToolbarFiles.Open(ClayooPlugIn.ThePlugIn.ToolbarFile);
             }
         }
 
