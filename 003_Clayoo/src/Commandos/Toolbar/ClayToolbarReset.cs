@@ -35,10 +35,10 @@ namespace Clayoo.Commandos.Toolbar
         }
 
         /// <summary>
-        /// With rw false, an existing user toolbar file is opened as it is. Otherwise, or when that
-        /// file is missing, the shipped file is copied over it and then opened.
+        /// With rewrite false, an existing user toolbar file is opened as it is. Otherwise, or when
+        /// that file is missing, the shipped file is copied over it and then opened.
         /// </summary>
-        internal static void ResetToolbarFile(bool rw)     //Rewrite or not
+        internal static void ResetToolbarFile(bool rewrite)
         {
             var origPath = Path.Combine(ClayooPlugIn.ThePlugIn.ApplicationPath, StringLookup.GetString(17923),
                 StringLookup.GetString(667), StringLookup.GetString(682));
@@ -46,7 +46,7 @@ namespace Clayoo.Commandos.Toolbar
             // If the shipped toolbar file is missing, nothing is copied or opened.
             if (File.Exists(origPath))
             {
-                if (!rw)
+                if (!rewrite)
                 {
                     if (File.Exists(ClayooPlugIn.ThePlugIn.ToolbarFile))
                     {
@@ -63,14 +63,14 @@ namespace Clayoo.Commandos.Toolbar
         {
             // Matches are collected first, so no file is closed while RhinoApp.ToolbarFiles is
             // being enumerated.
-            var lClosed = new List<ToolbarFile>();
+            var toClose = new List<ToolbarFile>();
             foreach (var toolbarFile in RhinoApp.ToolbarFiles)
             {
                 if (toolbarFile != null)
                     if (toolbarFile.Name.Contains(StringLookup.GetString(738)))
-                        lClosed.Add(toolbarFile);
+                        toClose.Add(toolbarFile);
             }
-            foreach (var toolbarFile in lClosed)
+            foreach (var toolbarFile in toClose)
                 toolbarFile.Close(false);
         }
 
