@@ -25,10 +25,10 @@ namespace Clayoo.Commandos.Options
 				// return an empty string.
 				stream.Seek(0, SeekOrigin.Begin);
 				
-				string s = new StreamReader(stream).ReadToEnd();
+				string json = new StreamReader(stream).ReadToEnd();
 				
 				// Save
-				m_plugin.Settings.SetString(key, s);
+				m_plugin.Settings.SetString(key, json);
 			}				
 		}
         // Read
@@ -36,19 +36,19 @@ namespace Clayoo.Commandos.Options
 		    T settings = defaults;
 			
             // Read
-            string s = m_plugin.Settings.GetString(key);
+            string json = m_plugin.Settings.GetString(key);
 			
 			// An absent or empty stored string returns default(T).
-			if (String.IsNullOrEmpty(s)) {
+			if (String.IsNullOrEmpty(json)) {
 				return default(T);
 			}
 			
 			// Deserialize
 			var serializer = new DataContractJsonSerializer(typeof(Clay4Rhino.App.Settings), new List<Type>(), Int32.MaxValue, true, new Gumballs.ColorReplaceSurrogate(), false);
             using (MemoryStream stream = new MemoryStream()) {
-                StreamWriter sw = new StreamWriter(stream);
-                sw.Write(s);
-                sw.Flush();
+                StreamWriter writer = new StreamWriter(stream);
+                writer.Write(json);
+                writer.Flush();
                 // Flushing leaves the position at the end, so rewind before deserializing.
                 stream.Seek(0, SeekOrigin.Begin);
 
