@@ -14,20 +14,20 @@ namespace Clayoo.Commandos.Options
         /// folder. Nothing happens when that folder is absent.
         /// </summary>
         internal static void MigrateLegacyFiles () {
-            var sc = Path.Combine(
+            var legacyFolder = Path.Combine(
                 System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData),
                 StringLookup.GetString(17780));
 
-            if (!Directory.Exists(sc))
+            if (!Directory.Exists(legacyFolder))
                 return;
 
             var clOriginalFolder = Path.Combine(Clayoo.ClayooPlugIn.ThePlugIn.UserFolder, StringLookup.GetString(1891));
             var clCustomFolder = Path.Combine(Clayoo.ClayooPlugIn.ThePlugIn.CustomUserFolder, StringLookup.GetString(1891));
 
-            CopyMissingFiles(sc, clOriginalFolder, clCustomFolder,
+            CopyMissingFiles(legacyFolder, clOriginalFolder, clCustomFolder,
                 StringLookup.GetString(17841));
-            CopyMissingFiles(sc, clOriginalFolder, clCustomFolder, StringLookup.GetString(17854));
-            CopyMissingFiles(sc, clOriginalFolder, clCustomFolder,
+            CopyMissingFiles(legacyFolder, clOriginalFolder, clCustomFolder, StringLookup.GetString(17854));
+            CopyMissingFiles(legacyFolder, clOriginalFolder, clCustomFolder,
                 StringLookup.GetString(17871));
         }
 
@@ -38,34 +38,33 @@ namespace Clayoo.Commandos.Options
         private static void CopyMissingFiles (string sourceFolder, string originalFolder, string customFolder,
             string subFolder)
         {
-            var scFolderTyped = Path.Combine(sourceFolder, subFolder);
-            var destFodlderTyped = Path.Combine(originalFolder, subFolder);
+            var legacySubfolder = Path.Combine(sourceFolder, subFolder);
+            var originalSubfolder = Path.Combine(originalFolder, subFolder);
 
             // If either the source subfolder or the matching original subfolder is missing, the
             // subfolder is skipped.
-            if (!Directory.Exists(destFodlderTyped) || !Directory.Exists(scFolderTyped))
+            if (!Directory.Exists(originalSubfolder) || !Directory.Exists(legacySubfolder))
                 return;
 
-            var orFiles = System.Linq.Enumerable.ToList<string>(Directory.GetFiles(destFodlderTyped));
-            var clFiles = System.Linq.Enumerable.ToList<string>(Directory.GetFiles(scFolderTyped));
+            var originalFiles = System.Linq.Enumerable.ToList<string>(Directory.GetFiles(originalSubfolder));
+            var legacyFiles = System.Linq.Enumerable.ToList<string>(Directory.GetFiles(legacySubfolder));
 
-            // Despite the names, clFileNames holds destination names and orFileNames holds source
-            // names. Both lists are built in the order of their source arrays.
-            var clFileNames = new List<string>(orFiles.Count);
-            foreach (var orFile in orFiles) clFileNames.Add(Path.GetFileName(orFile));
-            var orFileNames = new List<string>(clFiles.Count);
-            foreach (var clFile in clFiles) orFileNames.Add(Path.GetFileName(clFile));
+            // Both lists are built in the order of their source arrays.
+            var originalNames = new List<string>(originalFiles.Count);
+            foreach (var originalFile in originalFiles) originalNames.Add(Path.GetFileName(originalFile));
+            var legacyNames = new List<string>(legacyFiles.Count);
+            foreach (var legacyFile in legacyFiles) legacyNames.Add(Path.GetFileName(legacyFile));
 
-            // Index i is valid for clFiles because orFileNames was built from clFiles in the same
-            // order.
-            for (var i = 0; i < orFileNames.Count; i++) {
-                var name = orFileNames[i];
-                if (!clFileNames.Contains(name)) {
+            // Index i is valid for legacyFiles because legacyNames was built from legacyFiles in the
+            // same order.
+            for (var i = 0; i < legacyNames.Count; i++) {
+                var name = legacyNames[i];
+                if (!originalNames.Contains(name)) {
                     // File.Copy does not create directories, so this custom subfolder must already
                     // exist.
-                    var newFi = Path.Combine(customFolder, subFolder, name);
-                    if (!File.Exists(newFi))
-                        File.Copy(clFiles[i], newFi);
+                    var target = Path.Combine(customFolder, subFolder, name);
+                    if (!File.Exists(target))
+                        File.Copy(legacyFiles[i], target);
                 }
             }
         }
