@@ -20,17 +20,17 @@ namespace Clayoo.Commandos.Options
             if (!Directory.Exists(userFolder))
                 Directory.CreateDirectory(userFolder);
 
-            var orDi = new DirectoryInfo(originalFolder);
-            var diUFCl = new DirectoryInfo(userFolder);
+            var originalDir = new DirectoryInfo(originalFolder);
+            var userDir = new DirectoryInfo(userFolder);
 
             // CopyDirectory does not overwrite. If userFolder already holds a file of the same
             // name, the copy of that folder level stops.
-            CopyDirectory(orDi, diUFCl);
+            CopyDirectory(originalDir, userDir);
 
             //Custom folder
             var customDir = new DirectoryInfo(customFolder);
             // The custom folder receives only the folder tree of the user folder, not its files.
-            SyncCustomFolder(diUFCl, customDir, keepCustomFolder);
+            SyncCustomFolder(userDir, customDir, keepCustomFolder);
 
             // The version is saved only after both copies return, so IsUpdateNeeded sees the user
             // folder as current from then on.
@@ -46,14 +46,14 @@ namespace Clayoo.Commandos.Options
             if (!Directory.Exists(ClayooPlugIn.ThePlugIn.UserFolder))
                 return true;
 
-            var regVers = IXVANOR.Register.LoadOnCu(ClayooPlugIn.RegFolder, UserFolderVersionKey);       //ask if UserFolderVersion key was defined
+            var storedVersion = IXVANOR.Register.LoadOnCu(ClayooPlugIn.RegFolder, UserFolderVersionKey);       //ask if UserFolderVersion key was defined
 
-            if (string.IsNullOrEmpty(regVers))
+            if (string.IsNullOrEmpty(storedVersion))
                 return true;
 
             // A stored value that is not a valid version string throws here.
-            var uF = new Version(regVers);
-            return currentVersion > uF;
+            var storedUserFolderVersion = new Version(storedVersion);
+            return currentVersion > storedUserFolderVersion;
         }
 
         private static void SyncCustomFolder
@@ -79,11 +79,11 @@ namespace Clayoo.Commandos.Options
                     var subDir = Path.Combine(target.FullName,
                         directoryInfo.Name);
 
-                    var diTarget = !Directory.Exists(subDir) ?
+                    var targetSubDir = !Directory.Exists(subDir) ?
                         target.CreateSubdirectory(directoryInfo.Name) :
                         new DirectoryInfo(subDir);
 
-                    CopyDirectoryStructure(directoryInfo, diTarget);
+                    CopyDirectoryStructure(directoryInfo, targetSubDir);
                 }
             } catch (Exception e) {
             }
