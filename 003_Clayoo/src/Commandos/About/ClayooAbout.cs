@@ -52,7 +52,7 @@ namespace Clayoo.Commandos.About
     /// <summary>
     /// The window has no border or close button, so a click on its background is how it closes.
     /// </summary>
-    private void pictureBox1_Click(object sender, EventArgs e)
+    private void AboutDlg_Click(object sender, EventArgs e)
     {
       Close();
     }
@@ -134,7 +134,7 @@ namespace Clayoo.Commandos.About
       this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
       this.Text = StringLookup.GetString(17696);
       this.Load += new System.EventHandler(this.AboutDlg_Load);
-      this.Click += new System.EventHandler(this.pictureBox1_Click);
+      this.Click += new System.EventHandler(this.AboutDlg_Click);
       this.ResumeLayout(false);
     }
 
