@@ -51,7 +51,7 @@ namespace Clayoo.Commandos.Settings
         /// Runs on Load, wired in InitializeComponent; any ValueChanged this raises reaches the
         /// handlers that mirror the switches into the fields.
         /// </summary>
-        private void Panel2_Load(object sender, EventArgs e)
+        private void PanelAnalyticsControl_Load(object sender, EventArgs e)
         {
             switchButtonClayooStats.Value = Clay4Rhino.App.Settings.ClaySettings.Analytics;
             switchButtonReleaseCandidates.Value = Clay4Rhino.App.Settings.ClaySettings.ReleaseCandidate;
@@ -193,7 +193,7 @@ namespace Clayoo.Commandos.Settings
             this.Controls.Add(this.switchButtonReleaseCandidates);
             this.Name = StringLookup.GetString(18645);
             this.Size = new System.Drawing.Size(411, 528);
-            this.Load += new EventHandler(this.Panel2_Load);
+            this.Load += new EventHandler(this.PanelAnalyticsControl_Load);
             this.ResumeLayout(false);
         }
     }
