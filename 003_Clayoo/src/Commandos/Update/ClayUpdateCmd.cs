@@ -59,21 +59,21 @@ namespace Clayoo.Commandos.Update
         private void worker_DoWork(object sender, DoWorkEventArgs e)
         {
             var product = ClayooPlugIn.ThePlugIn.ProductInfo;
-            string state;
+            string channel;
             // The release channel requested depends on ClaySettings.ReleaseCandidate. The Rhino
             // major version is sent along with it.
             if (!ClaySettings.ReleaseCandidate)
             {
-                state = "clayoo-rhino5-production";
+                channel = "clayoo-rhino5-production";
             }
             else
             {
-                state = "clayoo-rhino5-pre-production";
+                channel = "clayoo-rhino5-pre-production";
             }
 
-            var update = new DataUpdaterRequest(product, state, RhinoApp.Version.Major);
+            var request = new DataUpdaterRequest(product, channel, RhinoApp.Version.Major);
             // Blocking on Result is acceptable here because this runs on the worker thread.
-            e.Result = IxvanorUpdater.CheckUpdates(UPDATE_VERSION, update).Result;
+            e.Result = IxvanorUpdater.CheckUpdates(UPDATE_VERSION, request).Result;
         }
 
         private void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
@@ -91,8 +91,8 @@ namespace Clayoo.Commandos.Update
             {
                 if (result.Data.NewVersionAvailable)
                 {
-                    var aux = new AlertCustom(result.Data.Product, ImageResources.Clayoo_Logo, result.Data.Url);
-                    aux.Show(RhinoApp.MainApplicationWindow);
+                    var alert = new AlertCustom(result.Data.Product, ImageResources.Clayoo_Logo, result.Data.Url);
+                    alert.Show(RhinoApp.MainApplicationWindow);
                     return;
                 }
             }
