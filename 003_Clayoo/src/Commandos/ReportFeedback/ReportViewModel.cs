@@ -184,7 +184,7 @@ namespace Clayoo.Commandos.ReportFeedback
 				_file.Close();
 				File.Delete(_file.Name);
 				_file = null;
-				DialogResult result = MessageBox.Show(LocalizationGlobal.Localization.Localize.sThe_file_is_too_large, "Clayoo", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				MessageBox.Show(LocalizationGlobal.Localization.Localize.sThe_file_is_too_large, "Clayoo", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				FileUrl = string.Empty;
 				FileName = string.Empty;
 			}
@@ -256,7 +256,7 @@ namespace Clayoo.Commandos.ReportFeedback
 				}
 			}
 
-			DialogResult result = MessageBox.Show(message, "Clayoo", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+			MessageBox.Show(message, "Clayoo", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
 		}
 
 		private void SendMail()
@@ -281,7 +281,7 @@ namespace Clayoo.Commandos.ReportFeedback
 		{
 			if (DescriptionText.Length < _TWO || Subject.Length < _ONE)
 			{
-				DialogResult result = MessageBox.Show(LocalizationGlobal.Localization.Localize.sFill_requested_fields, "Clayoo", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+				MessageBox.Show(LocalizationGlobal.Localization.Localize.sFill_requested_fields, "Clayoo", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				return;
 			}
 
