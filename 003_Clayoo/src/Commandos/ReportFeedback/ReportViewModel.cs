@@ -21,9 +21,9 @@ namespace Clayoo.Commandos.ReportFeedback
 	public class ReportViewModel : INotifyPropertyChanged
 	{
 		public event PropertyChangedEventHandler PropertyChanged;
-		private const int _MAX_POINT_OBJECT_SIZE = 26214400; //25MB
-		private const int _TWO = 3;
-		private const int _ONE = 1;
+		private const int _MAX_ATTACHMENT_SIZE = 26214400; //25MB
+		private const int _MIN_DESCRIPTION_LENGTH = 3;
+		private const int _MIN_SUBJECT_LENGTH = 1;
 		private bool _unZip;
 		private FileStream _file;
 
@@ -159,17 +159,17 @@ namespace Clayoo.Commandos.ReportFeedback
 			}
 		}
 
-		private void CheckFileSize(FileInfo fi)
+		private void CheckFileSize(FileInfo fileInfo)
 		{
-			FileStream file = fi.OpenRead();
-			if (file.Length > _MAX_POINT_OBJECT_SIZE)
+			FileStream file = fileInfo.OpenRead();
+			if (file.Length > _MAX_ATTACHMENT_SIZE)
 			{
 				file.Close();
-				using (ZipArchive zip = ZipFile.Open(fi.FullName + ".zip", ZipArchiveMode.Create))
+				using (ZipArchive zip = ZipFile.Open(fileInfo.FullName + ".zip", ZipArchiveMode.Create))
 				{
-					zip.CreateEntryFromFile(fi.FullName, fi.FullName);
+					zip.CreateEntryFromFile(fileInfo.FullName, fileInfo.FullName);
 				}
-				_file = new FileStream(fi.FullName + ".zip", FileMode.Open);
+				_file = new FileStream(fileInfo.FullName + ".zip", FileMode.Open);
 
 				_unZip = true;
 			}
@@ -179,7 +179,7 @@ namespace Clayoo.Commandos.ReportFeedback
 				_file = file;
 			}
 
-			if (_file.Length > _MAX_POINT_OBJECT_SIZE)
+			if (_file.Length > _MAX_ATTACHMENT_SIZE)
 			{
 				_file.Close();
 				File.Delete(_file.Name);
@@ -222,15 +222,15 @@ namespace Clayoo.Commandos.ReportFeedback
 
 		private string SelectFile()
 		{
-			var dlg = new Rhino.UI.OpenFileDialog
+			var dialog = new Rhino.UI.OpenFileDialog
 			{
 				MultiSelect = false
 			};
-			if (dlg.ShowDialog() != DialogResult.OK)
+			if (dialog.ShowDialog() != DialogResult.OK)
 			{
 				return $"{StringLookup.GetString(18945)}{string.Empty}";
 			}
-			return dlg.FileName;
+			return dialog.FileName;
 		}
 
 		private void Complete(object sender, AsyncCompletedEventArgs e)
@@ -279,7 +279,7 @@ namespace Clayoo.Commandos.ReportFeedback
 
 		private void SendReport()
 		{
-			if (DescriptionText.Length < _TWO || Subject.Length < _ONE)
+			if (DescriptionText.Length < _MIN_DESCRIPTION_LENGTH || Subject.Length < _MIN_SUBJECT_LENGTH)
 			{
 				MessageBox.Show(LocalizationGlobal.Localization.Localize.sFill_requested_fields, "Clayoo", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
 				return;
