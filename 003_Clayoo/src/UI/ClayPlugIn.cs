@@ -87,10 +87,10 @@ namespace Clayoo.Commandos.Options
 		{
 			// Expects the third child page to be an AnalyticsOptionsPage; any other page type
 			// makes the cast null and the next line throws.
-			var ucControlAccount = Children[IndexSave3] as AnalyticsOptionsPage;
+			var analyticsPage = Children[IndexSave3] as AnalyticsOptionsPage;
 			// Flags go into the pending copy first, so ApplySettings carries them into
 			// ClaySettings before it is written to the registry.
-			_settingsControl.SetTelemetryFlags(ucControlAccount.AnalyticsEnabled, ucControlAccount.ReleaseCandidateEnabled);
+			_settingsControl.SetTelemetryFlags(analyticsPage.AnalyticsEnabled, analyticsPage.ReleaseCandidateEnabled);
 			_settingsControl.SaveSettingFromUI();
 						
 			ClaySettings.SaveSettingToRegister();
