@@ -575,7 +575,7 @@ namespace Clayoo.Kernel.Sculpt
             CreateBufferRender();
             LoadChanges();
         }
-        public bool GetNegarive() { return _control; }
+        public bool GetNegative() { return _control; }
 
         public void FinishSculpt(bool addResult)
         {

@@ -36,8 +36,8 @@ namespace Clayoo.Kernel.Sculpt
                 new ToolbarItem.ExecuteDelegate(e => Scene.SetSymmetry(!Scene.GetSymmetry())), 285,
                 new ToolbarActiveItem.IsActive(() => Scene.GetSymmetry())));
             Items.Add(new ToolbarActiveItem(new DisplayBitmap(ImageResources.sculpting_icon_negative_positive), default(Rectangle),
-                new ToolbarItem.ExecuteDelegate(e => Scene.SetNegative(!Scene.GetNegarive())), 320,
-                new ToolbarActiveItem.IsActive(() => Scene.GetNegarive())));
+                new ToolbarItem.ExecuteDelegate(e => Scene.SetNegative(!Scene.GetNegative())), 320,
+                new ToolbarActiveItem.IsActive(() => Scene.GetNegative())));
             Items.Add(new ToolbarActiveItem(new DisplayBitmap(ImageResources.sculpting_icon_remesh), default(Rectangle),
                 new ToolbarItem.ExecuteDelegate(e => Scene.Remesh()), 355,
                 new ToolbarActiveItem.IsActive(() => false)));
