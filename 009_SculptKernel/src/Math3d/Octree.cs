@@ -630,8 +630,8 @@ namespace SculptKernel.Math3d
 			Point3f edge1 = new Point3f(), edge2 = new Point3f(), tvec, pvec, qvec;
 
 			intersectPoint = new Point3d();
-			edge1 = this._utils.Substract(vert1, vert0);
-			edge2 = this._utils.Substract(vert2, vert0);
+			edge1 = this._utils.Subtract(vert1, vert0);
+			edge2 = this._utils.Subtract(vert2, vert0);
 
 			pvec = this._utils.CrossProduct(dir, edge2);
 			float det = this._utils.DotProduct(edge1, pvec);
@@ -642,7 +642,7 @@ namespace SculptKernel.Math3d
 				return false;
 			float invDet = 1.0f / det;
 
-			tvec = this._utils.Substract(orig, vert0);
+			tvec = this._utils.Subtract(orig, vert0);
 			// u and v are the barycentric weights of vert1 and vert2. A hit needs both to be
 			// non-negative, with u + v at most 1.
 			float u = this._utils.DotProduct(tvec, pvec) * invDet;

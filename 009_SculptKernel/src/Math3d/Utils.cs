@@ -32,7 +32,7 @@ namespace SculptKernel.Math3d
 
         internal readonly float EPSILON = 1e-6f;
 
-        internal Point3f Substract(Point3f a, Point3f b)
+        internal Point3f Subtract(Point3f a, Point3f b)
         {
             return new Point3f(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         }
