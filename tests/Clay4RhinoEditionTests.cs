@@ -57,7 +57,7 @@ namespace Clayoo.Tests
         {
             var p = BoxParameters.FromRhinoDefaults();
             p.Plane.Origin = new Point3d(0, 0, z);
-            return ReplayStateFactory.Compute(p).Clays3[0];
+            return ReplayStateFactory.Compute(p).Clays[0];
         }
 
         /// <summary>A clay object (the box by default) added to the document with the components picked in the mode.</summary>
@@ -80,7 +80,7 @@ namespace Clayoo.Tests
         private static IEnumerable<int> Edges(Clay c, Func<Point3d, Point3d, bool> ends) =>
             Enumerable.Range(0, c.Edges.Length).Where(e => ends(At(c, c.Edges[e].I), At(c, c.Edges[e].J)) || ends(At(c, c.Edges[e].J), At(c, c.Edges[e].I)));
         private static IEnumerable<int> Vertices(Clay c, Func<Point3d, bool> at) => Enumerable.Range(0, c.Vertices.Length).Where(v => at(At(c, v)));
-        private static Clay Without(Clay c, Func<Point3d, bool> centre) => ClayMeshing.ClayCutter.DeleteElements(c, Faces(c, centre).ToList(), DeleteType.Faces).Clays3[0];
+        private static Clay Without(Clay c, Func<Point3d, bool> centre) => ClayMeshing.ClayCutter.DeleteElements(c, Faces(c, centre).ToList(), DeleteType.Faces).Clays[0];
         private static IEnumerable<int> Naked(Clay c) => Enumerable.Range(0, c.Edges.Length).Where(e => c.Edges[e].FacesAdj == 1);
         private static BoundingBox Bounds(Clay c) => new BoundingBox(c.Vertices.Select(v => (Point3d)v.Location));
         private static ClayObjectBase InDoc(ClayObjectBase box) => (ClayObjectBase)RhinoDoc.ActiveDoc.Objects.Find(box.Id);
@@ -157,7 +157,7 @@ namespace Clayoo.Tests
         [Fact]
         public void UnifyNormalsTurnsAFlippedFaceBackOut()
         {
-            var box = Box(SelectionMode.Object, All, ClayMeshing.ClayCutter.FlipFaces(BoxClay(), new List<int> { 5 }).Clays3[0]);
+            var box = Box(SelectionMode.Object, All, ClayMeshing.ClayCutter.FlipFaces(BoxClay(), new List<int> { 5 }).Clays[0]);
             Assert.False(Outward(box.PrimitiveClay, 5));
             Assert.Equal(Result.Success, Run<ClayUnifyNormals>());
             var c = InDoc(box).PrimitiveClay;

@@ -92,7 +92,7 @@ namespace Clayoo.Tests
         public void TwoSymmetricCutsMeetingAtAVertexSplitBothFaces()
         {
             var box = Box();
-            var half = ClayCutter.DeleteElements(box, Enumerable.Range(0, 6).Where(f => box.Faces[f].Vertices.All(v => box.Vertices[v].Location.X == 2)).ToList(), ClayKernel.Operations.DeleteType.Faces).Clays3[0];
+            var half = ClayCutter.DeleteElements(box, Enumerable.Range(0, 6).Where(f => box.Faces[f].Vertices.All(v => box.Vertices[v].Location.X == 2)).ToList(), ClayKernel.Operations.DeleteType.Faces).Clays[0];
             var symmetry = ClayKernel.Symmetry.SymmetryInfoV2.Empty;
             symmetry.DetectAxisFromPlane(new Plane(new Point3d(2, 0, 0), Vector3d.XAxis));
             Assert.True(symmetry.TryComputeSymmetry(half));
@@ -100,19 +100,19 @@ namespace Clayoo.Tests
             var cuts = new BreakPointList(new[] {
                 new BreakPoint { Clay = half, IsVertex1 = true, IsVertex2 = true, VertexIndex1 = At(0, 0, 0), VertexIndex2 = At(2, 2, 0) },
                 new BreakPoint { Clay = half, IsVertex1 = true, IsVertex2 = true, VertexIndex1 = At(2, 2, 0), VertexIndex2 = At(0, 2, 2) } });
-            Assert.Equal(7, ClayCutter.SplitClayByCuts(half, cuts.BuildBreakPoints(half, symmetry)).Clays3[0].Faces.Length);
+            Assert.Equal(7, ClayCutter.SplitClayByCuts(half, cuts.BuildBreakPoints(half, symmetry)).Clays[0].Faces.Length);
         }
 
         [Fact]
         public void AWeldCollapsesTheEdgeBetweenTheVertices()
         {
             var box = Box();
-            var weld = ClayCutter.WeldVertices(box, new List<int> { 0 }, new List<int> { 1 }, true, false, 0.01).Clays3[0];
+            var weld = ClayCutter.WeldVertices(box, new List<int> { 0 }, new List<int> { 1 }, true, false, 0.01).Clays[0];
             Assert.Equal(new[] { 7, 11, 6 }, new[] { weld.Vertices.Length, weld.Edges.Length, weld.Faces.Length });
             Assert.Equal(ClayMeshType.RhinoMesh, weld.ClayType);
             Assert.Equal(2, weld.Faces.Count(f => f.Vertices.Length == 3));
 
-            Assert.Null(ClayCutter.WeldVertices(box, new List<int> { 0 }, new List<int>(), true, false, 0.01).Clays3);
+            Assert.Null(ClayCutter.WeldVertices(box, new List<int> { 0 }, new List<int>(), true, false, 0.01).Clays);
         }
 
         [Fact]
@@ -121,7 +121,7 @@ namespace Clayoo.Tests
             var box = Box();
             var inset = new OpInset(box, new List<int> { 0 }, false, false);
             Assert.True(inset.ExecuteWith(false, 1, 0.5, null, 0.0, false, Vector3d.Unset) && inset.Execute());
-            var result = inset.Output.Clays3[0];
+            var result = inset.Output.Clays[0];
             Assert.Equal(new[] { 12, 20, 10 }, new[] { result.Vertices.Length, result.Edges.Length, result.Faces.Length });
             // Without a direction the face moves along its normal, here down from the bottom.
             Assert.All(result.Vertices.Skip(8), v => Assert.Equal(-0.5f, v.Location.Z));

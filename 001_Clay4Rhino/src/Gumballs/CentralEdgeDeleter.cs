@@ -278,19 +278,19 @@ namespace Gumballs
                 RhinoApp.WriteLine(splitResult.ErrorMessage);
                 return Result.Failure;
             }
-            Clay clay = splitResult.Clays3[0];
+            Clay clay = splitResult.Clays[0];
 
             if (deleteCentralEdge)
             {
                 // Deletes the originally selected middle edges, using the same edge indices, from
                 // the mesh that already has the offset edges inserted.
-                var deleteResult = ClayMeshing.ClayCutter.DeleteEdges(splitResult.Clays3[0], edgeSelection.Item1);
+                var deleteResult = ClayMeshing.ClayCutter.DeleteEdges(splitResult.Clays[0], edgeSelection.Item1);
                 if (deleteResult.HasError)
                 {
                     RhinoApp.WriteLine(deleteResult.ErrorMessage);
                     return Result.Failure;
                 }
-                clay = deleteResult.Clays3[0];
+                clay = deleteResult.Clays[0];
             }
             ClayObjectBase newObject = ClayMeshBuilder.CreateClayObject(clay, SelectionCallback.Instance.DominantVisualization, this.clayObject.SmoothLevel, this.clayObject.GetSymmetryInfo());
             this.doc.Objects.Replace(new ObjRef(this.clayObject.Id), (RhinoObject)newObject);

@@ -74,7 +74,7 @@ namespace Gumballs {
 				alteredSymmetry[i] = selection1.Key.GetSymmetryInfo();
 			}
 
-			ComputeResult separatedSymmetry = new ComputeResult { Clays3 = alteredClay };
+			ComputeResult separatedSymmetry = new ComputeResult { Clays = alteredClay };
 			SetGeometry(separatedSymmetry, alteredSymmetry);
 		}
 	}

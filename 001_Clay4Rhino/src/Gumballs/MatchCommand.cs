@@ -69,7 +69,7 @@ namespace Gumballs
             // If matching fails, the unmatched object stays in the list and is still added back.
             if(!ch.HasError)
             {
-              _viewModel.ClayObjects[i] = ClayMeshBuilder.CreateClayObject(ch.Clays3[0], _viewModel.ClayObjects[i].ViewMode,_viewModel.ClayObjects[i].SmoothLevel,
+              _viewModel.ClayObjects[i] = ClayMeshBuilder.CreateClayObject(ch.Clays[0], _viewModel.ClayObjects[i].ViewMode,_viewModel.ClayObjects[i].SmoothLevel,
                 _viewModel.ClayObjects[i].GetSymmetryInfo());
             }
           }

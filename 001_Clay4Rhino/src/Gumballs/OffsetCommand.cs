@@ -80,7 +80,7 @@ namespace Gumballs
 				neighborVectorsPerClay.Add(selectedNeighborVectors);
 
 				// Only the first clay of the extraction is used.
-				var clay = outcome.Clays3[0];
+				var clay = outcome.Clays[0];
 
 				clays.Add(clay);
 				// Keeps an unmodified copy so each offset starts from the original vertex

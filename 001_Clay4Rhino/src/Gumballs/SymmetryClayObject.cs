@@ -257,7 +257,7 @@ namespace Gumballs
             if (!operation.ExecuteWith(false, 1, distance, null, 0.0, false, direction) || !operation.Execute())
                 return false;
 
-            ClayObjectBase extruded = ClayMeshBuilder.CreateClayObject(operation.Output.Clays3[0], clayObject.ViewMode, clayObject.SmoothLevel, symmetry);
+            ClayObjectBase extruded = ClayMeshBuilder.CreateClayObject(operation.Output.Clays[0], clayObject.ViewMode, clayObject.SmoothLevel, symmetry);
             extruded.Attributes = clayObject.Attributes.Duplicate();
 
             List<int> selection = operation.VertexIndices;

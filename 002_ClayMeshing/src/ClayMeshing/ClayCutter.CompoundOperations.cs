@@ -52,11 +52,11 @@ namespace ClayMeshing
 
                 // Each cut Clay is taken from the first slot, so results keep the order of the
                 // input list.
-                cutClays.Add(result.Clays3[0]);
+                cutClays.Add(result.Clays[0]);
             }
             return new IntersectionResult(true)
             {
-                Clays3 = cutClays.ToArray()
+                Clays = cutClays.ToArray()
             };
         }
 
@@ -88,7 +88,7 @@ namespace ClayMeshing
             }
 
             IntersectionResult intersectionResult = new IntersectionResult(true);
-            intersectionResult.Clays3 = new Clay[] { splitResult.Clays3[0] };
+            intersectionResult.Clays = new Clay[] { splitResult.Clays[0] };
             return intersectionResult;
         }
 
@@ -368,7 +368,7 @@ namespace ClayMeshing
                             ErrorMessage2 = StringTable.GetString(11067) + joinResult.ErrorMessage2
                         };
 
-                    clone = joinResult.Clays3[0];
+                    clone = joinResult.Clays[0];
                 }
                 // The glued list holds all sources followed by all targets, and OffsetClay welds
                 // these within tolerance.
@@ -382,11 +382,11 @@ namespace ClayMeshing
                     return weldResult;
                 }
 
-                return new ClayResult() { Clays3 = new Clay[] { weldResult.Clays3[0] } };
+                return new ClayResult() { Clays = new Clay[] { weldResult.Clays[0] } };
             }
             
             // Without welding the second entry is null when only one Clay was given.
-            return new ClayResult() { Clays3 = new Clay[] { clone, otherClone } }; // No Welding
+            return new ClayResult() { Clays = new Clay[] { clone, otherClone } }; // No Welding
         }
 
         ///<summary> Moves the given vertices of a copy of the Clay onto points spaced evenly along the curve </summary>
@@ -428,7 +428,7 @@ namespace ClayMeshing
                     clone.Vertices[vertexIndices[i]].Location = curveCopy.PointAt(parameters[i]).ToPoint3f();
             }
 
-            return new ClayResult { Clays3 = new Clay[] { clone } };
+            return new ClayResult { Clays = new Clay[] { clone } };
         }
 
         /// <summary> This function takes in a list of clays and concatenates them into a single geometry.
@@ -464,7 +464,7 @@ namespace ClayMeshing
                 };
             }
 
-            return new ClayResult() { Clays3 = new Clay[] { combined } };
+            return new ClayResult() { Clays = new Clay[] { combined } };
         }
 
         /// <Summary>

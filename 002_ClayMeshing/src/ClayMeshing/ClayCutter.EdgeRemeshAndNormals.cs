@@ -99,7 +99,7 @@ namespace ClayMeshing
         return new TaggedResult(new ClayResult() { ErrorMessage2 = StringTable.GetString(10090) }, null);
 
       SelectionState findDupEdges
-          = SelectEdgesByIndex(builtClays.Clays3[0], oldToNewEdgeAssoc);
+          = SelectEdgesByIndex(builtClays.Clays[0], oldToNewEdgeAssoc);
       if (findDupEdges.HasError)
         return new TaggedResult(new ClayResult() { ErrorMessage2 = StringTable.GetString(10155) }, null);
 

@@ -55,7 +55,7 @@ namespace ClayMeshing
             outputMesh.ClayType = ClayMeshType.NGons;
             return new ClayResult()
             {
-                Clays3 = new Clay[] { outputMesh }
+                Clays = new Clay[] { outputMesh }
             };
         }
 
@@ -246,7 +246,7 @@ namespace ClayMeshing
                 return output;
             }
 
-            processedMesh = output.Clays3[0];
+            processedMesh = output.Clays[0];
 
             // The removal mask is sized to the rebuilt face count. The indices in removeFacesIndex
             // still point at the split faces.
@@ -518,7 +518,7 @@ namespace ClayMeshing
                 // A null return means BuildFaceFromEdges reported an error.
                 return null;
             }
-            return result.Clays3[0];
+            return result.Clays[0];
         }
     }
 }

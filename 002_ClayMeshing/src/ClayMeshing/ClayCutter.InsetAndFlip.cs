@@ -50,11 +50,11 @@ namespace ClayMeshing
 
             // The copy reserves one extra vertex per remaining face; the loop below fills those
             // slots with the face centres, in the same order as faceIndices.
-            ClayKernel.Geometry.Clay insetClay = new ClayKernel.Geometry.Clay(edgeResult.Clays3[0], 0, 0, faceIndices.Count);
+            ClayKernel.Geometry.Clay insetClay = new ClayKernel.Geometry.Clay(edgeResult.Clays[0], 0, 0, faceIndices.Count);
 
             for (int i = 0; i < faceIndices.Count; i++)
             {
-                int vertexIndex = i + edgeResult.Clays3[0].Vertices.Length;
+                int vertexIndex = i + edgeResult.Clays[0].Vertices.Length;
                 insetClay.Vertices[vertexIndex] = new ClayKernel.Geometry.Vertex(clay.GetFaceCenter(faceIndices[i], clay.NextVisitStamp()));
             }
 
@@ -115,11 +115,11 @@ namespace ClayMeshing
             ClayResult removed;
             // The original quads are removed only after the ring faces exist, since the loops were
             // read from their vertex lists.
-            removed = RemoveFaces(built.Clays3[0], faceIndices);
+            removed = RemoveFaces(built.Clays[0], faceIndices);
             if (removed.HasError)
                 return new TripleResult() { ErrorMessage2 = removed.ErrorMessage2 };
 
-            return new ClayResult() { Clays3 = removed.Clays3 };
+            return new ClayResult() { Clays = removed.Clays };
         }
 
         internal static ClayResult InsetBoundaryFaces(ClayKernel.Geometry.Clay clay)
@@ -152,7 +152,7 @@ namespace ClayMeshing
                 flipped.Faces[faceIndex] = ReverseFace(face);
             }
 
-            return new ClayResult() { Clays3 = new Clay[] { flipped } };
+            return new ClayResult() { Clays = new Clay[] { flipped } };
         }
 
         internal static ClayResult FlipAllFaces(ClayKernel.Geometry.Clay clay)
@@ -213,7 +213,7 @@ namespace ClayMeshing
             if (groupResult.HasError)
                 return new SelectionResult(groupResult);
 
-            ClayKernel.Geometry.Clay current = groupResult.Clays3[0];
+            ClayKernel.Geometry.Clay current = groupResult.Clays[0];
 
             List<int> indices = new List<int>();
 
@@ -228,9 +228,9 @@ namespace ClayMeshing
                 if (ringResult.HasError)
                     return new SelectionResult(new ClayResult() { ErrorMessage2 = ringResult.ErrorMessage2 });
 
-                CurveRingLayout layout = new CurveRingLayout(ringResult.Clays3[0], ring);
+                CurveRingLayout layout = new CurveRingLayout(ringResult.Clays[0], ring);
 
-                ClayResult insetResult = InsetRegion(ringResult.Clays3[0], ring.VertexIndices, layout.OutlineIndices, layout.SegmentIndices, mode, layout.BorderIndices, ring.IsClosed, layout.BoundaryFlags, out Dictionary<int, Vector3d> ringOffsets);
+                ClayResult insetResult = InsetRegion(ringResult.Clays[0], ring.VertexIndices, layout.OutlineIndices, layout.SegmentIndices, mode, layout.BorderIndices, ring.IsClosed, layout.BoundaryFlags, out Dictionary<int, Vector3d> ringOffsets);
 
                 if (insetResult.HasError)
                     return new SelectionResult(insetResult);
@@ -240,10 +240,10 @@ namespace ClayMeshing
                     // Add throws if two rings give an offset for the same vertex.
                     offsets.Add(kvp.Key, kvp.Value);
                 }
-                current = insetResult.Clays3[0];
+                current = insetResult.Clays[0];
             }
 
-            return new SelectionResult() { Clays3 = new Clay[] { current }, Indices = indices };
+            return new SelectionResult() { Clays = new Clay[] { current }, Indices = indices };
         }
 
         internal static ClayResult InsetRegion(ClayKernel.Geometry.Clay clay, List<int> faceIndices,  List<int> startIndices, List<int> vertexIndices, ClayKernel.Operations.InsetMode mode, List<int> boundaryEdges, bool hasBoundary, BitArray boundaryVertexBits, out Dictionary<int, Vector3d> offsets)
@@ -329,7 +329,7 @@ namespace ClayMeshing
                 }
             }
 
-            return new ClayResult() { Clays3 = new Clay[] { clay } };
+            return new ClayResult() { Clays = new Clay[] { clay } };
         }
 
         private static Vector3d ComputeMiterVector(ClayKernel.Geometry.Clay clay, int vertexIndex, BitArray edgeBits, List<int> boundaryEdges)

@@ -176,7 +176,7 @@ namespace ClayMeshing
 				removedEdges.AddRange(edgesToRemove);
 				removedVertices.AddRange(verticesToRemove);
 			}
-			clay = RemoveElements(clay, removedVertices, removedEdges, removedFaces).Clays3[0];
+			clay = RemoveElements(clay, removedVertices, removedEdges, removedFaces).Clays[0];
 			return new TripleResult
 			{
 				Triples = new Tuple<List<int>, List<int>, List<int>>(removedVertices, removedEdges, removedFaces)

@@ -172,7 +172,7 @@ namespace ClayMeshing
                 };
             }
             var success = new ClayResult();
-            success.Clays3 = new Clay[] { oriented };
+            success.Clays = new Clay[] { oriented };
             return success;
         }
         /// <summary>
@@ -198,9 +198,9 @@ namespace ClayMeshing
             Dictionary <int, List<int>> faceGroups;
             // SolidOrientation returns -1 for a closed mesh whose normals point inwards. The whole
             // result is then flipped so it faces outwards.
-            if (result.Clays3[0].ToRhinoMesh(out indexMap, out faceGroups).SolidOrientation() == -1)
+            if (result.Clays[0].ToRhinoMesh(out indexMap, out faceGroups).SolidOrientation() == -1)
             {
-                result = FlipAllFaces(result.Clays3[0]);
+                result = FlipAllFaces(result.Clays[0]);
             }
             return result;
         }
@@ -387,7 +387,7 @@ namespace ClayMeshing
                 return new NestedIndexResult { ErrorMessage2 = "" };
             }
             NestedIndexResult result = new NestedIndexResult();
-            result.Clays3 = new Clay[] { ringClay };
+            result.Clays = new Clay[] { ringClay };
             result.Layers = rings;
             return result;
         }
@@ -502,7 +502,7 @@ namespace ClayMeshing
             }
             // The rebuilt clay replaces the caller's clay only when the rebuild succeeded. On
             // failure, the caller's clay is left as it was.
-            clay = rebuilt.Clays3[0];
+            clay = rebuilt.Clays[0];
             return rings;
         }
         /// <summary>
@@ -562,7 +562,7 @@ namespace ClayMeshing
             {
                 result.Vertices[vertexIndex].Location = centroid;
             }
-            return new ClayResult { Clays3 = new Clay[] { result } };
+            return new ClayResult { Clays = new Clay[] { result } };
         }
     }
 }

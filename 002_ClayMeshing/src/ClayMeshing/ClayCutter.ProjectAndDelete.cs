@@ -110,7 +110,7 @@ namespace ClayMeshing
                 initialScaledCopy.Vertices[i].Location.Transform(Transform.Translation((Vector3d)vec));
             }
 
-            result = new ClayResult { Clays3 = new[] { initialScaledCopy } };
+            result = new ClayResult { Clays = new[] { initialScaledCopy } };
 
             return result;
         }
@@ -587,7 +587,7 @@ namespace ClayMeshing
 
             retopClayMesh.ClayType = determineMeshType;
 
-            return new ClayResult { Clays3 = new[] { retopClayMesh } };
+            return new ClayResult { Clays = new[] { retopClayMesh } };
         }
 
         internal static TripleResult DeleteElements(Clay clay, List<int> deletionList, DeleteType deleteType)
@@ -622,7 +622,7 @@ namespace ClayMeshing
                 var result = new TripleResult
                 {
                     ErrorMessage2 = StringTable.GetString(9604),
-                    Clays3 = new[] { clay }
+                    Clays = new[] { clay }
                 };
 
                 return result;

@@ -47,11 +47,11 @@ namespace ClayMeshing
 
                 // A failed rebuild stops here, before any removal is attempted.
                 if (rebuilt.HasError) return new TripleResult { ErrorMessage2 = StringTable.GetString(9726) };
-                if (onlyBoundaryEdges) foreach (int edgeIndex in rebuilt.SecondaryIndices) rebuilt.Clays3[0].Edges[edgeIndex].MarkBoundary();
+                if (onlyBoundaryEdges) foreach (int edgeIndex in rebuilt.SecondaryIndices) rebuilt.Clays[0].Edges[edgeIndex].MarkBoundary();
 
                 // From here on the rebuilt mesh replaces the input. The hole lists still hold the
                 // indices gathered before the rebuild.
-                clay = rebuilt.Clays3[0];
+                clay = rebuilt.Clays[0];
             }
 
 
@@ -61,7 +61,7 @@ namespace ClayMeshing
             var removal = RemoveElements(clay, holeVertices, holeEdges, holeFaces);
 
             return !removal.HasError ? new TripleResult {
-                Clays3 = new ClayKernel.Geometry.Clay[] { removal.Clays3[0] },
+                Clays = new ClayKernel.Geometry.Clay[] { removal.Clays[0] },
                 Triples
                 = new Tuple<List<int>, List<int>, List<int>>(holeVertices, holeEdges, holeFaces)
                                                              } : new TripleResult {
@@ -193,7 +193,7 @@ namespace ClayMeshing
                     }
 
                     //here gotta revert the order of the  window
-                    clay = RemoveFaces(clay, BitArrayHelpers.ToBitArray(seedFaces, clay.Faces.Length)).Clays3[0];
+                    clay = RemoveFaces(clay, BitArrayHelpers.ToBitArray(seedFaces, clay.Faces.Length)).Clays[0];
 
                     // False here does not mean nothing happened, because clay has already been
                     // replaced through the ref parameter.
@@ -393,7 +393,7 @@ namespace ClayMeshing
                 return removal.HasError ? new TripleResult { ErrorMessage2 = StringTable.GetString(9850) } : new TripleResult {
                     Triples
                     = new Tuple<List<int>, List<int>, List<int>>(holeVertices, holeEdges, holeFaces),
-                    Clays3 = removal.Clays3
+                    Clays = removal.Clays
                 };
             }
             return new TripleResult {
@@ -491,13 +491,13 @@ namespace ClayMeshing
                 , out adjacentFaces))
             {
                 // On failure the untouched input mesh is returned together with the error.
-                return new TripleResult { ErrorMessage2 = StringTable.GetString(9954), Clays3 = new ClayKernel.Geometry.Clay[] { clay } };
+                return new TripleResult { ErrorMessage2 = StringTable.GetString(9954), Clays = new ClayKernel.Geometry.Clay[] { clay } };
             }
 
             var removal = RemoveElements(clay, vertexIndices, adjacentEdges, adjacentFaces);
 
             return removal.HasError ? new TripleResult { ErrorMessage2 = StringTable.GetString(10021) } : new TripleResult {
-                Clays3 = removal.Clays3,
+                Clays = removal.Clays,
                 Triples
                              = new Tuple<List<int>, List<int>, List<int>>(vertexIndices, adjacentEdges, adjacentFaces)
             };

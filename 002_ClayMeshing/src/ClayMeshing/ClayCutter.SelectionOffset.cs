@@ -296,7 +296,7 @@ namespace ClayMeshing
 
             var result = new GroupResult()
             {
-                Clays3 = new[] { mesh },
+                Clays = new[] { mesh },
                 Groups =
                     CreateFaceRecords(loops, remappedLoops, edgeLoops, remappedEdgeLoops, buffers, flags)
             };

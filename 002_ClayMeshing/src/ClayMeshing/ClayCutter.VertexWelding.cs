@@ -44,7 +44,7 @@ namespace ClayMeshing
 
             return new ClayResult
             {
-                Clays3 = weldedClays
+                Clays = weldedClays
             };
         }
 

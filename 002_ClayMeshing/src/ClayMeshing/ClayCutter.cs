@@ -11,11 +11,11 @@ namespace ClayMeshing {
             // Every part is oriented separately. The first failure stops the whole build, and no
             // parts are returned.
             List<List<List<int>>> groups = GroupByComponent( faces, adjacency, points.Count ); List<Clay> clays = new List<Clay>(); foreach (List<List<int>> group in groups) { FaceListMeshBuilder builder = new FaceListMeshBuilder( points, group ); ClayResult oriented = OrientClay( builder.Clay, 0 ); if (oriented.HasError) { return oriented; }
-                clays.Add( oriented.Clays3[0] ); }
-            return new ClayResult { Clays3 = clays.ToArray() }; }
+                clays.Add( oriented.Clays[0] ); }
+            return new ClayResult { Clays = clays.ToArray() }; }
         internal static ClayResult BuildFromPoints (List<Point3f> points, List<int> face) { if (points == null || points.Count == 0 || face == null || face.Count == 0) { return new ClayResult { ErrorMessage2 = StringTable.GetString( 8839 )}; }
             FaceListMeshBuilder builder = new FaceListMeshBuilder( points, new List<List<int>> { face });
-            return new ClayResult { Clays3 = new[] { builder.Clay } }; }
+            return new ClayResult { Clays = new[] { builder.Clay } }; }
         private static List<List<List<int>>> GroupByComponent (List<List<int>> faces, List<HashSet<int>> adjacency, int vertexCount) {
             // Labels begin at 1, and 0 means not yet visited, so the array must start zeroed. The
             // adjacency list must not be longer than vertexCount.
@@ -72,9 +72,9 @@ namespace ClayMeshing {
             IndexGroups result = BuildFromLoops( clay, faceLoops, UInt32.MaxValue );
             if (result.HasError) { return result; }
             // The built object replaces the argument, so the NGons type is set on the new object.
-            clay = result.Clays3[0];
+            clay = result.Clays[0];
             if (hasNGons) { clay.ClayType = ClayMeshType.NGons; }
-            return new ClayResult { Clays3 = new[] { clay } }; }
+            return new ClayResult { Clays = new[] { clay } }; }
         /// <summary>
         /// Used by the Subdivide method that adds new lines to faces to check if an edge of the loop runs in the same direction as in an existing face; if so the loop has to be flipped, to keep the orientation of the faces consistent
         /// </summary>
@@ -129,7 +129,7 @@ namespace ClayMeshing {
                     // lowers an NGons type.
                     if (face.Vertices.Length == 3 && result.ClayType == ClayMeshType.Polylines) { result.ClayType = ClayMeshType.RhinoMesh; }
                     else if (face.Vertices.Length > 4) result.ClayType = ClayMeshType.NGons; newFaceIndices.Add( faceIndex ); faceIndex++; } }
-            return new IndexGroups { Clays3 = new[] { result }, SecondaryIndices = newEdgeIndices, PrimaryIndices = newFaceIndices }; }
+            return new IndexGroups { Clays = new[] { result }, SecondaryIndices = newEdgeIndices, PrimaryIndices = newFaceIndices }; }
         /// <summary>
         /// This runs before the orientation check and before AssembleClay. It fills the directory
         /// with every edge key, using -1 for edges not yet in the mesh, and collects those edges so
@@ -176,7 +176,7 @@ namespace ClayMeshing {
             // unchanged. The points are narrowed back to single precision here.
             Mesh projected = mesh.DuplicateMesh();
             for (int i = 0; i < points.Length; i++) { projected.Vertices[i] = new Point3f( (float) points[i].X, (float) points[i].Y, (float) points[i].Z ); }
-            return new ClayResult { Clays3 = new[] { new Clay( projected ) } }; }
+            return new ClayResult { Clays = new[] { new Clay( projected ) } }; }
 
         #endregion
     }

@@ -116,7 +116,7 @@ namespace ClayMeshing
 			ClayResult result = new ClayResult();
 			Clay[] clays = new Clay[1];
 			clays[0] = clay;
-			result.Clays3 = clays;
+			result.Clays = clays;
 			return result;
 		}
 
@@ -347,7 +347,7 @@ namespace ClayMeshing
 			ClayResult result = new ClayResult();
 			Clay[] clays = new Clay[1];
 			clays[0] = builder.Clay;
-			result.Clays3 = clays;
+			result.Clays = clays;
 			return result;
 		}
 

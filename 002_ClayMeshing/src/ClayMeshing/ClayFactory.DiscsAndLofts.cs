@@ -48,7 +48,7 @@ namespace ClayMeshing
 			// + 1 rows.
 			ClayMeshBuilder builder = new ClayMeshBuilder(points, settings.ExtrusionStepsU + 1, settings.ExtrusionStepsV + 1, wrapMode, settings.ExtrusionEndIndex, settings.ExtrusionStartIndex);
 			return new ClayResult
-			{	Clays3 = new[] { builder.Clay }
+			{	Clays = new[] { builder.Clay }
 			};
 		}
 
@@ -112,7 +112,7 @@ namespace ClayMeshing
 			{
 				return meshResult;
 			}
-			return ScaleClay(meshResult.Clays3[0], settings);
+			return ScaleClay(meshResult.Clays[0], settings);
 		}
 
 		private static ClayResult ScaleClay(ClayKernel.Geometry.Clay clay, BlendSettings settings)
@@ -121,7 +121,7 @@ namespace ClayMeshing
 			// EndRadius and Thickness in the construction plane's frame.
 			clay.TransformVertices(Transform.Scale(settings.ConstructionPlane, settings.StartRadius, settings.EndRadius, settings.Thickness));
 			return new ClayResult
-			{	Clays3 = new[] { clay }
+			{	Clays = new[] { clay }
 			};
 		}
 
@@ -189,10 +189,10 @@ namespace ClayMeshing
 					{
 						return new ClayResult{ ErrorMessage2 = StringTable.GetString(1428) };
 					}
-					outClay = offsetResult.Clays3[0];
+					outClay = offsetResult.Clays[0];
 				}
 				return new ClayResult
-				{	Clays3 = new[] { outClay }
+				{	Clays = new[] { outClay }
 				};
 			}
 			catch (ClayCreatorException)
@@ -281,7 +281,7 @@ namespace ClayMeshing
 				firstMesh = MeshWelder.Weld(firstMesh);
 			}
 			return new ClayResult
-			{	Clays3 = new[] { new Clay(firstMesh) }
+			{	Clays = new[] { new Clay(firstMesh) }
 			};
 		}
 
@@ -370,7 +370,7 @@ namespace ClayMeshing
 			clay = new ClayMeshBuilder(points, dN, ringCount, ClayMeshBuilder.WrapMode.None, -1, -1).Clay;
 
 			return new ClayResult
-			{ Clays3 = new[] { clay }
+			{ Clays = new[] { clay }
 			};
 		}
 	}

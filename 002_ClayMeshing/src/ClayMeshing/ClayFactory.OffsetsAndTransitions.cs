@@ -477,7 +477,7 @@ namespace ClayMeshing
             Transform transformation = Transform.PlaneToPlane(Plane.WorldXY, parameters.ConstructionPlane);
             newBox.TransformVertices(transformation);
 
-            return new ClayResult { Clays3 = new Clay[1] { newBox } };
+            return new ClayResult { Clays = new Clay[1] { newBox } };
         }
 
         static ClayResult BuildSphereMesh(TransitionSettings parameters)
@@ -491,7 +491,7 @@ namespace ClayMeshing
 
             Mesh newRhinoMesh = Mesh.CreateFromSphere(sphere, parameters.TransitionSegmentsU, parameters.TransitionSegmentsV);
 
-            return new ClayResult { Clays3 = new Clay[1] { new Clay(newRhinoMesh) } };
+            return new ClayResult { Clays = new Clay[1] { new Clay(newRhinoMesh) } };
         }
 
         /// <summary>
@@ -525,7 +525,7 @@ namespace ClayMeshing
                                                               -1,
                                                               -1);
 
-            return new ClayResult { Clays3 = new Clay[1] { meshBuilder.Clay } };
+            return new ClayResult { Clays = new Clay[1] { meshBuilder.Clay } };
         }
     }
 }

@@ -87,7 +87,7 @@ namespace ClayMeshing {
             // here.
             clay.TransformVertices(Transform.PlaneToPlane(Plane.WorldXY, settings.ConstructionPlane));
             return new ClayResult {
-                Clays3 = new Clay[1] { clay }
+                Clays = new Clay[1] { clay }
             };
         }
         // Creates the points of a polar grid mesh
@@ -156,7 +156,7 @@ namespace ClayMeshing {
               rowCount, wrapMode,
               profile.LastIndex, profile.SelectedIndex);
             return new ClayResult {
-                Clays3 = new Clay[1] { builder.Clay }
+                Clays = new Clay[1] { builder.Clay }
             };
         }
         // Creates the points of a curve sweep mesh
@@ -339,7 +339,7 @@ namespace ClayMeshing {
                 }
             }
             return new ClayResult {
-                Clays3 = new Clay[1] { builder.Clay }
+                Clays = new Clay[1] { builder.Clay }
             };
         }
     }

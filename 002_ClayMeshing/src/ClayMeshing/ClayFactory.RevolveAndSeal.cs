@@ -162,7 +162,7 @@ internal static partial class ClayFactory {
         directions, out maximum, out minimum);
 
       IntervalResult result = new IntervalResult() {
-        Clays3 = new ClayKernel.Geometry.Clay[] { clay },
+        Clays = new ClayKernel.Geometry.Clay[] { clay },
         Maximum = maximum,
         Minimum = minimum
       };

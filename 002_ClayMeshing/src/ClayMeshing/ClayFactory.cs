@@ -28,7 +28,7 @@ namespace ClayMeshing {
 				};
 			} else {
 				return new PlaneCollection {
-					Clays3 = new Clay[] { clay },
+					Clays = new Clay[] { clay },
 					Planes = planes
 				};
 			}
@@ -286,7 +286,7 @@ namespace ClayMeshing {
 			clay.TransformVertices(Transform.PlaneToPlane(Plane.WorldXY, settings.ConstructionPlane));
 
 			return new ClayResult() {
-				Clays3 = new[] { clay }
+				Clays = new[] { clay }
 			};
 		}
 		static Clay CreateBoxClay(BoundingBox box, FrameSettings settings) {
@@ -305,7 +305,7 @@ namespace ClayMeshing {
 			// plane.
 			clay.TransformVertices(Transform.PlaneToPlane(Plane.WorldXY, settings.ConstructionPlane));
 			return new ClayResult {
-				Clays3 = new[] { clay }
+				Clays = new[] { clay }
 			};
 		}
 	}

@@ -10,11 +10,11 @@ using Vertex = ClayKernel.Geometry.Vertex;
 namespace ClayMeshing
 {
     /// <summary>
-    /// Common result type. Clays3 holds the output clays and the base carries the error state.
+    /// Common result type. Clays holds the output clays and the base carries the error state.
     /// </summary>
     internal class ClayResult : ResultBase
     {
-        public Clay[] Clays3;
+        public Clay[] Clays;
 
         internal ClayResult()
         {
@@ -24,7 +24,7 @@ namespace ClayMeshing
             : base(other)
         {
             // The array is shared with the source result rather than copied.
-            Clays3 = other.Clays3;
+            Clays = other.Clays;
         }
     }
     internal class IndexGroups : ClayResult
@@ -183,8 +183,8 @@ namespace ClayMeshing
                     ClayCutter.RemoveFaces(clay, faceIndices);
                 if (removeResult.HasError)
                     Result = removeResult;
-                // This runs even when removal failed, so Clays3 must still be filled on error.
-                clay = removeResult.Clays3[0];
+                // This runs even when removal failed, so Clays must still be filled on error.
+                clay = removeResult.Clays[0];
             }
 
             Initialize(clay);
@@ -227,7 +227,7 @@ namespace ClayMeshing
                     };
                     return false;
                 }
-                cutClay = flipResult.Clays3[0];
+                cutClay = flipResult.Clays[0];
             }
 
             // Normals depend only on the source clay and the smoothing mode, so they are cached
@@ -253,7 +253,7 @@ namespace ClayMeshing
             }
             Result = new ClayResult
             {
-                Clays3 = new[] { cutClay }
+                Clays = new[] { cutClay }
             };
             return true;
         }
@@ -295,7 +295,7 @@ namespace ClayMeshing
             var joinResult = ClayCutter.JoinClays(new[] { clay, copy }, false, false);
             if (joinResult.HasError)
                 Result = joinResult;
-            cutClay = joinResult.Clays3[0];
+            cutClay = joinResult.Clays[0];
             var loops = new List<List<List<int>>>();
             var edgeCount = clay.Edges.Length;
             foreach (var edgeIndex in boundaryEdges)
@@ -311,7 +311,7 @@ namespace ClayMeshing
             var flipResult = ClayCutter.FlipFaces(cutClay, faces);
             if (flipResult.HasError)
                 Result = flipResult;
-            cutClay = flipResult.Clays3[0];
+            cutClay = flipResult.Clays[0];
             var buildResult = ClayCutter.BuildFromLoops(cutClay, loops, UInt32.MaxValue);
             // An earlier removal, join or flip error is kept; otherwise the build result is stored.
             if (Result != null && Result.HasError)
@@ -319,7 +319,7 @@ namespace ClayMeshing
             Result = buildResult;
             if (buildResult.HasError)
                 return;
-            cutClay = Result.Clays3[0];
+            cutClay = Result.Clays[0];
         }
     }
 }

@@ -201,7 +201,7 @@ namespace ClayMeshing
                 ClayResult result;
                 if (builder.Clay != null)
                 {
-                    result = new ClayResult { Clays3 = new ClayKernel.Geometry.Clay[] { builder.Clay } };
+                    result = new ClayResult { Clays = new ClayKernel.Geometry.Clay[] { builder.Clay } };
                 }
                 else
                 {

@@ -314,7 +314,7 @@ namespace ClayMeshing
             // only take effect when Execute runs.
             Result = new ClayResult
             {
-                Clays3 = new[] { resultClay },
+                Clays = new[] { resultClay },
             };
 
             // Successfully processed.
@@ -376,7 +376,7 @@ namespace ClayMeshing
             if (groupResult.HasError) return groupResult;
             // The grouped clay replaces Clays[0]. All later steps build on it rather than on
             // sourceClay.
-            Clays[0] = groupResult.Clays3[0];
+            Clays[0] = groupResult.Clays[0];
             groups = groupResult.Groups;
 
             VertexIndices = new List<int>();
@@ -442,7 +442,7 @@ namespace ClayMeshing
 
             return new ClayResult
             {
-                Clays3 = new[] { resultClay },
+                Clays = new[] { resultClay },
             };
         }
 
@@ -462,7 +462,7 @@ namespace ClayMeshing
                 var ringResult = CreateRings(
                     groups, out ringVertices);
                 if (ringResult.HasError) return ringResult;
-                resultClay = ringResult.Clays3[0];
+                resultClay = ringResult.Clays[0];
 
                 // Add the newly created vertex indices to the dictionary
                 ringOffsets = PropagateOffsets(
@@ -648,12 +648,12 @@ namespace ClayMeshing
                 rings[groupIndex].AddRange(levels);
                 // The next group's solid is built on the clay returned for this group, so every
                 // group ends up in one clay.
-                clay = solid.Clays3[0];
+                clay = solid.Clays[0];
             }
 
             return new ClayResult
             {
-                Clays3 = new[] { clay },
+                Clays = new[] { clay },
             };
         }
 

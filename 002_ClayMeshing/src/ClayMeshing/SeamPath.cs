@@ -48,14 +48,14 @@ namespace ClayMeshing
                     // If a removal fails, its slot in remainingClays stays null.
                     if (!removal.HasError)
                     {
-                        this.remainingClays[0] = removal.Clays3[0];
+                        this.remainingClays[0] = removal.Clays[0];
                     }
 
                     removal = ClayCutter.RemoveFaces(clays[1], BitArrayHelpers.ToBitArray(faceGroups[1], clays[1].Faces.Length));
 
                     if (!removal.HasError)
                     {
-                        this.remainingClays[1] = removal.Clays3[0];
+                        this.remainingClays[1] = removal.Clays[0];
                     }
                 }
                 else
@@ -67,7 +67,7 @@ namespace ClayMeshing
 
                     if (!combinedRemoval.HasError)
                     {
-                        this.remainingClays[0] = combinedRemoval.Clays3[0];
+                        this.remainingClays[0] = combinedRemoval.Clays[0];
                     }
                 }
             }
@@ -147,12 +147,12 @@ namespace ClayMeshing
 
             // The choice between two and three join inputs follows the length of remainingClays,
             // which matches the number of input bodies.
-            ClayKernel.Geometry.Clay[] joinInput = (this.remainingClays.Length == 2) ? new ClayKernel.Geometry.Clay[] {this.remainingClays[0], this.remainingClays[1], this.loft.Output.Clays3[0]} : new ClayKernel.Geometry.Clay[] {this.remainingClays[0], this.loft.Output.Clays3[0]};
+            ClayKernel.Geometry.Clay[] joinInput = (this.remainingClays.Length == 2) ? new ClayKernel.Geometry.Clay[] {this.remainingClays[0], this.remainingClays[1], this.loft.Output.Clays[0]} : new ClayKernel.Geometry.Clay[] {this.remainingClays[0], this.loft.Output.Clays[0]};
             this.Result = ClayCutter.JoinClays(joinInput, true, false);
             
             if ((this.Result.HasError == false))
             {
-                ClayResult oriented = ClayCutter.OrientClay(this.Result.Clays3[0], 0);
+                ClayResult oriented = ClayCutter.OrientClay(this.Result.Clays[0], 0);
                 
                 if ((oriented.HasError == false))
                 {

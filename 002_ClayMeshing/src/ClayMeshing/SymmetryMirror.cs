@@ -250,7 +250,7 @@ namespace ClayMeshing {
                 }
             }
             return new PairResult() {
-                Clays3 = new Clay[] {
+                Clays = new Clay[] {
                     merged
                 },
                 Pairs = new Tuple<List<int>, List<int>>(System.Linq.Enumerable.ToList<int>(context.NewEdges), System.Linq.Enumerable.ToList<int>(context.NewVertices))
@@ -273,7 +273,7 @@ namespace ClayMeshing {
             if (!result.HasError) {
                 symmetry.VertexSymmetryBoundary = result.Pairs.Item2;
                 symmetry.EdgeSymmetryBounds = result.Pairs.Item1;
-                return result.Clays3[0];
+                return result.Clays[0];
             }
             return null;
         }

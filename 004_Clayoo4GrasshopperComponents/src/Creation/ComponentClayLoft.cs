@@ -128,7 +128,7 @@ namespace Clayoo4Grasshopper.Components.Creation
             }
 
             // Only the first mesh of the result is kept.
-            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(result.Clays3[0], VisualizationMode.Basic, ClaySettings.SmoothLevel);
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(result.Clays[0], VisualizationMode.Basic, ClaySettings.SmoothLevel);
             return true;
         }
 

@@ -47,7 +47,7 @@ namespace Clayoo4Grasshopper.Components.Edition
 
         internal bool ExceptionOccurred => HasError;
 
-        internal Clay[] NewClayArray => Clays3;
+        internal Clay[] NewClayArray => Clays;
     }
 
     /// <summary>

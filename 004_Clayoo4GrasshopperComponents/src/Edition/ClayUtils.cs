@@ -23,7 +23,7 @@ namespace Clayoo4Grasshopper.Components.Edition
 
             internal bool FailedOperation => HasError;
 
-            internal Clay[] ResultingObjects => Clays3;
+            internal Clay[] ResultingObjects => Clays;
         }
 
         internal static class Insets

@@ -125,7 +125,7 @@ namespace Clayoo4Grasshopper.Components.Primitives
                 AddComputeError(this.Name);
                 return false;
             }
-            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(result.Clays3[0], ClayKernel.VisualizationMode.Basic, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel, null);
+            _clayObject = Gumballs.ClayMeshBuilder.CreateClayObject(result.Clays[0], ClayKernel.VisualizationMode.Basic, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel, null);
             return true;
         }
 

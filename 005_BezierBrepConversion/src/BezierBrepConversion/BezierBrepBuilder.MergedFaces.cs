@@ -105,13 +105,13 @@ namespace BezierBrepConversion
                 clay.Faces[iFace].Id
                     = visitStamp;
             var result = ClayMeshing.ClayCutter.BuildFromLoops(clay, listsOfFacesToMerge, uint.MaxValue);
-            if (!result.HasError) clay = result.Clays3[0];
+            if (!result.HasError) clay = result.Clays[0];
 
             
             if (pairedFaceIndices.Count > 0)
             {
                 clay = ClayMeshing.ClayCutter.RemoveFaces(clay,
-                    ClayMeshing.BitArrayHelpers.ToBitArray(pairedFaceIndices, clay.Faces.Length)).Clays3[0];
+                    ClayMeshing.BitArrayHelpers.ToBitArray(pairedFaceIndices, clay.Faces.Length)).Clays[0];
             }
             SetEdgeToModify(edgesToRestore, ref clay);
 

@@ -311,12 +311,12 @@ namespace BezierBrepConversion
 
             var mergeResult = ClayMeshing.ClayCutter.BuildFromLoops(clay, listsOfFacesToMerge, uint.MaxValue);
             if (!mergeResult.HasError)
-                clay = mergeResult.Clays3[0];
+                clay = mergeResult.Clays[0];
 
             var facesToSubdivide = new List<int>(splitFaceIndices);
             if (facesToSubdivide.Count > 0)
                 clay = ClayMeshing.ClayCutter.RemoveFaces(clay,
-                    ClayMeshing.BitArrayHelpers.ToBitArray(facesToSubdivide, clay.Faces.Length)).Clays3[0];
+                    ClayMeshing.BitArrayHelpers.ToBitArray(facesToSubdivide, clay.Faces.Length)).Clays[0];
 
             // Assumes the merge and subdivide steps append the new faces at the end of the array,
             // so the groups are numbered back from the last face.

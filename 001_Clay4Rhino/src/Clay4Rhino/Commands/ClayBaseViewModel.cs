@@ -80,9 +80,9 @@ namespace Clay4Rhino.Commands
             List<int> SmoothLevelList = new List<int>(ClayObjects.Count);
             foreach (ClayObjectBase c in ClayObjects){ SmoothLevelList.Add(c.SmoothLevel);}
             ClayObjects.Clear();
-            for (var i = 0; i < meshingResult.Clays3.Length; i++)
+            for (var i = 0; i < meshingResult.Clays.Length; i++)
             {
-                var clayKernelMesh = meshingResult.Clays3[i] as Clay; 
+                var clayKernelMesh = meshingResult.Clays[i] as Clay; 
                 if(clayKernelMesh == null){ continue; }
 
                 // When given, symmetryInfoArray must have at least as many entries as

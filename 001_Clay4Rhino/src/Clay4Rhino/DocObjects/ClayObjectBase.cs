@@ -2214,7 +2214,7 @@ namespace Clay4Rhino.DocObjects
             // A mirroring transform turns the faces inside out, so the orientation is reversed to
             // restore it.
             if (transform.SimilarityType == TransformSimilarityType.OrientationReversing)
-                _primitive = ClayMeshing.ClayCutter.FlipAllFaces(_primitive).Clays3[0];
+                _primitive = ClayMeshing.ClayCutter.FlipAllFaces(_primitive).Clays[0];
 
             RebuildMeshes(true);
             base.OnTransform(transform);

@@ -36,7 +36,7 @@ namespace Clay4Rhino.Forms
         {
             ClayResult result = ReplayStateFactory.Compute(new Commands.Primitives.TorusParameters
             { Plane = p.Cross, Radius = p.externalRadius, Thick = p.internalRadius, DivX = p.rNum, DivY = p.stepZ });
-            return new ClayRGHResult { Error = result.HasError, Clay = result.Clays3 };
+            return new ClayRGHResult { Error = result.HasError, Clay = result.Clays };
         }
     }
 }

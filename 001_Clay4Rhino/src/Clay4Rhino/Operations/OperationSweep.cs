@@ -38,7 +38,7 @@ namespace Clay4Rhino.Operations
             ClayResult result = Rails is DualRailCurveSet two
                 ? ReplayStateFactory.Compute(two)
                 : ReplayStateFactory.Compute(Rails);
-            return new OperationResultSweep(result.HasError, result.Clays3);
+            return new OperationResultSweep(result.HasError, result.Clays);
         }
     }
 

@@ -27,7 +27,7 @@ namespace ClayKernel.Symmetry
             if (removed.HasError)
                 return new Clay(symmetricClay);
 
-            Clay primitive = removed.Clays3[0];
+            Clay primitive = removed.Clays[0];
             symmetry.TryComputeSymmetry(primitive);
             return primitive;
         }

@@ -95,7 +95,7 @@ namespace Clayoo4Grasshopper.Compute
 
         private static ClayPrimitiveResult ToResult(ClayResult result)
         {
-            return new ClayPrimitiveResult { IsError = result.HasError, createdClayObject = result.Clays3 };
+            return new ClayPrimitiveResult { IsError = result.HasError, createdClayObject = result.Clays };
         }
     }
 }

@@ -318,7 +318,7 @@ namespace Clay4Rhino.Commands.Creation
 
 			// The clay object is rebuilt from the recorded parameters with the current
 			// visualization and smooth level.
-			var clayResult = ClayMeshBuilder.CreateClayObject(result.Clays3[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
+			var clayResult = ClayMeshBuilder.CreateClayObject(result.Clays[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
 
 			clayObject.IsIdAssigned = false;
 			bool success = RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(clayObject.Id), clayResult);

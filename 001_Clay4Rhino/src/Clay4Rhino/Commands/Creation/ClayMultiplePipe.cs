@@ -122,7 +122,7 @@ namespace Clay4Rhino.Commands.Creation
 				return false;
 			}
 			// Only the first result mesh is kept, matching what RunCommand adds to the document.
-			ClayObjectBase previewMesh = ClayMeshBuilder.CreateClayObject(pipeCurveSet.Result.Clays3[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
+			ClayObjectBase previewMesh = ClayMeshBuilder.CreateClayObject(pipeCurveSet.Result.Clays[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
 			// The id flag is cleared before Replace and set again afterwards, with the old
 			// ClayGuid copied over, so the new object stays linked to its hidden history point.
 			clayObjectBase.IsIdAssigned = false;
@@ -217,7 +217,7 @@ namespace Clay4Rhino.Commands.Creation
 								// is added.
 								if (!computeResult.HasError)
 								{
-									clayObject = ClayMeshBuilder.CreateClayObject(computeResult.Clays3[0], SelectionCallback.Instance.DominantVisualization, clayObject.SmoothLevel, null);
+									clayObject = ClayMeshBuilder.CreateClayObject(computeResult.Clays[0], SelectionCallback.Instance.DominantVisualization, clayObject.SmoothLevel, null);
 								}
 								RhinoDoc.ActiveDoc.Objects.AddRhinoObject(clayObject);
 								if (Rhino.ApplicationSettings.HistorySettings.RecordingEnabled)

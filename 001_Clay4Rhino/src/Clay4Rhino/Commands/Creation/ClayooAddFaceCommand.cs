@@ -587,7 +587,7 @@ namespace Clay4Rhino.Commands.Creation
                 RhinoApp.WriteLine(res.ErrorMessage);
                 return;
             }
-            ReplaceClayInDocument(clayObject, res.Clays3[0], oldSymm);
+            ReplaceClayInDocument(clayObject, res.Clays[0], oldSymm);
         }
 
         private void ReplaceClayInDocument(ClayObjectBase clayObject, Clay finalClay, SymmetryInfoV2 newSymm)
@@ -621,7 +621,7 @@ namespace Clay4Rhino.Commands.Creation
                 return;
             }
 
-            ReplaceClayInDocument(clayObject, res.Clays3[0], oldSymm);
+            ReplaceClayInDocument(clayObject, res.Clays[0], oldSymm);
             return;
         }
 
@@ -711,7 +711,7 @@ namespace Clay4Rhino.Commands.Creation
                 return;
             }
 
-            ConvertSymmConcatMeshToSingle(objs, newFinalMeshRes.Clays3[0]);
+            ConvertSymmConcatMeshToSingle(objs, newFinalMeshRes.Clays[0]);
             return;
         }
 
@@ -1300,7 +1300,7 @@ namespace Clay4Rhino.Commands.Creation
                 throw new ArgumentException();
             }
 
-            var clay = faceResult.Clays3[0];
+            var clay = faceResult.Clays[0];
             // The new face is merged with existing objects only when welding is on and at least
             // one picked point coincides with an existing vertex.
             if (_toolParameters.snapEnabled)
@@ -1371,8 +1371,8 @@ namespace Clay4Rhino.Commands.Creation
 
             // Coincident vertices of the combined clays are fused with zero tolerance, so only
             // exact matches weld. If that step fails, the unwelded combination is still used.
-            var merged = ClayMeshing.ClayCutter.OffsetClay(combined.Clays3[0], 0);
-            return new IsocurveRequest(merged.HasError ? combined.Clays3[0] : merged.Clays3[0],
+            var merged = ClayMeshing.ClayCutter.OffsetClay(combined.Clays[0], 0);
+            return new IsocurveRequest(merged.HasError ? combined.Clays[0] : merged.Clays[0],
                 smoothLevel,
                 keepSymmetry ? symmetry : SymmetryInfoV2.Empty,
                 attributes);

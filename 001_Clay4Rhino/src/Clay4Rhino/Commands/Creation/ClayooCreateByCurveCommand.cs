@@ -173,7 +173,7 @@ namespace Clay4Rhino.Commands.Creation {
 				return false;
 			}
 
-			var newObject = ClayMeshBuilder.CreateClayObject(result.Clays3[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
+			var newObject = ClayMeshBuilder.CreateClayObject(result.Clays[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
 
 			// The old object gives up its link before it is replaced, and the new object takes
 			// over its ClayGuid so it stays tied to the hidden history point.

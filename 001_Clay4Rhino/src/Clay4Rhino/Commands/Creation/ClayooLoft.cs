@@ -324,7 +324,7 @@ namespace Clay4Rhino.Commands.Creation
 				return false;
 			}
 
-			ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(createObj.Clays3[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
+			ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(createObj.Clays[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
 
 			// The flag stays false while Replace runs and is set again only after the new mesh
 			// takes over the ClayGuid, which is the id of the hidden history point.

@@ -274,7 +274,7 @@ namespace Clay4Rhino.Commands.Creation
                 return false;
             }
 
-            Clay4Rhino.DocObjects.ClayObjectBase newObject = ClayMeshBuilder.CreateClayObject(computed.Clays3[0], SelectionCallback.Instance.DominantVisualization, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel, null);
+            Clay4Rhino.DocObjects.ClayObjectBase newObject = ClayMeshBuilder.CreateClayObject(computed.Clays[0], SelectionCallback.Instance.DominantVisualization, Clay4Rhino.App.Settings.ClaySettings.SmoothLevel, null);
             // The old object's id flag is cleared before it is replaced. Its ClayGuid is then
             // copied so the new mesh stays linked to the hidden history point.
             clayObject.IsIdAssigned = false;

@@ -398,7 +398,7 @@ namespace Clay4Rhino.Commands.Creation
                 RhinoApp.WriteLine(Localization.Localize._ClaySweep1 + ": " + Localization.Localize.sRecord_History_Error + ": " + result.ErrorMessage);
                 return false;
             }
-            ClayObjectBase newClayObject = ClayMeshBuilder.CreateClayObject(result.Clays3[0], SelectionCallback.Instance.DominantVisualization,
+            ClayObjectBase newClayObject = ClayMeshBuilder.CreateClayObject(result.Clays[0], SelectionCallback.Instance.DominantVisualization,
                                                                             ClaySettings.SmoothLevel, null);
             // The old object is flagged unassigned before Replace. The new object then takes over
             // its ClayGuid, keeping the link to the history point.

@@ -454,7 +454,7 @@ namespace Clay4Rhino.Commands.Creation
                 return false;
             }
 
-            ClayObjectBase ground = ClayMeshBuilder.CreateClayObject(computed.Clays3[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
+            ClayObjectBase ground = ClayMeshBuilder.CreateClayObject(computed.Clays[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
             // The old object's id flag is cleared before Replace. The new object then takes over
             // its ClayGuid, which keeps the link to the history point.
             geo.IsIdAssigned = false;

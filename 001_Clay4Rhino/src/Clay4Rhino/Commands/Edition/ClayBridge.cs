@@ -255,7 +255,7 @@ namespace Clay4Rhino.Commands.Edition
                 var computed = ClayMeshing.ClayCutter.OrientClay(_viewModel.ClayObjects[0].GetClay());
                 if (!computed.HasError)
                 {
-                    _viewModel.ClayObjects[0] = ClayMeshBuilder.CreateClayObject(computed.Clays3[0], _viewModel.ClayObjects[0].ViewMode, _viewModel.ClayObjects[0].SmoothLevel, _viewModel.ClayObjects[0].GetSymmetryInfo());
+                    _viewModel.ClayObjects[0] = ClayMeshBuilder.CreateClayObject(computed.Clays[0], _viewModel.ClayObjects[0].ViewMode, _viewModel.ClayObjects[0].SmoothLevel, _viewModel.ClayObjects[0].GetSymmetryInfo());
 
                 }
                 // The first object becomes the joined result. When the bridge spans two objects,

@@ -239,7 +239,7 @@ namespace Clay4Rhino.Commands.Edition
                 RhinoApp.WriteLine(res.ErrorMessage);
                 return Result.Failure;
             }
-            ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays3[0], entry.Key.ViewMode, entry.Key.SmoothLevel,
+            ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays[0], entry.Key.ViewMode, entry.Key.SmoothLevel,
                                                                       entry.Key.GetSymmetryInfo());
 
             newMesh.Attributes = entry.Key.Attributes.Duplicate();
@@ -259,7 +259,7 @@ namespace Clay4Rhino.Commands.Edition
                 RhinoApp.WriteLine(res.ErrorMessage);
                 return Result.Failure;
             }
-            ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays3[0], entry.Key.ViewMode, entry.Key.SmoothLevel,
+            ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays[0], entry.Key.ViewMode, entry.Key.SmoothLevel,
                                                                       entry.Key.GetSymmetryInfo());
 
             bool reres = doc.Objects.Replace(new ObjRef(entry.Key), newMesh);
@@ -315,7 +315,7 @@ namespace Clay4Rhino.Commands.Edition
                         RhinoApp.WriteLine(res.ErrorMessage);
                         return Result.Failure;
                     }
-                    ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays3[0], entry.Key.ViewMode, entry.Key.SmoothLevel, symmetry);
+                    ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays[0], entry.Key.ViewMode, entry.Key.SmoothLevel, symmetry);
                     newMesh.Attributes = entry.Key.Attributes.Duplicate();
                     bool reres = doc.Objects.Replace(new ObjRef(entry.Key.Id), newMesh);
                     continue;
@@ -327,7 +327,7 @@ namespace Clay4Rhino.Commands.Edition
                     RhinoApp.WriteLine(vertexRes.ErrorMessage);
                     return Result.Failure;
                 }
-                ClayObjectBase vertexMesh = ClayMeshBuilder.CreateClayObject(vertexRes.Clays3[0], entry.Key.ViewMode, entry.Key.SmoothLevel,
+                ClayObjectBase vertexMesh = ClayMeshBuilder.CreateClayObject(vertexRes.Clays[0], entry.Key.ViewMode, entry.Key.SmoothLevel,
                                                                              entry.Key.GetSymmetryInfo());
                 vertexMesh.Attributes = entry.Key.Attributes.Duplicate();
                 bool replaced = doc.Objects.Replace(new ObjRef(entry.Key.Id), vertexMesh);
@@ -377,7 +377,7 @@ namespace Clay4Rhino.Commands.Edition
                 RhinoApp.WriteLine(res.ErrorMessage);
                 return Result.Failure;
             }
-            ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays3[0], selection[surfaceIndex].ViewMode, selection[surfaceIndex].SmoothLevel,
+            ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays[0], selection[surfaceIndex].ViewMode, selection[surfaceIndex].SmoothLevel,
                                                                       symmetry);
             bool reres = doc.Objects.Replace(new ObjRef(selection[surfaceIndex].Id), newMesh);
 
@@ -436,8 +436,8 @@ namespace Clay4Rhino.Commands.Edition
                 // A pick that ended on an existing vertex reuses that vertex. Otherwise the new
                 // vertex is taken to be the last point of the result: 120 points before the split
                 // gives 121 after, so index 120.
-                int lastVertex = divisionParameters.IsVertex2 ? divisionParameters.VertexIndex2 : res.Clays3[0].Vertices.Length - 1;
-                ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays3[0], selection[surfaceIndex].ViewMode, selection[surfaceIndex].SmoothLevel,
+                int lastVertex = divisionParameters.IsVertex2 ? divisionParameters.VertexIndex2 : res.Clays[0].Vertices.Length - 1;
+                ClayObjectBase newMesh = ClayMeshBuilder.CreateClayObject(res.Clays[0], selection[surfaceIndex].ViewMode, selection[surfaceIndex].SmoothLevel,
                                                                           symmetry);
                 bool reres = doc.Objects.Replace(new ObjRef(selection[surfaceIndex].Id), newMesh);
                 // Later passes must cut and replace the new object, not the one just replaced.

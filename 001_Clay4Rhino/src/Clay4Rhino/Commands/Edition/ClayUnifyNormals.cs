@@ -139,7 +139,7 @@ namespace Clay4Rhino.Commands.Edition
                     // The rebuilt object keeps the source's symmetry info but takes the global
                     // smooth level, not the source's.
                     ClayObjectBase clayMesh = ClayMeshBuilder.CreateClayObject(
-                        result.Clays3[0],
+                        result.Clays[0],
                         SelectionCallback.Instance.DominantVisualization,
                         ClaySettings.SmoothLevel,
                         objectBase.GetSymmetryInfo()
@@ -427,7 +427,7 @@ namespace Clay4Rhino.Commands.Edition
                 // No symmetry info is passed, so the result carries none; SymmetryBroken is set
                 // further down to match.
                 ClayObjectBase newClay = ClayMeshBuilder.CreateClayObject(
-                    result.Clays3[0], SelectionCallback.Instance.DominantVisualization, smooth, null);
+                    result.Clays[0], SelectionCallback.Instance.DominantVisualization, smooth, null);
                 // Copy keeps the wrapper and adds the result with the wrapper's attributes;
                 // otherwise the wrapper is replaced.
                 if (_copy)

@@ -157,7 +157,7 @@ namespace Clay4Rhino.Commands.Edition
                 if (!(mergePointsAfterWelding || exactValue))
                 {
 
-                    var geoResult = ClayMeshBuilder.CreateClayObject(newMesh.Clays3[i], SelectionCallback.Instance.DominantVisualization, meshSelected.SmoothLevel, symInfo);
+                    var geoResult = ClayMeshBuilder.CreateClayObject(newMesh.Clays[i], SelectionCallback.Instance.DominantVisualization, meshSelected.SmoothLevel, symInfo);
 
                     var replace = RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(selection.Key), geoResult);
                 }
@@ -167,15 +167,15 @@ namespace Clay4Rhino.Commands.Edition
                     {
                         // If the final weld fails, the unwelded combined mesh is still used rather
                         // than aborting.
-                        var newResultGeo = ClayMeshing.ClayCutter.OffsetClay(newMesh.Clays3[0], RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
+                        var newResultGeo = ClayMeshing.ClayCutter.OffsetClay(newMesh.Clays[0], RhinoDoc.ActiveDoc.ModelAbsoluteTolerance);
                         ClayObjectBase geo;
                         if (!(newResultGeo.HasError))
                         {
-                            geo = ClayMeshBuilder.CreateClayObject(newResultGeo.Clays3[0], SelectionCallback.Instance.DominantVisualization, meshSelected.SmoothLevel, symInfo);
+                            geo = ClayMeshBuilder.CreateClayObject(newResultGeo.Clays[0], SelectionCallback.Instance.DominantVisualization, meshSelected.SmoothLevel, symInfo);
                         }
                         else
                         {
-                            geo = ClayMeshBuilder.CreateClayObject(newMesh.Clays3[0], SelectionCallback.Instance.DominantVisualization, meshSelected.SmoothLevel, symInfo);
+                            geo = ClayMeshBuilder.CreateClayObject(newMesh.Clays[0], SelectionCallback.Instance.DominantVisualization, meshSelected.SmoothLevel, symInfo);
                         }
 
                         var replace = RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(meshSelected.Id), geo);
@@ -412,7 +412,7 @@ namespace Clay4Rhino.Commands.Edition
                         WeldClayObject.ErrorMessage = Localization.Localize.sWeld_Error_ + WeldClayObject.ErrorMessage;
                         return WeldClayObject;
                     }
-                    mesh = WeldClayObject.Clays3[0];
+                    mesh = WeldClayObject.Clays[0];
                 }
             }
             else if (!mergePointsAfterWelding && !exactValue)
@@ -451,7 +451,7 @@ namespace Clay4Rhino.Commands.Edition
                         result.ErrorMessage = Localization.Localize.sWeld_Error_ + result.ErrorMessage;
                         return result;
                     }
-                    meshes = result.Clays3;
+                    meshes = result.Clays;
                 }
                 else
                 {
@@ -476,7 +476,7 @@ namespace Clay4Rhino.Commands.Edition
                     result.ErrorMessage = Localization.Localize.sWeld_Error_ + result.ErrorMessage;
                     return result;
                 }
-                mesh = result.Clays3[0];
+                mesh = result.Clays[0];
             }
             else
             {
@@ -492,7 +492,7 @@ namespace Clay4Rhino.Commands.Edition
             // Mesh[i], so the two orders must match.
             if (!mergePointsAfterWelding)
             {
-                return new ComputeResult { Clays3 = meshes };
+                return new ComputeResult { Clays = meshes };
             }
 
             // After averaging or snapping, the selected vertices coincide, so a weld over vertSel
@@ -529,10 +529,10 @@ namespace Clay4Rhino.Commands.Edition
         private void CreatePreVisualize(ComputeResult resultErr, SymmetryInfoV2 symInfo)
         {
             preVisualizeClayObjects = new List<ClayObjectBase>();
-            for (int i = 0; i < resultErr.Clays3.Length; i++)
+            for (int i = 0; i < resultErr.Clays.Length; i++)
             {
                 // The preview uses the global smoothing level, not the object's own.
-                preVisualizeClayObjects.Add(ClayMeshBuilder.CreateClayObject(resultErr.Clays3[i], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, symInfo));
+                preVisualizeClayObjects.Add(ClayMeshBuilder.CreateClayObject(resultErr.Clays[i], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, symInfo));
             }
 
         }
@@ -578,7 +578,7 @@ namespace Clay4Rhino.Commands.Edition
             var dupIndex = clayObjectSelected.GetSelectionSnapshot().Item1;
             var result = new ClayKernel.Geometry.Clay(clayObjectSelected.GetClay());
             result.Vertices[dupIndex[0]].Location = ClayMeshing.PointExtensions.ToPoint3f(newPoint);
-            return new ComputeResult { Clays3 = new ClayKernel.Geometry.Clay[] { result } };
+            return new ComputeResult { Clays = new ClayKernel.Geometry.Clay[] { result } };
         }
 
         private ComputeResult GetMaxOrMinClayMesh(Dictionary<Guid, ObjectSelectionState> ClayObjectsSelection)

@@ -122,7 +122,7 @@ namespace Clay4Rhino.Commands.Edition
                 return Result.Failure;
             }
 
-            var clay = result.Clays3[0];
+            var clay = result.Clays[0];
 
             VisualizationMode vm = SelectionCallback.Instance.DominantVisualization;
 
@@ -194,7 +194,7 @@ namespace Clay4Rhino.Commands.Edition
                 return Result.Failure;
             }
 
-            var clay = result.Clays3[0];
+            var clay = result.Clays[0];
 
             VisualizationMode vm = SelectionCallback.Instance.DominantVisualization;
             

@@ -145,7 +145,7 @@ namespace Clay4Rhino.Commands.Edition
                     else
                     {
                         // Only the first resulting clay is kept.
-                        clay = operationResult.Clays3[0];
+                        clay = operationResult.Clays[0];
                     }
                     SymmetryInfoV2 symInfoClone = new SymmetryInfoV2(v.GetSymmetryInfo());
                     // Unlike the uncrease command, the replacement keeps the object's own view
@@ -242,7 +242,7 @@ namespace Clay4Rhino.Commands.Edition
                     RhinoApp.WriteLine(create.ErrorMessage);
                     return;
                 }
-                clay = create.Clays3[0];
+                clay = create.Clays[0];
             }
         }
     }

@@ -271,7 +271,7 @@ namespace Clay4Rhino.Commands.Edition
 			// Create fill polygons between the edges and return the combined result
 			var fillResult = ClayMeshing.ClayCutter.MergeChainedLoops(clay, boundaries);
 			if (!fillResult.HasError)
-				fillResult = ClayMeshing.ClayCutter.OrientClay(fillResult.Clays3[0]);
+				fillResult = ClayMeshing.ClayCutter.OrientClay(fillResult.Clays[0]);
 
 			// Error ?
 			if (fillResult.HasError)
@@ -281,7 +281,7 @@ namespace Clay4Rhino.Commands.Edition
 			}
 
 			// Return
-			return fillResult.Clays3[0];
+			return fillResult.Clays[0];
 		}
 		#endregion
 	}

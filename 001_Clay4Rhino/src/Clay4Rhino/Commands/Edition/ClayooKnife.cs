@@ -223,7 +223,7 @@ namespace Clay4Rhino.Commands.Edition
                 {
                     // Only the first resulting volume is kept. When metadata comes back without an
                     // intersection, the object is left unchanged.
-                    var clayOutput = ClayMeshBuilder.CreateClayObject(solutionFinal.Clays3[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, symmetryInfo);
+                    var clayOutput = ClayMeshBuilder.CreateClayObject(solutionFinal.Clays[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, symmetryInfo);
                     // A duplicate keeps the original's attributes on the replacement without
                     // sharing the instance.
                     clayOutput.Attributes = co.Attributes.Duplicate();

@@ -188,7 +188,7 @@ namespace Clay4Rhino.Commands.Edition
             // object's attributes.
             _objAttr = selObjs[0].Attributes.Duplicate();
 
-            _shellMesh = ClayMeshBuilder.CreateClayObject(_shellResult.Clays3[0], SelectionCallback.Instance.DominantVisualization, _bc, null);
+            _shellMesh = ClayMeshBuilder.CreateClayObject(_shellResult.Clays[0], SelectionCallback.Instance.DominantVisualization, _bc, null);
             _shellMesh.Attributes = selObjs[0].Attributes.Duplicate();
 
             Point3d gumBasePt = new Point3d();
@@ -311,7 +311,7 @@ namespace Clay4Rhino.Commands.Edition
                 else
                 {
                     // compute the display.
-                    _shellMesh = ClayMeshBuilder.CreateClayObject(_shellResult.Clays3[0], SelectionCallback.Instance.DominantVisualization, _bc, null);
+                    _shellMesh = ClayMeshBuilder.CreateClayObject(_shellResult.Clays[0], SelectionCallback.Instance.DominantVisualization, _bc, null);
                     _shellMesh.Attributes = _objAttr;
                     doc.Views.Redraw();
                 }
@@ -343,9 +343,9 @@ namespace Clay4Rhino.Commands.Edition
                 // Post process the shell.
                 // Why ? Because the event is not triggered if the user valid the command by ENTER key or RIGHT
                 // clic, so the bake mesh function is not called, and the mesh not updated.
-                if (_shellResult.Clays3.Any())
+                if (_shellResult.Clays.Any())
                 {
-                    _shellMesh = ClayMeshBuilder.CreateClayObject(_shellResult.Clays3[0], SelectionCallback.Instance.DominantVisualization, _bc, null);
+                    _shellMesh = ClayMeshBuilder.CreateClayObject(_shellResult.Clays[0], SelectionCallback.Instance.DominantVisualization, _bc, null);
                     _shellMesh.Attributes = _objAttr;
                     RhinoDoc.ActiveDoc.Views.Redraw();
                 }

@@ -163,7 +163,7 @@ namespace Clay4Rhino.Commands.Edition
                 if (meshBundle.HasError)
                     return null;
 
-                ClayObjectBase mesh = ClayMeshBuilder.CreateClayObject(meshBundle.Clays3[0], SelectionCallback.Instance.DominantVisualization, baseObjectForExtraction.SmoothLevel, null);
+                ClayObjectBase mesh = ClayMeshBuilder.CreateClayObject(meshBundle.Clays[0], SelectionCallback.Instance.DominantVisualization, baseObjectForExtraction.SmoothLevel, null);
                 doc.Objects.AddRhinoObject(mesh, mesh.MeshGeometry);
 
                 // The new object takes a copy of the source object's attributes.
@@ -218,7 +218,7 @@ namespace Clay4Rhino.Commands.Edition
 
             // Symmetry info is kept only on the whole-object path. That path is the only one that
             // deleted faces from the full clay.
-            ClayObjectBase mesh = ClayMeshBuilder.CreateClayObject(deltedBasData.Clays3[0], SelectionCallback.Instance.DominantVisualization, baseObject.SmoothLevel,
+            ClayObjectBase mesh = ClayMeshBuilder.CreateClayObject(deltedBasData.Clays[0], SelectionCallback.Instance.DominantVisualization, baseObject.SmoothLevel,
                 hasSelectedWholeObject ? baseObject.GetSymmetryInfo() : SymmetryInfoV2.Empty);
 
             return doc.Objects.Replace(new ObjRef(baseObject.Id), mesh);
@@ -429,7 +429,7 @@ namespace Clay4Rhino.Commands.Edition
 
             // The rebuilt object keeps the source's view mode, smooth level and symmetry info. Its
             // attributes are copied before Replace so the document object keeps them.
-            ClayObjectBase flippedObject = ClayMeshBuilder.CreateClayObject(flipResult.Clays3[0], clayObject.ViewMode, clayObject.SmoothLevel, clayObject.GetSymmetryInfo());
+            ClayObjectBase flippedObject = ClayMeshBuilder.CreateClayObject(flipResult.Clays[0], clayObject.ViewMode, clayObject.SmoothLevel, clayObject.GetSymmetryInfo());
             flippedObject.Attributes = clayObject.Attributes.Duplicate();
 
             RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(clayObject.Id), flippedObject);

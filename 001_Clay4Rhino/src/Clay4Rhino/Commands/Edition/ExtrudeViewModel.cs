@@ -398,7 +398,7 @@ namespace Clay4Rhino.Commands.Edition
                 }
 
                 // Only the first result of the operation becomes a preview object.
-                ClayObjectBase newClay = ClayMeshBuilder.CreateClayObject(computationObject.Selection.Output.Clays3[0],
+                ClayObjectBase newClay = ClayMeshBuilder.CreateClayObject(computationObject.Selection.Output.Clays[0],
                     SelectionCallback.Instance.DominantVisualization, computationObject.ClayObject.SmoothLevel,
                     computationObject.ClayObject.GetSymmetryInfo());
 

@@ -135,7 +135,7 @@ namespace Clay4Rhino.Commands.Edition
 
         _initialDirections[i] = vertexDirections;
 
-        Clay result = operationResult.Clays3[0];
+        Clay result = operationResult.Clays[0];
 
         ClayObjectBase resultObj = ClayMeshBuilder.CreateClayObject(result, SelectionCallback.Instance.DominantVisualization,
           _initialObjects[i].SmoothLevel, _initialObjects[i].GetSymmetryInfo());

@@ -54,7 +54,7 @@ namespace ClayKernel.Rgh.Operations.Bridge
 
         public BridgeResult Result
         {
-            get { return new BridgeResult { Error = _seam.Output.HasError, Clay = _seam.Output.Clays3 }; }
+            get { return new BridgeResult { Error = _seam.Output.HasError, Clay = _seam.Output.Clays }; }
         }
     }
 }
