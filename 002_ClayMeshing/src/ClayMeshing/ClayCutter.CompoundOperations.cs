@@ -76,7 +76,7 @@ namespace ClayMeshing
             {
                 return new IntersectionResult(false)
                 {
-                    ErrorMessage2 = StringTable.GetString(10829)
+                    ErrorMessage = StringTable.GetString(10829)
                 };
             }
 
@@ -195,8 +195,8 @@ namespace ClayMeshing
                 // The inner error text is kept after this call's own prefix.
                 return new ClayResult()
                 {
-                    ErrorMessage2 = StringTable.GetString(10884) +
-                        splitResult.ErrorMessage2
+                    ErrorMessage = StringTable.GetString(10884) +
+                        splitResult.ErrorMessage
                 };
             }
 
@@ -302,7 +302,7 @@ namespace ClayMeshing
             {
                 return new ClayResult()
                 {
-                    ErrorMessage2 = StringTable.GetString(10949)
+                    ErrorMessage = StringTable.GetString(10949)
                 };
             }
 
@@ -311,7 +311,7 @@ namespace ClayMeshing
             {
                 return new ClayResult()
                 {
-                    ErrorMessage2 = StringTable.GetString(10996)
+                    ErrorMessage = StringTable.GetString(10996)
                 };
             }
 
@@ -365,7 +365,7 @@ namespace ClayMeshing
                     if (joinResult.HasError)
                         return new ClayResult()
                         {
-                            ErrorMessage2 = StringTable.GetString(11067) + joinResult.ErrorMessage2
+                            ErrorMessage = StringTable.GetString(11067) + joinResult.ErrorMessage
                         };
 
                     clone = joinResult.Clays[0];
@@ -377,8 +377,8 @@ namespace ClayMeshing
                 ClayResult weldResult = OffsetClay(clone, tolerance, gluedVertices);
                 if (weldResult.HasError)
                 {
-                    weldResult.ErrorMessage2 = StringTable.GetString(11067) +
-                        weldResult.ErrorMessage2;
+                    weldResult.ErrorMessage = StringTable.GetString(11067) +
+                        weldResult.ErrorMessage;
                     return weldResult;
                 }
 
@@ -401,7 +401,7 @@ namespace ClayMeshing
             {
                 return new ClayResult()
                 {
-                    ErrorMessage2 = StringTable.GetString(11082)
+                    ErrorMessage = StringTable.GetString(11082)
                 };
             }
 
@@ -460,7 +460,7 @@ namespace ClayMeshing
 
                 return new ClayResult()
                 {
-                    ErrorMessage2 = StringTable.GetString(11161)
+                    ErrorMessage = StringTable.GetString(11161)
                 };
             }
 

@@ -33,7 +33,7 @@ namespace ClayMeshing
       //First determine edges in long lines
       ParameterLookup laplacianResult = RegionTopology.BuildRegionTopology(meshtoRemesh, lineData);
       if (laplacianResult.HasError)
-        return new ClayResult() { ErrorMessage2 = laplacianResult.ErrorMessage2 };
+        return new ClayResult() { ErrorMessage = laplacianResult.ErrorMessage };
 
       #endregion Initialization
 
@@ -96,12 +96,12 @@ namespace ClayMeshing
       IndexGroups builtClays
         = BuildFromLoops(dupledEdge, new List<List<List<int>>>() { faceAssoc }, uint.MaxValue);
       if (builtClays.HasError)
-        return new TaggedResult(new ClayResult() { ErrorMessage2 = StringTable.GetString(10090) }, null);
+        return new TaggedResult(new ClayResult() { ErrorMessage = StringTable.GetString(10090) }, null);
 
       SelectionState findDupEdges
           = SelectEdgesByIndex(builtClays.Clays[0], oldToNewEdgeAssoc);
       if (findDupEdges.HasError)
-        return new TaggedResult(new ClayResult() { ErrorMessage2 = StringTable.GetString(10155) }, null);
+        return new TaggedResult(new ClayResult() { ErrorMessage = StringTable.GetString(10155) }, null);
 
       return new TaggedResult(builtClays, findDupEdges);
     }

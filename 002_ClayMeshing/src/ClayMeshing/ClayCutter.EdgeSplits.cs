@@ -190,7 +190,7 @@ namespace ClayMeshing
         internal static ClayResult SplitClayByCuts(Clay inputMesh, List<BreakPoint> inputDelta)
         {
             // An empty or null cut list returns an error result instead of a mesh.
-            if (inputDelta == null || inputDelta.Count == 0) return new ClayResult() { ErrorMessage2 = StringTable.GetString(10250) };
+            if (inputDelta == null || inputDelta.Count == 0) return new ClayResult() { ErrorMessage = StringTable.GetString(10250) };
             int[] splitVertices;
             var processedMesh = ExtractCutSubmesh(inputMesh, inputDelta, out splitVertices);
 
@@ -293,7 +293,7 @@ namespace ClayMeshing
             {
                 return new ClayResult()
                 {
-                    ErrorMessage2 = StringTable.GetString(10299)
+                    ErrorMessage = StringTable.GetString(10299)
                 };
             }
 
@@ -368,7 +368,7 @@ namespace ClayMeshing
             {
                 return new ClayResult()
                 {
-                    ErrorMessage2 = StringTable.GetString(10348)
+                    ErrorMessage = StringTable.GetString(10348)
                 };
             }
 
@@ -437,7 +437,7 @@ namespace ClayMeshing
             {
                 return new ClayResult()
                 {
-                    ErrorMessage2 = StringTable.GetString(10299)
+                    ErrorMessage = StringTable.GetString(10299)
                 };
             }
 
@@ -465,7 +465,7 @@ namespace ClayMeshing
             {
                 return new ClayResult()
                 {
-                    ErrorMessage2 = StringTable.GetString(10421)
+                    ErrorMessage = StringTable.GetString(10421)
                 };
             }
             // The same split is applied as in SplitFromVertex, with both cut vertices kept in each

@@ -15,7 +15,7 @@ namespace ClayMeshing
         internal static ClayResult InsetFaces(ClayKernel.Geometry.Clay clay, System.Collections.Generic.List<int> faceIndices)
         {
             if (faceIndices == null || faceIndices.Count == 0 || clay == null)
-                return new ClayResult() { ErrorMessage2 = "Input Data Null or Empty." };
+                return new ClayResult() { ErrorMessage = "Input Data Null or Empty." };
 
             for (int i = 0; i < faceIndices.Count; i++)
             {
@@ -29,12 +29,12 @@ namespace ClayMeshing
             }
 
             if (faceIndices.Count == 0)
-                return new ClayResult() { ErrorMessage2 = "No Faces with 4 Edges left after cleanup." };
+                return new ClayResult() { ErrorMessage = "No Faces with 4 Edges left after cleanup." };
 
             SelectionState selection = BitArrayHelpers.GetEdgesOfFaces(clay, faceIndices);
 
             if (selection.HasError)
-                return new ClayResult() { ErrorMessage2 = "Select Faces are not a valid Mesh selection." + selection.HasError };
+                return new ClayResult() { ErrorMessage = "Select Faces are not a valid Mesh selection." + selection.HasError };
 
 
             ClayResult edgeResult;
@@ -117,7 +117,7 @@ namespace ClayMeshing
             // read from their vertex lists.
             removed = RemoveFaces(built.Clays[0], faceIndices);
             if (removed.HasError)
-                return new TripleResult() { ErrorMessage2 = removed.ErrorMessage2 };
+                return new TripleResult() { ErrorMessage = removed.ErrorMessage };
 
             return new ClayResult() { Clays = removed.Clays };
         }
@@ -226,7 +226,7 @@ namespace ClayMeshing
                 ClayResult ringResult = CreateRingSolid(current, ring.Outlines, ring.Segments, 0, ring.IsClosed);
 
                 if (ringResult.HasError)
-                    return new SelectionResult(new ClayResult() { ErrorMessage2 = ringResult.ErrorMessage2 });
+                    return new SelectionResult(new ClayResult() { ErrorMessage = ringResult.ErrorMessage });
 
                 CurveRingLayout layout = new CurveRingLayout(ringResult.Clays[0], ring);
 
@@ -385,7 +385,7 @@ namespace ClayMeshing
             if (ComputeVertexFrames(clay, loop, faceBits, out directions, out planes, out lengths, out flags))
             {
                 if (!PropagateUnsetNormals(clay, loop, ref directions, ref planes))
-                    return new ClayResult() { ErrorMessage2 = "Invert Result was Null" };
+                    return new ClayResult() { ErrorMessage = "Invert Result was Null" };
             }
             else
                 BuildPolylineFrames(clay, loop, ref directions, ref planes);

@@ -156,7 +156,7 @@ namespace ClayMeshing
             {
                 return new ClayResult
                 {
-                    ErrorMessage2 = ""
+                    ErrorMessage = ""
                 };
             }
 
@@ -168,7 +168,7 @@ namespace ClayMeshing
             {
                 return new ClayResult
                 {
-                    ErrorMessage2 = "",
+                    ErrorMessage = "",
                 };
             }
             var success = new ClayResult();
@@ -369,7 +369,7 @@ namespace ClayMeshing
             // Start and end loops are paired by position, so their counts must match.
             if (startLoops.Count != endLoops.Count)
             {
-                return new NestedIndexResult { ErrorMessage2 = "" };
+                return new NestedIndexResult { ErrorMessage = "" };
             }
             int addedVertices;
             // The number of added vertices sizes the new slots of ringClay. Every duplicated ring
@@ -384,7 +384,7 @@ namespace ClayMeshing
 
             if (rings == null)
             {
-                return new NestedIndexResult { ErrorMessage2 = "" };
+                return new NestedIndexResult { ErrorMessage = "" };
             }
             NestedIndexResult result = new NestedIndexResult();
             result.Clays = new Clay[] { ringClay };
@@ -530,7 +530,7 @@ namespace ClayMeshing
             // learn which vertices became one.
             if (!GroupCoincidentVertices(ref result, (float)tolerance, vertexMask, out vertexGroups, out removedVertices))
             {
-                return new ClayResult { ErrorMessage2 = "re-meshing failed at geodesic sampling" };
+                return new ClayResult { ErrorMessage = "re-meshing failed at geodesic sampling" };
             }
             int[] edgeMap;
             BitArray edgeFlags;
@@ -538,13 +538,13 @@ namespace ClayMeshing
             // groups to find those that collapse or coincide.
             if (!BuildEdgeIndex(clay, result, vertexGroups, out removedEdges, out edgeFlags, out edgeMap))
             {
-                return new ClayResult {  ErrorMessage2 = "re-meshing failed at dictionary setup"};
+                return new ClayResult {  ErrorMessage = "re-meshing failed at dictionary setup"};
             }
             // This uses edgeFlags and edgeMap from the step before, so the order of these steps is
             // fixed.
             if (!CollectDegenerateFaces(clay, result, vertexGroups, edgeFlags, edgeMap, out removedFaces))
             {
-                return new ClayResult { ErrorMessage2 = "re-meshing failed at bit array" };
+                return new ClayResult { ErrorMessage = "re-meshing failed at bit array" };
             }
             // Removal comes last, so that every index list still refers to the unshrunk copy.
             return RemoveElements(result, removedVertices, removedEdges, removedFaces);

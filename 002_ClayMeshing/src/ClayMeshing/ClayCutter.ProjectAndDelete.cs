@@ -31,7 +31,7 @@ namespace ClayMeshing
 
             if (clay == null)
             {
-                return new ClayResult { ErrorMessage2 = StringTable.GetString(9318) };
+                return new ClayResult { ErrorMessage = StringTable.GetString(9318) };
             }
 
             // Works on a detached array of double-precision points; the clay's own vertices are
@@ -49,7 +49,7 @@ namespace ClayMeshing
                 {
                     return new ClayResult
                     {
-                        ErrorMessage2 = StringTable.GetString(9365)
+                        ErrorMessage = StringTable.GetString(9365)
                     };
                 }
             }
@@ -74,7 +74,7 @@ namespace ClayMeshing
                 {
                     return new ClayResult
                     {
-                        ErrorMessage2 = StringTable.GetString(9456)
+                        ErrorMessage = StringTable.GetString(9456)
                     };
                 }
             }
@@ -603,7 +603,7 @@ namespace ClayMeshing
                 default:
                     return new TripleResult
                     {
-                        ErrorMessage2 = StringTable.GetString(9535)
+                        ErrorMessage = StringTable.GetString(9535)
                     };
             }
         }
@@ -621,7 +621,7 @@ namespace ClayMeshing
             {
                 var result = new TripleResult
                 {
-                    ErrorMessage2 = StringTable.GetString(9604),
+                    ErrorMessage = StringTable.GetString(9604),
                     Clays = new[] { clay }
                 };
 
@@ -650,7 +650,7 @@ namespace ClayMeshing
                         }
                     }
 
-                    return new TripleResult { ErrorMessage2 = StringTable.GetString(9665) };
+                    return new TripleResult { ErrorMessage = StringTable.GetString(9665) };
                 }
 
                 return SplitRegion(clay, deleteEdgeList, boundaryState);
@@ -669,7 +669,7 @@ namespace ClayMeshing
             // A single edge whose adjacent faces share more than one edge is refused.
             if (CountSharedEdges(clay, edgeFaces) > 1)
             {
-                return new TripleResult { ErrorMessage2 = StringTable.GetString(9604) };
+                return new TripleResult { ErrorMessage = StringTable.GetString(9604) };
             }
 
             // The boundary state is still Invalid on the single-edge path.

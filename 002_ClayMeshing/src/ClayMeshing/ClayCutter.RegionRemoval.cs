@@ -46,7 +46,7 @@ namespace ClayMeshing
                 var rebuilt = BuildFromLoops(clay, loopGroups, holeStamp);
 
                 // A failed rebuild stops here, before any removal is attempted.
-                if (rebuilt.HasError) return new TripleResult { ErrorMessage2 = StringTable.GetString(9726) };
+                if (rebuilt.HasError) return new TripleResult { ErrorMessage = StringTable.GetString(9726) };
                 if (onlyBoundaryEdges) foreach (int edgeIndex in rebuilt.SecondaryIndices) rebuilt.Clays[0].Edges[edgeIndex].MarkBoundary();
 
                 // From here on the rebuilt mesh replaces the input. The hole lists still hold the
@@ -65,7 +65,7 @@ namespace ClayMeshing
                 Triples
                 = new Tuple<List<int>, List<int>, List<int>>(holeVertices, holeEdges, holeFaces)
                                                              } : new TripleResult {
-                                                                 ErrorMessage2 = StringTable.GetString(9797)
+                                                                 ErrorMessage = StringTable.GetString(9797)
                                                              };
 
         }
@@ -390,14 +390,14 @@ namespace ClayMeshing
 
 
                 // The returned triples are the input mesh's indices, not those of the result mesh.
-                return removal.HasError ? new TripleResult { ErrorMessage2 = StringTable.GetString(9850) } : new TripleResult {
+                return removal.HasError ? new TripleResult { ErrorMessage = StringTable.GetString(9850) } : new TripleResult {
                     Triples
                     = new Tuple<List<int>, List<int>, List<int>>(holeVertices, holeEdges, holeFaces),
                     Clays = removal.Clays
                 };
             }
             return new TripleResult {
-                ErrorMessage2 = StringTable.GetString(9889)
+                ErrorMessage = StringTable.GetString(9889)
             };
         }
 
@@ -491,12 +491,12 @@ namespace ClayMeshing
                 , out adjacentFaces))
             {
                 // On failure the untouched input mesh is returned together with the error.
-                return new TripleResult { ErrorMessage2 = StringTable.GetString(9954), Clays = new ClayKernel.Geometry.Clay[] { clay } };
+                return new TripleResult { ErrorMessage = StringTable.GetString(9954), Clays = new ClayKernel.Geometry.Clay[] { clay } };
             }
 
             var removal = RemoveElements(clay, vertexIndices, adjacentEdges, adjacentFaces);
 
-            return removal.HasError ? new TripleResult { ErrorMessage2 = StringTable.GetString(10021) } : new TripleResult {
+            return removal.HasError ? new TripleResult { ErrorMessage = StringTable.GetString(10021) } : new TripleResult {
                 Clays = removal.Clays,
                 Triples
                              = new Tuple<List<int>, List<int>, List<int>>(vertexIndices, adjacentEdges, adjacentFaces)

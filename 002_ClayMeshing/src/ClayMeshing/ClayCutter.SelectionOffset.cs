@@ -260,7 +260,7 @@ namespace ClayMeshing
             // A region split error is passed back as a result with no meshes.
             if (regions.HasError)
             {
-                return new GroupResult() { ErrorMessage2 = regions.ErrorMessage2 };
+                return new GroupResult() { ErrorMessage = regions.ErrorMessage };
             }
 
             return BuildOffsetResult(clay, regions, edgeIndices, simple);

@@ -7,13 +7,13 @@ using Rhino.Geometry;
 using Rhino.Geometry.Collections;
 namespace ClayMeshing {
     internal static partial class ClayCutter { private static double HalfPi = Math.PI*0.5; private static double FullAngle = Math.PI*2;
-        internal static ClayResult BuildFromComponents (List<Point3d> points, List<List<int>> faces, List<HashSet<int>> adjacency) { if (points == null || points.Count == 0 || faces == null || faces.Count == 0 || adjacency == null || adjacency.Count == 0) { return new ClayResult { ErrorMessage2 = StringTable.GetString( 8784 )}; }
+        internal static ClayResult BuildFromComponents (List<Point3d> points, List<List<int>> faces, List<HashSet<int>> adjacency) { if (points == null || points.Count == 0 || faces == null || faces.Count == 0 || adjacency == null || adjacency.Count == 0) { return new ClayResult { ErrorMessage = StringTable.GetString( 8784 )}; }
             // Every part is oriented separately. The first failure stops the whole build, and no
             // parts are returned.
             List<List<List<int>>> groups = GroupByComponent( faces, adjacency, points.Count ); List<Clay> clays = new List<Clay>(); foreach (List<List<int>> group in groups) { FaceListMeshBuilder builder = new FaceListMeshBuilder( points, group ); ClayResult oriented = OrientClay( builder.Clay, 0 ); if (oriented.HasError) { return oriented; }
                 clays.Add( oriented.Clays[0] ); }
             return new ClayResult { Clays = clays.ToArray() }; }
-        internal static ClayResult BuildFromPoints (List<Point3f> points, List<int> face) { if (points == null || points.Count == 0 || face == null || face.Count == 0) { return new ClayResult { ErrorMessage2 = StringTable.GetString( 8839 )}; }
+        internal static ClayResult BuildFromPoints (List<Point3f> points, List<int> face) { if (points == null || points.Count == 0 || face == null || face.Count == 0) { return new ClayResult { ErrorMessage = StringTable.GetString( 8839 )}; }
             FaceListMeshBuilder builder = new FaceListMeshBuilder( points, new List<List<int>> { face });
             return new ClayResult { Clays = new[] { builder.Clay } }; }
         private static List<List<List<int>>> GroupByComponent (List<List<int>> faces, List<HashSet<int>> adjacency, int vertexCount) {
@@ -39,7 +39,7 @@ namespace ClayMeshing {
         /// </summary>
         /// <param name="clay">the Clay object to subdivide</param>
         /// <param name="vertexIndices">indices of vertices from the original Clay object. The faces created will be allied in the same order as indices are passed</param>
-        internal static ClayResult MergeChainedLoops ( Clay clay, List<int> vertexIndices) { if (vertexIndices == null || vertexIndices.Count <= 1) { return new ClayResult { ErrorMessage2 = StringTable.GetString( 8892 ) }; }
+        internal static ClayResult MergeChainedLoops ( Clay clay, List<int> vertexIndices) { if (vertexIndices == null || vertexIndices.Count <= 1) { return new ClayResult { ErrorMessage = StringTable.GetString( 8892 ) }; }
             // Only the case of exactly two groups with one entry each goes to JoinTwoPaths. Every
             // other grouping is joined loop by loop.
             List<List<int>> groups = RegionTopology.FindConnectedFaceGroups( clay, vertexIndices ); if (groups.Count == 2)
@@ -49,7 +49,7 @@ namespace ClayMeshing {
         /// <param name="clay">the Clay object loaded with the data 
         /// </param>
         /// <param name="faceLoops">the face loops to subdivide. Entry [a] is a list of List containing indices of Vertices from the original Clay object that will compose the face. Entry [b] is a list of loops of edges to add</param>
-        internal static IndexGroups BuildFromLoops ( Clay clay, List<List<List<int>>> faceLoops, uint faceIndex = UInt32.MaxValue) { if (faceLoops.Count == 0) { return new IndexGroups { ErrorMessage2 = StringTable.GetString( 9028 ) }; }
+        internal static IndexGroups BuildFromLoops ( Clay clay, List<List<List<int>>> faceLoops, uint faceIndex = UInt32.MaxValue) { if (faceLoops.Count == 0) { return new IndexGroups { ErrorMessage = StringTable.GetString( 9028 ) }; }
             // A closing vertex that repeats the first one is removed. Without this, the modulo
             // step would create a zero-length edge from the last vertex back to the same first
             // vertex.
@@ -66,7 +66,7 @@ namespace ClayMeshing {
         internal static ClayResult MergeChainedLoops ( Clay clay, List<List<int>> vertexGroups) { List<List<List<int>>> faceLoops = new List<List<List<int>>>(); bool hasNGons = false; for (int index = 0; index < vertexGroups.Count; index++) { IndexGroupSet boundary = RegionTopology.ComputeBoundaryLoops( clay, vertexGroups[index]);
                 // Each vertex group must produce exactly one outer boundary, since each group
                 // becomes one face.
-                if (boundary.HasError || boundary.OuterIndices.Count != 1) { return new ClayResult { ErrorMessage2 = StringTable.GetString( 9113 )}; }
+                if (boundary.HasError || boundary.OuterIndices.Count != 1) { return new ClayResult { ErrorMessage = StringTable.GetString( 9113 )}; }
                 // A face with more than four corners is an n-gon.
                 List<int> loop = boundary.OuterIndices[0]; faceLoops.Add(new List<List<int>> { loop }); if (loop.Count > 4) hasNGons = true; }
             IndexGroups result = BuildFromLoops( clay, faceLoops, UInt32.MaxValue );
@@ -139,10 +139,10 @@ namespace ClayMeshing {
             for (int groupIndex = 0; groupIndex < faceLoops.Count; groupIndex++) { List<List<int>> loopGroup = faceLoops[groupIndex]; for (int loopIndex = 0; loopIndex < loopGroup.Count; loopIndex++) { List<int> loop = loopGroup[loopIndex]; for (int corner = 0; corner < loop.Count; corner++) { int startVertex = loop[corner], endVertex = loop[(corner + 1)%loop.Count]; Tuple<int, int> pair = Edge.SortIndices( startVertex, endVertex );
                         EdgeDirectory.EdgeKey key = new EdgeDirectory.EdgeKey( pair.Item1, pair.Item2 ); if (!edgeDirectory.Directory.ContainsKey( key )) { edgeDirectory.Directory.Add( key, -1 ); newEdges.Add( new Edge( key.GetFirst(), key.GetSecond() ) ); } } } }
         }
-        private static ClayResult JoinPathsIntoLoop ( Clay clay, List<List<int>> groups) { List<List<List<int>>> faceLoops = new List<List<List<int>>>(); foreach (List<int> group in groups) { IndexPair2 ordered = RegionTopology.OrderLoopEdges( clay, group ); if (ordered.HasError) { return new ClayResult { ErrorMessage2 = StringTable.GetString( 9184 ) }; } faceLoops.Add(new List<List<int>> { ordered.StartIndices }); }
+        private static ClayResult JoinPathsIntoLoop ( Clay clay, List<List<int>> groups) { List<List<List<int>>> faceLoops = new List<List<List<int>>>(); foreach (List<int> group in groups) { IndexPair2 ordered = RegionTopology.OrderLoopEdges( clay, group ); if (ordered.HasError) { return new ClayResult { ErrorMessage = StringTable.GetString( 9184 ) }; } faceLoops.Add(new List<List<int>> { ordered.StartIndices }); }
             return BuildFromLoops( clay, faceLoops, UInt32.MaxValue ); }
         private static ClayResult JoinTwoPaths ( Clay clay, List<List<int>> groups) { IndexPair2 first = RegionTopology.OrderLoopEdges( clay, groups[0] ), second = RegionTopology.OrderLoopEdges( clay, groups[1] );
-            if (first.HasError || second.HasError) { return new ClayResult { ErrorMessage2 = StringTable.GetString( 9184 ) }; }
+            if (first.HasError || second.HasError) { return new ClayResult { ErrorMessage = StringTable.GetString( 9184 ) }; }
             // The midpoint of each path's two endpoints sets the axis direction, and that axis
             // runs through the first point of the first path. Whichever end of the second path
             // lies nearer this axis decides how the second path is appended.
@@ -164,12 +164,12 @@ namespace ClayMeshing {
         /// </summary>
         /// <param name="mesh">base mesh to process</param>
         /// <param name="mode">selects whether the vertices are pulled to the geometry or projected along the normals</param>
-        internal static ClayResult ProjectMeshToGeometry ( Mesh mesh, int thickness, Toggle mode, IEnumerable<GeometryBase> targets, bool scale, bool maintainAspectRatio) { if (mesh == null) { return new ClayResult { ErrorMessage2 = StringTable.GetString( 9318 ) }; }
+        internal static ClayResult ProjectMeshToGeometry ( Mesh mesh, int thickness, Toggle mode, IEnumerable<GeometryBase> targets, bool scale, bool maintainAspectRatio) { if (mesh == null) { return new ClayResult { ErrorMessage = StringTable.GetString( 9318 ) }; }
             MeshVertexList vertexList = mesh.Vertices; Point3d[] points = vertexList.Select( vertex => new Point3d( vertex ) ).ToArray();
-            if (mode == Toggle.Vertices) { if (!PullPointsToGeometry( points, thickness, targets, scale, maintainAspectRatio)) { return new ClayResult { ErrorMessage2 = StringTable.GetString( 9365 ) }; } }
+            if (mode == Toggle.Vertices) { if (!PullPointsToGeometry( points, thickness, targets, scale, maintainAspectRatio)) { return new ClayResult { ErrorMessage = StringTable.GetString( 9365 ) }; } }
             else { if (!mesh.Normals.Any()) { mesh.Normals.ComputeNormals(); }
                 Vector3f[] normals = mesh.Normals.ToArray();
-                if (!ProjectPointsAlongNormals( points, normals, targets, scale, maintainAspectRatio)) { return new ClayResult { ErrorMessage2 = StringTable.GetString( 9456 ) }; }
+                if (!ProjectPointsAlongNormals( points, normals, targets, scale, maintainAspectRatio)) { return new ClayResult { ErrorMessage = StringTable.GetString( 9456 ) }; }
 
             }
             // The moved points are written into a duplicate, so the input mesh's vertices stay

@@ -46,7 +46,7 @@ namespace ClayMeshing
 			{
 				return new ClayResult()
 				{
-					ErrorMessage2 = StringTable.GetString(379)
+					ErrorMessage = StringTable.GetString(379)
 				};
 			}
 			Curve firstCurve = parameters.FirstCurve.DuplicateCurve();
@@ -71,7 +71,7 @@ namespace ClayMeshing
 			{
 				return new ClayResult()
 				{
-					ErrorMessage2 = curveParameters.ErrorMessage2
+					ErrorMessage = curveParameters.ErrorMessage
 				};
 			}
 			// Mirroring only applies when curve direction is used and the arch height is nonzero;
@@ -82,7 +82,7 @@ namespace ClayMeshing
 			{
 				return new ClayResult()
 				{
-					ErrorMessage2 = StringTable.GetString(444)
+					ErrorMessage = StringTable.GetString(444)
 				};
 			}
 			ClayMeshBuilder.WrapMode wrapMode = ClayMeshBuilder.WrapMode.None;
@@ -247,7 +247,7 @@ namespace ClayMeshing
 			{
 				return new ClayResult()
 				{
-					ErrorMessage2 = StringTable.GetString(525)
+					ErrorMessage = StringTable.GetString(525)
 				};
 			}
 			Brep[] breps = new SweepOneRail()
@@ -269,7 +269,7 @@ namespace ClayMeshing
 			}
 			return new ClayResult()
 			{
-				ErrorMessage2 = StringTable.GetString(592)
+				ErrorMessage = StringTable.GetString(592)
 			};
 		}
 
@@ -279,7 +279,7 @@ namespace ClayMeshing
 			{
 				return new ClayResult()
 				{
-					ErrorMessage2 = StringTable.GetString(669)
+					ErrorMessage = StringTable.GetString(669)
 				};
 			}
 			Brep[] breps = new SweepTwoRail()
@@ -297,7 +297,7 @@ namespace ClayMeshing
 			}
 			return new ClayResult()
 			{
-				ErrorMessage2 = StringTable.GetString(736)
+				ErrorMessage = StringTable.GetString(736)
 			};
 		}
 
@@ -335,7 +335,7 @@ namespace ClayMeshing
 			{
 				return new ClayResult()
 				{
-					ErrorMessage2 = StringTable.GetString(813)
+					ErrorMessage = StringTable.GetString(813)
 				};
 			}
 			// One column more than segments per ring so the seam has a duplicate point; a flipped

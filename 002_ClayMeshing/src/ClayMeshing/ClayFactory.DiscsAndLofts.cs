@@ -18,15 +18,15 @@ namespace ClayMeshing
 		{
 			if (settings.ExtrusionStepsU < 1)
 			{
-				return new ClayResult{ ErrorMessage2 = StringTable.GetString(872) };
+				return new ClayResult{ ErrorMessage = StringTable.GetString(872) };
 			}
 			else if (settings.ExtrusionStepsV < 1)
 			{
-				return new ClayResult{ ErrorMessage2 = StringTable.GetString(949) };
+				return new ClayResult{ ErrorMessage = StringTable.GetString(949) };
 			}
 			else if (settings.ExtrusionWidth <= 0 || settings.ExtrusionHeight <= 0)
 			{
-				return new ClayResult{ ErrorMessage2 = StringTable.GetString(1026) };
+				return new ClayResult{ ErrorMessage = StringTable.GetString(1026) };
 			}
 			Point3f[] points = BuildDiscPoints(settings);
 			ClayMeshBuilder.WrapMode wrapMode = ClayMeshBuilder.WrapMode.None;
@@ -129,11 +129,11 @@ namespace ClayMeshing
 		{
 			if (sequence.MaxPointCount < 0)
 			{
-				return new ClayResult{ ErrorMessage2 = StringTable.GetString(1099) };
+				return new ClayResult{ ErrorMessage = StringTable.GetString(1099) };
 			}
 			else if (sequence.Curves.Count < 2)
 			{
-				return new ClayResult{ ErrorMessage2 = StringTable.GetString(1174) };
+				return new ClayResult{ ErrorMessage = StringTable.GetString(1174) };
 			}
 			bool firstIsClosed = sequence.Curves[0].IsClosed;
 			foreach (Curve crv in sequence.Curves)
@@ -142,13 +142,13 @@ namespace ClayMeshing
 				// at least the document's absolute tolerance long.
 				if ((firstIsClosed && !crv.IsClosed) || (!firstIsClosed && crv.IsClosed) || crv.GetLength() < RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)
 				{
-					return new ClayResult{ ErrorMessage2 = StringTable.GetString(1217) };
+					return new ClayResult{ ErrorMessage = StringTable.GetString(1217) };
 				}
 			}
 			CurveParameters centerParams = CurveDivider.BuildCurveParameters(sequence.Curves);
 			if (centerParams.HasError)
 			{
-				return new ClayResult{ ErrorMessage2 = centerParams.ErrorMessage2 };
+				return new ClayResult{ ErrorMessage = centerParams.ErrorMessage };
 			}
 			var crvs = new List<Curve>(sequence.Curves.Count + 1);
 			crvs.AddRange(sequence.Curves);
@@ -177,7 +177,7 @@ namespace ClayMeshing
 
 				if (builder.Clay == null)
 				{
-					return new ClayResult{ ErrorMessage2 = StringTable.GetString(1371) };
+					return new ClayResult{ ErrorMessage = StringTable.GetString(1371) };
 				}
 				ClayKernel.Geometry.Clay outClay = builder.Clay;
 				if (sequence.IsClosed)
@@ -187,7 +187,7 @@ namespace ClayMeshing
 					ClayResult offsetResult = ClayCutter.OffsetClay(outClay, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, (BitArray)null);
 					if (offsetResult.HasError)
 					{
-						return new ClayResult{ ErrorMessage2 = StringTable.GetString(1428) };
+						return new ClayResult{ ErrorMessage = StringTable.GetString(1428) };
 					}
 					outClay = offsetResult.Clays[0];
 				}
@@ -197,7 +197,7 @@ namespace ClayMeshing
 			}
 			catch (ClayCreatorException)
 			{
-				return new ClayResult{ ErrorMessage2 = StringTable.GetString(1371) };
+				return new ClayResult{ ErrorMessage = StringTable.GetString(1371) };
 			}
 		}
 

@@ -334,7 +334,7 @@ namespace ClayMeshing
                 parameters.TransitionWidth < RhinoDoc.ActiveDoc.ModelAbsoluteTolerance ||
                (!parameters.IsCapped && (parameters.TransitionSegmentsU < 3 || parameters.TransitionSegmentsV < 2)))
             {
-                return new ClayResult { ErrorMessage2 = StringTable.GetString(2650) };
+                return new ClayResult { ErrorMessage = StringTable.GetString(2650) };
             }
             else if (parameters.IsCapped)
             {
@@ -502,18 +502,18 @@ namespace ClayMeshing
         {
             if (profile.SideCount < 1)
             {
-                return new ClayResult { ErrorMessage2 = StringTable.GetString(2711) };
+                return new ClayResult { ErrorMessage = StringTable.GetString(2711) };
             }
 
             if (profile.StepCount < 1)
             {
-                return new ClayResult { ErrorMessage2 = StringTable.GetString(2786) };
+                return new ClayResult { ErrorMessage = StringTable.GetString(2786) };
             }
 
             if (profile.Scale < RhinoDoc.ActiveDoc.ModelAbsoluteTolerance ||
                 profile.Radius < RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)
             {
-                return new ClayResult { ErrorMessage2 = StringTable.GetString(2861) };
+                return new ClayResult { ErrorMessage = StringTable.GetString(2861) };
             }
 
             // The point grid is one larger than the step and side counts, because n segments need

@@ -63,7 +63,7 @@ namespace ClayMeshing {
             // before any points are built.
             if (settings.TrimSegmentsU < 1 || settings.TrimSegmentsV < 1) {
                 return new ClayResult {
-                    ErrorMessage2 = StringTable.GetString(2928)
+                    ErrorMessage = StringTable.GetString(2928)
                 };
             }
             Point3f[] points = BuildPlanarGridPoints(settings);
@@ -126,16 +126,16 @@ namespace ClayMeshing {
             // StartIndex is the divisor of the row step in BuildCurveSweepPoints, so it must be at
             // least 1.
             if (profile.StartIndex < 1) {
-                return new ClayResult { ErrorMessage2 = string.Format(StringTable.GetString(3058), profile.StartIndex)};
+                return new ClayResult { ErrorMessage = string.Format(StringTable.GetString(3058), profile.StartIndex)};
             }
             if (profile.PointCount < 1) {
-                return new ClayResult { ErrorMessage2 = string.Format(StringTable.GetString(3151), profile.PointCount)};
+                return new ClayResult { ErrorMessage = string.Format(StringTable.GetString(3151), profile.PointCount)};
             }
             CurveParameters built = CurveDivider.BuildCurveParameters(new List<Curve> { profile.ProfileCurve });
             CurveParameters parameters = built;
             Point3f[] points = BuildCurveSweepPoints(profile, parameters);
             if (points == null) {
-                return new ClayResult { ErrorMessage2 = StringTable.GetString(3324) };
+                return new ClayResult { ErrorMessage = StringTable.GetString(3324) };
             }
             int rowCount = profile.StartIndex + 1;
             if (profile.IsSelected) {
@@ -246,7 +246,7 @@ namespace ClayMeshing {
             }
             // Only the body itself is left, so there is nothing to join.
             if (clays.Count <= 1) {
-                return new ClayResult { ErrorMessage2 = StringTable.GetString(3236) };
+                return new ClayResult { ErrorMessage = StringTable.GetString(3236) };
             }
             return ClayCutter.JoinClays(clays.ToArray(), true, false);
         }
@@ -266,17 +266,17 @@ namespace ClayMeshing {
             // Check the points
             if (uCount < 2 || vCount < 2) {
                 return new ClayResult {
-                    ErrorMessage2 = StringTable.GetString(3265)
+                    ErrorMessage = StringTable.GetString(3265)
                 };
             }
             if (!points.Any()) {
                 return new ClayResult {
-                    ErrorMessage2 = StringTable.GetString(3324)
+                    ErrorMessage = StringTable.GetString(3324)
                 };
             }
             if (points.Length != uCount*vCount) {
                 return new ClayResult {
-                    ErrorMessage2 = StringTable.GetString(3324)
+                    ErrorMessage = StringTable.GetString(3324)
                 };
             }
             ClayMeshBuilder builder = new ClayMeshBuilder();

@@ -98,20 +98,20 @@ internal static partial class ClayFactory {
       // the revolved rows from collapsing onto each other.
       if (parameters.Profile==null || parameters.PointCount < 1 || parameters.StepCount < 1 ||
         parameters.SweepAngle < Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance){
-        return new ClayResult() {ErrorMessage2=StringTable.GetString(1483)};
+        return new ClayResult() {ErrorMessage=StringTable.GetString(1483)};
       }
 
       // Sampling works on a copy, so the caller's profile curve is left as given.
       var curves=new List<Curve>(1) { parameters.Profile.DuplicateCurve()};
       var curveParameters=CurveDivider.BuildCurveParameters(curves);
       if (curveParameters.HasError) {
-        return new ClayResult() { ErrorMessage2 = curveParameters.ErrorMessage2 };
+        return new ClayResult() { ErrorMessage = curveParameters.ErrorMessage };
       }
 
       Point3f[] points = BuildRotatedPoints(curveParameters,
         curves, parameters);
       if (points == null) {
-        return new ClayResult() { ErrorMessage2 = CurveDivider.SampleCurves(curveParameters, curves, parameters.PointCount, null).ErrorMessage2 };
+        return new ClayResult() { ErrorMessage = CurveDivider.SampleCurves(curveParameters, curves, parameters.PointCount, null).ErrorMessage };
       }
 
       // Adjacent segments share their end point, so only one extra column is added. With 3

@@ -23,7 +23,7 @@ namespace ClayMeshing {
 			Clay clay = SmoothEdgeVertices(points, indexLists, indexOffset, meshBuilder, builder);
 			if (clay == null) {
 				return new PlaneCollection {
-					ErrorMessage2 = StringTable.GetString(194),
+					ErrorMessage = StringTable.GetString(194),
 					Planes = planes
 				};
 			} else {
@@ -273,7 +273,7 @@ namespace ClayMeshing {
 		}
 		internal static ClayResult CreateBoxGeometry(FrameSettings settings) {
 			if(settings == null || settings.SegmentCountU < 1 || settings.SegmentCountV < 1 || settings.SegmentCountW < 1 || settings.X <= 0 || settings.Y <= 0 || settings.Thickness <= 0)
-				return new ClayResult { ErrorMessage2 = StringTable.GetString(223) };
+				return new ClayResult { ErrorMessage = StringTable.GetString(223) };
 			// The corners are given swapped; MakeValid reorders them into a proper min and max.
 			Point3d min =
 				new Point3d(settings.X / 2, settings.Y / 2, settings.Thickness / 2);
@@ -296,7 +296,7 @@ namespace ClayMeshing {
 			// Grid dimensions are cell counts; the builder takes one more vertex than cells in
 			// each direction.
 			if(settings.GridCountU < 1 || settings.GridCountV < 1)
-				return new ClayResult { ErrorMessage2 = StringTable.GetString(280) };
+				return new ClayResult { ErrorMessage = StringTable.GetString(280) };
 			ClayMeshBuilder meshBuilder = new ClayMeshBuilder(CreateGridPoints(settings),
 				settings.GridCountU + 1, settings.GridCountV + 1,
 				ClayMeshBuilder.WrapMode.None, -1, -1);

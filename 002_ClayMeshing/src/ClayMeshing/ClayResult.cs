@@ -223,7 +223,7 @@ namespace ClayMeshing
                 {
                     Result = new ClayResult
                     {
-                        ErrorMessage2 = StringTable.GetString(11794) + flipResult.ErrorMessage2
+                        ErrorMessage = StringTable.GetString(11794) + flipResult.ErrorMessage
                     };
                     return false;
                 }
@@ -267,14 +267,14 @@ namespace ClayMeshing
             {
                 Result = new ClayResult
                 {
-                    ErrorMessage2 = StringTable.GetString(11827)
+                    ErrorMessage = StringTable.GetString(11827)
                 };
                 return false;
             }
             offset = (Double)args[0];
             tolerance = (Double)args[1];
             smooth = (Boolean)args[2];
-            Result.ErrorMessage2 = "";
+            Result.ErrorMessage = "";
             return true;
         }
 

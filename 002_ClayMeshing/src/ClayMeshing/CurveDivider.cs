@@ -22,7 +22,7 @@ namespace ClayMeshing
 			{
 				return new SampledCurves
 				{
-					ErrorMessage2 = StringTable.GetString(3780)
+					ErrorMessage = StringTable.GetString(3780)
 				};
 			}
 			// Without offsets every curve keeps its own start point, so a zero offset is supplied
@@ -174,7 +174,7 @@ namespace ClayMeshing
 			{
 				return new CurveParameters
 				{
-					ErrorMessage2 = StringTable.GetString(3958)
+					ErrorMessage = StringTable.GetString(3958)
 				};
 			}
 			Curve referenceCurve = FindReferenceCurve(curves);
@@ -188,7 +188,7 @@ namespace ClayMeshing
 			{
 				result = new CurveParameters
 				{
-					ErrorMessage2 = StringTable.GetString(3999)
+					ErrorMessage = StringTable.GetString(3999)
 				};
 			}
 			return result;
@@ -222,7 +222,7 @@ namespace ClayMeshing
 				{
 					result = new CurveParameters
 					{
-						ErrorMessage2 = StringTable.GetString(4078)
+						ErrorMessage = StringTable.GetString(4078)
 					};
 				}
 			}

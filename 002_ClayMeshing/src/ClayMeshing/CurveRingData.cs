@@ -205,14 +205,14 @@ namespace ClayMeshing
                 }
                 else
                 {
-                    result = new ClayResult { ErrorMessage2 = StringTable.GetString(8664) };
+                    result = new ClayResult { ErrorMessage = StringTable.GetString(8664) };
                 }
                 Result = result;
                 return !Result.HasError;
             }
             catch (ClayCreatorException exception)
             {
-                Result = new ClayResult { ErrorMessage2 = exception.Message };
+                Result = new ClayResult { ErrorMessage = exception.Message };
                 return !Result.HasError;
             }
         }

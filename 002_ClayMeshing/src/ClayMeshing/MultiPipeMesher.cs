@@ -64,7 +64,7 @@ namespace ClayMeshing
         internal ClayResult Result
         {
             // A null mesh gives an error message, but the array still holds one null entry.
-            get { return new ClayResult { ErrorMessage2 = multiClay != null ? "" : StringTable.GetString(11927), Clays = new Clay[] { multiClay } }; }
+            get { return new ClayResult { ErrorMessage = multiClay != null ? "" : StringTable.GetString(11927), Clays = new Clay[] { multiClay } }; }
         }
 
         /// <summary>

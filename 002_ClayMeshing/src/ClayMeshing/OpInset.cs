@@ -192,7 +192,7 @@ namespace ClayMeshing
             {
                 Result = new ClayResult
                 {
-                    ErrorMessage2 = StringTable.GetString(11743)
+                    ErrorMessage = StringTable.GetString(11743)
                 };
                 return false;
             }
@@ -211,7 +211,7 @@ namespace ClayMeshing
             {
                 Result = new ClayResult
                 {
-                    ErrorMessage2 = StringTable.GetString(11743)
+                    ErrorMessage = StringTable.GetString(11743)
                 };
                 return false;
             }
@@ -228,7 +228,7 @@ namespace ClayMeshing
             {
                 Result = new ClayResult
                 {
-                    ErrorMessage2 = StringTable.GetString(11743)
+                    ErrorMessage = StringTable.GetString(11743)
                 };
                 return false;
             }
@@ -267,7 +267,7 @@ namespace ClayMeshing
             {
                 Result = new ClayResult
                 {
-                    ErrorMessage2 = StringTable.GetString(11743)
+                    ErrorMessage = StringTable.GetString(11743)
                 };
                 return false;
             }
@@ -277,7 +277,7 @@ namespace ClayMeshing
             {
                 Result = new ClayResult
                 {
-                    ErrorMessage2 = StringTable.GetString(11743)
+                    ErrorMessage = StringTable.GetString(11743)
                 };
                 return false;
             }

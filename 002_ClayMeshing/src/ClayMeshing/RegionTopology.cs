@@ -147,7 +147,7 @@ namespace ClayMeshing
                 return new ParameterGroupSet
 #pragma warning restore 612,618
                 {
-                    ErrorMessage2 = StringTable.GetString(3425),
+                    ErrorMessage = StringTable.GetString(3425),
                     SecondaryGroups = boundaries,
                     PrimaryGroups = regions
                 };
@@ -279,7 +279,7 @@ namespace ClayMeshing
             }
             return new IndexGroupSet
             {
-                ErrorMessage2 = StringTable.GetString(3506)
+                ErrorMessage = StringTable.GetString(3506)
             };
         }
 
@@ -304,7 +304,7 @@ namespace ClayMeshing
                 return new ParameterLookup
 #pragma warning restore 612,618
                 {
-                    ErrorMessage2 = StringTable.GetString(3593) + boundaryLoops.ErrorMessage2
+                    ErrorMessage = StringTable.GetString(3593) + boundaryLoops.ErrorMessage
                 };
             }
             var loops = boundaryLoops.InnerIndices;
@@ -324,8 +324,8 @@ namespace ClayMeshing
                 return new ParameterLookup
 #pragma warning restore 618,612
                 {
-                    ErrorMessage2 = StringTable.GetString(3593) +
-                                         selectionState.ErrorMessage2
+                    ErrorMessage = StringTable.GetString(3593) +
+                                         selectionState.ErrorMessage
                 };
             }
             var faceMask = selectionState.Bits;
@@ -538,7 +538,7 @@ namespace ClayMeshing
                     return new IndexGroupSet
 #pragma warning restore 612,618
                     {
-                        ErrorMessage2 = ordered.ErrorMessage2
+                        ErrorMessage = ordered.ErrorMessage
                     };
                 }
                 orderedEdges.Add(ordered.EndIndices);
@@ -620,7 +620,7 @@ namespace ClayMeshing
                                 return new IndexPair2
 #pragma warning restore 612,618
                                 {
-                                    ErrorMessage2 = StringTable.GetString(3699)
+                                    ErrorMessage = StringTable.GetString(3699)
                                 };
                             }
                             pending.Push(edgeIndex);

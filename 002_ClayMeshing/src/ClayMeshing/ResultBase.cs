@@ -5,21 +5,21 @@ namespace ClayMeshing
     /// </summary>
     internal abstract class ResultBase
     {
-        internal string ErrorMessage2;
+        internal string errorMessage;
 
         internal string ErrorMessage
         {
-            get { return ErrorMessage2; }
-            set { ErrorMessage2 = value; }
+            get { return errorMessage; }
+            set { errorMessage = value; }
         }
         internal ResultBase()
         {
-            ErrorMessage2 = string.Empty;
+            errorMessage = string.Empty;
         }
 
         internal ResultBase(ResultBase other)
         {
-            ErrorMessage2 = other.ErrorMessage2;
+            errorMessage = other.errorMessage;
         }
 
         internal virtual bool HasError
@@ -27,7 +27,7 @@ namespace ClayMeshing
             get
             {
                 // Null and empty both count as no error.
-                return !string.IsNullOrEmpty(ErrorMessage2);
+                return !string.IsNullOrEmpty(errorMessage);
             }
         }
     }

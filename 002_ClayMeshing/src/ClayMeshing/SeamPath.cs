@@ -98,14 +98,14 @@ namespace ClayMeshing
             
             if (startLoops.HasError)
             {
-                throw new System.InvalidOperationException(startLoops.ErrorMessage2);
+                throw new System.InvalidOperationException(startLoops.ErrorMessage);
             }
             
             IndexGroupSet endLoops = RegionTopology.ComputeBoundaryLoops(Clays.Last<ClayKernel.Geometry.Clay>(), edgeGroups[1]);
             
             if (endLoops.HasError)
             {
-                throw new System.InvalidOperationException(endLoops.ErrorMessage2);
+                throw new System.InvalidOperationException(endLoops.ErrorMessage);
             }
             
             // With no outer loop at either end, no guide curve or loft is built, and IsReversed

@@ -225,7 +225,7 @@ namespace ClayMeshing {
                     // overlap off the seam, so the merge stops with an error and no model.
                     if (directory.Directory.ContainsKey(key)) {
                         return new PairResult() {
-                            ErrorMessage2 = StringTable.GetString(5195)
+                            ErrorMessage = StringTable.GetString(5195)
                         };
                     }
                     directory.Directory.Add(key, nextEdge);

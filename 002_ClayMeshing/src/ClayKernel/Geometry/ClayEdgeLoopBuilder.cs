@@ -28,7 +28,7 @@ namespace ClayKernel
             IndexGroupSet loops = RegionTopology.ComputeBoundaryLoops(clay, border);
             if (loops.HasError)
             {
-                empty.ErrorMessage2 = loops.ErrorMessage2;
+                empty.ErrorMessage = loops.ErrorMessage;
                 return empty;
             }
             return loops;

@@ -10,7 +10,7 @@ namespace Clay4Rhino.App.Commands.Assistance
         internal static SelectionState VertexFaces(this Clay clay, int vertexIndex)
         {
             if (vertexIndex < 0 || vertexIndex >= clay.Vertices.Length)
-                return new SelectionState { ErrorMessage2 = "Vertex index out of range" };
+                return new SelectionState { ErrorMessage = "Vertex index out of range" };
             return new SelectionState { Indices = clay.CollectUniqueVertexFaces(vertexIndex) };
         }
     }
