@@ -411,7 +411,8 @@ namespace Clayoo.Tests
             using (ClayooHost.Panel("Escape", PanelOK))
                 clay = Created("ClayBezel", Ids(new Circle(Plane.WorldXY, 3).ToNurbsCurve()) + " DomeHeight 1 Escape");
             Assert.Equal((64, 64, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
-            Assert.Equal("-4.414,-4.414,-3.911 4.414,4.414,1.283", Bounds(clay));
+            // The circle's diagonal over the default 3 scales every length by 2.828: thickness 1.2 to 3.394.
+            Assert.Equal("-4.414,-4.414,-3.394 4.414,4.414,1.283", Bounds(clay));
         }
 
         [Fact]
@@ -454,6 +455,30 @@ namespace Clayoo.Tests
 
             var closed = ((ClayObjectBase)doc.Objects.Find(clayObject.Id)).PrimitiveClay;
             Assert.Equal((8, 6, 0), (closed.Vertices.Length, closed.Faces.Length, Naked(closed)));
+        }
+
+        [Fact]
+        public void AppendFaceBridgesTheEdgesPickedOnTwoClayObjects()
+        {
+            var doc = ClayooHost.Start();
+            // A square of 4 vertices at the foot, a strip of 6 above it; the edge from x 0 to 1 on y 0 picked on each.
+            Func<int, double, ClayObjectBase> sheet = (n, z) =>
+            {
+                var mesh = new Mesh();
+                for (int i = 0; i <= n; i++) { mesh.Vertices.Add(i, 0, z); mesh.Vertices.Add(i, 1, z); }
+                for (int i = 0; i < n; i++) mesh.Faces.AddFace(2 * i, 2 * i + 2, 2 * i + 3, 2 * i + 1);
+                var clayObject = ClayObjectBuilder.CreateClayObject(new Clay(mesh), VisualizationMode.Basic, 1, null);
+                doc.Objects.AddRhinoObject(clayObject);
+                return Picked(clayObject, SelectionMode.Edge, c => Enumerable.Range(0, c.Edges.Length)
+                    .Where(e => new[] { c.Edges[e].I, c.Edges[e].J }.All(v => c.Vertices[v].Location.Y == 0 && c.Vertices[v].Location.X <= 1)));
+            };
+            var foot = sheet(1, 0);
+            sheet(2, 3);
+            Typed("ClayAppendFace");
+
+            var bridged = ((ClayObjectBase)doc.Objects.Find(foot.Id)).PrimitiveClay;
+            var face = bridged.Faces.Single(f => f.Vertices.Select(v => bridged.Vertices[v].Location.Z).Distinct().Count() == 2);
+            Assert.Equal("0,0,0 1,0,3", Bounds(face.Vertices.Select(v => (Point3d)bridged.Vertices[v].Location)));
         }
 
         [Fact]
@@ -550,6 +575,24 @@ namespace Clayoo.Tests
             // 200 x 100 x 50 pixels, 52.917 x 26.458 x 13.229 millimetres, centred on the origin.
             Assert.Equal(6, mesh.Faces.Count);
             Assert.Equal("-26.458,-13.229,0 26.458,13.229,13.229", Bounds(mesh.Vertices.ToPoint3dArray()));
+        }
+
+        [Fact]
+        public void BluePrintReloadsEachEmbeddedImageWhenItsFileIsGone()
+        {
+            // A saved blueprint whose top and side image files are gone; the bitmaps it embeds are 20 and 30 wide.
+            Func<int, byte[]> bitmap = w => { using (var b = new Bitmap(w, 10)) using (var s = new System.IO.MemoryStream()) { b.Save(s, System.Drawing.Imaging.ImageFormat.Bmp); return s.ToArray(); } };
+            var mesh = new Mesh();
+            mesh.SetUserString(BluePrintMeshObject.ClayooBluePrints, BluePrintMeshObject.ClayooBluePrint);
+            foreach (var (wall, width) in new[] { ("Top", 20), ("Side", 30) })
+            {
+                mesh.UserDictionary.Set(wall, "/gone/" + wall + ".png");
+                mesh.UserDictionary.Set(wall + "Image", bitmap(width));
+            }
+            Assert.True(BluePrintMeshObject.TryFromMesh(mesh, out var blueprint));
+            using (var top = new Bitmap(blueprint.Parameters.TopPath))
+            using (var side = new Bitmap(blueprint.Parameters.SidePath))
+                Assert.Equal((20, 30), (top.Width, side.Width));
         }
 
         [Fact]

@@ -57,7 +57,7 @@ namespace Clayoo.Tests
         {
             var p = BoxParameters.FromRhinoDefaults();
             p.Plane.Origin = new Point3d(0, 0, z);
-            return ReplayStateFactory.Compute(p).Clays3[0];
+            return ReplayStateFactory.Compute(p).Clays[0];
         }
 
         /// <summary>A clay object (the box by default) added to the document with the components picked in the mode.</summary>
@@ -80,7 +80,7 @@ namespace Clayoo.Tests
         private static IEnumerable<int> Edges(Clay c, Func<Point3d, Point3d, bool> ends) =>
             Enumerable.Range(0, c.Edges.Length).Where(e => ends(At(c, c.Edges[e].I), At(c, c.Edges[e].J)) || ends(At(c, c.Edges[e].J), At(c, c.Edges[e].I)));
         private static IEnumerable<int> Vertices(Clay c, Func<Point3d, bool> at) => Enumerable.Range(0, c.Vertices.Length).Where(v => at(At(c, v)));
-        private static Clay Without(Clay c, Func<Point3d, bool> centre) => ClayMeshing.ClayCutter.DeleteElements(c, Faces(c, centre).ToList(), DeleteType.Faces).Clays3[0];
+        private static Clay Without(Clay c, Func<Point3d, bool> centre) => ClayMeshing.ClayCutter.DeleteElements(c, Faces(c, centre).ToList(), DeleteType.Faces).Clays[0];
         private static IEnumerable<int> Naked(Clay c) => Enumerable.Range(0, c.Edges.Length).Where(e => c.Edges[e].FacesAdj == 1);
         private static BoundingBox Bounds(Clay c) => new BoundingBox(c.Vertices.Select(v => (Point3d)v.Location));
         private static ClayObjectBase InDoc(ClayObjectBase box) => (ClayObjectBase)RhinoDoc.ActiveDoc.Objects.Find(box.Id);
@@ -133,6 +133,17 @@ namespace Clayoo.Tests
         }
 
         [Fact]
+        public void ExtrudeRefusesAClosedGuideCurve()
+        {
+            var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3 && p.Y > 0));
+            var circle = RhinoDoc.ActiveDoc.Objects.AddCurve(new Circle(new Plane(new Point3d(0, 1.5, 3), Vector3d.XAxis), 2).ToNurbsCurve());
+            added.Add(circle);
+            // The closed curve is refused, so the faces go straight up as without one.
+            Assert.Equal(Result.Success, Run<ClayExtrude>("ExtrudeMode Individual Height 2 Curve " + circle + " Enter"));
+            Assert.Equal(5, Bounds(InDoc(box).PrimitiveClay).Max.Z, 3);
+        }
+
+        [Fact]
         public void InsetMakesAFaceInsideEachSelectedOne()
         {
             var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3 && p.Y > 0));
@@ -146,7 +157,7 @@ namespace Clayoo.Tests
         [Fact]
         public void UnifyNormalsTurnsAFlippedFaceBackOut()
         {
-            var box = Box(SelectionMode.Object, All, ClayMeshing.ClayCutter.FlipFaces(BoxClay(), new List<int> { 5 }).Clays3[0]);
+            var box = Box(SelectionMode.Object, All, ClayMeshing.ClayCutter.FlipFaces(BoxClay(), new List<int> { 5 }).Clays[0]);
             Assert.False(Outward(box.PrimitiveClay, 5));
             Assert.Equal(Result.Success, Run<ClayUnifyNormals>());
             var c = InDoc(box).PrimitiveClay;
@@ -165,6 +176,18 @@ namespace Clayoo.Tests
             // The cage is pushed out so that its smoothed surface lies on the sphere.
             var smooth = ClayMeshing.Subdivider.SubdivideLevels(New(before).Single().PrimitiveClay, null, 0, 2);
             Assert.All(smooth.Vertices.Take(26), v => Assert.InRange(((Point3d)v.Location).DistanceTo(new Point3d(20, 0, 0)), 9.5, 10.5));
+        }
+
+        [Fact]
+        public void WrapCancelledAtTheOptionsLeavesTheClayAsItWas()
+        {
+            var box = Box(SelectionMode.Object, All);
+            var sphere = RhinoDoc.ActiveDoc.Objects.AddMesh(Mesh.CreateFromSphere(new Sphere(new Point3d(20, 0, 0), 10), 24, 24));
+            added.Add(sphere);
+            var before = Ids();
+            Assert.Equal(Result.Cancel, Run<ClayWrap>(sphere + " Escape"));
+            Assert.Empty(New(before));
+            Assert.Equal(new BoundingBox(-3, -3, -3, 3, 3, 3), Bounds(InDoc(box).PrimitiveClay));
         }
 
         [Fact]
@@ -253,6 +276,20 @@ namespace Clayoo.Tests
             var c = InDoc(box).PrimitiveClay;
             Assert.Equal(0, Bounds(c).Max.Z, 3);
             Assert.Equal(9 + 8, Vertices(c, p => p.Z == 0).Count());
+        }
+
+        [Fact]
+        public void ProjectToPlaneTakesTheSavedCPlaneAfterACancelledLine()
+        {
+            var box = Box(SelectionMode.Face, c => Faces(c, p => p.Z == 3));
+            var viewport = RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport;
+            var saved = viewport.ConstructionPlane();
+            viewport.SetConstructionPlane(new Plane(new Point3d(0, 0, 1), Vector3d.ZAxis));
+            // Interactive: the line option shows a camera-facing plane while its line is asked for.
+            using (ClayooHost.BehindTheCheck())
+                Assert.Equal(Result.Success, ClayooHost.Run("_ClayProjectToPlane SetPlaneByLine Escape CPlane"));
+            viewport.SetConstructionPlane(saved);
+            Assert.Equal(1, Bounds(InDoc(box).PrimitiveClay).Max.Z, 3);
         }
 
         [Fact]

@@ -55,6 +55,11 @@ namespace Clayoo.Tests
             var clays = Out(component).Select(o => ((ClayObjectBase)o).GetClay()).ToList();
             Assert.All(clays, clay => Assert.Equal(new Point3d(10, 20, 30), clay.GetBoundingBox().Max));
             Assert.Equal(new[] { 2, 3 }, clays.Select(clay => clay.Vertices.Count(v => v.Location.Y == 0 && v.Location.Z == 0) - 1));
+            // On a plane turned about Z the clay's corners are the turned box's corners.
+            box = new Box(new Plane(Point3d.Origin, new Vector3d(1, 1, 0), new Vector3d(-1, 1, 0)), new Interval(0, 10), new Interval(0, 20), new Interval(0, 30));
+            Assert.True(ComponentSolver.Solve(component, "Box", box));
+            var turned = OutClay(component);
+            Assert.All(box.GetCorners(), c => Assert.Contains(turned.Vertices, v => ((Point3d)v.Location).DistanceTo(c) < 1e-3));
         }
 
         [Fact]
@@ -127,6 +132,9 @@ namespace Clayoo.Tests
             Assert.Equal(10, bb.Diagonal.Z, 3);
             Assert.Equal(8, bb.Diagonal.X, 1);
             Assert.Equal(40, clay.Faces.Length);
+            // Closed, the two curves loft back to the first.
+            Assert.True(ComponentSolver.Solve(component, "Curves", circles, "Segments", 8, "Segments Along", 5, "Closed", true));
+            Assert.Equal(10, OutClay(component).GetBoundingBox().Diagonal.Z, 3);
         }
 
         [Fact]
@@ -223,6 +231,22 @@ namespace Clayoo.Tests
             var component = new ComponentDecomposeVertices();
             Assert.True(ComponentSolver.Solve(component, "Clay Object", ClayPlane(3, 3)));
             Assert.Equal(new[] { 16, 0, 12, 4, 4, 12 }, Enumerable.Range(0, 6).Select(i => Out(component, i).Count));
+        }
+
+        [Fact]
+        public void DecomposeVerticesFlagsTheEndsOfAnEdgeOfFourFacesNonManifold()
+        {
+            ClayooHost.Start();
+            var mesh = new Mesh();
+            mesh.Vertices.Add(0, 0, 0);
+            mesh.Vertices.Add(0, 0, 1);
+            foreach (var d in new[] { Vector3d.XAxis, Vector3d.YAxis, -Vector3d.XAxis, -Vector3d.YAxis })
+                mesh.Faces.AddFace(0, mesh.Vertices.Add(new Point3d(d)), mesh.Vertices.Add(new Point3d(d) + Vector3d.ZAxis), 1);
+            var convert = new ComponentClayConvertMesh();
+            Assert.True(ComponentSolver.Solve(convert, "Mesh", mesh));
+            var component = new ComponentDecomposeVertices();
+            Assert.True(ComponentSolver.Solve(component, "Clay Object", Out(convert).Single()));
+            Assert.Equal(new object[] { 0, 1 }, Out(component, 1));
         }
 
         [Fact]

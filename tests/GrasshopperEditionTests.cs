@@ -39,6 +39,8 @@ namespace Clayoo.Tests
             var pieces = Output(component, 0).Cast<ClayObjectBase>().Select(piece => piece.GetClay()).ToList();
             Assert.Equal(6, pieces.Count);
             Assert.All(pieces, piece => Assert.Equal((1, 4), (piece.Faces.Length, piece.Vertices.Length)));
+            // Each corner lists the two edges that end at it.
+            Assert.All(pieces, piece => Assert.All(Enumerable.Range(0, 4), v => Assert.All(piece.Vertices[v].Edges, e => Assert.Contains(v, new[] { piece.Edges[e].I, piece.Edges[e].J }))));
         }
 
         [Fact]
@@ -95,6 +97,17 @@ namespace Clayoo.Tests
             var component = new ComponentClayShell();
             Assert.True(ComponentSolver.Solve(component, "Clay Object", Box(), "Faces Indices", 0, "Distance", 1.0));
             Assert.Equal((14, 16), (Result(component).Faces.Length, Result(component).Vertices.Length));
+        }
+
+        [Fact]
+        public void ShellThickensTheWholePlaneWithoutFaces()
+        {
+            ClayooHost.Start();
+            var plane = new ComponentClayPlane();
+            ComponentSolver.Solve(plane, "Segments X", 2, "Segments Y", 2);
+            var component = new ComponentClayShell();
+            Assert.True(ComponentSolver.Solve(component, "Clay Object", Output(plane, 0).Single(), "Distance", 1.0));
+            Assert.Equal((16, 18), (Result(component).Faces.Length, Result(component).Vertices.Length));
         }
 
         [Fact]

@@ -135,6 +135,25 @@ namespace Clayoo.Tests
         }
 
         [Fact]
+        public void ReopenedProjectKeepsItsDeletedBase()
+        {
+            // A project saved with its base deleted, reopened as from the project selector.
+            RhinoDoc doc = ClayooHost.Start();
+            EmbossContext.Instance.Project = new EmbossProject(20, 20, 41, 41, ProjectCapType.None) { DeleteBase = true };
+            Mesh output = Mesh.CreateFromSphere(new Sphere(Point3d.Origin, 1), 8, 8);
+            Assert.True(RhinoEmbossMainUserControl.SaveInfoToRhinoObj(output, Guid.Empty));
+            Guid id = doc.Objects.AddMesh(output);
+            EmbossContext.Instance.Project = null;
+            using (new RhinoEmbossMainUserControl(doc.Objects.Find(id)))
+            {
+                // Refreshed, it is still without base.
+                Compute(EmbossContext.Instance.Project);
+                Assert.True(float.IsNaN(HeightAt(EmbossContext.Instance.Project, 9, 9)));
+            }
+            doc.Objects.Delete(id, true);
+        }
+
+        [Fact]
         public void DecimatorRemovesHalfTheTrianglesOfAMesh()
         {
             RhinoDoc doc = ClayooHost.Start();
@@ -255,6 +274,10 @@ namespace Clayoo.Tests
             ClayooPlugInTests.Answering(() => read = new BrushLibrary().FindByName("Peak")?.Curve);
             Assert.Equal(brush.Curve.GetBoundingBox(true), read.GetBoundingBox(true));
             Assert.Equal(brush.Curve.PointAt(brush.Curve.Domain.Mid), read.PointAt(read.Domain.Mid));
+            // An outline drawn in a side view is laid on the XY plane and fitted to the unit square.
+            BoundingBox side = new BrushTemplate(new PolylineCurve(new[] { new Point3d(0, 0, 0), new Point3d(0, 1, 3), new Point3d(0, 4, 0) }), "Side").Curve.GetBoundingBox(true);
+            Assert.Equal(1.0, side.Max.X - side.Min.X, 6);
+            Assert.Equal(1.0, side.Max.Y - side.Min.Y, 6);
             Directory.Delete(folder, true);
         }
 

@@ -55,8 +55,8 @@ namespace Gumballs
 
       internal override bool HasPlaneChanged()
       {
-         var t = GetTransform();
-         return (!t.Equals(
+         var transform = GetTransform();
+         return (!transform.Equals(
             Transform.Identity));
       }
 
@@ -151,41 +151,41 @@ namespace Gumballs
          return vAxis > 0 ? zoneDrag.Length : -zoneDrag.Length;
       }
 
-      public void MoveHandle(Vector3d zoneDrag, double num)
+      public void MoveHandle(Vector3d zoneDrag, double distance)
       {
-         // Unitize normalises this local copy in place, so in the planar and uniform cases num is
+         // Unitize normalises this local copy in place, so in the planar and uniform cases distance is
          // a distance along the drag direction.
-         var u = zoneDrag.Unitize();
+         zoneDrag.Unitize();
 
          switch (_gumballMode)
          {
             case DragMode.X:
                _pointX_User = new Point3d(_pointX[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewportID]);
-               _pointX_User.Transform(Rhino.Geometry.Transform.Translation(_plane.XAxis * num));
+               _pointX_User.Transform(Rhino.Geometry.Transform.Translation(_plane.XAxis * distance));
                break;
             case DragMode.Y:
                _pointY_User = new Point3d(_pointY[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewportID]);
-               _pointY_User.Transform(Rhino.Geometry.Transform.Translation(_plane.YAxis * num));
+               _pointY_User.Transform(Rhino.Geometry.Transform.Translation(_plane.YAxis * distance));
                break;
             case DragMode.Z:
                _pointZ_User = new Point3d(_pointZ[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewportID]);
-               _pointZ_User.Transform(Rhino.Geometry.Transform.Translation(_plane.ZAxis * num));
+               _pointZ_User.Transform(Rhino.Geometry.Transform.Translation(_plane.ZAxis * distance));
                break;
             case DragMode.Normal:
                _pointNormal_User = new Point3d(_pointNormalDictionnary[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewportID]);
-               _pointNormal_User.Transform(Rhino.Geometry.Transform.Translation(zoneDrag * num));
+               _pointNormal_User.Transform(Rhino.Geometry.Transform.Translation(zoneDrag * distance));
                break;
             case DragMode.XY:
                _pointXy_User = new Point3d(XyPlaneOrigins[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Id]);
-               _pointXy_User.Transform(Rhino.Geometry.Transform.Translation(zoneDrag * num));
+               _pointXy_User.Transform(Rhino.Geometry.Transform.Translation(zoneDrag * distance));
                break;
             case DragMode.YZ:
                _pointYz_User = new Point3d(YzPlaneOrigins[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Id]);
-               _pointYz_User.Transform(Rhino.Geometry.Transform.Translation(zoneDrag * num));
+               _pointYz_User.Transform(Rhino.Geometry.Transform.Translation(zoneDrag * distance));
                break;
             case DragMode.ZX:
                _pointZx_User = new Point3d(ZxPlaneOrigins[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Id]);
-               _pointZx_User.Transform(Rhino.Geometry.Transform.Translation(zoneDrag * num));
+               _pointZx_User.Transform(Rhino.Geometry.Transform.Translation(zoneDrag * distance));
                break;
             default:
                // DragMode.None has no handle to move.
@@ -364,10 +364,10 @@ namespace Gumballs
          }
 
          Point3d a, b;
-         var curve1 = new LineCurve(frustrumRays, userFrustrumArrow);
+         var guideLine = new LineCurve(frustrumRays, userFrustrumArrow);
          // a lies on the gumball guide line and b on the mouse ray. a becomes the dragged handle's
          // user point.
-         curve1.ClosestPoints(new LineCurve(_frustrumLine), out a, out b);
+         guideLine.ClosestPoints(new LineCurve(_frustrumLine), out a, out b);
 
          _vector = a - b;
 
@@ -474,17 +474,17 @@ namespace Gumballs
 
          if (_dialogOnX)
          {
-            _pointNormal_User = new Point3d(_pointX[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Id]);
+            _pointX_User = new Point3d(_pointX[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Id]);
             _pointX_User.Transform(Transform.Scale(_plane, _gumballDlg.Num, 0, 0));
          }
          else if (_dialogOnY)
          {
-            _pointNormal_User = new Point3d(_pointY[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Id]);
+            _pointY_User = new Point3d(_pointY[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Id]);
             _pointY_User.Transform(Transform.Scale(_plane, 0, _gumballDlg.Num, 0));
          }
          else if (_dialogOnZ)
          {
-            _pointNormal_User = new Point3d(_pointZ[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Id]);
+            _pointZ_User = new Point3d(_pointZ[RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.Id]);
             _pointZ_User.Transform(Transform.Scale(_plane, 0, 0, _gumballDlg.Num));
          }
          //free

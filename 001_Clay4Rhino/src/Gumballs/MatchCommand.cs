@@ -69,7 +69,7 @@ namespace Gumballs
             // If matching fails, the unmatched object stays in the list and is still added back.
             if(!ch.HasError)
             {
-              _viewModel.ClayObjects[i] = ClayMeshBuilder.CreateClayObject(ch.Clays3[0], _viewModel.ClayObjects[i].ViewMode,_viewModel.ClayObjects[i].SmoothLevel,
+              _viewModel.ClayObjects[i] = ClayMeshBuilder.CreateClayObject(ch.Clays[0], _viewModel.ClayObjects[i].ViewMode,_viewModel.ClayObjects[i].SmoothLevel,
                 _viewModel.ClayObjects[i].GetSymmetryInfo());
             }
           }
@@ -90,9 +90,9 @@ namespace Gumballs
           return Result.Success;
         }
       }
-      foreach (Guid vCon in hiddenObjectIds)
+      foreach (Guid hiddenId in hiddenObjectIds)
       {
-        RhinoDoc.ActiveDoc.Objects.Show(vCon,
+        RhinoDoc.ActiveDoc.Objects.Show(hiddenId,
           true);
       }
       // A confirm without a view model also lands here and is reported as Failure.
@@ -103,7 +103,14 @@ namespace Gumballs
       doc, RunMode mode)
     {
       if (base.RunCommand(doc, mode) != Result.Success)
+      {
+        foreach (Guid hiddenId in hiddenObjectIds)
+        {
+          RhinoDoc.ActiveDoc.Objects.Show(hiddenId,
+            true);
+        }
         return Result.Failure;
+      }
       GetResult result = GetResult.NoResult;
       // Runs until Cancel or Enter. A custom message can end the loop through the result it
       // returns.

@@ -115,7 +115,7 @@ namespace Gumballs
             ComponentIndex[] selectedComponents = base.GetSelectedSubObjects();
             if (selectedComponents != null && selectedComponents.Length != 0)
             {
-                SymmetrySelection2 selection = ClayMeshing.SymmetrySelector.BuildSymmetryMap(this.GetSelectionData().Item1, SelectionCallback.Instance.SelectionMode, this.SymmetryInfo, this._symmetricClay);
+                SymmetryGroupMap selection = ClayMeshing.SymmetrySelector.BuildSymmetryMap(this.GetSelectionData().Item1, SelectionCallback.Instance.SelectionMode, this.SymmetryInfo, this._symmetricClay);
                 childMap = selection.GroupIdsByKey();
             }
 
@@ -123,6 +123,7 @@ namespace Gumballs
             // SymmetryInfo is passed by ref, so the factory may replace the instance held by this
             // field.
             _primitive = PrimitiveFactory.CreatePrimitive(this._symmetricClay, ref this.SymmetryInfo);
+            this._dualMappings = null;
 
             if (childMap != null)
             {
@@ -161,7 +162,7 @@ namespace Gumballs
                 this.GenerateDualMappings();
             }
 
-            SymmetrySelection2 gripsBySymmetricParentAndMirrorAxis = ClayMeshing.SymmetrySelector.BuildVertexSymmetryMap(usedGrips, this._symmetricClay.Vertices.Length, this.SymmetryInfo);
+            SymmetryGroupMap gripsBySymmetricParentAndMirrorAxis = ClayMeshing.SymmetrySelector.BuildVertexSymmetryMap(usedGrips, this._symmetricClay.Vertices.Length, this.SymmetryInfo);
 
             // A null grouping moves nothing.
             if (gripsBySymmetricParentAndMirrorAxis == null)
@@ -297,6 +298,7 @@ namespace Gumballs
             // The primitive is derived from the stored clay, so it is rebuilt after the morph,
             // before the base handles its own data.
             _primitive = PrimitiveFactory.CreatePrimitive(this._symmetricClay, ref this.SymmetryInfo);
+            this._dualMappings = null;
             base.OnSpaceMorph(morph);
         }
 

@@ -239,7 +239,7 @@ namespace Gumballs
             if (symmetry.HasSymmetry)
             {
                 faces = ClayMeshing.SymmetrySelector.ComputeSymmetricSelection(clay, symmetry, _selection, SelectionMode.Face).Item1;
-                SymmetrySelection2 map = ClayMeshing.SymmetrySelector.BuildSymmetryMap(_selection, SelectionMode.Face, symmetry, clay);
+                SymmetryGroupMap map = ClayMeshing.SymmetrySelector.BuildSymmetryMap(_selection, SelectionMode.Face, symmetry, clay);
                 SymmetrySelectionType selectionType = map == null ? SymmetrySelectionType.MultipleSet : map.GetSelectionType();
                 if (selectionType != SymmetrySelectionType.MultipleSet)
                 {
@@ -257,7 +257,7 @@ namespace Gumballs
             if (!operation.ExecuteWith(false, 1, distance, null, 0.0, false, direction) || !operation.Execute())
                 return false;
 
-            ClayObjectBase extruded = ClayMeshBuilder.CreateClayObject(operation.Output.Clays3[0], clayObject.ViewMode, clayObject.SmoothLevel, symmetry);
+            ClayObjectBase extruded = ClayMeshBuilder.CreateClayObject(operation.Output.Clays[0], clayObject.ViewMode, clayObject.SmoothLevel, symmetry);
             extruded.Attributes = clayObject.Attributes.Duplicate();
 
             List<int> selection = operation.VertexIndices;

@@ -273,7 +273,7 @@ namespace ClayMeshing {
                     {
                         double u, v;
                         Rhino.Geometry.Point3f ptf = clay.Vertices[vindex].Location;
-                        bool found = informationalPlane.ClosestParameter((Rhino.Geometry.Point3d) ptf, out u, out v);
+                        informationalPlane.ClosestParameter((Rhino.Geometry.Point3d) ptf, out u, out v);
                         Rhino.Geometry.Point3d planePoint = informationalPlane.PointAt(u, v);
 
                         if (!(((Rhino.Geometry.Point3d) ptf - planePoint).Length <= Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance))
@@ -361,8 +361,8 @@ namespace ClayMeshing {
             switch (mode)
             {
                 // Object mode always yields the single index 0.
-                case ClayKernel.SelectionMode.Object: var dhullset = new List<int>(1) { 0 };
-                    return new SelectionState(){Bits = ToBitArray(dhullset, 1), Indices = dhullset};
+                case ClayKernel.SelectionMode.Object: var objectIndices = new List<int>(1) { 0 };
+                    return new SelectionState(){Bits = ToBitArray(objectIndices, 1), Indices = objectIndices};
 
                 case ClayKernel.SelectionMode.Face: return VerticesToFaces(clay, vertexIndices, includePartial);
 
@@ -737,20 +737,20 @@ namespace ClayMeshing {
 
         private static SelectionState FacesToEdges(ClayKernel.Geometry.Clay clay, System.Collections.Generic.List<int> faceIndices)
         {
-            HashSet<int> muset = new HashSet<int>();
+            HashSet<int> edgeSet = new HashSet<int>();
             foreach (var index in faceIndices)
             {
                 Face thisface = clay.Faces[index];
 
                 for (int i = 0; i < thisface.CurrentEdges; ++i)
                 {
-                    muset.Add(thisface.Edges[i]);
+                    edgeSet.Add(thisface.Edges[i]);
                 }
             }
 
             // HashSet order carries into Indices, so no particular order is promised.
-            var muset2 = muset.ToList();
-            return new SelectionState(){Indices = muset2, Bits = ToBitArray(muset2, clay.Edges.Length)};
+            var edges = edgeSet.ToList();
+            return new SelectionState(){Indices = edges, Bits = ToBitArray(edges, clay.Edges.Length)};
         }
 
         private static bool TryGetLoopStart(ClayKernel.Geometry.Clay clay, System.Collections.Generic.List<int> edgeLoop, out int first, out int second)
@@ -841,31 +841,31 @@ namespace ClayMeshing {
 
         internal static SelectionState FloodFillRegion(ClayKernel.Geometry.Clay clay, System.Collections.Generic.List<int> selection)
         {
-            System.Collections.Generic.Stack<int> S = new System.Collections.Generic.Stack<int>(selection);
+            System.Collections.Generic.Stack<int> pendingEdges = new System.Collections.Generic.Stack<int>(selection);
             System.Collections.BitArray visitedEdges = new System.Collections.BitArray(clay.Edges.Length);
 
-            while (S.Count > 0)
+            while (pendingEdges.Count > 0)
             {
                 // A fresh stamp per seed keeps the face stamps of an earlier seed's walk from
                 // blocking this one.
                 System.UInt32 stamp = clay.NextVisitStamp();
-                int edgeIndex = S.Pop();
+                int edgeIndex = pendingEdges.Pop();
 
                 // AddToRegion appends to the list passed in as selection, which is also the list
                 // returned, so the caller's list grows.
                 if (AddToRegion(clay, ref visitedEdges, ref selection, edgeIndex, stamp))
                 {
-                    System.Collections.Generic.Stack<int> E = GetNextRegionEdges(clay, visitedEdges, edgeIndex, stamp);
+                    System.Collections.Generic.Stack<int> regionEdges = GetNextRegionEdges(clay, visitedEdges, edgeIndex, stamp);
 
-                    while (E.Count > 0)
+                    while (regionEdges.Count > 0)
                     {
-                        int ei = E.Pop();
+                        int ei = regionEdges.Pop();
                         if (AddToRegion(clay, ref visitedEdges, ref selection, ei, stamp))
                         {
                             System.Collections.Generic.Stack<int> thisEtoPush = GetNextRegionEdges(clay, visitedEdges, ei, stamp);
                             foreach (var ethis in thisEtoPush)
                             {
-                                E.Push(ethis);
+                                regionEdges.Push(ethis);
                             }
                         }
                     }
@@ -952,13 +952,13 @@ namespace ClayMeshing {
 
         internal static SelectionState ExtractEdgeRegion(ClayKernel.Geometry.Clay clay, System.Collections.Generic.List<int> edgeIndices)
         {
-            System.Collections.Generic.Stack<int> S = new System.Collections.Generic.Stack<int>(edgeIndices);
+            System.Collections.Generic.Stack<int> pendingEdges = new System.Collections.Generic.Stack<int>(edgeIndices);
             System.Collections.Generic.List<int> outputList = new List<int>();
             System.Collections.BitArray retedges = new System.Collections.BitArray(clay.Edges.Length);
 
-            while (S.Count > 0)
+            while (pendingEdges.Count > 0)
             {
-                int currentLine = S.Pop();
+                int currentLine = pendingEdges.Pop();
                 Edge thislineEdge = clay.Edges[currentLine];
                 if (!retedges[currentLine])
                 {
@@ -1103,10 +1103,10 @@ namespace ClayMeshing {
                 Edge curEdge = clay.Edges[edgeindex];
                 Rhino.Geometry.Point3f pi3F = clay.Vertices[curEdge.I].Location;
                 Rhino.Geometry.Point3f pj3F = clay.Vertices[curEdge.J].Location;
-                // Both points keep only their Z, so the measured length is the height difference
-                // of the edge ends. An edge from z=1 to z=3 measures 2 whatever its X and Y.
-                Rhino.Geometry.Point3d iXYTransform = new Rhino.Geometry.Point3d(0, 0, pi3F.Z);
-                Rhino.Geometry.Point3d jXYTransform = new Rhino.Geometry.Point3d(0, 0, pj3F.Z);
+                // Both points are projected to the XY plane, so the measured length ignores the
+                // height of the edge ends. An edge from (0,0,1) to (2,0,3) measures 2.
+                Rhino.Geometry.Point3d iXYTransform = new Rhino.Geometry.Point3d(pi3F.X, pi3F.Y, 0);
+                Rhino.Geometry.Point3d jXYTransform = new Rhino.Geometry.Point3d(pj3F.X, pj3F.Y, 0);
                 var xydist = iXYTransform.DistanceTo(jXYTransform);
 
                 curLengths.Add(xydist);
@@ -1216,11 +1216,10 @@ namespace ClayMeshing {
                 for (int i = 0; i < clay.Vertices[vIndex].CurrentEdges; ++i)
                 {
                     Edge curEdge = clay.Edges[clay.Vertices[vIndex].Edges[i]];
-                    // Neighbours are tested against the original selection only; vertices added in
-                    // this pass are not consulted.
+                    // A neighbour already selected or added in this pass is not added again.
                     if (curEdge.I != vIndex)
                     {
-                        if (!selectedBits[curEdge.I])
+                        if (!selectedBits[curEdge.I] && !outputBits[curEdge.I])
                         {
                             outputSet.Add(curEdge.I);
                             outputBits[curEdge.I] = true;
@@ -1229,7 +1228,7 @@ namespace ClayMeshing {
 
                     if (curEdge.J != vIndex)
                     {
-                        if (!selectedBits[curEdge.J])
+                        if (!selectedBits[curEdge.J] && !outputBits[curEdge.J])
                         {
                             outputSet.Add(curEdge.J);
                             outputBits[curEdge.J] = true;
@@ -1245,32 +1244,32 @@ namespace ClayMeshing {
         {
             // With includePartial set, every face touching a selected vertex is taken and then
             // turned back into its vertices. The vertex set thus grows by the faces around it.
-            SelectionState get_pre_fillholes = ExpandToMode(clay, ClayKernel.SelectionMode.Face, selection, true);
-            if (!get_pre_fillholes.HasError)
+            SelectionState grownFaces = ExpandToMode(clay, ClayKernel.SelectionMode.Face, selection, true);
+            if (!grownFaces.HasError)
             {
-                return ResolveSelection(clay, ClayKernel.SelectionMode.Face, get_pre_fillholes.Indices);
+                return ResolveSelection(clay, ClayKernel.SelectionMode.Face, grownFaces.Indices);
             }
 
-            return get_pre_fillholes;
+            return grownFaces;
         }
 
         internal static SelectionState GetFacesAdjacentToEdges(ClayKernel.Geometry.Clay clay, System.Collections.Generic.List<int> selection)
         {
-            HashSet<int> expfacs = new HashSet<int>();
+            HashSet<int> connectedEdges = new HashSet<int>();
             System.Collections.BitArray selectedBits = ToBitArray(selection, clay.Edges.Length);
 
             foreach (var index in selection)
             {
-                foreach (var pfc in clay.CollectConnectedEdges(index, clay.NextVisitStamp()))
+                foreach (var edgeIndex in clay.CollectConnectedEdges(index, clay.NextVisitStamp()))
                 {
-                    bool add = expfacs.Add(pfc);
+                    connectedEdges.Add(edgeIndex);
                 }
             }
 
-            if (expfacs.Count > 0)
+            if (connectedEdges.Count > 0)
             {
-                var aList = expfacs.ToList();
-                return new SelectionState(){Bits = ToBitArray(aList, clay.Edges.Length), Indices = aList};
+                var edges = connectedEdges.ToList();
+                return new SelectionState(){Bits = ToBitArray(edges, clay.Edges.Length), Indices = edges};
             }
 
             // When nothing is collected, the input list itself is returned.
@@ -1284,8 +1283,8 @@ namespace ClayMeshing {
                 case ClayKernel.SelectionMode.Object:
                     // Object mode ignores both the rule and the selection.
                     var current = new List<int>(1) { 0 };
-                    var ea = new BitArray(1, true);
-                    return new SelectionState(){Bits = ea, Indices = current};
+                    var objectBits = new BitArray(1, true);
+                    return new SelectionState(){Bits = objectBits, Indices = current};
 
                 case ClayKernel.SelectionMode.Vertex:
                     return rule(clay, selection);
@@ -1297,19 +1296,18 @@ namespace ClayMeshing {
                     // whose corners all lie within one ring.
                     SelectionState firstpass = ResolveSelection(clay, mode, selection);
                     SelectionState fillholes = rule(clay, firstpass.Indices);
-                    SelectionState asVertices = ConvertSelection(clay, ClayKernel.SelectionMode.Vertex, mode, fillholes.Indices);
-                    return asVertices;
+                    return ConvertSelection(clay, ClayKernel.SelectionMode.Vertex, mode, fillholes.Indices);
             }
         }
 
         internal static System.Collections.Generic.List<int> RemoveEdgeFromSelection(ClayKernel.Geometry.Clay clay, System.Tuple<List<int>, System.Collections.BitArray> selection, int edgeIndex, bool checkBackProp)
         {
-            var whatsleft = selection.Item1;
+            var remainingEdges = selection.Item1;
             System.Collections.BitArray leftbits = selection.Item2;
 
             // Both parts of the passed selection are changed in place: the edge is dropped from
             // the list and its bit is cleared.
-            whatsleft.Remove(edgeIndex);
+            remainingEdges.Remove(edgeIndex);
             leftbits[edgeIndex] = false;
             System.UInt32 stamp = clay.NextVisitStamp();
             List<int> faceselected = clay.CollectConnectedEdges(edgeIndex, stamp);
@@ -1317,7 +1315,7 @@ namespace ClayMeshing {
             // the remaining edges that are not connected to the removed edge
             var newedges = new List<int>();
 
-            foreach (var edgein in whatsleft)
+            foreach (var edgein in remainingEdges)
             {
                 if (!faceselected.Contains(edgein))
                 {
@@ -1333,12 +1331,12 @@ namespace ClayMeshing {
                     // Xor needs both arrays to be the same length, so selection.Item2 must be
                     // sized to the edge count. moreThanOneBackProp ends true only when the flood
                     // fill from the remaining edges reproduces leftbits bit for bit.
-                    System.Collections.BitArray bit2hand = FloodFillRegion(clay, new List<int>(newedges)).Bits.Xor(leftbits);
+                    System.Collections.BitArray differingBits = FloodFillRegion(clay, new List<int>(newedges)).Bits.Xor(leftbits);
 
                     moreThanOneBackProp = true;
-                    for (int i = 0; i < bit2hand.Length; ++i)
+                    for (int i = 0; i < differingBits.Length; ++i)
                     {
-                        if (bit2hand[i])
+                        if (differingBits[i])
                         {
                             moreThanOneBackProp = false;
                         }
@@ -1360,11 +1358,10 @@ namespace ClayMeshing {
             var other = FloodFillRegion(clay, new List<int>(pickbackprop)).Indices;
             // After RemoveAll, appending pickbackprop puts the picked edges at the end of the
             // list, with the removed edge last.
-            var countoutput = other.RemoveAll(pickfromrightpfc => pickbackprop.Contains(pickfromrightpfc));
+            other.RemoveAll(edge => pickbackprop.Contains(edge));
             // and then added back at the end
             other.AddRange(pickbackprop);
-            var stack = other;
-            return stack;
+            return other;
         }
 
         internal static System.Collections.Generic.List<int> RemoveFaceFromSelection(ClayKernel.Geometry.Clay clay, System.Tuple<List<int>, System.Collections.BitArray> selection, int faceIndex, bool merge)

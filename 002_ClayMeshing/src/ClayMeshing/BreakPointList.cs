@@ -25,15 +25,15 @@ namespace ClayMeshing
 
             ForEach(neig =>
             {
-                // A vertex index seen twice throws on Add, while edges are guarded with
+                // A vertex index seen twice keeps a single entry, while edges are guarded with
                 // ContainsKey.
                 if (neig.IsVertex1)
-                    vertexMarks.Add(neig.VertexIndex1, -1);
+                    vertexMarks[neig.VertexIndex1] = -1;
                 else if (!edgePoints.ContainsKey(neig.EdgeIndex1))
                     edgePoints.Add(neig.EdgeIndex1, new Tuple<int, Point3d>(-1, neig.PBreak1));
 
                 if (neig.IsVertex2)
-                    vertexMarks.Add(neig.VertexIndex2, -1);
+                    vertexMarks[neig.VertexIndex2] = -1;
                 else if (!edgePoints.ContainsKey(neig.EdgeIndex2))
                     edgePoints.Add(neig.EdgeIndex2, new Tuple<int, Point3d>(-1, neig.PBreak2));
             });
@@ -80,7 +80,7 @@ namespace ClayMeshing
             foreach (var item in oneArrayPointArray.Keys.ToList())
             {
                 // Copies the point so that Transform does not change the stored tuple value.
-                Point3d trlPt2 = new Point3d(oneArrayPointArray[item].Item2);
+                Point3d mappedPoint = new Point3d(oneArrayPointArray[item].Item2);
                 int newIndex = item;
 
                 // Region 0 keeps its own edge index and point; any other region takes the mapped
@@ -89,10 +89,10 @@ namespace ClayMeshing
                 {
                     newIndex = groupThreeDots[item].Item2;
 
-                    trlPt2.Transform(degreeOfSimilarity[groupThreeDots[item].Item1]);
+                    mappedPoint.Transform(degreeOfSimilarity[groupThreeDots[item].Item1]);
                 }
 
-                oneArrayPointArray[item] = new Tuple<int, Point3d>(newIndex, trlPt2);
+                oneArrayPointArray[item] = new Tuple<int, Point3d>(newIndex, mappedPoint);
             }
         }
     }

@@ -23,12 +23,12 @@ namespace ClayMeshing {
 			Clay clay = SmoothEdgeVertices(points, indexLists, indexOffset, meshBuilder, builder);
 			if (clay == null) {
 				return new PlaneCollection {
-					ErrorMessage2 = StringTable.GetString(194),
+					ErrorMessage = StringTable.GetString(194),
 					Planes = planes
 				};
 			} else {
 				return new PlaneCollection {
-					Clays3 = new Clay[] { clay },
+					Clays = new Clay[] { clay },
 					Planes = planes
 				};
 			}
@@ -85,7 +85,7 @@ namespace ClayMeshing {
 				double miter = double.MaxValue;
 				// Picks the frame with the smallest miter scale, stopping early once a scale is
 				// within model tolerance of 1, the value for an unkinked frame.
-				for(var iteration = 0; iteration <= builder.Frames.Length; iteration++) {
+				for(var iteration = 0; iteration < builder.Frames.Length; iteration++) {
 					float scale = GetAngleScale(builder, iteration);
 					if(scale < miter) {
 						builder.SegmentCount = iteration;
@@ -261,7 +261,7 @@ namespace ClayMeshing {
 			// gives 1/sin(45°) ≈ 1.414.
 			return 
 				angle > HalfPi*2
-					? (float)Math.Abs(1 / Math.Cos(angle / 2))
+					? (float)Math.Abs(1 / Math.Cos(angle / 2 - HalfPi))
 					: (float)Math.Abs(1 / Math.Sin(angle / 2 - HalfPi*2));
 		}
 		static Vector3f RotateVector(double angle, Vector3d vector, Vector3d reference) {
@@ -273,20 +273,20 @@ namespace ClayMeshing {
 		}
 		internal static ClayResult CreateBoxGeometry(FrameSettings settings) {
 			if(settings == null || settings.SegmentCountU < 1 || settings.SegmentCountV < 1 || settings.SegmentCountW < 1 || settings.X <= 0 || settings.Y <= 0 || settings.Thickness <= 0)
-				return new ClayResult { ErrorMessage2 = StringTable.GetString(223) };
+				return new ClayResult { ErrorMessage = StringTable.GetString(223) };
 			// The corners are given swapped; MakeValid reorders them into a proper min and max.
 			Point3d min =
 				new Point3d(settings.X / 2, settings.Y / 2, settings.Thickness / 2);
 			Point3d max = new Point3d(-settings.X / 2, -settings.Y / 2,
 						  -settings.Thickness / 2);
 			BoundingBox box = new BoundingBox(min, max);
-			bool valid = box.MakeValid();
-			// The box is centred on the world origin and then moved onto the construction plane.
-			bool transformed = box.Transform(Transform.PlaneToPlane(Plane.WorldXY, settings.ConstructionPlane));
+			box.MakeValid();
 			Clay clay = CreateBoxClay(box, settings);
+			// The box is centred on the world origin and the finished mesh is moved onto the construction plane.
+			clay.TransformVertices(Transform.PlaneToPlane(Plane.WorldXY, settings.ConstructionPlane));
 
 			return new ClayResult() {
-				Clays3 = new[] { clay }
+				Clays = new[] { clay }
 			};
 		}
 		static Clay CreateBoxClay(BoundingBox box, FrameSettings settings) {
@@ -296,7 +296,7 @@ namespace ClayMeshing {
 			// Grid dimensions are cell counts; the builder takes one more vertex than cells in
 			// each direction.
 			if(settings.GridCountU < 1 || settings.GridCountV < 1)
-				return new ClayResult { ErrorMessage2 = StringTable.GetString(280) };
+				return new ClayResult { ErrorMessage = StringTable.GetString(280) };
 			ClayMeshBuilder meshBuilder = new ClayMeshBuilder(CreateGridPoints(settings),
 				settings.GridCountU + 1, settings.GridCountV + 1,
 				ClayMeshBuilder.WrapMode.None, -1, -1);
@@ -305,7 +305,7 @@ namespace ClayMeshing {
 			// plane.
 			clay.TransformVertices(Transform.PlaneToPlane(Plane.WorldXY, settings.ConstructionPlane));
 			return new ClayResult {
-				Clays3 = new[] { clay }
+				Clays = new[] { clay }
 			};
 		}
 	}

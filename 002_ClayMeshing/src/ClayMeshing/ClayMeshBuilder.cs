@@ -474,7 +474,7 @@ namespace ClayMeshing
                     var point = new Point3f(ring[i].X, ring[i].Y, ring[i].Z);
                     var direction = new Vector3d(centroid - point);
                     // Unitize makes the step length come from distance * step alone.
-                    var bl = direction.Unitize();
+                    direction.Unitize();
                     point.Transform(Transform.Translation(direction * distance * step));
                     result[step * count + i] = point;
                 }
@@ -565,14 +565,13 @@ namespace ClayMeshing
                 // the last row as it is.
                 startRow = startRow.Reverse().ToArray();
 
-                // A start row collapsed to one point returns at once, before the end row is looked
-                // at.
+                // A start row collapsed to one point gets no start cap, and the end row is still
+                // looked at.
                 if (AllPointsEqual(startRow))
                 {
-                    return ClayMeshType.AllQuads;
+                    startType = ClayMeshType.AllQuads;
                 }
-
-                if (startCap == Cap)
+                else if (startCap == Cap)
                 {
                     AddNGonFace(startRow);
                     startType = ClayMeshType.NGons;
@@ -593,9 +592,9 @@ namespace ClayMeshing
                 Array.Copy(points, uCount * vCount - uCount, endRow, 0, uCount);
                 if (AllPointsEqual(endRow))
                 {
-                    return ClayMeshType.AllQuads;
+                    endType = ClayMeshType.AllQuads;
                 }
-                if (endCap == Cap)
+                else if (endCap == Cap)
                 {
                     AddNGonFace(endRow);
                     endType = ClayMeshType.NGons;

@@ -22,7 +22,7 @@ namespace ClayMeshing
 			{
 				return new SampledCurves
 				{
-					ErrorMessage2 = StringTable.GetString(3780)
+					ErrorMessage = StringTable.GetString(3780)
 				};
 			}
 			// Without offsets every curve keeps its own start point, so a zero offset is supplied
@@ -101,11 +101,11 @@ namespace ClayMeshing
 				double endFraction = (curveParameters.Parameters[i + 1] + offset) % 1.0;
 				double startLength = startFraction * length;
 				double endLength = endFraction * length;
-				double t;
-				bool startFailed = !curve.LengthParameter(startLength, out t);
-				double t2;
-				bool endFailed = !curve.LengthParameter(endLength, out t2);
-				List<Point3d> segmentPoints = DivideCurve(curve.Trim(t, t2), divisionCount);
+				double startParameter;
+				curve.LengthParameter(startLength, out startParameter);
+				double endParameter;
+				curve.LengthParameter(endLength, out endParameter);
+				List<Point3d> segmentPoints = DivideCurve(curve.Trim(startParameter, endParameter), divisionCount);
 				// Each later piece starts where the previous one ended, so its first point is
 				// dropped to avoid a duplicate.
 				bool notFirst = i > 0;
@@ -130,7 +130,7 @@ namespace ClayMeshing
 			{
 				// With the ends excluded, DivideByCount returns only the interior points, and the
 				// ends are added explicitly below.
-				double[] divisionParameters = curve.DivideByCount(divisionCount, false, out divisionPoints);
+				curve.DivideByCount(divisionCount, false, out divisionPoints);
 			}
 			else
 			{
@@ -174,7 +174,7 @@ namespace ClayMeshing
 			{
 				return new CurveParameters
 				{
-					ErrorMessage2 = StringTable.GetString(3958)
+					ErrorMessage = StringTable.GetString(3958)
 				};
 			}
 			Curve referenceCurve = FindReferenceCurve(curves);
@@ -188,7 +188,7 @@ namespace ClayMeshing
 			{
 				result = new CurveParameters
 				{
-					ErrorMessage2 = StringTable.GetString(3999)
+					ErrorMessage = StringTable.GetString(3999)
 				};
 			}
 			return result;
@@ -222,7 +222,7 @@ namespace ClayMeshing
 				{
 					result = new CurveParameters
 					{
-						ErrorMessage2 = StringTable.GetString(4078)
+						ErrorMessage = StringTable.GetString(4078)
 					};
 				}
 			}

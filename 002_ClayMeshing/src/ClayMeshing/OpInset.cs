@@ -192,7 +192,7 @@ namespace ClayMeshing
             {
                 Result = new ClayResult
                 {
-                    ErrorMessage2 = StringTable.GetString(11743)
+                    ErrorMessage = StringTable.GetString(11743)
                 };
                 return false;
             }
@@ -211,7 +211,7 @@ namespace ClayMeshing
             {
                 Result = new ClayResult
                 {
-                    ErrorMessage2 = StringTable.GetString(11743)
+                    ErrorMessage = StringTable.GetString(11743)
                 };
                 return false;
             }
@@ -228,7 +228,7 @@ namespace ClayMeshing
             {
                 Result = new ClayResult
                 {
-                    ErrorMessage2 = StringTable.GetString(11743)
+                    ErrorMessage = StringTable.GetString(11743)
                 };
                 return false;
             }
@@ -254,8 +254,8 @@ namespace ClayMeshing
                     if (newPath.IsClosed)
                     {
                         double t;
-                        var success1 = newPath.ClosestPoint(sourceClay.ComputeFaceCenter(selection[0]), out t);
-                        var success2 = newPath.ChangeClosedCurveSeam(t);
+                        newPath.ClosestPoint(sourceClay.ComputeFaceCenter(selection[0]), out t);
+                        newPath.ChangeClosedCurveSeam(t);
                     }
                 }
                 path = newPath;
@@ -267,7 +267,7 @@ namespace ClayMeshing
             {
                 Result = new ClayResult
                 {
-                    ErrorMessage2 = StringTable.GetString(11743)
+                    ErrorMessage = StringTable.GetString(11743)
                 };
                 return false;
             }
@@ -277,7 +277,7 @@ namespace ClayMeshing
             {
                 Result = new ClayResult
                 {
-                    ErrorMessage2 = StringTable.GetString(11743)
+                    ErrorMessage = StringTable.GetString(11743)
                 };
                 return false;
             }
@@ -314,7 +314,7 @@ namespace ClayMeshing
             // only take effect when Execute runs.
             Result = new ClayResult
             {
-                Clays3 = new[] { resultClay },
+                Clays = new[] { resultClay },
             };
 
             // Successfully processed.
@@ -336,7 +336,7 @@ namespace ClayMeshing
                 var layout = new CurveRingLayout(clay, group);
 
                 Dictionary<int, Vector3d> groupOffsets;
-                var insetResult = ClayCutter.InsetRegion(
+                ClayCutter.InsetRegion(
                             clay, 
                             group.VertexIndices, 
                             layout.OutlineIndices, 
@@ -376,7 +376,7 @@ namespace ClayMeshing
             if (groupResult.HasError) return groupResult;
             // The grouped clay replaces Clays[0]. All later steps build on it rather than on
             // sourceClay.
-            Clays[0] = groupResult.Clays3[0];
+            Clays[0] = groupResult.Clays[0];
             groups = groupResult.Groups;
 
             VertexIndices = new List<int>();
@@ -442,7 +442,7 @@ namespace ClayMeshing
 
             return new ClayResult
             {
-                Clays3 = new[] { resultClay },
+                Clays = new[] { resultClay },
             };
         }
 
@@ -462,7 +462,7 @@ namespace ClayMeshing
                 var ringResult = CreateRings(
                     groups, out ringVertices);
                 if (ringResult.HasError) return ringResult;
-                resultClay = ringResult.Clays3[0];
+                resultClay = ringResult.Clays[0];
 
                 // Add the newly created vertex indices to the dictionary
                 ringOffsets = PropagateOffsets(
@@ -493,21 +493,21 @@ namespace ClayMeshing
         Dictionary<int, Vector3d> ComputeFaceNormals(Clay clay, List<CurveRingData> ringGroups)
         {
             // The computed normals will be stored here
-            var zPlateMeshPlaneEuclideanFirstMovementMap = new Dictionary<int, Vector3d>();
+            var faceNormals = new Dictionary<int, Vector3d>();
 
             foreach (var group in ringGroups)
             {
                 foreach (var vertId in group.VertexIndices)
                 {
                     // Indices shared by several groups are computed only once.
-                    if (!zPlateMeshPlaneEuclideanFirstMovementMap.ContainsKey(vertId))
+                    if (!faceNormals.ContainsKey(vertId))
                     {
-                        zPlateMeshPlaneEuclideanFirstMovementMap.Add(vertId, clay.ComputeFaceNormal(vertId));
+                        faceNormals.Add(vertId, clay.ComputeFaceNormal(vertId));
                     }
                 } //end foreach vertexIndex
             } // end foreach group
 
-            return zPlateMeshPlaneEuclideanFirstMovementMap;
+            return faceNormals;
         }
 
 
@@ -537,22 +537,22 @@ namespace ClayMeshing
         /// <param name="rings"></param>
         Dictionary<int, Vector3d> PropagateOffsets(Dictionary<int, Vector3d> insetOffsets, List<List<List<int>>> rings)
         {
-            var zPlateMeshPlaneEuclideanFirstMovementCenterMap = new Dictionary<int, Vector3d>();
-            foreach (var zOperationVertexIndexSets in rings)
+            var propagated = new Dictionary<int, Vector3d>();
+            foreach (var ring in rings)
             {
                 // For levels besides the first level, propagate the offsets
-                for (int divisionIndex = 1; divisionIndex < zOperationVertexIndexSets.Count; divisionIndex++)
+                for (int divisionIndex = 1; divisionIndex < ring.Count; divisionIndex++)
                 {
-                    for (int vertIndex = 0; vertIndex < zOperationVertexIndexSets[divisionIndex].Count; vertIndex++)
+                    for (int vertIndex = 0; vertIndex < ring[divisionIndex].Count; vertIndex++)
                     {
                         // Can just use the one from the last level
-                        zPlateMeshPlaneEuclideanFirstMovementCenterMap.Add(
-                            zOperationVertexIndexSets[divisionIndex][vertIndex], insetOffsets[zOperationVertexIndexSets.Last()[vertIndex]]);
+                        propagated.Add(
+                            ring[divisionIndex][vertIndex], insetOffsets[ring.Last()[vertIndex]]);
                     }
                 } // end for divisions
             }
 
-            return zPlateMeshPlaneEuclideanFirstMovementCenterMap;
+            return propagated;
         }
 
         /// <summary>
@@ -648,12 +648,12 @@ namespace ClayMeshing
                 rings[groupIndex].AddRange(levels);
                 // The next group's solid is built on the clay returned for this group, so every
                 // group ends up in one clay.
-                clay = solid.Clays3[0];
+                clay = solid.Clays[0];
             }
 
             return new ClayResult
             {
-                Clays3 = new[] { clay },
+                Clays = new[] { clay },
             };
         }
 

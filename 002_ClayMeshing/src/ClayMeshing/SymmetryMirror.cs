@@ -225,7 +225,7 @@ namespace ClayMeshing {
                     // overlap off the seam, so the merge stops with an error and no model.
                     if (directory.Directory.ContainsKey(key)) {
                         return new PairResult() {
-                            ErrorMessage2 = StringTable.GetString(5195)
+                            ErrorMessage = StringTable.GetString(5195)
                         };
                     }
                     directory.Directory.Add(key, nextEdge);
@@ -250,7 +250,7 @@ namespace ClayMeshing {
                 }
             }
             return new PairResult() {
-                Clays3 = new Clay[] {
+                Clays = new Clay[] {
                     merged
                 },
                 Pairs = new Tuple<List<int>, List<int>>(System.Linq.Enumerable.ToList<int>(context.NewEdges), System.Linq.Enumerable.ToList<int>(context.NewVertices))
@@ -273,7 +273,7 @@ namespace ClayMeshing {
             if (!result.HasError) {
                 symmetry.VertexSymmetryBoundary = result.Pairs.Item2;
                 symmetry.EdgeSymmetryBounds = result.Pairs.Item1;
-                return result.Clays3[0];
+                return result.Clays[0];
             }
             return null;
         }

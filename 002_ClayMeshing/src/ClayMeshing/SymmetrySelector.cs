@@ -117,6 +117,8 @@ namespace ClayMeshing
 
             // Now do the actual filtering
             List<int> filteredSelection = new List<int>(preFilterSelection.Count);
+            if (geoTable == null || !geoTable.ContainsKey(totalComponentLength))
+                return filteredSelection;
             foreach ( var mapping in geoTable[totalComponentLength])
                 filteredSelection.Add(mapping.Mappings[0]);
 
@@ -447,6 +449,8 @@ namespace ClayMeshing
 
             // Filtering
             List<int> filteredTool = new List<int>();
+            if (symmetrizedList == null || !symmetrizedList.ContainsKey(0))
+                return filteredTool;
             foreach (var entry in symmetrizedList[0])
             {
                 // Having no mappings means the element lies on every enabled plane, so it is kept
@@ -608,10 +612,10 @@ namespace ClayMeshing
             SymmetryAxis axis = SymmetryInfoV2.AxisFromCode(component);
             if (axis != SymmetryAxis.none)
             {
-                foreach (SymmetryAxis flag in Enum.GetValues(typeof(SymmetryAxis)))
+                foreach (SymmetryAxis singleAxis in Enum.GetValues(typeof(SymmetryAxis)))
                 {
-                    if (flag != SymmetryAxis.none && axis.HasFlag(flag))
-                        edgeMap[flag].ForEach(edge => boundaries.Add(edge));
+                    if (singleAxis != SymmetryAxis.none && axis.HasFlag(singleAxis))
+                        edgeMap[singleAxis].ForEach(edge => boundaries.Add(edge));
                 }
             }
 

@@ -122,23 +122,23 @@ namespace Clayoo4Grasshopper.Components.Edition
         protected override bool ComputeInstance()
         {
             #region Extrude
-            ClayHistoryTools_OLD.ClayExtrude_OLD clayData = new ClayHistoryTools_OLD.ClayExtrude_OLD(_clayObject.GetClay(), _facesIndices, true);
+            ClayHistoryTools_OLD.ClayExtrude_OLD extrusion = new ClayHistoryTools_OLD.ClayExtrude_OLD(_clayObject.GetClay(), _facesIndices, true);
             // The integer mode is turned into two flags: mode 2 sets the first flag, mode 1 the
             // local-normal flag, and mode 0 leaves both false.
-            clayData.ExtrudeInstance(_mode == 2, _segments, _distance, null, _tapered, _mode == 1, Vector3d.Unset);
+            extrusion.ExtrudeInstance(_mode == 2, _segments, _distance, null, _tapered, _mode == 1, Vector3d.Unset);
             // Succeeds if any face extruded; a partial result is still output.
-            if (!clayData.AnySuccess())
+            if (!extrusion.AnySuccess())
             {
                 this.AddComputeError(Name);
                 return false;
             }
 
 
-            ClayOperation_OLD coExtrude = clayData.COperationExtrudeFinal;
-            Clay resultClay = coExtrude.NewClayArray[0];
+            ClayOperation_OLD extrusionResult = extrusion.COperationExtrudeFinal;
+            Clay resultClay = extrusionResult.NewClayArray[0];
             // The indices of the extruded elements are exposed to the base class output.
-            _newIndices = clayData.IndicesExtrude;
-            _newClayObject = Methods.CreateClayObject(resultClay, _clayObject.LayerIndex, _clayObject.Material);
+            _newIndices = extrusion.IndicesExtrude;
+            _newClayObject = ClayObjectFactory.CreateClayObject(resultClay, _clayObject.LayerIndex, _clayObject.Material);
             #endregion
             return true;
         }
@@ -186,13 +186,13 @@ namespace Clayoo4Grasshopper.Components.Edition
             modeParam.AddNamedValue(LocalizationGlobal.Localization.Localize.sIndividual, 2);
             #endregion
             #region Add __Distance
-            _distanceParam = pManager.AddNumberParameter(LocalizationGlobal.Localization.Localize.sDistance, LocalizationGlobal.Localization.Localize.nDistance, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Distance, GH_ParamAccess.item, 1.0);
+            _distanceParam = pManager.AddNumberParameter(LocalizationGlobal.Localization.Localize.sDistance, LocalizationGlobal.Localization.Localize.nDistance, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Distance, GH_ParamAccess.item, DefaultDistance);
             #endregion
             #region Add __Segments
-            _segmentsParam = pManager.AddIntegerParameter(LocalizationGlobal.Localization.Localize.sSegments, LocalizationGlobal.Localization.Localize.nSegments, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Segments, GH_ParamAccess.item, 1);
+            _segmentsParam = pManager.AddIntegerParameter(LocalizationGlobal.Localization.Localize.sSegments, LocalizationGlobal.Localization.Localize.nSegments, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Segments, GH_ParamAccess.item, DefaultSegments);
             #endregion
             #region Add __Tapered
-            _taperedParam = pManager.AddNumberParameter(LocalizationGlobal.Localization.Localize.sTapered, LocalizationGlobal.Localization.Localize.nTapered, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Tapered, GH_ParamAccess.item, 0.0);
+            _taperedParam = pManager.AddNumberParameter(LocalizationGlobal.Localization.Localize.sTapered, LocalizationGlobal.Localization.Localize.nTapered, LocalizationGlobal.Localization.Localize.sDescription_Parameter_Tapered, GH_ParamAccess.item, DefaultTapered);
             #endregion
         }
         #endregion

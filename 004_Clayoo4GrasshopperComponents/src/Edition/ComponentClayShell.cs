@@ -55,7 +55,7 @@ namespace Clayoo4Grasshopper.Components.Edition
 				return false;
 			}
 
-			if (!_indicesFaces.Any())
+			if (_indicesFaces == null)
 			{
 				AddParameterError(Localize.sFaces_Indices);
 				return false;
@@ -74,15 +74,15 @@ namespace Clayoo4Grasshopper.Components.Edition
 		protected override bool ComputeInstance()
 		{
 
-			// The whole-object branch is reached only if CheckInputParameters allows an empty face
-			// list, which it currently rejects even though the face input is optional.
+			// The whole-object branch is reached when the optional face list is left empty,
+			// which CheckInputParameters allows.
 			var shellHelper = _indicesFaces.Any() ?
 				new ClayUtils.Shelled.ClayUtils_Shelled_Helper(_inClayObject.GetClay(), _indicesFaces) :
 				new ClayUtils.Shelled.ClayUtils_Shelled_Helper(_inClayObject.GetClay());
 
 			// Uses the active document's absolute tolerance, so results depend on the open Rhino
 			// document's units and settings.
-			bool withBorder = shellHelper.Shell(
+			shellHelper.Shell(
 				_distance,
 				Rhino.RhinoDoc.ActiveDoc.ModelAbsoluteTolerance,
 				_shellMode==c_shellModeBordersFilled);
@@ -104,9 +104,8 @@ namespace Clayoo4Grasshopper.Components.Edition
 			if (!DA.GetData(_inClayObjectIndex, ref _inClayObject))
 				return false;
 
-			// The face list is optional, so failing to read it does not stop the component;
-			// facesOK is not used afterwards.
-			var facesOK = DA.GetDataList(_inFacesIndicesIndex, _indicesFaces);
+			// The face list is optional, so failing to read it does not stop the component.
+			DA.GetDataList(_inFacesIndicesIndex, _indicesFaces);
 
 			if (!DA.GetData(_inShellModeIndex, ref _shellMode))
 			{

@@ -28,11 +28,11 @@ namespace SculptKernel.Math3d
         /// Largest angle, in radians, between a face normal and a pick ray running from the far
         /// plane toward the viewer: faces turned away from the viewer are not hit.
         /// </summary>
-        internal readonly double DEGREES_DISCARD = Math.PI / 2.0;
+        internal readonly double ANGLE_DISCARD = Math.PI / 2.0;
 
         internal readonly float EPSILON = 1e-6f;
 
-        internal Point3f Substract(Point3f a, Point3f b)
+        internal Point3f Subtract(Point3f a, Point3f b)
         {
             return new Point3f(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
         }

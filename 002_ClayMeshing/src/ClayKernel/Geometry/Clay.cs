@@ -199,9 +199,9 @@ namespace ClayKernel.Geometry
                 int nextI = (i + 1) % points.Length;
                 _vertices[i] = new Vertex(points[i]);
                 // Vertex i touches edge i (to the next point) and edge i-1; for vertex 0 that
-                // second edge is the last one, added when the loop reaches the last point's nextI.
+                // second edge is the last one.
                 _vertices[i].AddEdge(i);
-                _vertices[i].AddEdge(nextI);
+                _vertices[i].AddEdge((i + points.Length - 1) % points.Length);
                 face[i] = i;
                 // Edge i runs from point i to point i+1, wrapping to 0, so a 5-point outline has
                 // edges 0-1, 1-2, 2-3, 3-4 and 4-0.
@@ -360,7 +360,7 @@ namespace ClayKernel.Geometry
 
             // The average is unitized anyway, so dividing by count only matters when the summed
             // normals cancel to zero.
-            bool res = toAverage.Unitize();
+            toAverage.Unitize();
             //always write normals right away, whenever finding one in this process
             _vertices[vI].Normal = toAverage;
         }
@@ -488,15 +488,15 @@ namespace ClayKernel.Geometry
 
             Mesh outMesh = new Mesh();
 
-            Point3f[] v = new Point3f[_vertices.Length];
+            Point3f[] locations = new Point3f[_vertices.Length];
             mapOut = new Dictionary<int, List<int>>(_faces.Length);
             int indexJ, counter = 0;
 
             for (indexJ = 0; indexJ < _vertices.Length; indexJ++)
             {
-                v[indexJ] = _vertices[indexJ].Location;
+                locations[indexJ] = _vertices[indexJ].Location;
             }
-            outMesh.Vertices.AddVertices(v);
+            outMesh.Vertices.AddVertices(locations);
 
             // For n-gon meshes the output face count is worked out first: one per triangle or
             // quad, and n-2 triangles for an n-gon. A 6-gon adds 4.
@@ -537,7 +537,7 @@ namespace ClayKernel.Geometry
                 }
                 if (_faces[indexJ].Vertices.Length == 3)
                 {
-                    int res = outMesh.Faces.AddFace(_faces[indexJ].Vertices[0], _faces[indexJ].Vertices[1],
+                    outMesh.Faces.AddFace(_faces[indexJ].Vertices[0], _faces[indexJ].Vertices[1],
                         _faces[indexJ].Vertices[2]);
                     mapOut[current].Add(counter);
                     innerMesh[counter++] = indexJ;
@@ -579,7 +579,7 @@ namespace ClayKernel.Geometry
                     }
                     if (set.Count == 4)
                     {
-                        int res = outMesh.Faces.AddFace(_faces[indexJ].Vertices[set[0]], _faces[indexJ].Vertices[set[1]],
+                        outMesh.Faces.AddFace(_faces[indexJ].Vertices[set[0]], _faces[indexJ].Vertices[set[1]],
                             _faces[indexJ].Vertices[set[2]], _faces[indexJ].Vertices[set[3]]);
                         mapOut[current].Add(counter);
                         innerMesh[counter++] = indexJ;
@@ -684,9 +684,9 @@ namespace ClayKernel.Geometry
             {
                 Edge edge = Edges[edgeIndex];
                 edge.RefreshVertexEdge(creaseLevel, valance);
-                if (creaseLevel > 0)
+                if (creaseLevel >= 0)
                 {
-                    //vertices of a creased edge need their creases refreshed
+                    //vertices of a changed edge need their creases refreshed
                     touched.Add(edge.I);
                     touched.Add(edge.J);
                 }

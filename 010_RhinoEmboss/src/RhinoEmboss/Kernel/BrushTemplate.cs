@@ -26,23 +26,23 @@ namespace RhinoEmboss.Kernel
     private string _name;
 
     /// <summary>Initializes a new instance of the BrushTemplate class</summary>
-    /// <param name="c">Borders of brush</param>
-    public BrushTemplate(Curve c) : this(c, System.Definitions.BrushTemplateName)
+    /// <param name="curve">Borders of brush</param>
+    public BrushTemplate(Curve curve) : this(curve, System.Definitions.BrushTemplateName)
     {
     }
 
     /// <summary>Initializes a new instance of the BrushTemplate class</summary>
-    /// <param name="c">Borders of brush</param>
+    /// <param name="curve">Borders of brush</param>
     /// <param name="name">Brush name</param>
-    public BrushTemplate(Curve c, string name)
+    public BrushTemplate(Curve curve, string name)
     {
-      if (c == null)
+      if (curve == null)
       {
         throw new NullReferenceException(System.Definitions.CurveNotNull);
       }
 
       // Copy brush outlines.
-      this.Curve = c.DuplicateCurve().ToNurbsCurve();
+      this.Curve = curve.DuplicateCurve().ToNurbsCurve();
 
       // We need the outline to be projected to XY plane before transformation.
       if (!this.Curve.TryGetPlane(out Plane plane))
@@ -51,37 +51,37 @@ namespace RhinoEmboss.Kernel
       }
 
       // Get normal vector of plane.
-      Vector3d newp = plane.Normal;
-      newp.Unitize();
+      Vector3d normal = plane.Normal;
+      normal.Unitize();
 
       // Transform brush outlines onto the XY plane.
-      if (newp.X > double.Epsilon || newp.Y > double.Epsilon)
+      if (Math.Abs(normal.X) > double.Epsilon || Math.Abs(normal.Y) > double.Epsilon)
       {
         Transform transform = Transform.PlaneToPlane(plane, Plane.WorldXY);
-        bool isTransformed = this.Curve.Transform(transform);
-        bool isPlanar = this.Curve.TryGetPlane(out plane);
+        this.Curve.Transform(transform);
+        this.Curve.TryGetPlane(out plane);
       }
 
       // Reverse curve
-      if (newp.Z > 0)
+      if (normal.Z > 0)
       {
-        bool reversed = this.Curve.Reverse();
+        this.Curve.Reverse();
       }
 
       // Move brush outlines to origin.
       BoundingBox bBox = this.Curve.GetBoundingBox(true);
-      bool isMoved = this.Curve.Transform(Transform.Translation(new Vector3d(-bBox.Min.X, -bBox.Min.Y, 0.0)));
+      this.Curve.Transform(Transform.Translation(new Vector3d(-bBox.Min.X, -bBox.Min.Y, 0.0)));
       bBox = this.Curve.GetBoundingBox(true);
 
       // Scale brush outlines to UV fit.
       double scaleX = Math.Abs(1.0 / (bBox.Max.X - bBox.Min.X));
       double scaleY = Math.Abs(1.0 / (bBox.Max.Y - bBox.Min.Y));
-      bool isScale = this.Curve.Transform(Transform.Scale(Plane.WorldXY, scaleX, scaleY, 0.0));
+      this.Curve.Transform(Transform.Scale(Plane.WorldXY, scaleX, scaleY, 0.0));
 
       // Give brush a name.
       this.Name = string.IsNullOrEmpty(name) ? EmbossContext.Instance.BrushLibrary.GetNewBrushName() : name;
-      string sfilepath = this.Name + System.Definitions.GH_Extension;
-      string filepath = Path.Combine(EmbossContext.Instance.sharedProfilesFolder, sfilepath);
+      string fileName = this.Name + System.Definitions.GH_Extension;
+      string filepath = Path.Combine(EmbossContext.Instance.sharedProfilesFolder, fileName);
       this.FilePath = filepath;
     }
 
@@ -114,7 +114,7 @@ namespace RhinoEmboss.Kernel
       }
       catch (Exception exception)
       {
-        var result = MessageBox.Show(string.Format(Localize.sThere_is_a_problem_in_RhinoEmboss_0, exception.ToString()));
+        MessageBox.Show(string.Format(Localize.sThere_is_a_problem_in_RhinoEmboss_0, exception.ToString()));
       }
     }
 

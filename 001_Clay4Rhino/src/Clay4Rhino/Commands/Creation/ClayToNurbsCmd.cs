@@ -111,7 +111,7 @@ namespace Clay4Rhino.Commands.Creation
 					_commandLine.AddOptionToggle(new LocalizeStringPair(ToCommandLineName(LocalizationGlobal.Localization.Common.sKeep_Original),
 					                                                    ToCommandLineName(LocalizationGlobal.Localization.Localize.sKeep_Original)), ref keep);
 
-					var r = _commandLine.Get();
+					_commandLine.Get();
 
 					// The toggle says whether to keep, so deleting is its inverse. It starts from
 					// _keepOriginal, which is true, so scripted runs keep the originals unless the
@@ -142,7 +142,7 @@ namespace Clay4Rhino.Commands.Creation
 
 			// Each converted surface moves the meter one step. totCount is the sum of surface
 			// counts, so two clays with 6 and 4 surfaces give a range of 0 to 10.
-			EventHandler h = (s, e) => { var num = StatusBar.UpdateProgressMeter(1, false); };
+			EventHandler h = (s, e) => { StatusBar.UpdateProgressMeter(1, false); };
 
             BezierBrepConversion.BezierBrepBuilder.Progress += h;
 
@@ -171,7 +171,7 @@ namespace Clay4Rhino.Commands.Creation
 					// Objects with no clay are neither deleted nor replaced.
 					if (clays[i] != null) //если NURBSы вообще были!
 					{
-						if (deleteOriginal)
+						if (deleteOriginal && breps[i] != null)
 						{
 							var obr = objrefs[i];
 							var ok = doc.Objects.Delete(obr, true);

@@ -117,13 +117,13 @@ namespace Clay4Rhino.Commands.Creation
             // face hit by input[i].
             for (int i = 0; i < input.Length; i++)
             {
-                var t = input[i];
+                var candidate = input[i];
 
-                var proj_mouse_vector = t - RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.CameraLocation;
+                var proj_mouse_vector = candidate - RhinoDoc.ActiveDoc.Views.ActiveView.ActiveViewport.CameraLocation;
                 if (proj_mouse_vector.Length < distance)
                 {
                     distance = proj_mouse_vector.Length;
-                    point = t;
+                    point = candidate;
                     index = indices[i];
                 }
             }
@@ -235,8 +235,8 @@ namespace Clay4Rhino.Commands.Creation
             Point3d[] pts;
 
             // GEOMETRY INTERSECTION
-            var t = Intersection.CurveBrep(new LineCurve(frustumLine), _part, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, out cvs, out pts);
-            if (t)
+            var intersects = Intersection.CurveBrep(new LineCurve(frustumLine), _part, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, out cvs, out pts);
+            if (intersects)
             {
                 for (var i = 0; i < pts.Length; i++)
                 {
@@ -587,7 +587,7 @@ namespace Clay4Rhino.Commands.Creation
                 RhinoApp.WriteLine(res.ErrorMessage);
                 return;
             }
-            ReplaceClayInDocument(clayObject, res.Clays3[0], oldSymm);
+            ReplaceClayInDocument(clayObject, res.Clays[0], oldSymm);
         }
 
         private void ReplaceClayInDocument(ClayObjectBase clayObject, Clay finalClay, SymmetryInfoV2 newSymm)
@@ -621,7 +621,7 @@ namespace Clay4Rhino.Commands.Creation
                 return;
             }
 
-            ReplaceClayInDocument(clayObject, res.Clays3[0], oldSymm);
+            ReplaceClayInDocument(clayObject, res.Clays[0], oldSymm);
             return;
         }
 
@@ -673,7 +673,7 @@ namespace Clay4Rhino.Commands.Creation
                 objs[j] = mSelEdges[j].Item1;
                 cls[j] = mSelEdges[j].Item1.GetClay();
 
-                vCounts[j] = (j == 0) ? 0 : cls[j].Vertices.Length;
+                vCounts[j] = meshCount;
                 meshCount += cls[j].Vertices.Length;
 
                 // Selections from every object are gathered into one list, shifted by vCounts[j],
@@ -711,7 +711,7 @@ namespace Clay4Rhino.Commands.Creation
                 return;
             }
 
-            ConvertSymmConcatMeshToSingle(objs, newFinalMeshRes.Clays3[0]);
+            ConvertSymmConcatMeshToSingle(objs, newFinalMeshRes.Clays[0]);
             return;
         }
 
@@ -741,7 +741,15 @@ namespace Clay4Rhino.Commands.Creation
             {
                 _getPoint.MouseMove += Clayoos_GetPoint_OnMouseMove;
             }
-            QueryInput();
+            try
+            {
+                QueryInput();
+            }
+            catch (ArgumentException)
+            {
+                end();
+                return Result.Failure;
+            }
             return end();
         }
         
@@ -850,6 +858,11 @@ namespace Clay4Rhino.Commands.Creation
                             HandleGetPointDefault();
                         }
                         break;
+                }
+
+                if (getter != _getPoint)
+                {
+                    InitializeGetPoint();
                 }
             }
         }
@@ -1287,7 +1300,7 @@ namespace Clay4Rhino.Commands.Creation
                 throw new ArgumentException();
             }
 
-            var clay = faceResult.Clays3[0];
+            var clay = faceResult.Clays[0];
             // The new face is merged with existing objects only when welding is on and at least
             // one picked point coincides with an existing vertex.
             if (_toolParameters.snapEnabled)
@@ -1358,8 +1371,8 @@ namespace Clay4Rhino.Commands.Creation
 
             // Coincident vertices of the combined clays are fused with zero tolerance, so only
             // exact matches weld. If that step fails, the unwelded combination is still used.
-            var merged = ClayMeshing.ClayCutter.OffsetClay(combined.Clays3[0], 0);
-            return new IsocurveRequest(merged.HasError ? combined.Clays3[0] : merged.Clays3[0],
+            var merged = ClayMeshing.ClayCutter.OffsetClay(combined.Clays[0], 0);
+            return new IsocurveRequest(merged.HasError ? combined.Clays[0] : merged.Clays[0],
                 smoothLevel,
                 keepSymmetry ? symmetry : SymmetryInfoV2.Empty,
                 attributes);

@@ -163,25 +163,25 @@ namespace Clay4Rhino.Commands.Creation {
 				return false;
 			}
 
-			if (!Get(replay, out var obj1, out var model)) {
+			if (!Get(replay, out var oldObject, out var model)) {
 				return false;
 			}
 
-			var r = ReplayStateFactory.Compute(model);
-			if (r.HasError) {
-				RhinoApp.WriteLine(LocalizationGlobal.Localization.Localize._ClayFromCurve + ": " + LocalizationGlobal.Localization.Localize.sRecord_History_Error + " " + r.ErrorMessage);
+			var result = ReplayStateFactory.Compute(model);
+			if (result.HasError) {
+				RhinoApp.WriteLine(LocalizationGlobal.Localization.Localize._ClayFromCurve + ": " + LocalizationGlobal.Localization.Localize.sRecord_History_Error + " " + result.ErrorMessage);
 				return false;
 			}
 
-			var m = ClayMeshBuilder.CreateClayObject(r.Clays3[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
+			var newObject = ClayMeshBuilder.CreateClayObject(result.Clays[0], SelectionCallback.Instance.DominantVisualization, ClaySettings.SmoothLevel, null);
 
 			// The old object gives up its link before it is replaced, and the new object takes
 			// over its ClayGuid so it stays tied to the hidden history point.
-			obj1.IsIdAssigned = false;
-			_ = RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(obj1.Id), m);
+			oldObject.IsIdAssigned = false;
+			_ = RhinoDoc.ActiveDoc.Objects.Replace(new ObjRef(oldObject.Id), newObject);
 
-			m.ClayGuid = obj1.ClayGuid;
-			m.IsIdAssigned = true;
+			newObject.ClayGuid = oldObject.ClayGuid;
+			newObject.IsIdAssigned = true;
 
 			//add point for gumball
 			replay.Results[0].UpdateToPoint(model.ProfileCurve.PointAtStart, null);
@@ -249,13 +249,13 @@ namespace Clay4Rhino.Commands.Creation {
 		}
 
 		private void GetInputs(HistoryRecord historyRecord, ObjRef cp, CreateByCurveParameters model) {
-			var a = historyRecord.SetObjRef(0, cp);
-			var b = historyRecord.SetInt(2, model.PointCount);
-			var c = historyRecord.SetInt(3, model.StartIndex);
+			_ = historyRecord.SetObjRef(0, cp);
+			_ = historyRecord.SetInt(2, model.PointCount);
+			_ = historyRecord.SetInt(3, model.StartIndex);
 			_ = historyRecord.SetDouble(4, model.Margin);
 			_ = historyRecord.SetInt(6, model.LastIndex);
-			var e = historyRecord.SetInt(7, model.SelectedIndex);
-			var f = historyRecord.SetBool(8, model.IsSelected);
+			_ = historyRecord.SetInt(7, model.SelectedIndex);
+			_ = historyRecord.SetBool(8, model.IsSelected);
 		}
 
 		private void DisposeGimball() {

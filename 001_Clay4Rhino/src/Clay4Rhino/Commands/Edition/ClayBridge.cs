@@ -119,7 +119,7 @@ namespace Clay4Rhino.Commands.Edition
             if (SelectionCallback.Instance.SelectionMode != SelectionMode.Object &&
                 SelectionCallback.Instance.SelectionMode != SelectionMode.Edge)
             {
-                int o = doc.Objects.UnselectAll();
+                doc.Objects.UnselectAll();
 
                 SelectionCallback.Instance.SelectionMode = SelectionMode.Object;
             }
@@ -255,7 +255,7 @@ namespace Clay4Rhino.Commands.Edition
                 var computed = ClayMeshing.ClayCutter.OrientClay(_viewModel.ClayObjects[0].GetClay());
                 if (!computed.HasError)
                 {
-                    _viewModel.ClayObjects[0] = ClayMeshBuilder.CreateClayObject(computed.Clays3[0], _viewModel.ClayObjects[0].ViewMode, _viewModel.ClayObjects[0].SmoothLevel, _viewModel.ClayObjects[0].GetSymmetryInfo());
+                    _viewModel.ClayObjects[0] = ClayMeshBuilder.CreateClayObject(computed.Clays[0], _viewModel.ClayObjects[0].ViewMode, _viewModel.ClayObjects[0].SmoothLevel, _viewModel.ClayObjects[0].GetSymmetryInfo());
 
                 }
                 // The first object becomes the joined result. When the bridge spans two objects,
@@ -275,13 +275,13 @@ namespace Clay4Rhino.Commands.Edition
             // FlagOne ends true only when both groups are entirely naked edges. FlagThree is set
             // when both groups check as something other than NonNaked.
             closeData = new FlagSet() { FlagTwo = true, FlagOne = false };
-            var obj = objects[0];
+            var firstObject = objects[0];
             
             //get the two boundaries
-            var obj2 = objects.Length == 2 ? objects[1] : obj;
-            groups = ClayMeshing.RegionTopology.FindConnectedFaceGroups(obj.PrimitiveClay, obj.GetSelectionData().Item1);
+            var secondObject = objects.Length == 2 ? objects[1] : firstObject;
+            groups = ClayMeshing.RegionTopology.FindConnectedFaceGroups(firstObject.PrimitiveClay, firstObject.GetSelectionData().Item1);
 
-            var r = ClayMeshing.RegionTopology.ComputeBoundaryLoops(obj.PrimitiveClay, groups[0]);
+            var r = ClayMeshing.RegionTopology.ComputeBoundaryLoops(firstObject.PrimitiveClay, groups[0]);
 
 
 
@@ -292,7 +292,7 @@ namespace Clay4Rhino.Commands.Edition
             }
             if (objects.Length == 2)
             {
-                groups.AddRange(ClayMeshing.RegionTopology.FindConnectedFaceGroups(obj2.PrimitiveClay, obj2.GetSelectionData().Item1));
+                groups.AddRange(ClayMeshing.RegionTopology.FindConnectedFaceGroups(secondObject.PrimitiveClay, secondObject.GetSelectionData().Item1));
                 // An empty group is added so indexing groups[1] below does not throw when the
                 // second object yields no border.
                 if (groups.Count < 2)
@@ -309,15 +309,15 @@ namespace Clay4Rhino.Commands.Edition
                     return false;
                 }
             }
-            r = ClayMeshing.RegionTopology.ComputeBoundaryLoops(obj2.PrimitiveClay, groups[1]);
+            r = ClayMeshing.RegionTopology.ComputeBoundaryLoops(secondObject.PrimitiveClay, groups[1]);
             if (r.HasError || r.InnerIndices.Count == 0)
             {
                 RhinoApp.WriteLine(LocalizationGlobal.Localization.Localize.sSelection_must_be_loop);
                 return false;
             }
 
-            ClayMeshing.RegionTopology.BoundaryState check1 = ClayMeshing.RegionTopology.ClassifyFaceLoop(obj.PrimitiveClay, groups[0], true);
-            ClayMeshing.RegionTopology.BoundaryState check2 = ClayMeshing.RegionTopology.ClassifyFaceLoop(obj2.PrimitiveClay, groups[1], true);
+            ClayMeshing.RegionTopology.BoundaryState check1 = ClayMeshing.RegionTopology.ClassifyFaceLoop(firstObject.PrimitiveClay, groups[0], true);
+            ClayMeshing.RegionTopology.BoundaryState check2 = ClayMeshing.RegionTopology.ClassifyFaceLoop(secondObject.PrimitiveClay, groups[1], true);
 
             // Both groups must give the same EdgeCheckType, or they cannot be bridged together.
             if (check1 == check2)
@@ -327,7 +327,7 @@ namespace Clay4Rhino.Commands.Edition
                     closeData.FlagOne = true;
                     // For NonNaked groups, every selected edge on both objects must be an open
                     // edge.
-                    var allEdges = ClayMeshing.BitArrayHelpers.SelectWhere(obj.PrimitiveClay, ClayMeshing.BitArrayHelpers.IsBoundaryEdge).Indices;
+                    var allEdges = ClayMeshing.BitArrayHelpers.SelectWhere(firstObject.PrimitiveClay, ClayMeshing.BitArrayHelpers.IsBoundaryEdge).Indices;
 
                     foreach (var e in groups[0])
                     {
@@ -343,7 +343,7 @@ namespace Clay4Rhino.Commands.Edition
                         RhinoApp.WriteLine(LocalizationGlobal.Localization.Localize.sEdges_must_be_all_naked);
                         return false;
                     }
-                    allEdges = ClayMeshing.BitArrayHelpers.SelectWhere(obj2.PrimitiveClay, ClayMeshing.BitArrayHelpers.IsBoundaryEdge).Indices;
+                    allEdges = ClayMeshing.BitArrayHelpers.SelectWhere(secondObject.PrimitiveClay, ClayMeshing.BitArrayHelpers.IsBoundaryEdge).Indices;
                     foreach (var e in groups[1])
                     {
                         if (!allEdges.Contains(e))
@@ -479,7 +479,7 @@ namespace Clay4Rhino.Commands.Edition
             var pointPairs = _viewModel.GetBridgePoints();
             var direction = pointPairs.Item1[1] - pointPairs.Item1[0];
 
-            var r = direction.Unitize();
+            direction.Unitize();
 
             // The user's object snap state is saved here and restored after picking.
             bool enabled = Rhino.ApplicationSettings.ModelAidSettings.Osnap;
@@ -525,14 +525,14 @@ namespace Clay4Rhino.Commands.Edition
                     grRes = gp.Get();
                     if (grRes == GetResult.Point)
                     {
-                        var p = gp.Point();
+                        var pickedPoint = gp.Point();
 
-                        AlignPoint(pointPairs, p);
+                        AlignPoint(pointPairs, pickedPoint);
                         // After each pick the bridge points change, so the direction and snap
                         // points are rebuilt from the view model.
                         pointPairs = _viewModel.GetBridgePoints();
                         direction = pointPairs.Item1[1] - pointPairs.Item1[0];
-                        r = direction.Unitize();
+                        direction.Unitize();
                         gp.ClearSnapPoints();
                         p1 = gp.AddSnapPoints(pointPairs.Item1.ToArray());
                         p2 = gp.AddSnapPoints(pointPairs.Item2.ToArray());
@@ -544,14 +544,14 @@ namespace Clay4Rhino.Commands.Edition
             
         }
 
-        void AlignPoint(Tuple<List<Rhino.Geometry.Point3d>,List< Rhino.Geometry.Point3d>> coordinates, Rhino.Geometry.Point3d p)
+        void AlignPoint(Tuple<List<Rhino.Geometry.Point3d>,List< Rhino.Geometry.Point3d>> coordinates, Rhino.Geometry.Point3d pickedPoint)
         {
             // A point found in the first list takes precedence over the same point in the second
             // list.
-            var p1 = coordinates.Item1.IndexOf(p);
-            if (p1>-1){
+            var pickedIndex = coordinates.Item1.IndexOf(pickedPoint);
+            if (pickedIndex>-1){
                 // Picking a side's current start point clears the bridge instead of realigning it.
-                if (p1 == 0)
+                if (pickedIndex == 0)
                 {
                     _viewModel.ClearBridge();
                     return;
@@ -560,20 +560,20 @@ namespace Clay4Rhino.Commands.Edition
                 // The picked side is passed through CircularList.SetFirst with the picked point.
                 // The other side is passed on unchanged.
                 var list = new CircularList<Rhino.Geometry.Point3d>(coordinates.Item1);
-                var o = list.SetFirst(coordinates.Item1[p1]);
+                list.SetFirst(coordinates.Item1[pickedIndex]);
                 _viewModel.SetBridgePoints(list.ToList(), coordinates.Item2);
                 return;
             }
-            p1 = coordinates.Item2.IndexOf(p);
-            if (p1 > -1)
+            pickedIndex = coordinates.Item2.IndexOf(pickedPoint);
+            if (pickedIndex > -1)
             {
-                if (p1 == 0)
+                if (pickedIndex == 0)
                 {
                     _viewModel.ClearBridge();
                     return;
                 }
                 var list = new CircularList<Rhino.Geometry.Point3d>(coordinates.Item2);
-                list.SetFirst(coordinates.Item2[p1]);
+                list.SetFirst(coordinates.Item2[pickedIndex]);
                 _viewModel.SetBridgePoints(coordinates.Item1,list.ToList());
             }
         }

@@ -93,6 +93,7 @@ namespace Clay4Rhino.Commands.Edition
 
             // Once a run falls back to Individual mode, the mode list is left off the command
             // line.
+            _modeIndex = -1;
             if (!_isInit)
             {
                 _modeIndex = _commandLine.AddOptionList(_optExtrudeMode, LocalizedEnumCache.GetLocalizedPairs(typeof(ExtrudeMode)), _optionListIndex);
@@ -527,13 +528,13 @@ namespace Clay4Rhino.Commands.Edition
             _gumballSimple2Way.OnDragging += GumballSimple_OnChange;
             _gumballSimple2Way.OnChange += GumballSimple_OnChange;
 
-            var cach1 = _viewModel.FalseEvent;
+            var falseEvent = _viewModel.FalseEvent;
             _viewModel.FalseEvent = true;
             // Unset clears any direction left by an earlier plane gumball, so this mode does not
             // use it.
             _viewModel.ForcedDirection = Vector3d.Unset;
             GumballSimple_OnChange(this, null);
-            _viewModel.FalseEvent = cach1;
+            _viewModel.FalseEvent = falseEvent;
 
         }
 

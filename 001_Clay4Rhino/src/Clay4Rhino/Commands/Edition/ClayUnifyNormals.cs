@@ -139,7 +139,7 @@ namespace Clay4Rhino.Commands.Edition
                     // The rebuilt object keeps the source's symmetry info but takes the global
                     // smooth level, not the source's.
                     ClayObjectBase clayMesh = ClayMeshBuilder.CreateClayObject(
-                        result.Clays3[0],
+                        result.Clays[0],
                         SelectionCallback.Instance.DominantVisualization,
                         ClaySettings.SmoothLevel,
                         objectBase.GetSymmetryInfo()
@@ -351,6 +351,16 @@ namespace Clay4Rhino.Commands.Edition
                     sCopy, sIterations);
             }
 
+            if (_commandLine.Result() == GetResult.Cancel)
+            {
+                DisplayPipeline.DrawOverlay -= OnDrawOverlay;
+                doc.Objects.Show(wrapObjRef, true);
+                _commandLine.Dispose();
+                _commandLine = null;
+                Dispose();
+                return Result.Cancel;
+            }
+
             // Stored in fields so the next run of this command starts from the last choices.
             _autoCenter = sAutoCenter.CurrentValue;
             _autoSize = sAutoSize.CurrentValue;
@@ -417,7 +427,7 @@ namespace Clay4Rhino.Commands.Edition
                 // No symmetry info is passed, so the result carries none; SymmetryBroken is set
                 // further down to match.
                 ClayObjectBase newClay = ClayMeshBuilder.CreateClayObject(
-                    result.Clays3[0], SelectionCallback.Instance.DominantVisualization, smooth, null);
+                    result.Clays[0], SelectionCallback.Instance.DominantVisualization, smooth, null);
                 // Copy keeps the wrapper and adds the result with the wrapper's attributes;
                 // otherwise the wrapper is replaced.
                 if (_copy)
@@ -467,6 +477,7 @@ namespace Clay4Rhino.Commands.Edition
             GetOption line = new GetOption();
             line.SetCommandPrompt(ToCommandLineName(
                 Localization.Localize.sPress_enter_wrap_geometry));
+            line.AcceptNothing(true);
             int outputSmooth = line.AddOptionToggle(
                 Localization.Localize.sWrap_Mode, ref sWrapMode);
             if (sWrapMode.CurrentValue)

@@ -79,8 +79,7 @@ namespace Clay4Rhino.Commands.Edition
 
             Dictionary<Guid, ObjectSelectionState> objectDictionary;
 
-            bool flag = AquireObjectToEdit(out objectDictionary);
-            if (!flag)
+            if (!AquireObjectToEdit(out objectDictionary))
             {
                 Dispose();
                 return Result.Nothing;
@@ -123,7 +122,7 @@ namespace Clay4Rhino.Commands.Edition
                 return Result.Failure;
             }
 
-            var clay = result.Clays3[0];
+            var clay = result.Clays[0];
 
             VisualizationMode vm = SelectionCallback.Instance.DominantVisualization;
 
@@ -164,7 +163,7 @@ namespace Clay4Rhino.Commands.Edition
 
             // Vertices without a symmetric partner are removed. If that breaks symmetry, the
             // broken state is flagged and the collapse goes ahead as a plain, non-symmetric edit.
-            SymmetrySelection2 op = ClayMeshing.SymmetrySelector.BuildSymmetryMap(mesh.GetSelectionData().Item1, SelectionCallback.Instance.SelectionMode, syminfo, meshClay);
+            SymmetryGroupMap op = ClayMeshing.SymmetrySelector.BuildSymmetryMap(mesh.GetSelectionData().Item1, SelectionCallback.Instance.SelectionMode, syminfo, meshClay);
 
             // The first index of the ordered selection is kept for reselecting the mirrored point
             // later.
@@ -195,7 +194,7 @@ namespace Clay4Rhino.Commands.Edition
                 return Result.Failure;
             }
 
-            var clay = result.Clays3[0];
+            var clay = result.Clays[0];
 
             VisualizationMode vm = SelectionCallback.Instance.DominantVisualization;
             
@@ -213,8 +212,8 @@ namespace Clay4Rhino.Commands.Edition
 
             for (int i = 1; i < objectDictionary.Count; i++)
             {
-                var e = objectDictionary.ElementAt(i);
-                bool flag = doc.Objects.Delete(e.Key,true);
+                var entry = objectDictionary.ElementAt(i);
+                doc.Objects.Delete(entry.Key,true);
             }
 
             Dispose();
@@ -226,14 +225,14 @@ namespace Clay4Rhino.Commands.Edition
         {
 
 
-            bool flag = doc.Objects.Replace(new ObjRef(objectToChange.Id), clayObject);
+            doc.Objects.Replace(new ObjRef(objectToChange.Id), clayObject);
             doc.Objects.UnselectAll();
 
             GumballController.GetCurrent().Activate(false, default(Plane));
             
             // The replacement object is selected by its own Id after all other objects are
             // unselected.
-            flag = doc.Objects.Select(new ObjRef(clayObject.Id));
+            doc.Objects.Select(new ObjRef(clayObject.Id));
         }
 
 
@@ -246,13 +245,13 @@ namespace Clay4Rhino.Commands.Edition
                 SelectionCallback.Instance.SelectionMode = SelectionMode.Vertex;
             
 
-            var c = obj.GetClay();
-            for (int i = 0; i < c.Vertices.Length; i++)
+            var clay = obj.GetClay();
+            for (int i = 0; i < clay.Vertices.Length; i++)
             {
                 // This finds the collapsed point by exact equality with the center. It relies on
                 // getClaysToCollapse having written this same Point3f to every collapsed vertex.
                 // Only the first matching vertex is selected, and then the method returns.
-                if (c.Vertices[i].Location == location)
+                if (clay.Vertices[i].Location == location)
                 {
                     List<int> selList = new List<int>() { i };
                     var activeSym = obj.GetSymmetryInfo();
@@ -261,7 +260,7 @@ namespace Clay4Rhino.Commands.Edition
                     // and is -1 when that check fails.
                     if (activeSym.HasSymmetry && deleteSymSelectionIndex>0)
                     {
-                        selList = ClayMeshing.SymmetrySelector.GetPrimarySymmetricIndices(selList, deleteSymSelectionIndex, c, activeSym, SelectionMode.Vertex);
+                        selList = ClayMeshing.SymmetrySelector.GetPrimarySymmetricIndices(selList, deleteSymSelectionIndex, clay, activeSym, SelectionMode.Vertex);
                     }
                         obj.SetSelectedIndices(selList, true);
                     return;
@@ -272,7 +271,7 @@ namespace Clay4Rhino.Commands.Edition
 
 
 
-        private List<Clay> getClaysToCollapse(Dictionary<Guid, ObjectSelectionState> objectDictionary, List<List<int>> selectionsList, Point3d p3d, bool flag)
+        private List<Clay> getClaysToCollapse(Dictionary<Guid, ObjectSelectionState> objectDictionary, List<List<int>> selectionsList, Point3d p3d, bool symmetry)
         {
 
             List<Clay> meshList = new List<Clay>(objectDictionary.Count);
@@ -285,7 +284,7 @@ namespace Clay4Rhino.Commands.Edition
 
                 
 
-                Clay orig_clayCopy = new Clay(flag ? sco.Value.ClayObjectSelected.GetClay() : sco.Value.ClayObjectSelected.PrimitiveClay);
+                Clay orig_clayCopy = new Clay(symmetry ? sco.Value.ClayObjectSelected.GetClay() : sco.Value.ClayObjectSelected.PrimitiveClay);
 
                 // selectionsList[i] belongs to the i-th dictionary entry, because both methods
                 // walk the same unchanged dictionary in the same order.
@@ -300,7 +299,7 @@ namespace Clay4Rhino.Commands.Edition
 
         }
 
-        private List<List<int>> getAllObjectsSelectionCollapseList(Dictionary<Guid, ObjectSelectionState> objectDictionary, bool flag, out Point3d centerPoint)
+        private List<List<int>> getAllObjectsSelectionCollapseList(Dictionary<Guid, ObjectSelectionState> objectDictionary, bool symmetry, out Point3d centerPoint)
         {
 
             List<List<int>> ret = new List<List<int>>(objectDictionary.Count);
@@ -309,11 +308,11 @@ namespace Clay4Rhino.Commands.Edition
             int verticesCount = 0;
             foreach (var key in objectDictionary)
             {
-                // The clay source and the selection must be picked by the same flag as in
+                // The clay source and the selection must be picked by the same symmetry as in
                 // getClaysToCollapse. Otherwise the returned indices would refer to a different
                 // vertex list.
-                var clay = flag ? key.Value.ClayObjectSelected.GetClay() : key.Value.ClayObjectSelected.PrimitiveClay;
-                List<int> selectionCollapse = flag ? key.Value.OperationSelection : key.Value.DocumentSelection;
+                var clay = symmetry ? key.Value.ClayObjectSelected.GetClay() : key.Value.ClayObjectSelected.PrimitiveClay;
+                List<int> selectionCollapse = symmetry ? key.Value.OperationSelection : key.Value.DocumentSelection;
                 ClayMeshing.SelectionState aoe = ClayMeshing.BitArrayHelpers.ResolveSelection(clay, SelectionCallback.Instance.SelectionMode, selectionCollapse);
 
                 if (aoe.HasError)

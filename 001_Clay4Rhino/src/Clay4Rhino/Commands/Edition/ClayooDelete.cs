@@ -145,7 +145,7 @@ namespace Clay4Rhino.Commands.Edition
                     else
                     {
                         // Only the first resulting clay is kept.
-                        clay = operationResult.Clays3[0];
+                        clay = operationResult.Clays[0];
                     }
                     SymmetryInfoV2 symInfoClone = new SymmetryInfoV2(v.GetSymmetryInfo());
                     // Unlike the uncrease command, the replacement keeps the object's own view
@@ -227,8 +227,8 @@ namespace Clay4Rhino.Commands.Edition
                     // A set with fewer than two edges cannot close a loop and is skipped.
                     if (fNum.Value.Count > 1)
                     {
-                        var h = ClayMeshing.RegionTopology.OrderLoopEdges(clay, fNum.Value);
-                        prefaces[0].Add(h.StartIndices);
+                        var orderedLoop = ClayMeshing.RegionTopology.OrderLoopEdges(clay, fNum.Value);
+                        prefaces[0].Add(orderedLoop.StartIndices);
                     }
                 }
                 // Returns rather than continues, so the remaining vertices are skipped; the only
@@ -242,7 +242,7 @@ namespace Clay4Rhino.Commands.Edition
                     RhinoApp.WriteLine(create.ErrorMessage);
                     return;
                 }
-                clay = create.Clays3[0];
+                clay = create.Clays[0];
             }
         }
     }

@@ -188,7 +188,7 @@ namespace Clay4Rhino.Commands.Edition
             // object's attributes.
             _objAttr = selObjs[0].Attributes.Duplicate();
 
-            _shellMesh = ClayMeshBuilder.CreateClayObject(_shellResult.Clays3[0], SelectionCallback.Instance.DominantVisualization, _bc, null);
+            _shellMesh = ClayMeshBuilder.CreateClayObject(_shellResult.Clays[0], SelectionCallback.Instance.DominantVisualization, _bc, null);
             _shellMesh.Attributes = selObjs[0].Attributes.Duplicate();
 
             Point3d gumBasePt = new Point3d();
@@ -231,8 +231,8 @@ namespace Clay4Rhino.Commands.Edition
                 // Rebuilt on every pass from _d, so its InitialValue always equals the current
                 // distance.
                 var currentDist = new OptionDouble(_d);
-                int optId2 = _commandLine.AddOptionDouble(new LocalizeStringPair(Common.sDistance, ToCommandLineName(Localize.sDistance)), ref currentDist);
-                var optId1 = _commandLine.AddOptionToggle(new LocalizeStringPair(Common.sShellMode, ToCommandLineName(Localize.sShellMode)), ref shellModeOption);
+                _commandLine.AddOptionDouble(new LocalizeStringPair(Common.sDistance, ToCommandLineName(Localize.sDistance)), ref currentDist);
+                _commandLine.AddOptionToggle(new LocalizeStringPair(Common.sShellMode, ToCommandLineName(Localize.sShellMode)), ref shellModeOption);
 
                 Rhino.Input.GetResult res = _commandLine.Get();
 
@@ -248,7 +248,7 @@ namespace Clay4Rhino.Commands.Edition
                     }
                     else
                     {
-                        bool resPreview = shellSolver.ExecuteWith(new object[] { _d, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, shellModeOption.CurrentValue });
+                        shellSolver.ExecuteWith(new object[] { _d, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, shellModeOption.CurrentValue });
                         bool sharedPreview = shellSolver.Execute();
                     }
                     // there is an option to continue
@@ -299,8 +299,8 @@ namespace Clay4Rhino.Commands.Edition
                 }
 
                 // update the display
-                bool resPreview2 = shellSolver.ExecuteWith(new object[] { _d, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, shellModeOption.CurrentValue });
-                bool bakeSuccess = shellSolver.Execute();
+                shellSolver.ExecuteWith(new object[] { _d, RhinoDoc.ActiveDoc.ModelAbsoluteTolerance, shellModeOption.CurrentValue });
+                shellSolver.Execute();
                 _shellResult = shellSolver.Output;
 
                 // On failure the previous preview stays on screen and the loop asks again.
@@ -311,7 +311,7 @@ namespace Clay4Rhino.Commands.Edition
                 else
                 {
                     // compute the display.
-                    _shellMesh = ClayMeshBuilder.CreateClayObject(_shellResult.Clays3[0], SelectionCallback.Instance.DominantVisualization, _bc, null);
+                    _shellMesh = ClayMeshBuilder.CreateClayObject(_shellResult.Clays[0], SelectionCallback.Instance.DominantVisualization, _bc, null);
                     _shellMesh.Attributes = _objAttr;
                     doc.Views.Redraw();
                 }
@@ -343,9 +343,9 @@ namespace Clay4Rhino.Commands.Edition
                 // Post process the shell.
                 // Why ? Because the event is not triggered if the user valid the command by ENTER key or RIGHT
                 // clic, so the bake mesh function is not called, and the mesh not updated.
-                if (_shellResult.Clays3.Any())
+                if (_shellResult.Clays.Any())
                 {
-                    _shellMesh = ClayMeshBuilder.CreateClayObject(_shellResult.Clays3[0], SelectionCallback.Instance.DominantVisualization, _bc, null);
+                    _shellMesh = ClayMeshBuilder.CreateClayObject(_shellResult.Clays[0], SelectionCallback.Instance.DominantVisualization, _bc, null);
                     _shellMesh.Attributes = _objAttr;
                     RhinoDoc.ActiveDoc.Views.Redraw();
                 }

@@ -285,7 +285,7 @@ namespace Clay4Rhino.Commands.Edition
                 if (symmetryInfo.HasSymmetry)
                 {
                     List<int> initialSelection = objInfo.Value.DocumentSelection;
-                    SymmetrySelection2 symSel = ClayMeshing.SymmetrySelector.BuildSymmetryMap(initialSelection,
+                    SymmetryGroupMap symSel = ClayMeshing.SymmetrySelector.BuildSymmetryMap(initialSelection,
                         SelectionCallback.Instance.SelectionMode, symmetryInfo, decoModelToOperateOn);
                     SymmetrySelectionType selectionType = symSel.GetSelectionType();
                     if (selectionType != SymmetrySelectionType.MultipleSet)
@@ -341,6 +341,8 @@ namespace Clay4Rhino.Commands.Edition
                     if (!hold.IsValid || hold.IsClosed)
                     {
                         RhinoApp.WriteLine(Localize.sThe_selection_is_invalid);
+                        Compute();
+                        return;
                     }
                     Curve = obj.Curve();
                     ButtonText = Localize.sDelete;
@@ -396,7 +398,7 @@ namespace Clay4Rhino.Commands.Edition
                 }
 
                 // Only the first result of the operation becomes a preview object.
-                ClayObjectBase newClay = ClayMeshBuilder.CreateClayObject(computationObject.Selection.Output.Clays3[0],
+                ClayObjectBase newClay = ClayMeshBuilder.CreateClayObject(computationObject.Selection.Output.Clays[0],
                     SelectionCallback.Instance.DominantVisualization, computationObject.ClayObject.SmoothLevel,
                     computationObject.ClayObject.GetSymmetryInfo());
 

@@ -18,8 +18,8 @@ namespace ClayKernel.Geometry.Deprecated.V1
         #region Private fields
 
         /// <summary>
-        /// Not set by the constructor, so it stays null until CreaseEdges is assigned. Dispose and
-        /// GetNonCreaseEdges both dereference it.
+        /// Not set by the constructor, so it stays null until CreaseEdges is assigned.
+        /// GetNonCreaseEdges dereferences it.
         /// </summary>
         private List<int> m_CreaseEdges;
         private List<Edge> m_Edges;
@@ -109,7 +109,7 @@ namespace ClayKernel.Geometry.Deprecated.V1
             vertexEdges.Clear();
             // This also disposes the Vertexs passed to the constructor, which Faces holds as well.
             m_Vertexs.Dispose();
-            m_CreaseEdges.Clear();
+            m_CreaseEdges?.Clear();
         }
 
         /// <summary>
@@ -224,14 +224,13 @@ namespace ClayKernel.Geometry.Deprecated.V1
             bool b;
             // The argument order does not matter, since edgeKey sorts its two indices.
             var key = new edgeKey(edg.J, edg.I, out b);
-            var test = edgeDirectory.ContainsKey(key);
-            var edgeDirRem = edgeDirectory.Remove(key);
+            edgeDirectory.Remove(key);
             // Throws KeyNotFoundException if either endpoint has no vertexEdges or
             // connectedVertexs entry; every edge added through Add has both.
-            var vertEdgeRem1 = vertexEdges[edg.I].Remove(indx);
-            var vertEdgeRem2 = vertexEdges[edg.J].Remove(indx);
-            var connVertRem1 = m_Vertexs.connectedVertexs[edg.I].Remove(edg.J);
-            var connVertRem2 = m_Vertexs.connectedVertexs[edg.J].Remove(edg.I);
+            vertexEdges[edg.I].Remove(indx);
+            vertexEdges[edg.J].Remove(indx);
+            m_Vertexs.connectedVertexs[edg.I].Remove(edg.J);
+            m_Vertexs.connectedVertexs[edg.J].Remove(edg.I);
             // Removing from the list shifts all later edges down one, so every stored index above
             // indx is decremented below to match. Example: with indx 2, edge 5 becomes edge 4.
             m_Edges.RemoveAt(indx);
@@ -479,7 +478,7 @@ namespace ClayKernel.Geometry.Deprecated.V1
             foreach (var kvp in vertexEdges)
             {
                 var kvpKey = -1;
-                if (kvp.Key >= vertexIndex)
+                if (kvp.Key > vertexIndex)
                 {
                     kvpKey = kvp.Key - 1;
                 }
@@ -489,7 +488,7 @@ namespace ClayKernel.Geometry.Deprecated.V1
                     kvpKey = kvp.Key;
                 }
 
-                // Keys are never negative, so kvpKey is -1 only for key 0 when vertexIndex is 0,
+                // Keys are never negative, so kvpKey is -1 only for the removed vertex's own key,
                 // and that entry is dropped. The edge lists are reused as they are, with their
                 // edge indices unchanged.
                 if (kvpKey != -1)

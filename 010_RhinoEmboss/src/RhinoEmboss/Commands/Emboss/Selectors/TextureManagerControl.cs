@@ -45,7 +45,7 @@ namespace RhinoEmboss.Commands.Emboss.Selectors
         // The image key and the item's image key are both the texture name, so thumbnails match
         // items by name, not by index.
         Images.Images.Add(texture.Name, texture.Bitmap);
-        ListViewItem item = listViewEx1.Items.Add(texture.Name, texture.Name);
+        listViewEx1.Items.Add(texture.Name, texture.Name);
       }
     }
 
@@ -62,32 +62,32 @@ namespace RhinoEmboss.Commands.Emboss.Selectors
 
       // Each dropped path is counted; a name already in the library or a failed add puts the path
       // on the not-added list instead.
-      foreach (string s in (string[])e.Data.GetData(DataFormats.FileDrop, false))
+      foreach (string path in (string[])e.Data.GetData(DataFormats.FileDrop, false))
       {
         totalFilesNumber++;
         // Duplicates are detected by file name without extension, so "a.png" and "a.jpg" collide.
-        string sNameFile = Path.GetFileNameWithoutExtension(s);
+        string sNameFile = Path.GetFileNameWithoutExtension(path);
         if (!EmbossContext.Instance.TextureLibrary.ExistByName(sNameFile))
         {
-          if (EmbossContext.Instance.TextureLibrary.AddNewTexture(s))
+          if (EmbossContext.Instance.TextureLibrary.AddNewTexture(path))
             totalFilesNumberAdded++;
-          else listFilesNotAdded.Add(s);
+          else listFilesNotAdded.Add(path);
         }
-        else listFilesNotAdded.Add(s);
+        else listFilesNotAdded.Add(path);
       }
 
       // The success message appears only when every dropped file was added; otherwise the message
       // lists each rejected path on its own line.
       if (totalFilesNumber == totalFilesNumberAdded)
       {
-        DialogResult result = MessageBox.Show(string.Format("{0} {1} {2}", Localize.sCongratulations, totalFilesNumber, Localize.sFiles_added_to_the_library), Localize.sRhinoEmboss);
+        MessageBox.Show(string.Format("{0} {1} {2}", Localize.sCongratulations, totalFilesNumber, Localize.sFiles_added_to_the_library), Localize.sRhinoEmboss);
       }
       else
       {
-        string s = string.Empty;
-        foreach (string s2 in listFilesNotAdded) s = s + s2 + "\r\n";
+        string notAddedText = string.Empty;
+        foreach (string path in listFilesNotAdded) notAddedText = notAddedText + path + "\r\n";
 
-        DialogResult result = MessageBox.Show(string.Format("{0}\r\n{1}", Localize.sAll_the_files_are_added_except, s), Localize.sRhinoEmboss);
+        MessageBox.Show(string.Format("{0}\r\n{1}", Localize.sAll_the_files_are_added_except, notAddedText), Localize.sRhinoEmboss);
       }
 
       // Rebuilt after the message so the view shows whatever was actually added.
@@ -96,7 +96,7 @@ namespace RhinoEmboss.Commands.Emboss.Selectors
 
     private void btnAdd_Click(object sender, EventArgs e)
     {
-      OpenFileDialog ofd = new OpenFileDialog
+      OpenFileDialog openFileDialog = new OpenFileDialog
       {
         Filter = Localize.sImage_FilesjpggifbmppngjpegAll_Files,
         InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.MyPictures),
@@ -104,19 +104,18 @@ namespace RhinoEmboss.Commands.Emboss.Selectors
         Title = Localize.sSelect_a_texture
       };
 
-      if (ofd.ShowDialog() != DialogResult.OK)
+      if (openFileDialog.ShowDialog() != DialogResult.OK)
       {
-        DialogResult result = MessageBox.Show(Localize.sThere_is_a_problem_with_this_resource_file);
         return;
       }
 
-      string sNameFile = ofd.FileName;
+      string sNameFile = openFileDialog.FileName;
       // A name that already exists is skipped without any message.
       if (string.IsNullOrEmpty(sNameFile)) return;
 
       if (!EmbossContext.Instance.TextureLibrary.ExistByName(Path.GetFileNameWithoutExtension(sNameFile)))
       {
-        bool t = EmbossContext.Instance.TextureLibrary.AddNewTexture(sNameFile);
+        EmbossContext.Instance.TextureLibrary.AddNewTexture(sNameFile);
         RefreshTextures();
       }
     }
@@ -131,7 +130,7 @@ namespace RhinoEmboss.Commands.Emboss.Selectors
       // Deletion goes by the item text, which is the texture name set in RefreshTextures.
       foreach (ListViewItem item in selectedElements)
       {
-        bool t = EmbossContext.Instance.TextureLibrary.DeleteByName(item.Text);
+        EmbossContext.Instance.TextureLibrary.DeleteByName(item.Text);
       }
 
       // Redraw so views no longer show any deleted texture before the list is rebuilt.
