@@ -235,16 +235,7 @@ namespace Clayoo.Commandos.ReportFeedback
 
 		private void Complete(object sender, AsyncCompletedEventArgs e)
 		{
-			if (_file != null)
-			{
-				string path = _file.Name;
-				_file.Close();
-				_file = null;
-				if (_unZip)
-				{
-					File.Delete(path);
-				}
-			}
+			ReleaseFile();
 
 			string message = LocalizationGlobal.Localization.Localize.sReport_sent_successfully;
 			if (e.Error != null)
