@@ -102,15 +102,9 @@ namespace Gumballs
     internal Result ExecuteCommand(RhinoDoc
       doc, RunMode mode)
     {
+      // Without a confirmed result FinishEdit shows the hidden originals again and reports Failure.
       if (base.RunCommand(doc, mode) != Result.Success)
-      {
-        foreach (Guid hiddenId in hiddenObjectIds)
-        {
-          RhinoDoc.ActiveDoc.Objects.Show(hiddenId,
-            true);
-        }
-        return Result.Failure;
-      }
+        return FinishEdit(GetResult.NoResult);
       GetResult result = GetResult.NoResult;
       // Runs until Cancel or Enter. A custom message can end the loop through the result it
       // returns.
