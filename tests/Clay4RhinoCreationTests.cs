@@ -136,6 +136,30 @@ namespace Clayoo.Tests
         }
 
         [Fact]
+        public void LegacySurfaceStoredOnAMeshReadsBackAsClayAndNoOtherStoredTypeIsRead()
+        {
+            ClayooHost.Start();
+            var mesh = Mesh.CreateFromBox(new BoundingBox(Point3d.Origin, new Point3d(1, 1, 1)), 1, 1, 1);
+            // The hidden keys read "", so the stored surface sits under the key "".
+            Action<object> store = stored =>
+            {
+                using (var stream = new System.IO.MemoryStream())
+                {
+                    new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(stream, stored);
+                    mesh.UserDictionary.Set("", stream.ToArray());
+                }
+            };
+            store(new ClayKernel.Geometry.Deprecated.V11.ClayooSurface(mesh));
+            Assert.Equal(6, ClayObjectBuilder.LoadLegacyClayObject(mesh, 0).PrimitiveClay.Faces.Length);
+
+            store(new System.Text.StringBuilder("box"));
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => ClayObjectBuilder.LoadLegacyClayObject(mesh, 0));
+            // Marked as a Clayoo 1.0 surface, it is read through the 1.0 types.
+            mesh.SetUserString("", "");
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => ClayObjectBuilder.LoadLegacyClayObject(mesh, 0));
+        }
+
+        [Fact]
         public void HistoryHelperSucceedsAndChangesNothing()
         {
             var doc = ClayooHost.Start();

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
+using Rhino.Geometry;
 
 namespace ClayMeshing
 {
@@ -51,7 +53,33 @@ namespace ClayMeshing
         return typeof(KeyValuePair<ClayKernel.Geometry.Deprecated.V11.EdgeKey, int>);
       }
 
-      return Type.GetType(typeName);
+      return SurfaceType(Type.GetType(typeName), typeName);
+    }
+
+		/// <summary>
+		/// Gives the type only when a stored surface holds it: the kernel's deprecated surface
+		/// types, lists and dictionaries of them, and Rhino's points and vectors and colours. Any
+		/// other type that the stream names stops the read.
+		/// </summary>
+		internal static Type SurfaceType(Type type, string typeName)
+    {
+      type = type ?? Array.Find(StoredValueTypes, stored => stored.FullName == typeName);
+      if (type == null || !IsSurfaceType(type))
+        throw new SerializationException(typeName);
+      return type;
+    }
+
+    private static readonly Type[] StoredValueTypes = { typeof(Point3d), typeof(Vector3d), typeof(System.Drawing.Color) };
+
+    private static readonly Type[] SurfaceCollections = { typeof(List<>), typeof(Dictionary<,>), typeof(KeyValuePair<,>), EqualityComparer<int>.Default.GetType().GetGenericTypeDefinition() };
+
+    private static bool IsSurfaceType(Type type)
+    {
+      if (type.IsArray)
+        return IsSurfaceType(type.GetElementType());
+      if (type.IsGenericType)
+        return SurfaceCollections.Contains(type.GetGenericTypeDefinition()) && type.GetGenericArguments().All(IsSurfaceType);
+      return type.IsPrimitive || StoredValueTypes.Contains(type) || (type.Namespace ?? "").StartsWith("ClayKernel.Geometry.Deprecated", StringComparison.Ordinal);
     }
     #endregion
   }

@@ -51,7 +51,7 @@ namespace ClayKernel.Geometry
 {
     /// <summary>
     /// Finds the Clayoo 1.0 surface types a stored surface names, whatever version of the kernel
-    /// assembly wrote them.
+    /// assembly wrote them; a type that no surface holds stops the read.
     /// </summary>
     internal class LegacyV1SurfaceBinder : SerializationBinder
     {
@@ -61,9 +61,9 @@ namespace ClayKernel.Geometry
             {
                 Type type = typeof(LegacyV1SurfaceBinder).Assembly.GetType(typeName);
                 if (type != null)
-                    return type;
+                    return ClayMeshing.DeprecatedTypeBinder.SurfaceType(type, typeName);
             }
-            return Type.GetType(typeName);
+            return ClayMeshing.DeprecatedTypeBinder.SurfaceType(Type.GetType(typeName), typeName);
         }
     }
 }
