@@ -56,13 +56,13 @@ namespace RhinoEmboss.Commands.Emboss
       // disable placeimage control
       else
       {
-        EmbossContext.Instance.Project.PlaceImageBitmapOriginal = null;
-        EmbossContext.Instance.Project.PlaceImageDisplayMaterial = null;
-        EmbossContext.Instance.Project.PlaceImageMesh = null;
-
         // disable placeimage operation
         if (EmbossContext.Instance.Project != null)
         {
+          EmbossContext.Instance.Project.PlaceImageBitmapOriginal = null;
+          EmbossContext.Instance.Project.PlaceImageDisplayMaterial = null;
+          EmbossContext.Instance.Project.PlaceImageMesh = null;
+
           // Positions are collected from the project's operations first, and the panel controls
           // are then matched by Position rather than by control reference.
           List<int> posList = new List<int>();
