@@ -33,8 +33,9 @@ namespace Clayoo4Grasshopper.Data
         {
             get {
 
-                // No null check here, unlike the preview and cast members, so this throws when
-                // Value or its mesh is null.
+                // An empty goo has an empty box; a Value without a mesh still throws.
+                if (Value == null)
+                    return BoundingBox.Empty;
                 return Value.MeshGeometry.GetBoundingBox(true);
             }
         }
@@ -288,7 +289,9 @@ namespace Clayoo4Grasshopper.Data
         }
         public override BoundingBox GetBoundingBox(Rhino.Geometry.Transform xform)
         {
-            // Throws on a null Value or mesh, like Boundingbox.
+            // An empty box for an empty goo, like Boundingbox.
+            if (Value == null)
+                return BoundingBox.Empty;
             BoundingBox box = Value.MeshGeometry.GetBoundingBox(true);
             // The result of Transform is ignored; on failure the box is returned as it stands.
             box.Transform(xform);
