@@ -60,10 +60,10 @@ namespace Clayoo.Tests
             return ReplayStateFactory.Compute(p).Clays[0];
         }
 
-        /// <summary>A clay object (the box by default) added to the document with the components picked in the mode.</summary>
-        private ClayObjectBase Box(SelectionMode mode, Func<Clay, IEnumerable<int>> picked = null, Clay clay = null)
+        /// <summary>A clay object (the box by default, symmetric when a symmetry is given) added to the document with the components picked in the mode.</summary>
+        private ClayObjectBase Box(SelectionMode mode, Func<Clay, IEnumerable<int>> picked = null, Clay clay = null, ClayKernel.Symmetry.SymmetryInfoV2 symmetry = null)
         {
-            var box = ClayMeshBuilder.CreateClayObject(clay ?? BoxClay(), SelectionCallback.Instance.DominantVisualization, 2);
+            var box = ClayMeshBuilder.CreateClayObject(clay ?? BoxClay(), SelectionCallback.Instance.DominantVisualization, 2, symmetry);
             RhinoDoc.ActiveDoc.Objects.AddRhinoObject(box);
             added.Add(box.Id);
             SelectionCallback.Instance.SelectionMode = mode;
@@ -198,6 +198,14 @@ namespace Clayoo.Tests
             var welded = InDoc(box).PrimitiveClay;
             Assert.Equal(25, welded.Vertices.Length);
             Assert.Equal(new Point3d(-1.5, -3, 3), At(welded, Vertices(welded, p => p.Y == -3 && p.Z == 3 && p.X < 3).Single()));
+            // After that weld, two vertices on either side of a symmetric box's plane, not mirrors of each other, still weld on the whole box.
+            var symmetry = ClayKernel.Symmetry.SymmetryInfoV2.Empty;
+            symmetry.DetectAxisFromPlane(new Plane(Point3d.Origin, Vector3d.XAxis));
+            var halves = Box(SelectionMode.Component, c => Vertices(c, p => p.Z == 3 && (p.X == -3 && p.Y == -3 || p.X == 3 && p.Y == 0)), Without(BoxClay(), p => p.X > 0), symmetry);
+            Assert.Equal(Result.Success, Run<ClayWeld>());
+            welded = InDoc(halves).PrimitiveClay;
+            Assert.Equal(25, welded.Vertices.Length);
+            Assert.Equal(new BoundingBox(-3, -3, -3, 3, 3, 3), Bounds(welded));
         }
 
         [Fact]

@@ -112,8 +112,8 @@ namespace Clay4Rhino.Commands.Edition
             // stays Void, so the rebuilt object no longer carries symmetry.
             if (typeSym == SymmetrySelectionType.MultipleSet)
             {
-                newMesh = exactValue ? GetMaxOrMinClayMesh(ClayObjectsSelected) : GetAverageClayMesh(ClayObjectsSelected, useAverage, mergePointsAfterWelding, false);
                 m_useAverage = false;
+                newMesh = exactValue ? GetMaxOrMinClayMesh(ClayObjectsSelected) : GetAverageClayMesh(ClayObjectsSelected, useAverage, mergePointsAfterWelding, false);
                 SelectionCallback.Instance.SymmetryBroken = true;
             }
             else if (typeSym == SymmetrySelectionType.SingleSet)
