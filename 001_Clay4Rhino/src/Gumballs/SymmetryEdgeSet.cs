@@ -111,11 +111,11 @@ namespace Gumballs
                     {
                         this._edgeToTriangles.Add(edge.Parent, new List<int>());
                     }
-                    // Children are listed in clay edge order, keyed by their raw index in
-                    // clay.Edges.
+                    // Children are listed in clay edge order, by their position in the
+                    // compacted EdgeLines, which keeps only parented edges.
                     this._edgeToTriangles[edge.Parent].Add(index);
+                    index++;
                 }
-                index++;
             }
         }
 
