@@ -747,14 +747,13 @@ namespace Gumballs
             this.PreviewCurves = new System.Collections.Generic.List<Rhino.Geometry.PolylineCurve>();
             System.Collections.Generic.Dictionary<int, Rhino.Geometry.Point3d> breakPoints = new System.Collections.Generic.Dictionary<int, Rhino.Geometry.Point3d>();
             System.Collections.Generic.HashSet<int> faces = this.regionFaces[this.activeRegion];
-            System.Collections.Generic.HashSet<int> edges = this.regionEdges[this.activeRegion];
             foreach (System.Collections.Generic.KeyValuePair<int, System.Collections.Generic.List<int>> faceEdges in this.FaceEdges) {
                 if (faces.Contains(faceEdges.Key)) {
                     // Only active-region faces crossed by exactly two ring edges get a segment.
                     // Each segment joins the break points on those two edges.
                     if (faceEdges.Value.Count == 2) {
                         foreach (int edgeIndex in faceEdges.Value) {
-                            if (!edges.Contains(edgeIndex) || !breakPoints.ContainsKey(edgeIndex)) {
+                            if (!breakPoints.ContainsKey(edgeIndex)) {
                                 breakPoints.Add(edgeIndex, this.GetBreakPoint(edgeIndex, parameter));
                             }
                         }
