@@ -635,6 +635,19 @@ namespace Clayoo.Tests
             Assert.True(curve.IsClosed);
             Assert.Equal(8, curve.GetLength(), 6);
             Assert.Equal(new BoundingBox(0.5, 0, 0, 0.5, 2, 2), curve.GetBoundingBox(true));
+
+            // An edge of a square pyramid up to its apex lies between two triangles, so it starts
+            // no strip: nothing more is extracted, and the command still ends well.
+            var mesh = new Mesh();
+            mesh.Vertices.AddVertices(new[] { new Point3d(0, 0, 0), new Point3d(2, 0, 0), new Point3d(2, 2, 0), new Point3d(0, 2, 0), new Point3d(1, 1, 2) });
+            mesh.Faces.AddFace(0, 3, 2, 1);
+            for (int i = 0; i < 4; i++) mesh.Faces.AddFace(i, (i + 1) % 4, 4);
+            var pyramid = ClayObjectBuilder.CreateClayObject(new Clay(mesh), VisualizationMode.Basic, 1, null);
+            doc.Objects.AddRhinoObject(pyramid);
+            doc.Objects.UnselectAll();
+            Picked(pyramid, SelectionMode.Edge, c => Enumerable.Range(0, c.Edges.Length).Where(i => c.Vertices[c.Edges[i].J].Location.Z == 2).Take(1));
+            Typed("ClayExtractIsocurve", "1.5,0.5,1");
+            Assert.Equal(1, doc.Objects.OfType<CurveObject>().Count(o => !before.Contains(o.Id)));
         }
     }
 }

@@ -321,7 +321,9 @@ namespace Gumballs
             // when it is not a quad, or when the forward walk is treated as closing on the start
             // face.
             if (forwardFaces.Count > 1 && forwardFaces.Last() == faceIndex || !this.TryGetOppositeEdge(clay, faceIndex, edgeIndex, out oppositeEdge)) {
-                stripEdges.Add(forwardEdges.Last());
+                if (forwardEdges.Count > 0) {
+                    stripEdges.Add(forwardEdges.Last());
+                }
                 int index = 0;
                 while (index < forwardEdges.Count - 1) {
                     stripEdges.Add(forwardEdges[index]);
