@@ -248,6 +248,17 @@ namespace Clayoo.Tests
             var cut = InDoc(box).PrimitiveClay;
             Assert.Equal(32, cut.Faces.Length);
             Assert.Equal(8, Vertices(cut, p => Math.Abs(p.Z) < 1e-3).Count());
+
+            // A box mirrored from its half at x < 0, then a plain box above it, cut by a stroke
+            // along x = 1.5 in the top view: the plain box is cut at x = 1.5 too.
+            var symmetry = ClayKernel.Symmetry.SymmetryInfoV2.Empty;
+            symmetry.DetectAxisFromPlane(new Plane(Point3d.Origin, Vector3d.XAxis));
+            var mirrored = ClayMeshBuilder.CreateClayObject(Without(BoxClay(), p => p.X > 0), SelectionCallback.Instance.DominantVisualization, 2, symmetry);
+            RhinoDoc.ActiveDoc.Objects.AddRhinoObject(mirrored);
+            added.Add(mirrored.Id);
+            var above = Box(SelectionMode.Object, null, BoxClay(10));
+            Run<ClayooKnife>("1.5,-10,0 1.5,10,0");
+            Assert.Equal(8, Vertices(InDoc(above).PrimitiveClay, p => Math.Abs(p.X - 1.5) < 1e-3).Count());
         }
 
         [Fact]

@@ -181,6 +181,7 @@ namespace Clay4Rhino.Commands.Edition
             {
                 SymmetryInfoV2 symmetryInfo = co.GetSymmetryInfo();
                 Clay clayObject = co.GetClay();
+                Plane cutPlane = custom_plane;
                 if (symmetryInfo.HasSymmetry)
                 {
                     BitArray newSelectionBitArray;
@@ -202,12 +203,12 @@ namespace Clay4Rhino.Commands.Edition
                     }
                     else
                     {
-                        // The plane is moved into the matching component's frame. The moved plane
-                        // is kept for the objects that follow.
-                        custom_plane = translateExtrusionVector(custom_plane, symmetryInfo, numComponent);
+                        // The plane is moved into the matching component's frame for this object
+                        // only; each object starts from the picked plane.
+                        cutPlane = translateExtrusionVector(custom_plane, symmetryInfo, numComponent);
                     }
                 }
-                var solutionFinal = ClayMeshing.ClayCutter.CutMesh(custom_plane, infinite_distance, clayObject, 0.001);
+                var solutionFinal = ClayMeshing.ClayCutter.CutMesh(cutPlane, infinite_distance, clayObject, 0.001);
                 if (solutionFinal.HasError)
                 {
                     // An intersection ends the whole command. Objects replaced in earlier passes
