@@ -408,6 +408,22 @@ namespace Clayoo.Tests
             // along them, the first closed by a hexagon and the last open.
             Assert.Equal((18, 13, 6), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
             Assert.Equal("0,0,-1.299 4,3,1.299", Bounds(clay));
+
+            // Curve one flipped with history recorded: the replay that an edit of a curve starts
+            // rebuilds the clay flipped as well.
+            var doc = RhinoDoc.ActiveDoc;
+            var before = doc.Objects.Select(o => o.Id).ToList();
+            Rhino.ApplicationSettings.HistorySettings.RecordingEnabled = true;
+            Clay flipped;
+            try { flipped = Created("ClayFrom2Curves", curves + " FlipCurve=Yes Enter"); }
+            finally { Rhino.ApplicationSettings.HistorySettings.RecordingEnabled = false; }
+            var point = doc.Objects.OfType<PointObject>().Single(o => !before.Contains(o.Id));
+            added.Add(point.Id);
+            var replay = (ReplayHistoryData)Activator.CreateInstance(typeof(ReplayHistoryData), System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance, null,
+                new object[] { Traverse.Create(point).Field("m_history").GetValue(), doc, new RhinoObject[] { point } }, null);
+            Assert.True(Traverse.Create(Clay4Rhino.Commands.Creation.ClayCreateBy2Curves.Instance).Method("ReplayHistory", replay).GetValue<bool>());
+            var replayed = doc.Objects.OfType<ClayObjectBase>().Single(o => !before.Contains(o.Id)).PrimitiveClay;
+            Assert.Equal(flipped.Vertices.Select(v => v.Location), replayed.Vertices.Select(v => v.Location));
         }
 
         [Fact]

@@ -357,13 +357,15 @@ namespace Clay4Rhino.Commands.Creation
 
 			parameters = new CreateBy2CurvesParameters(curveOne, curveTwo);
 			// These keys must match PopulateHistory: 2 sides, 3 divisions, 5 height, 6 end cap, 7
-			// start cap, 8 symmetry.
+			// start cap, 8 symmetry, 10 and 11 the flips of curve one and two.
 			replay.TryGetInt(2, out parameters.PointCount);
 			bool gotDiv = replay.TryGetInt(3, out parameters.SegmentCount);
 			replay.TryGetDouble(5, out parameters.StartParameter);
 			replay.TryGetInt(6, out parameters.EndIndex);
 			replay.TryGetInt(7, out parameters.StartIndex);
 			replay.TryGetBool(8, out parameters.UseCurveDirection);
+			replay.TryGetBool(10, out parameters.IsSymmetric);
+			replay.TryGetBool(11, out parameters.IsFlipped);
 
 			return true;
 		}
@@ -400,6 +402,8 @@ namespace Clay4Rhino.Commands.Creation
 			bool gotCap1 = historyRecord.SetInt(6, parameters.EndIndex);
 			bool gotCap = historyRecord.SetInt(7, parameters.StartIndex);
 			bool gotSym = historyRecord.SetBool(8, parameters.UseCurveDirection);
+			historyRecord.SetBool(10, parameters.IsSymmetric);
+			historyRecord.SetBool(11, parameters.IsFlipped);
 		}
 		#endregion
 	}
