@@ -276,8 +276,8 @@ namespace Clay4Rhino.Commands.Creation
                 Result objGet;
                 if (_viewModel.SweepModel.SectionCurves.Count >= 1)
                 {
-                    // acceptNothing is true here, so Enter returns Success with a null objRef, and
-                    // the loop ends. Escape returns a non-success result and aborts.
+                    // acceptNothing is true here, so Enter returns Nothing with a null objRef, and
+                    // the loop ends. Escape returns Cancel and aborts.
                     objGet = RhinoGet.GetOneObject(Localization.Localize.sPick_next_profile_or_enter, true, ObjectType.Curve, out objRef);
                 }
                 else
@@ -286,7 +286,7 @@ namespace Clay4Rhino.Commands.Creation
                     doc = null;
                 }
 
-                if (objGet != Result.Success)
+                if (objGet != Result.Success && objGet != Result.Nothing)
                 {
                     _viewModel.SweepModel.HideRailObjects(RhinoDoc.ActiveDoc);
                     DisplayPipeline.DrawOverlay -= OnDrawOverlay;

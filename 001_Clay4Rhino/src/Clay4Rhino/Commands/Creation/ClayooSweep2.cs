@@ -323,7 +323,7 @@ namespace Clay4Rhino.Commands.Creation
                     doc = null;
                 }
 
-                if (result != Result.Success)
+                if (result != Result.Success && result != Result.Nothing)
                 {
                     _viewModel.SweepModel.HideRailObjects(RhinoDoc.ActiveDoc);
                     _viewModel.SweepModel.Dispose(RhinoDoc.ActiveDoc);
@@ -331,8 +331,8 @@ namespace Clay4Rhino.Commands.Creation
                     return false;
                 }
 
-                // An empty pick leaves orProfile null and ends profile selection. Any other result
-                // adds the curve.
+                // An empty pick (Enter, which gives Nothing) leaves orProfile null and ends profile
+                // selection. Any other result adds the curve.
                 if (orProfile == null)
                     again = true;
                 else
