@@ -119,7 +119,7 @@ namespace Clay4Rhino.Commands.Edition
                 return getResult;
 
             // Extraction runs before deletion because both read the same selection data and the
-            // source clay. Deletion then replaces each source object in the document.
+            // source clay. Deletion then replaces each source object whose extraction succeeded.
             var extractedObjects = GenerateExtraction(doc, selectedObjects, keepedBefore);
 
             // When the user answers Yes to the copy prompt, the source objects are left unchanged.
@@ -179,7 +179,9 @@ namespace Clay4Rhino.Commands.Edition
         {
             List<ClayObjectBase> returnObjects = new List<ClayObjectBase>(selectedObjects.Count);
 
-            foreach (var clayObject in selectedObjects)
+            // An object whose extraction fails is dropped from selectedObjects, so its faces are
+            // not deleted.
+            foreach (var clayObject in selectedObjects.ToList())
             {
                 var indicesBit = clayObject.GetSelectionData();
 
@@ -190,7 +192,10 @@ namespace Clay4Rhino.Commands.Edition
                     if (someExtractedObjects != null)
                         returnObjects.AddRange(someExtractedObjects);
                     else
+                    {
                         RhinoApp.WriteLine(Localization.Localize.sError_extract);
+                        selectedObjects.Remove(clayObject);
+                    }
                 }
             }
 
