@@ -441,6 +441,12 @@ namespace Clayoo.Tests
             var clay = Created("ClayPipe", Ids(new LineCurve(new Point3d(0, 0, 0), new Point3d(10, 0, 0))) + " Segments 6 Radius 1.5 Enter");
             Assert.Equal((36, 34, 0), (clay.Vertices.Length, clay.Faces.Length, Naked(clay)));
             Assert.Equal("0,-1.5,-1.5 10,1.5,1.5", Bounds(clay));
+
+            // Three curves between the same two points, each meeting the others at both its ends.
+            var theta = Created("ClayPipe", Ids(new LineCurve(new Point3d(0, 0, 0), new Point3d(10, 0, 0)),
+                new Arc(new Point3d(0, 0, 0), new Point3d(5, 5, 0), new Point3d(10, 0, 0)).ToNurbsCurve(),
+                new Arc(new Point3d(0, 0, 0), new Point3d(5, -5, 0), new Point3d(10, 0, 0)).ToNurbsCurve()) + " Enter");
+            Assert.Equal((60, 62, 0), (theta.Vertices.Length, theta.Faces.Length, Naked(theta)));
         }
 
         [Fact]

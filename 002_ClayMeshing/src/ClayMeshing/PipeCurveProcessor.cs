@@ -301,7 +301,7 @@ namespace ClayMeshing
                 }
                 else
                 {
-                    pipeCurve.CurveType = MultiplePipeCurves.Type.BothFree;
+                    pipeCurve.CurveType = MultiplePipeCurves.Type.BothIntersected;
                 }
             }
         }
