@@ -116,6 +116,22 @@ namespace Clayoo.Tests
         }
 
         [Fact]
+        public void AMeshWeldJoinsTheCopiesOfACornerButKeepsNearCorners()
+        {
+            // Four quads along a strip, each with its own corners 0.05 apart.
+            var strip = new Mesh();
+            for (int i = 0; i < 4; i++)
+            {
+                foreach (var (x, y) in new[] { (i, 0), (i + 1, 0), (i + 1, 1), (i, 1) })
+                    strip.Vertices.Add(x * 0.05, y, 0);
+                strip.Faces.AddFace(4 * i, 4 * i + 1, 4 * i + 2, 4 * i + 3);
+            }
+            var welded = MeshWelder.Weld(strip);
+            Assert.Equal((10, 4), (welded.Vertices.Count, welded.Faces.Count));
+            Assert.All(welded.Faces, f => Assert.Equal(4, new[] { f.A, f.B, f.C, f.D }.Distinct().Count()));
+        }
+
+        [Fact]
         public void AnInsetRaisesTheFaceOnNewSides()
         {
             var box = Box();

@@ -18,7 +18,7 @@ namespace ClayMeshing
         static internal Rhino.Geometry.Mesh Weld(Rhino.Geometry.Mesh mesh)
         {
             // Remove duplicate vertices
-            var vertexMap = new Dictionary<Point3d, int>(new Point3dComparer());
+            var vertexMap = new Dictionary<Point3d, int>(new Point3dComparer(DefaultTolerance));
 
             int count = mesh.Vertices.Count;
 	  
@@ -58,16 +58,23 @@ namespace ClayMeshing
             return weldedMesh;
         }
         /// <summary>
-        /// Equality treats points up to 0.1 apart as equal (squared length 0.01), and every point
-        /// shares one hash so that each candidate is compared by Equals.
+        /// Equality treats points up to maxDistance apart as equal (0.1 unless given), and every
+        /// point shares one hash so that each candidate is compared by Equals.
         /// </summary>
         internal class Point3dComparer : EqualityComparer<Point3d>
         {
+            private Double tolerance;
+
+            internal Point3dComparer(Double maxDistance = 0.1)
+            {
+                tolerance = maxDistance;
+            }
+
             // Equals method for the comparer class
             public override bool Equals(Point3d x, Point3d y)
             {
                 // Account for numerical imprecision
-                if ((x - y).SquareLength <= 0.01)
+                if ((x - y).SquareLength <= tolerance * tolerance)
                     return true;
                 else
                     return false;
