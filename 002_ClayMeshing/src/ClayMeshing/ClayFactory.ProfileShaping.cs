@@ -109,11 +109,11 @@ namespace ClayMeshing
 
                     if (clay.Vertices[clay.Edges[edge].I].Location.Z < vertexLocation.Z)
                     {
-                        AverageYAlongEdges(ref clay, c4list, clay.Edges[edge].I, clay.Edges[edge].J);
+                        AverageYAlongEdges(ref clay, c4list, clay.Edges[edge].J, clay.Edges[edge].I);
                     }
                     else if (clay.Vertices[clay.Edges[edge].J].Location.Z < vertexLocation.Z)
                     {
-                        AverageYAlongEdges(ref clay, c4list, clay.Edges[edge].J, clay.Edges[edge].I);
+                        AverageYAlongEdges(ref clay, c4list, clay.Edges[edge].I, clay.Edges[edge].J);
                     }
                     
                 }
