@@ -253,9 +253,7 @@ namespace Clayoo.Tests
             // along x = 1.5 in the top view: the plain box is cut at x = 1.5 too.
             var symmetry = ClayKernel.Symmetry.SymmetryInfoV2.Empty;
             symmetry.DetectAxisFromPlane(new Plane(Point3d.Origin, Vector3d.XAxis));
-            var mirrored = ClayMeshBuilder.CreateClayObject(Without(BoxClay(), p => p.X > 0), SelectionCallback.Instance.DominantVisualization, 2, symmetry);
-            RhinoDoc.ActiveDoc.Objects.AddRhinoObject(mirrored);
-            added.Add(mirrored.Id);
+            Box(SelectionMode.Object, null, Without(BoxClay(), p => p.X > 0), symmetry);
             var above = Box(SelectionMode.Object, null, BoxClay(10));
             Run<ClayooKnife>("1.5,-10,0 1.5,10,0");
             Assert.Equal(8, Vertices(InDoc(above).PrimitiveClay, p => Math.Abs(p.X - 1.5) < 1e-3).Count());
