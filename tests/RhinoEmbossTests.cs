@@ -135,7 +135,7 @@ namespace Clayoo.Tests
         }
 
         [Fact]
-        public void ReopenedProjectKeepsItsDeletedBase()
+        public void ReopenedProjectKeepsItsDeletedBaseAndItsByCurvesSteps()
         {
             // A project saved with its base deleted, reopened as from the project selector.
             RhinoDoc doc = ClayooHost.Start();
@@ -151,6 +151,27 @@ namespace Clayoo.Tests
                 Assert.True(float.IsNaN(HeightAt(EmbossContext.Instance.Project, 9, 9)));
             }
             doc.Objects.Delete(id, true);
+
+            // By-curves steps, one on a document curve at height 1 and one holding its own curve
+            // at height 2, reopen both.
+            EmbossProject byCurves = new EmbossProject(20, 20, 41, 41, ProjectCapType.None);
+            EmbossContext.Instance.Project = byCurves;
+            Guid line = doc.Objects.AddCurve(new LineCurve(new Point3d(-5, 0, 1), new Point3d(5, 0, 1)));
+            EmbossOperationByCurves onDocument = new EmbossOperationByCurves();
+            onDocument.CurvesID = new List<Guid> { line };
+            byCurves.AddOperation(onDocument);
+            byCurves.AddOperation(new EmbossOperationByCurves { Curves = new List<Curve> { new LineCurve(new Point3d(-5, 0, 2), new Point3d(5, 0, 2)) } });
+            output = Mesh.CreateFromSphere(new Sphere(Point3d.Origin, 1), 8, 8);
+            Assert.True(RhinoEmbossMainUserControl.SaveInfoToRhinoObj(output, Guid.Empty));
+            id = doc.Objects.AddMesh(output);
+            EmbossContext.Instance.Project = null;
+            using (new RhinoEmbossMainUserControl(doc.Objects.Find(id)))
+            {
+                Compute(EmbossContext.Instance.Project);
+                Assert.Equal(3f, HeightAt(EmbossContext.Instance.Project, 0, 5), 3);
+            }
+            doc.Objects.Delete(id, true);
+            doc.Objects.Delete(line, true);
         }
 
         [Fact]

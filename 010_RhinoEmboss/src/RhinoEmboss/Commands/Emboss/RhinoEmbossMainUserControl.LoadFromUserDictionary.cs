@@ -158,7 +158,7 @@ namespace RhinoEmboss.Commands.Emboss
                     }
                     operation = curveOperation;
                 }
-                else if (docObject.Geometry.UserDictionary.ContainsKey(nameDictionary + Resources.DictionaryByLandscapeCurves + Resources.DictionarySubCurve + 0))
+                else if (docObject.Geometry.UserDictionary.ContainsKey(nameDictionary + Resources.DictionaryByLandscapeCurves) || docObject.Geometry.UserDictionary.ContainsKey(nameDictionary + Resources.DictionaryByLandscapeCurves + Resources.DictionarySubCurve + 0))
                 {
                     EmbossOperationByCurves byCurves = new EmbossOperationByCurves();
                     int nCurves = 0;
@@ -172,6 +172,7 @@ namespace RhinoEmboss.Commands.Emboss
                         }
                         nCurves++;
                     }
+                    byCurves.Curves = loadCurves;
                     if (docObject.Geometry.UserDictionary.TryGetInteger(nameDictionary + Resources.DictionaryByLandscapeSide, out int side))
                     {
                         byCurves.Side = (Side)side;

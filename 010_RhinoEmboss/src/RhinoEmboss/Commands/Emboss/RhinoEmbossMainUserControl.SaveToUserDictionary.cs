@@ -229,6 +229,10 @@ namespace RhinoEmboss.Commands.Emboss
                         EmbossOperationByCurves operationByCurves = operation as EmbossOperationByCurves;
                         rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampImageSvg, true);
                         rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationStampSide, (int)operationByCurves.Side);
+                        for (int j = 0; j < operationByCurves.Curves.Count; j++)
+                        {
+                            rhinoObj.UserDictionary.Set(keyPrefix + RhinoEmbossMainUserControl.TextStrings.UserDictionary_OperationByCurvesCurve + j, operationByCurves.Curves[j]);
+                        }
                     }
                     #endregion
 

@@ -66,6 +66,7 @@ namespace RhinoEmboss.Commands.Emboss
       internal static string UserDictionary_OperationStampImageBmpStride1 => Resources.DictionaryByStamp + Resources.DictionaryStampSubSY;
       internal static string UserDictionary_OperationStampImageBmpData => Resources.DictionaryStampSubtractData;
       internal static string UserDictionary_OperationStampImageSvg => Resources.DictionaryByLandscapeCurves;
+      internal static string UserDictionary_OperationByCurvesCurve => Resources.DictionaryByLandscapeCurves + Resources.DictionarySubCurve;
       internal static string UserDictionary_OperationByCurve => Resources.DictionaryByProfile;
       internal static string UserDictionary_OperationByBrushName => Resources.DictionaryByProfileBrush;
       internal static string UserDictionary_OperationByBrushCurve => Resources.DictionaryByProfileCurve;

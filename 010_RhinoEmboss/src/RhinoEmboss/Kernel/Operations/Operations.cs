@@ -118,13 +118,15 @@ namespace RhinoEmboss.Kernel.Operations
   {
     public Side Side { get; set; }
 
+    /// <summary>Curves stored with the step itself, besides the document curves.</summary>
+    public List<Curve> Curves { get; set; } = new List<Curve>();
+
     internal override void ComputeHeights(EmbossProject project, float[] values)
     {
       List<Point3d> points = new List<Point3d>();
       RhinoDoc doc = RhinoDoc.ActiveDoc;
-      foreach (Guid id in CurvesID)
+      foreach (Curve curve in CurvesID.Select(id => doc?.Objects.Find(id)?.Geometry as Curve).Concat(Curves))
       {
-        Curve curve = doc?.Objects.Find(id)?.Geometry as Curve;
         if (curve == null || curve.IsClosed)
           continue;
         double[] ts = curve.DivideByCount(64, true);
