@@ -95,18 +95,17 @@ namespace Gumballs
             int faceIndex = 0;
             while (faceIndex < smoothClay.Faces.Length) {
                 int parent = smoothClay.Faces[faceIndex].Parent;
-                // Runs of child faces reach the end of the array, so faces.Last() can come back as
-                // the last index. Without this break, a final run that shares the previous face's
-                // parent would restart at that index forever.
+                // A final face that shares the previous face's parent belongs to a run that has
+                // already been taken or skipped whole.
                 if (faceIndex == smoothClay.Faces.Length - 1 && parent == smoothClay.Faces[faceIndex - 1].Parent) {
                     break;
                 }
                 if (parentFaces.Contains(parent)) {
                     if (this.AddChildFaces(smoothClay, faceIndex, parent, ref faces)) {
-                        // AddChildFaces adds the first face whose Parent differs as its last
-                        // entry, so scanning resumes at that face. This depends on faces
-                        // enumerating in insertion order.
-                        faceIndex = faces.Last();
+                        // The last face AddChildFaces adds ends the run, so scanning resumes at
+                        // the face after it. This depends on faces enumerating in insertion
+                        // order.
+                        faceIndex = faces.Last() + 1;
                     }
                 }
                 else {
@@ -123,20 +122,17 @@ namespace Gumballs
         }
 
         /// <summary>
-        /// Adds startFace and then every following face up to and including the first face with a
-        /// different Parent. Returns false without adding anything if startFace does not belong to
-        /// parent.
+        /// Adds startFace and then every following face up to the first face with a different
+        /// Parent. Returns false without adding anything if startFace does not belong to parent.
         /// </summary>
         private bool AddChildFaces(ClayKernel.Geometry.Clay clay, int startFace, int parent, ref System.Collections.Generic.HashSet<int> faces) {
             if (clay.Faces[startFace].Parent != parent) {
                 return false;
             }
             faces.Add(startFace);
-            int currentParent = parent;
             int faceIndex = startFace + 1;
-            while (faceIndex < clay.Faces.Length && currentParent == parent) {
+            while (faceIndex < clay.Faces.Length && clay.Faces[faceIndex].Parent == parent) {
                 faces.Add(faceIndex);
-                currentParent = clay.Faces[faceIndex].Parent;
                 faceIndex++;
             }
             return true;
@@ -451,13 +447,17 @@ namespace Gumballs
                 return;
             }
             Rhino.Geometry.Curve[] joined = Rhino.Geometry.Curve.JoinCurves(this.PreviewCurves);
-            // Nothing is drawn until a region is active and the picked edge belongs to it.
-            if (this.activeRegion == -1 || !this.regionEdges[this.activeRegion].Contains(this.EdgeIndex)) {
+            // Nothing is drawn until a region is active, the picked edge belongs to it and it
+            // holds a preview segment.
+            if (joined.Length == 0 || this.activeRegion == -1 || !this.regionEdges[this.activeRegion].Contains(this.EdgeIndex)) {
                 return;
             }
             Rhino.Geometry.Curve curve;
             this.TryTrimToRegion(joined[0].DuplicateCurve(), out curve);
-            display.DrawCurve(curve, System.Drawing.Color.Green, 4);
+            // A trim that fails between its bounds leaves no curve.
+            if (curve != null) {
+                display.DrawCurve(curve, System.Drawing.Color.Green, 4);
+            }
         }
 
         private bool TryTrimToRegion(Rhino.Geometry.Curve curve, out Rhino.Geometry.Curve trimmed) {
