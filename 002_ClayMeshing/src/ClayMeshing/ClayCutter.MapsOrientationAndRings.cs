@@ -29,11 +29,11 @@ namespace ClayMeshing
                 for (int i = 0; i < vertexCount; ++i)
                 {
                     var location3f = vertices[i].Location;
-                    // A location that repeats inside the same clay does not count as shared. The
-                    // flag of its stored index is cleared, even if an earlier clay had set it.
+                    // A location that repeats inside the same clay does not count as shared: the
+                    // repeat's own flag stays clear, and an earlier clay's flag is kept.
                     if (seenInClay.Contains(location3f))
                     {
-                        shared[locationIndex[location3f]] = false;
+                        shared[i + vertexShift] = false;
                         continue;
                     }
                     else

@@ -754,9 +754,9 @@ namespace ClayMeshing
                     else if(x.Y > y.Y)return -1;
                 }
 
-                // On the negative side, with X values not within tolerance, this always returns 1,
-                // whichever point has the smaller X.
-                return 1;
+                // On the negative side, too, X values not within tolerance sort by X.
+                if (x.X > y.X) return 1;
+                return -1;
             }
         }
 
