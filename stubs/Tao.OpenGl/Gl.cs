@@ -20,6 +20,7 @@ namespace Tao.OpenGl
     public const int GL_UNSIGNED_INT = 0x1405;
     public const int GL_FLOAT = 0x1406;
     public const int GL_RGB = 0x1907;
+    public const int GL_BGR = 0x80E0;
     public const int GL_TEXTURE_BASE_LEVEL = 0x813C;
     public const int GL_TEXTURE_MAX_LEVEL = 0x813D;
     public const int GL_ARRAY_BUFFER = 0x8892;

@@ -18,9 +18,9 @@ namespace Clayoo.Commandos.Options
 		// Write
 		internal void Save<T>(string key, T defaults) {
 			// Serialize
-			var serializer = new DataContractJsonSerializer(this.GetType(), new List<Type>(), Int32.MaxValue, true, new Gumballs.ColorReplaceSurrogate(), false);
+			var serializer = new DataContractJsonSerializer(typeof(T), new List<Type>(), Int32.MaxValue, true, new Gumballs.ColorReplaceSurrogate(), false);
 			using (MemoryStream stream = new MemoryStream()) {
-				serializer.WriteObject(stream, this);
+				serializer.WriteObject(stream, defaults);
 				// Rewind so the reader gets the JSON just written; read from the end, it would
 				// return an empty string.
 				stream.Seek(0, SeekOrigin.Begin);
@@ -38,9 +38,9 @@ namespace Clayoo.Commandos.Options
             // Read
             string json = m_plugin.Settings.GetString(key);
 			
-			// An absent or empty stored string returns default(T).
+			// An absent or empty stored string returns the defaults.
 			if (String.IsNullOrEmpty(json)) {
-				return default(T);
+				return defaults;
 			}
 			
 			// Deserialize

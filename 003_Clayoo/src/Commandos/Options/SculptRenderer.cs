@@ -378,7 +378,8 @@ namespace Clayoo.Commandos.Options
         {
             Rectangle rectangle = new Rectangle(0, 0, bitmap.Width, bitmap.Height);
 
-            BitmapData bitmapData = bitmap.LockBits(rectangle, ImageLockMode.ReadOnly, bitmap.PixelFormat);
+            // Read as 24-bit pixels, which memory holds blue, green, red.
+            BitmapData bitmapData = bitmap.LockBits(rectangle, ImageLockMode.ReadOnly, PixelFormat.Format24bppRgb);
             IntPtr scan0 = bitmapData.Scan0;
             // The copy takes Stride × Height bytes, so row padding is included: 3 pixels at 24
             // bits are 9 bytes inside a 12-byte stride.
@@ -396,7 +397,7 @@ namespace Clayoo.Commandos.Options
             // mipmaps.
             Gl.glTexParameteri(Gl.GL_TEXTURE_2D, Gl.GL_TEXTURE_BASE_LEVEL, 0);
             Gl.glTexParameteri(Gl.GL_TEXTURE_2D, Gl.GL_TEXTURE_MAX_LEVEL, 0);
-            Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGB, bitmap.Width, bitmap.Height, 0, Gl.GL_RGB, Gl.GL_UNSIGNED_BYTE, pixels);
+            Gl.glTexImage2D(Gl.GL_TEXTURE_2D, 0, Gl.GL_RGB, bitmap.Width, bitmap.Height, 0, Gl.GL_BGR, Gl.GL_UNSIGNED_BYTE, pixels);
             GlDiagnostics.CheckErrors();
 
             return textureIds[0];
