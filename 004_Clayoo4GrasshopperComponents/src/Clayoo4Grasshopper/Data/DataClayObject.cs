@@ -33,8 +33,8 @@ namespace Clayoo4Grasshopper.Data
         {
             get {
 
-                // An empty goo has an empty box; a Value without a mesh still throws.
-                if (Value == null)
+                // An empty goo, or a Value without a mesh, has an empty box.
+                if (Value?.MeshGeometry == null)
                     return BoundingBox.Empty;
                 return Value.MeshGeometry.GetBoundingBox(true);
             }
@@ -289,8 +289,8 @@ namespace Clayoo4Grasshopper.Data
         }
         public override BoundingBox GetBoundingBox(Rhino.Geometry.Transform xform)
         {
-            // An empty box for an empty goo, like Boundingbox.
-            if (Value == null)
+            // An empty box for an empty goo or a Value without a mesh, like Boundingbox.
+            if (Value?.MeshGeometry == null)
                 return BoundingBox.Empty;
             BoundingBox box = Value.MeshGeometry.GetBoundingBox(true);
             // The result of Transform is ignored; on failure the box is returned as it stands.
