@@ -95,11 +95,6 @@ namespace Gumballs
             int faceIndex = 0;
             while (faceIndex < smoothClay.Faces.Length) {
                 int parent = smoothClay.Faces[faceIndex].Parent;
-                // A final face that shares the previous face's parent belongs to a run that has
-                // already been taken or skipped whole.
-                if (faceIndex == smoothClay.Faces.Length - 1 && parent == smoothClay.Faces[faceIndex - 1].Parent) {
-                    break;
-                }
                 if (parentFaces.Contains(parent)) {
                     if (this.AddChildFaces(smoothClay, faceIndex, parent, ref faces)) {
                         // The last face AddChildFaces adds ends the run, so scanning resumes at

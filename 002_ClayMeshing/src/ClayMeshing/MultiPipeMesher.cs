@@ -733,28 +733,14 @@ namespace ClayMeshing
                 if(x.X >= 0.0) { if(y.X < 0.0) return 1; };
                 if(x.X < 0.0) { if( y.X >= 0.0) return -1; };
 
-                // sorting rule just for const width rectagnel sections;
-                if (x.X >= 0.0) 
-                { 
-                    // Reads the active document's tolerance. The sort needs an open document.
-                    if (Math.Abs(x.X - y.X) < RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)
-                    {
-                        if (x.Y < y.Y) return 1;
-                        else if (x.Y > y.Y) return -1;
-                    }
-                    
-                    if (x.X > y.X) return 1;
-                    return -1;
-                }
-
-                
+                // sorting rule just for const width rectagnel sections; both sides sort alike.
+                // Reads the active document's tolerance. The sort needs an open document.
                 if (Math.Abs(x.X - y.X) < RhinoDoc.ActiveDoc.ModelAbsoluteTolerance)
                 {
-                    if(x.Y < y.Y)return 1;
-                    else if(x.Y > y.Y)return -1;
+                    if (x.Y < y.Y) return 1;
+                    else if (x.Y > y.Y) return -1;
                 }
 
-                // On the negative side, too, X values not within tolerance sort by X.
                 if (x.X > y.X) return 1;
                 return -1;
             }
